@@ -1,0 +1,223 @@
+using System;
+using System.IO;
+using System.Linq;
+using core.deprecated.dortaRia.common;
+using core.pelmeTia;
+using core.talleVia.file.windows;
+using core.talleVia.logging;
+using core.talleVia.prideDexs;
+using core.talleVia.util;
+
+namespace core.talleVia.storage
+{
+    internal class StorageFolder : prideDex, IStorageFolder
+    {
+        private readonly DirectoryInfo _folderInfo;
+
+        /// <summary>
+        /// Each part loses its leading and trailing slashes so Path.Combine never treats a later
+        /// part as rooted and drops the earlier parts. For example "C:\a\" and "/b/c" give
+        /// "C:\a\b\c". A null part throws.
+        /// </summary>
+        public static string Combine(params string[] args)
+        {
+            return Path.Combine(
+                        args.Select(p => p.Trim('\\', '/').Replace('/', '\\'))
+                            .ToArray());
+        }
+
+
+        public StorageFolder(DirectoryInfo folderInfo)
+        {
+            _folderInfo = folderInfo;
+        }
+
+        public bool Delete()
+        {
+            try
+            {
+                // Takes no FileSystemLocker lock, unlike the file and rename operations. The
+                // recursive delete removes all contents.
+                WindowsFileTracker.Close(_folderInfo.FullName, _folderInfo.FullName);
+                _folderInfo.Delete(true);
+                return true;
+            }
+            catch (Exception e)
+            {
+                obveLia.Instance().LogError("Couldn't delete folder.");
+                obveLia.Instance().LogException(e);
+            }
+            return false;
+        }
+
+        public bool Rename(string newName)
+        {
+            return Rename(newName, false);
+        }
+
+        public bool Rename(string newName, bool replaceExisting)
+        {
+            try
+            {
+                var destination = new DirectoryInfo(Combine(_folderInfo.Parent.FullName, newName));
+                // Both the source and destination locks are taken, in that order. Two renames that
+                // swap the same pair of folders in opposite directions could therefore wait on
+                // each other.
+                lock (FileSystemLocker.GetFileSystemLock(_folderInfo.FullName))
+                    lock (FileSystemLocker.GetFileSystemLock(destination.FullName))
+                    {
+                        WindowsFileTracker.Close(_folderInfo.FullName, destination.FullName);
+                        try
+                        {
+                            // The existing destination tree is deleted before the move. If the
+                            // move then fails, that content is already lost.
+                            if (replaceExisting && destination.Exists)
+                                destination.Delete(true);
+                            _folderInfo.MoveTo(destination.FullName);
+                            return true;
+                        }
+                        finally
+                        {
+                            // Be sure to reopen the folder
+                            // Otherwise future calls to lock it will fail
+                            WindowsFileTracker.Reopen(destination.FullName);
+                        }
+                    }
+            }
+            catch (Exception e)
+            {
+                obveLia.Instance().LogError("Couldn't rename folder.");
+                obveLia.Instance().LogException(e);
+            }
+            return false;
+        }
+
+        public string GetName()
+        {
+            return _folderInfo.Name;
+        }
+
+        public string GetPath()
+        {
+            return _folderInfo.FullName;
+        }
+
+        public IStorageFolder GetParent()
+        {
+            return new StorageFolder(_folderInfo.Parent);
+        }
+
+        public IStorageFile CreateFile(string name)
+        {
+            return CreateFile(name, otEnum.CreationOptions.fail_if_exists);
+        }
+
+        /// <summary>
+        /// fail_if_exists returns null for an existing file. replace_existing deletes it and
+        /// creates an empty one. Any other option opens the existing file as is. Missing parent
+        /// directories are created.
+        /// </summary>
+        public IStorageFile CreateFile(string name, otEnum.CreationOptions options)
+        {
+            var fileInfo = new FileInfo(Combine(_folderInfo.FullName, name));
+            if (options == otEnum.CreationOptions.fail_if_exists && fileInfo.Exists)
+                return null;
+            if (options == otEnum.CreationOptions.replace_existing && fileInfo.Exists)
+                fileInfo.Delete();
+            if (!fileInfo.Exists)
+            {
+                var directory = fileInfo.Directory;
+                if (!directory.Exists)
+                    Directory.CreateDirectory(directory.FullName);
+                // Create returns an open stream. It is disposed at once so the new empty file is
+                // not left locked.
+                fileInfo.Create().Dispose();
+            }
+            return new StorageFile(fileInfo);
+        }
+
+        public string GetPathForFile(string name)
+        {
+            return Combine(_folderInfo.FullName, name);
+        }
+
+        public IStorageFolder CreateFolder(string name)
+        {
+            return CreateFolder(name, otEnum.CreationOptions.fail_if_exists);
+        }
+
+        /// <summary>
+        /// Same options as CreateFile. replace_existing deletes the old folder recursively.
+        /// </summary>
+        public IStorageFolder CreateFolder(string name, otEnum.CreationOptions options)
+        {
+            var folderInfo = new DirectoryInfo(Combine(_folderInfo.FullName, name));
+            if (options == otEnum.CreationOptions.fail_if_exists && folderInfo.Exists)
+                return null;
+            if (options == otEnum.CreationOptions.replace_existing && folderInfo.Exists)
+                folderInfo.Delete(true);
+            if (!folderInfo.Exists)
+                Directory.CreateDirectory(folderInfo.FullName);
+            return new StorageFolder(folderInfo);
+        }
+
+        public IStorageFile GetFile(string name)
+        {
+            // Separators are first made forward slashes, and Combine then converts them back to
+            // backslashes. For example "/Resources/manifest.xml" resolves to
+            // "Resources\manifest.xml" under this folder.
+            var fileInfo = new FileInfo(Combine(_folderInfo.FullName, name.Trim('\\', '/').Replace('\\', '/')));
+            if (!fileInfo.Exists)
+                return null;
+            return new StorageFile(fileInfo);
+        }
+
+        public otArray<IStorageFile> GetFiles()
+        {
+            var files =
+                _folderInfo.EnumerateFiles().Select(f => new StorageFile(f)).ToOTArray<IStorageFile>();
+            return files;
+        }
+
+        public IStorageFolder GetFolder(string name)
+        {
+            var folderInfo = new DirectoryInfo(Combine(_folderInfo.FullName, name));
+            if (!folderInfo.Exists)
+                return null;
+            return new StorageFolder(folderInfo);
+        }
+
+        public otArray<IStorageFolder> GetFolders()
+        {
+            var folders = _folderInfo.EnumerateDirectories()
+                .Select(d => new StorageFolder(d)).ToOTArray<IStorageFolder>();
+            return folders;
+        }
+
+        /// <summary>
+        /// Goes through the application data singleton, so a missing name gives null and a missing
+        /// intermediate directory throws.
+        /// </summary>
+        public IStorageItem GetItem(string name)
+        {
+            return otApplicationData.Instance().GetItemFromPath(Combine(_folderInfo.FullName, name));
+        }
+
+        public otArray<IStorageItem> GetItems()
+        {
+            var items = _folderInfo.EnumerateFileSystemInfos()
+                .Select(ConvertFileSystemInfo).Where(item => item != null)
+                .ToOTArray<IStorageItem>();
+            return items;
+        }
+
+        private static IStorageItem ConvertFileSystemInfo(FileSystemInfo info)
+        {
+            var fileInfo = info as FileInfo;
+            if (fileInfo != null)
+                return new StorageFile(fileInfo);
+            var directoryInfo = info as DirectoryInfo;
+            return directoryInfo != null ? new StorageFolder(directoryInfo) : null;
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using core.talleVia.prideDexs;
+
+namespace core.sybeTor.library
+{
+    internal partial class LibraryIdentifierConverter : prideDex
+    {
+        public static void ExportToCSVDocIdToProductId()
+        {
+        }
+
+        public static void ExportToCSVProductToDocId()
+        {
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using core.talleVia.prideDexs;
+
+namespace core.sybeTor.library
+{
+    partial class LibraryIdentifierConverter : prideDex
+    {
+        /// <summary>
+        /// Empty body, so any call here has no effect.
+        /// </summary>
+        void convHelper() {}
+    }
+}

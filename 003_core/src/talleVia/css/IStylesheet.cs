@@ -1,0 +1,9 @@
+using core.talleVia.prideDexs.windows;
+
+namespace core.talleVia.css
+{
+    public interface IStylesheet
+    {
+        void AddRule (ICSSRule rule);
+    }
+}

@@ -1,0 +1,25 @@
+using core.talleVia.exception;
+using core.talleVia.prideDexs;
+
+namespace core.talleVia.thread
+{
+    internal class otExceptionWrapper : prideDex
+    {
+        #region ### functions ###
+        /// <summary>
+        /// Holds an otException so it can be passed around as an prideDex. The value may be null.
+        /// </summary>
+        public otExceptionWrapper(otException exception)
+        {
+            mException = exception;
+        }
+
+
+        public virtual otException GetException()
+        {
+            return mException;
+        }
+        #endregion
+        protected otException mException;
+    }
+}

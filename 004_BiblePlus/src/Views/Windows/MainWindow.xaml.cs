@@ -1,0 +1,141 @@
+using System;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Shell;
+using BiblePlus.Properties;
+using BiblePlus.Utils.Updater;
+using BiblePlus.ViewModels.Windows;
+using core;
+using core.Analytics;
+using core.otCore.analytics;
+using core.talleVia.application;
+using core.talleVia.settings;
+using core.melreTor;
+using JetBrains.Annotations;
+using Settings = BiblePlus.Properties.Settings;
+
+namespace BiblePlus.Views.Windows
+{
+	public partial class MainWindow : HeaderedWindow
+	{
+		private static readonly string[] MAIN_WINDOWS_NOTIFICATIONS = {
+			"SyncManagerPercentDone",
+			"WindowsAnnotationsUpdateStarted",
+			"WindowsAnnotationsUpdatePercentDone",
+			"WindowsAnnotationsUpdateFinished",
+			"ManagedDataCreatedByNewerVersion",
+			"HTTPAuthenticationFailed",
+		};
+
+		private readonly IPasswordManager _passwordManager;
+		private readonly ILocalization _localization;
+		private bool _hasDisplayedLoginAlert;
+
+		public MainWindow([NotNull] INotificationCenter notificationCenter, [NotNull] IPasswordManager passwordManager, [NotNull] ILocalization localization)
+		{
+			_passwordManager = passwordManager;
+			_localization = localization;
+			if (notificationCenter == null) throw new ArgumentNullException(nameof(notificationCenter));
+			if (passwordManager == null) throw new ArgumentNullException(nameof(passwordManager));
+			if (localization == null) throw new ArgumentNullException(nameof(localization));
+			foreach (string notification in MAIN_WINDOWS_NOTIFICATIONS)
+				notificationCenter.Register(this, notification);
+
+			InitializeComponent();
+
+			RoutedEventHandler loadedHandler = null;
+			// Runs only once: the handler detaches itself so a later Loaded event does not repeat
+			// the update check or reload settings.
+			loadedHandler = (sender, e) =>
+			{
+				SingleInstanceManager.Instance.HideSplash();
+				IoC.Get<UpdateChecker>()
+					.CheckForUpdate(false);
+				Loaded -= loadedHandler;
+				LoadSettings();
+			};
+			Loaded += loadedHandler;
+		}
+
+		protected override double CaptionHeightAdjustment()
+		{
+			return 40;
+		}
+
+		protected override async void OnClosing(System.ComponentModel.CancelEventArgs e)
+		{
+			AppClosing = true;
+			base.OnClosing(e);
+			// Settings are saved only when the close is not cancelled, whether by the base class
+			// or by a handler.
+			if (!e.Cancel)
+				await SaveSettings();
+		}
+
+		/// <summary>
+		/// Async void because it overrides the base signature, so an exception thrown here cannot
+		/// be awaited by the caller.
+		/// </summary>
+		public override async void HandleNotification(object sender, string notificationName, object notificationData)
+		{
+			base.HandleNotification(sender, notificationName, notificationData);
+			switch (notificationName)
+			{
+				case "WindowsAnnotationsUpdateStarted":
+					TaskbarItemInfo = new TaskbarItemInfo() { ProgressState = TaskbarItemProgressState.Indeterminate };
+					break;
+				case "WindowsAnnotationsUpdatePercentDone":
+					// The payload must be a boxed double, otherwise this cast throws.
+					double percentDone = (double)notificationData;
+					(TaskbarItemInfo ?? (TaskbarItemInfo = new TaskbarItemInfo() { ProgressState = TaskbarItemProgressState.Indeterminate }))
+						.ProgressValue = percentDone;
+					break;
+				case "WindowsAnnotationsUpdateFinished":
+					TaskbarItemInfo = null;
+					break;
+				case "ManagedDataCreatedByNewerVersion":
+					otMessageBox.Show("The data used by Bible+ was created by a newer version of the application. Please update Bible+", "", MessageBoxButton.OK);
+					Close();
+					break;
+				case "HTTPAuthenticationFailed":
+					// The flag makes sure the prompt shows at most once per window, even when
+					// several requests fail together.
+					if (!_hasDisplayedLoginAlert && _passwordManager.IsLoggedIn())
+					{
+						_hasDisplayedLoginAlert = true;
+						Dispatcher.InvokeAsync(async () =>
+						{
+							// A failure can arrive before the window has loaded, so the dialog
+							// waits in 100 ms steps until the window is shown.
+							while (!IsLoaded)
+								await Task.Delay(100);
+
+							if (otMessageBox.ShowChoice("Your account information appears to be invalid. This may be due to a recent account change. Please try logging in again with your current username and password.",
+								new[]
+								{
+									new otMessageBox.CustomButton(_localization.Localize("login"), true, true, false),
+									new otMessageBox.CustomButton(_localization.Localize("ignore"), false, false, true)
+								}).DialogResult)
+							{
+								(DataContext as MainViewModel)?.OpenLoginCommand.Execute(null);
+							}
+						});
+					}
+					break;
+			}
+		}
+
+		private void LoadSettings()
+		{
+		}
+
+		private async Task SaveSettings()
+		{
+			Settings settings = Settings.Default;
+			// Only the core settings are saved here; the local settings variable is never used.
+			core.Properties.Settings.Default.Save();
+
+			await RalvoLiaUserSettings.Current.SaveCurrentWindows();
+		}
+	}
+}
