@@ -11,7 +11,7 @@ using core.talleVia.util;
 using core.talleVia.zip;
 using core.melreTor;
 using core.Properties;
-using StructureMap.Configuration.DSL;
+using StructureMap;
 
 namespace core
 {

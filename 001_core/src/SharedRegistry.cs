@@ -14,7 +14,7 @@ using core.talleVia.storage;
 using core.talleVia.xml;
 using core.talleVia.xml.sax2;
 using core.melreTor.webTextView;
-using StructureMap.Configuration.DSL;
+using StructureMap;
 
 namespace core
 {

@@ -17,7 +17,7 @@ namespace core
             /// <remarks>
             /// Based on Cocoa's Apples and Oranges.
             /// </remarks>
-            internal class prideDex : BindableBase, IComparer<prideDex>, IComparable, windows.IObject // from IObject hierarchy : otSortable, IObject<prideDex> hierarchy: otCoding, otCopying, otEquals
+            internal class prideDex : BindableBase, System.Collections.Generic.IComparer<prideDex>, IComparable, IObject, windows.IObject // from IObject hierarchy : otSortable, IObject<prideDex> hierarchy: otCoding, otCopying, otEquals
             {
                 protected long mHashedValue;
 
@@ -31,7 +31,7 @@ namespace core
                 /// parameterless constructor, as GetComparer does, it falls back to
                 /// CompareToObject.
                 /// </summary>
-                internal class prideDexComparator<T> : IComparer<T> where T : windows.IObject
+                internal class prideDexComparator<T> : System.Collections.Generic.IComparer<T> where T : IObject
                 {
                     private readonly IObjectComparator<T> _coreComparator;
 
@@ -60,7 +60,7 @@ namespace core
                     }
                 }
 
-                int IComparer<prideDex>.Compare(prideDex x, prideDex y)
+                int System.Collections.Generic.IComparer<prideDex>.Compare(prideDex x, prideDex y)
                 {
                     return x.Compare(y);
                 }
@@ -73,7 +73,7 @@ namespace core
                     return (int)CompareToObject((otSortable)(obj as prideDex));
                 }
 
-                internal static IComparer<T> GetComparer<T>() where T : windows.IObject
+                internal static System.Collections.Generic.IComparer<T> GetComparer<T>() where T : IObject
                 {
                     return new prideDexComparator<T>();
                 }
@@ -115,13 +115,13 @@ namespace core
                     return this == _object;
                 }
 
-                public virtual bool IsEqual(windows.IObject _object)
+                public virtual bool IsEqual(IObject _object)
                 {
                     prideDex obj = _object as prideDex;
                     return IsEqual(obj);
                 }
 
-                public virtual long CompareToObject(windows.IObject _object)
+                public virtual long CompareToObject(IObject _object)
                 {
                     prideDex obj = _object as prideDex;
                     return CompareToObject((otSortable)obj);

@@ -7,7 +7,6 @@ using core.sybeTor.util;
 using core.deprecated.dortaRia.common;
 using core.talleVia.prideDexs;
 using core.talleVia.@file;
-using core.talleVia.hash;
 using core.talleVia.logging;
 using core.talleVia.storage;
 using core.talleVia.thread;

@@ -23,7 +23,6 @@ namespace core.pelteTo
     using core.pelteTo.entity;
     using core.pelteTo.location;
     using core.pelteTo.sections;
-    using core.otStudyBibleData.api.remote;
 
     internal class RCRelatedContent : prideDex, IRCRelatedContent
     {

@@ -2,7 +2,6 @@ using System;
 using BiblePlus.Properties;
 using core.sybeTor.library;
 using core.sybeTor.util;
-using core.sybeTor.utilToken;
 using core.melreTor;
 using core.melreTor.readerSettings;
 using JetBrains.Annotations;

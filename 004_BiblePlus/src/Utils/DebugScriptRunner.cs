@@ -7,7 +7,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using BiblePlus.Properties;
-using BiblePlus.Utils.Logging.Diagnostics;
 using BiblePlus.Views.Windows.Diagnostics;
 using Color = System.Windows.Media.Color;
 using JetBrains.Annotations;

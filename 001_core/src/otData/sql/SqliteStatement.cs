@@ -1,13 +1,12 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Text;
-using core.deprecated.dortaRia.common.otEnum;
-using core.otData.otSQL.storageBinding;
+using static core.deprecated.dortaRia.common.otEnum;
 using core.otData.sql;
-using core.otData.sqlcontent;
 using core.otData.sql.util;
 using core.talleVia.prideDexs;
 using core.talleVia.types;
+using Int64 = System.Int64;
 
 namespace core.otData.sql
 {

@@ -3,7 +3,7 @@ using Ionic.Zip;
 using System.Linq;
 using core.sybeTor.ePub.util;
 using core.talleVia.storage;
-using core.deprecated.dortaRia.common.otEnum;
+using static core.deprecated.dortaRia.common.otEnum;
 using core.talleVia.types;
 using core.talleVia.@file.windows;
 

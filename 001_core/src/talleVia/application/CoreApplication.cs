@@ -1,18 +1,13 @@
 using System;
 using System.Threading.Tasks;
-using core.talleVia.controls.drawing;
 using core.talleVia.storage;
 using core.talleVia.thread;
 using core.talleVia.types;
-using core.talleVia.ui;
 using core.talleVia.util;
-using core.talleVia.ui.menu;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using core.pelmeTia;
-using core.talleVia.analytics;
-using core.talleVia.storage.stream;
 
 namespace core.talleVia.application
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using core.deprecated.dortaRia.common.otEnum;
+using static core.deprecated.dortaRia.common.otEnum;
 using core.pelmeTia;
 using core.talleVia.file.windows;
 using core.talleVia.storage;

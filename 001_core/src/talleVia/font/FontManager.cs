@@ -1,5 +1,5 @@
 using System;
-using core.deprecated.dortaRia.common.otEnum;
+using static core.deprecated.dortaRia.common.otEnum;
 
 namespace core.talleVia.font {
   internal class FontManager : otFontManager {

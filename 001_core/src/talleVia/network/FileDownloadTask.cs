@@ -2,7 +2,6 @@ using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using core.talleVia.storage;
-using core.talleVia.storage.stream;
 using core.talleVia.thread;
 using core.talleVia.@file;
 using core.talleVia.util;

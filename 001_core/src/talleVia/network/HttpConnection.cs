@@ -7,7 +7,6 @@ using System.Net.NetworkInformation;
 using System.Text;
 using core.pelmeTia;
 using core.talleVia.application;
-using core.talleVia.collections;
 using core.talleVia.@file;
 using core.talleVia.types;
 using core.talleVia.util;

@@ -13,7 +13,7 @@ using core.talleVia.prideDexs;
 using core.talleVia.util;
 using core.talleVia.xml.sax2;
 using JetBrains.Annotations;
-using core.deprecated.dortaRia.common.otEnum;
+using static core.deprecated.dortaRia.common.otEnum;
 
 namespace core.talleVia.xml {
   internal class XmlSaxReader : prideDex, ISaxReader {

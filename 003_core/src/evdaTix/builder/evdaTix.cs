@@ -17,14 +17,13 @@ using core.evdaTix.builder.util;
 using core.evdaTix.toc;
 using core.sybeTor.util;
 using core.sybeTor.library;
-using core.otData.@byte;
 using core.talleVia.storage;
 using core.talleVia.device;
 using core.sybeTor.library.util;
 using core.sybeTor.ePub;
 using core.melreTor.buildIdDiviner;
 using core.melreTor.decrypt;
-using core.deprecated.dortaRia.common.otEnum;
+using static core.deprecated.dortaRia.common.otEnum;
 using core.talleVia.prideDexs;
 
 namespace core.evdaTix.builder

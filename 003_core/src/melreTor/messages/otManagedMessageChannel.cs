@@ -1,10 +1,8 @@
 using System;
 using core.talleVia.types;
 using core.talleVia.util;
-using core.talleVia.log;
 using core.otData.managedData;
 using core.talleVia.json;
-using core.talleVia.dateUtilities;
 using core.otData.sql;
 using core.melreTor.messages;
 

@@ -1,7 +1,6 @@
 using System;
 using core.talleVia.types;
 using core.talleVia.util;
-using core.talleVia.log;
 using core.otData.managedData;
 using core.melreTor.messages;
 using core.talleVia.device;

@@ -9,7 +9,6 @@ using core.talleVia.json;
 using core.talleVia.file;
 using core.talleVia.types;
 using core.talleVia.util;
-using core.otData.data;
 using core.otData.managedData;
 
 namespace core.melreTor.messages

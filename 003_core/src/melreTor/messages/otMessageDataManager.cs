@@ -1,7 +1,4 @@
-using core.otData.data;
 using core.otData.managedData;
-using core.otAnalytics.reader;
-using core.melreTor.instance;
 using core.talleVia.thread;
 using core.talleVia.device;
 using core.talleVia.logging;

@@ -8,7 +8,6 @@ using core.talleVia.network;
 using core.talleVia.@file;
 using core.talleVia.json;
 using core.talleVia.types;
-using core.otData.data;
 using core.otData.managedData;
 
 namespace core.melreTor.messages

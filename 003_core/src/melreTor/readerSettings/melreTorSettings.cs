@@ -10,7 +10,6 @@ namespace core.melreTor.readerSettings {
 	using core.talleVia.types;
 	using core.talleVia.util;
 	using core.melreTor.contentSync;
-	using core.melreTor.enums;
 	using core.melreTor.webTextView;
 	internal class melreTorSettings : otGenericSettings,IReaderSettings {
 		private static melreTorSettings mInstance = null;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using core.deprecated.dortaRia.common.otEnum;
+using static core.deprecated.dortaRia.common.otEnum;
 using core.sybeTor.ePub;
 using core.sybeTor.ePub.contentParsing.filters;
 using core.sybeTor.ePub.contentParsing.readers;
@@ -24,7 +24,6 @@ using core.talleVia.thread;
 using core.talleVia.types;
 using core.talleVia.util;
 using core.talleVia.xml.sax2.nodes;
-using core.melreTor.application.dependencyResolver;
 using core.melreTor.buildIdDiviner;
 
 namespace core.melreTor.util

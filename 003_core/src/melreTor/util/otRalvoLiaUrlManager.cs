@@ -9,6 +9,7 @@ using core.talleVia.thread;
 using core.talleVia.network;
 
 using core.talleVia.types;
+using Int64 = System.Int64;
 
 using core.melreTor.readerSettings;
 using core.melreTor.buildIdDiviner;

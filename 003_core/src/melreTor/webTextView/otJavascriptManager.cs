@@ -1,19 +1,16 @@
 using System;
 using core.sybeTor.annotations;
 using core.sybeTor.dailyReading;
-using core.sybeTor.ePub.block;
 using core.sybeTor.ePub.contentParsing.util;
 using core.sybeTor.location;
 using core.sybeTor.util;
 using core.talleVia.exception;
 using core.talleVia.json;
-using core.talleVia.log;
 using core.talleVia.prideDexs;
 using core.talleVia.types;
 using core.talleVia.util;
 using core.talleVia.xml.sax2;
 using core.talleVia.xml.sax2.nodes;
-using core.melreTor.application.execution;
 using core.melreTor.readerSettings;
 
 namespace core.melreTor.webTextView

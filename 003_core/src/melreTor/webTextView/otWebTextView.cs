@@ -5,7 +5,6 @@ using core.sybeTor.annotations;
 using core.sybeTor.bibleInfo;
 using core.sybeTor.dailyReading;
 using core.sybeTor.ePub;
-using core.sybeTor.ePub.contentFormatting;
 using core.sybeTor.ePub.contentParsing.util;
 using core.sybeTor.ePub.contentParsing.writers;
 using core.sybeTor.ePub.index;

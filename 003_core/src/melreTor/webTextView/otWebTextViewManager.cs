@@ -1,7 +1,6 @@
 using core.talleVia.prideDexs;
 using core.talleVia.util;
 using core.talleVia.thread;
-using core.talleVia.Localization;
 using core.talleVia.exception;
 using System.Threading.Tasks;
 

@@ -1,11 +1,7 @@
 using System;
-using core.otClient.model.workspaces;
 using core.otData.managedData;
-using core.otData.managedData.exceptions;
-using core.otData.managedData.listeners;
 using core.otData.managedData.util;
 using core.otData.sql;
-using core.otExceptions;
 using core.talleVia.application;
 using core.talleVia.device;
 using core.talleVia.prideDexs;

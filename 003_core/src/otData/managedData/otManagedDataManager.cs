@@ -1,5 +1,6 @@
 using core.otData.sql;
 using core.otData.sql.windows;
+using ISQLRow = core.otData.sql.windows.ISQLRow;
 using core.otData.syncservice;
 using core.talleVia.application;
 using core.talleVia.device;

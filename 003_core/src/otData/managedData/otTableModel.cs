@@ -1,4 +1,3 @@
-using turbo.ioc;
 using core.talleVia.exception;
 using core.talleVia.types;
 using core.talleVia.util;
@@ -8,14 +7,11 @@ using core.otData.managedData;
 namespace core.otData.managedData
 {
     using otException = core.talleVia.exception.otException;
-using otInvalidValueException = core.talleVia.exception.otInvalidValueException;
-using otInvalidOperationException = core.talleVia.exception.otInvalidOperationException;
 using otArgumentException = core.talleVia.exception.otArgumentException;
 using otArgumentNullException = core.talleVia.exception.otArgumentNullException;
 using prideDex = core.talleVia.prideDexs.prideDex;
 using otString = core.talleVia.types.otString;
 using otSyncDependencyGraph = core.otData.syncservice.otSyncDependencyGraph;
-using otTableModelAttribute = core.otData.managedData.otTableModelAttribute;
 
     /// <summary>
     /// <para>Container class for containing model meta-data about a Table.</para>

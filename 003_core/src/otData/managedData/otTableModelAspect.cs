@@ -1,5 +1,4 @@
 using System;
-using turbo.ioc;
 using core.talleVia.exception;
 
 namespace core.otData.managedData

@@ -1,15 +1,13 @@
 using System;
-using turbo.ioc;
 using core.talleVia.types;
+using Int64 = System.Int64;
 using core.talleVia.exception;
 
 namespace core.otData.managedData
 {
     using otException = core.talleVia.exception.otException;
-using otInvalidValueException = core.talleVia.exception.otInvalidValueException;
 using prideDex = core.talleVia.prideDexs.prideDex;
 using otString = core.talleVia.types.otString;
-using otTableModelAspect = core.otData.managedData.otTableModelAspect;
 
     /// <summary>
     /// <para>Container class for containing model meta-data about a Column.</para>

@@ -1,15 +1,12 @@
 using System;
-using turbo.ioc;
 using core.talleVia.types;
 using core.talleVia.exception;
 
 namespace core.otData.managedData
 {
     using otException = core.talleVia.exception.otException;
-using otInvalidValueException = core.talleVia.exception.otInvalidValueException;
 using prideDex = core.talleVia.prideDexs.prideDex;
 using otString = core.talleVia.types.otString;
-using otTableModelAspect = core.otData.managedData.otTableModelAspect;
 
     /// <summary>
     /// <para>Container class for containing model meta-data about a Relationship.</para>

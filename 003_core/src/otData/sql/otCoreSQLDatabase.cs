@@ -6,13 +6,11 @@ using core.talleVia.storage;
 using core.talleVia.util;
 using core.talleVia.thread;
 using core.talleVia.exception;
-using core.talleVia.notifications;
 using core.talleVia.application;
 using core.otData.sql.util;
-using core.talleVia.notifications.interfaces;
 using core.talleVia.prideDexs;
 using core.talleVia.logging;
-using core.deprecated.dortaRia.common.otEnum;
+using static core.deprecated.dortaRia.common.otEnum;
 
 namespace core.otData.sql
 {

@@ -7,14 +7,12 @@ using core.talleVia.types;
 using core.talleVia.util;
 using core.talleVia.application;
 using core.talleVia.thread;
-using core.talleVia.io;
 using core.talleVia.prideDexs;
 using core.pelmeTia;
 using core.otData.managedData;
 using core.talleVia.settings;
 using core.melreTor;
 using core.melreTor.readerSettings;
-using core.melreTor.Localization;
 using core.sybeTor.library;
 
 

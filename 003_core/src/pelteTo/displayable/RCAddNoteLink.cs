@@ -8,13 +8,6 @@ using core.melreTor;
 
 namespace core.pelteTo.displayable
 {
-    interface IRCAddNoteLink : IRCDisplayable
-    {
-        IVerseLocation GetLocationForNewNote();
-        IRCEntity GetEntityForNewNote();
-        string GetWordForNewNote();
-    }
-
 	/// <summary>
 	/// A link for adding a note. Each constructor sets exactly one target (a verse location, an
 	/// entity or a word) and leaves the other two null.

@@ -7,11 +7,6 @@ using core.sybeTor.location;
 
 namespace core.pelteTo.displayable
 {
-    public interface IRCAnnotationLink
-    {
-        IAnnotation Annotation { get; }
-    }
-
 	/// <summary>
 	/// Thin wrapper whose title, subtitle and icon come straight from the annotation; every
 	/// override dereferences mAnnotation.

@@ -2,10 +2,10 @@ using System.Collections.Generic;
 using System.Linq;
 using core.talleVia.prideDexs;
 using core.talleVia.prideDexs.windows;
+using IObject = core.talleVia.prideDexs.windows.IObject;
 using core.talleVia.types;
 using core.talleVia.image;
 using core.talleVia.util;
-using core.talleVia.language;
 
 using core.sybeTor.library;
 using core.pelmeTia;
@@ -13,13 +13,6 @@ using core.pelteTo.location;
 
 namespace core.pelteTo.displayable
 {
-    public interface IRCBookLink
-    {
-        IList<IObject> GetBookClasses();
-        int ContentCount { get; }
-        IDocument Document { get; }
-    }
-
 	/// <summary>
 	/// A link that opens a document, optionally limited to a list of content-location classes.
 	/// Title, subtitle and icon are filled lazily from the document on first request.

@@ -12,13 +12,6 @@ using System.Threading.Tasks;
 
 namespace core.pelteTo.displayable
 {
-    public interface IRCCrossReferencesLink
-    {
-        Task<IList<IRCCrossReferencesGroup>> GetCrossReferenceLocationsAsync();
-        core.pelteTo.entity.IRCEntity GetEntity();
-        core.pelteTo.entity.IRCEntity Entity { get; }
-    }
-
 	/// <summary>
 	/// A link to an entity's cross references; its tab data and restore both go through the
 	/// entity's identifier.

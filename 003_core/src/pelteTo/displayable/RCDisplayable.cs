@@ -1,5 +1,6 @@
 using System.Linq;
 using core.talleVia.prideDexs.windows;
+using IObject = core.talleVia.prideDexs.windows.IObject;
 using core.talleVia.types;
 using core.talleVia.image;
 

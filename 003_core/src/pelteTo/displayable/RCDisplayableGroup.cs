@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using core.talleVia.prideDexs.windows;
+using core.talleVia.prideDexs;
 using core.talleVia.types;
 using core.talleVia.util;
 using core.pelteTo.displayable;

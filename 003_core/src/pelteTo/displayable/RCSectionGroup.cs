@@ -4,11 +4,6 @@ using core.pelteTo.sections;
 
 namespace core.pelteTo.displayable
 {
-	public interface IRCSectionGroup : IRCDisplayableGroup
-	{
-        IRCContentSection Section { get; }
-	}
-
 	/// <summary>
 	/// A group whose title is taken from the section once, at construction; a null section throws
 	/// there.

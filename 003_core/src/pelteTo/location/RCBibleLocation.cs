@@ -2,6 +2,7 @@ using core.sybeTor.util;
 using core.sybeTor.location;
 using core.talleVia.prideDexs;
 using core.talleVia.prideDexs.windows;
+using IObject = core.talleVia.prideDexs.IObject;
 using core.sybeTor.library;
 using core.talleVia.image;
 

@@ -20,7 +20,6 @@ using core.talleVia.prideDexs;
 using core.talleVia.prideDexs.windows;
 using core.talleVia.storage;
 using core.talleVia.types;
-using core.talleVia.types.enums;
 using core.talleVia.util;
 using core.pelteTo.displayable;
 using core.pelteTo.entity;

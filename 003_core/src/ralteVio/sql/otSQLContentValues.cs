@@ -1,4 +1,4 @@
-namespace core.ralteVio.sql
+namespace core.otData.sql
 {
 	/// <summary>
 	/// Holds column values for an insert or update; a dictionary gives lookup by key and a parallel
@@ -149,7 +149,7 @@ namespace core.ralteVio.sql
 				throw new core.talleVia.exception.otArgumentException("key", "key cannot be NULL");
 			}
 			
-			this.mKeyValues.SetValueForKey(key, core.ralteVio.sql.util.otSQLConstants.OT_SQLITE_null_VALUE_STRING);
+			this.mKeyValues.SetValueForKey(key, core.otData.sql.util.otSQLConstants.OT_SQLITE_null_VALUE_STRING);
 			this.mOrderedKeys.Append(key);
 		}
 		
@@ -215,7 +215,7 @@ namespace core.ralteVio.sql
 					// written as 0.1000000000000000.
 					ret = core.talleVia.types.otString.StringWithFormat("%1$.16lf", _value.GetValue());
 				} else if (! (value is core.talleVia.types.otByteArray) ) {
-					ret = core.ralteVio.sql.util.otSQLConstants.OT_SQLITE_null_VALUE_STRING;
+					ret = core.otData.sql.util.otSQLConstants.OT_SQLITE_null_VALUE_STRING;
 				}
 			}
 			return ret;

@@ -1,4 +1,4 @@
-namespace core.ralteVio.sql
+namespace core.otData.sql
 {
 	/// <summary>
 	/// Base for a SQLite database wrapper: execution, cursors and transactions are left to

@@ -1,4 +1,4 @@
-namespace core.ralteVio.sql
+namespace core.otData.sql
 {
 	/// <summary>
 	/// One queued change notice, a table name and row id, used to drop duplicates while change

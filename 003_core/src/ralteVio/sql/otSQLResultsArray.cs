@@ -1,4 +1,4 @@
-namespace core.ralteVio.sql
+namespace core.otData.sql
 {
 	/// <summary>
 	/// Lazy, paged view of a query's results: rows are fetched in pages of mLimitSize and cached by

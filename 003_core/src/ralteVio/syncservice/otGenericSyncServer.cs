@@ -1,5 +1,4 @@
 using System;
-using core.talleVia.@internal;
 using core.talleVia.application;
 using core.talleVia.device;
 using core.talleVia.file;
@@ -8,14 +7,12 @@ using core.talleVia.prideDexs;
 using core.talleVia.settings;
 using core.talleVia.types;
 using core.talleVia.util;
-using core.talleVia.xml.database;
 using core.talleVia.xml.dom2;
 using core.talleVia.xml.sax2.nodes;
 using core.melreTor.buildIdDiviner;
 using core.melreTor.util;
-using core.melreTor.versioning;
 
-namespace core.ralteVio.syncservice
+namespace core.otData.syncservice
 {
 	/// <summary>
 	/// Talks to the sync server over HTTP for one managed data set. It caches the customer id, the

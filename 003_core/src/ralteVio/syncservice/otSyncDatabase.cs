@@ -5,10 +5,10 @@ using core.talleVia.storage;
 using core.talleVia.thread;
 using core.talleVia.types;
 using core.talleVia.util;
-using core.ralteVio.sql;
+using core.otData.sql;
 using core.deprecated.dortaRia.common;
 
-namespace core.ralteVio.syncservice
+namespace core.otData.syncservice
 {
     //this class wraps a SQLDatabase
     //it provides a greatly simplifed SQL interface for syncing

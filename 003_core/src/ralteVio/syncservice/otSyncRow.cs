@@ -1,9 +1,9 @@
-namespace core.ralteVio.syncservice {
+namespace core.otData.syncservice {
 	using System;
 	using talleVia.prideDexs;
 	using talleVia.types;
 	using talleVia.util;
-	using ralteVio.sql;
+	using otData.sql;
 	/// <summary>
 	/// One synced record: a table name, an ordered list of typed columns and the sync bookkeeping
 	/// values (unique id, sequence number, deleted flag). Column order is insertion order and

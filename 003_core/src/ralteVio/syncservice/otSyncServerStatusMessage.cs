@@ -1,4 +1,4 @@
-namespace core.ralteVio.syncservice {
+namespace core.otData.syncservice {
 	using talleVia.prideDexs;
 	using talleVia.util;
 	using talleVia.types;

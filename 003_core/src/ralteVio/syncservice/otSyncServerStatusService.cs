@@ -1,4 +1,4 @@
-namespace core.ralteVio.syncservice {
+namespace core.otData.syncservice {
 	using System;
 	using System.Threading;
 	using talleVia.prideDexs;
@@ -11,7 +11,7 @@ namespace core.ralteVio.syncservice {
 	using talleVia.@file;
 	using talleVia.xml.dom2;
 	using talleVia.xml.sax2.nodes;
-	using otReader.util;
+	using melreTor.util;
 
 	/// <summary>
 	/// Background task that polls the sync server. It wakes when a dataset is registered, when it

@@ -1,5 +1,4 @@
 using System.Linq;
-using core.sybeTor.types;
 using core.otData.managedData;
 using core.otData.sql;
 using core.talleVia.types;

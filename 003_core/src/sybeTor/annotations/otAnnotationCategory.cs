@@ -1,12 +1,8 @@
 using core.otData.managedData;
-using core.otData.managedObjects;
-using core.otData.managedObjects.QueryModel;
 using core.otData.sql;
 using core.talleVia.prideDexs;
 using core.talleVia.types;
 using core.talleVia.util;
-using core.otNotification.common;
-using core.otNotification.manager;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,18 +12,6 @@ using core.pelmeTia;
 
 namespace core.sybeTor.annotations
 {
-	public interface IAnnotationCategory : IManagedData
-	{
-		string Name { get; set; }
-		Task<bool> AddManagedAnnotationAsync(IAnnotation annotation);
-		Task SetParentCategoryIdAsync(long parentId);
-		Task<IAnnotationCategory> GetParentCategoryAsync();
-		long Depth { get; }
-		IAnnotationCategory GetSubCategoryNamed(string name);
-		Task<IList<IAnnotationCategory>> GetSubcategoriesAsync();
-		Task<IList<IAnnotation>> GetAnnotationsAsync(long type, string brushId);
-	}
-
 	internal class otAnnotationCategory : otManagedData, IAnnotationCategory
 	{
 		private otAnnotationManager mManager;

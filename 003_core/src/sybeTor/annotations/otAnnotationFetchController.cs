@@ -1,13 +1,10 @@
 using System;
 using System.Collections;
 using core.otData.managedData;
-using core.otData.managedObjects;
-using core.otData.managedObjects.QueryModel;
 using core.otData.sql;
 using core.talleVia.prideDexs;
 using core.talleVia.types;
 using core.talleVia.util;
-using core.talleVia.debugging;
 
 using System.Collections.Generic;
 using System.Linq;

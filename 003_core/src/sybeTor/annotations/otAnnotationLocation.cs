@@ -6,7 +6,6 @@ using core.sybeTor.ePub.util;
 using core.sybeTor.ePub.contentParsing.writers;
 using core.sybeTor.library;
 using core.sybeTor.location;
-using core.otData.dbAccess;
 using core.otData.managedData;
 using core.otData.sql;
 using core.talleVia.types;

@@ -1,4 +1,3 @@
-using core.sybeTor.types;
 using core.otData.managedData;
 using core.otData.sql;
 using core.talleVia.types;

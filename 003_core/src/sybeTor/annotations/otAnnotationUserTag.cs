@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using core.sybeTor.types;
 using core.otData.managedData;
 using core.otData.sql;
 using core.talleVia.types;

@@ -8,6 +8,7 @@ using core.sybeTor.library;
 using core.talleVia.prideDexs;
 using core.talleVia.prideDexs.windows;
 using core.talleVia.types;
+using Int64 = System.Int64;
 using core.talleVia.util;
 using core.sybeTor.navigation;
 using core.melreTor;

@@ -13,6 +13,7 @@ using core.talleVia.logging;
 using core.talleVia.storage;
 using core.talleVia.thread;
 using core.talleVia.types;
+using Int64 = System.Int64;
 using core.talleVia.util;
 #endregion Namespace Imports
 

@@ -6,8 +6,6 @@ using core.talleVia.device;
 using core.talleVia.types;
 using core.talleVia.util;
 using core.otData.sql;
-using core.talleVia.api;
-using core.talleVia.diagnostics;
 using core.sybeTor.dailyReading.readingTemplateAssignment;
 using core.sybeTor.dailyReading.readingTemplate;
 using core.sybeTor.dailyReading;

@@ -1,7 +1,6 @@
 using core.talleVia.util;
 using core.deprecated.dortaRia.common;
 using core.sybeTor.location;
-using core.talleVia.xml.sax2.handler;
 using core.talleVia.xml.sax2.nodes;
 using core.talleVia.types;
 using core.melreTor;

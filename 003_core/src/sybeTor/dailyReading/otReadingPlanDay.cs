@@ -4,7 +4,6 @@ using core.talleVia;
 using core.deprecated.dortaRia.common;
 using core.talleVia.storage;
 using core.otData.managedData;
-using core.deprecated.dortaRia.collection;
 using core.otData.sql;
 using core.sybeTor.dailyReading.readingTemplate;
 using core.sybeTor.dailyReading.readingTemplateAssignment;
@@ -13,7 +12,6 @@ using core.talleVia.types;
 using core.pelmeTia;
 using core.sybeTor.dailyReading.readingTemplateDay;
 using core.talleVia.util;
-using core.talleVia.objects;
 using core.talleVia.device;
 using core.talleVia.prideDexs;
 

@@ -4,7 +4,6 @@ using core.otData.sql;
 using core.talleVia.storage;
 using core.sybeTor.dailyReading.readingTemplate;
 using core.otData.managedData;
-using core.deprecated.dortaRia.collection;
 using core.deprecated.dortaRia.common;
 using core.talleVia.types;
 using core.sybeTor.dailyReading.readingTemplateAssignment;

@@ -2,7 +2,6 @@ namespace core.sybeTor.dailyReading
 {
     using core.otData;
     using core.otData.managedData;
-    using core.otData.serializableData;
     using core.otData.sql;
     using core.talleVia.types;
 

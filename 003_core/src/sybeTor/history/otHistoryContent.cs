@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using core.otData.managedData;
 using core.talleVia.types;
+using Int64 = System.Int64;
 using core.talleVia.json;
 using core.sybeTor.history.windows;
 using core.sybeTor.parsingInfo;

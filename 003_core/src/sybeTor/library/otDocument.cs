@@ -25,6 +25,7 @@ using core.talleVia.image;
 using core.talleVia.logging;
 using core.talleVia.prideDexs;
 using core.talleVia.prideDexs.windows;
+using IObject = core.talleVia.prideDexs.windows.IObject;
 using core.talleVia.storage;
 using core.talleVia.types;
 using core.talleVia.util;

@@ -3,6 +3,7 @@ using core.talleVia.prideDexs;
 using core.talleVia.file;
 using core.talleVia.util;
 using core.talleVia.types;
+using Int64 = System.Int64;
 using core.sybeTor.library;
 using core.sybeTor.ePub;
 using core.sybeTor.ePub.index;

@@ -1,5 +1,5 @@
 using System;
-using StructureMap.Configuration.DSL;
+using StructureMap;
 using core.sybeTor.annotations;
 using System.Collections.Generic;
 using System.Linq;

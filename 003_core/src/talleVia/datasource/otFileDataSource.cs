@@ -1,7 +1,7 @@
 using System;
 using core.talleVia.file;
 using core.talleVia.storage;
-using core.deprecated.dortaRia.common.otEnum;
+using static core.deprecated.dortaRia.common.otEnum;
 
 namespace core.talleVia.datasource {
 	/// <summary>

@@ -7,7 +7,7 @@ using core.talleVia.exception;
 using core.sybeTor.bookDatabase;
 
 using core.talleVia.storage;
-using core.deprecated.dortaRia.common.otEnum;
+using static core.deprecated.dortaRia.common.otEnum;
 
 namespace core.talleVia.datasource {
 

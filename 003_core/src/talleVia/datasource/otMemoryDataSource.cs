@@ -2,6 +2,7 @@ using System;
 using core.talleVia.util;
 using core.talleVia.prideDexs;
 using core.talleVia.types;
+using Int64 = System.Int64;
 
 using core.sybeTor.bookDatabase;
 

@@ -1,6 +1,7 @@
 using System;
 
 using core.talleVia.types;
+using Int64 = System.Int64;
 
 namespace core.talleVia.exception {
 class otParameterConstraintException : otException {

@@ -1,5 +1,4 @@
 using core.talleVia.prideDexs;
-using core.talleVia.dict;
 using core.talleVia.util;
 using core.talleVia.types;
 using core.talleVia.thread;

@@ -1,10 +1,8 @@
 using core.melreTor;
 using core.talleVia.device;
 using core.talleVia.file;
-using core.talleVia.os;
 using core.talleVia.types;
 using core.talleVia.json;
-using core.talleVia.global;
 using core.talleVia.prideDexs;
 
 namespace core.talleVia.graphics {

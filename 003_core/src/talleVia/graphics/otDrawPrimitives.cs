@@ -3,7 +3,6 @@ using System;
 using core.talleVia.font;
 using core.talleVia.image;
 using core.talleVia.prideDexs;
-using core.talleVia.signal;
 using core.talleVia.thread;
 using core.talleVia.types;
 using core.sybeTor.annotations;

@@ -4,7 +4,6 @@ using core.talleVia.exception;
 using core.talleVia.logging;
 using core.talleVia.network;
 using core.talleVia.prideDexs;
-using core.talleVia.rights;
 using core.talleVia.thread;
 using core.talleVia.types;
 using core.talleVia.util;

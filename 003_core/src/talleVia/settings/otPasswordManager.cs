@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
-using core.talleVia.regex;
 using core.talleVia.prideDexs;
 using core.talleVia.thread;
 using core.talleVia.types;
 using core.talleVia.file;
 using core.melreTor.readerSettings;
-using core.talleVia.language;
 using core.pelmeTia;
 using core.talleVia.util;
 

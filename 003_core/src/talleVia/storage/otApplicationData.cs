@@ -2,7 +2,7 @@ using core.talleVia.prideDexs;
 using core.talleVia.thread;
 using core.talleVia.types;
 
-using core.deprecated.dortaRia.common.otEnum;
+using static core.deprecated.dortaRia.common.otEnum;
 
 namespace core.talleVia.storage
 {

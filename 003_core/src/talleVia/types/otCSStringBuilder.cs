@@ -6,7 +6,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using core.pelmeTia;
 using core.talleVia.exception;
-using core.talleVia.html;
 using core.talleVia.prideDexs;
 using core.talleVia.util;
 using JetBrains.Annotations;

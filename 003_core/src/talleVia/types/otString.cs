@@ -1,4 +1,3 @@
-using core.talleVia.collections;
 using core.talleVia.json;
 using core.talleVia.prideDexs;
 using core.talleVia.util;

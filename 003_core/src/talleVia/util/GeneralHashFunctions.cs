@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using core.talleVia.types;
+using Int64 = System.Int64;
 using StructureMap;
 
 namespace core.talleVia.util

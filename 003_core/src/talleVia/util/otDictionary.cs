@@ -1,7 +1,7 @@
 using System;
 using core.talleVia.types;
+using Int64 = System.Int64;
 using core.talleVia.json;
-using core.talleVia.override_hashitem_hashstore.hash_store;
 using core.talleVia.prideDexs;
 
 namespace core.talleVia.util

@@ -1,13 +1,10 @@
 using System;
 using core.talleVia.util;
 using core.talleVia.types;
-using core.talleVia.interfaces;
 using core.talleVia.logging;
 using core.talleVia.prideDexs;
 using core.talleVia.file;
 using core.talleVia.storage;
-using core.talleVia.storage.extensions;
-using core.talleVia.util.enums;
 using core.deprecated.dortaRia.common;
 using core.talleVia.exception;
 using core.talleVia.zip;

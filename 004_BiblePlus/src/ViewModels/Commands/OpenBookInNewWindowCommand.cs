@@ -3,7 +3,6 @@ using BiblePlus.Views.Windows;
 using core.sybeTor.library;
 using core.sybeTor.library.util;
 using core.sybeTor.location;
-using core.sybeTor.location.documentLocation;
 using core.melreTor.webTextView;
 using Microsoft.Practices.Prism.Commands;
 using System;

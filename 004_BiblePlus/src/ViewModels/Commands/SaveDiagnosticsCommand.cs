@@ -1,5 +1,4 @@
 using core;
-using core.talleVia.platform;
 using core.talleVia.settings;
 using core.talleVia.storage;
 using core.melreTor.buildIdDiviner;

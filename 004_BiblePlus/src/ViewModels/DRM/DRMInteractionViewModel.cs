@@ -10,7 +10,6 @@ using core;
 using core.sybeTor.library.drm;
 using core.talleVia.application;
 using core.talleVia.network;
-using core.dortaRia;
 using core.melreTor.util;
 using Microsoft.Practices.Prism.Commands;
 using JetBrains.Annotations;

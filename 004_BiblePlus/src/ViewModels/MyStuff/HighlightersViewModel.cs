@@ -8,7 +8,6 @@ using Microsoft.Practices.Prism.Commands;
 using StructureMap;
 using BiblePlus.ViewModels.Navigation;
 using System.Threading.Tasks;
-using core.sybeTor.books;
 using core.sybeTor.library;
 using core.sybeTor.search;
 using core.pelmeTia;

@@ -20,7 +20,6 @@ using core.melreTor.webTextView;
 using JetBrains.Annotations;
 using BiblePlus.ViewModels.MyStuff.DailyReading;
 using BiblePlus.ViewModels.Navigation;
-using core.sybeTor.books;
 using core.sybeTor.library;
 using core.sybeTor.search;
 using core.otData.managedData;

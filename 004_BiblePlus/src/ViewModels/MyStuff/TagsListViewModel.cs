@@ -1,6 +1,5 @@
 #region Usings
 
-using core.melreTor.theme;
 using JetBrains.Annotations;
 using BiblePlus.Extensions;
 using BiblePlus.ViewModels.Navigation;
@@ -14,7 +13,6 @@ using System.Runtime.Serialization;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Microsoft.Practices.Prism.Commands;
-using core.sybeTor.annotations.library;
 using core.sybeTor.library;
 using core.pelmeTia;
 #endregion
@@ -22,7 +20,6 @@ using core.pelmeTia;
 namespace BiblePlus.ViewModels.MyStuff
 {
     using core.sybeTor.annotations.windows;
-    using core.otConvert;
     using core.otData.managedData;
     using core.melreTor.readerSettings;
 

@@ -1,13 +1,11 @@
 using System.Threading.Tasks;
 using JetBrains.Annotations;
 using core.sybeTor.library;
-using core.sybeTor.references;
 using core.talleVia.application;
 using core.talleVia.types;
 using core.melreTor;
 using BiblePlus.Extensions;
 using BiblePlus.ViewModels.Windows;
-using Microsoft.Practices.ServiceLocation;
 using core;
 namespace BiblePlus.ViewModels.Navigation
 {

@@ -18,7 +18,6 @@ using core.pelteTo.entity;
 using core.pelteTo.location;
 using core.melreTor.util;
 using JetBrains.Annotations;
-using Protocol = core.talleVia.application.Protocol;
 
 namespace BiblePlus.ViewModels.ResourceGuide
 {

@@ -1,4 +1,3 @@
-using BiblePlus.Features;
 using BiblePlus.Properties;
 using core;
 using core.melreTor.webTextView;

@@ -6,8 +6,6 @@ using BiblePlus.Properties;
 using BiblePlus.Utils.Updater;
 using BiblePlus.ViewModels.Windows;
 using core;
-using core.Analytics;
-using core.otCore.analytics;
 using core.talleVia.application;
 using core.talleVia.settings;
 using core.melreTor;

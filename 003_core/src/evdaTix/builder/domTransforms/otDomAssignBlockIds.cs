@@ -5,7 +5,7 @@ namespace core.evdaTix.builder.domTransforms
 {
 	using otException = core.talleVia.exception.otException;
 	
-	using evdaTix = core.evdaTix.builder.main.evdaTix;
+	using evdaTix = core.evdaTix.builder.evdaTix;
 	
 	using otPubDomNode = core.evdaTix.builder.util.otPubDomNode;
 	

@@ -4,7 +4,7 @@ using core.talleVia.prideDexs;
 namespace core.evdaTix.builder.domTransforms
 {
 	
-	using evdaTix = core.evdaTix.builder.main.evdaTix;
+	using evdaTix = core.evdaTix.builder.evdaTix;
 	
 	using core.talleVia.util;
 	

@@ -6,7 +6,7 @@ namespace core.evdaTix.builder.domTransforms
 	
 	using otException = core.talleVia.exception.otException;
 	
-	using evdaTix = core.evdaTix.builder.main.evdaTix;
+	using evdaTix = core.evdaTix.builder.evdaTix;
 	
 	using BuildMessageLog = core.evdaTix.docBuilder.BuildMessageLog;
 	
@@ -14,7 +14,7 @@ namespace core.evdaTix.builder.domTransforms
 	
 	using DRMDictionaryBuilder = core.sybeTor.library.drm.dictionary.DRMDictionaryBuilder;
 	
-	using otEPubManifestItem = core.sybeTor.ePub.util.otEPubManifestItem;
+	using otEPubManifestItem = core.sybeTor.ePub.otEPubManifestItem;
 	
 	using CreationOptions = core.deprecated.dortaRia.common.otEnum.CreationOptions;
 	

@@ -1,5 +1,4 @@
 using System;
-using core.talleVia.server.util;
 using core.talleVia.logging;
 using core.talleVia.prideDexs;
 using core.otData.sql;
@@ -10,7 +9,6 @@ using core.sybeTor;
 using core.talleVia.xml.sax2.nodes;
 using core.sybeTor.util;
 using core.sybeTor.location;
-using core.sybeTor.exception;
 using core.evdaTix.builder;
 using core.talleVia.util;
 using core.talleVia.xml;

@@ -4,7 +4,6 @@ using core.sybeTor.ePub.util;
 using core.talleVia.application;
 using core.talleVia.json;
 using core.talleVia.json.windows;
-using core.talleVia.log;
 using core.pelmeTia;
 using core.sybeTor.library;
 using core.talleVia.types;

@@ -2,9 +2,6 @@ using core.otData.managedData;
 
 namespace core.otData.managedData.windows {
     using otString = core.talleVia.types.otString;
-    using otNotificationDataSyncStarted = core.otData.syncservice.otNotificationDataSyncStarted;
-    using otNotificationDataSyncFinished = core.otData.syncservice.otNotificationDataSyncFinished;
-    using otNotificationDataSyncFinishedParams = core.otData.syncservice.otNotificationDataSyncFinishedParams;
 	
 	/// <summary>
 	/// Exposes the managed data manager's sync status codes.

@@ -1,5 +1,5 @@
 using System;
-using core.deprecated.dortaRia.common.otEnum;
+using static core.deprecated.dortaRia.common.otEnum;
 using core.talleVia.exception;
 using core.talleVia.logging;
 using core.talleVia.prideDexs;
@@ -7,7 +7,7 @@ using core.talleVia.storage;
 using core.talleVia.types;
 using core.talleVia.util;
 
-namespace core.ralteVio.sql.util;
+namespace core.otData.sql.util;
 
 /// <summary>
 /// Wraps one database file opened through IoC; transactions nest by counting depth and stacking

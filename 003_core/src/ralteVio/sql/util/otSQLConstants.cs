@@ -1,7 +1,7 @@
 using core.talleVia.prideDexs;
 using core.talleVia.types;
 
-namespace core.ralteVio.sql.util;
+namespace core.otData.sql.util;
 
 internal class otSQLConstants: prideDex
 {

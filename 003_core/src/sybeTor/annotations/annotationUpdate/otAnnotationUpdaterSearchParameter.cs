@@ -1,34 +1,11 @@
 using core.talleVia.util;
-using core.talleVia.api;
-using core.talleVia.content;
-using core.talleVia.database;
-using core.talleVia.diag;
-using core.talleVia.error;
 using core.talleVia.exception;
 using core.talleVia.file;
-using core.talleVia.language;
 using core.talleVia.text;
 using core.talleVia.prideDexs;
-using core.sybeTor.content;
-using core.sybeTor.debug;
-using core.sybeTor.events;
-using core.sybeTor.format;
 using core.sybeTor.location;
-using core.sybeTor.underlines;
-using core.sybeTor.custom;
-using core.sybeTor.annotations.annotationFilter;
-using core.sybeTor.bible;
-using core.sybeTor.decipher;
-using core.sybeTor.enhancedContent;
-using core.sybeTor.highlighting;
 using core.sybeTor.library;
-using core.sybeTor.logging;
-using core.sybeTor.productdata;
 using core.sybeTor.search;
-using core.sybeTor.utility;
-using core.sybeTor.workspace;
-using core.sybeTor.reader;
-using core.sybeTor.selection;
 
 namespace core.sybeTor.annotations.annotationUpdate
 {

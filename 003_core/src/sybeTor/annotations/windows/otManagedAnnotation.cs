@@ -1,8 +1,5 @@
 using System;
-using core.talleVia.boot;
 using core.talleVia.application;
-using core.talleVia.security;
-using core.talleVia.config;
 using core.otData.managedData;
 using core.otData.sql;
 using core.talleVia.types;

@@ -3,6 +3,7 @@ using System;
 using core.sybeTor.dailyReading.readingTemplateDay;
 using core.talleVia.prideDexs;
 using core.talleVia.types;
+using Int64 = System.Int64;
 using core.talleVia.util;
 
 namespace core.sybeTor.dailyReading.readingTemplate

@@ -7,10 +7,6 @@ using core.talleVia.util;
 
 namespace core.sybeTor.dailyReading.store
 {
-    interface IDailyReadingDownloadManager : IDocumentDownloadManager
-    {
-    }
-    
     class otDailyReadingDownloadManager : otDocumentDownloadManager, IDailyReadingDownloadManager
     {
         static otDailyReadingDownloadManager mInstance;

@@ -7,11 +7,9 @@ using core.sybeTor.dailyReading.assignmentLocation;
 using core.otData.managedData;
 using core.talleVia.util;
 using core.talleVia.types;
-using core.otData.serializableData;
 using core.otData.sql;
 using core.sybeTor.location;
 using core.talleVia.exception;
-using core.talleVia.handler;
 
 namespace core.sybeTor.dailyReading.templateParser
 {

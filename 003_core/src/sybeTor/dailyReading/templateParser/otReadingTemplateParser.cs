@@ -13,7 +13,6 @@ using core.talleVia.xml.sax2.nodes;
 using core.sybeTor.location;
 using core.sybeTor.dailyReading.assignmentLocation;
 using core.sybeTor.bibleInfo;
-using core.talleVia.xml.otDocument.readers;
 
 
 namespace core.sybeTor.dailyReading.templateParser

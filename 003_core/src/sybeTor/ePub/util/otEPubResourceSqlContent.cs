@@ -3,6 +3,7 @@ using core.talleVia.exception;
 using core.deprecated.dortaRia.common;
 using core.otData.sql;
 using core.talleVia.types;
+using Int64 = System.Int64;
 using core.talleVia.util;
 using core.talleVia.prideDexs;
 using core.talleVia.storage;

@@ -7,7 +7,7 @@ using core.talleVia.logging;
 using core.talleVia.prideDexs;
 using core.talleVia.storage;
 using core.sybeTor.library.util;
-using core.deprecated.dortaRia.common.otEnum;
+using static core.deprecated.dortaRia.common.otEnum;
 using core.talleVia.thread;
 using core.talleVia.types;
 using core.talleVia.util;

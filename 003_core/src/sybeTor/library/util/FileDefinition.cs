@@ -4,6 +4,7 @@ namespace core.sybeTor.library.util
     using core.talleVia.network;
     using core.talleVia.prideDexs;
     using core.talleVia.prideDexs.windows;
+    using IObject = core.talleVia.prideDexs.windows.IObject;
     using core.talleVia.@file;
     using core.talleVia.storage;
     using core.talleVia.types;

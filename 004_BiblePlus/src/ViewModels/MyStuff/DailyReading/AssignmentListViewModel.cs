@@ -2,7 +2,6 @@ using core;
 using core.sybeTor.dailyReading;
 using core.sybeTor.dailyReading.readingTemplate.windows;
 using core.sybeTor.dailyReading.readingTemplateDay.windows;
-using core.sybeTor.readingPlan;
 using JetBrains.Annotations;
 using System;
 using System.Collections.Generic;

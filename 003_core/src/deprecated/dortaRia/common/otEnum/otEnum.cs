@@ -1,8 +1,10 @@
 using System;
 
 
-namespace core.deprecated.dortaRia.common.otEnum
+namespace core.deprecated.dortaRia.common
 {
+    public static class otEnum
+    {
     /// <summary>
     /// How a create call behaves when the target already exists.
     /// </summary>
@@ -486,5 +488,6 @@ namespace core.deprecated.dortaRia.common.otEnum
         Encoding_UTF_16 = 2,
         Encoding_UTF_16LE = 3,
         Encoding_UTF_16BE = 4
+    }
     }
 }

@@ -10,7 +10,7 @@ using core.talleVia.util;
 using core.talleVia.xml.sax2.nodes;
 using core.sybeTor.ePub.index;
 using core.sybeTor.ePub.util;
-using core.deprecated.dortaRia.common.otEnum;
+using static core.deprecated.dortaRia.common.otEnum;
 
 namespace core.sybeTor.ePub.contentParsing.filters
 {

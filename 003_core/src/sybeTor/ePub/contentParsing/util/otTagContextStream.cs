@@ -1,7 +1,7 @@
 using core.talleVia.prideDexs;
 using core.talleVia.types;
 using core.talleVia.exception;
-using core.deprecated.dortaRia.common.otEnum;
+using static core.deprecated.dortaRia.common.otEnum;
 
 namespace core.sybeTor.ePub.contentParsing.util
 {

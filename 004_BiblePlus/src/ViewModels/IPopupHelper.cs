@@ -1,0 +1,13 @@
+using BiblePlus.ViewModels.Navigation;
+
+namespace BiblePlus.ViewModels
+{
+    /// <summary>
+    /// Shows a view model in a popup (Views/Controls/otPopupHelper).
+    /// </summary>
+    public interface IPopupHelper
+    {
+        void Show(IRequestCloseViewModel viewModel);
+        void Show(NavigableViewModelBase viewModel);
+    }
+}

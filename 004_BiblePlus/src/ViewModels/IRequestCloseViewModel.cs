@@ -1,0 +1,12 @@
+using System;
+
+namespace BiblePlus.ViewModels
+{
+    /// <summary>
+    /// A view model that can ask the window, popup or navigation stack showing it to close it.
+    /// </summary>
+    public interface IRequestCloseViewModel
+    {
+        event EventHandler RequestClose;
+    }
+}

@@ -1,0 +1,112 @@
+// Stand-in for CefSharp's runtime set-up (Cef, CefSettings, BrowserSettings, handlers and their
+// argument types): an embedded Chromium browser, which is a renderer, so this is a plain stand-in
+// that keeps the settings it is given and renders nothing.
+using System;
+using System.Collections.Generic;
+
+namespace CefSharp
+{
+    public enum LogSeverity { Default, Verbose, Info, Warning, Error, Disable = 99 }
+
+    public enum CefState { Default, Enabled, Disabled }
+
+    public enum KeyType { RawKeyDown, KeyDown, KeyUp, Char }
+
+    [Flags]
+    public enum CefEventFlags { None = 0, ShiftDown = 2, ControlDown = 4, AltDown = 8 }
+
+    public enum CefMenuCommand { NotFound = -1 }
+
+    public class CefSettings
+    {
+        public IDictionary<string, string> CefCommandLineArgs { get; } = new Dictionary<string, string>();
+        public string LogFile { get; set; }
+        public LogSeverity LogSeverity { get; set; }
+        public bool WindowlessRenderingEnabled { get; set; }
+    }
+
+    public static class Cef
+    {
+        public static bool IsInitialized { get; private set; }
+        public static CefSettings Settings { get; private set; }
+
+        public static void EnableHighDPISupport()
+        {
+        }
+
+        /// <summary>May run once per process, as in CefSharp.</summary>
+        public static bool Initialize(CefSettings settings)
+        {
+            if (IsInitialized)
+                throw new InvalidOperationException("Cef can only be initialized once per process.");
+            Settings = settings;
+            IsInitialized = true;
+            return true;
+        }
+    }
+
+    public class BrowserSettings
+    {
+        public CefState Javascript { get; set; }
+        public CefState JavascriptAccessClipboard { get; set; }
+        public CefState FileAccessFromFileUrls { get; set; }
+        public CefState UniversalAccessFromFileUrls { get; set; }
+        public int WindowlessFrameRate { get; set; }
+    }
+
+    public class BindingOptions
+    {
+        public bool CamelCaseJavascriptNames { get; set; } = true;
+    }
+
+    public class LoadingStateChangedEventArgs : EventArgs
+    {
+        public LoadingStateChangedEventArgs(IWebBrowser browser, bool isLoading)
+        {
+            Browser = browser;
+            IsLoading = isLoading;
+        }
+
+        public IWebBrowser Browser { get; }
+        public bool IsLoading { get; }
+    }
+
+    public class JavascriptResponse
+    {
+        public bool Success { get; set; }
+        public string Message { get; set; }
+        public object Result { get; set; }
+    }
+
+    public interface IWebBrowser
+    {
+        string Address { get; }
+    }
+
+    public interface IBrowser { }
+
+    public interface IFrame { }
+
+    public interface IContextMenuParams { }
+
+    public interface IRunContextMenuCallback { }
+
+    public interface IMenuModel
+    {
+        bool Clear();
+    }
+
+    public interface IKeyboardHandler
+    {
+        bool OnKeyEvent(IWebBrowser browserControl, IBrowser browser, KeyType type, int windowsKeyCode, int nativeKeyCode, CefEventFlags modifiers, bool isSystemKey);
+        bool OnPreKeyEvent(IWebBrowser browserControl, IBrowser browser, KeyType type, int windowsKeyCode, int nativeKeyCode, CefEventFlags modifiers, bool isSystemKey, ref bool isKeyboardShortcut);
+    }
+
+    public interface IContextMenuHandler
+    {
+        void OnBeforeContextMenu(IWebBrowser browserControl, IBrowser browser, IFrame frame, IContextMenuParams parameters, IMenuModel model);
+        bool OnContextMenuCommand(IWebBrowser browserControl, IBrowser browser, IFrame frame, IContextMenuParams parameters, CefMenuCommand commandId, CefEventFlags eventFlags);
+        void OnContextMenuDismissed(IWebBrowser browserControl, IBrowser browser, IFrame frame);
+        bool RunContextMenu(IWebBrowser browserControl, IBrowser browser, IFrame frame, IContextMenuParams parameters, IMenuModel model, IRunContextMenuCallback callback);
+    }
+}
