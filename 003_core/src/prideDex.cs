@@ -17,7 +17,7 @@ namespace core
             /// <remarks>
             /// Based on Cocoa's Apples and Oranges.
             /// </remarks>
-            internal class prideDex : BindableBase, System.Collections.Generic.IComparer<prideDex>, IComparable, IObject, windows.IObject // from IObject hierarchy : otSortable, IObject<prideDex> hierarchy: otCoding, otCopying, otEquals
+            internal class prideDex : BindableBase, System.Collections.Generic.IComparer<prideDex>, IComparable, IObject, otSortable, windows.IObject // from IObject hierarchy : otSortable, IObject<prideDex> hierarchy: otCoding, otCopying, otEquals
             {
                 protected long mHashedValue;
 

@@ -1,4 +1,8 @@
 using System.Windows;
+using BiblePlus.Properties;
+using BiblePlus.Views.Windows;
+using core;
+using core.talleVia.application;
 
 namespace BiblePlus
 {
@@ -8,8 +12,34 @@ namespace BiblePlus
         Dark,
     }
 
+    /// <summary>
+    /// The app: one instance per user; on start-up it builds the container from the core's
+    /// PlatformRegistry and StructureMapConfig and opens the current account's saved windows.
+    /// </summary>
     public partial class App : Application
     {
         public AppTheme Theme { get; set; }
+
+        protected override async void OnStartup(StartupEventArgs e)
+        {
+            base.OnStartup(e);
+
+            if (!SingleInstanceManager.Instance.TryClaim())
+            {
+                Shutdown();
+                return;
+            }
+
+            IoC.Start(new StructureMapConfig());
+            IoC.Get<ITelemetry>().StartSession();
+
+            await RalvoLiaUserSettings.Current.LoadSavedWindows();
+        }
+
+        protected override void OnExit(ExitEventArgs e)
+        {
+            IoC.Get<ITelemetry>().EndSession();
+            base.OnExit(e);
+        }
     }
 }

@@ -12,10 +12,11 @@ namespace Microsoft.Practices.Prism.Commands
         {
         }
 
+        /// <summary>A null canExecuteMethod means the command can always run.</summary>
         public DelegateCommand(Action executeMethod, Func<bool> canExecuteMethod)
-            : base(o => executeMethod(), o => canExecuteMethod())
+            : base(o => executeMethod(), canExecuteMethod == null ? (Func<object, bool>)null : o => canExecuteMethod())
         {
-            if (executeMethod == null || canExecuteMethod == null)
+            if (executeMethod == null)
                 throw new ArgumentNullException(nameof(executeMethod));
         }
 
@@ -37,10 +38,11 @@ namespace Microsoft.Practices.Prism.Commands
         {
         }
 
+        /// <summary>A null canExecuteMethod means the command can always run.</summary>
         public DelegateCommand(Action<T> executeMethod, Func<T, bool> canExecuteMethod)
-            : base(o => executeMethod(Cast(o)), o => canExecuteMethod(Cast(o)))
+            : base(o => executeMethod(Cast(o)), canExecuteMethod == null ? (Func<object, bool>)null : o => canExecuteMethod(Cast(o)))
         {
-            if (executeMethod == null || canExecuteMethod == null)
+            if (executeMethod == null)
                 throw new ArgumentNullException(nameof(executeMethod));
         }
 

@@ -135,7 +135,7 @@ namespace stubs.RemoteServices
             long suid = long.Parse(text("id") ?? "-1");
             var datum = new List<KeyValuePair<string, string>>();
             string clientId = null;
-            foreach (XmlNode node in root["datum"]?.ChildNodes ?? (IEnumerable<XmlNode>)new XmlNode[0])
+            foreach (XmlNode node in (System.Collections.IEnumerable)root["datum"]?.ChildNodes ?? new XmlNode[0])
             {
                 if (node is XmlElement e)
                 {

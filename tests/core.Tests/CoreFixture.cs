@@ -10,11 +10,17 @@ namespace core.Tests
 {
     /// <summary>
     /// Starts the core as the program does (IoC.Start with PlatformRegistry and a host registry),
-    /// with an inline dispatcher for the WPF host and the data folders under a fresh temporary folder.
+    /// with an inline dispatcher for the WPF host, the data folders under a fresh temporary folder
+    /// and the remote services' stand-in on a loopback port.
     /// </summary>
     public class CoreFixture
     {
         public static readonly string Root = Path.Combine(Path.GetTempPath(), "core.Tests." + Guid.NewGuid().ToString("N"));
+
+        /// <summary>
+        /// The stand-in for the remote services on a loopback port; the URL manager points at it.
+        /// </summary>
+        public static readonly stubs.RemoteServices.RemoteServices Services;
 
         static CoreFixture()
         {
@@ -23,7 +29,9 @@ namespace core.Tests
             Environment.SetEnvironmentVariable("TMPDIR", Path.Combine(Root, "temp"));
             Directory.CreateDirectory(Path.Combine(Root, "local"));
             Directory.CreateDirectory(Path.Combine(Root, "temp"));
+            Services = stubs.RemoteServices.RemoteServices.Start("127.0.0.1:0", Path.Combine(Root, "services"));
             IoC.Start(new TestHostRegistry());
+            IoC.Get<core.melreTor.util.IRalvoLiaUrlManager>().OverrideValues(Services.UrlOverrides());
         }
 
         private class TestHostRegistry : Registry

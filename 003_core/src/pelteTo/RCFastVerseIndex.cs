@@ -92,7 +92,7 @@ namespace core.pelteTo
 			
 			mFileStream = syleVel.CreateInstance();
 			
-			mFileStream.Open(mFVIFile, forWriting ? (int) otReadWriteFlags.ReadWriteAccess : (int)otReadWriteFlags.ReadOnlyAccess);
+			mFileStream.Open(mFVIFile, forWriting ? syleVel.RDWR : syleVel.RDONLY);
 			
 			mValid = true;
 			// A writer leaves the header alone; CommittData writes it from scratch.

@@ -1381,9 +1381,8 @@ internal class otAnnotation: otManagedData, IAnnotation, IContentTabRoprideDex
         if (content != null)
         {
             otMutableString mcontent = content.ToOTMutableString();
-            // Verse references are parsed with the English-language rules whatever the language of
-            // the book.
-            otVerseReferenceParser.GetInstance().Parse(mcontent, (int)ot_languageEncoding.LANGUAGE_ENCODING_ENGLISH_CODE);
+            // Verse references are parsed from the start of the content.
+            otVerseReferenceParser.GetInstance().Parse(mcontent, 0);
             return mcontent.ToOTString();
         }
         return null;

@@ -97,7 +97,7 @@ namespace BiblePlus.ViewModels
             // after it is gone. A failure surfaces as an exception from Wait.
             IoC.Get<IAnnotationManager>().DeleteTagAsync(tag).Wait();
 
-            IoC.Get<INotificationCenter>().PostAsync("Windows_TagDeleted", sender:null, content: tag);
+            IoC.Get<INotificationCenter>().PostAsync("Windows_TagDeleted", sender:null, data: tag);
 
             return true;
         }

@@ -1,3 +1,4 @@
+using BiblePlus.ViewModels.Library;
 using BiblePlus.ViewModels.Navigation;
 
 namespace BiblePlus.ViewModels

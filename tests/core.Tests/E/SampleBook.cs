@@ -5,12 +5,19 @@
 // i.e. "1.1.1" .. "43.1.5"), one spine "main", an NCX table of contents and a cover image.
 // SampleBook zips it at run time and builds it through the program's own builder
 // (IEPubBuilder.BuildRalvoLiaEPubFile, as the BuildOTPub window does) into the fixture's library.
+// The builder asks the store for the product's definition (product_info), so the store entry
+// E/SampleEPub/KJV.product.xml is first put in the catalog of the fixture's RemoteServices stand-in.
 //
 //   IDocument doc = SampleBook.Ensure();   // first call builds and adds the book; later calls return it
 //   long id = SampleBook.ProductId;        // 990001
 //   otEPubResource epub = otLibrary.Instance().GetMainEPubFromProductId(SampleBook.ProductId);
 //
-// Use it from tests in [Collection("core")], so the CoreFixture has started the container.
+// A short dictionary, E/SampleEPub/Dictionary (entries Day, Light (alt. Lights), Word (alt. Logos) as
+// <section data-dict="..">), is built the same way on demand:
+//
+//   IDocument dict = SampleBook.EnsureDictionary();   // product id SampleBook.DictionaryProductId, 990002
+//
+// Use them from tests in [Collection("core")], so the CoreFixture has started the container.
 using System;
 using System.IO;
 using core.evdaTix.builder;
@@ -23,9 +30,12 @@ namespace core.Tests.E
     {
         public const long ProductId = 990001;
         public const string Title = "King James Version (Sample)";
+        public const long DictionaryProductId = 990002;
+        public const string DictionaryTitle = "Sample Bible Dictionary";
 
         private static readonly object sLock = new object();
         private static IDocument sDocument;
+        private static IDocument sDictionary;
 
         /// <summary>
         /// Builds the sample book into the library on the first call and returns its document.
@@ -35,17 +45,35 @@ namespace core.Tests.E
         {
             lock (sLock)
             {
-                if (sDocument == null)
-                {
-                    string epub = MakeEPub("KJV", "KJVSample");
-                    sDocument = IoC.Get<IEPubBuilder>().BuildRalvoLiaEPubFile(epub, IoC.Get<ILibrary>());
-                    if (sDocument == null)
-                    {
-                        throw new InvalidOperationException("The sample book did not build; see the builder's log.");
-                    }
-                }
-                return sDocument;
+                return sDocument ?? (sDocument = Build("KJV", "KJVSample", ProductId));
             }
+        }
+
+        /// <summary>
+        /// Builds the sample dictionary into the library on the first call and returns its document.
+        /// </summary>
+        public static IDocument EnsureDictionary()
+        {
+            lock (sLock)
+            {
+                return sDictionary ?? (sDictionary = Build("Dictionary", "SampleDictionary", DictionaryProductId));
+            }
+        }
+
+        private static IDocument Build(string folder, string name, long productId)
+        {
+            string samples = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "E", "SampleEPub");
+            string storeFolder = Path.Combine(CoreFixture.Services.Folder, "store", productId.ToString());
+            Directory.CreateDirectory(storeFolder);
+            File.Copy(Path.Combine(samples, folder + ".product.xml"), Path.Combine(storeFolder, "product.xml"), true);
+
+            string epub = MakeEPub(folder, name);
+            IDocument document = IoC.Get<IEPubBuilder>().BuildRalvoLiaEPubFile(epub, IoC.Get<ILibrary>());
+            if (document == null)
+            {
+                throw new InvalidOperationException("The sample " + folder + " did not build; see the builder's log.");
+            }
+            return document;
         }
 
         /// <summary>

@@ -21,7 +21,7 @@ namespace core.melreTor.readerSettings {
     public static void PutColorForId(this IReaderSettings settings, int id, Color color) {
       otReaderSettings instance = (otReaderSettings)settings;
       
-      instance.PutColorForId(id, ColorExtenions.AsCoreColor(color));
+      instance.PutColorForId(id, (otColor)ColorExtenions.AsCoreColor(color));
     }
 
     public static Color GetColorForWindowType(this IReaderSettings settings, int windowType) {

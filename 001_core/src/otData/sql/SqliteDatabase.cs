@@ -88,12 +88,12 @@ namespace core.otData.sql
                 // ToSqlPath doubles quotes because the path is embedded in a quoted SQL literal.
                 using (var statement = new SqliteStatement(db, string.Format("PRAGMA data_store_directory='{0}'", dataStoreLocation)))
                 {
-                    if (statement.Status() == StatementStatus.Ok) statement.Step();
+                    if (statement.Status() == StatementStatus.Ready) statement.Step();
                 }
 
                 using (var statement = new SqliteStatement(db, string.Format("PRAGMA temp_store_directory='{0}'", tempFileLocation)))
                 {
-                    if (statement.Status() == StatementStatus.Ok) statement.Step();
+                    if (statement.Status() == StatementStatus.Ready) statement.Step();
                 }
             }
             finally
@@ -133,11 +133,11 @@ namespace core.otData.sql
         {
             switch (encoding)
             {
-                case TextEncodingType.UTF16:
+                case TextEncodingType.Encoding_UTF_16:
                     return "UTF-16";
-                case TextEncodingType.UTF16l:
+                case TextEncodingType.Encoding_UTF_16LE:
                     return "UTF-16le";
-                case TextEncodingType.UTF16b:
+                case TextEncodingType.Encoding_UTF_16BE:
                     return "UTF-16be";
                 default:
                     return "UTF-8";
@@ -180,7 +180,7 @@ namespace core.otData.sql
             {
                 // Read-only opens use a shared cache and never create the file; other modes open
                 // read-write and create a missing file.
-                var flags = OpenFullMutex | (openMode == (int)OpenMode.ReadOnly ? OpenSharedCache | OpenReadOnly : OpenReadWrite | OpenCreate);
+                var flags = OpenFullMutex | (openMode == (int)OpenModeEnum.otOpenModeReadOnly ? OpenSharedCache | OpenReadOnly : OpenReadWrite | OpenCreate);
                 // Opens on one path are serialised by a per-path lock.
                 var fileSystemLock = FileSystemLocker.GetFileSystemLock(databaseFile.GetPath());
                 var locked = false;
@@ -222,7 +222,7 @@ namespace core.otData.sql
                 {
                     using (var statement = new SqliteStatement(dbPtr, string.Format("PRAGMA encoding=\"{0}\"", _nameForEncoding(_encoding))))
                     {
-                        if (statement.Status() != StatementStatus.Ok)
+                        if (statement.Status() != StatementStatus.Ready)
                         {
                             return false;
                         }
@@ -299,7 +299,7 @@ namespace core.otData.sql
         {
             using (var statement = new SqliteStatement(_dbPtr, "PRAGMA encoding"))
             {
-                if (statement.Status() != StatementStatus.Ok || statement.Step() != StatementStatus.Row)
+                if (statement.Status() != StatementStatus.Ready || statement.Step() != StatementStatus.Row)
                 {
                     return false;
                 }

@@ -178,7 +178,7 @@ namespace core.otData.sql
 
             // A failed prepare leaves the statement INVALID rather than throwing, so callers must
             // check Status before stepping.
-            _status = status == (int)SQLiteResult.OK ? StatementStatus.READY : StatementStatus.INVALID;
+            _status = status == (int)SQLiteResult.OK ? StatementStatus.Ready : StatementStatus.Invalid;
         }
 
         public long CompareToObject(IObject obj)
@@ -209,13 +209,13 @@ namespace core.otData.sql
             switch (status)
             {
                 case (int) SQLiteResult.DONE:
-                    _status = StatementStatus.DONE;
+                    _status = StatementStatus.Done;
                     break;
                 case (int) SQLiteResult.ROW:
-                    _status = StatementStatus.ROW;
+                    _status = StatementStatus.Row;
                     break;
                 default:
-                    _status = StatementStatus.ERROR;
+                    _status = StatementStatus.Failed;
                     break;
             }
 
@@ -227,7 +227,7 @@ namespace core.otData.sql
             int status = sqlite3_reset(_stmt);
 
             // Reset rewinds the statement for reuse; bound values are left as they were.
-            return _status = (status == (int)SQLiteResult.OK ? StatementStatus.READY : StatementStatus.ERROR);
+            return _status = (status == (int)SQLiteResult.OK ? StatementStatus.Ready : StatementStatus.Failed);
         }
 
         public int ColumnCount()
@@ -325,7 +325,7 @@ namespace core.otData.sql
                 // collected after the call.
                 status = sqlite3_bind_text16(_stmt, index, value, -1, Sqlite3.SQLITE_TRANSIENT);
             }
-            _status = status == (int) SQLiteResult.OK ? StatementStatus.READY : StatementStatus.ERROR;
+            _status = status == (int) SQLiteResult.OK ? StatementStatus.Ready : StatementStatus.Failed;
         }
 
         public void BindInt64(int index, long value)
@@ -343,7 +343,7 @@ namespace core.otData.sql
         {
             // TRANSIENT makes SQLite copy the buffer before the pinned managed array is released.
             int status = sqlite3_bind_blob(_stmt, index, data, data.Length, Sqlite3.SQLITE_TRANSIENT);
-            _status = status == (int)SQLiteResult.OK ? StatementStatus.READY : StatementStatus.ERROR;
+            _status = status == (int)SQLiteResult.OK ? StatementStatus.Ready : StatementStatus.Failed;
         }
 
         public byte[] ColumnAsBlob(int index)

@@ -64,16 +64,15 @@ namespace core.talleVia.application
 		private static readonly DateTime EpochLocal = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Local);
 
 		/// <summary>
-		/// Both date and time strings format the current clock, not the passed dateTime, using the
-		/// UI culture's patterns.
+		/// Both date and time strings format the passed dateTime with the UI culture's patterns.
 		/// </summary>
 		public override otString GetLocalizedDateString(otDate dateTime, bool abbreviated) => (otString) (abbreviated
-			? DateTime.Now.ToString(CultureInfo.CurrentUICulture.DateTimeFormat.ShortDatePattern)
-			: DateTime.Now.ToString(CultureInfo.CurrentUICulture.DateTimeFormat.LongDatePattern));
+			? dateTime.GetDateTime().ToString(CultureInfo.CurrentUICulture.DateTimeFormat.ShortDatePattern)
+			: dateTime.GetDateTime().ToString(CultureInfo.CurrentUICulture.DateTimeFormat.LongDatePattern));
 
 		public override otString GetLocalizedTimeString(otDate dateTime, bool abbreviated) =>  (otString) (abbreviated
-			? DateTime.Now.ToString(CultureInfo.CurrentUICulture.DateTimeFormat.ShortTimePattern)
-			: DateTime.Now.ToString(CultureInfo.CurrentUICulture.DateTimeFormat.LongTimePattern));
+			? dateTime.GetDateTime().ToString(CultureInfo.CurrentUICulture.DateTimeFormat.ShortTimePattern)
+			: dateTime.GetDateTime().ToString(CultureInfo.CurrentUICulture.DateTimeFormat.LongTimePattern));
 
 		/// <summary>
 		/// Shifts seconds-since-epoch into local wall-clock seconds; at UTC+2, 0 becomes 7200.

@@ -48,7 +48,7 @@ namespace core.talleVia.datasource
         {
             IStorageFolder installFolder = otApplicationData.Instance().GetInstallFolder();
             IStorageFile storageFile = installFolder.GetFile("Resources/manifest.xml");
-            IStorageFolder storageFolder = otApplicationData.LibrariesFolder().CreateFolder("bundled", otEnum.CreationOptions.open_if_exists);
+            IStorageFolder storageFolder = otApplicationData.LibrariesFolder().CreateFolder("bundled", otEnum.CreationOptions.CreationOptionOpenIfExists);
             // Throws if Resources/manifest.xml is missing from the install folder, since GetFile
             // then returns null.
             storageFile.Copy(storageFolder, "manifest.xml", true);

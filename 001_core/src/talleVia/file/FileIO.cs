@@ -134,13 +134,13 @@ namespace core.talleVia.file {
 
     public override void Seek(int bytes, SeekDir dir) {
       switch (dir) {
-        case SeekDir.Begin:
+        case SeekDir.Seek_Set:
           _stream.Position = bytes;
           break;
-        case SeekDir.Current:
+        case SeekDir.Seek_Cur:
           _stream.Position += bytes;
           break;
-        case SeekDir.End:
+        case SeekDir.Seek_End:
           _stream.Position = _stream.Length - bytes;
           break;
       }

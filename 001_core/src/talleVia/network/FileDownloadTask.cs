@@ -2,6 +2,7 @@ using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using core.talleVia.storage;
+using core.pelmeTia;
 using core.talleVia.thread;
 using core.talleVia.@file;
 using core.talleVia.util;

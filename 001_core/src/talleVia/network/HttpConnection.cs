@@ -8,6 +8,7 @@ using System.Text;
 using core.pelmeTia;
 using core.talleVia.application;
 using core.talleVia.@file;
+using core.talleVia.prideDexs;
 using core.talleVia.types;
 using core.talleVia.util;
 using JetBrains.Annotations;

@@ -109,7 +109,7 @@ namespace core.talleVia.storage
 
         public IStorageFile CreateFile(string name)
         {
-            return CreateFile(name, otEnum.CreationOptions.fail_if_exists);
+            return CreateFile(name, otEnum.CreationOptions.CreationOptionFailIfExists);
         }
 
         /// <summary>
@@ -120,9 +120,9 @@ namespace core.talleVia.storage
         public IStorageFile CreateFile(string name, otEnum.CreationOptions options)
         {
             var fileInfo = new FileInfo(Combine(_folderInfo.FullName, name));
-            if (options == otEnum.CreationOptions.fail_if_exists && fileInfo.Exists)
+            if (options == otEnum.CreationOptions.CreationOptionFailIfExists && fileInfo.Exists)
                 return null;
-            if (options == otEnum.CreationOptions.replace_existing && fileInfo.Exists)
+            if (options == otEnum.CreationOptions.CreationOptionReplaceExisting && fileInfo.Exists)
                 fileInfo.Delete();
             if (!fileInfo.Exists)
             {
@@ -143,7 +143,7 @@ namespace core.talleVia.storage
 
         public IStorageFolder CreateFolder(string name)
         {
-            return CreateFolder(name, otEnum.CreationOptions.fail_if_exists);
+            return CreateFolder(name, otEnum.CreationOptions.CreationOptionFailIfExists);
         }
 
         /// <summary>
@@ -152,9 +152,9 @@ namespace core.talleVia.storage
         public IStorageFolder CreateFolder(string name, otEnum.CreationOptions options)
         {
             var folderInfo = new DirectoryInfo(Combine(_folderInfo.FullName, name));
-            if (options == otEnum.CreationOptions.fail_if_exists && folderInfo.Exists)
+            if (options == otEnum.CreationOptions.CreationOptionFailIfExists && folderInfo.Exists)
                 return null;
-            if (options == otEnum.CreationOptions.replace_existing && folderInfo.Exists)
+            if (options == otEnum.CreationOptions.CreationOptionReplaceExisting && folderInfo.Exists)
                 folderInfo.Delete(true);
             if (!folderInfo.Exists)
                 Directory.CreateDirectory(folderInfo.FullName);

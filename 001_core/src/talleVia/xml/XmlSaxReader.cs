@@ -134,14 +134,14 @@ namespace core.talleVia.xml {
                                                null,
                                                XmlSpace.None);
       switch (encoding) {
-        case TextEncodingType.UTF8:
+        case TextEncodingType.Encoding_UTF_8:
           parserContext.Encoding = Encoding.UTF8;
           break;
-        case TextEncodingType.UTF16:
-        case TextEncodingType.Unicode:
+        case TextEncodingType.Encoding_UTF_16:
+        case TextEncodingType.Encoding_UTF_16LE:
           parserContext.Encoding = Encoding.Unicode;
           break;
-        case TextEncodingType.BigEndian:
+        case TextEncodingType.Encoding_UTF_16BE:
           parserContext.Encoding = Encoding.BigEndianUnicode;
           break;
       }

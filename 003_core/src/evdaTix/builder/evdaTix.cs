@@ -224,7 +224,7 @@ namespace core.evdaTix.builder
 
                                 syleVel inFile = ePub.GetFileForManifestItem (manifestItem);
 
-                                inFile.Open (otStreamOpenFlags.Read);
+                                inFile.Open (syleVel.RDONLY);
                                 otDomTree tree = otDomParser.CreateDOMFromStream (inFile);
                                 inFile.Close ();
                                 inFile.SetFileReference (null);
@@ -663,7 +663,7 @@ namespace core.evdaTix.builder
                                     workingDirectory.CreateFile (otString.StringWithFormat ("OEBPS/%1$@.jpg", coverImageName.ToPlatformString()).ToPlatformString(), CreationOptions.CreationOptionReplaceExisting);
 
                                 outFile = syleVel.CreateInstance ();
-                                outFile.Open (otpubCoverImage, otStreamOpenFlags.Write);
+                                outFile.Open (otpubCoverImage, syleVel.WRONLY);
                                 otpubCoverImage = null;
                             }
 
@@ -741,7 +741,7 @@ namespace core.evdaTix.builder
                 workingDirectory.CreateFolder (INDEX_FILES_PATH, CreationOptions.CreationOptionOpenIfExists).CreateFile (databaseName, CreationOptions.CreationOptionReplaceExisting);
 
             otSQLDatabase db = otSQLDatabase.Create (TextEncodingType.Encoding_UTF_8);
-            if (db.Open (indexFile, otStreamOpenFlags.Write) != 0)
+            if (db.Open (indexFile, (int)OpenModeEnum.otOpenModeCreateOrOpen) != 0)
             {
                 otMutableString exceptionText = otMutableString.CreateMutableString ("could not create ");
                 exceptionText.Append (databaseName, -1);
@@ -898,7 +898,7 @@ namespace core.evdaTix.builder
             ePub.GetTitle ();
 
             syleVel manifestFile = ePub.GetManifestFile ();
-            manifestFile.Open ( otStreamOpenFlags.Read );
+            manifestFile.Open ( syleVel.RDONLY );
             otDomTree tree = otDomParser.CreateDOMFromStream (manifestFile);
             manifestFile.Close ();
             manifestFile.SetFileReference (null);
@@ -917,7 +917,7 @@ namespace core.evdaTix.builder
             manifestFile = syleVel.CreateInstance ();
             manifestFile.SetFileReference (inFile);
 
-            manifestFile.Open (otStreamOpenFlags.Write);
+            manifestFile.Open (syleVel.WRONLY);
             otXmlElement.WriteToFile (rootElement, manifestFile);
             manifestFile.Close ();
 
@@ -1211,7 +1211,7 @@ namespace core.evdaTix.builder
                 if (dbFile != null)
                 {
                     otSQLDatabase db = otSQLDatabase.Create (TextEncodingType.Encoding_UTF_8);
-                    if (db.Open (dbFile, otStreamOpenFlags.Write) == 0)
+                    if (db.Open (dbFile, (int)OpenModeEnum.otOpenModeCreateOrOpen) == 0)
                     {
                         // Rows are copied out, deleted and reinserted so book_index gets new ids
                         // in the new order. chapter_index is then relinked to those ids.
@@ -1248,7 +1248,7 @@ namespace core.evdaTix.builder
                                                                    CreationOptions.CreationOptionReplaceExisting);
 
             otSQLDatabase db = otSQLDatabase.Create (TextEncodingType.Encoding_UTF_8);
-            db.Open (sqliteFile, otStreamOpenFlags.Write);
+            db.Open (sqliteFile, (int)OpenModeEnum.otOpenModeCreateOrOpen);
 
             // DELETE journal mode leaves no extra WAL file beside the database in the package.
             db.Execute ("PRAGMA journal_mode=DELETE");
@@ -1575,7 +1575,7 @@ namespace core.evdaTix.builder
 
             testFile = baseFolder.CreateFile ("mimetype");
             syleVel file = syleVel.CreateInstance ();
-            file.Open (testFile, otStreamOpenFlags.Write);
+            file.Open (testFile, syleVel.WRONLY);
             file.otWriteStringAsUTF8 (otString.StringWithFormat ("application/epub+zip"));
             
             file.Close ();
@@ -1585,7 +1585,7 @@ namespace core.evdaTix.builder
 
             testFile = metaFolder.CreateFile ("container.xml");
             file = syleVel.CreateInstance ();
-            file.Open (testFile, otStreamOpenFlags.Write);
+            file.Open (testFile, syleVel.WRONLY);
             file.otWriteStringAsUTF8 (otString.StringWithFormat ("<?xml version=\"1.0\"?>" +
                 "<container version=\"1.0\" xmlns=\"urn:oasis:names:tc:opendocument:xmlns:container\">" +
                 "<rootfiles>" +
@@ -1599,7 +1599,7 @@ namespace core.evdaTix.builder
 
             testFile = contentFolder.CreateFile ("content.opf");
             file = syleVel.CreateInstance ();
-            file.Open (testFile, otStreamOpenFlags.Write);
+            file.Open (testFile, syleVel.WRONLY);
 
             
             otMutableString contentStr = otMutableString.CreateMutableString ();
@@ -1641,7 +1641,7 @@ namespace core.evdaTix.builder
 
                 testFile = contentFolder.CreateFile (otString.StringWithFormat ("file%1$d.xhtml", itemIndex).ToPlatformString ());
                 file = syleVel.CreateInstance ();
-                file.Open (testFile, otStreamOpenFlags.Write);
+                file.Open (testFile, syleVel.WRONLY);
 
                 // A string without "<body" is wrapped in a bare html document. A string that has
                 // one is written as given.

@@ -22,6 +22,19 @@ namespace core.melreTor.contentSync
 
 		B = 3,
 
-		C = 4
+		C = 4,
+
+		/// <summary>
+		/// The default: in no group of its own, so a listener moved here leaves every group.
+		/// </summary>
+		AllWindows = None,
+
+		Group1 = Main,
+
+		Split = A,
+
+		Popup = B,
+
+		Floating = C
 	};
 }

@@ -61,7 +61,7 @@ internal class otContentSyncManager : prideDex, IContentSyncManager {
 				case SyncGroup.Main:
 					// In Main only main-type windows may lead; other windows join Main as
 					// followers only.
-					if (coreWebTextView != null && coreWebTextView.GetWindowType() == core.melreTor.webTextView.WindowType.Main)
+					if (coreWebTextView != null && coreWebTextView.GetWindowType() == (int)core.melreTor.webTextView.WindowType.Main)
 					{
 						toGroupSafe.RegisterLeader(coreWebTextView);
 					}

@@ -16,7 +16,10 @@ namespace core.melreTor.messages
 		internal static otTableModel mTableModel = null;
 
 		internal static String TABLE_NAME_WCHAR = "messages";
-		internal static String MESSAGES_CHANNEL_ID_COL_WCHAR = "channel_id";
+		/// <summary>
+		/// The column the message-to-channel relationship adds to the messages table.
+		/// </summary>
+		internal static String MESSAGES_CHANNEL_ID_COL_WCHAR = "message_channel_id";
 		internal static String MESSAGES_TITLE_COL_WCHAR = "title";
 		internal static String MESSAGES_BODY_COL_WCHAR = "body";
 		internal static String MESSAGES_START_DATE_COL_WCHAR = "start_date";

@@ -47,7 +47,7 @@ namespace core.melreTor.messages
 			// leaves the activity indicator registered.
 			otDevice.Instance().RegisterNetworkActivityForIndicator(otStrUrl.ToOTString());
 			
-			istream = connection.Open(url, (otFormData)form);
+			istream = connection.Open(url, form);
 			if (istream != null) {
 				otString result = istream.ToOTString();
 				if (result != null) {

@@ -41,7 +41,7 @@ namespace core.melreTor.messages
 			
 			otDevice.Instance().RegisterNetworkActivityForIndicator(otStrUrl.ToOTString());
 			
-			istream = connection.Open(url, (otFormData)form);
+			istream = connection.Open(url, form);
 			if (istream != null) {
 				otString result = istream.ToOTString();
 				if (result != null) {

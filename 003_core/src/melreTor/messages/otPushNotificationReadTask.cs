@@ -55,7 +55,7 @@ namespace core.melreTor.messages
 			
 			otHTTPConnection connection = otHTTPConnection.CreateInstance();
 			otHTTPURL url = new otHTTPURL(otRalvoLiaUrlManager.GetMessageCenterPushInteractionUrlAsString());
-            otInputStream istream = connection.Open(url, (otFormData)post);
+            otInputStream istream = connection.Open(url, post);
 			
 			if (istream != null) {
 				otString result = istream.ToOTString();

@@ -11,7 +11,7 @@ namespace core.melreTor.readerSettings {
 	using core.talleVia.util;
 	using core.melreTor.contentSync;
 	using core.melreTor.webTextView;
-	internal class melreTorSettings : otGenericSettings,IReaderSettings {
+	internal partial class melreTorSettings : otGenericSettings,IReaderSettings {
 		private static melreTorSettings mInstance = null;
 		private static otThreadMutex mInstanceLock = new otThreadMutex();
 		protected otSearchParam mSearchParams;

@@ -224,7 +224,7 @@ namespace core.melreTor.util
 				byte[] value = item.Value;
 				try
 				{
-					string initializer = crypto.DecryptAsString(value, bytes, decompress: true);
+					string initializer = crypto.DecryptAsString(value, bytes, isCompressed: true);
 					blocks.SetValueForKey(key, (prideDex)otString.CreateString(initializer));
 				}
 				catch

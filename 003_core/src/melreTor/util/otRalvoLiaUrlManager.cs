@@ -345,7 +345,7 @@ namespace core.melreTor.util
         string IRalvoLiaUrlManager.AppendStandardURLParameters(IHTTPURL url)
         {
             AppendStandardURLParameters((otHTTPURL)url);
-            return ((IObject)url).ToOTString();
+            return ((core.talleVia.prideDexs.IObject)url).ToOTString();
         }
 
         string IRalvoLiaUrlManager.deprecated_GetServerAtomStoreBaseAsString()

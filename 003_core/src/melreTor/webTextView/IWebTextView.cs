@@ -100,7 +100,7 @@ namespace core.melreTor.webTextView
     }
 
     /// <summary>
-    /// Data-contract enum; the numbers start at 1, so a default zero value matches no named member.
+    /// Data-contract enum; apart from INVALID (-1) the numbers start at 1, so a default zero value matches no named member.
     /// </summary>
     [DataContract]
     public enum WindowType
@@ -112,6 +112,52 @@ namespace core.melreTor.webTextView
         [EnumMember]
         Popup = 3,
         [EnumMember]
-        Floating = 4
+        Floating = 4,
+        [EnumMember]
+        WT_MAIN = Main,
+        [EnumMember]
+        WINDOW_TYPE_MAIN_WINDOW = Main,
+        [EnumMember]
+        Primary = Main,
+        [EnumMember]
+        Start = Main,
+        [EnumMember]
+        WT_SPLIT = Split,
+        [EnumMember]
+        WINDOW_TYPE_POP_UP = Popup,
+        [EnumMember]
+        PopupEntityContent = Popup,
+        [EnumMember]
+        NotePadWindow = Floating,
+        [EnumMember]
+        WT_NORMAL = 8,
+        [EnumMember]
+        New = 9,
+        [EnumMember]
+        Book = 10,
+        [EnumMember]
+        Browse = 11,
+        [EnumMember]
+        Manuscript = 12,
+        [EnumMember]
+        BLANK_WINDOW = 13,
+        [EnumMember]
+        INVALID = -1
+    }
+
+    /// <summary>
+    /// The kinds of text view the reader settings style, numbered like WindowType: the main text
+    /// window, the second (dictionary) window, the popup (results) window and the floating note
+    /// editor, then the primary dictionary and results views and the book information view.
+    /// </summary>
+    public enum WebWindowTypeEnum
+    {
+        TEXT_WINDOW = WindowType.Main,
+        DICTIONARY_WINDOW = WindowType.Split,
+        RESULTS_WINDOW = WindowType.Popup,
+        NOTE_EDITOR_WINDOW = WindowType.Floating,
+        PRIMARY_DICTIONARY_WINDOW = 5,
+        PRIMARY_RESULTS_WINDOW = 6,
+        BOOK_INFO = 7
     }
 }

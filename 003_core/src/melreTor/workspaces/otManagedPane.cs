@@ -468,6 +468,12 @@ namespace core.melreTor.workspaces
     }
 
     //ivars standin
+    /// <summary>
+    /// Window ids of the panes a workspace layout builds: the text window and the tools (related
+    /// content) pane.
+    /// </summary>
+    internal static int CONTENT_PANE_WINDOW = core.talleVia.CoreConst.TEXT_ENGINE_WIN_1;
+    internal static int CONTENT_PANE_TOOLS = core.talleVia.CoreConst.TEXT_ENGINE_RELATED_CONTENT;
     internal static int PANE_MODEL_VERSION = 1;
     internal static string PANE_TABLE_NAME_WCHAR = "content_panes";
 

@@ -109,7 +109,7 @@ namespace core.otData.managedData
 		}
 	
 		// Sets a user specified select statement to use for the fetch (the predicate, sort descriptors and fetch limit are still appended to it).
-		public virtual void SetSelectStatement(otString selectStatement, otSQLArgs optionalSelectArgs)
+		public virtual void SetSelectStatement(otString selectStatement, otSQLArgs optionalSelectArgs = null)
 		{
 			// Reference comparison, so assigning the same object again does nothing.
 			if ((object)mSelectStatement != (object)selectStatement)

@@ -2510,7 +2510,7 @@ namespace core.otData.managedData
             // Rows in tables that are not syncable never count as deleted.
             if (mAccessor != null && mAccessor.TableIsSyncable(referringTable))
             {
-                int delHasHappenedMarker = mAccessor.GetItemsDeletionMarker(iuid, referringTable);
+                long delHasHappenedMarker = mAccessor.GetItemsDeletionMarker(iuid, referringTable);
                 retVal = (otSQLStatements.SYNC_DELETED_MARKER == delHasHappenedMarker);
             }
             return retVal;

@@ -340,7 +340,7 @@ namespace core.otData.sql
 			bool result = false;
 			ISQLConnection conn = getConnectionForThread ();
 			if (conn != null) {
-				result = conn.ExecuteSchemaChange(sqlStatement:sqlStatement);
+				result = conn.ExecuteSchemaChange(sqlStatement);
 				lock (mRegisteredDatabasesLock) {
 					mColumnNamesCache.RemoveValueForKey (mDatabaseFile.GetPath ());
 				}
@@ -549,9 +549,9 @@ namespace core.otData.sql
 			int start = ((IString)stmt).IndexOfSubstring(0, " FROM ", false);
 			if (start > 0) {
 				start += 6; // length of " FROM "
-				int end = stmt.IndexOf(index: start, character: ' ');
+				int end = stmt.IndexOf(start, ' ');
 				if (end > start) {
-					tableName = stmt.CreateSubstring (start:start, end:end);
+					tableName = stmt.CreateSubstring (start, end);
 				}
 			}
 			
@@ -588,7 +588,7 @@ namespace core.otData.sql
 					if (mQueuedDatabaseChangedEvents == null) {
 						mQueuedDatabaseChangedEvents = new otMutableArray<otSQLDatabaseChangeEvent> ();
 					}
-					otSQLDatabaseChangeEvent change = new otSQLDatabaseChangeEvent (tableName: tableName, rowid: rowid);
+					otSQLDatabaseChangeEvent change = new otSQLDatabaseChangeEvent (tableName, rowid);
 					// AddUniqueObject collapses repeated table/rowid pairs while events are held.
 					mQueuedDatabaseChangedEvents.AddUniqueObject (change);
 					change = null;
@@ -621,9 +621,9 @@ namespace core.otData.sql
 				}
 			}
 			if (isError) {
-				obveLia.Instance().LogError (msg:(string)message, tag:"DB");
+				obveLia.Instance().LogError ((string)message, "DB");
 			} else {
-				obveLia.Instance().LogWarning (msg:(string)message, tag:"DB");
+				obveLia.Instance().LogWarning ((string)message, "DB");
 			}
 		}
 
@@ -832,7 +832,7 @@ namespace core.otData.sql
 			if (connection == null) {
 				string name = mDatabaseFile != null ? mDatabaseFile.GetPath () : "(null)";
 				otString errMsg = otString.StringWithFormat ("Returned null connection to '%1$@' for process %2$lli", name, threadId);
-				obveLia.Instance ().LogWarning (msg:(string)errMsg, tag:"Database");
+				obveLia.Instance ().LogWarning ((string)errMsg, "Database");
 				
 			}
 			return connection;	

@@ -199,7 +199,7 @@ namespace core.otData.syncservice
 				newSyncStarting = true;
                 otSQLDatabase db = this.mSQLDb.GetDatabase();
                 db.BeginTransaction();
-                mCurrentSyncId = db.Insert(otSQLStatements.OT_SYNC_LOG_LEAF_TABLE, null);
+                mCurrentSyncId = db.Insert(otSQLStatements.SYNC_LOG_TABLE_WCHAR, null);
                 db.EndTransaction();
 			}
 		
@@ -474,7 +474,7 @@ namespace core.otData.syncservice
 		public virtual bool WasLastSyncSuccessful()
 		{
 			bool retVal = false;
-            otString sql = otString.CreateStringWithFormat("SELECT %1$@ FROM %2$@ ORDER BY %3$@ DESC LIMIT 1", otSQLStatements.OT_SYNC_LOG__SYNC_STATE__COL_NAME, otSQLStatements.OT_SYNC_LOG_LEAF_TABLE, otSQLStatements.OT_SYNC_LOG__TIMESTAMP__COL_NAME);
+            otString sql = otString.CreateStringWithFormat("SELECT %1$@ FROM %2$@ ORDER BY %3$@ DESC LIMIT 1", otSQLStatements.SYNC_LOG_SYNC_STATE_COL_WCHAR, otSQLStatements.SYNC_LOG_TABLE_WCHAR, otSQLStatements.SYNC_LOG_TIMESTAMP_COL_WCHAR);
             otSQLDatabase db = this.mSQLDb.GetDatabase();
             ISQLCursor cur = (db != null) ? db.CreateCursorFromQuery(sql) : null;
             if (cur != null && cur.First()) {
@@ -956,8 +956,8 @@ namespace core.otData.syncservice
 							}
 							
 							if (!hadError) {
-								otInt32 percent = new otInt32((int)(mPullPercentWeight + ((double)totalItemsPushed / (double)mTotalDirtyAtStartOfSync) * mPushPercentWeight));
-								otSyncManager.Instance().HandleSyncPercentDone(percent, this); percent = null;
+								otInt32 pushedPercent = new otInt32((int)(mPullPercentWeight + ((double)totalItemsPushed / (double)mTotalDirtyAtStartOfSync) * mPushPercentWeight));
+								otSyncManager.Instance().HandleSyncPercentDone(pushedPercent, this); pushedPercent = null;
 							}
 						 } else if (response is otSyncServerError) {
 							otSyncServerError se = (otSyncServerError)response;
@@ -1082,9 +1082,9 @@ namespace core.otData.syncservice
 									// freshly marked for deletion...
 									otMutableString sql = otMutableString.CreateMutableString(otSQLStatements.SQL_DEFAULT_QUERY_LENGTH);
 									sql.Append("DELETE FROM ", -1);
-									sql.Append(otSQLStatements.OT_DIRTY_ITEMS_TABLE, -1);
+									sql.Append(otSQLStatements.DIRTY_ITEMS_TABLE_WCHAR, -1);
 									sql.Append(" WHERE ", -1);
-									sql.Append(otSQLStatements.OT_DIRTY_ITEMS_TABLE__ID__COL_NAME, -1);
+									sql.Append(otSQLStatements.DIRTY_UNIQUE_ID_COL_WCHAR, -1);
 									sql.Append(" == ?", -1);
                                     otSQLArgs sqlArgs2 = new otSQLArgs();
                                     sqlArgs2.AddInt64(itemListCur.GetInt64AtCol(0));
@@ -1154,12 +1154,12 @@ namespace core.otData.syncservice
 						otSyncEvent syncEvt = mSyncEventLogQueue.GetAt(i);
 						if (syncEvt != null) {
 							otSQLContentValues values = new otSQLContentValues();
-							values.AppendInt64Value(otSQLStatements.OT_SYNC_LOG_INFO__SYNC_LOG_ID__COL_NAME, mCurrentSyncId);
-							values.AppendInt64Value(otSQLStatements.OT_SYNC_LOG_INFO__EVENT_IS_ERROR__COL_NAME, syncEvt.IsError() ? 1 : 0);
-							values.AppendInt64Value(otSQLStatements.OT_SYNC_LOG_INFO__EVENT_CODE__COL_NAME, syncEvt.GetEventCode());
-							values.AppendStringValue(otSQLStatements.OT_SYNC_LOG_INFO__EVENT_MESSAGE__COL_NAME, syncEvt.GetEventMessage());
-							values.AppendInt64Value(otSQLStatements.OT_SYNC_LOG_INFO__EVENT_TIMESTAMP__COL_NAME, syncEvt.GetEventTimeStamp());
-							if (db.Insert(otSQLStatements.OT_SYNC_LOG_INFO_LEAF_TABLE, values) == otSQLStatements.INVALID_IUID) {
+							values.AppendInt64Value(otSQLStatements.SYNC_LOG_INFO_SYNC_LOG_ID_COL_WCHAR, mCurrentSyncId);
+							values.AppendInt64Value(otSQLStatements.SYNC_LOG_INFO_EVENT_IS_ERROR_COL_WCHAR, syncEvt.IsError() ? 1 : 0);
+							values.AppendInt64Value(otSQLStatements.SYNC_LOG_INFO_EVENT_CODE_ID_COL_WCHAR, syncEvt.GetEventCode());
+							values.AppendStringValue(otSQLStatements.SYNC_LOG_INFO_EVENT_MESSAGE_COL_WCHAR, syncEvt.GetEventMessage());
+							values.AppendInt64Value(otSQLStatements.SYNC_LOG_INFO_EVENT_TIMESTAMP_COL_WCHAR, syncEvt.GetEventTimeStamp());
+							if (db.Insert(otSQLStatements.SYNC_LOG_INFO_TABLE_WCHAR, values) == otSQLStatements.INVALID_IUID) {
 								breakOut = true;
 							}
 							values = null;
@@ -1176,15 +1176,15 @@ namespace core.otData.syncservice
 
 		private void markSyncLogWithResult(otString successString) {
 			otSQLContentValues val = new otSQLContentValues();
-			val.AppendStringValue(otSQLStatements.OT_SYNC_LOG__SYNC_STATE__COL_NAME, successString);
+			val.AppendStringValue(otSQLStatements.SYNC_LOG_SYNC_STATE_COL_WCHAR, successString);
 			otMutableString whereClause = otMutableString.CreateMutableString(" WHERE ");
-			whereClause.Append(otSQLStatements.OT_SYNC_LOG__ID__COL_NAME, -1);
+			whereClause.Append(otSQLStatements.SYNC_LOG_UNIQUE_ID_COL_WCHAR, -1);
 			whereClause.Append(" == ?", -1);
 			otSQLArgs sqlArgs = new otSQLArgs();
 			sqlArgs.AddInt64(mCurrentSyncId);
 			otSQLDatabase db = mSQLDb.GetDatabase();
 			db.BeginTransaction();
-			db.Update(otSQLStatements.OT_SYNC_LOG_LEAF_TABLE, val, whereClause.ToOTString(), sqlArgs);
+			db.Update(otSQLStatements.SYNC_LOG_TABLE_WCHAR, val, whereClause.ToOTString(), sqlArgs);
 			db.EndTransaction();
 			val = null;
 			whereClause = null;
@@ -1214,15 +1214,15 @@ namespace core.otData.syncservice
 			if (forceUpdate || (cachedSequenceNumber == (mCachedSequenceNumber + 1))) {
                 // Update the sequence number in the DB...
 				otSQLContentValues cv = new otSQLContentValues();
-				cv.AppendInt64Value(otSQLStatements.OT_SYNCABLE_ITEMS_TABLE_SEQUENCE_NUMBER_COL_NAME, cachedSequenceNumber);
+				cv.AppendInt64Value(otSQLStatements.SYNC_SEQUENCE_NUMBER_COL_WCHAR, cachedSequenceNumber);
                 otSQLArgs sqlArgs = new otSQLArgs();
-                sqlArgs.AddInt64(otSQLStatements.OT_SYNCABLE_ITEMS_FIRST_ROW_ID);
+                sqlArgs.AddInt64(otSQLStatements.SYNCABLE_ITEMS_FIRST_ROW_ID);
                 otMutableString whereClause = otMutableString.CreateMutableString(" WHERE ");
-				whereClause.Append(otSQLStatements.OT_SYNCABLE_ITEMS_TABLE_ROW_ID_COL_NAME, -1);
+				whereClause.Append(otSQLStatements.SYNC_UNIQUE_ID_COL_WCHAR, -1);
 				whereClause.Append("=? ", -1);
                 otSQLDatabase db = mSQLDb.GetDatabase();
                 db.BeginTransaction();
-				long err = db.Update(otSQLStatements.OT_SYNCABLE_ITEMS_TABLE, cv, whereClause.ToOTString(), sqlArgs);
+				long err = db.Update(otSQLStatements.SYNCABLE_ITEMS_TABLE_WCHAR, cv, whereClause.ToOTString(), sqlArgs);
                 db.EndTransaction();
                 if (err == 1)
                 {
@@ -1257,7 +1257,7 @@ namespace core.otData.syncservice
                 otSQLArgs sqlArgs = new otSQLArgs();
                 sqlArgs.AddInt64(item.GetItemUniqueId());
                 otMutableString whereClause = otMutableString.CreateMutableString(" WHERE ");
-				whereClause.Append(otSQLStatements.SYNC_ITEMS_QUERYING_COLUMN_NAME, -1);
+				whereClause.Append(otSQLStatements.ITEM_UNIQUE_ID_COL_WCHAR, -1);
 				whereClause.Append("=? ", -1);
                 otSQLDatabase db = mSQLDb.GetDatabase();
                 if (db.Update(item.GetTableName(), cv, whereClause.ToOTString(), sqlArgs) == 1)
@@ -1291,9 +1291,9 @@ namespace core.otData.syncservice
             otSQLDatabase db = mSQLDb.GetDatabase();
             db.BeginTransaction();
             ISQLCursor cur = db.CreateCursorFromQuery(otSQLStatements.SELECT_CACHED_SEQUENCE_NUMBER_STATEMENT());
-            if (cur != null && cur.First() && cur.ColumnAtIndexExists(otSQLStatements.SELECT_CACHED_SEQUENCE_NUMBER_STATEMENT_COL_ID))
+            if (cur != null && cur.First() && cur.ColumnAtIndexExists(otSQLStatements.SYNC_SEQUENCE_NUMBER_COL_ID))
             {
-                mCachedSequenceNumber = cur.GetInt64AtCol(otSQLStatements.SELECT_CACHED_SEQUENCE_NUMBER_STATEMENT_COL_ID);
+                mCachedSequenceNumber = cur.GetInt64AtCol(otSQLStatements.SYNC_SEQUENCE_NUMBER_COL_ID);
                 retVal = true;
             }
             db.EndTransaction();
@@ -1310,11 +1310,11 @@ namespace core.otData.syncservice
 		{
             bool retVal = false;
 			otSQLContentValues cv = new otSQLContentValues();
-			cv.AppendInt64Value(otSQLStatements.OT_SYNCABLE_ITEMS_TABLE_SEQUENCE_NUMBER_COL_NAME, item.GetSequenceNumber());
+			cv.AppendInt64Value(otSQLStatements.SYNC_SEQUENCE_NUMBER_COL_WCHAR, item.GetSequenceNumber());
             otSQLArgs sqlArgs = new otSQLArgs();
             sqlArgs.AddInt64(item.GetSyncUniqueId());
             otSQLDatabase db = mSQLDb.GetDatabase();
-			if (db.Update(otSQLStatements.OT_SYNCABLE_ITEMS_TABLE, cv, " WHERE rowid = ?", sqlArgs) == 1)
+			if (db.Update(otSQLStatements.SYNCABLE_ITEMS_TABLE_WCHAR, cv, " WHERE rowid = ?", sqlArgs) == 1)
 			{
 				retVal = true;
 			}
@@ -1333,7 +1333,7 @@ namespace core.otData.syncservice
 			bool retVal = false;
 			if (validateNewItemsReferences(item) && validateMappingTableReferences(item) && mSQLDb.TableExists(item.GetTableName())) {
 				otSQLContentValues cv = new otSQLContentValues();
-				cv.AppendInt64Value(otSQLStatements.SYNC_ITEMS_QUERYING_COLUMN_NAME, item.GetItemUniqueId());
+				cv.AppendInt64Value(otSQLStatements.ITEM_UNIQUE_ID_COL_WCHAR, item.GetItemUniqueId());
 				fillContentValuesFromItem(cv, item, true);
                 otSQLDatabase db = mSQLDb.GetDatabase();
                 if (db.Insert(item.GetTableName(), cv) != -1) {
@@ -1373,7 +1373,7 @@ namespace core.otData.syncservice
 					attr = item.GetColumnAt(i);
 					if (attr != null && !attr.IsNull()) {
 						otString name = attr.GetName();
-						if (name != null && !name.Equals(otSQLStatements.SYNC_ITEMS_QUERYING_COLUMN_NAME, true) && columnNames.ContainsObject(name))
+						if (name != null && !name.Equals(otSQLStatements.ITEM_UNIQUE_ID_COL_WCHAR, true) && columnNames.ContainsObject(name))
 						{
 							values.AppendStringValue(name, attr.GetValueAsString());
 						}
@@ -1383,7 +1383,7 @@ namespace core.otData.syncservice
                 }
 			
 				if (includeSyncInfo) {
-					values.AppendInt64Value(otSQLStatements.OT_SYNCABLE_ITEMS_TABLE_SYNC_UNIQUE_ID_COL_NAME, item.GetSyncUniqueId());
+					values.AppendInt64Value(otSQLStatements.ITEM_SYNC_UNIQUE_ID_COL_WCHAR, item.GetSyncUniqueId());
 				}
 			}
 		}
@@ -1399,21 +1399,21 @@ namespace core.otData.syncservice
 			}
             bool retVal = false;
 			otMutableString sql = otMutableString.CreateMutableString("SELECT * FROM ");
-			sql.Append(otSQLStatements.OT_SYNCABLE_ITEMS_TABLE, -1);
+			sql.Append(otSQLStatements.SYNCABLE_ITEMS_TABLE_WCHAR, -1);
 			sql.Append(",", -1);
 			sql.Append((string)item.GetTableName(), -1);
 			sql.Append(" WHERE ", -1);
-			sql.Append(otSQLStatements.OT_SYNCABLE_ITEMS_TABLE, -1);
+			sql.Append(otSQLStatements.SYNCABLE_ITEMS_TABLE_WCHAR, -1);
 			sql.Append(".", -1);
-			sql.Append(otSQLStatements.OT_SYNCABLE_ITEMS_TABLE_ROW_ID_COL_NAME, -1);
+			sql.Append(otSQLStatements.SYNC_UNIQUE_ID_COL_WCHAR, -1);
 			sql.Append("=", -1);
 			sql.Append((string)item.GetTableName(), -1);
 			sql.Append(".", -1);
-			sql.Append(otSQLStatements.OT_SYNCABLE_ITEMS_TABLE_SYNC_UNIQUE_ID_COL_NAME, -1);
+			sql.Append(otSQLStatements.ITEM_SYNC_UNIQUE_ID_COL_WCHAR, -1);
 			sql.Append(" AND ", -1);
 			sql.Append((string)item.GetTableName(), -1);
 			sql.Append(".", -1);
-			sql.Append(otSQLStatements.SYNC_ITEMS_QUERYING_COLUMN_NAME, -1);
+			sql.Append(otSQLStatements.ITEM_UNIQUE_ID_COL_WCHAR, -1);
 			sql.Append("=?", -1);
 			otSQLArgs sqlArgs = new otSQLArgs();
 			sqlArgs.AddInt64(item.GetItemUniqueId());
@@ -1477,17 +1477,17 @@ namespace core.otData.syncservice
             bool retVal = false;
             if (item != null && item.GetTableName() != null && item.GetItemUniqueId() != otSQLStatements.INVALID_IUID && item.GetSyncUniqueId() != otSQLStatements.INVALID_SUID) {
 				otSQLContentValues cv = new otSQLContentValues();
-				cv.AppendInt64Value(otSQLStatements.OT_SYNCABLE_ITEMS_TABLE_ROW_ID_COL_NAME, item.GetSyncUniqueId());
-				cv.AppendInt64Value(otSQLStatements.OT_SYNCABLE_ITEMS_TABLE_SEQUENCE_NUMBER_COL_NAME, item.GetSequenceNumber());
-				cv.AppendStringValue(otSQLStatements.OT_SYNCABLE_ITEMS_TABLE_REFERRING_TABLE_NAME, item.GetTableName());
-				cv.AppendInt64Value(otSQLStatements.OT_SYNCABLE_ITEMS_TABLE_DELETED_FLAG, item.GetDeletedFlag());
+				cv.AppendInt64Value(otSQLStatements.SYNC_UNIQUE_ID_COL_WCHAR, item.GetSyncUniqueId());
+				cv.AppendInt64Value(otSQLStatements.SYNC_SEQUENCE_NUMBER_COL_WCHAR, item.GetSequenceNumber());
+				cv.AppendStringValue(otSQLStatements.SYNC_REFERRING_TABLE_COL_WCHAR, item.GetTableName());
+				cv.AppendInt64Value(otSQLStatements.SYNC_DELETED_COL_WCHAR, item.GetDeletedFlag());
                 
                 otSQLDatabase db = mSQLDb.GetDatabase();
-                long iRet = db.Insert(otSQLStatements.OT_SYNCABLE_ITEMS_TABLE, cv);
+                long iRet = db.Insert(otSQLStatements.SYNCABLE_ITEMS_TABLE_WCHAR, cv);
                 cv = null;
                 if (iRet != -1) {
 					otSQLContentValues iCv = new otSQLContentValues();
-					iCv.AppendInt64Value(otSQLStatements.OT_SYNCABLE_ITEMS_TABLE_SYNC_UNIQUE_ID_COL_NAME, item.GetSyncUniqueId());
+					iCv.AppendInt64Value(otSQLStatements.ITEM_SYNC_UNIQUE_ID_COL_WCHAR, item.GetSyncUniqueId());
 					otString wherePart = otString.CreateString(" WHERE id = ? ");
 					otSQLArgs sqlArgs = new otSQLArgs();
 					sqlArgs.AddInt64(item.GetItemUniqueId());
@@ -1524,7 +1524,7 @@ namespace core.otData.syncservice
                     {
                         retVal = new otSyncRow();
 						retVal.SetTableName(tableName);
-						retVal.AddIntegerColumn(otSQLStatements.SYNC_ITEMS_QUERYING_COLUMN_NAME, iuid);
+						retVal.AddIntegerColumn(otSQLStatements.ITEM_UNIQUE_ID_COL_WCHAR, iuid);
                         
                         long totalColumms = cur.GetColumnCount();
                         if (totalColumms > 1)
@@ -1533,7 +1533,7 @@ namespace core.otData.syncservice
 							{
 								int typeForCell = cur.GetSQLTypeAtCol(col);
 								otString columnName = cur.GetColumnName(col);
-								if (columnName != null && !columnName.Equals(otSQLStatements.SYNC_ITEMS_QUERYING_COLUMN_NAME, true) && !columnName.Equals(otSQLStatements.OT_SYNCABLE_ITEMS_TABLE_SYNC_UNIQUE_ID_COL_NAME, true) && !columnName.Equals("syncable_item_id", true))
+								if (columnName != null && !columnName.Equals(otSQLStatements.ITEM_UNIQUE_ID_COL_WCHAR, true) && !columnName.Equals(otSQLStatements.ITEM_SYNC_UNIQUE_ID_COL_WCHAR, true) && !columnName.Equals("syncable_item_id", true))
 								{
 									setColumnForRowUsingCursorBasedOnSQLType(col, columnName, retVal, cur, typeForCell);
 								}
@@ -1565,7 +1565,7 @@ namespace core.otData.syncservice
 				otMutableString caseSql = otMutableString.CreateMutableString("SELECT * FROM ");
 				caseSql.Append((string)tableName, -1);
 				caseSql.Append(" WHERE ", -1);
-				caseSql.Append(otSQLStatements.OT_SYNCABLE_ITEMS_TABLE_SYNC_UNIQUE_ID_COL_NAME, -1);
+				caseSql.Append(otSQLStatements.ITEM_SYNC_UNIQUE_ID_COL_WCHAR, -1);
 				caseSql.Append(" = ?", -1);
 				
 				otSQLArgs sqlArgs = new otSQLArgs();
@@ -1584,7 +1584,7 @@ namespace core.otData.syncservice
 						{
 							int typeForCell = cur.GetSQLTypeAtCol(col);
 							otString columnName = cur.GetColumnName(col); 
-							if (columnName != null && !columnName.Equals(otSQLStatements.OT_SYNCABLE_ITEMS_TABLE_SYNC_UNIQUE_ID_COL_NAME, true))
+							if (columnName != null && !columnName.Equals(otSQLStatements.ITEM_SYNC_UNIQUE_ID_COL_WCHAR, true))
 							{
 								setColumnForRowUsingCursorBasedOnSQLType(col, columnName, retVal, cur, typeForCell);
 							}
@@ -1712,7 +1712,7 @@ namespace core.otData.syncservice
                                 sqlArgs3.AddInt64(innerIuidOuterTable);
 								otMutableString innerCaseSql = otMutableString.CreateMutableString();
 								innerCaseSql.Append("SELECT ",-1);
-								innerCaseSql.Append(otSQLStatements.OT_SYNCABLE_ITEMS_TABLE_SYNC_UNIQUE_ID_COL_NAME,-1);
+								innerCaseSql.Append(otSQLStatements.ITEM_SYNC_UNIQUE_ID_COL_WCHAR,-1);
 								innerCaseSql.Append(" FROM ",-1);
 								innerCaseSql.Append((string)childTableName,-1);
 								innerCaseSql.Append(" WHERE rowid = ?",-1);
@@ -1723,20 +1723,20 @@ namespace core.otData.syncservice
 									long innerUidOuterDeleteCheck = cur3.GetInt64AtCol(0);
 									sqlArgs4.AddInt64(innerUidOuterDeleteCheck);
 									otMutableString innerCaseSql2 = otMutableString.CreateMutableString("SELECT ");
-									innerCaseSql2.Append(otSQLStatements.OT_SYNCABLE_ITEMS_TABLE_DELETED_FLAG,-1);
+									innerCaseSql2.Append(otSQLStatements.SYNC_DELETED_COL_WCHAR,-1);
 									innerCaseSql2.Append(" FROM ",-1);
-									innerCaseSql2.Append(otSQLStatements.OT_SYNCABLE_ITEMS_TABLE,-1);
+									innerCaseSql2.Append(otSQLStatements.SYNCABLE_ITEMS_TABLE_WCHAR,-1);
 									innerCaseSql2.Append("  WHERE rowid = ?",-1);
 									ISQLCursor cur4 = db.CreateCursorFromQueryWithBindArgs(innerCaseSql2.ToOTString(), sqlArgs4);
                                     if (cur4 != null && cur4.First() && cur4.GetInt64AtCol(0) == otSQLStatements.SYNC_DELETED_MARKER)
 									{
 										// We don't care about the deletion status of the item since we're adding a new item...
 										otSQLContentValues cv = new otSQLContentValues();
-										cv.AppendInt64Value(otSQLStatements.OT_SYNCABLE_ITEMS_TABLE_DELETED_FLAG, otSQLStatements.SYNC_NOT_DELETED_MARKER);
+										cv.AppendInt64Value(otSQLStatements.SYNC_DELETED_COL_WCHAR, otSQLStatements.SYNC_NOT_DELETED_MARKER);
                                         
 										otSQLArgs sqlArgs5 = new otSQLArgs();
 										sqlArgs5.AddInt64(innerUidOuterDeleteCheck);
-										if (db.Update(otSQLStatements.OT_SYNCABLE_ITEMS_TABLE, cv, " WHERE rowid = ? ", sqlArgs5) != 1 || !mSQLDb.ClearDirtyCount(innerIuidOuterTable, childTableName)) {
+										if (db.Update(otSQLStatements.SYNCABLE_ITEMS_TABLE_WCHAR, cv, " WHERE rowid = ? ", sqlArgs5) != 1 || !mSQLDb.ClearDirtyCount(innerIuidOuterTable, childTableName)) {
                                             retVal = false;
                                         }
                                         cv = null;
@@ -1785,7 +1785,7 @@ namespace core.otData.syncservice
 				for (int i = 0, totalNumberOfColumns = item.GetColumnCount(); i < totalNumberOfColumns; i++)
                 {
 					otSyncAttribute attr = item.GetColumnAt(i);
-					if (attr != null && attr.GetName() != null && attr.GetValueAsString() != null && !attr.GetName().Equals(otSQLStatements.SYNC_ITEMS_QUERYING_COLUMN_NAME, true))
+					if (attr != null && attr.GetName() != null && attr.GetValueAsString() != null && !attr.GetName().Equals(otSQLStatements.ITEM_UNIQUE_ID_COL_WCHAR, true))
                     {
 						if (keyValuePairsFilled > 0) {
 							caseSql.Append(" AND ", -1);
@@ -1817,11 +1817,11 @@ namespace core.otData.syncservice
                         
 						if (retVal) {
 							innerCaseSql = otMutableString.CreateMutableString("DELETE FROM ");
-							innerCaseSql.Append(otSQLStatements.OT_DIRTY_ITEMS_TABLE, -1);
+							innerCaseSql.Append(otSQLStatements.DIRTY_ITEMS_TABLE_WCHAR, -1);
 							innerCaseSql.Append(" WHERE ", -1);
-							innerCaseSql.Append(otSQLStatements.OT_DIRTY_ITEMS_TABLE__IUID_FK__COL_NAME, -1);
+							innerCaseSql.Append(otSQLStatements.DIRTY_ITEM_ID_COL_WCHAR, -1);
 							innerCaseSql.Append(" == ? AND ", -1);
-							innerCaseSql.Append(otSQLStatements.OT_DIRTY_ITEMS_TABLE__REFERRING_TABLE__COL_NAME, -1);
+							innerCaseSql.Append(otSQLStatements.DIRTY_ITEM_REFERRING_TABLE_COL_WCHAR, -1);
 							innerCaseSql.Append(" == ? ", -1);
                             sqlArgs2 = new otSQLArgs();
                             sqlArgs2.AddInt64(innerIuidOuterTable);

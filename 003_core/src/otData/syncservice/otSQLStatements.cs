@@ -47,6 +47,11 @@ namespace core.otData.syncservice
 
 	internal const string SYNCABLE_ITEMS_TABLE_WCHAR = "__0_syncable_items__";
 	/// <summary>
+	/// Id of the reserved first row of the syncable items table, which holds the cached sequence
+	/// number.
+	/// </summary>
+	internal const long SYNCABLE_ITEMS_FIRST_ROW_ID = 1;
+	/// <summary>
 	/// Each *_COL_ID must equal the column's position in its CREATE statement, because SELECT *
 	/// results are read by these indexes. Changing the column order without updating the ids breaks
 	/// those reads.

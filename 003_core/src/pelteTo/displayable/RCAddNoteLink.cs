@@ -48,7 +48,7 @@ namespace core.pelteTo.displayable
 			otString title = otString.StringWithFormat(IoC.Get<ILocalization>().Localize("rg_add_note_on_quot_XSX_quot"), location.GetFormattedString(true).ToPlatformString());
 			// The localized format text may hold XML entities such as &quot;, which are unescaped
 			// after formatting so the title shows plain characters.
-			title = otStringUtilities.CreateStringByUnescapingEntitiesForXML(title);
+			title = otStringUtilities.CreateStringByUnescapingEntitiesForXML(title).ToOTString();
 			SetTitle(title.ToPlatformString());
 			title = null;
 		}
@@ -63,7 +63,7 @@ namespace core.pelteTo.displayable
 			if (entity != null)
 			{
 				otString title = otString.StringWithFormat(IoC.Get<ILocalization>().Localize("rg_add_note_on_quot_XSX_quot"), entity.GetTitle().ToPlatformString());
-				title = otStringUtilities.CreateStringByUnescapingEntitiesForXML(title);
+				title = otStringUtilities.CreateStringByUnescapingEntitiesForXML(title).ToOTString();
 				SetTitle(title.ToPlatformString());
 				title = null;
 			}
@@ -76,7 +76,7 @@ namespace core.pelteTo.displayable
 			mEntity = null;
 
 			otString title = otString.StringWithFormat(IoC.Get<ILocalization>().Localize("rg_add_note_on_quot_XSX_quot"), word.ToPlatformString());
-			title = otStringUtilities.CreateStringByUnescapingEntitiesForXML(title);
+			title = otStringUtilities.CreateStringByUnescapingEntitiesForXML(title).ToOTString();
 			SetTitle(title.ToPlatformString());
 			title = null;
 		}

@@ -30,7 +30,7 @@ namespace core.pelteTo.displayable
 			mTitle = null;
 			// The title is always the localized "more" label, and GetTitle returns this stored
 			// value.
-			mTitle = otString.CreateString(IoC.Get<otReader.ILocalization>().Localize("rg_more"));
+			mTitle = otString.CreateString(IoC.Get<core.melreTor.ILocalization>().Localize("rg_more"));
 		}
 		
 		public virtual RCContentSection GetSection() {

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using core.talleVia.prideDexs.windows;
+using core.talleVia.prideDexs;
 using core.talleVia.types;
 using core.talleVia.util;
 using core.pelteTo.entity;
@@ -24,18 +25,18 @@ namespace core.pelteTo.displayable
 	    }
 
         public RCStoreLink() {
-			SetTitle(IoC.Get<otReader.ILocalization>().Localize("rg_find_more_zaldazo"));
-			mStoreTitle = otString.CreateString(IoC.Get<otReader.ILocalization>().Localize("rg_resource_guide_content"));
+			SetTitle(IoC.Get<core.melreTor.ILocalization>().Localize("rg_find_more_zaldazo"));
+			mStoreTitle = otString.CreateString(IoC.Get<core.melreTor.ILocalization>().Localize("rg_resource_guide_content"));
 			mURL = otMutableString.CreateMutableString(otRalvoLiaUrlManager.GetServerStoreRelatedContentPageUrlAsString());
 		}
 		
 		public RCStoreLink(otString word) {
 			mStoreTitle = null;
-			otMutableString mutableTitle = otMutableString.CreateMutableString(IoC.Get<otReader.ILocalization>().Localize("rg_get_more_dictionaries"));
+			otMutableString mutableTitle = otMutableString.CreateMutableString(IoC.Get<core.melreTor.ILocalization>().Localize("rg_get_more_dictionaries"));
 			SetTitle(mutableTitle.ToPlatformString());
 			mutableTitle = null;
 			
-			mStoreTitle = otString.CreateString(IoC.Get<otReader.ILocalization>().Localize("rg_dictionaries"));
+			mStoreTitle = otString.CreateString(IoC.Get<core.melreTor.ILocalization>().Localize("rg_dictionaries"));
 			
 			otMutableString url = otMutableString.CreateMutableString(otRalvoLiaUrlManager.GetServerStoreRelatedContentPageUrlAsString());
 			// Greek is checked before Hebrew, so text containing both scripts links to Greek
@@ -56,7 +57,7 @@ namespace core.pelteTo.displayable
 	
 			otMutableString mutableTitle = otMutableString.CreateMutableString(entity.GetType().GetPluralTitle());
 			mutableTitle.ToLowerCase();
-			otString storeTitle = otString.CreateStringWithFormat(IoC.Get<otReader.ILocalization>().Localize("rg_find_more_bible_content"), mutableTitle.ToPlatformString());
+			otString storeTitle = otString.CreateStringWithFormat(IoC.Get<core.melreTor.ILocalization>().Localize("rg_find_more_bible_content"), mutableTitle.ToPlatformString());
 			SetTitle(storeTitle.ToPlatformString());
 			storeTitle = null;
 			mutableTitle = null;
@@ -70,7 +71,7 @@ namespace core.pelteTo.displayable
 		
 		public RCStoreLink(int contentClassId) {
 			RCContentLocationClass contentClass = RCContentLocationClass.ClassFromIdentifier(contentClassId);
-			otString label = otString.CreateStringWithFormat(IoC.Get<otReader.ILocalization>().Localize("rg_get_more_XSX"), new String[] {contentClass.GetPluralTitle().ToPlatformString()});
+			otString label = otString.CreateStringWithFormat(IoC.Get<core.melreTor.ILocalization>().Localize("rg_get_more_XSX"), new String[] {contentClass.GetPluralTitle().ToPlatformString()});
 			SetTitle(label.ToPlatformString());
 			label = null;
 			
@@ -93,7 +94,7 @@ namespace core.pelteTo.displayable
 				
 				otMutableString mutableTitle = otMutableString.CreateMutableString(section.GetTitle());
 				mutableTitle.ToLowerCase();
-				otString storeTitle = otString.CreateStringWithFormat(IoC.Get<otReader.ILocalization>().Localize("rg_get_more_XSX"), new String[] {mutableTitle.ToPlatformString()});
+				otString storeTitle = otString.CreateStringWithFormat(IoC.Get<core.melreTor.ILocalization>().Localize("rg_get_more_XSX"), new String[] {mutableTitle.ToPlatformString()});
 				SetTitle(storeTitle.ToPlatformString());
 				storeTitle = null;
 				mutableTitle = null;
@@ -129,7 +130,7 @@ namespace core.pelteTo.displayable
 				otMutableString mutableTitle = otMutableString.CreateMutableString(entitySection.GetEntityTypeForSection().GetPluralTitle());
 				mStoreTitle = otString.CreateString(entitySection.GetEntityTypeForSection().GetPluralTitle());
 				mutableTitle.ToLowerCase();
-				otString storeTitle = otString.CreateStringWithFormat(IoC.Get<otReader.ILocalization>().Localize("rg_find_more_bible_content"), new String[] {mutableTitle.ToPlatformString()});
+				otString storeTitle = otString.CreateStringWithFormat(IoC.Get<core.melreTor.ILocalization>().Localize("rg_find_more_bible_content"), new String[] {mutableTitle.ToPlatformString()});
 				SetTitle(storeTitle.ToPlatformString());
 				storeTitle = null;
 				mutableTitle = null;

@@ -77,7 +77,7 @@ namespace core.pelteTo.location
                     db = otSQLDatabase.Create(otEnum.TextEncodingType.Encoding_UTF_8);
                     // Content databases are opened read-only and cached by product id until closed
                     // or cleared.
-                    db.Open(dbFile, OPEN_FLAG.SQLITE_OPEN_READONLY);
+                    db.Open(dbFile, (int)OpenModeEnum.otOpenModeReadOnly);
                     prideDex o = db;
                     mDBCache.SetValueForKey(doc.GetProductId(), o);
 
@@ -1261,9 +1261,9 @@ namespace core.pelteTo.location
             {
                 articlesGroup = new RCDisplayableGroup(IoC.Get<ILocalization>().Localize("rg_articles"));
                 articlesGroup.SetSectionCount(0);
-                RCStoreLink link = new RCStoreLink(8);
-                articlesGroup.AddItem(link);
-                link = null;
+                RCStoreLink storeLink = new RCStoreLink(8);
+                articlesGroup.AddItem(storeLink);
+                storeLink = null;
             }
             if (articlesGroup != null)
             {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using core.pelmeTia;
 using core.pelteTo.displayable;
 using core.talleVia.prideDexs.windows;
+using core.talleVia.prideDexs;
 using core.talleVia.util;
 using core.sybeTor.location;
 using core.talleVia.types;

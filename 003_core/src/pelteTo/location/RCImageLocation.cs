@@ -9,6 +9,7 @@ using core.pelteTo.displayable;
 using System.Runtime.Serialization;
 using core.sybeTor.location;
 using core.talleVia.json;
+using core.pelmeTia;
 namespace core.pelteTo.location
 {
 	[DataContract]

@@ -4,6 +4,7 @@ using core.talleVia.image;
 using core.talleVia.prideDexs.windows;
 using core.talleVia.storage;
 using core.talleVia.types;
+using core.talleVia.util;
 using core.pelteTo.displayable;
 using core.sybeTor.library;
 namespace core.pelteTo.location

@@ -17,7 +17,7 @@ namespace core.pelteTo.sections
         {
             // The constructor also runs when existing rows are loaded in GetAllSections, so each
             // load rewrites the section type and saves.
-            SetSectionType(SECTION_TYPE_ENTITY);
+            SetSectionType(CONTENT_SECTION_ENTITY_TYPE);
             Save();
         }
 

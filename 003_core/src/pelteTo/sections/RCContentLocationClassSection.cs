@@ -17,7 +17,7 @@ namespace core.pelteTo.sections
 
         public RCContentLocationClassSection(long iuid, RCUserSectionDataManager manager) : base(iuid, manager)
         {
-            SetSectionType(SECTION_TYPE_LOCATION);
+            SetSectionType(CONTENT_SECTION_LOCATION_TYPE);
             Save();
 
             // A null cache means not yet loaded; GetContentClasses fills it on first use.

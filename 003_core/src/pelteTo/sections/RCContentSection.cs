@@ -1,4 +1,5 @@
 using System;
+using Int64 = System.Int64;
 using core.sybeTor.library;
 using System.Collections.Generic;
 using core.otData.managedData;

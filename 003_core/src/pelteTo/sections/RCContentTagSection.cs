@@ -9,7 +9,7 @@ namespace core.pelteTo.sections
         public RCContentTagSection(long iuid, RCUserSectionDataManager manager) : base(iuid, manager)
         {
             SetTitle("Tags");
-            SetSectionType(SECTION_TYPE_TAG);
+            SetSectionType(CONTENT_SECTION_TAG_TYPE);
             Save();
         }
     }

@@ -9,7 +9,7 @@ namespace core.pelteTo.sections
         public RCContentUserNoteSection(long iuid, RCUserSectionDataManager manager) : base(iuid, manager)
         {
             SetTitle("My Notes");
-            SetSectionType(SECTION_TYPE_USER_NOTE);
+            SetSectionType(CONTENT_SECTION_USER_NOTE_TYPE);
             Save();
         }
     }

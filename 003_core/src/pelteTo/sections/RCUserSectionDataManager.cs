@@ -228,7 +228,7 @@ namespace core.pelteTo.sections
                     newSection = new RCContentBookCategorySection(id, this);
                     // Book-category sections do not set their own type in the constructor, so it
                     // is set here.
-                    newSection.SetSectionType(RCContentSection.SECTION_TYPE_LIBRARY);
+                    newSection.SetSectionType(RCContentSection.CONTENT_SECTION_BOOK_TYPE);
                     newSection.Save();
                 }
             }
@@ -375,27 +375,27 @@ namespace core.pelteTo.sections
                     RCContentSection section = new RCContentSection(id.GetValue(), this);
                     long type = section.GetSectionType();
 
-                    if (type == RCContentSection.SECTION_TYPE_LIBRARY)
+                    if (type == RCContentSection.CONTENT_SECTION_BOOK_TYPE)
                     {
                         RCContentBookCategorySection section1 = new RCContentBookCategorySection(id.GetValue(), this);
                         retVal.Append((prideDex)section1);
                     }
-                    else if (type == RCContentSection.SECTION_TYPE_ENTITY)
+                    else if (type == RCContentSection.CONTENT_SECTION_ENTITY_TYPE)
                     {
                         RCContentEntitySection section1 = new RCContentEntitySection(id.GetValue(), this);
                         retVal.Append((prideDex)section1);
                     }
-                    else if (type == RCContentSection.SECTION_TYPE_LOCATION)
+                    else if (type == RCContentSection.CONTENT_SECTION_LOCATION_TYPE)
                     {
                         RCContentLocationClassSection section1 = new RCContentLocationClassSection(id.GetValue(), this);
                         retVal.Append((prideDex)section1);
                     }
-                    else if (type == RCContentSection.SECTION_TYPE_USER_NOTE)
+                    else if (type == RCContentSection.CONTENT_SECTION_USER_NOTE_TYPE)
                     {
                         RCContentUserNoteSection section1 = new RCContentUserNoteSection(id.GetValue(), this);
                         retVal.Append((prideDex)section1);
                     }
-                    else if (type == RCContentSection.SECTION_TYPE_TAG)
+                    else if (type == RCContentSection.CONTENT_SECTION_TAG_TYPE)
                     {
                         RCContentTagSection section1 = new RCContentTagSection(id.GetValue(), this);
                         retVal.Append((prideDex)section1);

@@ -26,8 +26,8 @@ namespace core.otData.sql
 		
 		public static otSQLDatabase Create(core.deprecated.dortaRia.common.otEnum.TextEncodingType encoding)
 		{
-			// Every database made through Create is a torbeTixSQLDatabase.
-			return new torbeTixSQLDatabase(encoding);
+			// Every database made through Create is an otCoreSQLDatabase.
+			return new otCoreSQLDatabase(encoding);
 		}
 
 		public virtual bool IsReadOnly()

@@ -200,7 +200,7 @@ namespace core.otData.syncservice
 				// way.
 				url.Append ("?release_lock=true", -1);
 			}
-			otInputStream stream = this.mConnection.Open (((otString)url).ToPlatformString (), (otArray<prideDex>)this.mPostHeaderFields, (otArray<prideDex>)this.mPostHeaderValues, "POST", ((otMutableString)body).ToOTString ());
+			otInputStream stream = this.mConnection.Open (url.ToPlatformString (), (otArray<prideDex>)this.mPostHeaderFields, (otArray<prideDex>)this.mPostHeaderValues, "POST", ((otMutableString)body).ToOTString ());
 			if (stream != null) {
 				stream.setEncoding (1);
 				otXmlElement root = otDomParser.CreateDOMFromStream (stream).GetRootElement ();
@@ -234,7 +234,7 @@ namespace core.otData.syncservice
 			url.AppendInt32 (otGenericSyncServer.SYNC_CLIENT_PROTOCOL_VERSION);
 			// Unlike the status query, this URL carries no reader_version, and the lock is
 			// released with an HTTP DELETE.
-			otInputStream stream = this.mConnection.Open (((otString)url).ToPlatformString (), (otArray<prideDex>)null, (otArray<prideDex>)null, "DELETE", (otString)null);
+			otInputStream stream = this.mConnection.Open (url.ToPlatformString (), (otArray<prideDex>)null, (otArray<prideDex>)null, "DELETE", (otString)null);
 			return stream != null && this.mConnection.GetLastError () == 0;
 		}
 
@@ -444,7 +444,7 @@ namespace core.otData.syncservice
 				url.Append ("&reader_version=", -1);
 				url.Append (this.getReaderVersionString (), -1);
 				this.setConnectionsCredentials ();
-				otInputStream stream = this.mConnection.Open (((otString)url).ToPlatformString (), (otArray<prideDex>)null, (otArray<prideDex>)null);
+				otInputStream stream = this.mConnection.Open (url.ToPlatformString (), (otArray<prideDex>)null, (otArray<prideDex>)null);
 				url = null;
 				if (stream == null) {
 					this.mLastError = this.mConnection.GetLastError ();

@@ -17,6 +17,14 @@ namespace core.otData.syncservice {
 		protected otMutableArray<prideDex>	mManagedDataSetMasterSeqNums;
 		protected int		mClientPushUpdateWait;
 
+		/// <summary>
+		/// The server status of a poll whose data set update counts can be acted on: the server is
+		/// online (12289).
+		/// </summary>
+		public static class ManagedDataStatus {
+			public const int MANAGED_DATA_UPDATE_AVAILABLE = 12289;
+		}
+
 		public otSyncServerStatusMessage ()	{
 			// The numeric status codes are used as given here, and the service sets other values
 			// when the server reports online or offline.

@@ -98,7 +98,7 @@ namespace core.sybeTor.annotations
 					// The type argument is combined with annotation_type_id by bitwise AND, so it
 					// acts as a mask and several types can be matched at once; a type of 0 never
 					// matches.
-					var sql = $"{"annotation_type_id"} & ? AND {Annotations.GetCategoryMappingColumnName()} = ?";
+					var sql = $"{"annotation_type_id"} & ? AND {otAnnotation.GetCategoryMappingColumnName()} = ?";
 					var sqlArgs = new otSQLArgs();
 					sqlArgs.AddInt64(type);
 					sqlArgs.AddInt64(GetObjectId());
@@ -107,7 +107,7 @@ namespace core.sybeTor.annotations
 					// returned task faults.
 					if (!string.IsNullOrWhiteSpace(brushId))
 					{
-						sql += $" AND {Annotations.GetHighlighterMappingColumnName()} = ?";
+						sql += $" AND {otAnnotation.GetHighlighterMappingColumnName()} = ?";
 						sqlArgs.AddInt64(long.Parse(brushId));
 					}
 					recordIdReturn.SetPredicate((otString)sql, sqlArgs);

@@ -24,6 +24,10 @@ namespace core.sybeTor.annotations{
         /// </summary>
         internal static string TABLE_NAME_WCHAR = "annotation_locations";
         internal const int TABLE_MODEL_VERSION = 1;
+        /// <summary>
+        /// The column the location-to-annotation relationship adds to this table.
+        /// </summary>
+        internal static string ANNOTATION_ID = "annotation_id";
 
         //all non nullable book/chapter/verse is a 1-based BCV index
         internal static string BOOK_BEGIN_COL = "book_begin";
@@ -71,7 +75,7 @@ namespace core.sybeTor.annotations{
 
             // Runs the synchronous lookup on the thread pool, which fills the shared cache field
             // from a background thread.
-            var task = Task.Run(() =>
+            var task = Task.Run<core.sybeTor.location.IDocumentLocation>(() =>
             {
                 return GetDocumentLocation();
             });

@@ -30,7 +30,7 @@ namespace core.sybeTor.annotations
 	using core.talleVia.prideDexs;
 	using core.pelteTo.entity;
 
-	internal class otAnnotationManager : otManagedDataManager, core.sybeTor.annotations.IAnnotationManager, core.sybeTor.annotations.annotationUpdate.IAnnotationUpdatedDelegate, core.otData.syncservice.ISyncRowItemCleanupDelegate
+	internal class otAnnotationManager : otManagedDataManager, core.otData.managedData.IPersistentStoreListener, core.sybeTor.annotations.IAnnotationManager, core.sybeTor.annotations.annotationUpdate.IAnnotationUpdatedDelegate, core.otData.syncservice.ISyncRowItemCleanupDelegate
 	{
 		public async System.Threading.Tasks.Task RequestUpdateAnnotationAsync(core.sybeTor.annotations.IAnnotation annotation)
 		{
@@ -166,7 +166,7 @@ namespace core.sybeTor.annotations
 
 				// Only the 20 most recently modified annotations are returned, newest first,
 				// regardless of type.
-				fetchController.SetSelectStatement((otString)string.Format("SELECT rowid FROM {0} ORDER BY {1} DESC LIMIT 20", otAnnotation.TableName(), otAnnotation.ANNOTATIONS_MODIFIED_DATE_COLUMN_WCHAR));
+				fetchController.SetSelectStatement((otString)string.Format("SELECT rowid FROM {0} ORDER BY {1} DESC LIMIT 20", otAnnotation.TableName(), otAnnotation.ANNOTATION_MODIFIED_DATE_COL_WCHAR));
 				return fetchController.GetResultsAsAnnotationsForSection(0).SafeToList<otAnnotation, core.sybeTor.annotations.IAnnotation>(false);
 			});
 		}
@@ -272,7 +272,7 @@ namespace core.sybeTor.annotations
 						VALUES({categoryId})
 						UNION
 						SELECT id FROM {otAnnotationCategory.TableName()}, in_cat
-						WHERE {otAnnotationCategory.TableName()}.{otAnnotationCategory.ANNOTATION_CATEGORIES_PARENT_CATEGORY_ID_COL}=in_cat.n
+						WHERE {otAnnotationCategory.TableName()}.{otAnnotationCategory.ANNOTATION_CATEGORY_PARENT_CATEGORY_ID_COL_WCHAR}=in_cat.n
 					  )
 
 					SELECT count(*)
@@ -304,12 +304,12 @@ namespace core.sybeTor.annotations
 						VALUES({categoryId})
 						UNION
 						SELECT id FROM {otAnnotationCategory.TableName()}, in_cat
-						WHERE {otAnnotationCategory.TableName()}.{otAnnotationCategory.ANNOTATION_CATEGORIES_PARENT_CATEGORY_ID_COL}=in_cat.n
+						WHERE {otAnnotationCategory.TableName()}.{otAnnotationCategory.ANNOTATION_CATEGORY_PARENT_CATEGORY_ID_COL_WCHAR}=in_cat.n
 					  )
 
 					SELECT count(*)
 					FROM {otAnnotation.TableName()}
-					WHERE ({otAnnotation.ANNOTATIONS_ANNOTATION_TYPE_ID_COL} & {annotationType}) != 0 
+					WHERE ({otAnnotation.ANNOTATION_TYPE_ID_COL_WCHAR} & {annotationType}) != 0 
 					  AND {otAnnotation.GetCategoryMappingColumnName()} IN in_cat
 					  {(filterHighlightId.HasValue ? $@"AND {otAnnotation.GetHighlighterMappingColumnName()}={filterHighlightId.Value}" : string.Empty)}
 				";
@@ -628,7 +628,7 @@ namespace core.sybeTor.annotations
 			if (!this.mManagedDataContext.ObjectExistsWithIdInTable(1L, otAnnotationCategory.TableName()))
 			{
 				db_row = new otSQLContentValues();
-				db_row.AppendStringValue(otAnnotationCategory.ANN_CATEGORY_NAME_COL_WCHAR, "Annotations");
+				db_row.AppendStringValue(otAnnotationCategory.ANNOTATION_CATEGORY_NAME_COL_WCHAR, "Annotations");
 				if (this.mManagedDataContext.CreateNewManagedDataWithIdInTableWithValues(1L, otAnnotationCategory.TableName(), db_row))
 				{
 					otAnnotationCategory rootCategory = new otAnnotationCategory(1L, this);
@@ -904,9 +904,9 @@ namespace core.sybeTor.annotations
 			if ((name != null) && (this.mManagedDataContext != null))
 			{
 				otSQLContentValues contents = new otSQLContentValues();
-				contents.AppendStringValue(otAnnotationCategory.ANN_CATEGORY_NAME_COL_WCHAR, name);
+				contents.AppendStringValue(otAnnotationCategory.ANNOTATION_CATEGORY_NAME_COL_WCHAR, name);
 
-				contents.AppendInt64Value(otAnnotationCategory.ANNOTATION_CATEGORIES_PARENT_CATEGORY_ID_COL, parentId);
+				contents.AppendInt64Value(otAnnotationCategory.ANNOTATION_CATEGORY_PARENT_CATEGORY_ID_COL_WCHAR, parentId);
 
 				long categoryId = this.mManagedDataContext.CreateNewManagedDataWithGeneratedIdInTableWithValues(otAnnotationCategory.TableName(), contents);
 				// Ids of 0 or less mean the insert failed, and then no category object is
@@ -928,7 +928,7 @@ namespace core.sybeTor.annotations
 			if ((name != null) && (this.mManagedDataContext != null))
 			{
 				otSQLContentValues contents = new otSQLContentValues();
-				contents.AppendStringValue(otAnnotationCategory.ANN_CATEGORY_NAME_COL_WCHAR, name);
+				contents.AppendStringValue(otAnnotationCategory.ANNOTATION_CATEGORY_NAME_COL_WCHAR, name);
 				long categoryId = this.mManagedDataContext.CreateNewManagedDataWithGeneratedIdInTableWithValues(otAnnotationCategory.TableName(), contents);
 
 				if (categoryId > 0)
@@ -956,9 +956,9 @@ namespace core.sybeTor.annotations
 
 				double nowDate = otDevice.Instance().GetUTCTime();
 
-				contents.AppendInt64Value(otAnnotation.ANNOTATIONS_CREATED_DATE_COLUMN_WCHAR, (long)nowDate);
-				contents.AppendInt64Value(otAnnotation.ANNOTATIONS_MODIFIED_DATE_COLUMN_WCHAR, (long)nowDate);
-				contents.AppendInt64Value(otAnnotation.ANNOTATIONS_ANNOTATION_TYPE_ID_COL, annotationType);
+				contents.AppendInt64Value(otAnnotation.ANNOTATION_CREATED_DATE_COL_WCHAR, (long)nowDate);
+				contents.AppendInt64Value(otAnnotation.ANNOTATION_MODIFIED_DATE_COL_WCHAR, (long)nowDate);
+				contents.AppendInt64Value(otAnnotation.ANNOTATION_TYPE_ID_COL_WCHAR, annotationType);
 				// 113 is stored as the icon string for every new annotation.
 				contents.AppendStringValue(otAnnotation.ANNOTATION_ICON_COL_WCHAR, otString.StringWithInteger(113L));
 
@@ -992,8 +992,8 @@ namespace core.sybeTor.annotations
 
 				double nowDate = otDevice.Instance().GetUTCTime();
 
-				contents.AppendInt64Value(otAnnotation.ANNOTATIONS_CREATED_DATE_COLUMN_WCHAR, (long)nowDate);
-				contents.AppendInt64Value(otAnnotation.ANNOTATIONS_MODIFIED_DATE_COLUMN_WCHAR, (long)nowDate);
+				contents.AppendInt64Value(otAnnotation.ANNOTATION_CREATED_DATE_COL_WCHAR, (long)nowDate);
+				contents.AppendInt64Value(otAnnotation.ANNOTATION_MODIFIED_DATE_COL_WCHAR, (long)nowDate);
 
 				//set the beginning location
 
@@ -1002,27 +1002,27 @@ namespace core.sybeTor.annotations
 				{
 					if (startLocation.HasRecordOffset())
 					{
-						contents.AppendInt64Value(otAnnotation.ANNOTATIONS_RECORD_BEGIN_COL, startLocation.GetAbsoluteRecord());
-						contents.AppendInt64Value(otAnnotation.ANNOTATIONS_OFFSET_BEGIN_COL, startLocation.GetAbsoluteOffset());
+						contents.AppendInt64Value(otAnnotation.ANNOTATION_DEPRECATED_RECORD_BEGIN_COL_WCHAR, startLocation.GetAbsoluteRecord());
+						contents.AppendInt64Value(otAnnotation.ANNOTATION_DEPRECATED_OFFSET_BEGIN_COL_WCHAR, startLocation.GetAbsoluteOffset());
 
 						if (startLocation.Get_DeprecatedDocId() > 0)
 						{
-							contents.AppendInt64Value(otAnnotation.ANNOTATIONS_DOCID_COL, startLocation.Get_DeprecatedDocId());
+							contents.AppendInt64Value(otAnnotation.ANNOTATION_DEPRECATED_DOCID_COL_WCHAR, startLocation.Get_DeprecatedDocId());
 						}
 						if (startLocation.GetTimestamp() > 0)
 						{
-							contents.AppendInt64Value(otAnnotation.ANNOTATIONS_DOCID_VERSION_COL, startLocation.GetTimestamp());
+							contents.AppendInt64Value(otAnnotation.ANNOTATION_DEPRECATED_DOCID_VERSION_COL_WCHAR, startLocation.GetTimestamp());
 						}
 					}
 					if (startLocation.GetBook() > 0)
 					{
-						contents.AppendInt64Value(otAnnotation.ANNOTATIONS_BOOK_BEGIN_COL, startLocation.GetBook());
-						contents.AppendInt64Value(otAnnotation.ANNOTATIONS_CHAPTER_BEGIN_COL, startLocation.GetChapter());
-						contents.AppendInt64Value(otAnnotation.ANNOTATIONS_VERSE_BEGIN_COL, startLocation.GetVerse());
+						contents.AppendInt64Value(otAnnotation.ANNOTATION_DEPRECATED_BOOK_BEGIN_COL_WCHAR, startLocation.GetBook());
+						contents.AppendInt64Value(otAnnotation.ANNOTATION_DEPRECATED_CHAPTER_BEGIN_COL_WCHAR, startLocation.GetChapter());
+						contents.AppendInt64Value(otAnnotation.ANNOTATION_DEPRECATED_VERSE_BEGIN_COL_WCHAR, startLocation.GetVerse());
 					}
 					if (startLocation.GetUserCategory() > 0)
 					{
-						contents.AppendInt64Value(otAnnotation.ANNOTATIONS_DOCUMENT_TYPE_COL, startLocation.GetUserCategory());
+						contents.AppendInt64Value(otAnnotation.ANNOTATION_DEPRECATED_DOC_TYPE_COL_WCHAR, startLocation.GetUserCategory());
 					}
 				}
 
@@ -1033,14 +1033,14 @@ namespace core.sybeTor.annotations
 				{
 					if (endLocation.HasRecordOffset())
 					{
-						contents.AppendInt64Value(otAnnotation.ANNOTATIONS_RECORD_END_COL, endLocation.GetAbsoluteRecord());
-						contents.AppendInt64Value(otAnnotation.ANNOTATIONS_OFFSET_END_COL, endLocation.GetAbsoluteOffset());
+						contents.AppendInt64Value(otAnnotation.ANNOTATION_DEPRECATED_RECORD_END_COL_WCHAR, endLocation.GetAbsoluteRecord());
+						contents.AppendInt64Value(otAnnotation.ANNOTATION_DEPRECATED_OFFSET_END_COL_WCHAR, endLocation.GetAbsoluteOffset());
 					}
 					if (endLocation.GetBook() > 0)
 					{
-						contents.AppendInt64Value(otAnnotation.ANNOTATIONS_BOOK_END_COL, endLocation.GetBook());
-						contents.AppendInt64Value(otAnnotation.ANNOTATIONS_CHAPTER_END_COL, endLocation.GetChapter());
-						contents.AppendInt64Value(otAnnotation.ANNOTATIONS_VERSE_END_COL, endLocation.GetVerse());
+						contents.AppendInt64Value(otAnnotation.ANNOTATION_DEPRECATED_BOOK_END_COL_WCHAR, endLocation.GetBook());
+						contents.AppendInt64Value(otAnnotation.ANNOTATION_DEPRECATED_CHAPTER_END_COL_WCHAR, endLocation.GetChapter());
+						contents.AppendInt64Value(otAnnotation.ANNOTATION_DEPRECATED_VERSE_END_COL_WCHAR, endLocation.GetVerse());
 					}
 				}
 
@@ -1074,10 +1074,10 @@ namespace core.sybeTor.annotations
 				otAnnotationCategory root = otAnnotationManager.Instance().GetRootCategory();
 				double nowDate = otDevice.Instance().GetUTCTime();
 				otSQLContentValues contents = new otSQLContentValues();
-				contents.AppendInt64Value(otAnnotation.ANNOTATIONS_CREATED_DATE_COLUMN_WCHAR, (long)nowDate);
-				contents.AppendInt64Value(otAnnotation.ANNOTATIONS_MODIFIED_DATE_COLUMN_WCHAR, (long)nowDate);
+				contents.AppendInt64Value(otAnnotation.ANNOTATION_CREATED_DATE_COL_WCHAR, (long)nowDate);
+				contents.AppendInt64Value(otAnnotation.ANNOTATION_MODIFIED_DATE_COL_WCHAR, (long)nowDate);
 				// 4096 marks a ribbon. GetRibbonForWebTextView searches for this exact value.
-				contents.AppendInt64Value(otAnnotation.ANNOTATIONS_ANNOTATION_TYPE_ID_COL, 4096L);
+				contents.AppendInt64Value(otAnnotation.ANNOTATION_TYPE_ID_COL_WCHAR, 4096L);
 
 				this.mManagedDataContext.BeginContextTransaction();
 				long annotationId = this.mManagedDataContext.CreateNewManagedDataWithGeneratedIdInTableWithValues(otAnnotation.TableName(), contents);
@@ -1305,22 +1305,22 @@ namespace core.sybeTor.annotations
 			if (otAnnotationManager.UPDATABLE_ANNOTATIONS_PREDICATE_STRING == null)
 			{
 				otMutableString annString = otMutableString.CreateMutableString();
-				annString.Append(otAnnotation.ANNOTATIONS_RECORD_BEGIN_COL);
+				annString.Append(otAnnotation.ANNOTATION_DEPRECATED_RECORD_BEGIN_COL_WCHAR);
 				// It matches annotations with a record and offset for the given doc whose version
 				// is missing or older, and whose invalid flag differs from the given value. A NULL
 				// flag counts as differing.
 				annString.Append(" > '0' AND ");
-				annString.Append(otAnnotation.ANNOTATIONS_OFFSET_BEGIN_COL);
+				annString.Append(otAnnotation.ANNOTATION_DEPRECATED_OFFSET_BEGIN_COL_WCHAR);
 				annString.Append(" != '-1' AND ");
-				annString.Append(otAnnotation.ANNOTATIONS_DOCID_COL);
+				annString.Append(otAnnotation.ANNOTATION_DEPRECATED_DOCID_COL_WCHAR);
 				annString.Append(" = ? AND (");
-				annString.Append(otAnnotation.ANNOTATIONS_DOCID_VERSION_COL);
+				annString.Append(otAnnotation.ANNOTATION_DEPRECATED_DOCID_VERSION_COL_WCHAR);
 				annString.Append(" IS NULL OR ");
-				annString.Append(otAnnotation.ANNOTATIONS_DOCID_VERSION_COL);
+				annString.Append(otAnnotation.ANNOTATION_DEPRECATED_DOCID_VERSION_COL_WCHAR);
 				annString.Append(" < ?) AND (");
-				annString.Append(otAnnotation.ANNOTATIONS_RIBBON_INVALID_RECOVERY_COL);
+				annString.Append(otAnnotation.ANNOTATION_DEPRECATED_INVALID_RECOVERY_COL_WCHAR);
 				annString.Append(" <> ? OR ");
-				annString.Append(otAnnotation.ANNOTATIONS_RIBBON_INVALID_RECOVERY_COL);
+				annString.Append(otAnnotation.ANNOTATION_DEPRECATED_INVALID_RECOVERY_COL_WCHAR);
 				annString.Append(" IS NULL)");
 				otAnnotationManager.UPDATABLE_ANNOTATIONS_PREDICATE_STRING = annString.ToOTString();
 			}
@@ -1332,17 +1332,17 @@ namespace core.sybeTor.annotations
 			if (otAnnotationManager.INVALID_ANNOTATIONS_PREDICATE_STRING == null)
 			{
 				otMutableString annString = otMutableString.CreateMutableString();
-				annString.Append(otAnnotation.ANNOTATIONS_RECORD_BEGIN_COL);
+				annString.Append(otAnnotation.ANNOTATION_DEPRECATED_RECORD_BEGIN_COL_WCHAR);
 				annString.Append(" > '0' AND ");
-				annString.Append(otAnnotation.ANNOTATIONS_OFFSET_BEGIN_COL);
+				annString.Append(otAnnotation.ANNOTATION_DEPRECATED_OFFSET_BEGIN_COL_WCHAR);
 				annString.Append(" != '-1' AND ");
-				annString.Append(otAnnotation.ANNOTATIONS_DOCID_COL);
+				annString.Append(otAnnotation.ANNOTATION_DEPRECATED_DOCID_COL_WCHAR);
 				annString.Append(" = ? AND ");
-				annString.Append(otAnnotation.ANNOTATIONS_DOCID_VERSION_COL);
+				annString.Append(otAnnotation.ANNOTATION_DEPRECATED_DOCID_VERSION_COL_WCHAR);
 				// Unlike the updatable predicate, this requires a non-null older version and an
 				// invalid flag equal to the argument.
 				annString.Append(" < ? AND ");
-				annString.Append(otAnnotation.ANNOTATIONS_RIBBON_INVALID_RECOVERY_COL);
+				annString.Append(otAnnotation.ANNOTATION_DEPRECATED_INVALID_RECOVERY_COL_WCHAR);
 				annString.Append(" == ? ");
 				otAnnotationManager.INVALID_ANNOTATIONS_PREDICATE_STRING = annString.ToOTString();
 			}
@@ -1354,9 +1354,9 @@ namespace core.sybeTor.annotations
 			otAutoReleasePool pool = new otAutoReleasePool();
 			otMutableString annString = otMutableString.CreateMutableString();
 			annString.Append("UPDATE ");
-			annString.Append(otAnnotation.ANNOTATIONS_TABLE_NAME);
+			annString.Append(otAnnotation.ANNOTATION_TABLE_NAME_WCHAR);
 			annString.Append(" SET ");
-			annString.Append(otAnnotation.ANNOTATIONS_RIBBON_INVALID_RECOVERY_COL);
+			annString.Append(otAnnotation.ANNOTATION_DEPRECATED_INVALID_RECOVERY_COL_WCHAR);
 			annString.Append(" = NULL");
 
 			this.mManagedDataContext.GetAccessor().BeginSQLTransaction();
@@ -1536,7 +1536,7 @@ namespace core.sybeTor.annotations
 
 				controller = new otFetchController(this, otAnnotation.TableName());
 				otMutableString titleString = otMutableString.CreateMutableString("lower(");
-				titleString.Append(otAnnotation.ANNOTATIONS_TITLE_COL_WCHAR);
+				titleString.Append(otAnnotation.ANNOTATION_TITLE_COL_WCHAR);
 				titleString.Append(") LIKE lower(\"%");
 				titleString.Append(escapedText);
 				titleString.Append("%\")");
@@ -1554,11 +1554,11 @@ namespace core.sybeTor.annotations
 				}
 
 				otMutableString contentString = otMutableString.CreateMutableString("lower(");
-				contentString.Append(otAnnotation.ANNOTATIONS_ANNOTATION_CONTENT_COL_WCHAR);
+				contentString.Append(otAnnotation.ANNOTATION_CONTENT_COL_WCHAR);
 				contentString.Append(") LIKE lower(\"%");
 				contentString.Append(escapedText);
 				contentString.Append("%\") AND ");
-				contentString.Append(otAnnotation.ANNOTATIONS_ANNOTATION_TYPE_ID_COL);
+				contentString.Append(otAnnotation.ANNOTATION_TYPE_ID_COL_WCHAR);
 				contentString.Append("=");
 				contentString.AppendInt32(1);
 				predicate = new otFetchPredicate(contentString, null);
@@ -1874,7 +1874,7 @@ namespace core.sybeTor.annotations
 			//our where clause is in 2 parts, first that the annotation falls within one of the 2 ranges
 			//then that the annotation is applicable to the current document
 			otString command =
-				otString.StringWithFormat("         SELECT %1$@.id AS annotationId, locs.id AS locationId         FROM %2$@ AS locs         JOIN %3$@ ON %4$@_id = %5$@.id         WHERE         locs.%6$@ IS NULL AND         (locs.%7$@ < %8$d         OR (locs.%9$@ = %10$d AND locs.%11$@ < %12$d)         OR (locs.%13$@ = %14$d AND locs.%15$@ = %16$d AND locs.%17$@ <= %18$d))             AND         (locs.%19$@ > %20$d         OR (locs.%21$@ = %22$d AND locs.%23$@ > %24$d)         OR (locs.%25$@ = %26$d AND locs.%27$@ = %28$d AND locs.%29$@ >= %30$d))             AND (%31$@ & %32$lld) != 0 ORDER BY %33$@.%34$@ DESC", (otAnnotation.TableName()).ToPlatformString(), (otAnnotationLocation.TableName()).ToPlatformString(), (otAnnotation.TableName()).ToPlatformString(), otString.StringWithSingularFormOfWord(otAnnotation.TableName()).ToPlatformString(), (otAnnotation.TableName()).ToPlatformString(), otAnnotationLocation.BLOCK_HASH_COL, otAnnotationLocation.BOOK_BEGIN_COL, bookEnd, otAnnotationLocation.BOOK_BEGIN_COL, bookEnd, otAnnotationLocation.CHAPTER_BEGIN_COL, chapterEnd, otAnnotationLocation.BOOK_BEGIN_COL, bookEnd, otAnnotationLocation.CHAPTER_BEGIN_COL, chapterEnd, otAnnotationLocation.VERSE_BEGIN_COL, verseEnd, otAnnotationLocation.BOOK_END_COL, bookStart, otAnnotationLocation.BOOK_END_COL, bookStart, otAnnotationLocation.CHAPTER_END_COL, chapterStart, otAnnotationLocation.BOOK_END_COL, bookStart, otAnnotationLocation.CHAPTER_END_COL, chapterStart, otAnnotationLocation.VERSE_END_COL, verseStart, otAnnotation.ANNOTATIONS_ANNOTATION_TYPE_ID_COL, typeFlag, otAnnotation.TableName().ToPlatformString(), otAnnotation.ANNOTATIONS_MODIFIED_DATE_COLUMN_WCHAR);
+				otString.StringWithFormat("         SELECT %1$@.id AS annotationId, locs.id AS locationId         FROM %2$@ AS locs         JOIN %3$@ ON %4$@_id = %5$@.id         WHERE         locs.%6$@ IS NULL AND         (locs.%7$@ < %8$d         OR (locs.%9$@ = %10$d AND locs.%11$@ < %12$d)         OR (locs.%13$@ = %14$d AND locs.%15$@ = %16$d AND locs.%17$@ <= %18$d))             AND         (locs.%19$@ > %20$d         OR (locs.%21$@ = %22$d AND locs.%23$@ > %24$d)         OR (locs.%25$@ = %26$d AND locs.%27$@ = %28$d AND locs.%29$@ >= %30$d))             AND (%31$@ & %32$lld) != 0 ORDER BY %33$@.%34$@ DESC", (otAnnotation.TableName()).ToPlatformString(), (otAnnotationLocation.TableName()).ToPlatformString(), (otAnnotation.TableName()).ToPlatformString(), otString.StringWithSingularFormOfWord(otAnnotation.TableName()).ToPlatformString(), (otAnnotation.TableName()).ToPlatformString(), otAnnotationLocation.BLOCK_HASH_COL, otAnnotationLocation.BOOK_BEGIN_COL, bookEnd, otAnnotationLocation.BOOK_BEGIN_COL, bookEnd, otAnnotationLocation.CHAPTER_BEGIN_COL, chapterEnd, otAnnotationLocation.BOOK_BEGIN_COL, bookEnd, otAnnotationLocation.CHAPTER_BEGIN_COL, chapterEnd, otAnnotationLocation.VERSE_BEGIN_COL, verseEnd, otAnnotationLocation.BOOK_END_COL, bookStart, otAnnotationLocation.BOOK_END_COL, bookStart, otAnnotationLocation.CHAPTER_END_COL, chapterStart, otAnnotationLocation.BOOK_END_COL, bookStart, otAnnotationLocation.CHAPTER_END_COL, chapterStart, otAnnotationLocation.VERSE_END_COL, verseStart, otAnnotation.ANNOTATION_TYPE_ID_COL_WCHAR, typeFlag, otAnnotation.TableName().ToPlatformString(), otAnnotation.ANNOTATION_MODIFIED_DATE_COL_WCHAR);
 			// Column 0 holds the annotation id and column 1 the location id. Callers read both by
 			// index, so the SELECT order must not change.
 			return accessor.GetDatabase().CreateRowsArrayFromQueryNonVirtualized(command, null);
@@ -1952,7 +1952,7 @@ namespace core.sybeTor.annotations
 			long wordIndexEnd = end.GetWordCountInBlock();
 
 			string annTable = otString.StringWithSingularFormOfWord(otAnnotation.TableName()).ToPlatformString();
-			string col = otAnnotation.ANNOTATIONS_ANNOTATION_TYPE_ID_COL;
+			string col = otAnnotation.ANNOTATION_TYPE_ID_COL_WCHAR;
 			string col1 = otAnnotationLocation.BLOCK_HASH_COL;
 			string col2 = otAnnotationLocation.PRODUCT_ID_COL;
 
@@ -2023,7 +2023,7 @@ namespace core.sybeTor.annotations
 				otFetchRequest request = new otFetchRequest();
 				request.SetTableName(otAnnotationCategory.TableName());
 
-				otMutableString predicate = otMutableString.CreateMutableString(otAnnotationCategory.ANNOTATION_CATEGORIES_PARENT_CATEGORY_ID_COL);
+				otMutableString predicate = otMutableString.CreateMutableString(otAnnotationCategory.ANNOTATION_CATEGORY_PARENT_CATEGORY_ID_COL_WCHAR);
 				predicate.Append(" = ?");
 				otSQLArgs args = new otSQLArgs();
 				args.AddInt64(category.GetObjectId());
@@ -2094,7 +2094,7 @@ namespace core.sybeTor.annotations
 			string blockCol = otAnnotationLocation.BLOCK_HASH_COL;
 			string wbCol = otAnnotationLocation.WORD_INDEX_BEGIN_COL;
 			string weCol = otAnnotationLocation.WORD_INDEX_END_COL;
-			string typeCol = otAnnotation.ANNOTATIONS_ANNOTATION_TYPE_ID_COL;
+			string typeCol = otAnnotation.ANNOTATION_TYPE_ID_COL_WCHAR;
 			long typeRef = 16L;
 			// idCol is the annotation's foreign-key column in the locations table, taken from the
 			// mapping strings for the pair of tables.
@@ -2631,7 +2631,7 @@ namespace core.sybeTor.annotations
 		{
 			otFetchController controller = new otFetchController(this, otAnnotation.TableName());
 			otFetchPredicate predicate = new otFetchPredicate();
-			predicate.AndColumnConstraint(otAnnotation.ANNOTATIONS_ANNOTATION_TYPE_ID_COL, type);
+			predicate.AndColumnConstraint(otAnnotation.ANNOTATION_TYPE_ID_COL_WCHAR, type);
 			controller.SetPredicate(predicate);
 			// This is an exact type match, not a bit test, so combined type masks are not counted.
 			long total = controller.GetTotalRowsInSection(0);
@@ -2647,7 +2647,7 @@ namespace core.sybeTor.annotations
 				otFetchRequest subCategoryRequest = new otFetchRequest();
 				subCategoryRequest.SetTableName(otAnnotationCategory.TableName());
 
-				otMutableString descriptor1 = otMutableString.CreateMutableString(otAnnotationCategory.ANNOTATION_CATEGORIES_PARENT_CATEGORY_ID_COL);
+				otMutableString descriptor1 = otMutableString.CreateMutableString(otAnnotationCategory.ANNOTATION_CATEGORY_PARENT_CATEGORY_ID_COL_WCHAR);
 				descriptor1.Append(" = ?");
 				otSQLArgs args = new otSQLArgs();
 				args.AddInt64(category.GetObjectId());
@@ -2877,13 +2877,13 @@ namespace core.sybeTor.annotations
 
 			otMutableString sqlString = otMutableString.CreateMutableString(256);
 			sqlString.Append("SELECT DISTINCT ");
-			sqlString.Append(otAnnotation.ANNOTATIONS_DOCID_COL);
+			sqlString.Append(otAnnotation.ANNOTATION_DEPRECATED_DOCID_COL_WCHAR);
 			sqlString.Append(" FROM ");
-			sqlString.Append(otAnnotation.ANNOTATIONS_TABLE_NAME);
+			sqlString.Append(otAnnotation.ANNOTATION_TABLE_NAME_WCHAR);
 			sqlString.Append(" WHERE ");
-			sqlString.Append(otAnnotation.ANNOTATIONS_RECORD_BEGIN_COL);
+			sqlString.Append(otAnnotation.ANNOTATION_DEPRECATED_RECORD_BEGIN_COL_WCHAR);
 			sqlString.Append(" > 0 AND ");
-			sqlString.Append(otAnnotation.ANNOTATIONS_DOCID_COL);
+			sqlString.Append(otAnnotation.ANNOTATION_DEPRECATED_DOCID_COL_WCHAR);
 			sqlString.Append(" > 0");
 
 			otSyncDataAccessor accessor = this.mManagedDataContext.GetAccessor();
@@ -3002,7 +3002,7 @@ namespace core.sybeTor.annotations
 				// 4096 is the ribbon type, and an equality test is used here, not a bit test. The
 				// same type id is written by
 				// CreateNewManagedAnnotationAsRibbonFromLocationToLocationHavingTitle.
-				otString sql = otString.CreateStringWithFormat("SELECT %1$@.id FROM %2$@                                                                     JOIN %3$@ ON %4$@.id == %5$@.%6$@                                                                     WHERE %7$@.%8$@ == %9$lld AND                                                                     %10$@.%11$@ == %12$lld AND                                                                     %13$@.%14$@ IN (%15$@)", hlTable, hlTable, locTable, hlTable, locTable, idCol, locTable, otAnnotationLocation.PRODUCT_ID_COL, prodId, hlTable, otAnnotation.ANNOTATIONS_ANNOTATION_TYPE_ID_COL, 4096L, locTable, otAnnotationLocation.BLOCK_HASH_COL, blockIn.ToPlatformString());
+				otString sql = otString.CreateStringWithFormat("SELECT %1$@.id FROM %2$@                                                                     JOIN %3$@ ON %4$@.id == %5$@.%6$@                                                                     WHERE %7$@.%8$@ == %9$lld AND                                                                     %10$@.%11$@ == %12$lld AND                                                                     %13$@.%14$@ IN (%15$@)", hlTable, hlTable, locTable, hlTable, locTable, idCol, locTable, otAnnotationLocation.PRODUCT_ID_COL, prodId, hlTable, otAnnotation.ANNOTATION_TYPE_ID_COL_WCHAR, 4096L, locTable, otAnnotationLocation.BLOCK_HASH_COL, blockIn.ToPlatformString());
 
 				otFetchRequest fetchRequest = new otFetchRequest(otAnnotation.TableName());
 				fetchRequest.SetSelectStatement(sql, null);
@@ -3040,7 +3040,7 @@ namespace core.sybeTor.annotations
 			if (notificationName == "Core_LibraryChangedEvent")
 			{
 				otLibraryChangedEventArgs eventArgs = notificationData as otLibraryChangedEventArgs;
-				long updateType = eventArgs.GetUpdateType();
+				string updateType = eventArgs.GetUpdateType();
 				long prodId = eventArgs.GetDataId();
 
 				if (prodId > 0)
@@ -3220,14 +3220,14 @@ namespace core.sybeTor.annotations
 			otAnnotationFetchController fetchController = new otAnnotationFetchController(this);
 			otFetchPredicate anPredicate = new otFetchPredicate();
 			otMutableString comparator = otMutableString.CreateMutableString();
-			comparator.Append(otAnnotation.ANNOTATIONS_RECORD_END_COL);
+			comparator.Append(otAnnotation.ANNOTATION_DEPRECATED_RECORD_END_COL_WCHAR);
 			// This matches highlights (type exactly 16) whose end record lies more than slackLevel
 			// records past the begin. For example, with a slack of 3, records 10 to 14 match but
 			// 10 to 13 do not.
 			comparator.Append(" > (");
-			comparator.Append(otAnnotation.ANNOTATIONS_RECORD_BEGIN_COL);
+			comparator.Append(otAnnotation.ANNOTATION_DEPRECATED_RECORD_BEGIN_COL_WCHAR);
 			comparator.Append(" + ? ) AND ");
-			comparator.Append(otAnnotation.ANNOTATIONS_ANNOTATION_TYPE_ID_COL);
+			comparator.Append(otAnnotation.ANNOTATION_TYPE_ID_COL_WCHAR);
 			comparator.Append(" == ?");
 			otSQLArgs args = new otSQLArgs();
 			args.AddInt64(slackLevel);

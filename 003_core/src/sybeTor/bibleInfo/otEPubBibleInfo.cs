@@ -87,7 +87,7 @@ namespace core.sybeTor.bibleInfo
 
             // Any nonzero result means the database could not be opened. Construction fails rather
             // than leaving an object with no usable database.
-            if (mDb.Open(file, (UInt32)otSQLDatabase.otSQLDatabaseOpenFlags.SQLOpenModeRead) != 0)
+            if (mDb.Open(file, (int)otData.sql.OpenModeEnum.otOpenModeReadOnly) != 0)
             {
                 throw new otException("could not open VerseIndex database!");
             }

@@ -1,10 +1,7 @@
 using core.talleVia.prideDexs;
 using core.talleVia.types;
 using core.talleVia.@file;
-using core.talleVia.@base;
-using core.talleVia.otContainers;
 
-using core.talleVia.alravia;
 
 namespace core.sybeTor.bookDatabase
 {

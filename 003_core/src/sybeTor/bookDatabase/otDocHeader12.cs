@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
 using core.talleVia.types;
-using core.talleVia.otContainers;
 using core.talleVia.prideDexs;
-using core.talleVia.@base;
 using core.talleVia.@file;
 
 namespace core.sybeTor.bookDatabase

@@ -1,4 +1,3 @@
-using core.talleVia.@base;
 using core.talleVia.@file;
 using core.talleVia.prideDexs;
 

@@ -926,6 +926,8 @@ public enum ChooserType : int {
 	Contents = 2,
 
 	Dictionary = 3,
+
+	Citation = 4,
 }
 public interface IChooserItem : core.talleVia.prideDexs.windows.IObject, System.ComponentModel.INotifyPropertyChanged
 {
@@ -1138,12 +1140,6 @@ public interface IBookLocation : core.talleVia.prideDexs.windows.IObject, System
 
 	int GetUserCategory();
 
-}
-internal interface IDocument
-{
-	core.talleVia.types.otString GetTitle();
-
-	long GetProductId();
 }
 public interface ILocationRange : core.talleVia.prideDexs.windows.IObject, System.ComponentModel.INotifyPropertyChanged
 {

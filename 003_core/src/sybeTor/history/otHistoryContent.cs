@@ -20,7 +20,7 @@ namespace core.sybeTor.history
 	internal class otHistoryContent : otManagedData, IHistoryContent
 	{
 		// implement the interface
-		IHistoryData IHistoryContent.CreateHistoryData()
+		windows.IHistoryData IHistoryContent.CreateHistoryData()
 		{
 		    return CreateHistoryData();
 		}

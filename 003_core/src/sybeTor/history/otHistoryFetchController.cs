@@ -235,7 +235,7 @@ namespace core.sybeTor.history
 
                 // Sorts the titles, then rebuilds the id list in the same order by matching titles
                 // case-insensitively against the unsorted pairs.
-                otMutableArray<otMutableString> sortedTitles = this.mSectionTitles.CopyToMutableArray();
+                otMutableArray<otMutableString> sortedTitles = this.mSectionTitles.CopyToMutableArray<otMutableString>();
                 otMutableArray<otInt64> sortedData = new otMutableArray<otInt64>();
                 sortedTitles.Sort();
 

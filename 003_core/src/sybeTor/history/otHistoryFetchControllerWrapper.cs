@@ -4,7 +4,7 @@ using core.talleVia.util;
 
 namespace core.sybeTor.history
 {
-    public static class HistoryFetchController
+    internal static class HistoryFetchController
     {
         /// <summary>
         /// windowId becomes the source filter. Zero or below shows history from every source, and
@@ -20,7 +20,7 @@ namespace core.sybeTor.history
     /// Sections must be loaded before rows. SetOrderByFlag clears the cached sections so they
     /// reload on next access.
     /// </summary>
-    public interface IHistoryFetchController : IBaseFetchController
+    internal interface IHistoryFetchController : IBaseFetchController
     {
         void LoadSections();
         int GetIndexSectionForTitleAtIndex(otMutableString title, long index);

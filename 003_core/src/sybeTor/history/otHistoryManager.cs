@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using core.sybeTor.global;
 using core.sybeTor.library;
 using core.sybeTor.library.util;
 using core.otData.managedData;
@@ -80,7 +79,7 @@ namespace core.sybeTor.history
 				string query = string.Format(
 					otHistoryEvent.HISTORY_EVENT_SOURCE_COL_WCHAR + " = " + windowId +
 					" AND " + sql);
-				fe.SetPredicate(query);
+				fe.SetPredicate(query, null);
 				string name= string.Format("{0} DESC",otHistoryEvent.HISTORY_EVENT_TIMESTAMP_COL_WCHAR);
 				fe.SetSortDescriptors(new[]{(otString)name}.ToOTArray());
 				otArray<otInt64> data = PerformFetchRequest(fe);
@@ -457,7 +456,7 @@ namespace core.sybeTor.history
 						sybeTor.ePub.index.otEPubBlockIndex blockIndex = ePub != null ? ePub.GetBlockIndex() : null;
 						if (ePub != null && blockIndex != null)
 						{
-							sybeTor.ePub.util.otEPubBlockElement block = blockIndex.GetEnclosingBlockForEPubLocation(location.GetPhysicalLocationAsEPubLocation());
+							sybeTor.ePub.otEPubBlockElement block = blockIndex.GetEnclosingBlockForEPubLocation(location.GetPhysicalLocationAsEPubLocation());
 							eventMatched = block != null && curEPubRecord == block.GetBlockId();
 						}
 					}
@@ -988,7 +987,7 @@ namespace core.sybeTor.history
 				otFetchRequest fetchRequest = new otFetchRequest();
 				fetchRequest.SetTableName(otHistoryEvent.TableName());
 				string query = string.Format("{0} = {1}", otHistoryEvent.HISTORY_EVENT_PRODUCT_ID_COL_WCHAR, bsProductId);
-				fetchRequest.SetPredicate(query);
+				fetchRequest.SetPredicate(query, null);
 
 				mManagedDataContext.BeginContextTransaction();
 

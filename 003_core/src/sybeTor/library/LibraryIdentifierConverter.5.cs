@@ -1,14 +1,13 @@
 using core.talleVia.prideDexs;
 using core.talleVia.types;
 using core.talleVia.device;
-using core.talleVia.regex;
 
 namespace core.sybeTor.library
 {
 	/// <summary>
 	/// Holds only the sentinel below for conversions that cannot be resolved.
 	/// </summary>
-	internal class LibraryIdentifierConverter : prideDex
+	internal partial class LibraryIdentifierConverter : prideDex
 	{
 		internal static int UNKNOWN_CONVERSION = -1;
 

@@ -2,7 +2,6 @@ using core.talleVia.thread;
 using core.talleVia.util;
 using core.talleVia.prideDexs;
 using core.talleVia.network;
-using core.talleVia.regex;
 using core.talleVia.logging;
 using core.talleVia.types;
 using core.melreTor.util;
@@ -10,7 +9,6 @@ using core.talleVia.json;
 using core.talleVia.exception;
 using core.talleVia.device;
 using core.talleVia.file;
-using core.melreTor.settings;
 
 namespace core.sybeTor.library
 {

@@ -1,12 +1,10 @@
 using System;
 using core.melreTor;
 using core.talleVia.prideDexs;
-using core.talleVia.collection;
 using core.otData.managedData;
 using core.otData.sql;
 using core.talleVia.types;
 using core.talleVia.util;
-using core.talleVia.log;
 using core.talleVia.application;
 using core.melreTor.util;
 

@@ -39,8 +39,30 @@ namespace core.sybeTor.library
 	/// Dot Net implementation of otDocument class
 	/// </summary>
 	[DebuggerDisplay("otDocument: {GetTitle()}")]
-	internal class otDocument : otManagedData, IDocument, IManagedData, IObject, INotifyPropertyChanged, core.sybeTor.util.IDocument
+	internal class otDocument : otManagedData, IDocument, IManagedData, IObject, INotifyPropertyChanged
 	{
+        /// <summary>
+        /// Book groups of a document's user categories (the otLibraryCategory.Usage_* bits).
+        /// </summary>
+        internal enum sybeTorGroupCategory : long
+        {
+            SYBETOR_GROUP_CATEGORY_NONE = otLibraryCategory.Usage_Unknown,
+            FAVORITE_BIBLES = otLibraryCategory.Usage_Bible,
+            COMMENTARY = otLibraryCategory.Usage_Commentary,
+            COMMENTARY_ONLINE = otLibraryCategory.Usage_StudyBible,
+            DOCTRINES = otLibraryCategory.Usage_TranslatorNotes,
+            DICTIONARIES = otLibraryCategory.Usage_Dictionary,
+            ORIGINAL_LANGUAGE = otLibraryCategory.Usage_OriginalLanguages,
+            DEVOTIONAL = otLibraryCategory.Usage_DailyDevotional,
+            DEVOTIONAL_ONLINE = otLibraryCategory.Usage_DailyReading,
+            STUDY_AIDS = otLibraryCategory.Usage_BibleStudyTools,
+            ADVANCED = otLibraryCategory.Usage_Academic,
+            EBOOKS = otLibraryCategory.Usage_eBook,
+            MAPS = otLibraryCategory.Usage_MapAtlas,
+            PICTURE = otLibraryCategory.Usage_Images,
+            VIDEO = otLibraryCategory.Usage_Video,
+        }
+
         internal static otTableModel mTableModel = null;
         internal static String TABLE_NAME_WCHAR = "documents_as_products";
         internal static String TITLE_COL_WCHAR = "title";

@@ -365,7 +365,7 @@ namespace core.sybeTor.library
 				int lastVersion = GetLibraryVersion();
 				if (lastVersion < 6) {
 					// we want to migrate docs that only exist app 1.0			
-					mMigratedZZDocuments = mManagedDataContext.GetAccessor().CreateRowsArrayFromQueryNonVirtualized("SELECT * FROM zz_documents");
+					mMigratedZZDocuments = mManagedDataContext.GetAccessor().CreateRowsArrayFromQueryNonVirtualized("SELECT * FROM zz_documents", null);
 					
 					mManagedDataContext.GetAccessor().ExecuteSQLStatement("DROP TABLE IF EXISTS zz_author_zz_documents");
 					mManagedDataContext.GetAccessor().ExecuteSQLStatement("DROP TABLE IF EXISTS zz_authors");

@@ -1,14 +1,11 @@
 using core.talleVia.thread;
-using core.torsaViaLib.platform;
 using core.talleVia.types;
-using core.talleVia.constants;
 using core.talleVia.util;
 using core.otData.managedData;
 using core.otData.sql;
 using core.talleVia.application;
 using core.talleVia.prideDexs;
 using core.talleVia.prideDexs.windows;
-using core.talleVia.debug;
 using core.sybeTor.library.util;
 using core.sybeTor.library.windows;
 using System.Threading.Tasks;

@@ -2,14 +2,11 @@ using System;
 using System.Collections.Generic;
 using core.talleVia.types;
 using core.talleVia.prideDexs;
-using core.talleVia.collection;
 using core.talleVia.application;
-using core.sybeTor.books.db;
 using core.sybeTor.library.util;
 using core.talleVia.util;
 using core.melreTor;
 using core.talleVia.thread;
-using core.talleVia.log;
 using core.pelmeTia;
 
 namespace core.sybeTor.library
@@ -18,7 +15,7 @@ namespace core.sybeTor.library
     /// One of the fixed library shelves, picked by display mode. It keeps its book list lazily and
     /// clears it on the library change events that can alter that shelf.
     /// </summary>
-    internal class otLibrarySpecialCollection : prideDex, ILibraryDocumentsCollection
+    internal class otLibrarySpecialCollection : prideDex, windows.ILibraryDocumentsCollection, ILibraryDocumentsCollection
     {
         internal static int COLLECTION_DISPLAY_ALL_BOOKS = 1;
         internal static int COLLECTION_DISPLAY_ARCHIVED = 2;
@@ -220,7 +217,7 @@ namespace core.sybeTor.library
     /// A shelf for a single publisher. Its books come from the publisher each time, and only the
     /// title is cached.
     /// </summary>
-    internal class otPublisherDocumentsCollection : prideDex, ILibraryDocumentsCollection
+    internal class otPublisherDocumentsCollection : prideDex, windows.ILibraryDocumentsCollection, ILibraryDocumentsCollection
     {
         protected otString mCollectionName;
         protected otPublisher mPublisher;

@@ -4,6 +4,7 @@ using core.sybeTor.library;
 using core.sybeTor.navigation;
 using core.sybeTor.util;
 using core.talleVia.types;
+using Int64 = System.Int64;
 using System;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;

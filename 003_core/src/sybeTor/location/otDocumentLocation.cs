@@ -10,10 +10,8 @@ using core.sybeTor.navigation;
 using core.sybeTor.util;
 using core.talleVia.exception;
 using core.talleVia.json;
-using core.talleVia.note;
 using core.talleVia.prideDexs;
 using core.talleVia.prideDexs.windows;
-using core.talleVia.path;
 using core.talleVia.types;
 using core.talleVia.util;
 

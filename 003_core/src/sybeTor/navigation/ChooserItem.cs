@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using core.sybeTor.library;
 using core.sybeTor.location;
-using core.talleVia.html;
 using core.talleVia.prideDexs;
 using core.talleVia.types;
 

@@ -1,4 +1,3 @@
-using core.sybeTor.documents;
 using core.sybeTor.ePub;
 using core.sybeTor.ePub.util;
 using core.sybeTor.library;

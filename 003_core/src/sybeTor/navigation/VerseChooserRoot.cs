@@ -1,4 +1,3 @@
-using core.sybeTor.documents;
 using core.sybeTor.library;
 using core.sybeTor.location;
 using core.sybeTor.navigation.verse;

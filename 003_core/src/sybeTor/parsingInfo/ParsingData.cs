@@ -17,7 +17,7 @@ namespace core.sybeTor.parsingInfo
         /// </summary>
         public static Task<IHistoryData> CreateFromHyperlinkAsync(IDocument document, IHyperlinkContext hyperlink)
         {
-            return Task.Run<IHistoryData>(() => { return otParsingHistoryData.CreateFromHyperlink((sybeTor.library.otDocument)document, (otReader.webTextView.util.otHyperlinkContext)hyperlink); });
+            return Task.Run<IHistoryData>(() => { return otParsingHistoryData.CreateFromHyperlink((sybeTor.library.otDocument)document, (core.melreTor.webTextView.util.otHyperlinkContext)hyperlink); });
         }
     }
 }

@@ -20,7 +20,7 @@ namespace core.sybeTor.parsingInfo
     /// History entry for a word-study popup. It keeps the parsed tag dictionaries, the tapped
     /// location and the product that supplied the context, and it round-trips through JSON.
     /// </summary>
-    internal class otParsingHistoryData : prideDex, IHistoryData
+    internal class otParsingHistoryData : prideDex, core.sybeTor.history.IHistoryData
     {
         private otArray<otDictionary> mParsingData;
         private otDocumentLocation mSourceLocation;

@@ -1,11 +1,4 @@
-using core.torsaVia.enums;
-using core.talleVia.cd;
-using core.talleVia.common;
-using core.talleVia.env;
-using core.talleVia.enums;
-using core.talleVia.files.fileIO;
 using core.talleVia.types;
-using core.talleVia.ui.structs;
 
 namespace core.sybeTor.parsingInfo
 {

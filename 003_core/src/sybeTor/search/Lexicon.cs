@@ -3,18 +3,14 @@ using System.Linq;
 
 using core.otData.sql;
 using core.talleVia.@file;
-using core.talleVia.chars;
 using core.talleVia.device;
 using core.talleVia.exception;
-using core.talleVia.html;
 using core.talleVia.math;
-using core.talleVia.misc;
 using core.talleVia.storage;
 using core.talleVia.text;
 using core.talleVia.thread;
 using core.talleVia.types;
 using core.talleVia.util;
-using core.talleVia.utility;
 
 namespace core.sybeTor.search
 {

@@ -20,7 +20,6 @@ using core.pelteTo.location;
 using core.pelteTo.entity;
 using core.pelteTo;
 using System.Collections.Generic;
-using core.talleVia.regExp;
 using System.Threading.Tasks;
 using System.Linq;
 
@@ -102,7 +101,7 @@ namespace core.sybeTor.search
 
         Task<IList<ISearchAutocompleteHit>> ISearchAllEngine.GetAutoCompleteSuggestionsAsync(string searchString, IDocument document, int maxHits)
         {
-            return Task.Run(() => {
+            return Task.Run<IList<ISearchAutocompleteHit>>(() => {
                 try
                 {
                     var result = this.SearchAutocompleteList((otString)this.SanitizeStringForSearch(searchString), (otDocument)document, maxHits);
@@ -195,7 +194,7 @@ namespace core.sybeTor.search
                 allHits.AppendArrayContents(hitsInDoc);
             }
             searchParam = null;
-            otArray<RCDisplayableGroup> result = allHits.CopyToArray();
+            otArray<RCDisplayableGroup> result = allHits.CopyToArray<RCDisplayableGroup>();
             allHits = null;
             return result;
         }
@@ -230,7 +229,7 @@ namespace core.sybeTor.search
 
             // Only the first group returned for the word is used, and only when it has visible
             // items.
-            otArray<RCDisplayableGroup> results = RCRelatedContent.Instance().GetContentLocationDatabase().GetLocationsForWord(searchTerm.ToOTString());
+            otArray<RCDisplayableGroup> results = RCRelatedContent.Instance().GetContentLocationDatabase().GetLocationsForWord(searchTerm.ToOTString(), false, false, false);
             if (results.Length() > 0)
             {
                 RCDisplayableGroup resultGroup = results.GetAt(0);
@@ -305,7 +304,7 @@ namespace core.sybeTor.search
                 otLibraryCategory libraryCategory = libraryCategories.GetAt(t) as otLibraryCategory;
                 if (libraryCategory != null)
                 {
-                    otArray<otDocument> categoryDocuments = libraryCategory.GetDocuments();
+                    otArray<otDocument> categoryDocuments = libraryCategory.GetDocuments(false);
                     if (categoryDocuments != null)
                     {
                         otMutableString titleStr = otMutableString.CreateMutableString("Search results in ");
@@ -377,7 +376,7 @@ namespace core.sybeTor.search
 
         public virtual RCDisplayableGroup SearchForBookTitleHitsInLibrary(otMutableString searchTerm)
         {
-            otArray<otDocument> docs = otLibrary.Instance().GetAllVisibleDocuments();
+            otArray<otDocument> docs = otLibrary.Instance().GetAllVisibleDocuments(false);
             RCDisplayableGroup hits = null;
             for (int i = 0; i < docs.Length(); i++)
             {
@@ -393,7 +392,7 @@ namespace core.sybeTor.search
                     {
                         hits = new RCDisplayableGroup("Search results in book titles");
                     }
-                    RCBookLink link = new RCBookLink(doc);
+                    RCBookLink link = new RCBookLink(doc, null);
                     hits.AddItem(link);
                     link = null;
                 }
@@ -422,7 +421,7 @@ namespace core.sybeTor.search
                     {
                         for (int j = 0; j < docs.Length(); j++)
                         {
-                            RCBookLink link = new RCBookLink(docs.GetAt(j));
+                            RCBookLink link = new RCBookLink(docs.GetAt(j), null);
                             hits.AddItem(link);
                             link = null;
                         }
@@ -450,7 +449,7 @@ namespace core.sybeTor.search
                     // Entities are split by type identifier. Identifier 1 goes to People, 2 to
                     // Places, 5 to Topics, 3 to Things and 4 to Events, and any other identifier
                     // is dropped.
-                    if (((RCEntContentType)someEntity.GetType()).GetIntIdentifier() == 1)
+                    if (((RCEntityType)someEntity.GetType()).GetIntIdentifier() == 1)
                     {
                         if (peopleGroup == null)
                         {
@@ -458,7 +457,7 @@ namespace core.sybeTor.search
                         }
                         peopleGroup.AddItem(someEntity);
                     }
-                    else if (((RCEntContentType)someEntity.GetType()).GetIntIdentifier() == (2))
+                    else if (((RCEntityType)someEntity.GetType()).GetIntIdentifier() == (2))
                     {
                         if (placesGroup == null)
                         {
@@ -466,7 +465,7 @@ namespace core.sybeTor.search
                         }
                         placesGroup.AddItem(someEntity);
                     }
-                    else if (((RCEntContentType)someEntity.GetType()).GetIntIdentifier() == (5))
+                    else if (((RCEntityType)someEntity.GetType()).GetIntIdentifier() == (5))
                     {
                         if (topicsGroup == null)
                         {
@@ -474,7 +473,7 @@ namespace core.sybeTor.search
                         }
                         topicsGroup.AddItem(someEntity);
                     }
-                    else if (((RCEntContentType)someEntity.GetType()).GetIntIdentifier() == (3))
+                    else if (((RCEntityType)someEntity.GetType()).GetIntIdentifier() == (3))
                     {
                         if (thingsGroup == null)
                         {
@@ -482,7 +481,7 @@ namespace core.sybeTor.search
                         }
                         thingsGroup.AddItem(someEntity);
                     }
-                    else if (((RCEntContentType)someEntity.GetType()).GetIntIdentifier() == (4))
+                    else if (((RCEntityType)someEntity.GetType()).GetIntIdentifier() == (4))
                     {
                         if (eventsGroup == null)
                         {

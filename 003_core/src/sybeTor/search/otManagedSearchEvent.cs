@@ -1,11 +1,9 @@
 using core.otData.sql;
 using core.otData.managedData;
 using core.talleVia;
-using core.talleVia.chars;
 using core.talleVia.device;
 using core.talleVia.exception;
 using core.talleVia.math;
-using core.talleVia.misc;
 using core.talleVia.storage;
 using core.talleVia.text;
 using core.talleVia.thread;

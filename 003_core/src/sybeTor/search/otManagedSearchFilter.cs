@@ -1,19 +1,12 @@
 using System;
 using System.Threading.Tasks;
-using core.sybeTor.violations;
-using core.talleVia.boot;
-using core.talleVia.config;
 using core.talleVia.types;
 using core.talleVia.util;
 using core.talleVia.prideDexs;
 using core.otData.managedData;
 using core.otData.sql;
-using core.talleVia.boot.windows;
 using core.talleVia.application;
-using core.talleVia.security;
 using core.talleVia.text;
-using core.talleVia.text.windows;
-using core.otReference;
 using core.melreTor;
 
 

@@ -20,7 +20,7 @@ namespace core.sybeTor.search
 		{
 		}
 
-		public otSearchAutocompleteGroup(otString title, otString subTitle, otImage icon) : base()
+		public otSearchAutocompleteGroup(otString title, otString subTitle, otImage icon = null) : base()
 		{
 			mTitle = title;
 			mSubTitle = subTitle;

@@ -1,15 +1,12 @@
 using System;
 using core.talleVia.types;
 using core.talleVia.util;
-using core.talleVia.debug;
 using core.talleVia.thread;
 using core.talleVia.application;
 using core.talleVia.prideDexs;
 using core.talleVia.prideDexs.windows;
 using core.otData.sql;
 using core.otData.managedData;
-using core.talleVia.io;
-using core.otInterface.relayCommands;
 using core.sybeTor.library;
 
 using core.melreTor;

@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
 using core.sybeTor.bibleInfo;
-using core.talleVia.logs;
 using core.talleVia.prideDexs;
-using core.talleVia.system;
 using core.talleVia.types;
 using core.talleVia.util;
 

@@ -2,10 +2,8 @@ using core.talleVia.prideDexs;
 using core.sybeTor.bibleInfo;
 using core.talleVia.types;
 using core.talleVia.util;
-using core.talleVia.util.Windows;
 using core.talleVia.prideDexs.windows;
 using core.sybeTor.util.Windows;
-using core.sybeTor.bibleInfo.Windows;
 
 namespace core.sybeTor.util
 {

@@ -202,7 +202,7 @@ namespace core.talleVia.network
                     int fileCount = files.Length();
                     for (int j = 0; j < fileCount; j++)
                     {
-                        if (files.GetAt(j).GetDownloadStatus() != (int)FileDefinition.DownloadStatus.kNotDownloaded)
+                        if (files.GetAt(j).GetDownloadStatus() != FileDefinition.FILE_DEF_DOWNLOAD_NONE)
                             totalFiles++;
                     }
                 }
@@ -281,7 +281,7 @@ namespace core.talleVia.network
                         || (document.GetStatus () == (int)DocumentDefinition.DocumentDefinitionStatus.eMissingOrExpiredAuthorization && !document.HasTimeOnTemporaryAuthorization ()))
                     {
                         //Change the status to show that we need credentials
-                        document.SetFileDownloadStatus ((int)FileDefinition.DownloadStatus.kCredentialsRequired);
+                        document.SetFileDownloadStatus (FileDefinition.FILE_DEF_DOWNLOAD_CANCELED);
                         continue;
                     }
                 }

@@ -75,7 +75,7 @@ namespace core.talleVia.network
                 return;
 
             obveLia.Instance().LogInfo("Begin download of product ID %lli".PrintF(mDefinition.GetProductId()), "FILE DOWNLOADS");
-            mDefinition.SetFileDownloadStatus((int)FileDefinition.DownloadStatus.kQueued);
+            mDefinition.SetFileDownloadStatus(FileDefinition.FILE_DEF_DOWNLOAD_PENDING);
 
             // A fresh randomly named folder per run keeps parallel tasks from overwriting each
             // other's files. Any existing folder with that name is replaced.
@@ -90,7 +90,7 @@ namespace core.talleVia.network
                         break;
                     FileDefinition download = availableDownloads.GetAt(i);
                     download.SetBytesDownloaded(0L);
-                    download.SetDownloadStatus((int)FileDefinition.DownloadStatus.kDownloading);
+                    download.SetDownloadStatus(FileDefinition.FILE_DEF_DOWNLOAD_IN_PROGRESS);
                     download.SetStartTime(otDevice.Instance().GetUTCTimeInMilliseconds());
                     String url = download.GetURL().ToOTString().ToPlatformString();
                     // POST is the default unless the file definition gives a non-empty HTTP
@@ -133,12 +133,12 @@ namespace core.talleVia.network
                     // check at the top of the loop.
                     if (token.CancelRequested())
                     {
-                        download.SetDownloadStatus((int)FileDefinition.DownloadStatus.kFailed);
+                        download.SetDownloadStatus(FileDefinition.FILE_DEF_DOWNLOAD_FAILED);
                         otNotificationCenter.Instance().PostNotification ( this, "FileDownloadFailed", download);
                     }
                     else
                     {
-                        download.SetDownloadStatus((int)FileDefinition.DownloadStatus.kComplete);
+                        download.SetDownloadStatus(FileDefinition.FILE_DEF_DOWNLOAD_SUCCESS);
                         otNotificationCenter.Instance().PostNotification ( this, "FileDownloadComplete", download);
                     }
                     mDefinition.HandleFileCompleted(download);

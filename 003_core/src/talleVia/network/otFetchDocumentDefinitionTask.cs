@@ -1,4 +1,5 @@
 using core.sybeTor.library.util;
+using core.talleVia.@file;
 using core.talleVia.device;
 using core.talleVia.network;
 using core.talleVia.prideDexs;

@@ -316,7 +316,7 @@ namespace core.talleVia.types
         /// </summary>
         public override void AppendFormat(string format, params object[] args)
         {
-            var newFormat = format.TryBuildConversion();
+            var newFormat = otStringExtensions.TryBuildConversion(format);
             if (newFormat != null)
                 _internalBuilder.AppendFormat(otFormatProvider.Instance, newFormat, args);
             else

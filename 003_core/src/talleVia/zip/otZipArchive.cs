@@ -66,7 +66,7 @@ internal class otZipArchive : prideDex {
 		try {
 			shellFile.Open();
 			// The destination is opened read-write with create, so a missing file is made.
-			storageFile.Open((int)eOpenOptions.OpenOptionsReadWriteCreate);
+			storageFile.Open(syleVel.CRDWR);
 			
 			byte[] buffer = new byte[1024*1024];
 			int bytesRead = 0;

@@ -68,7 +68,7 @@ namespace BiblePlus.ViewModels.Browse
             {
                 if (value == null) throw new System.ArgumentNullException("value");
                 // Null is rejected; only a change of document reloads the items.
-                if (SetProperty(ref _document, value)) ReloadItems(postDelay:0, forceReload:false);
+                if (SetProperty(ref _document, value)) ReloadItems(withTimeout:0, force:false);
             }
         }
 
@@ -78,7 +78,7 @@ namespace BiblePlus.ViewModels.Browse
             set
             {
                 if (!SetProperty(ref _navigationType, value)) return;
-                ReloadItems(postDelay: 0, forceReload: false);
+                ReloadItems(withTimeout: 0, force: false);
             }
         }
 

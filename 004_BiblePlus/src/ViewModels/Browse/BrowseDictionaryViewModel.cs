@@ -31,7 +31,7 @@ namespace BiblePlus.ViewModels.Browse
             {
                 // Waits 300 before reloading, so typing in the filter doesn't query on every
                 // keystroke.
-                if (SetProperty(ref _filterText, value)) ReloadItems(postDelay: 300, forceReload: false);
+                if (SetProperty(ref _filterText, value)) ReloadItems(withTimeout: 300, force: false);
             }
         }
 

@@ -15,7 +15,7 @@ namespace BiblePlus.ViewModels.Commands
 
         private void OnDelete(IManagedData managedData)
         {
-            BiblePlus.ViewModels.Commands.CommonTasks.DeleteManagedData(managedData);
+            BiblePlus.ViewModels.CommonTasks.DeleteManagedData(managedData);
         }
 
         /// <summary>

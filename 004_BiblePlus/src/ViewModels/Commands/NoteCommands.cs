@@ -130,7 +130,7 @@ namespace BiblePlus.ViewModels.Commands
 
             // save so that we have the guid and stuff
             // needed to be able to pass to the new view model so it can update dynamically when information is added
-            await bookmark.SaveAsync(SaveSource.System);
+            await bookmark.SaveAsync();
 
             if (category != null)
             {

@@ -29,7 +29,7 @@ namespace BiblePlus.ViewModels.Commands
             {
                 // The start window's text view is reused, or created when it does not exist yet.
                 var webTextView = await core.IoC.Get<ITextViewManager>().GetOrCreateWebTextViewAsync(WindowType.Start);
-                await webTextView.ChangeLocationAsync(loc);
+                await webTextView.ChangeLocationAsync(loc, true);
             }
         }
     }

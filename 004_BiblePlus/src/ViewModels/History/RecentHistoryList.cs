@@ -20,6 +20,19 @@ namespace BiblePlus.ViewModels.History
 
         private readonly IHistoryManager _historyManager;
 
+        /// <summary>
+        /// Lists the main window's (id 1, the window ClearAllAsync clears) history events of the
+        /// last 30 days, and reloads when the history changes.
+        /// </summary>
+        public RecentHistoryList([JetBrains.Annotations.NotNull] IHistoryManager historyManager, [JetBrains.Annotations.NotNull] INotificationCenter notificationCenter)
+            : base(() => historyManager.GetRecentHistoryEventsAsync(1, 30), false)
+        {
+            if (historyManager == null) throw new ArgumentNullException(nameof(historyManager));
+            if (notificationCenter == null) throw new ArgumentNullException(nameof(notificationCenter));
+            _historyManager = historyManager;
+            notificationCenter.Register(this, "HistoryEventsChanged");
+        }
+
         public void HandleNotification(object sender, string notificationName, object data)
         {
             // Any history change reloads the list at once, with no delay.

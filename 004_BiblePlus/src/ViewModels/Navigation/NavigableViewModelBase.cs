@@ -2,6 +2,7 @@ using System;
 using System.Runtime.Serialization;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using BiblePlus.ViewModels.Library;
 using BiblePlus.Extensions;
 
 namespace BiblePlus.ViewModels.Navigation
@@ -53,11 +54,31 @@ namespace BiblePlus.ViewModels.Navigation
             set { SetProperty(ref _navigationParent, value); }
         }
 
-        public virtual string Title => null;
+        private string _title;
+        public virtual string Title
+        {
+            get { return _title; }
+            set { SetProperty(ref _title, value); }
+        }
 
-        protected virtual void RaiseClose()
+        /// <summary>
+        /// Asks whatever shows this view (window, popup or navigation stack) to close it.
+        /// </summary>
+        protected void RaiseRequestClose()
         {
             RequestClose.Raise(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// Goes back one view when the navigation stack has one to go back to, and otherwise asks
+        /// to be closed.
+        /// </summary>
+        protected void PopOrRequestClose()
+        {
+            if (NavigationParent != null && NavigationParent.CanPopView())
+                NavigationParent.PopViewModel();
+            else
+                RaiseRequestClose();
         }
 
         public override async Task<ViewModelState> CreateState()

@@ -18,6 +18,7 @@ using core.pelteTo.entity;
 using core.pelteTo.location;
 using core.melreTor.util;
 using JetBrains.Annotations;
+using BiblePlus.Extensions;
 
 namespace BiblePlus.ViewModels.ResourceGuide
 {
@@ -82,7 +83,7 @@ namespace BiblePlus.ViewModels.ResourceGuide
 					{
 						// When the entity has no user tags, one linked to it is made, so every
 						// note created from an entity carries at least one tag.
-						IAnnotationUserTag tag = await linkedEntity.GetLinkedUserTagForEntityAsync(createIfNecessary: true);
+						IAnnotationUserTag tag = await linkedEntity.GetLinkedUserTagForEntityAsync(createTagIfNeeded: true);
 						newNote.AddTagAsync(tag);
 					}
 				}

@@ -37,7 +37,7 @@ namespace BiblePlus.ViewModels.Search
 
         protected override Task<IList<IRCDisplayable>> LoadItems()               
         {
-            return Task.Run(() =>
+            return Task.Run<IList<IRCDisplayable>>(() =>
             {
                 // Copies the property once so a change on another thread can't swap the link
                 // between the null check and the query.

@@ -52,7 +52,7 @@ namespace BiblePlus.ViewModels.Sync
 
         protected override Task<IList<SyncItem>> LoadItems()
         {
-            return Task.Run(() => {
+            return Task.Run<IList<SyncItem>>(() => {
                 if (_manager == null)
                     return null;
 

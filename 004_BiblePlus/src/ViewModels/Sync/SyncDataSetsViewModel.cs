@@ -44,7 +44,7 @@ namespace BiblePlus.ViewModels.Sync
 
         protected override Task<IList<SyncDataSet>> LoadItems()
         {
-            return Task.Run(() => {
+            return Task.Run<IList<SyncDataSet>>(() => {
                 var managers = _manager.GetRegisteredSyncableDataSets();
                 // A null result from the sync manager yields a null list, which clears the
                 // collection.

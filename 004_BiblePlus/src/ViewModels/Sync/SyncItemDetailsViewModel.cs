@@ -32,7 +32,7 @@ namespace BiblePlus.ViewModels.Sync
 
         protected override Task<IList<SyncEvent>> LoadItems()
         {
-            return Task.Run(() => {
+            return Task.Run<IList<SyncEvent>>(() => {
                 var items = GetFetchController();
                 return items?
                     .NotNull()

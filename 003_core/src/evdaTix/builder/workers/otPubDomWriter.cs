@@ -36,7 +36,7 @@ namespace core.evdaTix.builder.workers
 			mFileIndex = inEPub.IndexOfFileItem(item);
 
 			syleVel file = inEPub.GetFileForManifestItem(item);
-			file.Open(syleVel.OtOpenMode.KotReadWrite);
+			file.Open(syleVel.RDWR);
 			otPubDomNode rootNode = new otPubDomNode(root);
 			this._writeToFile(rootNode, file);
 			file.Close();

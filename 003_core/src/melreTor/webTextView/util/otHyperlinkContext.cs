@@ -230,7 +230,7 @@ namespace core.melreTor.webTextView.util
             otString str = dataParseJson == null ? null : dataParseJson.ToPrideDex() as otString;
             
             if (str != null) {
-                str = otStringUtilities.CreateStringByUnescapingEntitiesForXML(str);
+                str = otStringUtilities.CreateStringByUnescapingEntitiesForXML(str).ToOTString();
 
                 IJsonValue newDataParseJson = otJsonUtility.Parse(str.ToPlatformString());
                 IJsonArray jsonParseTransform = null;
@@ -265,15 +265,15 @@ namespace core.melreTor.webTextView.util
                 if (href2 != null && href2.Length() > 0) {
                     hyperlink.mHREF = href2;
 
-                    if (href2.StartsWith("ot://", caseInsensitive:false) && href2.IndexOf(5, '/') > 5) {
+                    if (href2.StartsWith("ot://", caseSensitive: true) && href2.IndexOf(5, '/') > 5) {
                         otString pubName = href2.Substring(5, href2.IndexOf(5, '/'));
                         
                         // This check is case-sensitive on ".otPub", while the replace below looks
                         // for ".otpub" case-sensitively; the file name lookup uses whatever
                         // results.
-                        if (pubName.EndsWith(".otPub", caseInsensitive:false)) {
+                        if (pubName.EndsWith(".otPub", caseSensitive: true)) {
                             otMutableString mutablePubName = pubName.ToOTMutableString();
-                            mutablePubName.Replace(".otpub", "_otPub", caseInsensitive:false);
+                            mutablePubName.Replace(".otpub", "_otPub", caseSensitive: true);
                             
                             otDocument document = otLibrary.Instance().GetDocumentFromFileName(mutablePubName);
                             if (document != null && document.GetMainEPubResource() != null) {
@@ -289,7 +289,7 @@ namespace core.melreTor.webTextView.util
                     
                     // Non-http hrefs that did not resolve above are treated as paths inside the
                     // current product, given by "productId".
-                    if ((hyperlink.mAnchorLoc == null) && !href2.StartsWith("http", caseInsensitive: false)) {
+                    if ((hyperlink.mAnchorLoc == null) && !href2.StartsWith("http", caseSensitive: true)) {
                         long productId = jsonObject.GetAsInt64("productId");
                         hyperlink.mAnchorLoc = _getAnchorLocationFromHREF(href2, productId);
                     }

@@ -347,7 +347,7 @@ internal class otSQLConnection: prideDex, IDisposable, ISQLConnection
         int count = 0;
         for (int i = 0; i < values.Length(); i++)
         {
-            IString key = values.GetKeyAt(i)!;
+            otString key = values.GetKeyAt(i)!;
 
             if (count++ > 0)
             {
@@ -442,7 +442,7 @@ internal class otSQLConnection: prideDex, IDisposable, ISQLConnection
             // Form a command string
             for (int i = 0; !failed && (i < values.Length()); i++)
             {
-                IString? key = values.GetKeyAt(i);
+                otString? key = values.GetKeyAt(i);
 
                 // A null key stops the loop and leaves the column list off, so the bare "INSERT
                 // INTO t" fails to prepare and -1 is returned.
@@ -452,7 +452,7 @@ internal class otSQLConnection: prideDex, IDisposable, ISQLConnection
                 }
                 else
                 {
-                    IString? valueString = values.GetValueAsString(key);
+                    otString? valueString = values.GetValueAsString(key);
                     otByteArray? value = values.GetValueAsBlob(key);
 
                     if (columnCount++ > 0)

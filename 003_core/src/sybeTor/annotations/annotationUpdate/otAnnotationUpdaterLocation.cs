@@ -5,6 +5,7 @@ using core.sybeTor.util;
 using core.talleVia.exception;
 using core.talleVia.math;
 using core.talleVia.prideDexs;
+using core.talleVia.types;
 using core.talleVia.util;
 
 namespace core.sybeTor.annotations.annotationUpdate
@@ -355,8 +356,8 @@ namespace core.sybeTor.annotations.annotationUpdate
 			}
 
 			loc.SetVerseLocation(verseLocation);
-			// A snapped verse counts as an exact match from neither SQL source.
-			otAnnotationUpdaterSearchMatch match = new otAnnotationUpdaterSearchMatch(loc, (int)eMatchType.eExactMatch, (int)eSQLMatchSource.eNeither);
+			// A snapped verse counts as a BCV snap match from no search source.
+			otAnnotationUpdaterSearchMatch match = new otAnnotationUpdaterSearchMatch(loc, otAnnotationUpdaterSearchMatch.MATCH_TYPE_BCV_SNAP, otAnnotationUpdaterSearchMatch.SOURCE_NONE);
 
 			if (startLocation)
 			{

@@ -138,7 +138,7 @@ namespace core.sybeTor.dailyReading.templateParser
 
             try
             {
-                torbeTixSaxReader reader = new torbeTixSaxReader();
+                otCoreSaxReader reader = new otCoreSaxReader();
                 reader.StartParsing(fileIO, this);
 
                 // Runs after the reader finishes, so a file that never closes the info or plan tag
@@ -550,7 +550,7 @@ namespace core.sybeTor.dailyReading.templateParser
         }
         
         // otParserDelegate protocol
-        public virtual void DidStartTag(torbeTixSaxReader parser, otXmlElement tag)
+        public virtual void DidStartTag(otCoreSaxReader parser, otXmlElement tag)
         {            
             mCurrentTag = tag;     
             
@@ -570,7 +570,7 @@ namespace core.sybeTor.dailyReading.templateParser
             }
         }
         
-        public virtual void DidEndTag(torbeTixSaxReader parser, otXmlElement tag)
+        public virtual void DidEndTag(otCoreSaxReader parser, otXmlElement tag)
         {
             if (tag.IsTagNamed(INFO_TAG))
             {
@@ -604,7 +604,7 @@ namespace core.sybeTor.dailyReading.templateParser
             
         }
         
-        public virtual void DidFindText(torbeTixSaxReader parser, string text)
+        public virtual void DidFindText(otCoreSaxReader parser, string text)
         {
             // trim the string to check if we're in a validation case.
             otMutableString found_string = otMutableString.CreateMutableString(text);
@@ -630,22 +630,22 @@ namespace core.sybeTor.dailyReading.templateParser
 
         }
         
-        public virtual void DidStartDocument(torbeTixSaxReader parser)
+        public virtual void DidStartDocument(otCoreSaxReader parser)
         {
             
         }
         
-        public virtual void DidEndDocument(torbeTixSaxReader parser)
+        public virtual void DidEndDocument(otCoreSaxReader parser)
         {
             
         }
         
-        public virtual void DidFindComment(torbeTixSaxReader parser, string comment)
+        public virtual void DidFindComment(otCoreSaxReader parser, string comment)
         {
             
         }
         
-        public virtual void DidFindCData(torbeTixSaxReader parser, string text)
+        public virtual void DidFindCData(otCoreSaxReader parser, string text)
         {
             
         }

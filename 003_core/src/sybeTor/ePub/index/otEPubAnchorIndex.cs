@@ -91,7 +91,7 @@ namespace core.sybeTor.ePub.index
 			otDocumentLocation retVal = null;
 			// Single quotes are doubled because the anchor is placed straight into the SQL text.
 			otString queryStr = otString.CreateStringWithFormat("SELECT file_index, file_offset FROM anchor_index WHERE anchor_id='%1$@'", anchor.ToPlatformString().Replace("'", "''"));
-			otArray<otSQLRow> results = mDB.CreateRowsArrayFromQueryNonVirtualized(queryStr);
+			otArray<otSQLRow> results = mDB.CreateRowsArrayFromQueryNonVirtualized(queryStr, null);
 			if ((results != null) && (results.Length() > 0))
 			{
 				otSQLRow row = results.GetAt(0);

@@ -3,7 +3,6 @@ using core.talleVia.@file;
 using core.talleVia.exception;
 using core.talleVia.thread;
 using core.talleVia.storage;
-using core.talleVia.html;
 using core.talleVia.types;
 using core.talleVia.util;
 using core.talleVia.prideDexs;

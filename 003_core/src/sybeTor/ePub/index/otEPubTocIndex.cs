@@ -31,7 +31,7 @@ namespace core.sybeTor.ePub.index
             mDb = otSQLDatabase.Create(deprecated.dortaRia.common.otEnum.TextEncodingType.Encoding_UTF_8);
             mHasWordData = false;
 
-            if (mDb.Open(file, (int)otData.sql.otEnum.DatabaseType.Read_Only_Database) != 0)
+            if (mDb.Open(file, (int)otData.sql.OpenModeEnum.otOpenModeReadOnly) != 0)
             {
                 throw new otException("could not open TocIndex database!");
             }

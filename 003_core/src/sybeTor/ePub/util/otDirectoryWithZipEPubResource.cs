@@ -1,5 +1,4 @@
 using core.talleVia.types;
-using core.talleVia.locale;
 using core.talleVia.storage;
 using core.deprecated.dortaRia.common;
 using core.talleVia.file;

@@ -67,7 +67,7 @@ namespace core.sybeTor.ePub.util
 
                 // try to open the database file and get an idea what tables we got
                 otSQLDatabase testDb = otSQLDatabase.Create(otEnum.TextEncodingType.Encoding_UTF_8);
-                uint moduleFlags = 1;
+                int moduleFlags = 1;
                 int sqliteRes = testDb.Open(mDbFile, moduleFlags);
                 if (sqliteRes != 0)
                 {

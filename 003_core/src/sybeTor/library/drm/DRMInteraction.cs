@@ -2,7 +2,6 @@
 
 using core.talleVia.file;
 using core.talleVia.network;
-using core.talleVia.util.collection;
 using JetBrains.Annotations;
 using core.talleVia.prideDexs;
 using core.talleVia.prideDexs.windows;

@@ -136,7 +136,7 @@ namespace core.sybeTor.library.store
         //  - This is probably not very fast, because when we have larger numbers of these
         //    it will access the db for  each of them.  However, it isn't a major concern
         //    because this won't be called very often, and from a background thread.
-        public virtual void StartDownloadOfDocumentsFromProductIds(otArray<otInt64> productIds, bool checkForUpdates, bool isUserInitiated)
+        public virtual void StartDownloadOfDocumentsFromProductIds(otArray<otInt64> productIds, bool checkForUpdates = false, bool isUserInitiated = false)
         {
             if (productIds == null || productIds.Length() == 0)
             {

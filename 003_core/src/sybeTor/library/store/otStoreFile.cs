@@ -3,11 +3,9 @@ using System.Linq;
 using core.otData.managedData;
 using core.talleVia.types;
 using core.talleVia.util;
-using core.talleVia.observe;
 using core.talleVia.xml.sax2.nodes;
 using core.talleVia.storage;
 using core.talleVia.@file;
-using core.sybeTor.library.data;
 using core.sybeTor.library.util;
 using core.talleVia.xml;
 

@@ -6,7 +6,6 @@ using core.talleVia.prideDexs;
 using core.talleVia.thread;
 using core.talleVia.types;
 using core.talleVia.util;
-using core.talleVia.util.collection;
 using core.talleVia.xml;
 using core.talleVia.xml.dom2;
 using core.talleVia.xml.sax2.nodes;

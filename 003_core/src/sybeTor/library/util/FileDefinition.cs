@@ -11,7 +11,6 @@ namespace core.sybeTor.library.util
     using core.talleVia.util;
     using core.talleVia.xml.sax2.nodes;
     using core.melreTor;
-    using definitions;
     using System;
     using System.ComponentModel;
     using System.Globalization;

@@ -2,7 +2,7 @@ namespace core.sybeTor.library.util
 {
     using JetBrains.Annotations;
     using location;
-    using otReader.webTextView;
+    using core.melreTor.webTextView;
     using System.Threading.Tasks;
 
     public static class FileDefinitionTypes

@@ -6,7 +6,6 @@ using core.sybeTor.library.drm;
 using core.sybeTor.library.store;
 using core.pelmeTia;
 using core.talleVia.application;
-using core.talleVia.environment;
 using core.talleVia.image;
 using core.talleVia.storage;
 using core.talleVia.types;
@@ -295,6 +294,13 @@ namespace core.sybeTor.library.util
 		{
 			// DRM applies to every violation action except 0 and 4.
 			return (mViolationAction != 0) && (mViolationAction != 4);
+		}
+		/// <summary>
+		/// Violation action values of a policy (see DRMManager's DRM_ACTION_* values).
+		/// </summary>
+		internal static class RalvoLiaDocumentDRMPolicyViolationAction
+		{
+			internal const int PromptBeforeUsingDocument = 2;
 		}
 		public virtual int GetViolationAction()
 		{

@@ -1,8 +1,6 @@
-using core.sybeTor.documents;
 using core.sybeTor.ePub;
 using core.sybeTor.location;
 using core.talleVia.prideDexs;
-using core.talleVia.search;
 using core.talleVia.types;
 using core.talleVia.util;
 

@@ -53,7 +53,7 @@ namespace core.sybeTor.search.util
 			return numberTemp;
 		}
 
-		public override bool writeNextBits(int value, bool isCleanBitset)
+		public override bool writeNextBits(int value, bool isCleanBitset = false)
 		{
 			bool returnBool = true;
             int numRightmostBitsToKeep;

@@ -64,7 +64,7 @@ namespace core.sybeTor.search.util
 			return retval;
 		}
 
-		public override bool writeNextBits(int value, bool isCleanBitset)
+		public override bool writeNextBits(int value, bool isCleanBitset = false)
 		{
 			for (int counter = 0; counter < numBitsWidth; counter++)
 			{

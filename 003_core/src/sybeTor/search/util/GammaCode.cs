@@ -15,7 +15,7 @@ namespace core.sybeTor.search.util
 		{
 		}
 
-		public override bool writeNextBits(int value, bool isCleanBitset)
+		public override bool writeNextBits(int value, bool isCleanBitset = false)
 		{
 			bool returnBool = true;
 

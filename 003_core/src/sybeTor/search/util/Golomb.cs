@@ -54,7 +54,7 @@ namespace core.sybeTor.search.util
 			numRsUsingMinNumBits = (1 << maxNumBitsForR) - this.b;
 		}
 
-		public override bool writeNextBits(int value, bool isCleanBitset)
+		public override bool writeNextBits(int value, bool isCleanBitset = false)
 		{
 			if (value <= 0)
 			{

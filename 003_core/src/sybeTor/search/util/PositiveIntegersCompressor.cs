@@ -113,7 +113,7 @@ namespace core.sybeTor.search.util
 			return bytesForBitsByteOffset;
 		}
 
-		public virtual void writeNextBits(int[] values, int valuesLength, bool isCleanBitset)
+		public virtual void writeNextBits(int[] values, int valuesLength, bool isCleanBitset = false)
 		{
 			writeNextBits(values, 0, valuesLength, isCleanBitset);
 		}
@@ -144,7 +144,7 @@ namespace core.sybeTor.search.util
 		/// so repeated calls overwrite the same position unless the caller moves it. isCleanBitset
 		/// is not used here.
 		/// </summary>
-		public virtual bool writeNextBits(int value, bool isCleanBitset)
+		public virtual bool writeNextBits(int value, bool isCleanBitset = false)
 		{
 			// Returns false without writing anything when any of the 32 bits would fall outside
 			// the range.

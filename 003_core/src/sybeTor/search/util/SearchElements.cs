@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using core.talleVia.types;
 using core.talleVia.util;
-using core.talleVia.@string;
-using core.talleVia.types.encoding.impl;
 using core.talleVia.prideDexs;
 namespace core.sybeTor.search.util
 {

@@ -526,8 +526,8 @@ namespace core.sybeTor.search.util {
 				SearchElements sElements = new SearchElements(searchString.ToPlatformString(), allowWithinVerseOption);
 
 				bool toBreak = false;
-				if((sElements.getSearchType() == SearchElements.AND)
-						&& (sElements.getProximityType() == SearchElements.COUNT_PROXIMITY)) {
+				if((sElements.getSearchType() == SearchElements.SEARCH_TYPE_AND)
+						&& (sElements.getProximityType() == SearchElements.SEARCH_PROXIMITY_TYPE_WORDS)) {
 
 					minAndMaxNumberOfResultsOut[1] = sElements.getProximity();
 					toBreak = true;
@@ -544,7 +544,7 @@ namespace core.sybeTor.search.util {
 						int[] tmpMinAndMaxNumberOfResultsOut = new int[2];
 
                         FindMinAndMaxNumberOfResults(prevExpression.ToOTString(), tmpMinAndMaxNumberOfResultsOut, allowWithinVerseOption);
-							if(sElements.getSearchType() == SearchElements.AND) {
+							if(sElements.getSearchType() == SearchElements.SEARCH_TYPE_AND) {
 								minAndMaxNumberOfResultsOut[0] += tmpMinAndMaxNumberOfResultsOut[0];
 
 								if(!toBreak) {
@@ -552,7 +552,7 @@ namespace core.sybeTor.search.util {
 								}
 							}
 
-							if(sElements.getSearchType() == SearchElements.OR) {
+							if(sElements.getSearchType() == SearchElements.SEARCH_TYPE_OR) {
 								if(i == 0) {
 									minAndMaxNumberOfResultsOut[0] = tmpMinAndMaxNumberOfResultsOut[0];
 									if(!toBreak) {
@@ -574,13 +574,13 @@ namespace core.sybeTor.search.util {
 							tmpMinAndMaxNumberOfResultsOut = null;
 					} else {
 						// If the prevExpression isn't a parenthesis expression
-						if(sElements.getSearchType() == SearchElements.AND) {
+						if(sElements.getSearchType() == SearchElements.SEARCH_TYPE_AND) {
 							minAndMaxNumberOfResultsOut[0]++;
 							if(!toBreak)
 								minAndMaxNumberOfResultsOut[1]++;
 						}
 
-						if(sElements.getSearchType() == SearchElements.OR) {
+						if(sElements.getSearchType() == SearchElements.SEARCH_TYPE_OR) {
 							// Since its presumed that the minimum number of
 							// results will be 0 the smallest total given
 							// here has to be 1

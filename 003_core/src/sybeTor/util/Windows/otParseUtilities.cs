@@ -8,7 +8,7 @@ namespace core.sybeTor.util.Windows
     /// Adapts the platform-neutral parser callback interface to the foundation delegate type,
     /// forwarding each found reference unchanged to the wrapped listener.
     /// </summary>
-    internal sealed class VerseReferenceParserDelegate : core.talleVia.util.otVerseReferenceParserDelegate
+    internal sealed class VerseReferenceParserDelegate : core.sybeTor.util.otVerseReferenceParserDelegate
     {
         private readonly IVerseReferenceParserDelegate _listener;
         

@@ -41,7 +41,7 @@ namespace BiblePlus.ViewModels.MyStuff.DailyReading
 			Day = day;
 			_planId = planId;
 			// Day and plan id are assigned before the reload because LoadItems reads both.
-			await ReloadItems(silent: true);
+			await ReloadItems();
 		}
 
 		protected override async Task OnItemSelected(AssignmentViewModel assignment)

@@ -9,7 +9,6 @@ using System.Runtime.Serialization;
 using System.Threading.Tasks;
 using System.Windows.Input;
 
-using NotNull = JetBrains.Annotations.NotNullAttribute;
 
 namespace BiblePlus.ViewModels.MyStuff.DailyReading
 {

@@ -37,7 +37,7 @@ namespace core.sybeTor.ePub.contentParsing.util
 		{
 			bIncludeHeadings = true;
 			// Verse numbers follow reader setting 1292.
-			bIncludeVerseNumbers = core.melreTor.readerSettings.otReaderSettings.Instance().GetBoolForId(1292);
+			bIncludeVerseNumbers = core.melreTor.readerSettings.melreTorSettings.Instance().GetBoolForId(1292);
 			bPrependVerseReference = false;
 			bAppendVerseReference = false;
 			// Both separators default to a single space; the fallback reference and title start
@@ -46,7 +46,7 @@ namespace core.sybeTor.ePub.contentParsing.util
 			mFallbackTitle = null;
 			mFallbackReference = null;
 			// Title prepending follows reader setting 1293; appending stays off by default.
-			bPrependTitle = core.melreTor.readerSettings.otReaderSettings.Instance().GetBoolForId(1293);
+			bPrependTitle = core.melreTor.readerSettings.melreTorSettings.Instance().GetBoolForId(1293);
 			bAppendTitle = false;
 			mTitleSeparator = " ";
 			bEncloseWithQuotes = false;

@@ -16,9 +16,7 @@ using System.Text.RegularExpressions;
 using core.sybeTor.util;
 using core.sybeTor.bibleInfo;
 using core.sybeTor.library;
-using core.sybeTor.dbInterface;
 using core.sybeTor.ePub.index;
-using core.sybeTor.collation;
 using core.talleVia.xml.dom2;
 using core.melreTor;
 

@@ -134,7 +134,7 @@ namespace core.sybeTor.library.drm.dictionary
                 {
                     // Returns 0 without storing the offset, even though the word is already in
                     // both maps under its new id.
-                    mMsgLog.AddErrorMsg("The dictionary jump table is too big. 8 is the limit right now!");
+                    mMsgLog.AddErrorMsg("The dictionary jump table is too big. 8 is the limit right now!", 0, null);
                     return 0;
                 }
 

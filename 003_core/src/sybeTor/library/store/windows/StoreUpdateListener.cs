@@ -11,7 +11,7 @@ namespace core.sybeTor.library.store.windows
     /// Wraps another listener and passes each call through; a progress value that is null becomes 0
     /// before it is passed on.
     /// </summary>
-    internal sealed class StoreUpdateListener : IStoreUpdateListener
+    internal sealed class StoreUpdateListener : core.sybeTor.library.store.IStoreUpdateListener
     {
         private readonly IStoreUpdateListener _listener;
 

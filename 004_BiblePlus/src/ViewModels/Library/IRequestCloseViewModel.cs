@@ -1,6 +1,6 @@
 using System;
 
-namespace BiblePlus.ViewModels
+namespace BiblePlus.ViewModels.Library
 {
     /// <summary>
     /// A view model that can ask the window, popup or navigation stack showing it to close it.

@@ -1,0 +1,48 @@
+using core.talleVia.prideDexs;
+
+namespace core.talleVia.util
+{
+	/// <summary>
+	/// One key/value entry of an otDictionary bin chain. The key's hash is taken once, when the
+	/// entry is made.
+	/// </summary>
+	internal class otDictionaryListItem
+	{
+		private readonly prideDex mKey;
+		private readonly prideDex mValue;
+		private readonly long mKeyHash;
+		private otDictionaryListItem mNext;
+
+		public otDictionaryListItem(prideDex key, prideDex value)
+		{
+			mKey = key;
+			mValue = value;
+			mKeyHash = key.GetHash();
+		}
+
+		public prideDex GetKey()
+		{
+			return mKey;
+		}
+
+		public long GetKeyHash()
+		{
+			return mKeyHash;
+		}
+
+		public prideDex GetValue()
+		{
+			return mValue;
+		}
+
+		public otDictionaryListItem GetNextDictionaryItem()
+		{
+			return mNext;
+		}
+
+		public void SetNextDictionaryItem(otDictionaryListItem next)
+		{
+			mNext = next;
+		}
+	}
+}

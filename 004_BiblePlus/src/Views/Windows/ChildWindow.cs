@@ -1,0 +1,51 @@
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace BiblePlus.Views.Windows
+{
+    /// <summary>
+    /// A window that shows one view model (a book, a tool, the library...) as its content.
+    /// </summary>
+    public class ChildWindow : HeaderedWindow
+    {
+        public ChildWindow(object dataContext)
+        {
+            DataContext = dataContext;
+            Content = new ContentControl { Content = dataContext };
+            Width = 800;
+            Height = 600;
+        }
+
+        /// <summary>
+        /// Shows the view model in a new child window owned by <paramref name="owner"/> (the main
+        /// window when null). Without allowMultipleWindows, a window already showing a view model
+        /// of the same type is reused and brought forward instead.
+        /// </summary>
+        public static Task ShowWindow(object viewModel, Window owner = null, bool allowMultipleWindows = true)
+        {
+            if (!allowMultipleWindows)
+            {
+                var existing = Application.Current.Windows.OfType<ChildWindow>()
+                    .FirstOrDefault(w => w.DataContext != null && w.DataContext.GetType() == viewModel.GetType());
+                if (existing != null)
+                {
+                    existing.DataContext = viewModel;
+                    ((ContentControl)existing.Content).Content = viewModel;
+                    if (existing.WindowState == WindowState.Minimized)
+                        existing.WindowState = WindowState.Normal;
+                    existing.Activate();
+                    return Task.FromResult(0);
+                }
+            }
+
+            var window = new ChildWindow(viewModel)
+            {
+                Owner = owner ?? Application.Current.MainWindow,
+            };
+            window.Show();
+            return Task.FromResult(0);
+        }
+    }
+}

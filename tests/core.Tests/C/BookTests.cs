@@ -1,0 +1,209 @@
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using core.evdaTix.builder;
+using core.pelteTo.displayable;
+using core.sybeTor.history;
+using core.sybeTor.library;
+using core.sybeTor.library.drm;
+using core.sybeTor.location;
+using core.sybeTor.navigation;
+using core.sybeTor.search;
+using core.Tests.E;
+using Ionic.Zip;
+using Xunit;
+
+namespace core.Tests.C
+{
+    /// <summary>
+    /// The book jobs on the sample book the builder made: open, browse, typed references, search,
+    /// history, library management and DRM.
+    /// </summary>
+    [Collection("core")]
+    public class BookTests
+    {
+        [Fact]
+        public async Task LibraryListsTheBuiltBookAndOpensItsContent()
+        {
+            SampleBook.Ensure();
+            ILibrary library = IoC.Get<ILibrary>();
+
+            var documents = await library.GetAllDocumentsAsync();
+            Assert.Contains(documents, d => d.ProductId == SampleBook.ProductId);
+
+            IDocument document = await library.GetDocumentFromProductIdAsync(SampleBook.ProductId);
+            Assert.Equal(SampleBook.Title, document.Title);
+            Assert.True(document.GetMainEPubResource().IsBible());
+            Assert.True(document.GetMainEPubResource().ContainsVerse(VerseLocation.Create(43, 1, 5)));
+        }
+
+        [Fact]
+        public async Task VerseChooserBrowsesBookChapterAndVerse()
+        {
+            IDocument document = SampleBook.Ensure();
+
+            var roots = await document.GetDocumentChoosersAsync();
+            var books = await roots.OfType<IVerseChooserRoot>().Single().GetChildrenDataAsync();
+            Assert.Equal(new[] { 1, 43 }, books.Cast<IVerseChooserItem>().Select(b => b.GetVerseLocation().GetBook()));
+
+            var john = books.Cast<IVerseChooserItem>().Single(b => b.GetVerseLocation().GetBook() == 43);
+            var chapters = await john.GetChildrenDataAsync();
+            var chapter1 = chapters.Cast<IVerseChooserItem>().Single(c => !c.IsLeaf);
+            var verses = await chapter1.GetChildrenDataAsync();
+            Assert.Equal(new[] { 1, 2, 3, 4, 5 }, verses.Cast<IVerseChooserItem>().Select(v => v.GetVerseLocation().GetVerse()));
+            Assert.All(verses, v => Assert.True(v.ShouldNavigate()));
+
+            var contents = await roots.OfType<ITOCChooserRoot>().Single().GetChildrenDataAsync();
+            Assert.NotEmpty(contents);
+        }
+
+        [Fact]
+        public async Task TypedReferenceBecomesALocationInTheBook()
+        {
+            IDocument document = SampleBook.Ensure();
+
+            IVerseLocation parsed = VerseLocation.Parse("John 3:16");
+            Assert.Equal(new[] { 43, 3, 16 }, new[] { parsed.GetBook(), parsed.GetChapter(), parsed.GetVerse() });
+
+            IVerseLocation location = await Location.BuildFromDocumentAndVerseReferenceAsync(document, "Jn 1:3");
+            Assert.Equal(SampleBook.ProductId, location.ProductID);
+            Assert.Equal(new[] { 43, 1, 3 }, new[] { location.GetBook(), location.GetChapter(), location.GetVerse() });
+        }
+
+        [Fact]
+        public async Task UnknownBookNameIsRefused()
+        {
+            IDocument document = SampleBook.Ensure();
+
+            Assert.Null(VerseLocation.Parse("Hezekiah 3:16"));
+            Assert.Null(await Location.BuildFromDocumentAndVerseReferenceAsync(document, "Hezekiah 3:16"));
+        }
+
+        [Fact]
+        public async Task SearchFindsWordsInOneBookAndInAllBooks()
+        {
+            IDocument document = SampleBook.Ensure();
+            ISearchAllEngine engine = IoC.Get<ISearchAllEngine>();
+
+            var inBook = await engine.SearchResultsForDocumentAsync("darkness", document, null);
+            Assert.NotEmpty(inBook.SelectMany(g => g.Children));
+
+            var everywhere = engine.SearchAll("darkness", null);
+            Assert.Contains(everywhere.SelectMany(g => g.Children).OfType<IRCSearchHitsInDocumentLink>(),
+                link => link.Document.ProductId == SampleBook.ProductId);
+        }
+
+        [Fact]
+        public async Task SearchWithoutHitReturnsNone()
+        {
+            IDocument document = SampleBook.Ensure();
+            ISearchAllEngine engine = IoC.Get<ISearchAllEngine>();
+
+            var inBook = await engine.SearchResultsForDocumentAsync("zebra", document, null);
+            Assert.Empty(inBook.SelectMany(g => g.Children));
+        }
+
+        [Fact]
+        public async Task HistoryGoesBackForwardAndClears()
+        {
+            SampleBook.Ensure();
+            const long window = 7301;
+            otHistoryManager history = otHistoryManager.Instance();
+            history.PushLocationForWindow(new otVerseLocation(SampleBook.ProductId, 1, 1, 1, 0), window);
+            history.PushLocationForWindow(new otVerseLocation(SampleBook.ProductId, 43, 1, 4, 0), window);
+
+            Assert.True(history.CanGoBack(window));
+            Assert.Equal(1, history.GoBack(window).GetLocation().GetVerseLocation().GetBook());
+            Assert.True(history.CanGoForward(window));
+            Assert.Equal(43, history.GoForward(window).GetLocation().GetVerseLocation().GetBook());
+            Assert.Equal(2, (await ((IHistoryManager)history).GetRecentHistoryEventsAsync((int)window, 1)).Count);
+
+            await ((IHistoryManager)history).ClearAllAsync(window);
+            Assert.False(history.CanGoBack(window));
+            Assert.Empty(await ((IHistoryManager)history).GetRecentHistoryEventsAsync((int)window, 1));
+        }
+
+        [Fact]
+        public async Task FavouriteBookIsListedAmongFavourites()
+        {
+            IDocument document = SampleBook.Ensure();
+            ILibrary library = IoC.Get<ILibrary>();
+
+            document.Favorite = true;
+            var favourites = await library.GetFavoritesCategoryAsync();
+            Assert.Contains(await favourites.GetAllDocumentsAsync(), d => d.ProductId == SampleBook.ProductId);
+
+            document.Favorite = false;
+            Assert.DoesNotContain(await favourites.GetAllDocumentsAsync(), d => d.ProductId == SampleBook.ProductId);
+        }
+
+        [Fact]
+        public async Task RemovedBookIsGoneFromTheLibrary()
+        {
+            const long productId = 990103;
+            IDocument document = BuildCopyOfSampleDictionary(productId, "RemovableDictionary");
+            ILibrary library = IoC.Get<ILibrary>();
+            Assert.Contains(await library.GetAllDocumentsAsync(), d => d.ProductId == productId);
+
+            await library.RemoveDocumentsFromProductOrDocIdsAsync(new[] { productId }, true);
+
+            Assert.DoesNotContain(await library.GetAllDocumentsAsync(), d => d.ProductId == productId);
+            Assert.Null(await library.GetLocalDocumentFromProductIdAsync(productId));
+        }
+
+        [Fact]
+        public void UnencryptedBookOpensWhileAnUnknownProductIsBlocked()
+        {
+            IDocument document = SampleBook.Ensure();
+            IDRMManager drm = IoC.Get<IDRMManager>();
+
+            Assert.False(document.ShouldBlockAccess());
+            Assert.False(drm.ShouldBlockAccessToDocumentWithProductId(SampleBook.ProductId));
+            // No manifest authorises a product the library does not hold.
+            Assert.True(drm.ShouldBlockAccessToDocumentWithProductId(990199));
+        }
+
+        /// <summary>
+        /// Builds E's sample dictionary again under another product id (with its own store entry),
+        /// so a test can remove it without touching the shared sample books.
+        /// </summary>
+        private static IDocument BuildCopyOfSampleDictionary(long productId, string name)
+        {
+            string source = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "E", "SampleEPub");
+            string product = File.ReadAllText(Path.Combine(source, "Dictionary.product.xml"))
+                .Replace(SampleBook.DictionaryProductId.ToString(), productId.ToString());
+            string store = Path.Combine(CoreFixture.Services.Folder, "store", productId.ToString());
+            Directory.CreateDirectory(store);
+            File.WriteAllText(Path.Combine(store, "product.xml"), product);
+
+            string folder = Path.Combine(source, "Dictionary");
+            string epub = Path.Combine(CoreFixture.Root, "epub", name, name + ".epub");
+            Directory.CreateDirectory(Path.GetDirectoryName(epub));
+            using (var zip = new ZipFile())
+            {
+                zip.AddFile(Path.Combine(folder, "mimetype"), "");
+                foreach (string file in Directory.GetFiles(folder, "*", SearchOption.AllDirectories))
+                {
+                    string relative = file.Substring(folder.Length + 1).Replace('\\', '/');
+                    if (relative == "mimetype")
+                    {
+                        continue;
+                    }
+                    string text = relative.EndsWith(".opf") ? File.ReadAllText(file).Replace(SampleBook.DictionaryProductId.ToString(), productId.ToString()) : null;
+                    if (text != null)
+                    {
+                        zip.AddEntry(relative, text);
+                    }
+                    else
+                    {
+                        zip.AddFile(file, Path.GetDirectoryName(relative));
+                    }
+                }
+                zip.Save(epub);
+            }
+            IDocument document = IoC.Get<IEPubBuilder>().BuildRalvoLiaEPubFile(epub, IoC.Get<ILibrary>());
+            Assert.NotNull(document);
+            return document;
+        }
+    }
+}

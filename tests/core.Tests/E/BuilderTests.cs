@@ -1,0 +1,46 @@
+using System.IO;
+using core.evdaTix.builder;
+using core.sybeTor.ePub;
+using core.sybeTor.ePub.contentParsing.writers;
+using core.sybeTor.library;
+using core.sybeTor.location;
+using core.talleVia.storage;
+using Xunit;
+
+namespace core.Tests.E
+{
+    [Collection("core")]
+    public class BuilderTests
+    {
+        [Fact]
+        public void BuiltBookOpensWithItsVerseTextAndCount()
+        {
+            SampleBook.Ensure();
+
+            otEPubResource epub = otLibrary.Instance().GetMainEPubFromProductId(SampleBook.ProductId);
+            Assert.NotNull(epub);
+            Assert.Equal(5, epub.GetVerseData().NumberOfVersesInChapter(1, 1));
+            Assert.Equal(5, epub.GetVerseData().NumberOfVersesInChapter(43, 1));
+
+            var john1v1 = new otVerseLocation(SampleBook.ProductId, 43, 1, 1, 0);
+            string text = otPubContentFragment.Create(john1v1, john1v1);
+            Assert.Contains("In the beginning was the Word, and the Word was with God", text);
+            Assert.DoesNotContain("The same was in the beginning", text);
+        }
+
+        [Fact]
+        public void EPubWithoutOPFIsRefusedAndNothingReachesTheLibrary()
+        {
+            string epub = SampleBook.MakeEPub("KJV", "NoOpf", "META-INF/container.xml", "OEBPS/content.opf");
+
+            IDocument document = IoC.Get<IEPubBuilder>().BuildRalvoLiaEPubFile(epub, IoC.Get<ILibrary>());
+
+            Assert.Null(document);
+            Assert.Null(otLibrary.Instance().GetDocumentFromFileName("NoOpf_otPub"));
+            string downloads = otApplicationData.DownloadsFolder().GetPath();
+            Assert.False(File.Exists(Path.Combine(downloads, "NoOpf.otPub")));
+            Assert.False(Directory.Exists(Path.Combine(downloads, "NoOpf_otPub")));
+            Assert.False(Directory.Exists(Path.Combine(Path.GetDirectoryName(epub), "NoOpf_otPub")));
+        }
+    }
+}
