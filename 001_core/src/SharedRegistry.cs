@@ -42,6 +42,7 @@ namespace core
             For<ISaxReader>().Use<XmlSaxReader>();
             For<IDatabase>().Use<SqliteDatabase>();
             For<IEPubBuilder>().Use<core.evdaTix.builder.EPubBuilder>();
+            For<IBuilderDefinitionFetcher>().Use<BuilderDefinitionFetcher>();
             For<evdaTixDelegate>().Use<BuilderDelegate>();
             // The manager comes from its own static Instance rather than the container; the
             // creation hook runs once, since the registration is a singleton.

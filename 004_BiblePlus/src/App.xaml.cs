@@ -18,6 +18,8 @@ namespace BiblePlus
     /// </summary>
     public partial class App : Application
     {
+        private ITelemetry _telemetry;
+
         public AppTheme Theme { get; set; }
 
         protected override async void OnStartup(StartupEventArgs e)
@@ -31,14 +33,16 @@ namespace BiblePlus
             }
 
             IoC.Start(new StructureMapConfig());
-            IoC.Get<ITelemetry>().StartSession();
+            _telemetry = IoC.Get<ITelemetry>();
+            _telemetry.StartSession();
 
             await RalvoLiaUserSettings.Current.LoadSavedWindows();
         }
 
         protected override void OnExit(ExitEventArgs e)
         {
-            IoC.Get<ITelemetry>().EndSession();
+            // A second instance exits before the container is started, so it has no session.
+            _telemetry?.EndSession();
             base.OnExit(e);
         }
     }

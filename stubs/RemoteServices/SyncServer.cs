@@ -3,9 +3,9 @@
 // otGenericSyncServer and otSyncServerStatusService call it: a small working replacement that keeps
 // each account's syncables per managed data set, numbers every change with the set's next sequence
 // number, and serves the changes above a client's number back, so two devices' data meet. It keeps
-// no device lock. The server's table versions (1 unless DATA/sync/table_versions.txt has
-// "<table> <version>" lines) and schemas (DATA/sync/schemas/<set>/<table>/<version>.sql) come from
-// its folder.
+// no device lock. The server's table versions (1 unless table_versions.txt beside the exe, or
+// DATA/sync/table_versions.txt, has a "<table> <version>" line) and schemas
+// (DATA/sync/schemas/<set>/<table>/<version>.sql) come from files.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -41,13 +41,14 @@ namespace stubs.RemoteServices
         {
             mAccounts = accounts;
             mFolder = Path.Combine(folder, "sync");
-            string versions = Path.Combine(mFolder, "table_versions.txt");
-            if (File.Exists(versions))
+            foreach (string versions in new[] { Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "table_versions.txt"), Path.Combine(mFolder, "table_versions.txt") })
             {
+                if (!File.Exists(versions))
+                    continue;
                 foreach (string line in File.ReadAllLines(versions))
                 {
                     string[] parts = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
-                    if (parts.Length == 2)
+                    if (parts.Length == 2 && !parts[0].StartsWith("#"))
                         mTableVersions[parts[0]] = int.Parse(parts[1]);
                 }
             }

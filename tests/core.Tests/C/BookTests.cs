@@ -140,7 +140,7 @@ namespace core.Tests.C
         [Fact]
         public async Task RemovedBookIsGoneFromTheLibrary()
         {
-            const long productId = 990103;
+            const long productId = 50013;
             IDocument document = BuildCopyOfSampleDictionary(productId, "RemovableDictionary");
             ILibrary library = IoC.Get<ILibrary>();
             Assert.Contains(await library.GetAllDocumentsAsync(), d => d.ProductId == productId);
@@ -160,7 +160,7 @@ namespace core.Tests.C
             Assert.False(document.ShouldBlockAccess());
             Assert.False(drm.ShouldBlockAccessToDocumentWithProductId(SampleBook.ProductId));
             // No manifest authorises a product the library does not hold.
-            Assert.True(drm.ShouldBlockAccessToDocumentWithProductId(990199));
+            Assert.True(drm.ShouldBlockAccessToDocumentWithProductId(50019));
         }
 
         /// <summary>

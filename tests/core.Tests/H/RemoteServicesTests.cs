@@ -227,7 +227,7 @@ namespace core.Tests.H
                 zip.Save(epub);
             }
             var input = (IStorageFile)otApplicationData.Instance().GetItemFromPath(epub);
-            ((evdaTix)IoC.Get<IEPubBuilder>()).BuildRalvoLiaEPubFile(input, input.GetParent(), Path.ChangeExtension(Path.GetFileName(epub), "otPub"), false, false, null);
+            ((core.evdaTix.builder.evdaTix)IoC.Get<IEPubBuilder>()).BuildRalvoLiaEPubFile(input, input.GetParent(), Path.ChangeExtension(Path.GetFileName(epub), "otPub"), false, false, null);
             File.Copy(Path.ChangeExtension(epub, "otPub"), Path.Combine(folder, Path.GetFileName(Path.ChangeExtension(epub, "otPub"))), true);
         }
 

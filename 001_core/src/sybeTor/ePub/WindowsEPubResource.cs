@@ -51,7 +51,7 @@ namespace core.sybeTor.ePub
                         .Equals(path, System.StringComparison.OrdinalIgnoreCase));
                     if (entry == null) return null;
 
-                    var file = root.CreateFile(path, CreationOptions.OpenIfExists);
+                    var file = root.CreateFile(path, CreationOptions.CreationOptionOpenIfExists);
                     // The entry is written to a file on disk, so later lookups find it through
                     // root.GetFile and skip the zip.
                     using (var stream = file.AsFileInfo().Open(FileMode.Open, FileAccess.ReadWrite)) entry.Extract(stream);

@@ -14,13 +14,13 @@ namespace core.talleVia.crypto
 
         public override bool VerifyMessage(RSASignedMessage message)
         {
-            PublicKey publicKey = PublicKey.Value;
-
-            if (publicKey == null)
-                return false;
-
             try
             {
+                PublicKey publicKey = PublicKey.Value;
+
+                if (publicKey == null)
+                    return false;
+
                 using (var shaM = new SHA1Managed())
                 {
                     var hashedData = shaM.ComputeHash(message.GetMessage().GetBytes());

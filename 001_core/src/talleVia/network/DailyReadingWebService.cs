@@ -12,7 +12,18 @@ namespace core.talleVia.network
 {
 	public class DailyReadingWebService : IDailyReadingWebService, ITestableService
 	{
-		public const string BASE_URL = @"https://ralvolia.com/store/br5/app/daily_reading/json";
+		/// <summary>
+		/// The store's daily reading controller, as the URL manager builds it (so its overrides
+		/// apply), with "json" in place of the platform part.
+		/// </summary>
+		public static string BASE_URL
+		{
+			get
+			{
+				string page = (string)core.melreTor.util.otRalvoLiaUrlManager.GetServerStoreDailyReadingTemplatesPageUrlAsString();
+				return page.Substring(0, page.IndexOf("/daily_reading/", StringComparison.Ordinal) + "/daily_reading/".Length) + "json";
+			}
+		}
 
 		private readonly Metadata _metaData;
 		private readonly HttpClient _webClient;

@@ -15,14 +15,16 @@ namespace core.talleVia.storage
         private readonly DirectoryInfo _folderInfo;
 
         /// <summary>
-        /// Each part loses its leading and trailing slashes so Path.Combine never treats a later
-        /// part as rooted and drops the earlier parts. For example "C:\a\" and "/b/c" give
-        /// "C:\a\b\c". A null part throws.
+        /// Later parts lose their leading and trailing slashes so Path.Combine never treats them
+        /// as rooted and drops the earlier parts; the first keeps its root. Both slashes become
+        /// the platform's separator. For example "C:\a\" and "/b/c" give "C:\a\b\c", and
+        /// "/tmp/a" and "b/c" give "/tmp/a/b/c". A null part throws.
         /// </summary>
         public static string Combine(params string[] args)
         {
             return Path.Combine(
-                        args.Select(p => p.Trim('\\', '/').Replace('/', '\\'))
+                        args.Select((p, i) => (i == 0 ? p.TrimEnd('\\', '/') : p.Trim('\\', '/'))
+                                .Replace('/', Path.DirectorySeparatorChar).Replace('\\', Path.DirectorySeparatorChar))
                             .ToArray());
         }
 
@@ -163,9 +165,9 @@ namespace core.talleVia.storage
 
         public IStorageFile GetFile(string name)
         {
-            // Separators are first made forward slashes, and Combine then converts them back to
-            // backslashes. For example "/Resources/manifest.xml" resolves to
-            // "Resources\manifest.xml" under this folder.
+            // Separators are first made forward slashes, and Combine then converts them to the
+            // platform's separator. For example "/Resources/manifest.xml" resolves to
+            // "Resources\manifest.xml" under this folder on Windows.
             var fileInfo = new FileInfo(Combine(_folderInfo.FullName, name.Trim('\\', '/').Replace('\\', '/')));
             if (!fileInfo.Exists)
                 return null;

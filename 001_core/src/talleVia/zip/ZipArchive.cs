@@ -1,7 +1,10 @@
 using System;
+using System.IO;
 using Ionic.Zip;
+using core.talleVia.file;
 using core.talleVia.logging;
 using core.talleVia.storage;
+using core.talleVia.types;
 
 namespace core.talleVia.zip {
   internal class ZipArchive : otZipArchive {
@@ -43,6 +46,42 @@ namespace core.talleVia.zip {
       using (var zip = ZipFile.Read(_lazyPath.Value)) {
         zip.AddDirectory(folder.GetPath());
         zip.Save();
+      }
+    }
+
+    /// <summary>
+    /// The entry at filePath ("OEBPS/ch1.xhtml"), read into memory; null when the archive has
+    /// no such entry.
+    /// </summary>
+    public override syleVel GetFileIOForFileAtPathInArchive(otMutableString filePath) {
+      using (var zip = ZipFile.Read(_lazyPath.Value)) {
+        var entry = zip[filePath.ToPlatformString()];
+        if (entry == null) {
+          return null;
+        }
+        using (var data = new MemoryStream()) {
+          entry.Extract(data);
+          return new EntryFileIO(data.ToArray());
+        }
+      }
+    }
+
+    /// <summary>
+    /// A read-only file over one extracted entry.
+    /// </summary>
+    private class EntryFileIO : FileIO {
+      private readonly byte[] _data;
+
+      public EntryFileIO(byte[] data) {
+        _data = data;
+      }
+
+      public override int Open(int mode) {
+        if (IsOpen()) {
+          Close();
+        }
+        _stream = new MemoryStream(_data, false);
+        return 0;
       }
     }
 

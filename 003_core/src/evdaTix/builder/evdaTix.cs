@@ -1215,10 +1215,10 @@ namespace core.evdaTix.builder
                     {
                         // Rows are copied out, deleted and reinserted so book_index gets new ids
                         // in the new order. chapter_index is then relinked to those ids.
-                        db.ExecuteSchemaChange ("CREATE TABLE tmp (velnovik_location integer, book integer, block_id integer, word_in_block integer, spine_id varchar)");
-                        db.Execute ("INSERT INTO tmp (velnovik_location, book, block_id, word_in_block, spine_id) SELECT velnovik_location, book, block_id, word_in_block, spine_id FROM book_index");
+                        db.ExecuteSchemaChange ("CREATE TABLE tmp (file_io_location integer, book integer, block_id integer, word_in_block integer, spine_id varchar)");
+                        db.Execute ("INSERT INTO tmp (file_io_location, book, block_id, word_in_block, spine_id) SELECT file_io_location, book, block_id, word_in_block, spine_id FROM book_index");
                         db.Execute ("DELETE FROM book_index");
-                        db.Execute (otString.StringWithFormat ("INSERT INTO book_index (velnovik_location, book, block_id, word_in_block, spine_id) SELECT velnovik_location, book, block_id, word_in_block, spine_id " +
+                        db.Execute (otString.StringWithFormat ("INSERT INTO book_index (file_io_location, book, block_id, word_in_block, spine_id) SELECT file_io_location, book, block_id, word_in_block, spine_id " +
                                                        "                                                       FROM tmp ORDER BY CASE WHEN book = %1$i THEN %2$f WHEN book = %3$i THEN %4$f WHEN book = %5$i THEN %6$f " +
                                                        "                                                       WHEN book = %7$i THEN %8$f WHEN book = %9$i THEN %10$f WHEN book = %11$i THEN %12$f ELSE book END",221,0.1,220,0.2,222,0.3,231,39.91,230,39.92,232,39.93));
                         db.ExecuteSchemaChange ("DROP TABLE tmp");

@@ -103,28 +103,28 @@ namespace core.evdaTix.docBuilder
             int import_bookID_num_bits = (int)Math.Ceiling(Math.Log(this.maxBook + 1.0) / Math.Log(2.0));
             if (import_bookID_num_bits < 1)
                 import_bookID_num_bits = 1;
-            FixedBitWidthCompressor import_bookID = new FixedBitWidthCompressor((long)(import_bookID_num_bits * collection.Length()), import_bookID_num_bits);
+            FixedBitWidthCompressor import_bookID = new FixedBitWidthCompressor((int)(import_bookID_num_bits * collection.Length()), import_bookID_num_bits);
             import_bookID_num_bits = (int)Math.Ceiling(Math.Log(this.maxChapter + 1.0) / Math.Log(2.0));
             if (import_bookID_num_bits < 1)
                 import_bookID_num_bits = 1;
-            FixedBitWidthCompressor import_chapterID = new FixedBitWidthCompressor((long)(import_bookID_num_bits * collection.Length()), import_bookID_num_bits);
+            FixedBitWidthCompressor import_chapterID = new FixedBitWidthCompressor((int)(import_bookID_num_bits * collection.Length()), import_bookID_num_bits);
             // The book column's size is never added here, because this variable already holds the
             // chapter width; the book bytes are added at the write below instead.
             totalWrittenDataBytes += (int)Math.Ceiling(import_bookID_num_bits * collection.Length() / 8.0);
             import_bookID_num_bits = (int)Math.Ceiling(Math.Log(this.maxVerse + 1.0) / Math.Log(2.0));
             if (import_bookID_num_bits < 1)
                 import_bookID_num_bits = 1;
-            FixedBitWidthCompressor import_verse = new FixedBitWidthCompressor((long)(import_bookID_num_bits * collection.Length()), import_bookID_num_bits);
+            FixedBitWidthCompressor import_verse = new FixedBitWidthCompressor((int)(import_bookID_num_bits * collection.Length()), import_bookID_num_bits);
             totalWrittenDataBytes += (int)Math.Ceiling(import_bookID_num_bits * collection.Length() / 8.0);
             import_bookID_num_bits = (int)Math.Ceiling(Math.Log(this.maxRecord + 1.0) / Math.Log(2.0));
             if (import_bookID_num_bits < 1)
                 import_bookID_num_bits = 1;
-            FixedBitWidthCompressor import_record = new FixedBitWidthCompressor((long)(import_bookID_num_bits * collection.Length()), import_bookID_num_bits);
+            FixedBitWidthCompressor import_record = new FixedBitWidthCompressor((int)(import_bookID_num_bits * collection.Length()), import_bookID_num_bits);
             totalWrittenDataBytes += (int)Math.Ceiling(import_bookID_num_bits * collection.Length() / 8.0);
             import_bookID_num_bits = (int)Math.Ceiling(Math.Log(this.maxOffset + 1.0) / Math.Log(2.0));
             if (import_bookID_num_bits < 1)
                 import_bookID_num_bits = 1;
-            FixedBitWidthCompressor import_offset = new FixedBitWidthCompressor((long)(import_bookID_num_bits * collection.Length()), import_bookID_num_bits);
+            FixedBitWidthCompressor import_offset = new FixedBitWidthCompressor((int)(import_bookID_num_bits * collection.Length()), import_bookID_num_bits);
             totalWrittenDataBytes += (int)Math.Ceiling(import_bookID_num_bits * collection.Length() / 8.0);
             for (int i = 0; i < collection.Length(); ++i)
             {

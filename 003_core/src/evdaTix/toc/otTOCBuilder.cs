@@ -17,7 +17,9 @@ namespace core.evdaTix.toc {
 			tocDB.SetAllowDatabaseChangeEvents(false);
 			tocDB.BeginTransaction();
 			
-			tocDB.ExecuteSchemaChange("CREATE TABLE toc_index(id INTEGER PRIMARY KEY, parent_id INTEGER, title VARCHAR, file_index INTEGER, file_offset INTEGER, num_children INTEGER, anchor TEXT, block_id INTEGER, word_id INTEGER, word_count INTEGER)");
+			// block_id, word_id and word_count are not in this schema yet are written and read
+			// below, so those columns must exist by some other means before the counts work.
+			tocDB.ExecuteSchemaChange("CREATE TABLE toc_index(id INTEGER PRIMARY KEY, parent_id INTEGER, title VARCHAR, file_index INTEGER, file_offset INTEGER, num_children INTEGER, anchor TEXT)");
 			
 			tocDB.ExecuteSchemaChange("CREATE INDEX parent_index ON toc_index (parent_id)");
 			

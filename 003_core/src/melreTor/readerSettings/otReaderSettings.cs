@@ -49,3 +49,17 @@ namespace core.melreTor.readerSettings
 		annotation_color_fore_front_matter_3 = CoreConst.OT_DATA_otColorValues_notesForeColor,
 	}
 }
+
+namespace core.melreTor.readerSettings
+{
+	/// <summary>
+	/// Reader setting ids the app reads by name.
+	/// </summary>
+	public static class Setting
+	{
+		/// <summary>
+		/// Whether copied text also goes to the clipboard as HTML.
+		/// </summary>
+		public const int copy_rich_text_to_clipboard = CoreConst.OT_DATA_otDisplaySettings_EnableHTMLCopy;
+	}
+}

@@ -552,7 +552,7 @@ namespace core.sybeTor.ePub
         if (coverFile != null)
         {
           var fp = syleVel.CreateInstance();
-          fp.Open(coverFile, otFileOpenType.E_READ);
+          fp.Open(coverFile, syleVel.RDONLY);
           IReadStream cdfp = new otCryptoReadStream(fp, GetDRMEncryptionKey());
           mCoverImage = otImage.CreateImageFromFile(cdfp);
         }

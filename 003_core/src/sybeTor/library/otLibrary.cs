@@ -3607,7 +3607,7 @@ namespace core.sybeTor.library
 									} else if (tableName != null && tableName.Equals ((string)otLastReadLocation.TableName (), true)) {
 										if (ev.GetSyncChangeEventType () == otGenericSyncClient.SYNC_INSERTED_ROW_TYPE || ev.GetSyncChangeEventType () == otGenericSyncClient.SYNC_UPDATED_ROW_TYPE) {
 											otLastReadLocation aLocRef = new otLastReadLocation (row.GetItemUniqueId (), this);
-											core.talleVia.types.otString locDeviceIdRef = core.talleVia.types.otMutableString.CreateMutableString (otDevice.Instance().GetDeviceId());
+											core.talleVia.types.otString locDeviceIdRef = core.talleVia.types.otMutableString.CreateMutableString (otDevice.Instance().GetDeviceId()).ToOTString();
 											// Only last-read positions written by another device
 											// are kept. The latest one is announced after the sync
 											// finishes.

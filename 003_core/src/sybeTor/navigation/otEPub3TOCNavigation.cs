@@ -32,7 +32,7 @@ namespace core.sybeTor.navigation
 					{
 						break;
 					}
-					fileIO.Open(otStreamOpenOption.READ);
+					fileIO.Open(syleVel.RDONLY);
 					otXmlElement rootElement = otDomParser.CreateDOMFromStream(fileIO).GetRootElement();
 					if (rootElement == null)
 					{

@@ -34,7 +34,7 @@ namespace core.sybeTor.navigation
 					syleVel fileForManifestItem = epub.GetFileForManifestItem(manifestItemForId);
 					if (fileForManifestItem != null)
 					{
-						fileForManifestItem.Open(core.talleVia.@file.otStreamOpenOption.READ);
+						fileForManifestItem.Open(core.talleVia.@file.syleVel.RDONLY);
 						// The file is closed on every path after opening, including when no navMap
 						// is found.
 						otXmlElement rootElement = otDomParser.CreateDOMFromStream(fileForManifestItem).GetRootElement();

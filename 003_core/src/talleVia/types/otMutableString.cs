@@ -27,6 +27,11 @@ namespace core.talleVia.types
       return value == null ? null : value.ToPlatformString().ToCharArray();
     }
 
+    public static explicit operator otString(otMutableString value)
+    {
+      return value == null ? null : value.ToOTString();
+    }
+
     private void convHelper() { }
 
     public static otMutableString CreateMutableString()

@@ -771,7 +771,8 @@ namespace core.talleVia.types
 
 		public static void WideToChar( char[] pDest, string pSrc )
 		{
-			for( int index = 0, len = wcslen( pSrc ), destIndex = 0; index < len; index++ )
+			int destIndex = 0;
+			for( int index = 0, len = wcslen( pSrc ); index < len; index++ )
 			{
 				// Keeps only the low byte of each char. Example: U+05D0 (0x05D0) becomes 0xD0.
 				// pDest needs pSrc.Length + 1 slots.
@@ -786,7 +787,8 @@ namespace core.talleVia.types
 		public static void CharToWide( char[] pDest, char[] pSrc )
 		{
 			// Stops at the first char that is 0. pSrc must contain a terminator.
-			for( int srcIndex = 0, destIndex = 0; pSrc[ srcIndex ] > 0; srcIndex++ )
+			int destIndex = 0;
+			for( int srcIndex = 0; pSrc[ srcIndex ] > 0; srcIndex++ )
 			{
 				pDest[ destIndex ] = pSrc[ srcIndex ];
 				destIndex++;

@@ -164,8 +164,9 @@ namespace core.talleVia.types
 		/// <summary>
 		/// The five XML entities and numeric character references; anything else is left as it is.
 		/// </summary>
-		public static otString CreateStringByUnescapingEntitiesForXML(string str)
+		public static otString CreateStringByUnescapingEntitiesForXML(IString text)
 		{
+			string str = text.ToPlatformString();
 			StringBuilder result = new StringBuilder(str.Length);
 			int i = 0;
 			while (i < str.Length)

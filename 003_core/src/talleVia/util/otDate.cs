@@ -37,7 +37,7 @@ namespace core.talleVia.util
 		/// <summary>
 		/// Seconds since the epoch.
 		/// </summary>
-		public virtual void SetDateFromUTC(long seconds)
+		public virtual void SetDateFromUTC(double seconds)
 		{
 			mDate = Epoch.AddSeconds(seconds);
 		}
@@ -131,7 +131,20 @@ namespace core.talleVia.util
 			return mDate > other.mDate;
 		}
 
+		/// <summary>
+		/// The date as it falls in the device's time zone.
+		/// </summary>
 		public virtual otString GetLocalizedDateString(bool abbreviated)
+		{
+			otDate local = new otDate(false);
+			local.mDate = mDate.ToLocalTime();
+			return otApplication.Instance().GetLocalizedDateString(local, abbreviated);
+		}
+
+		/// <summary>
+		/// The date as held, without a time zone shift (for dates built from day numbers).
+		/// </summary>
+		public virtual otString GetLocalizedDateStringUTC(bool abbreviated)
 		{
 			return otApplication.Instance().GetLocalizedDateString(this, abbreviated);
 		}

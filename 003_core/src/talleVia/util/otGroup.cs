@@ -23,7 +23,7 @@ namespace core.talleVia.util
             mTitle = title;
             // The items are copied in, so later changes to the caller's array do not affect the
             // group. items must not be null here.
-            mItems = items.CopyToArray();
+            mItems = items.CopyToArray<T>();
         }
 
         public virtual otArray<T> GetItems()
@@ -34,7 +34,7 @@ namespace core.talleVia.util
             }
             // A copy is returned each time, so callers cannot modify the group's own items through
             // it.
-            return mItems.CopyToArray();
+            return mItems.CopyToArray<T>();
         }
     }
 }

@@ -2,6 +2,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
+using BiblePlus.Views.Controls;
 
 namespace BiblePlus.Views.Windows
 {
@@ -10,10 +11,18 @@ namespace BiblePlus.Views.Windows
     /// </summary>
     public class ChildWindow : HeaderedWindow
     {
+        private readonly ContentControl _content;
+
+        /// <summary>
+        /// The header carries the caption buttons; the view model fills the rest.
+        /// </summary>
         public ChildWindow(object dataContext)
         {
             DataContext = dataContext;
-            Content = new ContentControl { Content = dataContext };
+            _content = new ContentControl { Content = dataContext };
+            var captionButtons = new StandardCaptionButtons { HorizontalAlignment = HorizontalAlignment.Right };
+            DockPanel.SetDock(captionButtons, Dock.Top);
+            Content = new DockPanel { Children = { captionButtons, _content } };
             Width = 800;
             Height = 600;
         }
@@ -32,7 +41,7 @@ namespace BiblePlus.Views.Windows
                 if (existing != null)
                 {
                     existing.DataContext = viewModel;
-                    ((ContentControl)existing.Content).Content = viewModel;
+                    existing._content.Content = viewModel;
                     if (existing.WindowState == WindowState.Minimized)
                         existing.WindowState = WindowState.Normal;
                     existing.Activate();

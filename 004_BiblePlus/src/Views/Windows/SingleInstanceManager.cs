@@ -1,24 +1,20 @@
 using System.Threading;
-using System.Windows;
 
 namespace BiblePlus.Views.Windows
 {
     /// <summary>
-    /// Keeps the app to one running instance per user and owns the start-up splash screen.
+    /// Keeps the app to one running instance per user session, and takes down the start-up splash
+    /// once the main window has loaded.
     /// </summary>
     public class SingleInstanceManager
     {
         public static SingleInstanceManager Instance { get; } = new SingleInstanceManager();
 
         private Mutex _mutex;
-        private SplashScreen _splash;
 
         /// <summary>
-        /// Shows the splash image (a SplashScreen resource of the app) until HideSplash.
-        /// </summary>
-
-        /// <summary>
-        /// True when this is the only instance; a second instance gets false and should exit.
+        /// True when this is the only instance; a second instance gets false and should exit. The
+        /// mutex is held for the life of the process.
         /// </summary>
         public bool TryClaim()
         {
@@ -26,16 +22,12 @@ namespace BiblePlus.Views.Windows
             return createdNew;
         }
 
-        public void ShowSplash(SplashScreen splash)
-        {
-            _splash = splash;
-            _splash.Show(false);
-        }
-
+        /// <summary>
+        /// This build ships no splash image, so no splash screen is shown and there is nothing to
+        /// take down.
+        /// </summary>
         public void HideSplash()
         {
-            _splash?.Close(System.TimeSpan.Zero);
-            _splash = null;
         }
     }
 }

@@ -65,8 +65,8 @@ namespace core.evdaTix.builder.domTransforms
 			// database fails, because the CREATE statements have no IF NOT EXISTS.
 			database.SetAllowDatabaseChangeEvents(false);
 			database.BeginTransaction();
-			database.ExecuteSchemaChange("CREATE TABLE block_index(id INTEGER PRIMARY KEY, key VARCHAR, dom VARCHAR, column_break INTEGER, " + "velnovik_location INTEGER, num_words_in_block INTEGER, num_words_before_block INTEGER, spine_id VARCHAR, num_search_words_in_block INTEGER)");
-			database.ExecuteSchemaChange("CREATE INDEX location_index ON block_index (velnovik_location)");
+			database.ExecuteSchemaChange("CREATE TABLE block_index(id INTEGER PRIMARY KEY, key VARCHAR, dom VARCHAR, column_break INTEGER, " + "file_io_location INTEGER, num_words_in_block INTEGER, num_words_before_block INTEGER, spine_id VARCHAR, num_search_words_in_block INTEGER)");
+			database.ExecuteSchemaChange("CREATE INDEX location_index ON block_index (file_io_location)");
 			database.ExecuteSchemaChange("CREATE INDEX key_index ON block_index (key)");
 			database.ExecuteSchemaChange("CREATE INDEX spine_index ON block_index (spine_id)");
 			// Serves lookups by spine and running word count, such as finding the block that holds
@@ -390,7 +390,7 @@ namespace core.evdaTix.builder.domTransforms
 					// The DOM path and file position are added to the row that _assignBlockIds
 					// already inserted.
 					cv.AppendStringValue("dom", element.GetDOMPathToThisElement(true, true));
-					cv.AppendInt64Value("velnovik_location", loc.GetPackedFileIndexOffsetLocation());
+					cv.AppendInt64Value("file_io_location", loc.GetPackedFileIndexOffsetLocation());
 					otSQLArgs args = new otSQLArgs();
 					args.AddInt64(rowId);
 					mDb.Update("block_index", cv, "WHERE id = ?", args);

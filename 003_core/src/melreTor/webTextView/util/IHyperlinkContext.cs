@@ -20,7 +20,11 @@ namespace core.melreTor.webTextView.util
         Parse = 7,
         Lexeme = 8,
         ParseSearch = 9,
-        Lookup = 12
+        Lookup = 12,
+        /// <summary>
+        /// The verse action (verse number) link, which opens the verse actions.
+        /// </summary>
+        AORP = VerseAction
     }
 
     /// <summary>

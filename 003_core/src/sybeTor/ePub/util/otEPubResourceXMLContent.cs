@@ -1,11 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
-using System.Xml.Linq;
 using core.talleVia.file;
 using core.talleVia.prideDexs;
 using core.talleVia.storage;
 using core.talleVia.types;
 using core.talleVia.util;
+using core.talleVia.xml.dom2;
+using core.talleVia.xml.sax2.nodes;
 
 namespace core.sybeTor.ePub.util
 {
@@ -24,7 +26,7 @@ namespace core.sybeTor.ePub.util
 
 		protected otEPubResource mEPub;
 		protected otString mRootOpfPath;
-		protected XElement mMetadata;
+		protected otXmlElement mMetadata;
 		protected otDictionary mManifest;
 		protected otMutableArray<otEPubManifestItem> mManifestItems;
 		protected otMutableArray<otEPubSpineItem> mSpineItems;
@@ -40,45 +42,40 @@ namespace core.sybeTor.ePub.util
 			mManifestItems = new otMutableArray<otEPubManifestItem>();
 			mSpineItems = new otMutableArray<otEPubSpineItem>();
 			mGuideItems = new otMutableArray<prideDex>();
-			XDocument opf = mRootOpfPath == null ? null : ReadXml(ePub, mRootOpfPath);
-			if (opf == null)
+			otDomTree opf = mRootOpfPath == null ? null : ReadXml(ePub, mRootOpfPath);
+			if (opf == null || opf.GetRootElement() == null)
 			{
 				return;
 			}
-			XElement package = opf.Root;
+			otXmlElement package = opf.GetRootElement();
 			mMetadata = Child(package, "metadata");
 			mProductId = ParseProductId();
 
-			XElement manifest = Child(package, "manifest");
+			otXmlElement manifest = Child(package, "manifest");
 			if (manifest != null)
 			{
-				foreach (XElement item in Children(manifest, otEPubManifestItem.TAG_NAME))
+				foreach (otXmlElement item in Children(manifest, otEPubManifestItem.TAG_NAME))
 				{
-					otDictionary attributes = new otDictionary();
-					foreach (XAttribute attr in item.Attributes())
-					{
-						attributes.SetValueForKey(attr.Name.LocalName, attr.Value);
-					}
-					otEPubManifestItem manifestItem = new otEPubManifestItem(attributes, mProductId);
+					otEPubManifestItem manifestItem = new otEPubManifestItem(item.GetAttributes(), mProductId);
 					mManifest.SetValueForKey(manifestItem.GetID(), manifestItem);
 					mManifestItems.Append(manifestItem);
 				}
 			}
 
-			XElement spine = Child(package, "spine");
+			otXmlElement spine = Child(package, "spine");
 			if (spine != null)
 			{
 				mTocItemId = Attr(spine, "toc");
-				foreach (XElement itemRef in Children(spine, "itemref"))
+				foreach (otXmlElement itemRef in Children(spine, "itemref"))
 				{
 					mSpineItems.Append(new otEPubSpineItem(Attr(itemRef, "spineid") ?? (otString)"main", Attr(itemRef, "idref")));
 				}
 			}
 
-			XElement guide = Child(package, "guide");
+			otXmlElement guide = Child(package, "guide");
 			if (guide != null)
 			{
-				foreach (XElement reference in Children(guide, "reference"))
+				foreach (otXmlElement reference in Children(guide, "reference"))
 				{
 					// As stored by the builder: the title in the id field, the type in the media type.
 					mGuideItems.Append(new otEPubManifestItem(Attr(reference, "title") ?? (otString)"", Attr(reference, "href"), Attr(reference, "type"), mProductId));
@@ -91,16 +88,16 @@ namespace core.sybeTor.ePub.util
 		/// </summary>
 		public static otString ParseContainerXMLForOPFPath(otEPubResource ePub)
 		{
-			XDocument container = ReadXml(ePub, CONTAINER_PATH);
-			if (container == null)
+			otDomTree container = ReadXml(ePub, CONTAINER_PATH);
+			if (container == null || container.GetRootElement() == null)
 			{
 				return null;
 			}
-			XElement rootFile = container.Descendants().FirstOrDefault(e => e.Name.LocalName == "rootfile" && e.Attribute("full-path") != null);
-			return rootFile == null ? null : otString.CreateString(rootFile.Attribute("full-path").Value);
+			otXmlElement rootFile = Descendants(container.GetRootElement()).FirstOrDefault(e => e.IsTagNamed("rootfile") && e.GetAttr("full-path") != null);
+			return rootFile == null ? null : otString.CreateString(rootFile.GetAttr("full-path"));
 		}
 
-		protected static XDocument ReadXml(otEPubResource ePub, otString path)
+		protected static otDomTree ReadXml(otEPubResource ePub, otString path)
 		{
 			IStorageFile file = ePub.GetFileAtPath(path);
 			if (file == null)
@@ -109,25 +106,51 @@ namespace core.sybeTor.ePub.util
 			}
 			syleVel fp = syleVel.CreateInstance();
 			fp.SetFileReference(file);
-			string text = fp.FileContentsAsUTF8().ToPlatformString().TrimStart('\uFEFF');
+			fp.Open(syleVel.RDONLY);
+			otDomTree tree = otDomParser.CreateDOMFromStream(fp);
 			fp.Close();
-			return XDocument.Parse(text);
+			return tree;
 		}
 
-		private static XElement Child(XElement parent, string localName)
+		private static IEnumerable<otXmlElement> Elements(otXmlElement parent)
 		{
-			return parent == null ? null : parent.Elements().FirstOrDefault(e => e.Name.LocalName == localName);
+			otArray<otXmlNode> children = parent.GetChildren();
+			for (int i = 0; i < children.Length(); i++)
+			{
+				otXmlElement child = children.GetAt(i) as otXmlElement;
+				if (child != null)
+				{
+					yield return child;
+				}
+			}
 		}
 
-		private static System.Collections.Generic.IEnumerable<XElement> Children(XElement parent, string localName)
+		private static IEnumerable<otXmlElement> Descendants(otXmlElement parent)
 		{
-			return parent.Elements().Where(e => e.Name.LocalName == localName);
+			foreach (otXmlElement child in Elements(parent))
+			{
+				yield return child;
+				foreach (otXmlElement descendant in Descendants(child))
+				{
+					yield return descendant;
+				}
+			}
 		}
 
-		private static otString Attr(XElement element, string localName)
+		private static otXmlElement Child(otXmlElement parent, string name)
 		{
-			XAttribute attr = element.Attributes().FirstOrDefault(a => a.Name.LocalName == localName);
-			return attr == null ? null : otString.CreateString(attr.Value);
+			return parent == null ? null : Elements(parent).FirstOrDefault(e => e.IsTagNamed(name));
+		}
+
+		private static IEnumerable<otXmlElement> Children(otXmlElement parent, string name)
+		{
+			return Elements(parent).Where(e => e.IsTagNamed(name));
+		}
+
+		private static otString Attr(otXmlElement element, string name)
+		{
+			string value = element.GetAttr(name);
+			return value == null ? null : otString.CreateString(value);
 		}
 
 		/// <summary>
@@ -140,12 +163,9 @@ namespace core.sybeTor.ePub.util
 			{
 				return new string[0];
 			}
-			string localName = qualifiedName.Substring(qualifiedName.IndexOf(':') + 1);
-			string prefix = qualifiedName.Substring(0, Math.Max(0, qualifiedName.IndexOf(':')));
-			return mMetadata.Elements().Where(e =>
-				(e.Name.LocalName == localName && (prefix.Length == 0 || e.GetPrefixOfNamespace(e.Name.Namespace) == prefix))
-				|| (e.Name.LocalName == "meta" && (string)e.Attribute("property") == qualifiedName))
-				.Select(e => e.Value.Trim()).ToArray();
+			return Elements(mMetadata).Where(e => e.IsTagNamed(qualifiedName)
+				|| (e.IsTagNamed("meta") && string.Equals(e.GetAttr("property"), qualifiedName, StringComparison.OrdinalIgnoreCase)))
+				.Select(e => e.GetText().Trim()).ToArray();
 		}
 
 		protected virtual otString MetadataString(string qualifiedName)
@@ -180,9 +200,9 @@ namespace core.sybeTor.ePub.util
 		{
 			if (mMetadata != null)
 			{
-				foreach (XElement identifier in mMetadata.Elements().Where(e => e.Name.LocalName == "identifier"))
+				foreach (otXmlElement identifier in Elements(mMetadata).Where(e => e.IsTagNamed("dc:identifier")))
 				{
-					string text = identifier.Value.Trim();
+					string text = identifier.GetText().Trim();
 					long value;
 					if (text.StartsWith(PRODUCT_ID_PREFIX, StringComparison.OrdinalIgnoreCase) && long.TryParse(text.Substring(PRODUCT_ID_PREFIX.Length), out value))
 					{
@@ -222,8 +242,8 @@ namespace core.sybeTor.ePub.util
 			{
 				return null;
 			}
-			string[] values = mMetadata.Elements().Where(e => e.Name.LocalName == "subject" && string.Equals((string)e.Attribute("type"), "ot", StringComparison.OrdinalIgnoreCase))
-				.Select(e => e.Value.Trim()).ToArray();
+			string[] values = Elements(mMetadata).Where(e => e.IsTagNamed("dc:subject") && string.Equals(e.GetAttr("type"), "ot", StringComparison.OrdinalIgnoreCase))
+				.Select(e => e.GetText().Trim()).ToArray();
 			if (values.Length == 0)
 			{
 				return null;

@@ -296,6 +296,15 @@ namespace core.sybeTor.library.util
 			return (mViolationAction != 0) && (mViolationAction != 4);
 		}
 		/// <summary>
+		/// The status of this device's install in the drm authorizedInstall element (0: authorized).
+		/// </summary>
+		internal enum DocumentDefinitionStatus
+		{
+			eMissingRights = 1,
+			eMissingOrExpiredAuthorization = 2,
+		}
+
+		/// <summary>
 		/// Violation action values of a policy (see DRMManager's DRM_ACTION_* values).
 		/// </summary>
 		internal static class RalvoLiaDocumentDRMPolicyViolationAction

@@ -489,5 +489,36 @@ namespace core.deprecated.dortaRia.common
         Encoding_UTF_16LE = 3,
         Encoding_UTF_16BE = 4
     }
+
+    /// <summary>
+    /// Find methods of otSearchParam (its GetFindMethod); a new otSearchParam starts with
+    /// SearchQuery, the query syntax.
+    /// </summary>
+    public static class tSearchFindMethod
+    {
+        public const int SearchQuery = 1;
+    }
+
+    /// <summary>
+    /// Search database types of otSearchParam: 0 is the plain text of the whole book, the one a
+    /// search file always has (see SearchManager.DatabaseType for the others).
+    /// </summary>
+    public static class tSearchDatabaseType
+    {
+        public const int SearchCompleteBible = 0;
+    }
+
+    /// <summary>
+    /// Bits of a document's user categories (IDocument.GetUserCategories) that the resource
+    /// guide reads; the product data sets them.
+    /// </summary>
+    [System.Flags]
+    public enum USER_CATEGORIES : long
+    {
+        RG_CLASS_TYPE_MAPPED_BY_VERSE_OR_LOOKUP = 1L << 32,
+        RG_CLASS_TYPE_WORD_STUDY_MAPPED_BY_LOOKUP = 1L << 33,
+        USER_CATEGORIES_APP_DISCOUNT_EXTRA_NOTES_AND_OUTLINES = 1L << 34,
+        USER_CATEGORIES_NOOK = 1L << 35
+    }
     }
 }

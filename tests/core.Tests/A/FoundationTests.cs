@@ -1,0 +1,247 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using core.melreTor.readerSettings;
+using core.talleVia.application;
+using core.talleVia.crypto;
+using core.talleVia.file;
+using core.talleVia.prideDexs;
+using core.talleVia.storage;
+using core.talleVia.types;
+using core.talleVia.xml.sax2;
+using core.talleVia.xml.sax2.nodes;
+using core.talleVia.zip;
+using Xunit;
+using CreationOptions = core.deprecated.dortaRia.common.otEnum.CreationOptions;
+
+namespace core.Tests.A
+{
+    [Collection("core")]
+    public class SettingsTests
+    {
+        [Fact]
+        public void TypedValuesKeptByIdAcrossReopen()
+        {
+            var settings = melreTorSettings.Instance();
+            settings.PutInt32ForId(91001, 42);
+            settings.PutInt64ForId(91002, 1L << 40);
+            settings.PutBoolForId(91003, true);
+            settings.PutStringForId(91004, "Psalm 23:1");
+
+            var reopened = new melreTorSettings();
+
+            Assert.Equal(42, reopened.GetInt32ForId(91001));
+            Assert.Equal(1L << 40, reopened.GetInt64ForId(91002));
+            Assert.True(reopened.GetBoolForId(91003));
+            Assert.Equal("Psalm 23:1", reopened.GetStringForId(91004).ToPlatformString());
+        }
+
+        [Fact]
+        public void MissingAndRemovedIdsGiveTheDefault()
+        {
+            var settings = melreTorSettings.Instance();
+            settings.PutInt32ForId(91011, 7);
+            Assert.True(settings.RemoveInt32ForId(91011));
+
+            var reopened = new melreTorSettings();
+
+            Assert.False(reopened.Int32ForIdExists(91011));
+            Assert.Equal(-3, reopened.GetInt32ForId(91011, -3));
+            Assert.Null(reopened.GetStringForId(91012));
+        }
+    }
+
+    [Collection("core")]
+    public class ZipArchiveTests
+    {
+        private static IStorageFolder NewFolder(string name)
+        {
+            return otApplicationData.Instance().GetTemporaryFolder().CreateFolder(name + Guid.NewGuid().ToString("N"), CreationOptions.CreationOptionReplaceExisting);
+        }
+
+        [Fact]
+        public void EntriesReadBack()
+        {
+            var source = NewFolder("zipsource");
+            Directory.CreateDirectory(Path.Combine(source.GetPath(), "OEBPS"));
+            File.WriteAllText(Path.Combine(source.GetPath(), "OEBPS", "ch1.xhtml"), "<p>In the beginning</p>");
+            File.WriteAllText(Path.Combine(source.GetPath(), "mimetype"), "application/epub+zip");
+            var work = NewFolder("zipwork");
+
+            otZipArchive.CreateInstance(work, "text.zip", CreationOptions.CreationOptionReplaceExisting).ZipContentsOfFolder(source);
+            var archive = otZipArchive.CreateInstance(work.GetFile("text.zip"));
+
+            var entry = archive.GetFileIOForFileAtPathInArchive(otMutableString.CreateMutableString("OEBPS/ch1.xhtml"));
+            Assert.NotNull(entry);
+            entry.Open();
+            var buffer = new byte[256];
+            var read = entry.Read(buffer, buffer.Length);
+            entry.Close();
+            Assert.Equal("<p>In the beginning</p>", System.Text.Encoding.UTF8.GetString(buffer, 0, read));
+
+            var target = work.CreateFile("mimetype.copy", CreationOptions.CreationOptionReplaceExisting);
+            Assert.True(archive.ExtractFileAtPathInArchiveToFile(otMutableString.CreateMutableString("mimetype"), target));
+            Assert.Equal("application/epub+zip", File.ReadAllText(target.GetPath()));
+
+            var unzipped = NewFolder("unzipped");
+            archive.UnzipContentsToFolder(unzipped);
+            Assert.Equal("<p>In the beginning</p>", File.ReadAllText(Path.Combine(unzipped.GetPath(), "OEBPS", "ch1.xhtml")));
+        }
+
+        [Fact]
+        public void MissingEntryIsNotExtracted()
+        {
+            var source = NewFolder("zipsource");
+            File.WriteAllText(Path.Combine(source.GetPath(), "a.txt"), "a");
+            var work = NewFolder("zipwork");
+            otZipArchive.CreateInstance(work, "a.zip", CreationOptions.CreationOptionReplaceExisting).ZipContentsOfFolder(source);
+            var archive = otZipArchive.CreateInstance(work.GetFile("a.zip"));
+
+            Assert.Null(archive.GetFileIOForFileAtPathInArchive(otMutableString.CreateMutableString("OEBPS/none.xhtml")));
+            var target = work.CreateFile("none.copy", CreationOptions.CreationOptionReplaceExisting);
+            Assert.False(archive.ExtractFileAtPathInArchiveToFile(otMutableString.CreateMutableString("OEBPS/none.xhtml"), target));
+        }
+    }
+
+    [Collection("core")]
+    public class CryptoTests
+    {
+        [Fact]
+        public void AesRoundTrip()
+        {
+            var key = new otByteArray(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16 }, 16);
+            var crypto = AbstractSymmetricCrypto.CreateInstance(key, true);
+            const string text = "In the beginning God created the heaven and the earth.";
+
+            var encrypted = crypto.encryptString(otMutableString.CreateMutableString(text));
+
+            Assert.NotEqual(text, System.Text.Encoding.UTF8.GetString(encrypted.GetBytes(), 0, encrypted.Length()));
+            var again = AbstractSymmetricCrypto.CreateInstance(key, true);
+            Assert.Equal(text, again.decryptAsString(encrypted).ToPlatformString());
+        }
+
+        [Fact]
+        public void RsaVerificationRefusesATamperedSignature()
+        {
+            var text = System.Text.Encoding.UTF8.GetBytes("<manifest><expires>never</expires></manifest>");
+            var message = new otByteArray(text, text.Length);
+            var signature = new byte[256];
+            new Random(7).NextBytes(signature);
+
+            var verification = AbstractRSAVerification.CreateInstance();
+
+            Assert.False(verification.VerifyMessage(new RSASignedMessage(message, new otByteArray(signature, signature.Length))));
+            Assert.False(verification.VerifyMessage(new RSASignedMessage(message, new otByteArray(new byte[0], 0))));
+        }
+    }
+
+    /// <summary>Records what the SAX reader hands to its delegate, in order.</summary>
+    internal class RecordingSaxDelegate : prideDex, ISaxReaderDelegate
+    {
+        public readonly List<string> Events = new List<string>();
+        private readonly List<otXmlElement> _started = new List<otXmlElement>();
+
+        public void DidStartDocument(otCoreSaxReader parser) { Events.Add("start-document"); }
+        public void DidEndDocument(otCoreSaxReader parser) { Events.Add("end-document"); }
+        public void ParserError(string errorMessage) { Events.Add("error:" + errorMessage); }
+
+        public void DidStartTag(otCoreSaxReader parser, otXmlElement tag)
+        {
+            _started.Add(tag);
+            var id = tag.GetAttr("id");
+            Events.Add("<" + tag.GetName() + (id != null ? " id=" + id : "") + ">");
+        }
+
+        public void DidEndTag(otCoreSaxReader parser, otXmlElement tag)
+        {
+            Assert.Contains(tag, _started);
+            Events.Add("</" + tag.GetName() + ">");
+        }
+
+        public void DidFindComment(otCoreSaxReader parser, string comment) { Events.Add("comment:" + comment); }
+        public void DidFindText(otCoreSaxReader parser, string text) { Events.Add("text:" + text); }
+        public void DidFindCData(otCoreSaxReader parser, string text) { Events.Add("cdata:" + text); }
+    }
+
+    [Collection("core")]
+    public class SaxReaderTests
+    {
+        [Fact]
+        public void TagsAndTextReachTheDelegate()
+        {
+            var recorder = new RecordingSaxDelegate();
+
+            new otCoreSaxReader().StartParsing(new otMemoryStream(otString.CreateString("<div id=\"v1\"><p>Jesus wept.</p><br/></div>")), recorder);
+
+            Assert.Equal(new[] { "start-document", "<div id=v1>", "<p>", "text:Jesus wept.", "</p>", "<br>", "</br>", "</div>", "end-document" }, recorder.Events);
+        }
+
+        [Fact]
+        public void XHtmlEntitiesResolveBehindTheEntityDTD()
+        {
+            var recorder = new RecordingSaxDelegate();
+
+            new otCoreSaxReader().StartParsing(new otMemoryStream(otString.CreateString(otCoreSaxReader.XHtmlEntityDTD + "<p>a&nbsp;b&amp;c</p>")), recorder);
+
+            Assert.Contains("text:a\u00a0b&c", recorder.Events);
+        }
+    }
+
+    internal class CountingListener : INotificationListener
+    {
+        public int Count;
+        public object LastData;
+        public readonly ManualResetEventSlim Received = new ManualResetEventSlim();
+
+        public void HandleNotification(object sender, string notificationName, object data)
+        {
+            LastData = data;
+            Interlocked.Increment(ref Count);
+            Received.Set();
+        }
+    }
+
+    [Collection("core")]
+    public class NotificationCenterTests
+    {
+        [Fact]
+        public void PostedNotificationReachesItsListenerAndNotAfterRemoval()
+        {
+            var center = IoC.Get<INotificationCenter>();
+            var listener = new CountingListener();
+            var other = new CountingListener();
+            center.Register(listener, "A.TestNotification");
+            center.Register(other, "A.TestNotification");
+
+            center.PostAsync("A.TestNotification", this, "first");
+            Assert.True(listener.Received.Wait(TimeSpan.FromSeconds(10)));
+            Assert.Equal("first", listener.LastData);
+
+            center.Unregister(listener, "A.TestNotification");
+            Assert.True(other.Received.Wait(TimeSpan.FromSeconds(10)));
+            other.Received.Reset();
+            center.PostAsync("A.TestNotification", this, "second");
+            Assert.True(other.Received.Wait(TimeSpan.FromSeconds(10)));
+
+            Assert.Equal("second", other.LastData);
+            Assert.Equal(1, listener.Count);
+        }
+
+        [Fact]
+        public void OtherNamesAreNotDelivered()
+        {
+            var center = IoC.Get<INotificationCenter>();
+            var listener = new CountingListener();
+            var other = new CountingListener();
+            center.Register(listener, "A.First");
+            center.Register(other, "A.Second");
+
+            center.PostAsync("A.Second", this, 5);
+            Assert.True(other.Received.Wait(TimeSpan.FromSeconds(10)));
+
+            Assert.Equal(5, other.LastData);
+            Assert.Equal(0, listener.Count);
+        }
+    }
+}
