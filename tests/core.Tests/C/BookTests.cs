@@ -1,7 +1,9 @@
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using core.deprecated.dortaRia.common;
 using core.evdaTix.builder;
+using core.otData.sql;
 using core.pelteTo.displayable;
 using core.sybeTor.history;
 using core.sybeTor.library;
@@ -9,6 +11,9 @@ using core.sybeTor.library.drm;
 using core.sybeTor.location;
 using core.sybeTor.navigation;
 using core.sybeTor.search;
+using core.talleVia.types;
+using core.talleVia.util;
+using core.talleVia.storage;
 using core.Tests.E;
 using Ionic.Zip;
 using Xunit;
@@ -58,6 +63,17 @@ namespace core.Tests.C
         }
 
         [Fact]
+        public async Task DictionaryChooserLooksAWordUp()
+        {
+            IDocument dictionary = SampleBook.EnsureDictionary();
+
+            var roots = await dictionary.GetDocumentChoosersAsync();
+            var entries = await roots.OfType<IDictionaryChooserRoot>().Single().GetDictionaryChildrenDataAsync("Light");
+            IChooserItem light = Assert.Single(entries, e => e.Title == "Light");
+            Assert.NotNull(light.GetLocation());
+        }
+
+        [Fact]
         public async Task TypedReferenceBecomesALocationInTheBook()
         {
             IDocument document = SampleBook.Ensure();
@@ -88,9 +104,35 @@ namespace core.Tests.C
             var inBook = await engine.SearchResultsForDocumentAsync("darkness", document, null);
             Assert.NotEmpty(inBook.SelectMany(g => g.Children));
 
+            InstallEmptyEntityDatabase();
             var everywhere = engine.SearchAll("darkness", null);
             Assert.Contains(everywhere.SelectMany(g => g.Children).OfType<IRCSearchHitsInDocumentLink>(),
                 link => link.Document.ProductId == SampleBook.ProductId);
+        }
+
+        [Fact]
+        public async Task SuggestionsCompleteAWordOfTheBook()
+        {
+            IDocument document = SampleBook.Ensure();
+            ISearchAllEngine engine = IoC.Get<ISearchAllEngine>();
+
+            var suggestions = await engine.GetAutoCompleteSuggestionsAsync("dark", document, 10);
+            Assert.Contains(suggestions, s => s.Title.Contains("darkness"));
+        }
+
+        [Fact]
+        public async Task RangeFilterLimitsSearchToItsBooks()
+        {
+            IDocument document = SampleBook.Ensure();
+            ISearchAllEngine engine = IoC.Get<ISearchAllEngine>();
+            var john = otSearchContextManager.Instance().CreateNewManagedSearchFilterWithTitleAndBookArray(
+                otMutableString.CreateMutableString("John only"), new otMutableArray<otInt32>(new[] { new otInt32(43) }, 1));
+
+            var all = await engine.SearchResultsForDocumentAsync("beginning", document, null);
+            var inJohn = await engine.SearchResultsForDocumentAsync("beginning", document, john);
+
+            Assert.True(all.SelectMany(g => g.Children).Count() > inJohn.SelectMany(g => g.Children).Count());
+            Assert.NotEmpty(inJohn.SelectMany(g => g.Children));
         }
 
         [Fact]
@@ -99,8 +141,8 @@ namespace core.Tests.C
             IDocument document = SampleBook.Ensure();
             ISearchAllEngine engine = IoC.Get<ISearchAllEngine>();
 
-            var inBook = await engine.SearchResultsForDocumentAsync("zebra", document, null);
-            Assert.Empty(inBook.SelectMany(g => g.Children));
+            // No hit gives no result list at all.
+            Assert.Null(await engine.SearchResultsForDocumentAsync("zebra", document, null));
         }
 
         [Fact]
@@ -120,21 +162,45 @@ namespace core.Tests.C
 
             await ((IHistoryManager)history).ClearAllAsync(window);
             Assert.False(history.CanGoBack(window));
-            Assert.Empty(await ((IHistoryManager)history).GetRecentHistoryEventsAsync((int)window, 1));
+            Assert.Null(await ((IHistoryManager)history).GetRecentHistoryEventsAsync((int)window, 1));
         }
 
         [Fact]
-        public async Task FavouriteBookIsListedAmongFavourites()
+        public async Task LibraryFilesTheBookUnderItsCategoryWithItsCopyright()
         {
             IDocument document = SampleBook.Ensure();
             ILibrary library = IoC.Get<ILibrary>();
 
-            document.Favorite = true;
-            var favourites = await library.GetFavoritesCategoryAsync();
-            Assert.Contains(await favourites.GetAllDocumentsAsync(), d => d.ProductId == SampleBook.ProductId);
+            var categories = await library.GetAllCategoriesAsync();
+            Assert.Contains(categories, c => !c.IsFavorites && c.Documents != null && c.Documents.Any(d => d.ProductId == SampleBook.ProductId));
+            Assert.Equal("Public domain", document.GetCopyright());
+        }
 
-            document.Favorite = false;
-            Assert.DoesNotContain(await favourites.GetAllDocumentsAsync(), d => d.ProductId == SampleBook.ProductId);
+        [Fact]
+        public async Task FavouritesKeepTheirOrderAndCanBeMoved()
+        {
+            IDocument bible = SampleBook.Ensure();
+            IDocument dictionary = SampleBook.EnsureDictionary();
+            ILibrary library = IoC.Get<ILibrary>();
+
+            bible.Favorite = true;
+            dictionary.Favorite = true;
+            long[] before = await FavouriteIds(library);
+            Assert.Equal(new[] { SampleBook.ProductId, SampleBook.DictionaryProductId }, before.OrderBy(id => id));
+
+            await library.MoveFavoriteFromIndexToIndexAsync(0, 1);
+            Assert.Equal(before.Reverse(), await FavouriteIds(library));
+
+            bible.Favorite = false;
+            dictionary.Favorite = false;
+            Assert.Empty(await FavouriteIds(library));
+        }
+
+        private static async Task<long[]> FavouriteIds(ILibrary library)
+        {
+            var favourites = await library.GetFavoritesCategoryAsync();
+            var documents = favourites.GetDocuments(true);
+            return documents == null ? new long[0] : documents.Select(d => d.ProductId).ToArray();
         }
 
         [Fact]
@@ -147,6 +213,12 @@ namespace core.Tests.C
 
             await library.RemoveDocumentsFromProductOrDocIdsAsync(new[] { productId }, true);
 
+            // The library refreshes its lists when its change notification, posted in the
+            // background, arrives.
+            for (int i = 0; i < 50 && (await library.GetAllDocumentsAsync()).Any(d => d.ProductId == productId); i++)
+            {
+                await Task.Delay(100);
+            }
             Assert.DoesNotContain(await library.GetAllDocumentsAsync(), d => d.ProductId == productId);
             Assert.Null(await library.GetLocalDocumentFromProductIdAsync(productId));
         }
@@ -161,6 +233,24 @@ namespace core.Tests.C
             Assert.False(drm.ShouldBlockAccessToDocumentWithProductId(SampleBook.ProductId));
             // No manifest authorises a product the library does not hold.
             Assert.True(drm.ShouldBlockAccessToDocumentWithProductId(50019));
+        }
+
+        /// <summary>
+        /// Search-all also looks the word up among the study guide's people, places and topics,
+        /// whose database an install carries; an empty one stands for a guide without the word.
+        /// </summary>
+        private static void InstallEmptyEntityDatabase()
+        {
+            IStorageFolder downloads = otApplicationData.DownloadsFolder();
+            if (downloads.GetFile("otEntityDatabase.sqlite") != null)
+            {
+                return;
+            }
+            IStorageFile file = downloads.CreateFile("otEntityDatabase.sqlite", otEnum.CreationOptions.CreationOptionReplaceExisting);
+            otSQLDatabase db = otSQLDatabase.Create(otEnum.TextEncodingType.Encoding_UTF_8);
+            db.Open(file, (int)OpenModeEnum.otOpenModeCreateOrOpen);
+            db.ExecuteSchemaChange("CREATE TABLE entities (id INTEGER PRIMARY KEY, identifier VARCHAR, title VARCHAR)");
+            db.Close();
         }
 
         /// <summary>

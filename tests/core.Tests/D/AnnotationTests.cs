@@ -92,7 +92,10 @@ namespace core.Tests.D
             IAnnotation highlight = await manager.AddBCVHighlightAsync(verse, verse, "Psalm 23:1", yellow, null);
             await highlight.SetHighlighterAsync(other);
 
+            // A restart: the manager closes its data set and a new one opens it again.
             otAnnotationManager.FinalizeInstance();
+            IoC.Container.Inject(typeof(IAnnotationManager), otAnnotationManager.Instance());
+            IoC.Container.Inject(typeof(otAnnotationManager), otAnnotationManager.Instance());
             manager = IoC.Get<IAnnotationManager>();
 
             Assert.Equal(1, CountAt(otAnnotation.ANNOTATIONS_NOTE_TYPE_ID, 19, 23, 1));

@@ -3,8 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using core.melreTor.contentSync;
+using IContentSyncListener = core.melreTor.contentSync.windows.IContentSyncListener;
 using core.melreTor.webTextView;
-using core.sybeTor.library;
+using core.sybeTor.annotations;
+using core.sybeTor.ePub.contentParsing.util;
 using core.sybeTor.location;
 using core.Tests.E;
 using Xunit;
@@ -12,61 +15,220 @@ using Xunit;
 namespace core.Tests.D
 {
     /// <summary>
-    /// Reading the sample book in the web text view, as the book view does: the view's scripts
-    /// carry the chapter's HTML to the page.
+    /// Stands in for the page a web text view drives (the app's embedded browser): it keeps the
+    /// scripts the view sends and answers them as the page's script does, echoing a location change
+    /// back (stage two) and reporting the shown range once content arrives.
     /// </summary>
-    [Collection("core")]
-    public class ReaderTests
+    internal class PageStandIn
     {
-        internal static async Task<IWebTextView> OpenAsync(List<string> scripts)
+        public readonly IWebTextView View;
+        private readonly List<string> mScripts = new List<string>();
+        private string mLocationJson;
+
+        private PageStandIn(IWebTextView view)
         {
-            SampleBook.Ensure();
-            IWebTextView view = await IoC.Get<ITextViewManager>().GetOrCreateWebTextViewAsync(WindowType.Main);
-            view.RunJavascript += (s, js) => { lock (scripts) scripts.Add(js); };
-            return view;
+            View = view;
+            view.RunJavascript += OnScript;
         }
 
-        internal static async Task<IVerseLocation> VerseAsync(string reference)
+        public static async Task<PageStandIn> OpenAsync(WindowType type = WindowType.Main)
         {
-            return await Location.BuildFromDocumentAndVerseReferenceAsync(SampleBook.Ensure(), reference);
+            SampleBook.Ensure();
+            return new PageStandIn(await IoC.Get<ITextViewManager>().GetOrCreateWebTextViewAsync(type));
+        }
+
+        private void OnScript(object sender, string script)
+        {
+            lock (mScripts) mScripts.Add(script);
+            const string begin = "beginChangeLocation(";
+            int at = script.IndexOf(begin, StringComparison.Ordinal);
+            if (at >= 0)
+            {
+                mLocationJson = script.Substring(at + begin.Length, script.LastIndexOf(");", StringComparison.Ordinal) - at - begin.Length);
+                Send("WEB_TEXT_VIEW_STAGE_TWO_LOCATION_CHANGE", mLocationJson);
+            }
+            else if (script.Contains("webTextView.addContent(") && mLocationJson != null)
+            {
+                Send("WINDOW_LOCATION_UPDATE", "{\"start\":" + mLocationJson + ",\"end\":" + mLocationJson + "}");
+            }
         }
 
         /// <summary>
-        /// Waits until one of the scripts sent so far contains the text.
+        /// Sends an event from the page a moment later, as the page's script would.
         /// </summary>
-        internal static string WaitForScript(List<string> scripts, string text)
+        public void Send(string name, string json)
         {
-            for (int i = 0; i < 200; i++)
+            Task.Run(() =>
             {
-                lock (scripts)
+                Thread.Sleep(100);
+                View.HandleJavascriptEventFromPage("{\"mName\":\"" + name + "\",\"mData\":" + json + "}");
+            });
+        }
+
+        public void Clear()
+        {
+            lock (mScripts) mScripts.Clear();
+        }
+
+        /// <summary>
+        /// Waits until a script sent since the last Clear contains the text, and returns it.
+        /// </summary>
+        public string WaitFor(string text)
+        {
+            for (int i = 0; i < 300; i++)
+            {
+                lock (mScripts)
                 {
-                    string found = scripts.FirstOrDefault(s => s.Contains(text));
+                    string found = mScripts.FirstOrDefault(s => s.Contains(text));
                     if (found != null) return found;
                 }
                 Thread.Sleep(50);
             }
-            lock (scripts) Assert.Fail("No script contained '" + text + "'; got: " + string.Join("\n", scripts.Select(s => s.Length > 200 ? s.Substring(0, 200) : s)));
+            lock (mScripts) Assert.Fail("No script contained '" + text + "': " + string.Join("\n", mScripts.Select(s => s.Length > 300 ? s.Substring(0, 300) : s)));
             return null;
         }
 
-        [Fact]
-        public async Task ChangeLocationLoadsTheChapterHtmlAndMovesToNextAndPreviousChapter()
+        public async Task GoToAsync(string reference)
         {
-            var scripts = new List<string>();
-            IWebTextView view = await OpenAsync(scripts);
+            Clear();
+            await View.ChangeLocationAsync(await Location.BuildFromDocumentAndVerseReferenceAsync(SampleBook.Ensure(), reference), true);
+            WaitForContent();
+        }
 
-            await view.ChangeLocationAsync(await VerseAsync("Gen 1:3"), true);
-            string html = WaitForScript(scripts, "addContent");
-            Assert.Contains("Let there be light", html);
-            Assert.Equal(SampleBook.ProductId, view.GetDocument().ProductId);
+        /// <summary>
+        /// Waits for new content and for the page to report the range it shows, and returns the
+        /// content's script.
+        /// </summary>
+        public string WaitForContent()
+        {
+            string content = WaitFor("webTextView.addContent(");
+            for (int i = 0; i < 100 && View.GetCurrentLocationRange() == null; i++) Thread.Sleep(50);
+            return content;
+        }
+    }
 
-            lock (scripts) scripts.Clear();
-            await view.NextChapter();
-            Assert.Contains("In the beginning was the Word", WaitForScript(scripts, "addContent"));
+    /// <summary>
+    /// Reading the sample book in the web text view, as the book view does.
+    /// </summary>
+    [Collection("core")]
+    public class ReaderTests
+    {
+        [Fact]
+        public async Task ChapterHtmlIsLoadedAndNextAndPreviousChapterMoveOn()
+        {
+            PageStandIn page = await PageStandIn.OpenAsync();
 
-            lock (scripts) scripts.Clear();
-            await view.PreviousChapter();
-            Assert.Contains("Let there be light", WaitForScript(scripts, "addContent"));
+            await page.GoToAsync("Gen 1:3");
+            Assert.Contains("Let there be light", page.WaitFor("webTextView.addContent("));
+            Assert.Equal(SampleBook.ProductId, page.View.GetDocument().ProductId);
+
+            page.Clear();
+            await page.View.NextChapter();
+            Assert.Contains("In the beginning was the Word", page.WaitForContent());
+
+            page.Clear();
+            await page.View.PreviousChapter();
+            Assert.Contains("Let there be light", page.WaitForContent());
+        }
+
+        [Fact]
+        public async Task PageCssFollowsTheReaderColours()
+        {
+            PageStandIn page = await PageStandIn.OpenAsync();
+            var color = new core.talleVia.graphics.otColor(1, 2, 3);
+            core.melreTor.readerSettings.melreTorSettings.Instance().PutColorForId(401, color);
+
+            page.Send("WEB_TEXT_VIEW_PAGE_LOADED", "{}");
+            Assert.Contains((string)color.GetCSSStyleHexString(), page.WaitFor((string)color.GetCSSStyleHexString()));
+            core.melreTor.readerSettings.melreTorSettings.Instance().ResetColorsToDefaults();
+        }
+
+        [Fact]
+        public async Task SelectedTextIsCopiedWithItsReferenceAndTitle()
+        {
+            PageStandIn page = await PageStandIn.OpenAsync();
+            await page.GoToAsync("Gen 1:3");
+            string verse = ((otDocumentLocation)await Location.BuildFromDocumentAndVerseReferenceAsync(SampleBook.Ensure(), "Gen 1:3")).ToJsonValue().Stringify().ToPlatformString();
+            page.Send("WEB_TEXT_VIEW_SELECTION_INFO", "{\"range\":{\"start\":" + verse + ",\"end\":" + verse + "},\"selectedText\":\"Let there be light\"}");
+            for (int i = 0; i < 100 && page.View.GetSelectionInfo() == null; i++) Thread.Sleep(50);
+
+            ICopyOptions options = otCopyOptions.CreateDefaultForTextCopy();
+            options.SetAppendVerseReference(true);
+            options.SetAppendTitle(true);
+            string copied = page.View.GetSelectedText(options);
+
+            Assert.Contains("Let there be light", copied);
+            Assert.Contains("Genesis 1:3", copied);
+            Assert.Contains("KJV", copied);
+        }
+
+        [Fact]
+        public async Task HighlightNoteAndBookmarkAreAddedAtAVerseOfTheBook()
+        {
+            IAnnotationManager manager = IoC.Get<IAnnotationManager>();
+            IDocumentLocation verse = await Location.BuildFromDocumentAndVerseReferenceAsync(SampleBook.Ensure(), "Jn 1:4");
+            IAnnotationHighlighter highlighter = (await manager.GetHighlightersAsync()).First();
+
+            IAnnotation highlight = await manager.AddHighlightAsync(verse, verse, "Jn 1:4", highlighter, SampleBook.Ensure());
+            IAnnotation note = await manager.AddNoteAsync(verse, verse, "Life", SampleBook.Ensure());
+            IAnnotation bookmark = await manager.AddBookmarkAsync(verse, verse, "Light of men", SampleBook.Ensure());
+
+            Assert.Equal(otAnnotation.ANNOTATIONS_HIGHLIGHT_TYPE_ID, highlight.AnnotationTypeId);
+            Assert.Equal(otAnnotation.ANNOTATIONS_NOTE_TYPE_ID, note.AnnotationTypeId);
+            Assert.Equal(otAnnotation.ANNOTATIONS_BOOKMARK_TYPE_ID, bookmark.AnnotationTypeId);
+            var atVerse = otAnnotationManager.Instance().GetAnnotationsForBCVLocation(otAnnotation.ANNOTATIONS_ALL_TYPE_ID, new otVerseLocation(43, 1, 4));
+            Assert.Equal(3, atVerse.Length());
+            Assert.True(await manager.RemoveAnnotationAsync(bookmark));
+            Assert.Equal(2, otAnnotationManager.Instance().GetAnnotationsForBCVLocation(otAnnotation.ANNOTATIONS_ALL_TYPE_ID, new otVerseLocation(43, 1, 4)).Length());
+        }
+
+        [Fact]
+        public async Task ReadingPlanOpensItsNextAssignmentInTheMainWindow()
+        {
+            PageStandIn page = await PageStandIn.OpenAsync();
+            await page.GoToAsync("Jn 1:1");
+            var manager = IoC.Get<core.sybeTor.dailyReading.IDailyReadingManager>();
+            var plan = manager.CreateNewReadingPlanForTemplate("Beginnings", manager.GetReadingTemplateHavingId(1));
+
+            page.Clear();
+            manager.StartNextUnreadAssignment(plan.GetObjectId());
+
+            Assert.Contains("In the beginning God", page.WaitForContent());
+            page.WaitFor("addDailyReadingButton(");
+            manager.DeleteReadingPlan(plan);
+        }
+
+        /// <summary>
+        /// A pane (a listener) linked with the main window follows its location changes.
+        /// </summary>
+        private class Follower : IContentSyncListener
+        {
+            public IVerseLocation Start;
+            public Task LocationChangedAsync(IVerseLocation start, IVerseLocation end)
+            {
+                Start = start;
+                return Task.CompletedTask;
+            }
+        }
+
+        [Fact]
+        public async Task LinkedPaneFollowsTheMainWindow()
+        {
+            PageStandIn page = await PageStandIn.OpenAsync();
+            IContentSyncManager sync = IoC.Get<IContentSyncManager>();
+            var follower = new Follower();
+            IContentSyncListener linked = sync.WrapListener(follower);
+            sync.MoveListenerIntoGroup(linked, SyncGroup.Main);
+            sync.MoveListenerIntoGroup((IContentSyncListener)page.View, SyncGroup.Main);
+            page.Send("WEB_TEXT_VIEW_USER_FOCUS", "{}");
+            Assert.Equal(SyncGroup.Main, sync.GetCurrentSyncGroup(linked));
+
+            await page.GoToAsync("Jn 1:2");
+            for (int i = 0; i < 100 && follower.Start == null; i++) Thread.Sleep(50);
+
+            Assert.NotNull(follower.Start);
+            Assert.Equal(new[] { 43, 1, 2 }, new[] { follower.Start.GetBook(), follower.Start.GetChapter(), follower.Start.GetVerse() });
+            sync.MoveListenerIntoGroup(linked, SyncGroup.AllWindows);
         }
     }
 }

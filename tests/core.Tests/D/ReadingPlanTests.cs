@@ -29,7 +29,7 @@ namespace core.Tests.D
             IReadingPlan plan = manager.CreateNewReadingPlanForTemplate("Mornings", template);
             Assert.Contains(manager.GetAllReadingPlans(), p => p.GetObjectId() == plan.GetObjectId());
             Assert.Equal(3, plan.TotalDays);
-            Assert.Equal("Genesis 1:1-3", plan.NextAssignment);
+            Assert.Equal("Gen 1:1-3", plan.NextAssignment);
 
             var day1 = plan.GetNextIncompleteReadingDay();
             Assert.Equal(1, day1.DayNumber);

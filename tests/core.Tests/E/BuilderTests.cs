@@ -1,4 +1,7 @@
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
 using core.evdaTix.builder;
 using core.sybeTor.ePub;
 using core.sybeTor.ePub.contentParsing.writers;
@@ -13,9 +16,16 @@ namespace core.Tests.E
     public class BuilderTests
     {
         [Fact]
-        public void BuiltBookOpensWithItsVerseTextAndCount()
+        public async Task BuiltBookIsListedAndOpensWithItsVerseTextAndCount()
         {
             SampleBook.Ensure();
+
+            IList<IDocument> documents = await IoC.Get<ILibrary>().GetAllDocumentsAsync();
+            IDocument listed = documents.FirstOrDefault(d => d.ProductId == SampleBook.ProductId);
+            Assert.NotNull(listed);
+            // The title comes from the store's definition (product_info), not from the ePub's OPF.
+            Assert.Equal(SampleBook.Title, listed.Title);
+            Assert.True(Directory.Exists(Path.Combine(otApplicationData.DownloadsFolder().GetPath(), "KJVSample_otPub")));
 
             otEPubResource epub = otLibrary.Instance().GetMainEPubFromProductId(SampleBook.ProductId);
             Assert.NotNull(epub);

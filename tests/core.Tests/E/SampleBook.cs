@@ -6,16 +6,17 @@
 // SampleBook zips it at run time and builds it through the program's own builder
 // (IEPubBuilder.BuildRalvoLiaEPubFile, as the BuildOTPub window does) into the fixture's library.
 // The builder asks the store for the product's definition (product_info), so the store entry
-// E/SampleEPub/KJV.product.xml is first put in the catalog of the fixture's RemoteServices stand-in.
+// E/SampleEPub/KJV.product.xml is first put in the catalog of the fixture's RemoteServices stand-in;
+// the built book takes its title from there ("King James Version (Sample)"; the OPF says otherwise).
 //
 //   IDocument doc = SampleBook.Ensure();   // first call builds and adds the book; later calls return it
-//   long id = SampleBook.ProductId;        // 990001
+//   long id = SampleBook.ProductId;        // 50001
 //   otEPubResource epub = otLibrary.Instance().GetMainEPubFromProductId(SampleBook.ProductId);
 //
 // A short dictionary, E/SampleEPub/Dictionary (entries Day, Light (alt. Lights), Word (alt. Logos) as
 // <section data-dict="..">), is built the same way on demand:
 //
-//   IDocument dict = SampleBook.EnsureDictionary();   // product id SampleBook.DictionaryProductId, 990002
+//   IDocument dict = SampleBook.EnsureDictionary();   // product id SampleBook.DictionaryProductId, 50002
 //
 // Use them from tests in [Collection("core")], so the CoreFixture has started the container.
 using System;
@@ -28,9 +29,9 @@ namespace core.Tests.E
 {
     public static class SampleBook
     {
-        public const long ProductId = 990001;
+        public const long ProductId = 50001;
         public const string Title = "King James Version (Sample)";
-        public const long DictionaryProductId = 990002;
+        public const long DictionaryProductId = 50002;
         public const string DictionaryTitle = "Sample Bible Dictionary";
 
         private static readonly object sLock = new object();

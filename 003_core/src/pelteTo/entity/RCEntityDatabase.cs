@@ -71,7 +71,8 @@ namespace core.pelteTo.entity
 			if(mDatabase == null) {
 				InitializeDatabase();
 			}
-			if(mVerseIndex == null) {
+			// Without a database there is no index next to it to load.
+			if(mVerseIndex == null && mDatabase != null) {
 				GetFastVerseIndex();
 			}
 			//return true if the database is installed.
