@@ -35,7 +35,8 @@ namespace stubs.RemoteServices
         private readonly string mFolder;
         private readonly Dictionary<string, DataSet> mSets = new Dictionary<string, DataSet>();
         private readonly Dictionary<string, int> mTableVersions = new Dictionary<string, int>();
-        private long mNextSuid = 1;
+        // Row 1 of the client's syncable items table holds its sequence number, so item ids start well above it.
+        private long mNextSuid = 1001;
 
         public SyncServer(Accounts accounts, string folder)
         {

@@ -13,8 +13,14 @@ namespace core.Tests
     /// with an inline dispatcher for the WPF host, the data folders under a fresh temporary folder
     /// and the remote services' stand-in on a loopback port.
     /// </summary>
-    public class CoreFixture
+    public class CoreFixture : IDisposable
     {
+        /// <summary>
+        /// The folder of the test assembly, where the test data is copied (the tests run in the
+        /// test host's own domain, whose base directory is the host's).
+        /// </summary>
+        public static readonly string TestFolder = Path.GetDirectoryName(typeof(CoreFixture).Assembly.Location);
+
         public static readonly string Root = Path.Combine(Path.GetTempPath(), "core.Tests." + Guid.NewGuid().ToString("N"));
 
         /// <summary>
@@ -32,6 +38,14 @@ namespace core.Tests
             Services = stubs.RemoteServices.RemoteServices.Start("127.0.0.1:0", Path.Combine(Root, "services"));
             IoC.Start(new TestHostRegistry());
             IoC.Get<core.melreTor.util.IRalvoLiaUrlManager>().OverrideValues(Services.UrlOverrides());
+        }
+
+        /// <summary>
+        /// Stops the stand-in's listener, so the test host can unload the tests' domain.
+        /// </summary>
+        public void Dispose()
+        {
+            Services.Stop();
         }
 
         private class TestHostRegistry : Registry

@@ -259,7 +259,7 @@ namespace core.Tests.C
         /// </summary>
         private static IDocument BuildCopyOfSampleDictionary(long productId, string name)
         {
-            string source = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "E", "SampleEPub");
+            string source = Path.Combine(CoreFixture.TestFolder, "E", "SampleEPub");
             string product = File.ReadAllText(Path.Combine(source, "Dictionary.product.xml"))
                 .Replace(SampleBook.DictionaryProductId.ToString(), productId.ToString());
             string store = Path.Combine(CoreFixture.Services.Folder, "store", productId.ToString());

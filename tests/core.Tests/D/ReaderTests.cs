@@ -8,7 +8,9 @@ using IContentSyncListener = core.melreTor.contentSync.windows.IContentSyncListe
 using core.melreTor.webTextView;
 using core.sybeTor.annotations;
 using core.sybeTor.ePub.contentParsing.util;
+using core.sybeTor.library;
 using core.sybeTor.location;
+using core.sybeTor.util;
 using core.Tests.E;
 using Xunit;
 
@@ -31,10 +33,24 @@ namespace core.Tests.D
             view.RunJavascript += OnScript;
         }
 
+        private static readonly Dictionary<IWebTextView, PageStandIn> sPages = new Dictionary<IWebTextView, PageStandIn>();
+
+        /// <summary>
+        /// The page of the window's view; one page per view, as in the app.
+        /// </summary>
         public static async Task<PageStandIn> OpenAsync(WindowType type = WindowType.Main)
         {
             SampleBook.Ensure();
-            return new PageStandIn(await IoC.Get<ITextViewManager>().GetOrCreateWebTextViewAsync(type));
+            IWebTextView view = await IoC.Get<ITextViewManager>().GetOrCreateWebTextViewAsync(type);
+            lock (sPages)
+            {
+                if (!sPages.TryGetValue(view, out PageStandIn page))
+                {
+                    sPages[view] = page = new PageStandIn(view);
+                }
+                page.Clear();
+                return page;
+            }
         }
 
         private void OnScript(object sender, string script)
@@ -176,10 +192,16 @@ namespace core.Tests.D
             Assert.Equal(otAnnotation.ANNOTATIONS_HIGHLIGHT_TYPE_ID, highlight.AnnotationTypeId);
             Assert.Equal(otAnnotation.ANNOTATIONS_NOTE_TYPE_ID, note.AnnotationTypeId);
             Assert.Equal(otAnnotation.ANNOTATIONS_BOOKMARK_TYPE_ID, bookmark.AnnotationTypeId);
-            var atVerse = otAnnotationManager.Instance().GetAnnotationsForBCVLocation(otAnnotation.ANNOTATIONS_ALL_TYPE_ID, new otVerseLocation(43, 1, 4));
-            Assert.Equal(3, atVerse.Length());
+            IVerseRange range = await note.GetVerseRangeAsync();
+            Assert.Equal(new[] { 43, 1, 4 }, new[] { range.First.GetBook(), range.First.GetChapter(), range.First.GetVerse() });
+
+            otDocumentLocation jn14 = (otDocumentLocation)verse, jn15 = (otDocumentLocation)await Location.BuildFromDocumentAndVerseReferenceAsync(SampleBook.Ensure(), "Jn 1:5");
+            otDocument book = (otDocument)SampleBook.Ensure();
+            Assert.True(otAnnotationManager.Instance().IsLocationHighlighted(jn14, jn14, book));
+            Assert.False(otAnnotationManager.Instance().IsLocationHighlighted(jn15, jn15, book));
+
             Assert.True(await manager.RemoveAnnotationAsync(bookmark));
-            Assert.Equal(2, otAnnotationManager.Instance().GetAnnotationsForBCVLocation(otAnnotation.ANNOTATIONS_ALL_TYPE_ID, new otVerseLocation(43, 1, 4)).Length());
+            Assert.Null(await manager.GetAnnotationForIdAsync(bookmark.GetObjectId()));
         }
 
         [Fact]

@@ -24,5 +24,17 @@ namespace core.Tests.D
             Assert.Equal("The Resource Guide is not installed.", item.Title);
             Assert.True(IoC.Get<IRCUserSectionConfiguration>().GetNumberOfSections(true) > 0);
         }
+
+        [Fact]
+        public async Task LookupOfAWordFindsTheDictionaryArticle()
+        {
+            core.Tests.E.SampleBook.EnsureDictionary();
+
+            var groups = await IoC.Get<IRCRelatedContent>().DoLookupAsync("Light");
+
+            var items = groups.SelectMany(g => g.GroupedChildren).ToList();
+            Assert.Contains(items.OfType<core.pelteTo.location.IRCBookLocation>(), l => l.Document.ProductId == core.Tests.E.SampleBook.DictionaryProductId);
+            Assert.Contains(items.OfType<core.pelteTo.displayable.IRCAddNoteLink>(), l => l.GetWordForNewNote() == "light");
+        }
     }
 }

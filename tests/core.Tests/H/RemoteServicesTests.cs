@@ -81,12 +81,13 @@ namespace core.Tests.H
             RemoveLocalAnnotations();
             Assert.Null(await annotations.GetAnnotationForIdAsync(id));
             await Sync();
+            Console.WriteLine("DEBUG second sync done");
 
             IAnnotation back = await annotations.GetAnnotationForIdAsync(id);
             Assert.NotNull(back);
             Assert.Equal(title, back.Title);
 
-            Assert.True(await annotations.RemoveAnnotationAsync(back));
+            Assert.True(await annotations.RemoveAnnotationAsync(back), "removed");
             await Sync();
             RemoveLocalAnnotations();
             await Sync();
@@ -179,7 +180,7 @@ namespace core.Tests.H
                 sync.SyncAllManagedDataInBackgroundThread(true, true);
                 notifications.WaitFor("SyncManagerFinishedSync");
             }
-            Assert.True(await sync.WasLastSyncSuccessfulAsync(), await sync.GetLastErrorStringAsync());
+            Assert.True(await sync.WasLastSyncSuccessfulAsync(), "sync: " + await sync.GetLastErrorStringAsync() + " / " + await sync.GetLastSyncMessageAsync());
         }
 
         /// <summary>
@@ -194,7 +195,7 @@ namespace core.Tests.H
             manager.SyncClientDatabaseHandleWillChange();
             manager.GetManagedDataContext().PrepareForPersistentStoreRelocation();
             Directory.Move(Path.Combine(store.GetPath(), name), Path.Combine(store.GetPath(), name + "." + Guid.NewGuid().ToString("N")));
-            Assert.True(manager.GetManagedDataContext().PersistentStoreWasRelocated(store));
+            Assert.True(manager.GetManagedDataContext().PersistentStoreWasRelocated(store), "relocated");
             manager.SyncClientDatabaseHandleChanged();
         }
 
@@ -206,7 +207,7 @@ namespace core.Tests.H
         {
             string folder = Path.Combine(Services.Folder, "store", productId.ToString());
             Directory.CreateDirectory(folder);
-            string source = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "E", "SampleEPub");
+            string source = Path.Combine(CoreFixture.TestFolder, "E", "SampleEPub");
             File.WriteAllText(Path.Combine(folder, "product.xml"), File.ReadAllText(Path.Combine(source, "KJV.product.xml"))
                 .Replace(SampleBook.ProductId.ToString(), productId.ToString()).Replace("<price>0</price>", ""));
 

@@ -1384,7 +1384,8 @@ namespace core.melreTor.webTextView
                         found = !cloc.PrevLocation();
                     }
                 
-                    if (!found && cloc.IsValid()) {
+                    // Reaching the book's first verse (found) also ends on the chapter's first verse.
+                    if (found || cloc.IsValid()) {
                         ChangeLocation(vc, true, false);
                     }
                 }
