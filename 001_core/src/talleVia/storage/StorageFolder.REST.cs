@@ -135,6 +135,8 @@ namespace core.talleVia.storage
                 // not left locked.
                 fileInfo.Create().Dispose();
             }
+            // The info's cached state predates the creation, so it is read afresh.
+            fileInfo.Refresh();
             return new StorageFile(fileInfo);
         }
 
@@ -160,6 +162,8 @@ namespace core.talleVia.storage
                 folderInfo.Delete(true);
             if (!folderInfo.Exists)
                 Directory.CreateDirectory(folderInfo.FullName);
+            // The info's cached state predates the creation, so it is read afresh.
+            folderInfo.Refresh();
             return new StorageFolder(folderInfo);
         }
 

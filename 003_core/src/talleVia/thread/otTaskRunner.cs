@@ -151,7 +151,8 @@ namespace core.talleVia.thread
 
         /// <summary>
         /// Wait units are 100 ms each. For example, 250 ms gives 250 / 100 + 1 = 3 units. After the
-        /// units run out, the loop keeps checking without sleeping until the task stops.
+        /// units run out it stops waiting, whether or not the task has stopped; a timeout of 0
+        /// waits until the task stops.
         /// </summary>
         public virtual void RequestCancelAndWait(int timeoutInMS) 
 		{
@@ -166,6 +167,8 @@ namespace core.talleVia.thread
 	            if (!done) {
 	                if (unitTimeout-- > 0 || timeoutInMS == 0) {
 						otThread.Sleep (BIG_UNIT_WAIT_IN_MS);
+	                } else {
+						done = true;
 	                }
 	            }
 	        }          

@@ -50,7 +50,7 @@ namespace core.talleVia.thread
         {
             try
             {
-                System.Threading.Tasks.Task.Delay(milliseconds).Wait();
+                System.Threading.Thread.Sleep(milliseconds);
             }
             catch 
             {

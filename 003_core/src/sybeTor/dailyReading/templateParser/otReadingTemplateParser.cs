@@ -135,6 +135,8 @@ namespace core.sybeTor.dailyReading.templateParser
         {
             syleVel fileIO = syleVel.CreateInstance();
             fileIO.SetFileReference(file);
+            // The reader reads the stream as it is, so the file is opened for it here.
+            fileIO.OpenReadonly();
 
             try
             {
@@ -149,6 +151,10 @@ namespace core.sybeTor.dailyReading.templateParser
             catch (otReadingTemplateParserException)
             {
                 
+            }
+            finally
+            {
+                fileIO.Close();
             }
         }
         
