@@ -1,7 +1,10 @@
+using System;
+using System.Linq;
 using System.Windows;
 using BiblePlus.Properties;
 using BiblePlus.Views.Windows;
 using core;
+using core.melreTor.util;
 using core.talleVia.application;
 
 namespace BiblePlus
@@ -14,7 +17,8 @@ namespace BiblePlus
 
     /// <summary>
     /// The app: one instance per user; on start-up it builds the container from the core's
-    /// PlatformRegistry and StructureMapConfig and opens the current account's saved windows.
+    /// PlatformRegistry and StructureMapConfig, applies the URL overrides and opens the current
+    /// account's saved windows.
     /// </summary>
     public partial class App : Application
     {
@@ -33,6 +37,12 @@ namespace BiblePlus
             }
 
             IoC.Start(new StructureMapConfig());
+            // The UrlManagerOverrides setting points the remote services at other hosts.
+            var urlOverrides = Settings.Default.UrlManagerOverrides;
+            if (urlOverrides != null)
+            {
+                IoC.Get<IRalvoLiaUrlManager>().OverrideValues(urlOverrides.Select(p => Tuple.Create(p.Name, p.Value)));
+            }
             _telemetry = IoC.Get<ITelemetry>();
             _telemetry.StartSession();
 
