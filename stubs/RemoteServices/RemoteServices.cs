@@ -121,7 +121,6 @@ namespace stubs.RemoteServices
             {
                 var request = new Request(context.Request);
                 response = route(request) ?? Response.Status(404);
-                lock (this) System.IO.File.AppendAllText(System.IO.Path.Combine(Folder, "requests.log"), "=== " + request.Method + " " + context.Request.RawUrl + "\n" + request.Body + "\n--- " + response.Code + "\n" + (response.Body.Length < 4000 ? Encoding.UTF8.GetString(response.Body) : "(" + response.Body.Length + " bytes)") + "\n"); // DEBUG
             }
             catch (Exception e)
             {

@@ -42,7 +42,7 @@ namespace stubs.RemoteServices
         {
             mAccounts = accounts;
             mFolder = Path.Combine(folder, "sync");
-            foreach (string versions in new[] { Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "table_versions.txt"), Path.Combine(mFolder, "table_versions.txt") })
+            foreach (string versions in new[] { Path.Combine(Path.GetDirectoryName(typeof(SyncServer).Assembly.Location), "table_versions.txt"), Path.Combine(mFolder, "table_versions.txt") })
             {
                 if (!File.Exists(versions))
                     continue;

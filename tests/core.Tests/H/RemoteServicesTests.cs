@@ -1,12 +1,11 @@
-// The jobs that use the remote services (sign in, sync, download a book, reading-plan templates,
-// messages), through the core as the program starts it, against the local stand-in
+// The jobs that use the remote services (sign in, sync, download a book, reading-plan templates;
+// messages are D/MessageTests), through the core as the program starts it, against the local stand-in
 // (stubs/RemoteServices) that CoreFixture starts and points the URL manager at.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Threading.Tasks;
 using core.evdaTix.builder;
-using core.melreTor.messages;
 using core.otData.managedData;
 using core.otData.syncservice;
 using core.sybeTor.annotations;
@@ -72,26 +71,34 @@ namespace core.Tests.H
         public async Task ASyncedNoteComesBackAfterTheLocalAnnotationsAreRemovedAndItsDeletionSyncsToo()
         {
             SignIn();
-            var annotations = IoC.Get<IAnnotationManager>();
-            string title = "Synced note " + Guid.NewGuid().ToString("N");
-            IAnnotation note = await annotations.CreateNoteAsync(title);
-            long id = note.ObjectId;
+            try
+            {
+                var annotations = IoC.Get<IAnnotationManager>();
+                string title = "Synced note " + Guid.NewGuid().ToString("N");
+                IAnnotation note = await annotations.CreateNoteAsync(title);
+                long id = note.ObjectId;
 
-            await Sync();
-            RemoveLocalAnnotations();
-            Assert.Null(await annotations.GetAnnotationForIdAsync(id));
-            await Sync();
-            Console.WriteLine("DEBUG second sync done");
+                await Sync();
+                RemoveLocalAnnotations();
+                Assert.Null(await annotations.GetAnnotationForIdAsync(id));
+                await Sync();
 
-            IAnnotation back = await annotations.GetAnnotationForIdAsync(id);
-            Assert.NotNull(back);
-            Assert.Equal(title, back.Title);
+                IAnnotation back = await annotations.GetAnnotationForIdAsync(id);
+                Assert.NotNull(back);
+                Assert.Equal(title, back.Title);
 
-            Assert.True(await annotations.RemoveAnnotationAsync(back), "removed");
-            await Sync();
-            RemoveLocalAnnotations();
-            await Sync();
-            Assert.Null(await annotations.GetAnnotationForIdAsync(id));
+                Assert.True(await annotations.RemoveAnnotationAsync(back));
+                await Sync();
+                RemoveLocalAnnotations();
+                await Sync();
+                Assert.Null(await annotations.GetAnnotationForIdAsync(id));
+            }
+            finally
+            {
+                // The sync manager's service loops keep the process alive until they are stopped.
+                otSyncManager.Instance().FinalizeSyncManager();
+                sSyncStarted = false;
+            }
         }
 
         [Fact]
@@ -136,37 +143,11 @@ namespace core.Tests.H
             Assert.Equal("Gospel Beginnings", template.GetTitle().ToPlatformString());
         }
 
-        [Fact]
-        public void MessageChannelsAndMessagesAreFetched()
-        {
-            string folder = Path.Combine(Services.Folder, "messages");
-            Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, "message_channels.json"),
-                "{\"message_channels\":[{\"id\":31,\"name\":\"News\",\"priority\":1,\"default\":true},{\"id\":32,\"name\":\"Tips\",\"priority\":2,\"default\":false}]}");
-            File.WriteAllText(Path.Combine(folder, "messages.json"),
-                "{\"messages\":[{\"id\":501,\"message_channel_id\":31,\"title\":\"Welcome\",\"body\":\"Hello\",\"start_date\":0,\"end_date\":0}],\"featured\":[],\"push\":[]}");
-
-            var channels = new otMessageChannelUpdateTask();
-            channels.doTask(new otCancelationToken());
-            var messages = new otMessageUpdateTask();
-            messages.doTask(new otCancelationToken());
-
-            Assert.True(channels.DidSucceed());
-            Assert.True(messages.DidSucceed());
-            var channelIds = new System.Collections.Generic.List<long>();
-            var all = otMessageCenter.Instance().Channels();
-            for (int i = 0; i < all.Length(); i++)
-                channelIds.Add(all.GetAt(i).GetObjectId());
-            channelIds.Sort();
-            Assert.Equal(new long[] { 31, 32 }, channelIds);
-            Assert.NotNull(otManagedMessageChannelSubscription.GetExistingMessageChannelSubscriptionWithId(31));
-            Assert.Null(otManagedMessageChannelSubscription.GetExistingMessageChannelSubscriptionWithId(32));
-            var pulled = otMessageCenter.Instance().PullMessages();
-            Assert.Equal(1, pulled.Length());
-            Assert.Equal(501, pulled.GetAt(0).GetObjectId());
-        }
-
-        /// <summary>Starts the sync manager as the program does, syncs every data set and waits for the end.</summary>
+        /// <summary>
+        /// Starts the sync manager as the program does and syncs every data set until the annotations
+        /// have nothing left to push and no sync of theirs runs (the sync manager may be syncing in
+        /// the background as well, so the batch's end notification alone can't say it).
+        /// </summary>
         internal static async Task Sync()
         {
             var sync = IoC.Get<ISyncManager>();
@@ -175,12 +156,16 @@ namespace core.Tests.H
                 await sync.ResumeAsync(false);
                 sSyncStarted = true;
             }
-            using (var notifications = new Notifications("SyncManagerFinishedSync"))
+            otAnnotationManager annotations = otAnnotationManager.Instance();
+            for (int i = 0; i < 600; i++)
             {
-                sync.SyncAllManagedDataInBackgroundThread(true, true);
-                notifications.WaitFor("SyncManagerFinishedSync");
+                if (i % 100 == 0)
+                    sync.SyncAllManagedDataInBackgroundThread(true, true);
+                await Task.Delay(100);
+                if (i >= 10 && !annotations.SyncInProgress() && annotations.GetManagedDataContext().GetSyncClient().GetTotalDirtyCount() == 0)
+                    return;
             }
-            Assert.True(await sync.WasLastSyncSuccessfulAsync(), "sync: " + await sync.GetLastErrorStringAsync() + " / " + await sync.GetLastSyncMessageAsync());
+            throw new TimeoutException("The annotations did not sync: " + await sync.GetLastErrorStringAsync());
         }
 
         /// <summary>
@@ -265,15 +250,12 @@ namespace core.Tests.H
             string xmlFolder = Path.Combine(CoreFixture.Root, "H", "template" + templateId);
             Directory.CreateDirectory(xmlFolder);
             string xml = Path.Combine(xmlFolder, "readingtemplate_" + templateId + ".xml");
-            File.WriteAllText(xml, "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<otReadingTemplate><otTemplateInfo>"
-                + "<otTemplateId>" + templateId + "</otTemplateId><otTemplateTitle>Gospel Beginnings</otTemplateTitle>"
-                + "<otTemplateAbbrTitle>GB</otTemplateAbbrTitle><otTemplateCategoryId>1</otTemplateCategoryId>"
-                + "<otTemplateAuthor>Tests</otTemplateAuthor><otTemplateSource>Tests</otTemplateSource><otTemplateSourceContact>none</otTemplateSourceContact>"
-                + "<otTemplateCopyright>Public domain</otTemplateCopyright><otTemplateCreated>1/1/2020</otTemplateCreated><otTemplateModified>1/1/2020</otTemplateModified>"
-                + "<otTemplateRevision>1</otTemplateRevision><otTemplateType>sequential</otTemplateType><otTemplateDifficulty>1</otTemplateDifficulty>"
-                + "<otTemplateDescription>Two days</otTemplateDescription></otTemplateInfo>"
-                + "<otReadingPlan><otPlanDay><otDayDescription>Day 1</otDayDescription><otDayAssignment>Gen 1:1-5</otDayAssignment></otPlanDay>"
-                + "<otPlanDay><otDayDescription>Day 2</otDayDescription><otDayAssignment>John 1:1-5</otDayAssignment></otPlanDay></otReadingPlan></otReadingTemplate>");
+            File.WriteAllText(xml, "<?xml version=\"1.0\" encoding=\"UTF-8\"?><otReadingTemplate><otTemplateInfo>"
+                + "<otTemplateId>" + templateId + "</otTemplateId><otTemplateTitle>Gospel Beginnings</otTemplateTitle><otTemplateRevision>1</otTemplateRevision>"
+                + "<otTemplateType>open</otTemplateType></otTemplateInfo><otReadingPlan>"
+                + "<otPlanDay day=\"1\"><otDayDescription>Creation</otDayDescription><otDayAssignment begin=\"1.1.1\" end=\"1.1.5\"/></otPlanDay>"
+                + "<otPlanDay day=\"2\"><otDayDescription>The Word</otDayDescription><otDayAssignment begin=\"43.1.1\" end=\"43.1.5\"/></otPlanDay>"
+                + "</otReadingPlan></otReadingTemplate>");
             new core.sybeTor.dailyReading.templateParser.otReadingTemplateBuilder().BuildTemplate((IStorageFile)otApplicationData.Instance().GetItemFromPath(xml));
             string built = Path.Combine(otApplicationData.ReadingPlansFolder().GetPath(), "readingtemplate_" + templateId + ".sqlite");
             File.Move(built, Path.Combine(folder, "readingtemplate_" + templateId + ".sqlite"));
