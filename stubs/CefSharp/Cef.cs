@@ -1,21 +1,20 @@
 // Stand-in for CefSharp's runtime set-up (Cef, CefSettings, BrowserSettings, handlers and their
 // argument types): an embedded Chromium browser, which is a renderer, so this is a plain stand-in
-// that keeps the settings it is given and renders nothing.
+// that renders nothing.
 using System;
 using System.Collections.Generic;
 
 namespace CefSharp
 {
-    public enum LogSeverity { Default, Verbose, Info, Warning, Error, Disable = 99 }
+    public enum LogSeverity { Warning }
 
-    public enum CefState { Default, Enabled, Disabled }
+    public enum CefState { Enabled, Disabled }
 
-    public enum KeyType { RawKeyDown, KeyDown, KeyUp, Char }
+    public enum KeyType { }
 
-    [Flags]
-    public enum CefEventFlags { None = 0, ShiftDown = 2, ControlDown = 4, AltDown = 8 }
+    public enum CefEventFlags { }
 
-    public enum CefMenuCommand { NotFound = -1 }
+    public enum CefMenuCommand { }
 
     public class CefSettings
     {
@@ -27,8 +26,7 @@ namespace CefSharp
 
     public static class Cef
     {
-        public static bool IsInitialized { get; private set; }
-        public static CefSettings Settings { get; private set; }
+        private static bool _isInitialized;
 
         public static void EnableHighDPISupport()
         {
@@ -37,10 +35,9 @@ namespace CefSharp
         /// <summary>May run once per process, as in CefSharp.</summary>
         public static bool Initialize(CefSettings settings)
         {
-            if (IsInitialized)
+            if (_isInitialized)
                 throw new InvalidOperationException("Cef can only be initialized once per process.");
-            Settings = settings;
-            IsInitialized = true;
+            _isInitialized = true;
             return true;
         }
     }
@@ -61,13 +58,11 @@ namespace CefSharp
 
     public class LoadingStateChangedEventArgs : EventArgs
     {
-        public LoadingStateChangedEventArgs(IWebBrowser browser, bool isLoading)
+        public LoadingStateChangedEventArgs(bool isLoading)
         {
-            Browser = browser;
             IsLoading = isLoading;
         }
 
-        public IWebBrowser Browser { get; }
         public bool IsLoading { get; }
     }
 
@@ -75,13 +70,9 @@ namespace CefSharp
     {
         public bool Success { get; set; }
         public string Message { get; set; }
-        public object Result { get; set; }
     }
 
-    public interface IWebBrowser
-    {
-        string Address { get; }
-    }
+    public interface IWebBrowser { }
 
     public interface IBrowser { }
 

@@ -1,5 +1,5 @@
 // Stand-in for CefSharp.WinForms.ChromiumWebBrowser, the embedded Chromium browser control. It is a
-// plain Windows Forms control: it keeps its address, settings, handlers and registered objects,
+// plain Windows Forms control: it keeps its settings, handlers and registered objects,
 // reports the page as loaded once its window exists, and runs no script (EvaluateScriptAsync
 // answers that nothing ran).
 using System;
@@ -15,10 +15,8 @@ namespace CefSharp.WinForms
 
         public ChromiumWebBrowser(string address)
         {
-            Address = address;
         }
 
-        public string Address { get; }
         public BrowserSettings BrowserSettings { get; } = new BrowserSettings();
         public IContextMenuHandler MenuHandler { get; set; }
         public IKeyboardHandler KeyboardHandler { get; set; }
@@ -28,8 +26,8 @@ namespace CefSharp.WinForms
         protected override void OnHandleCreated(EventArgs e)
         {
             base.OnHandleCreated(e);
-            LoadingStateChanged?.Invoke(this, new LoadingStateChangedEventArgs(this, true));
-            LoadingStateChanged?.Invoke(this, new LoadingStateChangedEventArgs(this, false));
+            LoadingStateChanged?.Invoke(this, new LoadingStateChangedEventArgs(true));
+            LoadingStateChanged?.Invoke(this, new LoadingStateChangedEventArgs(false));
         }
 
         public void RegisterAsyncJsObject(string name, object objectToBind, BindingOptions options = null)

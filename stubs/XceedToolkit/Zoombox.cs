@@ -28,8 +28,6 @@ namespace Xceed.Wpf.Toolkit
             set { SetValue(MinScaleProperty, value); }
         }
 
-        public double Scale => _scale.ScaleX;
-
         protected override void OnContentChanged(object oldContent, object newContent)
         {
             base.OnContentChanged(oldContent, newContent);

@@ -83,24 +83,12 @@ namespace core.Tests.A
             var target = work.CreateFile("mimetype.copy", CreationOptions.CreationOptionReplaceExisting);
             Assert.True(archive.ExtractFileAtPathInArchiveToFile(otMutableString.CreateMutableString("mimetype"), target));
             Assert.Equal("application/epub+zip", File.ReadAllText(target.GetPath()));
+            Assert.Null(archive.GetFileIOForFileAtPathInArchive(otMutableString.CreateMutableString("OEBPS/none.xhtml")));
+            Assert.False(archive.ExtractFileAtPathInArchiveToFile(otMutableString.CreateMutableString("OEBPS/none.xhtml"), work.CreateFile("none.copy", CreationOptions.CreationOptionReplaceExisting)));
 
             var unzipped = NewFolder("unzipped");
             archive.UnzipContentsToFolder(unzipped);
             Assert.Equal("<p>In the beginning</p>", File.ReadAllText(Path.Combine(unzipped.GetPath(), "OEBPS", "ch1.xhtml")));
-        }
-
-        [Fact]
-        public void MissingEntryIsNotExtracted()
-        {
-            var source = NewFolder("zipsource");
-            File.WriteAllText(Path.Combine(source.GetPath(), "a.txt"), "a");
-            var work = NewFolder("zipwork");
-            otZipArchive.CreateInstance(work, "a.zip", CreationOptions.CreationOptionReplaceExisting).ZipContentsOfFolder(source);
-            var archive = otZipArchive.CreateInstance(work.GetFile("a.zip"));
-
-            Assert.Null(archive.GetFileIOForFileAtPathInArchive(otMutableString.CreateMutableString("OEBPS/none.xhtml")));
-            var target = work.CreateFile("none.copy", CreationOptions.CreationOptionReplaceExisting);
-            Assert.False(archive.ExtractFileAtPathInArchiveToFile(otMutableString.CreateMutableString("OEBPS/none.xhtml"), target));
         }
     }
 
@@ -175,16 +163,11 @@ namespace core.Tests.A
             new otCoreSaxReader().StartParsing(new otMemoryStream(otString.CreateString("<div id=\"v1\"><p>Jesus wept.</p><br/></div>")), recorder);
 
             Assert.Equal(new[] { "start-document", "<div id=v1>", "<p>", "text:Jesus wept.", "</p>", "<br>", "</br>", "</div>", "end-document" }, recorder.Events);
-        }
 
-        [Fact]
-        public void XHtmlEntitiesResolveBehindTheEntityDTD()
-        {
-            var recorder = new RecordingSaxDelegate();
-
-            new otCoreSaxReader().StartParsing(new otMemoryStream(otString.CreateString(otCoreSaxReader.XHtmlEntityDTD + "<p>a&nbsp;b&amp;c</p>")), recorder);
-
-            Assert.Contains("text:a\u00a0b&c", recorder.Events);
+            // XHTML entities resolve behind the entity DTD.
+            var entities = new RecordingSaxDelegate();
+            new otCoreSaxReader().StartParsing(new otMemoryStream(otString.CreateString(otCoreSaxReader.XHtmlEntityDTD + "<p>a&nbsp;b&amp;c</p>")), entities);
+            Assert.Contains("text:a\u00a0b&c", entities.Events);
         }
     }
 
@@ -211,8 +194,10 @@ namespace core.Tests.A
             var center = IoC.Get<INotificationCenter>();
             var listener = new CountingListener();
             var other = new CountingListener();
+            var otherName = new CountingListener();
             center.Register(listener, "A.TestNotification");
             center.Register(other, "A.TestNotification");
+            center.Register(otherName, "A.OtherNotification");
 
             center.PostAsync("A.TestNotification", this, "first");
             Assert.True(listener.Received.Wait(TimeSpan.FromSeconds(10)));
@@ -226,22 +211,7 @@ namespace core.Tests.A
 
             Assert.Equal("second", other.LastData);
             Assert.Equal(1, listener.Count);
-        }
-
-        [Fact]
-        public void OtherNamesAreNotDelivered()
-        {
-            var center = IoC.Get<INotificationCenter>();
-            var listener = new CountingListener();
-            var other = new CountingListener();
-            center.Register(listener, "A.First");
-            center.Register(other, "A.Second");
-
-            center.PostAsync("A.Second", this, 5);
-            Assert.True(other.Received.Wait(TimeSpan.FromSeconds(10)));
-
-            Assert.Equal(5, other.LastData);
-            Assert.Equal(0, listener.Count);
+            Assert.Equal(0, otherName.Count);
         }
     }
 }

@@ -21,27 +21,12 @@ using Xunit;
 namespace core.Tests.C
 {
     /// <summary>
-    /// The book jobs on the sample book the builder made: open, browse, typed references, search,
-    /// history, library management and DRM.
+    /// The book jobs on the sample book the builder made (E's test opens it): browse, typed
+    /// references, search, history, library management and DRM.
     /// </summary>
     [Collection("core")]
     public class BookTests
     {
-        [Fact]
-        public async Task LibraryListsTheBuiltBookAndOpensItsContent()
-        {
-            SampleBook.Ensure();
-            ILibrary library = IoC.Get<ILibrary>();
-
-            var documents = await library.GetAllDocumentsAsync();
-            Assert.Contains(documents, d => d.ProductId == SampleBook.ProductId);
-
-            IDocument document = await library.GetDocumentFromProductIdAsync(SampleBook.ProductId);
-            Assert.Equal(SampleBook.Title, document.Title);
-            Assert.True(document.GetMainEPubResource().IsBible());
-            Assert.True(document.GetMainEPubResource().ContainsVerse(VerseLocation.Create(43, 1, 5)));
-        }
-
         [Fact]
         public async Task VerseChooserBrowsesBookChapterAndVerse()
         {
@@ -84,13 +69,8 @@ namespace core.Tests.C
             IVerseLocation location = await Location.BuildFromDocumentAndVerseReferenceAsync(document, "Jn 1:3");
             Assert.Equal(SampleBook.ProductId, location.ProductID);
             Assert.Equal(new[] { 43, 1, 3 }, new[] { location.GetBook(), location.GetChapter(), location.GetVerse() });
-        }
 
-        [Fact]
-        public async Task UnknownBookNameIsRefused()
-        {
-            IDocument document = SampleBook.Ensure();
-
+            // An unknown book name is refused.
             Assert.Null(VerseLocation.Parse("Hezekiah 3:16"));
             Assert.Null(await Location.BuildFromDocumentAndVerseReferenceAsync(document, "Hezekiah 3:16"));
         }
@@ -103,6 +83,8 @@ namespace core.Tests.C
 
             var inBook = await engine.SearchResultsForDocumentAsync("darkness", document, null);
             Assert.NotEmpty(inBook.SelectMany(g => g.Children));
+            // No hit gives no result list at all.
+            Assert.Null(await engine.SearchResultsForDocumentAsync("zebra", document, null));
 
             InstallEmptyEntityDatabase();
             var everywhere = engine.SearchAll("darkness", null);
@@ -133,16 +115,6 @@ namespace core.Tests.C
 
             Assert.True(all.SelectMany(g => g.Children).Count() > inJohn.SelectMany(g => g.Children).Count());
             Assert.NotEmpty(inJohn.SelectMany(g => g.Children));
-        }
-
-        [Fact]
-        public async Task SearchWithoutHitReturnsNone()
-        {
-            IDocument document = SampleBook.Ensure();
-            ISearchAllEngine engine = IoC.Get<ISearchAllEngine>();
-
-            // No hit gives no result list at all.
-            Assert.Null(await engine.SearchResultsForDocumentAsync("zebra", document, null));
         }
 
         [Fact]

@@ -29,7 +29,7 @@ namespace core.Tests.D
         }
 
         [Fact]
-        public async Task CategoryTreeIsBuiltAndDeletingAParentDeletesItsChildren()
+        public async Task CategoryTreeIsBuiltAndDeletingAParentDeletesItsChildrenAndAnnotations()
         {
             IAnnotationManager manager = IoC.Get<IAnnotationManager>();
             IAnnotationCategory root = await manager.GetRootCategoryAsync();
@@ -40,10 +40,14 @@ namespace core.Tests.D
             Assert.Contains(await sermons.GetSubcategoriesAsync(), c => c.Name == "Easter");
             Assert.Equal(sermons.GetObjectId(), (await easter.GetParentCategoryAsync()).GetObjectId());
             Assert.Equal(1, await manager.CountContainedCategoriesAsync(sermons.GetObjectId()));
+            IAnnotation note = await manager.CreateNoteAsync("In the Sermons category");
+            await note.SetCategoryAsync(sermons.GetObjectId());
+            Assert.Equal(1, await manager.CountContainedAnnotationsAsync(sermons.GetObjectId(), otAnnotation.ANNOTATIONS_ALL_TYPE_ID, null));
 
             Assert.True(await manager.DeleteCategoryAsync(sermons));
             Assert.Null(await manager.GetCategoryForIdAsync(sermons.GetObjectId()));
             Assert.Null(await manager.GetCategoryForIdAsync(easter.GetObjectId()));
+            Assert.Null(await manager.GetAnnotationForIdAsync(note.GetObjectId()));
         }
 
         [Fact]
@@ -100,29 +104,11 @@ namespace core.Tests.D
 
             Assert.Equal(1, CountAt(otAnnotation.ANNOTATIONS_NOTE_TYPE_ID, 19, 23, 1));
             Assert.Equal(1, CountAt(otAnnotation.ANNOTATIONS_HIGHLIGHT_TYPE_ID, 19, 23, 1));
+            Assert.Equal(0, CountAt(otAnnotation.ANNOTATIONS_ALL_TYPE_ID, 19, 150, 6));
             IAnnotation noteAgain = await manager.GetAnnotationForIdAsync(note.GetObjectId());
             Assert.Equal("The Lord is my shepherd", noteAgain.Content);
             Assert.Equal("Annotation_Inline_Heart_Note_Icon.png", noteAgain.IconString);
             Assert.Equal(other.GetObjectId(), (await (await manager.GetAnnotationForIdAsync(highlight.GetObjectId())).GetHighlighterAsync()).GetObjectId());
-        }
-
-        [Fact]
-        public void VerseWithoutAnnotationHasNone()
-        {
-            Assert.Equal(0, CountAt(otAnnotation.ANNOTATIONS_ALL_TYPE_ID, 19, 150, 6));
-        }
-
-        [Fact]
-        public async Task DeletingACategoryDeletesItsAnnotations()
-        {
-            IAnnotationManager manager = IoC.Get<IAnnotationManager>();
-            IAnnotationCategory category = await manager.CreateCategoryWithNameAsync("Doomed");
-            IAnnotation note = await manager.CreateNoteAsync("In the doomed category");
-            await note.SetCategoryAsync(category.GetObjectId());
-            Assert.Equal(1, await manager.CountContainedAnnotationsAsync(category.GetObjectId(), otAnnotation.ANNOTATIONS_ALL_TYPE_ID, null));
-
-            Assert.True(await manager.DeleteCategoryAsync(category));
-            Assert.Null(await manager.GetAnnotationForIdAsync(note.GetObjectId()));
         }
     }
 }

@@ -26,6 +26,9 @@ namespace core.Tests.E
             // The title comes from the store's definition (product_info), not from the ePub's OPF.
             Assert.Equal(SampleBook.Title, listed.Title);
             Assert.True(Directory.Exists(Path.Combine(otApplicationData.DownloadsFolder().GetPath(), "KJVSample_otPub")));
+            IDocument opened = await IoC.Get<ILibrary>().GetDocumentFromProductIdAsync(SampleBook.ProductId);
+            Assert.True(opened.GetMainEPubResource().IsBible());
+            Assert.True(opened.GetMainEPubResource().ContainsVerse(VerseLocation.Create(43, 1, 5)));
 
             otEPubResource epub = otLibrary.Instance().GetMainEPubFromProductId(SampleBook.ProductId);
             Assert.NotNull(epub);

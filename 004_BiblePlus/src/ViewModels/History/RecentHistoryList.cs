@@ -21,11 +21,11 @@ namespace BiblePlus.ViewModels.History
         private readonly IHistoryManager _historyManager;
 
         /// <summary>
-        /// Lists the main window's (id 1, the window ClearAllAsync clears) history events of the
-        /// last 30 days, and reloads when the history changes.
+        /// Lists the main window's (id 1, the window ClearAllAsync clears) history events of its 30
+        /// most recent days that have any, and reloads when the history changes.
         /// </summary>
         public RecentHistoryList([JetBrains.Annotations.NotNull] IHistoryManager historyManager, [JetBrains.Annotations.NotNull] INotificationCenter notificationCenter)
-            : base(() => historyManager.GetRecentHistoryEventsAsync(1, 30), false)
+            : base(() => historyManager.GetRecentHistoryEventsAsync(1, 30), true)
         {
             if (historyManager == null) throw new ArgumentNullException(nameof(historyManager));
             if (notificationCenter == null) throw new ArgumentNullException(nameof(notificationCenter));

@@ -16,11 +16,6 @@ namespace BiblePlus.ViewModels.MyStuff
 	public abstract class AnnotationDetailsViewModelBase : NavigableViewModelBase, INotificationListener
 	{
 		protected readonly INotificationCenter _notificationCenter;
-		protected readonly IAnnotationManager _manager;
-		protected readonly ILocalization _localization;
-		protected readonly IRCRelatedContent _relatedContent;
-		protected readonly ILibrary _library;
-		protected readonly IPopupHelper _popupHelper;
 
 		protected AnnotationDetailsViewModelBase([NotNull] INotificationCenter notificationCenter, [NotNull] IAnnotationManager manager,
 			ILocalization localization, IRCRelatedContent relatedContent, ILibrary library, IPopupHelper popupHelper)
@@ -28,11 +23,6 @@ namespace BiblePlus.ViewModels.MyStuff
 			if (notificationCenter == null) throw new ArgumentNullException(nameof(notificationCenter));
 			if (manager == null) throw new ArgumentNullException(nameof(manager));
 			_notificationCenter = notificationCenter;
-			_manager = manager;
-			_localization = localization;
-			_relatedContent = relatedContent;
-			_library = library;
-			_popupHelper = popupHelper;
 			notificationCenter.Register(this, "AnnotationDataChanged");
 		}
 

@@ -1,7 +1,5 @@
 using System.Runtime.Serialization;
-using core.melreTor;
 using core.pelteTo.sections;
-using JetBrains.Annotations;
 
 namespace BiblePlus.ViewModels.Preferences
 {
@@ -13,10 +11,9 @@ namespace BiblePlus.ViewModels.Preferences
     {
         private readonly IRCUserSectionConfiguration _sectionConfiguration;
 
-        public ResourceGuidePrefsViewModel(IRCUserSectionConfiguration sectionConfiguration, [NotNull] ILocalization localization)
+        public ResourceGuidePrefsViewModel(IRCUserSectionConfiguration sectionConfiguration)
         {
             if (sectionConfiguration == null) throw new System.ArgumentNullException("sectionConfiguration");
-            if (localization == null) throw new System.ArgumentNullException("localization");
 
             _sectionConfiguration = sectionConfiguration;
         }

@@ -4,6 +4,17 @@ using core.pelmeTia;
 
 namespace BiblePlus.Views.ValueConverters
 {
+    /// <summary>
+    /// Shows the element for true and collapses it otherwise.
+    /// </summary>
+    public class BooleanVisibilityValueConverter : ValueConverterBase
+    {
+        protected override object ConvertCore(object value, Type targetType, object parameter)
+        {
+            return value is bool b && b ? Visibility.Visible : Visibility.Collapsed;
+        }
+    }
+
     public class InvertBooleanVisibilityValueConverter : ValueConverterBase
     {
         protected override object ConvertCore(object value, Type targetType, object parameter)

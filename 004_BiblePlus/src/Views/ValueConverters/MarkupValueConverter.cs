@@ -45,15 +45,4 @@ namespace BiblePlus.Views.ValueConverters
             throw new NotSupportedException();
         }
     }
-
-    /// <summary>
-    /// Shows the element for true and collapses it otherwise.
-    /// </summary>
-    public class BooleanVisibilityValueConverter : ValueConverterBase
-    {
-        protected override object ConvertCore(object value, Type targetType, object parameter)
-        {
-            return value is bool b && b ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
-        }
-    }
 }

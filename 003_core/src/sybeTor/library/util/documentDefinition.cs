@@ -296,12 +296,13 @@ namespace core.sybeTor.library.util
 			return (mViolationAction != 0) && (mViolationAction != 4);
 		}
 		/// <summary>
-		/// The status of this device's install in the drm authorizedInstall element (0: authorized).
+		/// The status of this device's install in the drm authorizedInstall element (DRMManifest's
+		/// CONTENT_STATUS_*: 1 authorized, -1 temporary while HasTimeOnTemporaryAuthorization).
 		/// </summary>
 		internal enum DocumentDefinitionStatus
 		{
-			eMissingRights = 1,
-			eMissingOrExpiredAuthorization = 2,
+			eMissingRights = 0,
+			eMissingOrExpiredAuthorization = -1,
 		}
 
 		/// <summary>

@@ -56,8 +56,6 @@ namespace BiblePlus.ViewModels.MyStuff.DailyReading
 			}
 		}
 
-		public bool IsEditing => _existingPlan != null;
-
 		public ICommand SaveCommand => _saveCommand;
 
 		public void EditExisting([NotNull] IReadingPlan plan)
@@ -65,7 +63,6 @@ namespace BiblePlus.ViewModels.MyStuff.DailyReading
 			_existingPlan = plan ?? throw new ArgumentNullException(nameof(plan));
 			Title = "Edit Reading Plan";
 			Name = plan.Name;
-			OnPropertyChanged(nameof(IsEditing));
 		}
 
 		private bool CanSave()
