@@ -168,14 +168,12 @@ namespace core.Tests.D
             page.Send("WEB_TEXT_VIEW_SELECTION_INFO", "{\"range\":{\"start\":" + verse + ",\"end\":" + verse + "},\"selectedText\":\"Let there be light\"}");
             for (int i = 0; i < 100 && page.View.GetSelectionInfo() == null; i++) Thread.Sleep(50);
 
-            ICopyOptions options = otCopyOptions.CreateDefaultForTextCopy();
+            ICopyOptions options = IoC.Get<ICopyOptions>();
             options.SetAppendVerseReference(true);
             options.SetAppendTitle(true);
             string copied = page.View.GetSelectedText(options);
 
-            Assert.Contains("Let there be light", copied);
-            Assert.Contains("Genesis 1:3", copied);
-            Assert.Contains("KJV", copied);
+            Assert.Equal("Let there be light (KJV) Genesis 1:3", copied);
         }
 
         [Fact]
