@@ -3,6 +3,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using core.deprecated.dortaRia.common;
 using core.evdaTix.builder;
+using core.melreTor.util;
+using core.melreTor.webTextView;
 using core.otData.sql;
 using core.pelteTo.displayable;
 using core.sybeTor.history;
@@ -205,6 +207,28 @@ namespace core.Tests.C
             Assert.False(drm.ShouldBlockAccessToDocumentWithProductId(SampleBook.ProductId));
             // No manifest authorises a product the library does not hold.
             Assert.True(drm.ShouldBlockAccessToDocumentWithProductId(50019));
+        }
+
+        [Fact]
+        public async Task OpeningABookWithoutRightsPostsItsBlockForTheDRMScreen()
+        {
+            const long productId = 50021;
+            IDocument document = BuildCopyOfSampleDictionary(productId, "LockedDictionary");
+            // As an encrypted build writes it: deny use unless a licence allows it (none does).
+            string opf = Directory.GetFiles(document.GetMainEPubResource().GetPath(), "*.opf.sqlite", SearchOption.AllDirectories).Single();
+            otSQLDatabase db = otSQLDatabase.Create(otEnum.TextEncodingType.Encoding_UTF_8);
+            db.Open((IStorageFile)otApplicationData.Instance().GetItemFromPath(opf), (int)OpenModeEnum.otOpenModeCreateOrOpen);
+            db.Execute("UPDATE metadata SET meta_value = 1 WHERE meta_key = 'drm_violation_action'");
+            db.Close();
+            IWebTextView view = await IoC.Get<ITextViewManager>().GetOrCreateWebTextViewAsync(WindowType.Popup);
+
+            using (var notifications = new H.Notifications("DRMBlockedAccess"))
+            {
+                view.SetDocument(document);
+                notifications.WaitFor("DRMBlockedAccess");
+                Assert.Equal(productId, ((IFileOpenAttempt)notifications.LastData).GetTargetDocument().ProductId);
+            }
+            Assert.NotEqual(productId, view.GetDocument()?.ProductId);
         }
 
         /// <summary>

@@ -277,8 +277,12 @@ namespace core.Tests.H
                 IoC.Get<INotificationCenter>().Register(this, name);
         }
 
+        /// <summary>The data of the last notification that came.</summary>
+        public object LastData { get; private set; }
+
         public void HandleNotification(object sender, string notificationName, object data)
         {
+            LastData = data;
             mSeen.Add(notificationName);
         }
 

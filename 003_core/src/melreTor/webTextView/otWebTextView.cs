@@ -176,7 +176,14 @@ namespace core.melreTor.webTextView
         public virtual void SetDocument(otDocument doc)
         {
             var pid = (doc == null) ? -1 : doc.GetProductId();
+            if (mProductId != pid && doc != null && doc.ShouldBlockAccess()) {
+                // a book without rights stays closed; the app shows its DRM screen for the attempt
+                core.sybeTor.library.drm.DRMManager.Instance().BlockOpenOfDocumentInWebTextView(doc, this);
+                return;
+            }
             if (mProductId != pid) {
+                if (doc != null && doc.ShouldPromptOnAccess())
+                    otNotificationCenter.Instance().PostNotificationDelayed(this, "DRMPromptOnAccess", doc);
                 mProductId = pid;
                 ClearPageContent();
                 
@@ -364,6 +371,8 @@ namespace core.melreTor.webTextView
             if (mProductId != productID) {
                 otDocument doc = otLibrary.Instance().GetDocumentFromProductId(productID);
                 SetDocument(doc);
+                if (mProductId != productID)
+                    return; // the book was not opened (no rights)
             } else {
                 ClearPageContent();
             }

@@ -273,7 +273,8 @@ namespace core.talleVia.network
             {
                 DocumentDefinition document = documents.GetAt (i);
                 // A DRM document with missing rights, or with an expired authorization and no
-                // temporary time left, is only marked as needing credentials and is never queued.
+                // temporary time left, is marked as needing credentials and never queued; the app
+                // shows its DRM screen for it.
                 if (document.HasDRM ())
                 {
                     //If no credentials say that we need credentials
@@ -282,6 +283,7 @@ namespace core.talleVia.network
                     {
                         //Change the status to show that we need credentials
                         document.SetFileDownloadStatus (FileDefinition.FILE_DEF_DOWNLOAD_CANCELED);
+                        otNotificationCenter.Instance().PostNotificationDelayed (this, "DRMBlockedDownload", document);
                         continue;
                     }
                 }

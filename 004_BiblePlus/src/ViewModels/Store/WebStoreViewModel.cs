@@ -94,10 +94,10 @@ namespace BiblePlus.ViewModels.Store
 		/// </summary>
 		public void OnSearch(object o)
 		{
-			var searchString = o.ToString().EscapeEntitiesForUrl();
+			var searchString = o.ToString();
 			var newUri = (searchString.IsNullOrWhiteSpace()
 				? GetUri(otWebPage.BookStore)
-					: string.Format("{0}{1}", _manager.GetStoreSearchPageUrl(), searchString)
+					: string.Format("{0}{1}", _manager.GetStoreSearchPageUrl(), searchString.EscapeEntitiesForUrl())
 				);
 
 			UriSource = newUri;

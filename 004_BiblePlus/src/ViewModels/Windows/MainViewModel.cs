@@ -11,6 +11,7 @@ using BiblePlus.Extensions;
 using BiblePlus.Properties;
 using BiblePlus.ViewModels.DRM;
 using BiblePlus.ViewModels.Search;
+using BiblePlus.ViewModels.Store;
 using BiblePlus.ViewModels.StudyTools;
 using BiblePlus.ViewModels.TextRendering;
 using BiblePlus.Views.Store;
@@ -71,6 +72,9 @@ namespace BiblePlus.ViewModels.Windows
             {
                 "DRMBlockedAccess",
                 "DRMPromptOnAccess",
+                "DRMBlockedDownload",
+                "ReopenDocument",
+                "LoadStorePage",
                 "Windows_NoteAdded",
                 "LibraryScanComplete"
             }.ForEach(n => notificationCenter.Register(this, n));
@@ -309,7 +313,40 @@ namespace BiblePlus.ViewModels.Windows
                         }
                     }
 
-                    await ChildWindow.ShowWindow(wm, allowMultipleWindows: false);
+                    // Notifications come on a worker thread; the window is shown on the UI thread.
+                    if (wm != null)
+                    {
+                        IoC.Get<IDispatcher>().InvokeAsync(() => ChildWindow.ShowWindow(wm, allowMultipleWindows: false));
+                    }
+                    return;
+                }
+
+                // A download refused for want of rights shows the DRM screen for that book.
+                var blockedDownload = notificationData as IDocumentDefinition;
+                if (String.Equals(notificationName, "DRMBlockedDownload") && blockedDownload != null)
+                {
+                    var downloadVm = new DRMInteractionViewModel(core.sybeTor.library.drm.DRM.InteractionBlockedDownload, blockedDownload.ProductId);
+                    IoC.Get<IDispatcher>().InvokeAsync(() => ChildWindow.ShowWindow(downloadVm, allowMultipleWindows: false));
+                    return;
+                }
+
+                // A file open that the DRM screen (or the check above) let through opens again here.
+                var reopenAttempt = notificationData as IFileOpenAttempt;
+                if (String.Equals(notificationName, "ReopenDocument") && reopenAttempt != null)
+                {
+                    IoC.Get<IDispatcher>().InvokeAsync(() => LoadDocument(reopenAttempt.GetTargetDocument()));
+                    return;
+                }
+
+                // The DRM screen's product page link shows the store page in this window.
+                if (String.Equals(notificationName, "LoadStorePage"))
+                {
+                    IoC.Get<IDispatcher>().InvokeAsync(() =>
+                    {
+                        var store = IoC.Get<WebStoreViewModel>();
+                        store.UriSource = notificationData.ToString();
+                        StoreContent = store;
+                    });
                     return;
                 }
             }

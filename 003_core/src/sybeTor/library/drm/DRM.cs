@@ -28,5 +28,10 @@ namespace core.sybeTor.library.drm
         {
             get { return DRMInteraction.DRMInteractionTrialPeriod; }
         }
+
+        public static int InteractionBlockedDownload
+        {
+            get { return DRMInteraction.DRMInteractionBlockedDownload; }
+        }
     }
 }
