@@ -10,6 +10,7 @@ using core.pelteTo.displayable;
 using core.sybeTor.history;
 using core.sybeTor.library;
 using core.sybeTor.library.drm;
+using core.sybeTor.library.util;
 using core.sybeTor.location;
 using core.sybeTor.navigation;
 using core.sybeTor.search;
@@ -195,6 +196,12 @@ namespace core.Tests.C
             }
             Assert.DoesNotContain(await library.GetAllDocumentsAsync(), d => d.ProductId == productId);
             Assert.Null(await library.GetLocalDocumentFromProductIdAsync(productId));
+
+            // The library keeps the entry of a book it no longer holds; reading it starts at its beginning.
+            otDocument entry = otLibrary.Instance().GetDocumentFromProductId(productId);
+            Assert.False(entry.IsDownloaded());
+            IDocumentLocation start = await LastReadLocation.GetLastReadLocationForDocumentAsync(entry, true);
+            Assert.Equal(productId, start.ProductID);
         }
 
         [Fact]

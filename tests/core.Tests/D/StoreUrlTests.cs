@@ -20,6 +20,7 @@ namespace core.Tests.D
             Assert.Equal(home + "br5", urls.GetStoreResourceGuideContentPageUrl());
             Assert.StartsWith(home, urls.GetStoreSearchPageUrl());
             Assert.Contains("platform=", urls.AppendStandardURLParameters(home));
+            Assert.Equal("http://" + CoreFixture.Services.HostAndPort + "/store/br5/app/in-app/pc/manage_app_installs/", urls.GetServerDeviceManagementPageAsString());
         }
     }
 }

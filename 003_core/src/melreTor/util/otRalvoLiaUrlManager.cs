@@ -1100,6 +1100,8 @@ namespace core.melreTor.util
                     }
                     mutableServerURL.Append(WEB_SUBDOMAIN_WCHAR);
                     mutableServerURL.Append(STORE_SERVER_WCHAR);
+                    mutableServerURL.Append(STORE_CONTROLLER_BASE_WCHAR);
+                    mutableServerURL.Append(PLATFORM_CONTROLLER_WCHAR);
                     mutableServerURL.Append(DRM_DEVICE_MANAGEMENT_WCHAR);
 
                     ServerDRMDeviceManagementUrlAsString = otString.CreateString(mutableServerURL);

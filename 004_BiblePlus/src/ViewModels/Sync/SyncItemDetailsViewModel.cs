@@ -43,7 +43,7 @@ namespace BiblePlus.ViewModels.Sync
                             Code = item.GetInt64AtColumnNamed(otSQLStatements.SYNC_LOG_INFO_EVENT_CODE_ID_COL),
                             Message = item.GetStringAtColumnNamed(otSQLStatements.SYNC_LOG_INFO_EVENT_MESSAGE_COL)
                         };
-                        var timestamp = item.GetInt64AtColumnNamed(otSQLStatements.SYNC_LOG_TIMESTAMP_COL);
+                        var timestamp = item.GetInt64AtColumnNamed(otSQLStatements.SYNC_LOG_INFO_EVENT_TIMESTAMP_COL);
                         r.Timestamp = DateTimeHelper.FromLong(timestamp).ToLocalTime();
                         return r;
                     })

@@ -48,7 +48,7 @@ namespace core.sybeTor.library.util
                 // is a valid verse in this document's verse data.
                 if (preferVerse || lastReadLoc == null)
                 {
-                    if (epub.HasVerseData())
+                    if (epub != null && epub.HasVerseData())
                     {
                         var lastReadVerse = otLastReadLocation.GetLastReadBibleLocationOnThisDevice();
                         if (epub.GetVerseData().IsValid(lastReadVerse.GetLocation().GetVerseLocation()))
