@@ -13,6 +13,7 @@ using core.sybeTor.dailyReading;
 using core.sybeTor.dailyReading.store;
 using core.sybeTor.library;
 using core.sybeTor.library.store;
+using core.sybeTor.library.util;
 using core.talleVia.application;
 using core.talleVia.settings;
 using core.talleVia.storage;
@@ -125,6 +126,24 @@ namespace core.Tests.H
             otDocument book = WaitForDocument(productId);
             Assert.True(book.IsDownloaded());
             Assert.NotNull(otLibrary.Instance().GetMainEPubFromProductId(productId));
+        }
+
+        [Fact]
+        public void ADownloadWithoutRightsIsRefusedWithItsDRMNotification()
+        {
+            const long productId = 990102;
+            SignIn();
+            PutBookInStore(productId);
+            // Free, but under a deny policy with no authorised install on this device.
+            string product = Path.Combine(Services.Folder, "store", productId.ToString(), "product.xml");
+            File.WriteAllText(product, File.ReadAllText(product).Replace("</document>", "<price>0</price><drm><violationPolicy>1</violationPolicy></drm></document>"));
+
+            using (var notifications = new Notifications("DRMBlockedDownload", "ProductDownloadFinished"))
+            {
+                IoC.Get<IProductDownloadManager>().StartDownloadOfDocumentFromProductIds(new[] { productId }, false, true);
+                Assert.Equal("DRMBlockedDownload", notifications.WaitFor("DRMBlockedDownload", "ProductDownloadFinished"));
+                Assert.Equal(productId, ((IDocumentDefinition)notifications.LastData).ProductId);
+            }
         }
 
         [Fact]
