@@ -1,10 +1,13 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows;
 using BiblePlus.Properties;
 using BiblePlus.Views.Windows;
 using core;
 using core.melreTor.util;
+using core.otData.syncservice;
+using core.sybeTor.library;
 using core.talleVia.application;
 
 namespace BiblePlus
@@ -17,8 +20,8 @@ namespace BiblePlus
 
     /// <summary>
     /// The app: one instance per user; on start-up it builds the container from the core's
-    /// PlatformRegistry and StructureMapConfig, applies the URL overrides and opens the current
-    /// account's saved windows.
+    /// PlatformRegistry and StructureMapConfig, applies the URL overrides, scans the library,
+    /// starts the sync manager and opens the current account's saved windows.
     /// </summary>
     public partial class App : Application
     {
@@ -45,6 +48,10 @@ namespace BiblePlus
             }
             _telemetry = IoC.Get<ITelemetry>();
             _telemetry.StartSession();
+
+            // The library scans the install and download folders before any window asks for a book.
+            await Task.Run(() => IoC.Get<ILibrary>().InitializeLibrary());
+            await IoC.Get<ISyncManager>().ResumeAsync(false);
 
             await RalvoLiaUserSettings.Current.LoadSavedWindows();
         }

@@ -28,6 +28,10 @@ namespace BiblePlus
             ForSingletonOf<ICommonMessages>().Use<CommonMessages>();
             ForSingletonOf<RalvoLiaUserSettings>().Use<RalvoLiaUserSettings>();
             ForSingletonOf<MainViewModel>().Use<MainViewModel>();
+            ForSingletonOf<RecentBooksList>().Use<RecentBooksList>();
+            ForSingletonOf<LibraryCategoriesList>().Use<LibraryCategoriesList>();
+            ForSingletonOf<HighlighterList>().Use<HighlighterList>();
+            ForSingletonOf<AnnotationCategoriesList>().Use<AnnotationCategoriesList>();
         }
     }
 }

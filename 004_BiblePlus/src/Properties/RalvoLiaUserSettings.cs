@@ -21,6 +21,7 @@ namespace BiblePlus.Properties
     {
         private readonly object _lock = new object();
         private readonly DelayedAction _workspaceSaver = new DelayedAction();
+        private readonly IDispatcher _dispatcher;
 
         /// <summary>
         /// Fires when the user settings has changed between customers.
@@ -34,6 +35,7 @@ namespace BiblePlus.Properties
             if (dispatcher == null) throw new ArgumentNullException("dispatcher");
             if (passwordManager == null) throw new ArgumentNullException("passwordManager");
 
+            _dispatcher = dispatcher;
             // The field is static but set here, so Current only works once an instance has been
             // constructed.
             _passwordManager = passwordManager;
@@ -55,22 +57,26 @@ namespace BiblePlus.Properties
                 fromUser.CustomerId = e.ToCustomer;
 
             // If we switched customers, we need to load the appropriate user settings file.
+            // The change is raised from a worker thread, so the windows are handled on the UI thread.
             else if (toUser != null)
-                toUser.LoadSavedWindows();
+                _dispatcher.InvokeAsync(() => toUser.LoadSavedWindows());
 
             // If this is a new customer altogether, we need to create a new window placement.
             else
             {
-                // Store the currently open window(s) positions
-                Window[] windows = Application.Current.Windows.Cast<Window>().ToArray();
+                _dispatcher.InvokeAsync(() =>
+                {
+                    // Store the currently open window(s) positions
+                    Window[] windows = Application.Current.Windows.Cast<Window>().ToArray();
 
-                var mainVM = IoC.Get<MainViewModel>();
-                var mainW = Application.Current.MainWindow = IoC.Get<MainWindow>();
-                mainW.DataContext = mainVM;
-                mainW.Show();
+                    var mainVM = IoC.Get<MainViewModel>();
+                    var mainW = Application.Current.MainWindow = IoC.Get<MainWindow>();
+                    mainW.DataContext = mainVM;
+                    mainW.Show();
                 
-                // Close the previous customer's windows
-                windows.ForEach(w => w.Close());
+                    // Close the previous customer's windows
+                    windows.ForEach(w => w.Close());
+                });
             }
 
 

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using core.deprecated.dortaRia.common;
 using core.evdaTix.builder;
+using core.melreTor.webTextView;
 using core.otData.sql;
 using core.pelteTo.displayable;
 using core.sybeTor.history;
@@ -14,6 +15,7 @@ using core.sybeTor.search;
 using core.talleVia.types;
 using core.talleVia.util;
 using core.talleVia.storage;
+using core.Tests.D;
 using core.Tests.E;
 using Ionic.Zip;
 using Xunit;
@@ -135,6 +137,57 @@ namespace core.Tests.C
             await ((IHistoryManager)history).ClearAllAsync(window);
             Assert.False(history.CanGoBack(window));
             Assert.Null(await ((IHistoryManager)history).GetRecentHistoryEventsAsync((int)window, 1));
+        }
+
+        /// <summary>
+        /// The main view's reading is the history of window 1, which the recent history list shows
+        /// and clears.
+        /// </summary>
+        [Fact]
+        public async Task MainViewReadingIsInTheRecentHistoryUntilCleared()
+        {
+            PageStandIn page = await PageStandIn.OpenAsync(WindowType.WT_MAIN);
+            var history = IoC.Get<IHistoryManager>();
+            await page.GoToAsync("Jn 1:3");
+
+            Assert.Contains(await history.GetRecentHistoryEventsAsync(1, 30), e => e.GetLocation().ProductID == SampleBook.ProductId);
+            await history.ClearAllAsync(1);
+            Assert.False(otHistoryManager.Instance().CanGoBack(page.View.WindowId));
+            Assert.Null(await history.GetRecentHistoryEventsAsync(1, 30));
+        }
+
+        /// <summary>
+        /// A verse chosen in the browse chooser moves the main view, even from another book.
+        /// </summary>
+        [Fact]
+        public async Task ChosenVerseMovesTheMainView()
+        {
+            PageStandIn page = await PageStandIn.OpenAsync(WindowType.WT_MAIN);
+            page.View.SetDocument(SampleBook.EnsureDictionary());
+            var books = await (await SampleBook.Ensure().GetDocumentChoosersAsync()).OfType<IVerseChooserRoot>().Single().GetChildrenDataAsync();
+            var chapter = (await books.Cast<IVerseChooserItem>().Single(b => b.GetVerseLocation().GetBook() == 43).GetChildrenDataAsync()).Single(c => !c.IsLeaf);
+            IChooserItem verse = (await chapter.GetChildrenDataAsync()).Cast<IVerseChooserItem>().Single(v => v.GetVerseLocation().GetVerse() == 4);
+
+            page.Clear();
+            IWebTextView reader = await IoC.Get<ITextViewManager>().GetOrCreateWebTextViewAsync(WindowType.WT_MAIN);
+            await reader.ChangeLocationAsync(verse.GetLocation(), true);
+
+            Assert.Contains("In him was life", page.WaitForContent());
+            Assert.Equal(SampleBook.ProductId, page.View.GetDocument().ProductId);
+        }
+
+        /// <summary>
+        /// The library scan that the app starts (ILibrary.InitializeLibrary) runs through the
+        /// install folder and completes, keeping the built book.
+        /// </summary>
+        [Fact]
+        public void LibraryScanAtStartCompletes()
+        {
+            SampleBook.Ensure();
+            IoC.Get<ILibrary>().InitializeLibrary();
+
+            Assert.True(otLibrary.Instance().LocalLibraryScanComplete());
+            Assert.NotNull(otLibrary.Instance().GetDocumentFromProductId(SampleBook.ProductId));
         }
 
         [Fact]

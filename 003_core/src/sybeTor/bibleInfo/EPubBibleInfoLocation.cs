@@ -289,7 +289,7 @@ namespace core.sybeTor.bibleInfo
             mEpubLocation = null;
             mWordLocation = null;
             mSpineId = null;
-            mVerseLocation = new otVerseLocation(book, chapter, verse);
+            mVerseLocation = new otVerseLocation(productId, book, chapter, verse, 0);
             mEpubLocation = epubLoc;
             mWordLocation = wordLoc;
             mSpineId = spineId;

@@ -40,8 +40,8 @@ namespace BiblePlus.ViewModels.Browse
             }
             else
             {
-                // Navigable items open in the manuscript text view, then this chooser closes.
-                var tv = await _textViewManager.GetOrCreateWebTextViewAsync(WindowType.Manuscript,null);
+                // Navigable items open in the main view (WT_MAIN), then this chooser closes.
+                var tv = await _textViewManager.GetOrCreateWebTextViewAsync(WindowType.WT_MAIN);
                 await tv.ChangeLocationAsync(navigationData.GetLocation(), true);
 
                 RaiseRequestClose();

@@ -40,7 +40,7 @@ namespace BiblePlus.ViewModels.Browse
         /// </summary>
         protected override async Task OnItemSelected(IChooserItem selectedItem)
         {
-            var tv = await _textViewManager.GetOrCreateWebTextViewAsync(WindowType.Manuscript,null);
+            var tv = await _textViewManager.GetOrCreateWebTextViewAsync(WindowType.WT_MAIN);
             await tv.ChangeLocationAsync(selectedItem.GetLocation(), true);
 
             RaiseRequestClose();

@@ -10,6 +10,7 @@ using core.otData.managedData;
 using core.talleVia.application;
 using core.melreTor.webTextView;
 using core.melreTor.webTextView.util;
+using BiblePlus.Utils;
 using BiblePlus.ViewModels.MyStuff;
 using BiblePlus.Views.ValueConverters;
 using BiblePlus.Views.Windows;
@@ -35,7 +36,7 @@ namespace BiblePlus.ViewModels.Commands
 
         public void HandleNotification(object sender, string notificationName, object data)
         {
-            RaiseCanExecuteChanged();
+            IoC.Get<IDispatcher>().InvokeAsync(RaiseCanExecuteChanged);
         }
     }
 

@@ -73,7 +73,7 @@ namespace BiblePlus.ViewModels.Library
             NavigationParent.PushViewModel(bookVm);
             await bookVm.Init(document, WindowType.INVALID); // don't push window for library
 
-            var textView = await _textViewManager.GetOrCreateWebTextViewAsync(WindowType.Book);
+            var textView = bookVm.WebTextView;
             var textViewDoc = textView.GetDocument();
 
             var isBible = document.HasVerseData() && textViewDoc.HasVerseData();

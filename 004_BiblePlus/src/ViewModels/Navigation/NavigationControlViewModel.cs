@@ -239,6 +239,8 @@ namespace BiblePlus.ViewModels.Navigation
                     vm._wireChild(viewModel);
                 }
                 vm.Views.ReplaceItems(views.OfType<INavigableViewModel>());
+                // Restored book views are built before they are wired, so they join the group now.
+                views.OfType<BookViewModel>().ForEach(book => book.JoinSyncGroup());
             }
 
             public override async Task SaveState(T vm)

@@ -1,7 +1,11 @@
 using System;
 using System.Runtime.Serialization;
 using System.Threading.Tasks;
+using System.Windows.Input;
+using BiblePlus.ViewModels.Commands;
 using BiblePlus.ViewModels.Navigation;
+using core.melreTor.contentSync;
+using core.melreTor.contentSync.windows;
 using core.sybeTor.annotations;
 using core.sybeTor.library;
 using core.sybeTor.library.util;
@@ -16,15 +20,19 @@ namespace BiblePlus.ViewModels.TextRendering
     /// the document it shows, and navigation within it.
     /// </summary>
     [DataContract(Name = "9E4B2C71-6D3A-4F85-B0E2-5A7C1D9F3E84")]
-    public class BookViewModel : NavigableViewModelBase
+    public class BookViewModel : NavigableViewModelBase, ISyncableViewModel
     {
         private readonly ITextViewManager _textViewManager;
+        private readonly IContentSyncManager _contentSyncManager;
 
-        public BookViewModel([NotNull] ITextViewManager textViewManager)
+        public BookViewModel([NotNull] ITextViewManager textViewManager, [NotNull] IContentSyncManager contentSyncManager)
         {
             if (textViewManager == null) throw new ArgumentNullException(nameof(textViewManager));
+            if (contentSyncManager == null) throw new ArgumentNullException(nameof(contentSyncManager));
             _textViewManager = textViewManager;
+            _contentSyncManager = contentSyncManager;
             OpenDocumentCommand = new DelegateCommand<IDocument>(OnOpenDocument, document => document != null);
+            ChangeSyncGroupCommand = new otDelegateCommand<SyncGroup>(OnChangeSyncGroup);
         }
 
         /// <summary>
@@ -62,12 +70,37 @@ namespace BiblePlus.ViewModels.TextRendering
         {
             WindowType = windowType;
             WebTextView = await _textViewManager.GetOrCreateWebTextViewAsync(windowType, NavigationParent?.GetReusableBookViewId(this));
+            JoinSyncGroup();
             if (document != null)
             {
                 WebTextView.SetDocument(document);
                 OnPropertyChanged(nameof(Book));
                 OnPropertyChanged(nameof(Title));
             }
+        }
+
+        /// <summary>
+        /// Moves the web text view into another content sync group; the pane passes its own group
+        /// changes on through this command.
+        /// </summary>
+        public ICommand ChangeSyncGroupCommand { get; }
+
+        private void OnChangeSyncGroup(SyncGroup syncGroup)
+        {
+            _contentSyncManager.MoveListenerIntoGroup((IContentSyncListener)WebTextView, syncGroup);
+        }
+
+        /// <summary>
+        /// Puts the web text view in its pane's content sync group (the main view, which has no
+        /// pane, in the Main group), where the content sync manager lets it lead the group or
+        /// follow its leader.
+        /// </summary>
+        internal void JoinSyncGroup()
+        {
+            if (NavigationParent != null)
+                OnChangeSyncGroup(_contentSyncManager.GetCurrentSyncGroup(NavigationParent.CoreSyncListener));
+            else if (WindowType == WindowType.WT_MAIN)
+                OnChangeSyncGroup(SyncGroup.Main);
         }
 
         public Task ChangeLocationAsync(object location, bool changeFromUserAction = false)

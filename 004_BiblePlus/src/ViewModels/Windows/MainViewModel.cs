@@ -383,13 +383,14 @@ namespace BiblePlus.ViewModels.Windows
         protected override void InitBookViewModel(BookViewModel vm)
         {
             base.InitBookViewModel(vm);
-            // The default Browse document is initialized into the view model first, and only then
-            // loaded. switchToBook is false so existing store content stays visible. t.Result
-            // rethrows if the lookup faulted.
-            _libraryManager.GetDefaultDocumentAsync(WindowType.Browse).ContinueWith(t =>
+            // The main book is the main view (WT_MAIN, window id 1), which history, daily reading
+            // and the browse choosers address. The default document is initialized into the view
+            // model first, and only then loaded. switchToBook is false so existing store content
+            // stays visible. t.Result rethrows if the lookup faulted.
+            _libraryManager.GetDefaultDocumentAsync(WindowType.WT_MAIN).ContinueWith(t =>
             {
                 IDocument book = t.Result;
-                vm.Init(book, WindowType.Browse)
+                vm.Init(book, WindowType.WT_MAIN)
                     .ContinueWith(t2 =>
                     {
                         LoadDocument(book, false);

@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Shell;
 using BiblePlus.Properties;
+using BiblePlus.Utils;
 using BiblePlus.Utils.Updater;
 using BiblePlus.ViewModels.Windows;
 using core;
@@ -80,20 +81,23 @@ namespace BiblePlus.Views.Windows
 			switch (notificationName)
 			{
 				case "WindowsAnnotationsUpdateStarted":
-					TaskbarItemInfo = new TaskbarItemInfo() { ProgressState = TaskbarItemProgressState.Indeterminate };
+					IoC.Get<IDispatcher>().InvokeAsync(() => TaskbarItemInfo = new TaskbarItemInfo() { ProgressState = TaskbarItemProgressState.Indeterminate });
 					break;
 				case "WindowsAnnotationsUpdatePercentDone":
 					// The payload must be a boxed double, otherwise this cast throws.
 					double percentDone = (double)notificationData;
-					(TaskbarItemInfo ?? (TaskbarItemInfo = new TaskbarItemInfo() { ProgressState = TaskbarItemProgressState.Indeterminate }))
-						.ProgressValue = percentDone;
+					IoC.Get<IDispatcher>().InvokeAsync(() => (TaskbarItemInfo ?? (TaskbarItemInfo = new TaskbarItemInfo() { ProgressState = TaskbarItemProgressState.Indeterminate }))
+						.ProgressValue = percentDone);
 					break;
 				case "WindowsAnnotationsUpdateFinished":
-					TaskbarItemInfo = null;
+					IoC.Get<IDispatcher>().InvokeAsync(() => TaskbarItemInfo = null);
 					break;
 				case "ManagedDataCreatedByNewerVersion":
-					otMessageBox.Show("The data used by Bible+ was created by a newer version of the application. Please update Bible+", "", MessageBoxButton.OK);
-					Close();
+					IoC.Get<IDispatcher>().InvokeAsync(() =>
+					{
+						otMessageBox.Show("The data used by Bible+ was created by a newer version of the application. Please update Bible+", "", MessageBoxButton.OK);
+						Close();
+					});
 					break;
 				case "HTTPAuthenticationFailed":
 					// The flag makes sure the prompt shows at most once per window, even when
@@ -134,6 +138,7 @@ namespace BiblePlus.Views.Windows
 			core.Properties.Settings.Default.Save();
 
 			await RalvoLiaUserSettings.Current.SaveCurrentWindows();
+			RalvoLiaUserSettings.Default.Save();
 		}
 	}
 }

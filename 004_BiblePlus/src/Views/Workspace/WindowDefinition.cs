@@ -32,15 +32,16 @@ namespace BiblePlus.Views.Workspace
         private WindowState _windowState;
 
         /// <summary>
-        /// Saves each window whose content is a view model; other windows (dialogs, message
-        /// boxes) are skipped.
+        /// Saves the main window and each child window whose content is a view model, the windows
+        /// that LoadSavedWindows opens again; other windows (dialogs, message boxes, diagnostics)
+        /// are skipped.
         /// </summary>
         public static async Task<IEnumerable<WindowDefinition>> Create(Window[] windows)
         {
             var definitions = new List<WindowDefinition>();
             foreach (var window in windows)
             {
-                if (!(window.DataContext is ViewModelBase vm))
+                if (!(window is MainWindow || window is ChildWindow) || !(window.DataContext is ViewModelBase vm))
                     continue;
                 var bounds = window.WindowState == WindowState.Normal
                     ? new Rect(window.Left, window.Top, window.ActualWidth, window.ActualHeight)
