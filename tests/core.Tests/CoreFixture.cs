@@ -41,10 +41,12 @@ namespace core.Tests
         }
 
         /// <summary>
-        /// Stops the stand-in's listener, so the test host can unload the tests' domain.
+        /// Stops the sync manager's service loops (if a test started them) and the stand-in's
+        /// listener, so the test host can unload the tests' domain.
         /// </summary>
         public void Dispose()
         {
+            core.otData.syncservice.otSyncManager.Instance().FinalizeSyncManager();
             Services.Stop();
         }
 

@@ -67,38 +67,47 @@ namespace core.Tests.H
             Assert.Equal(Email, passwords.GetRalvoLiaUserName());
         }
 
+        /// <summary>
+        /// With the sync manager resumed as the program's start does, Sync now (SyncCommand) runs
+        /// the registered data sets (the library and the annotations, which the app's views load)
+        /// and ends with SyncManagerFinishedSync.
+        /// </summary>
+        [Fact]
+        public async Task SyncNowAfterTheStartFinishes()
+        {
+            SignIn();
+            IoC.Get<IAnnotationManager>();
+            using (var notifications = new Notifications("SyncManagerFinishedSync"))
+            {
+                await StartSync();
+                IoC.Get<ISyncManager>().SyncAllManagedDataInBackgroundThread(true, true);
+                notifications.WaitFor("SyncManagerFinishedSync");
+            }
+        }
+
         [Fact]
         public async Task ASyncedNoteComesBackAfterTheLocalAnnotationsAreRemovedAndItsDeletionSyncsToo()
         {
             SignIn();
-            try
-            {
-                var annotations = IoC.Get<IAnnotationManager>();
-                string title = "Synced note " + Guid.NewGuid().ToString("N");
-                IAnnotation note = await annotations.CreateNoteAsync(title);
-                long id = note.ObjectId;
+            var annotations = IoC.Get<IAnnotationManager>();
+            string title = "Synced note " + Guid.NewGuid().ToString("N");
+            IAnnotation note = await annotations.CreateNoteAsync(title);
+            long id = note.ObjectId;
 
-                await Sync();
-                RemoveLocalAnnotations();
-                Assert.Null(await annotations.GetAnnotationForIdAsync(id));
-                await Sync();
+            await Sync();
+            RemoveLocalAnnotations();
+            Assert.Null(await annotations.GetAnnotationForIdAsync(id));
+            await Sync();
 
-                IAnnotation back = await annotations.GetAnnotationForIdAsync(id);
-                Assert.NotNull(back);
-                Assert.Equal(title, back.Title);
+            IAnnotation back = await annotations.GetAnnotationForIdAsync(id);
+            Assert.NotNull(back);
+            Assert.Equal(title, back.Title);
 
-                Assert.True(await annotations.RemoveAnnotationAsync(back));
-                await Sync();
-                RemoveLocalAnnotations();
-                await Sync();
-                Assert.Null(await annotations.GetAnnotationForIdAsync(id));
-            }
-            finally
-            {
-                // The sync manager's service loops keep the process alive until they are stopped.
-                otSyncManager.Instance().FinalizeSyncManager();
-                sSyncStarted = false;
-            }
+            Assert.True(await annotations.RemoveAnnotationAsync(back));
+            await Sync();
+            RemoveLocalAnnotations();
+            await Sync();
+            Assert.Null(await annotations.GetAnnotationForIdAsync(id));
         }
 
         [Fact]
@@ -144,18 +153,27 @@ namespace core.Tests.H
         }
 
         /// <summary>
-        /// Starts the sync manager as the program does and syncs every data set until the annotations
-        /// have nothing left to push and no sync of theirs runs (the sync manager may be syncing in
-        /// the background as well, so the batch's end notification alone can't say it).
+        /// Starts the sync manager as the program's start does (ResumeAsync), once: its service
+        /// loops start only once a run, and CoreFixture stops them at the end.
+        /// </summary>
+        internal static async Task StartSync()
+        {
+            if (!sSyncStarted)
+            {
+                await IoC.Get<ISyncManager>().ResumeAsync(false);
+                sSyncStarted = true;
+            }
+        }
+
+        /// <summary>
+        /// Starts the sync manager and syncs every data set until the annotations have nothing left
+        /// to push and no sync of theirs runs (the sync manager may be syncing in the background as
+        /// well, so the batch's end notification alone can't say it).
         /// </summary>
         internal static async Task Sync()
         {
             var sync = IoC.Get<ISyncManager>();
-            if (!sSyncStarted)
-            {
-                await sync.ResumeAsync(false);
-                sSyncStarted = true;
-            }
+            await StartSync();
             otAnnotationManager annotations = otAnnotationManager.Instance();
             for (int i = 0; i < 600; i++)
             {
