@@ -32,9 +32,9 @@ namespace BiblePlus.Views.MyStuff
 
         private static string[] LoadIconResources()
         {
-            // The pack URI names the entry assembly, so NoteIcons.xaml must be compiled into the
-            // entry executable.
-            Uri source = new Uri("pack://application:,,,/" + Assembly.GetEntryAssembly().FullName + ";component/Resources/images/vectors/NoteIcons.xaml", UriKind.RelativeOrAbsolute);
+            // The pack URI names the entry assembly by its short name (a pack URI takes no full
+            // assembly name), so NoteIcons.xaml must be compiled into the entry executable.
+            Uri source = new Uri("pack://application:,,,/" + Assembly.GetEntryAssembly().GetName().Name + ";component/Resources/images/vectors/NoteIcons.xaml", UriKind.RelativeOrAbsolute);
             ResourceDictionary dictionary = new ResourceDictionary();
             dictionary.Source = source;
             return dictionary.Keys.OfType<string>().Where(IsNoteIconKey).ToArray();

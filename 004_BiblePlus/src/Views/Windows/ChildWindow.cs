@@ -2,6 +2,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
+using BiblePlus.ViewModels.Library;
 using BiblePlus.Views.Controls;
 
 namespace BiblePlus.Views.Windows
@@ -14,17 +15,39 @@ namespace BiblePlus.Views.Windows
         private readonly ContentControl _content;
 
         /// <summary>
-        /// The header carries the caption buttons; the view model fills the rest.
+        /// The header carries the caption buttons; the view model fills the rest. A view model
+        /// that asks to close closes the window.
         /// </summary>
         public ChildWindow(object dataContext)
         {
             DataContext = dataContext;
             _content = new ContentControl { Content = dataContext };
+            WatchRequestClose(dataContext);
+            Closed += (sender, e) => WatchRequestClose(null);
             var captionButtons = new StandardCaptionButtons { HorizontalAlignment = HorizontalAlignment.Right };
             DockPanel.SetDock(captionButtons, Dock.Top);
             Content = new DockPanel { Children = { captionButtons, _content } };
             Width = 800;
             Height = 600;
+        }
+
+        private IRequestCloseViewModel _requestClose;
+
+        /// <summary>
+        /// Listens to the shown view model's RequestClose only, dropping the previous one's.
+        /// </summary>
+        private void WatchRequestClose(object viewModel)
+        {
+            if (_requestClose != null)
+                _requestClose.RequestClose -= OnRequestClose;
+            _requestClose = viewModel as IRequestCloseViewModel;
+            if (_requestClose != null)
+                _requestClose.RequestClose += OnRequestClose;
+        }
+
+        private void OnRequestClose(object sender, System.EventArgs e)
+        {
+            Dispatcher.InvokeAsync(Close);
         }
 
         /// <summary>
@@ -42,6 +65,7 @@ namespace BiblePlus.Views.Windows
                 {
                     existing.DataContext = viewModel;
                     existing._content.Content = viewModel;
+                    existing.WatchRequestClose(viewModel);
                     if (existing.WindowState == WindowState.Minimized)
                         existing.WindowState = WindowState.Normal;
                     existing.Activate();

@@ -4,6 +4,11 @@ using System.Windows;
 using System.Windows.Shell;
 using BiblePlus.Properties;
 using BiblePlus.Utils.Updater;
+using BiblePlus.ViewModels.Browse;
+using BiblePlus.ViewModels.MyStuff;
+using BiblePlus.ViewModels.Navigation;
+using BiblePlus.ViewModels.Search;
+using BiblePlus.ViewModels.TextRendering;
 using BiblePlus.ViewModels.Windows;
 using core;
 using core.talleVia.application;
@@ -121,6 +126,52 @@ namespace BiblePlus.Views.Windows
 					}
 					break;
 			}
+		}
+
+		/// <summary>
+		/// Browse shows the main book's contents, chapters and verses (or dictionary) in the tool
+		/// pane.
+		/// </summary>
+		private void OnBrowse(object sender, RoutedEventArgs e)
+		{
+			var mainViewModel = (MainViewModel)DataContext;
+			var browse = IoC.Get<BrowseViewModel>();
+			browse.SourceBookViewModel = mainViewModel.BookViewModel;
+			browse.Document = mainViewModel.BookViewModel.Book;
+			mainViewModel.ActiveTool = browse;
+		}
+
+		/// <summary>
+		/// My Stuff opens at its home list on a navigation stack of its own in the tool pane.
+		/// </summary>
+		private void OnMyStuff(object sender, RoutedEventArgs e)
+		{
+			var myStuff = IoC.Get<NavigationControlViewModel>();
+			myStuff.PushViewModel(IoC.Get<MyStuffHomeListViewModel>());
+			((MainViewModel)DataContext).ActiveTool = myStuff;
+		}
+
+		/// <summary>
+		/// Runs before the menu item's ShowSyncLogCommand, whose parameter is ActiveTool: the log
+		/// is pushed onto this new navigation stack.
+		/// </summary>
+		private void OnShowSyncLog(object sender, RoutedEventArgs e)
+		{
+			((MainViewModel)DataContext).ActiveTool = IoC.Get<NavigationControlViewModel>();
+		}
+
+		/// <summary>
+		/// Ctrl+F in a book view searches that book in the tool pane, highlighting the hits.
+		/// </summary>
+		private void OnFindRequested(object sender, RoutedEventArgs e)
+		{
+			if (!((e.OriginalSource as FrameworkElement)?.DataContext is BookViewModel book))
+				return;
+			var search = IoC.Get<SearchInBookViewModelBase>();
+			search.Init(book, true);
+			var find = IoC.Get<NavigationControlViewModel>();
+			find.PushViewModel(search);
+			((MainViewModel)DataContext).ActiveTool = find;
 		}
 
 		private void LoadSettings()
