@@ -127,6 +127,12 @@ namespace stubs.RemoteServices
                 response = Response.Text(e.ToString());
                 response.Code = 500;
             }
+            if (response.Refuse)
+            {
+                context.Response.ContentLength64 = 1;
+                context.Response.Abort();
+                return;
+            }
             try
             {
                 context.Response.StatusCode = response.Code;
@@ -199,6 +205,7 @@ namespace stubs.RemoteServices
         public int Code = 200;
         public string ContentType = "text/plain; charset=utf-8";
         public byte[] Body = new byte[0];
+        public bool Refuse;
 
         public static Response Text(string text, string contentType = "text/plain; charset=utf-8")
         {
@@ -223,6 +230,15 @@ namespace stubs.RemoteServices
         public static Response Status(int code)
         {
             return new Response { Code = code };
+        }
+
+        /// <summary>
+        /// Breaks off the answer: the headers promise a body that never comes, so the client's
+        /// download fails and it keeps nothing.
+        /// </summary>
+        public static Response Refused()
+        {
+            return new Response { Refuse = true };
         }
     }
 }

@@ -4,7 +4,8 @@
 // LibraryPurchaseScanTask call it. Billing is not rebuilt: a product is paid only when a test calls
 // MarkPaid, and free only when its DATA/store/<productId>/product.xml (the store's <document>
 // element) says <price>0</price>. It serves the other files of that folder as the product's
-// download, to free or paid products only. The licence (DRM manifest) server always refuses.
+// download, to free or paid products only. The licence (DRM manifest) server always refuses: it
+// breaks off its answer, so the core's manifest download fails and no manifest file is saved.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -57,6 +58,8 @@ namespace stubs.RemoteServices
                         + (isFree(id) ? "registered" : product(id) != null ? "not_purchased" : "product_not_found") + "</status></attempt>")) + "</attempts></response>");
                 case "update_products":
                     return Response.Xml("<response><totalItems>0</totalItems><products/><files/></response>");
+                case "product_manifest":
+                    return Response.Refused();
             }
             return null;
         }

@@ -176,6 +176,27 @@ namespace core.Tests.C
         }
 
         [Fact]
+        public async Task NewlyBuiltBookIsListedOnceInAllBooks()
+        {
+            const long productId = 50014;
+            ILibrary library = IoC.Get<ILibrary>();
+            // The library window has listed All Books already, so the list is cached when the book
+            // comes in.
+            await library.GetAllDocumentsAsync();
+
+            BuildCopyOfSampleDictionary(productId, "ListedOnceDictionary");
+            // Each import posts its "document added" notice twice; further imports and store
+            // updates of the book post it again, and the handlers run side by side.
+            for (int i = 0; i < 10; i++)
+            {
+                otLibrary.Instance().FireLibraryChangedEvent("LibraryChangeDocumentAdded", productId);
+            }
+
+            await Task.Delay(1000);
+            Assert.Single(await library.GetAllDocumentsAsync(), d => d.ProductId == productId);
+        }
+
+        [Fact]
         public async Task RemovedBookIsGoneFromTheLibrary()
         {
             const long productId = 50013;

@@ -1,5 +1,7 @@
 using System.Linq;
 using System.Threading.Tasks;
+using core.deprecated.dortaRia.common;
+using core.melreTor.readerSettings;
 using core.pelteTo;
 using core.pelteTo.sections;
 using core.sybeTor.location;
@@ -23,6 +25,22 @@ namespace core.Tests.D
             var item = groups.Single().GroupedChildren.Single();
             Assert.Equal("The Resource Guide is not installed.", item.Title);
             Assert.True(IoC.Get<IRCUserSectionConfiguration>().GetNumberOfSections(true) > 0);
+        }
+
+        [Fact]
+        public void LookupSectionsOpenAfterARestart()
+        {
+            // A first session with a book in the library stored its sections and left the check
+            // for new sections (setting 1255) to the next start.
+            core.Tests.E.SampleBook.Ensure();
+            new RCUserSectionConfiguration().GetNumberOfSections(true);
+            IoC.Get<IReaderSettings>().PutBoolForId(otConstValues.OT_DATA_otDisplaySettings_CheckForAddingNewSectionsInResourceGuide, true);
+
+            // The restarted app reads them as the look-up preferences page does.
+            IRCUserSectionConfiguration restarted = new RCUserSectionConfiguration();
+            var titles = Enumerable.Range(0, restarted.GetNumberOfLookupSections()).Select(i => restarted.GetLookupSectionAtIndex(i).Title);
+
+            Assert.Equal(new[] { "People", "Places", "Topics", "General Lookup" }, titles);
         }
 
         [Fact]

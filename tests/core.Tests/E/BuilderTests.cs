@@ -2,12 +2,14 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Xml.Linq;
 using core.evdaTix.builder;
 using core.sybeTor.ePub;
 using core.sybeTor.ePub.contentParsing.writers;
 using core.sybeTor.library;
 using core.sybeTor.location;
 using core.talleVia.storage;
+using Ionic.Zip;
 using Xunit;
 
 namespace core.Tests.E
@@ -26,6 +28,12 @@ namespace core.Tests.E
             // The title comes from the store's definition (product_info), not from the ePub's OPF.
             Assert.Equal(SampleBook.Title, listed.Title);
             Assert.True(Directory.Exists(Path.Combine(otApplicationData.DownloadsFolder().GetPath(), "KJVSample_otPub")));
+            // Each rewritten text file ends with its root element: nothing of the longer original is
+            // left after it for the readers to stumble on.
+            using (ZipFile textFiles = ZipFile.Read(Path.Combine(otApplicationData.DownloadsFolder().GetPath(), "KJVSample_otPub", "OEBPS", "zz_Text.zip")))
+            {
+                Assert.All(textFiles.Entries.Where(entry => !entry.IsDirectory), entry => XDocument.Load(entry.OpenReader()));
+            }
             IDocument opened = await IoC.Get<ILibrary>().GetDocumentFromProductIdAsync(SampleBook.ProductId);
             Assert.True(opened.GetMainEPubResource().IsBible());
             Assert.True(opened.GetMainEPubResource().ContainsVerse(VerseLocation.Create(43, 1, 5)));

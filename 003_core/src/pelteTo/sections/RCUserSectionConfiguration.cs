@@ -290,7 +290,8 @@ namespace core.pelteTo.sections
         protected virtual otMutableArray<prideDex> GetUserSectionConfiguration(bool skipBuildingIfWeNeedToScanLibrary) {
             // The build runs once per null mSections. CheckDocumentShouldBeAddedToSection sets
             // mSections back to null when the library is not yet ready, which makes the next
-            // getter rebuild from storage.
+            // getter rebuild from storage; after its own scans the build puts back the array it is
+            // filling.
             if (mSections == null) { //If NULL, then we need to create the config- Doing initial building of configurations.
                 //If do not need to rebuild to scan library doc search content, OR if we do not need to scan at all!
                 if (!skipBuildingIfWeNeedToScanLibrary || !RCUserSectionDataManager.Instance().NeedsToDoLibraryScanOnNextConfigurationSetup())
@@ -412,6 +413,7 @@ namespace core.pelteTo.sections
                                 }
                             }
                             docs = null; //Not sure if I need this but trying to be overly safe
+                            mSections = sections;
                             // The flag is cleared only after the scan loop, so if the scan is
                             // interrupted, the upgrade runs again next time.
                             settings.PutBoolForId(1255, false, false);
@@ -455,6 +457,7 @@ namespace core.pelteTo.sections
                                     }
                                 }
                                 docs = null;
+                                mSections = sections;
                                 
                                 needToRescanSections = true;
                             }
@@ -468,7 +471,7 @@ namespace core.pelteTo.sections
                             needToRescanSections = true;
                             //if no sections and not acceptable to skip - create new sections and check library
                             otArray<otDocument> docs = otLibrary.Instance().GetAllDocuments(false);
-                            mSections = new otMutableArray<prideDex>();
+                            mSections = sections = new otMutableArray<prideDex>();
 
                             RCContentLocationClassSection section1 = RCUserSectionDataManager.Instance().CreateNewLocationTypeSection();
                             section1.AddContentClass(RCContentLocationClass.ClassFromIdentifier(8));
@@ -671,6 +674,7 @@ namespace core.pelteTo.sections
                                     }
                                 }
                             }
+                            mSections = sections;
                             // Saves every section after the scan, so the sort indices and the
                             // document lists are stored together.
                             for (int i=0; i<mSections.Length(); i++) {

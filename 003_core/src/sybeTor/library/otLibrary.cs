@@ -3338,8 +3338,8 @@ namespace core.sybeTor.library
 			
 			// Added and removed documents are patched into the title-sorted cache instead of
 			// rebuilding it. An added document is inserted before the first title that compares
-			// greater, ignoring case. The user-sorted, visible, account and hidden caches are
-			// dropped.
+			// greater, ignoring case, unless another handler of the same addition has put it back
+			// already. The user-sorted, visible, account and hidden caches are dropped.
 			if (updateType == LIBRARY_CHANGE_DOCUMENT_ADDED || updateType == LIBRARY_CHANGE_DOCUMENT_REMOVED) {
 				lock (mCacheLock) {
 					if (dataID > 0 && mAllDocumentsTitleSorted != null) {
@@ -3370,7 +3370,7 @@ namespace core.sybeTor.library
 					
 					otDocument doc = Instance().GetDocumentFromProductId(dataID);
 					lock (mCacheLock) {
-						if (doc != null && mAllDocumentsTitleSorted != null) {
+						if (doc != null && mAllDocumentsTitleSorted != null && !mAllDocumentsTitleSorted.ContainsObject (doc)) {
 							
 							if (mAllDocumentsTitleSorted.Length () == 0) {
 								mAllDocumentsTitleSorted.Append (doc);
