@@ -410,7 +410,7 @@ namespace core.melreTor.webTextView
         
         void _injectContent(long productID, long fromBlock, long toBlock, otCancelationToken token)
         {
-            if (toBlock <= fromBlock) {
+            if (toBlock < fromBlock) {
                 obveLia.Instance().LogWarning(otStringExtensions.PrintF("Tried to load content from block %1$lli to %2$lli in product %3$lli", fromBlock, toBlock, productID));
                 return;
             }

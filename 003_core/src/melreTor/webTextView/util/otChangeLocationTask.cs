@@ -29,8 +29,6 @@ namespace core.melreTor.webTextView.util
             mResultLocation = null;
             mLocation = location;
             mChangeCompleteCondition = new otThreadCondition("ChangeCompleteCondition");
-            // Registration happens at construction, so notifications can arrive before doTask
-            // starts waiting.
             otNotificationCenter.Instance().RegisterObjectForNotification(this, "WEB_TEXT_VIEW_STAGE_TWO_LOCATION_CHANGE");
         }
         
@@ -40,10 +38,10 @@ namespace core.melreTor.webTextView.util
             
             try {
                 lock (mChangeCompleteCondition) {
-                    // Waits at most 60 seconds. A pulse sent before this wait is lost, and the
-                    // task then waits the full timeout; the result set by the notification is
-                    // still used afterwards.
-                    System.Threading.Monitor.Wait(mChangeCompleteCondition, 60000);
+                    // Waits at most 60 seconds, unless the page has already answered.
+                    if (mResultLocation == null) {
+                        System.Threading.Monitor.Wait(mChangeCompleteCondition, 60000);
+                    }
                 }
             } catch (Exception) {
             }
@@ -74,9 +72,8 @@ namespace core.melreTor.webTextView.util
                 return;
             }
             
-            mResultLocation = otDocumentLocation.TryCreateFromJson(jsonLocation);
-            
             lock (mChangeCompleteCondition) {
+                mResultLocation = otDocumentLocation.TryCreateFromJson(jsonLocation);
                 System.Threading.Monitor.PulseAll(mChangeCompleteCondition);
             }
         }
