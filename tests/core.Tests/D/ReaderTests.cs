@@ -17,9 +17,11 @@ using Xunit;
 namespace core.Tests.D
 {
     /// <summary>
-    /// Stands in for the page a web text view drives (the app's embedded browser): it keeps the
-    /// scripts the view sends and answers them as the page's script does, echoing a location change
-    /// back (stage two) and reporting the shown range once content arrives.
+    /// Stands in for the page a web text view drives (the app's embedded browser, showing
+    /// Views/Reading/webTextView.html): it keeps the scripts the view sends and answers them as the
+    /// page's script does, echoing a location change back (stage two) at once, as the page does
+    /// while the core's script still runs, and reporting the loaded blocks and the shown location
+    /// once that location's content arrives.
     /// </summary>
     internal class PageStandIn
     {
@@ -58,14 +60,23 @@ namespace core.Tests.D
             lock (mScripts) mScripts.Add(script);
             const string begin = "beginChangeLocation(";
             int at = script.IndexOf(begin, StringComparison.Ordinal);
+            const string content = "webTextView.addContent(";
+            int contentAt = script.IndexOf(content, StringComparison.Ordinal);
             if (at >= 0)
             {
                 mLocationJson = script.Substring(at + begin.Length, script.LastIndexOf(");", StringComparison.Ordinal) - at - begin.Length);
-                Send("WEB_TEXT_VIEW_STAGE_TWO_LOCATION_CHANGE", mLocationJson);
+                ((otWebTextView)View).HandleJavascriptEvent("WEB_TEXT_VIEW_STAGE_TWO_LOCATION_CHANGE",
+                    core.talleVia.json.otJsonUtility.Parse(mLocationJson), new core.talleVia.thread.otCancelationToken());
             }
-            else if (script.Contains("webTextView.addContent(") && mLocationJson != null)
+            else if (contentAt >= 0)
             {
-                Send("WINDOW_LOCATION_UPDATE", "{\"start\":" + mLocationJson + ",\"end\":" + mLocationJson + "}");
+                string[] blocks = script.Substring(contentAt + content.Length).Split(new[] { ',' }, 3);
+                Send("WEB_TEXT_VIEW_LOADED_CONTENT_RANGE", "{\"start\":" + blocks[0] + ",\"end\":" + blocks[1] + "}");
+                if (mLocationJson != null)
+                {
+                    Send("WINDOW_LOCATION_UPDATE", "{\"start\":" + mLocationJson + ",\"end\":" + mLocationJson + "}");
+                    mLocationJson = null;
+                }
             }
         }
 
@@ -145,6 +156,31 @@ namespace core.Tests.D
             page.Clear();
             await page.View.PreviousChapter();
             Assert.Contains("Let there be light", page.WaitForContent());
+        }
+
+        [Fact]
+        public async Task HighlightsReachThePageWithTheirLocations()
+        {
+            PageStandIn page = await PageStandIn.OpenAsync();
+            IAnnotationManager manager = IoC.Get<IAnnotationManager>();
+            IDocumentLocation verse = await Location.BuildFromDocumentAndVerseReferenceAsync(SampleBook.Ensure(), "Jn 1:5");
+            IAnnotation highlight = await manager.AddHighlightAsync(verse, verse, "Jn 1:5", (await manager.GetHighlightersAsync()).First(), SampleBook.Ensure());
+
+            await page.GoToAsync("Jn 1:1");
+
+            Assert.Contains("{\"id\":\"" + highlight.GetObjectId() + "\",\"locations\":[{\"start\":{\"verseLocation\":{\"book\":43.0,\"chapter\":1.0,\"verse\":5.0}", page.WaitFor("webTextView.addContent("));
+            Assert.True(await manager.RemoveAnnotationAsync(highlight));
+        }
+
+        [Fact]
+        public async Task OneBlockBookShowsItsText()
+        {
+            PageStandIn page = await PageStandIn.OpenAsync(WindowType.Split);
+            SampleBook.EnsureDictionary();
+
+            await page.View.ChangeLocationAsync(otEPubWordLocation.CreateWithBlockIdAndWordCount(SampleBook.DictionaryProductId, 1, 0), true);
+
+            Assert.Contains("The first thing God called into being", page.WaitForContent());
         }
 
         [Fact]
@@ -246,7 +282,8 @@ namespace core.Tests.D
             Assert.Equal(SyncGroup.Main, sync.GetCurrentSyncGroup(linked));
 
             await page.GoToAsync("Jn 1:2");
-            for (int i = 0; i < 100 && follower.Start == null; i++) Thread.Sleep(50);
+            // A report of the window's earlier location may still reach the pane first.
+            for (int i = 0; i < 100 && (follower.Start == null || follower.Start.GetBook() != 43); i++) Thread.Sleep(50);
 
             Assert.NotNull(follower.Start);
             Assert.Equal(new[] { 43, 1, 2 }, new[] { follower.Start.GetBook(), follower.Start.GetChapter(), follower.Start.GetVerse() });

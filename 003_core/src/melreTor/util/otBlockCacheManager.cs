@@ -213,9 +213,8 @@ namespace core.melreTor.util
 					dictionary[statement.ColumnValue(0).GetValueAsInteger()] = statement.ColumnAsBlob(1);
 				}
 			}
-			// The capacity is only a sizing hint. A single-block range gives 0 and still grows as
-			// needed.
-			otDictionary blocks = new otDictionary((int)(lastBlock - firstBlock));
+			// The capacity is the number of blocks in the range, both ends included, so it is never 0.
+			otDictionary blocks = new otDictionary((int)(lastBlock - firstBlock + 1));
 			byte[] bytes = (mainEPubFromProductId.GetDRMEncryptionKey() ?? new otByteArray("abcdefghijklmnopqrstuvwxyzabcdef")).GetBytes();
 			ICrypto crypto = IoC.Get<ICrypto>();
 			foreach (KeyValuePair<long, byte[]> item in dictionary)
