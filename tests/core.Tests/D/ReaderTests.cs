@@ -65,6 +65,7 @@ namespace core.Tests.D
             if (at >= 0)
             {
                 mLocationJson = script.Substring(at + begin.Length, script.LastIndexOf(");", StringComparison.Ordinal) - at - begin.Length);
+                // Handled on this thread, so the answer is in before the core starts waiting for it.
                 ((otWebTextView)View).HandleJavascriptEvent("WEB_TEXT_VIEW_STAGE_TWO_LOCATION_CHANGE",
                     core.talleVia.json.otJsonUtility.Parse(mLocationJson), new core.talleVia.thread.otCancelationToken());
             }
