@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Shell;
 using BiblePlus.Properties;
 using BiblePlus.Utils;
@@ -156,12 +157,15 @@ namespace BiblePlus.Views.Windows
 		}
 
 		/// <summary>
-		/// Runs before the menu item's ShowSyncLogCommand, whose parameter is ActiveTool: the log
-		/// is pushed onto this new navigation stack.
+		/// Runs before the menu item's ShowSyncLogCommand, which pushes the log onto this new
+		/// navigation stack. The stack is handed over as the parameter here: a binding to ActiveTool
+		/// would still hold the old tool, as its change reaches bindings later, through the dispatcher.
 		/// </summary>
 		private void OnShowSyncLog(object sender, RoutedEventArgs e)
 		{
-			((MainViewModel)DataContext).ActiveTool = IoC.Get<NavigationControlViewModel>();
+			var syncLog = IoC.Get<NavigationControlViewModel>();
+			((MenuItem)sender).CommandParameter = syncLog;
+			((MainViewModel)DataContext).ActiveTool = syncLog;
 		}
 
 		/// <summary>
