@@ -14,6 +14,11 @@ namespace BiblePlus.ViewModels.MyStuff.DailyReading
             private set { SetProperty(ref _assignment, value); }
         }
 
+        /// <summary>
+        /// The assignment's passage, as the list shows it.
+        /// </summary>
+        public string Title => Assignment?.GetAssignmentAsString(true);
+
         public long PlanId { get; private set; }
 
         public void Init(IReadingTemplateAssignment assignment, long planId)
