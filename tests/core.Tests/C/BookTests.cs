@@ -241,13 +241,20 @@ namespace core.Tests.C
 
             BuildCopyOfSampleDictionary(productId, "ListedOnceDictionary");
             // Each import posts its "document added" notice twice; further imports and store
-            // updates of the book post it again, and the handlers run side by side.
-            for (int i = 0; i < 10; i++)
+            // updates of the book post it again, and the handlers run side by side. The library
+            // posts LibraryChangedEvent once it has handled each notice.
+            using (var handled = new H.Notifications("LibraryChangedEvent"))
             {
-                otLibrary.Instance().FireLibraryChangedEvent("LibraryChangeDocumentAdded", productId);
+                for (int i = 0; i < 10; i++)
+                {
+                    otLibrary.Instance().FireLibraryChangedEvent("LibraryChangeDocumentAdded", productId);
+                }
+                for (int i = 0; i < 10; i++)
+                {
+                    handled.WaitFor("LibraryChangedEvent");
+                }
             }
 
-            await Task.Delay(1000);
             Assert.Single(await library.GetAllDocumentsAsync(), d => d.ProductId == productId);
         }
 
@@ -298,7 +305,9 @@ namespace core.Tests.C
             string opf = Directory.GetFiles(document.GetMainEPubResource().GetPath(), "*.opf.sqlite", SearchOption.AllDirectories).Single();
             otSQLDatabase db = otSQLDatabase.Create(otEnum.TextEncodingType.Encoding_UTF_8);
             db.Open((IStorageFile)otApplicationData.Instance().GetItemFromPath(opf), (int)OpenModeEnum.otOpenModeCreateOrOpen);
-            db.Execute("UPDATE metadata SET meta_value = 1 WHERE meta_key = 'drm_violation_action'");
+            otSQLArgs args = otSQLArgs.CreateSQLArgsWithInt64(1);
+            args.AddString("drm_violation_action");
+            db.ExecuteWithBindArgs("UPDATE metadata SET meta_value = ? WHERE meta_key = ?", args);
             db.Close();
             IWebTextView view = await IoC.Get<ITextViewManager>().GetOrCreateWebTextViewAsync(WindowType.Popup);
 

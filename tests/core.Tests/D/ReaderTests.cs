@@ -282,7 +282,7 @@ namespace core.Tests.D
 
             await page.GoToAsync("Jn 1:2");
             // A report of the window's earlier location may still reach the pane first.
-            for (int i = 0; i < 100 && (follower.Start == null || follower.Start.GetBook() != 43); i++) Thread.Sleep(50);
+            for (int i = 0; i < 300 && !(follower.Start?.GetBook() == 43 && follower.Start.GetVerse() == 2); i++) Thread.Sleep(50);
 
             Assert.NotNull(follower.Start);
             Assert.Equal(new[] { 43, 1, 2 }, new[] { follower.Start.GetBook(), follower.Start.GetChapter(), follower.Start.GetVerse() });

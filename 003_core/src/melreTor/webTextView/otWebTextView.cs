@@ -372,7 +372,7 @@ namespace core.melreTor.webTextView
                 otDocument doc = otLibrary.Instance().GetDocumentFromProductId(productID);
                 SetDocument(doc);
                 if (mProductId != productID)
-                    return; // the book was not opened (no rights)
+                    return; // the book was not opened (no rights, or not in the library)
             } else {
                 ClearPageContent();
             }

@@ -185,7 +185,8 @@ namespace BiblePlus.Views.Windows
 		private async Task SaveSettings()
 		{
 			Settings settings = Settings.Default;
-			// Only the core settings are saved here; the local settings variable is never used.
+			// The core settings and the accounts' windows are saved here; the local settings variable is
+			// never used.
 			core.Properties.Settings.Default.Save();
 
 			await RalvoLiaUserSettings.Current.SaveCurrentWindows();
