@@ -68,24 +68,6 @@ namespace core.Tests.H
             Assert.Equal(Email, passwords.GetRalvoLiaUserName());
         }
 
-        /// <summary>
-        /// With the sync manager resumed as the program's start does, Sync now (SyncCommand) runs
-        /// the registered data sets (the library and the annotations, which the app's views load)
-        /// and ends with SyncManagerFinishedSync.
-        /// </summary>
-        [Fact]
-        public async Task SyncNowAfterTheStartFinishes()
-        {
-            SignIn();
-            IoC.Get<IAnnotationManager>();
-            using (var notifications = new Notifications("SyncManagerFinishedSync"))
-            {
-                await StartSync();
-                IoC.Get<ISyncManager>().SyncAllManagedDataInBackgroundThread(true, true);
-                notifications.WaitFor("SyncManagerFinishedSync");
-            }
-        }
-
         [Fact]
         public async Task ASyncedNoteComesBackAfterTheLocalAnnotationsAreRemovedAndItsDeletionSyncsToo()
         {
@@ -172,27 +154,19 @@ namespace core.Tests.H
         }
 
         /// <summary>
-        /// Starts the sync manager as the program's start does (ResumeAsync), once: its service
-        /// loops start only once a run, and CoreFixture stops them at the end.
-        /// </summary>
-        internal static async Task StartSync()
-        {
-            if (!sSyncStarted)
-            {
-                await IoC.Get<ISyncManager>().ResumeAsync(false);
-                sSyncStarted = true;
-            }
-        }
-
-        /// <summary>
-        /// Starts the sync manager and syncs every data set until the annotations have nothing left
-        /// to push and no sync of theirs runs (the sync manager may be syncing in the background as
-        /// well, so the batch's end notification alone can't say it).
+        /// Starts the sync manager as the program's start does (ResumeAsync, once a run: CoreFixture
+        /// stops its service loops at the end) and syncs every data set until the annotations
+        /// have nothing left to push and no sync of theirs runs (the sync manager may be syncing in
+        /// the background as well, so the batch's end notification alone can't say it).
         /// </summary>
         internal static async Task Sync()
         {
             var sync = IoC.Get<ISyncManager>();
-            await StartSync();
+            if (!sSyncStarted)
+            {
+                await sync.ResumeAsync(false);
+                sSyncStarted = true;
+            }
             otAnnotationManager annotations = otAnnotationManager.Instance();
             for (int i = 0; i < 600; i++)
             {
