@@ -84,6 +84,7 @@ namespace BiblePlus.ViewModels.Library
 
             var textView = bookVm.WebTextView;
             var textViewDoc = textView.GetDocument();
+            if (textViewDoc == null) { return; } // a book without rights stays closed; its DRM screen shows
 
             var isBible = document.HasVerseData() && textViewDoc.HasVerseData();
             var lastLoc = await LastReadLocation.GetLastReadLocationForDocumentAsync(document, isBible, textView);

@@ -34,10 +34,6 @@ namespace core.melreTor.webTextView.util
         
         public virtual void doTask(otCancelationToken token)
         {
-            lock (mChangeCompleteCondition) {
-                // An answer that came before this change began was for an earlier change.
-                mResultLocation = null;
-            }
             mContext.RunJavascriptOnPage(otJavascriptManager.BeginChangeLocation(mLocation));
             
             try {
