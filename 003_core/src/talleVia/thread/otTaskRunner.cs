@@ -261,12 +261,12 @@ namespace core.talleVia.thread
 				ITaskFinishedHandler handler = null;
                 lock(mLock) {
 					handler = mHandler;
-					if(handler != null) {
-						// The handler runs while mLock is held, so it must not wait on another
-						// thread that needs this runner's lock.
-						handler.HandleTaskFinished(mTask, mState);
-					}
 	            }
+				// The handler runs outside mLock: a controller that cancels this runner holds its
+				// own lock while it asks for this one.
+				if(handler != null) {
+					handler.HandleTaskFinished(mTask, mState);
+				}
 				handler = null;
 
             }

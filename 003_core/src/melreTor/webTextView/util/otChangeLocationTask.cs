@@ -34,6 +34,10 @@ namespace core.melreTor.webTextView.util
         
         public virtual void doTask(otCancelationToken token)
         {
+            lock (mChangeCompleteCondition) {
+                // An answer that came before this change began was for an earlier change.
+                mResultLocation = null;
+            }
             mContext.RunJavascriptOnPage(otJavascriptManager.BeginChangeLocation(mLocation));
             
             try {
