@@ -125,7 +125,11 @@ namespace core.talleVia.storage
             if (options == otEnum.CreationOptions.CreationOptionFailIfExists && fileInfo.Exists)
                 return null;
             if (options == otEnum.CreationOptions.CreationOptionReplaceExisting && fileInfo.Exists)
+            {
                 fileInfo.Delete();
+                // Delete leaves the cached Exists true, which would skip the creation below.
+                fileInfo.Refresh();
+            }
             if (!fileInfo.Exists)
             {
                 var directory = fileInfo.Directory;

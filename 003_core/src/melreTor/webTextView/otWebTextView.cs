@@ -177,7 +177,7 @@ namespace core.melreTor.webTextView
         {
             var pid = (doc == null) ? -1 : doc.GetProductId();
             if (mProductId != pid && doc != null && doc.ShouldBlockAccess()) {
-                // a book without rights stays closed; the app shows its DRM screen for the attempt
+                // A book without rights stays closed; the app shows its DRM screen for the attempt.
                 core.sybeTor.library.drm.DRMManager.Instance().BlockOpenOfDocumentInWebTextView(doc, this);
                 return;
             }

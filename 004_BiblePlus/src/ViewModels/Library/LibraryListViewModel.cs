@@ -70,7 +70,7 @@ namespace BiblePlus.ViewModels.Library
             // A book of the library that is not on this device is offered for download instead.
             if (!document.IsLocal)
             {
-                var download = new BookDownloadViewModel(_library, IoC.Get<core.sybeTor.library.store.IProductDownloadManager>());
+                var download = IoC.Get<BookDownloadViewModel>();
                 await download.Init(document.GetProductId());
                 IoC.Get<IPopupHelper>().Show(download);
                 return;
@@ -84,7 +84,7 @@ namespace BiblePlus.ViewModels.Library
 
             var textView = bookVm.WebTextView;
             var textViewDoc = textView.GetDocument();
-            if (textViewDoc == null) { return; } // a book without rights stays closed; its DRM screen shows
+            if (textViewDoc == null) { return; } // A book without rights stays closed; its DRM screen shows.
 
             var isBible = document.HasVerseData() && textViewDoc.HasVerseData();
             var lastLoc = await LastReadLocation.GetLastReadLocationForDocumentAsync(document, isBible, textView);

@@ -39,7 +39,6 @@ namespace core.evdaTix.builder.workers
 			// The file is made anew, as the OPF rewrite does, so no tail of a longer original is
 			// left after the written root element.
 			core.talleVia.storage.IStorageFile inFile = file.GetFileReference();
-			inFile.Delete();
 			file.SetFileReference(inFile.GetParent().CreateFile(inFile.GetName(), core.deprecated.dortaRia.common.otEnum.CreationOptions.CreationOptionReplaceExisting));
 			file.Open(syleVel.RDWR);
 			otPubDomNode rootNode = new otPubDomNode(root);
