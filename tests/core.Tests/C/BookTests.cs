@@ -63,6 +63,17 @@ namespace core.Tests.C
         }
 
         [Fact]
+        public async Task DictionaryFilterListsEachHeadwordOnce()
+        {
+            IDocument dictionary = SampleBook.EnsureDictionary();
+
+            // As the browse dictionary view model asks it: the filter as typed.
+            var roots = await dictionary.GetDocumentChoosersAsync();
+            var entries = await roots.OfType<IDictionaryChooserRoot>().Single().GetDictionaryChildrenDataAsync("Li");
+            Assert.Equal(new[] { "Light", "Lights" }, entries.Select(e => e.Title).OrderBy(t => t));
+        }
+
+        [Fact]
         public async Task TypedReferenceBecomesALocationInTheBook()
         {
             IDocument document = SampleBook.Ensure();

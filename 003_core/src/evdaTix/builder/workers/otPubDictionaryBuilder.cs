@@ -114,7 +114,7 @@ namespace core.evdaTix.builder.workers
 								// The lookup form is stored as an extra alternate word only when
 								// it differs from the term ignoring case, and linked to this
 								// location only when it was newly inserted here.
-								if (!extraTerm.Equals((string)term, true)) {
+								if (!extraTerm.Equals((string)term, false)) {
 									args.Clear();
 									args.AddString(extraTerm.ToPlatformString());
 									cursor = mDb.CreateCursorFromQueryWithBindArgs(query, args);
