@@ -2,6 +2,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using core.sybeTor.dailyReading;
 using core.sybeTor.dailyReading.readingTemplate.windows;
+using core.talleVia.application;
 using Xunit;
 
 namespace core.Tests.D
@@ -80,6 +81,26 @@ namespace core.Tests.D
 
             await readings[1].MarkAsCompleteAsync(plan, true);
             Assert.True(day3.GetAssociatedReadingDay(plan.GetObjectId()).IsCompleted());
+            manager.DeleteReadingPlan(plan);
+        }
+
+        [Fact]
+        public async Task TickedDayAndDoneReadingTellTheViews()
+        {
+            IDailyReadingManager manager = IoC.Get<IDailyReadingManager>();
+            IReadingPlan plan = manager.CreateNewReadingPlanForTemplate("Told", Template(manager));
+            var listener = new A.CountingListener();
+            IoC.Get<INotificationCenter>().Register(listener, "DailyReadingAssignmentStatusChanged");
+
+            var day1 = plan.GetNextIncompleteReadingDay();
+            await day1.MarkAsCompleteAsync(plan.GetObjectId());
+            Assert.Equal(1, listener.Count);
+            await day1.MarkAsIncompleteAsync(plan.GetObjectId());
+            Assert.Equal(2, listener.Count);
+            await day1.GetAssignments()[0].MarkAsCompleteAsync(plan, true);
+            Assert.Equal(3, listener.Count);
+
+            IoC.Get<INotificationCenter>().Unregister(listener, "DailyReadingAssignmentStatusChanged");
             manager.DeleteReadingPlan(plan);
         }
     }

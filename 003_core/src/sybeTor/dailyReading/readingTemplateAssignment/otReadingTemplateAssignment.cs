@@ -4,6 +4,7 @@ using core.sybeTor.dailyReading.readingTemplateDay;
 using core.sybeTor.location;
 using core.sybeTor.util;
 using core.otData.sql;
+using core.talleVia.application;
 using core.talleVia.device;
 using core.talleVia.prideDexs;
 using core.talleVia.types;
@@ -135,6 +136,7 @@ namespace core.sybeTor.dailyReading.readingTemplateAssignment
                     planDay.UpdateCompletionStatus();
                 }
                 plan.UpdateCompletionStatus();
+                otNotificationCenter.Instance().PostNotification(this, otNotificationCenter.DailyReadingAssignmentStatusChanged);
             }
         }
 
@@ -150,6 +152,7 @@ namespace core.sybeTor.dailyReading.readingTemplateAssignment
                 {
                     planDay.UpdateCompletionStatus();
                 }
+                otNotificationCenter.Instance().PostNotification(this, otNotificationCenter.DailyReadingAssignmentStatusChanged);
             }
         }
 

@@ -5,6 +5,7 @@ using core.sybeTor.dailyReading.readingTemplateAssignment;
 using core.otData.managedData;
 using core.otData.sql;
 using core.pelmeTia;
+using core.talleVia.application;
 using core.talleVia.prideDexs;
 using core.talleVia.types;
 using core.talleVia.util;
@@ -132,6 +133,7 @@ namespace core.sybeTor.dailyReading.readingTemplateDay
 
             readingPlan.UpdateCompletionStatus();
             readingPlan = null;
+            otNotificationCenter.Instance().PostNotification(this, otNotificationCenter.DailyReadingAssignmentStatusChanged);
         }
 
         public virtual void MarkAsIncomplete(long planId)
@@ -142,6 +144,7 @@ namespace core.sybeTor.dailyReading.readingTemplateDay
             if (planDay != null)
             {
                 planDay.ClearCompletedStatus();
+                otNotificationCenter.Instance().PostNotification(this, otNotificationCenter.DailyReadingAssignmentStatusChanged);
             }
         }
 
