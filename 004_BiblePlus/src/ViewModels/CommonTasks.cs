@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using BiblePlus.Utils;
 using BiblePlus.Views.Windows;
 using core;
@@ -45,8 +46,9 @@ namespace BiblePlus.ViewModels
             if (IoC.Get<ICommonMessages>().ShowConfirmDelete("annotation"))
             {
                 // .Result blocks until the removal completes, so the repaint below is posted
-                // afterwards.
-                bool b = IoC.Get<IAnnotationManager>().RemoveAnnotationAsync(annotation).Result;
+                // afterwards. Each manager call here starts on the pool: its await would otherwise
+                // resume on this blocked UI thread.
+                bool b = Task.Run(() => IoC.Get<IAnnotationManager>().RemoveAnnotationAsync(annotation)).Result;
 
                 // Annotation type 256 skips the text-engine repaint; every other type posts one.
                 if (annotation.AnnotationTypeId != 256)
@@ -61,7 +63,7 @@ namespace BiblePlus.ViewModels
         private static bool DeleteCategory(IAnnotationCategory category)
         {
             return IoC.Get<ICommonMessages>().ShowConfirmDelete("Category", "All subcategories and annotations will be deleted.")
-                && IoC.Get<IAnnotationManager>().DeleteCategoryAsync(category).Result;
+                && Task.Run(() => IoC.Get<IAnnotationManager>().DeleteCategoryAsync(category)).Result;
         }
 
         private static bool DeleteHighlighter(IAnnotationHighlighter highlighter)
@@ -85,7 +87,7 @@ namespace BiblePlus.ViewModels
                 return false;
             }
 
-            return IoC.Get<IAnnotationManager>().RemoveHighlighterAsync(highlighter).Result;
+            return Task.Run(() => IoC.Get<IAnnotationManager>().RemoveHighlighterAsync(highlighter)).Result;
         }
 
         private static bool DeleteTag(IAnnotationUserTag tag)
@@ -95,7 +97,7 @@ namespace BiblePlus.ViewModels
 
             // Waits for the deletion to finish before announcing it, so listeners receive the tag
             // after it is gone. A failure surfaces as an exception from Wait.
-            IoC.Get<IAnnotationManager>().DeleteTagAsync(tag).Wait();
+            Task.Run(() => IoC.Get<IAnnotationManager>().DeleteTagAsync(tag)).Wait();
 
             IoC.Get<INotificationCenter>().PostAsync("Windows_TagDeleted", sender:null, data: tag);
 

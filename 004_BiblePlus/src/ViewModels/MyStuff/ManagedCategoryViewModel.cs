@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Runtime.Serialization;
+using System.Threading.Tasks;
 using System.Windows.Input;
 using core;
 using core.sybeTor.annotations;
@@ -38,8 +39,9 @@ namespace BiblePlus.ViewModels.MyStuff
 
 		public static ManagedCategoryViewModel GetAllCategories()
 		{
-			// Blocks on the async root lookup; null when there is no root category.
-			var root = IoC.Get<IAnnotationManager>().GetRootCategoryAsync().Result;
+			// Blocks on the async root lookup, started on the pool so its await does not resume on
+			// the blocked UI thread; null when there is no root category.
+			var root = Task.Run(() => IoC.Get<IAnnotationManager>().GetRootCategoryAsync()).Result;
 			if (root == null) { return null; }
 
 			var rootVm = IoC.Get<ManagedCategoryViewModel>();
