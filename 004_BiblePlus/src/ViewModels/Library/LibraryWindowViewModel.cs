@@ -69,7 +69,9 @@ namespace BiblePlus.ViewModels.Library
         {
             if (_bookCategories.IsValueCreated)
             {
-                _bookCategories.Value.ReloadItems(300);
+                // Categories match by title, so the one the list box has selected stays in the list
+                // (a new item in its place would be unselected, and the list would write null back).
+                _bookCategories.Value.ReloadItemsWithMerge((a, b) => a.Title == b.Title, 300);
             }
             ReloadItems(500, false);
         }
