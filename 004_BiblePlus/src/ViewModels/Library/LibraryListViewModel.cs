@@ -67,15 +67,6 @@ namespace BiblePlus.ViewModels.Library
         {
             if (document == null) return;
 
-            // A book of the library that is not on this device is offered for download instead.
-            if (!document.IsLocal)
-            {
-                var download = IoC.Get<BookDownloadViewModel>();
-                await download.Init(document.GetProductId());
-                IoC.Get<IPopupHelper>().Show(download);
-                return;
-            }
-
             if (NavigationParent == null) { return; }
 
             var bookVm = IoC.Get<BookViewModel>();
