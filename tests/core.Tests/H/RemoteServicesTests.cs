@@ -94,6 +94,25 @@ namespace core.Tests.H
         }
 
         [Fact]
+        public async Task SyncNowWhileASyncRunsEndsWithTheFinishedNotificationAndASuccessfulStatus()
+        {
+            SignIn();
+            await Sync();
+            var sync = IoC.Get<ISyncManager>();
+
+            // The sync manager counts a set's start before the test's listener hears of it.
+            using (var notifications = new Notifications("ManagedDataSyncClientStartedNewSync", "SyncManagerFinishedSync"))
+            {
+                sync.SyncAllManagedDataInBackgroundThread(false, false);
+                notifications.WaitFor("ManagedDataSyncClientStartedNewSync");
+                // Sync now, as the app's Sync command calls it, while that set syncs.
+                sync.SyncAllManagedDataInBackgroundThread(true, true);
+                notifications.WaitFor("SyncManagerFinishedSync");
+            }
+            Assert.True(await sync.WasLastSyncSuccessfulAsync(true));
+        }
+
+        [Fact]
         public void ABookIsRefusedWhileUnpaidAndDownloadedAndOpenedOnceItIsPaid()
         {
             const long productId = 990101;

@@ -223,15 +223,15 @@ namespace core.otData.syncservice
         }
 
         /// <summary>
-        /// Starts a full pass: progress counters are reset before queueing, and each set is forced
-        /// so it syncs even if it thinks it is up to date. The oneTime argument is not used here.
+        /// Starts a full pass: progress counters are reset before queueing, while sets already
+        /// syncing stay counted until they finish, and each set is forced so it syncs even if it
+        /// thinks it is up to date. The oneTime argument is not used here.
         /// </summary>
         public virtual void SyncAllManagedDataInBackgroundThread(bool oneTime, bool userInitiated)
         {
             lock (mLock)
             {
                 mPercents.Clear();
-                mTotalSyncing = 0;
                 mMaxSyncing = 0;
                 mManualSyncInProgress = userInitiated;
                 var dataSets = this.mRegisteredSyncableDataSets.GetAliveObjects();
