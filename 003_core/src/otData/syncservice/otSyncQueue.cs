@@ -160,6 +160,7 @@ namespace core.otData.syncservice
 								// Called outside mLock so AddToQueue, Pause and Flush are not
 								// blocked for the length of a sync.
 								mdsInProgress.BlockWhileSyncInProgress(0);
+								otManagedDataManager finished = mdsInProgress;
 								lock (mLock)
 								{
 									// A set that finishes while paused is put on the paused list
@@ -169,7 +170,6 @@ namespace core.otData.syncservice
 										mQueuedWhilePaused.Append(mdsInProgress);
 									}
 									mSyncing.Remove(mdsInProgress);
-									otNotificationCenter.Instance().PostNotification(this, "SyncQueueFinishedSyncForManagedDataSet", mdsInProgress);
 									if (mSyncing.Length() > 0)
 									{
 										mdsInProgress = null;
@@ -180,6 +180,9 @@ namespace core.otData.syncservice
 										mdsInProgress = null;
 									}
 								}
+								// Posted outside mLock: the sync manager handles it under its own lock, which it
+								// holds while it calls AddToQueue.
+								otNotificationCenter.Instance().PostNotification(this, "SyncQueueFinishedSyncForManagedDataSet", finished);
 							}
 							mdsInProgress = null;
 							lock (mLock)
