@@ -251,7 +251,7 @@ namespace core.otData.sql
             if (outCode == 0)
             {
                 // Waits up to 10000 ms (10 s) on a locked database before returning busy.
-                sqlite3_busy_timeout(dbPtr, 10000);
+                sqlite3_busy_timeout(_dbPtr, 10000);
             }
 
             return outCode == 0;
@@ -293,7 +293,8 @@ namespace core.otData.sql
         }
 
         /// <summary>
-        /// Compares the encoding reported by SQLite with the configured one, using the same names.
+        /// Compares the encoding reported by SQLite with the configured one. SQLite reports UTF-16 as
+        /// UTF-16le or UTF-16be, so plain UTF-16 matches either byte order.
         /// </summary>
         public bool IsDatabaseEncodingValid()
         {
@@ -305,7 +306,7 @@ namespace core.otData.sql
                 }
 
                 var encoding = statement.ColumnValue(0).GetValueAsString().ToPlatformString();
-                return encoding == _nameForEncoding(_encoding);
+                return encoding == _nameForEncoding(_encoding) || (_encoding == TextEncodingType.Encoding_UTF_16 && encoding != null && encoding.StartsWith("UTF-16"));
             }
         }
 
