@@ -52,12 +52,12 @@ namespace core.talleVia.application
 		}
 
         /// <summary>
-        /// The delay argument is not applied; the task is queued at once exactly like
-        /// RunInMainThread.
+        /// The task is queued on a thread-pool thread like RunInMainThread, after the given
+        /// delay has elapsed.
         /// </summary>
         public override void RunInMainThreadAfterDelay( ITask task, int delayInMilliSeconds )
 		{
-			Task.Run( () => DoRunCoreTask( task ) );
+			Task.Delay( Math.Max( 0, delayInMilliSeconds ) ).ContinueWith( _ => DoRunCoreTask( task ) );
         }
 
 		private static readonly DateTime EpochUtc = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
