@@ -143,7 +143,7 @@ namespace core.talleVia.datasource
                                .Where(
                                    folder =>
                                    folder.GetName().EndsWith("_otpub", StringComparison.OrdinalIgnoreCase) &&
-                                   !ignoreFolders.Any(s => s.Equals(folder.GetName(), StringComparison.OrdinalIgnoreCase))).Concat<IStorageItem>(downloadsFolder.GetFiles()))
+                                   !ignoreFolders.Any(s => s.Equals(folder.GetName(), StringComparison.OrdinalIgnoreCase))).Concat<IStorageItem>(downloadsFolder.GetFiles().Where(sf => !Path.GetExtension(sf.GetName()).Equals(".otPub", StringComparison.OrdinalIgnoreCase))))
                 CheckFile(item);
         }
     }
