@@ -47,7 +47,7 @@ namespace core.talleVia.file {
       }
       var filePath = fileInfo.FullName;
       lock (FileSystemLocker.GetFileSystemLock(filePath)) {
-        using (var memoryMappedFile = MemoryMappedFile.CreateFromFile(filePath, FileMode.Open)) {
+        using (var memoryMappedFile = MemoryMappedFile.CreateFromFile(filePath, FileMode.Open, null, 0, _accessMode)) {
           _dataAccessor = memoryMappedFile.CreateViewAccessor(_offset, _length, _accessMode);
         }
         if (_fileId == Guid.Empty) {
