@@ -5,7 +5,9 @@ using System.Threading;
 using core.melreTor.readerSettings;
 using core.talleVia.application;
 using core.talleVia.crypto;
+using core.talleVia.exception;
 using core.talleVia.file;
+using core.talleVia.network;
 using core.talleVia.prideDexs;
 using core.talleVia.storage;
 using core.talleVia.types;
@@ -168,6 +170,25 @@ namespace core.Tests.A
             var entities = new RecordingSaxDelegate();
             new otCoreSaxReader().StartParsing(new otMemoryStream(otString.CreateString(otCoreSaxReader.XHtmlEntityDTD + "<p>a&nbsp;b&amp;c</p>")), entities);
             Assert.Contains("text:a\u00a0b&c", entities.Events);
+        }
+    }
+
+    [Collection("core")]
+    public class NetworkTests
+    {
+        private static string ServerUrl(string path)
+        {
+            return "http://" + CoreFixture.Services.HostAndPort + path;
+        }
+
+        [Fact]
+        public void AnErrorStatusIsNotSavedAsTheDownloadedFile()
+        {
+            var folder = otApplicationData.Instance().GetTemporaryFolder().CreateFolder("download" + Guid.NewGuid().ToString("N"), CreationOptions.CreationOptionReplaceExisting);
+            var download = otFileDownloadTask.Create(ServerUrl("/templates/files/none.sqlite"), "GET", null, folder, "none.sqlite");
+
+            Assert.Throws<otException>(() => download.doTask(new otCancelationToken()));
+            Assert.Null(folder.GetFile("none.sqlite"));
         }
     }
 

@@ -48,7 +48,7 @@ namespace core.talleVia.network
 				
 				using (var client = new HttpClient())
 				using (var response = await client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, token.Token))
-				using (var httpStream = await response.Content.ReadAsStreamAsync()) // Get HttpContentStream
+				using (var httpStream = await response.EnsureSuccessStatusCode().Content.ReadAsStreamAsync()) // Get HttpContentStream
 				using (var fileStream = File.OpenWrite(downloadFile.GetPath())) // Create a local file
 				{
 					int iterations = 0, totalReceived = 0;
