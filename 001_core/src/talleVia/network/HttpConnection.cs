@@ -150,7 +150,7 @@ namespace core.talleVia.network
                         throw new Exception(@"Unknown content type");
                 }
 
-                request.Content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue(value);
+                request.Content.Headers.ContentType = System.Net.Http.Headers.MediaTypeHeaderValue.Parse(value);
 
             }
             else
