@@ -186,14 +186,18 @@ namespace core.talleVia.xml {
           catch (Exception e) {
             e.LogException();
           }
+          finally {
+            _cts = null;
+          }
           parser.EndDocumentEvent();
         }
       }
     }
 
     public void CancelParsing() {
-      if (_cts != null) {
-        _cts.Cancel();
+      var cts = _cts;
+      if (cts != null) {
+        cts.Cancel();
       }
     }
   }
