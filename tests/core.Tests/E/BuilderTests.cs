@@ -4,11 +4,15 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using core.evdaTix.builder;
+using core.evdaTix.builder.domTransforms;
 using core.sybeTor.ePub;
 using core.sybeTor.ePub.contentParsing.writers;
 using core.sybeTor.library;
 using core.sybeTor.location;
 using core.talleVia.storage;
+using core.talleVia.util;
+using core.talleVia.xml.dom2;
+using core.talleVia.xml.sax2.nodes;
 using Ionic.Zip;
 using Xunit;
 
@@ -62,6 +66,23 @@ namespace core.Tests.E
             Assert.False(File.Exists(Path.Combine(downloads, "NoOpf.otPub")));
             Assert.False(Directory.Exists(Path.Combine(downloads, "NoOpf_otPub")));
             Assert.False(Directory.Exists(Path.Combine(Path.GetDirectoryName(epub), "NoOpf_otPub")));
+        }
+
+        [Fact]
+        public void VerseMarkersAtTheStartOfABlockMoveOntoItWithoutLosingAVerseOrAnId()
+        {
+            // Matthew 17:21 is left out of the text, so two verse markers stand together.
+            otDomTree tree = otDomParser.CreateDOMFromString("<html><body>\n"
+                + "<p data-block_id=\"7\"><a data-verse=\"40.17.21\"></a><a data-verse=\"40.17.22\"></a>And while they abode in Galilee, Jesus said unto them</p>\n"
+                + "<p data-block_id=\"8\"><a id=\"v23\" data-verse=\"40.17.23\"></a>And they shall kill him</p>\n</body></html>");
+
+            new otDomCombineVerseBlocks().Transform(tree);
+
+            otArray<otXmlElement> blocks = otXmlElement.GetChildrenWithName(tree.GetBodyElement(), "p", false);
+            Assert.Equal("40.17.21", blocks.GetAt(0).GetAttr("data-verse"));
+            Assert.Equal("40.17.22", otXmlElement.GetFirstChildWithName(blocks.GetAt(0), "a").GetAttr("data-verse"));
+            Assert.Equal("40.17.23", blocks.GetAt(1).GetAttr("data-verse"));
+            Assert.Equal("v23", otXmlElement.GetFirstChildWithName(blocks.GetAt(1), "a").GetAttr("id"));
         }
     }
 }

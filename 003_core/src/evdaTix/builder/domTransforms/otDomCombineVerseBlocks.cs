@@ -93,19 +93,22 @@ namespace core.evdaTix.builder.domTransforms
 							string verseStr = toCombine.GetAttr("data-verse");
 							toCombine.RemoveAttr("data-verse");
 							combineTo.SetAttr("data-verse", verseStr);
-							// Only an anchor that now has at most one attribute left is removed,
+							// Only an anchor that now has no attribute left is removed,
 							// so anchors with other attributes stay.
-							if (toCombine.GetName().Equals("a", StringComparison.OrdinalIgnoreCase) && toCombine.GetAttributes().GetNumberOfKeys() <= 1)
+							if (toCombine.GetName().Equals("a", StringComparison.OrdinalIgnoreCase) && toCombine.GetAttributes().GetNumberOfKeys() == 0)
 							{
 								//A verse tag that has become empty this way
 								//serves no purpose, so remove it
 								toCombine.GetParent().Remove(toCombine);
-								toCombine = (otXmlElement)null;
 								// Keeps the loop in step with the child array after removal. This
 								// assumes the array shown by GetChildren reflects the removal.
-								len--;
 								i--;
-								childElement = (otXmlElement)null;
+								if ((object)toCombine == (object)childElement)
+								{
+									len--;
+									childElement = (otXmlElement)null;
+								}
+								toCombine = (otXmlElement)null;
 							}
 							verseStr = (string)null;
 						}
