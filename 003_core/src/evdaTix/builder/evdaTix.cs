@@ -660,7 +660,7 @@ namespace core.evdaTix.builder
                             if (outFile == null)
                             {
                                 IStorageFile otpubCoverImage =
-                                    workingDirectory.CreateFile (otString.StringWithFormat ("OEBPS/%1$@.jpg", coverImageName.ToPlatformString()).ToPlatformString(), CreationOptions.CreationOptionReplaceExisting);
+                                    workingDirectory.CreateFile (otString.StringWithFormat ("OEBPS/%1$@", coverImageName.ToPlatformString()).ToPlatformString(), CreationOptions.CreationOptionReplaceExisting);
 
                                 outFile = syleVel.CreateInstance ();
                                 outFile.Open (otpubCoverImage, syleVel.WRONLY);
@@ -674,6 +674,7 @@ namespace core.evdaTix.builder
 
                         if (outFile != null)
                         {
+                            outFile.Close ();
                             otEPubManifestItem manifestItem =
                                 new otEPubManifestItem ("cover-image", coverImageName.ToPlatformString(), "image/jpeg", -1);
                             mNewItemsToAddToManifest.Append (manifestItem);
@@ -681,6 +682,7 @@ namespace core.evdaTix.builder
                             imageFile = manifestItem;
                         }
 
+                        stream.Close ();
                         outFile = null;
                         str = null;
                         coverImageName = null;
