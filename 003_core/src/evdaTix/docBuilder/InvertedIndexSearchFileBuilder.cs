@@ -210,7 +210,7 @@ namespace core.evdaTix.docBuilder
 					verseLoc = null;
 				}
 			}
-            occNumsAndBCVConvertor.setMaxWordOccurrenceNumber(collection.Length() - 1);
+            occNumsAndBCVConvertor.setMaxWordOccurrenceNumber(lastWordNumber - 1);
 				
 			// This switch changes how every WordAndLogicalLocation sorts; it must be set before
 			// Sort so equal words sit together.
