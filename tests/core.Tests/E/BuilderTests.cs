@@ -5,11 +5,14 @@ using System.Threading.Tasks;
 using System.Xml.Linq;
 using core.evdaTix.builder;
 using core.evdaTix.builder.domTransforms;
+using core.evdaTix.docBuilder;
 using core.sybeTor.ePub;
 using core.sybeTor.ePub.contentParsing.writers;
 using core.sybeTor.library;
 using core.sybeTor.location;
+using core.sybeTor.search;
 using core.talleVia.storage;
+using core.talleVia.types;
 using core.talleVia.util;
 using core.talleVia.xml.dom2;
 using core.talleVia.xml.sax2.nodes;
@@ -83,6 +86,36 @@ namespace core.Tests.E
             Assert.Equal("40.17.22", otXmlElement.GetFirstChildWithName(blocks.GetAt(0), "a").GetAttr("data-verse"));
             Assert.Equal("40.17.23", blocks.GetAt(1).GetAttr("data-verse"));
             Assert.Equal("v23", otXmlElement.GetFirstChildWithName(blocks.GetAt(1), "a").GetAttr("id"));
+        }
+
+        [Fact]
+        public void SearchFileFindsAFrequentWordInEachVerseThatHasIt()
+        {
+            // "In the beginning was the Word" as Genesis 1:1-30 and John 1:1-30: every word occurs
+            // over 50 times, and in, beginning, was and word take the Golomb parameter 4.
+            string path = Path.Combine(CoreFixture.Root, "E", "search", "search_main.otsi");
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllBytes(path, new byte[0]);
+            var file = (IStorageFile)otApplicationData.Instance().GetItemFromPath(path);
+            var builder = new InvertedIndexSearchFileBuilder(file);
+            int wordInBlock = 0;
+            foreach (int book in new[] { 1, 43 })
+            {
+                for (int verse = 1; verse <= 30; verse++)
+                {
+                    int verseStart = wordInBlock;
+                    foreach (string word in "In the beginning was the Word".Split(' '))
+                    {
+                        builder.setNextSearchWord(otMutableString.CreateMutableString(word), false, book, 1, verse, 1, verseStart, false);
+                        wordInBlock++;
+                    }
+                }
+            }
+            builder.writeSearchFile(false, null);
+
+            var index = new SearchInvertedIndex(1, file);
+            IArray<int> john = prideDexFactory.CreateArray<int>(new[] { 43 }, 1, true);
+            Assert.Equal(30, index.doSearch(otString.CreateString("word"), true, 0, john).GetNumHits());
         }
     }
 }

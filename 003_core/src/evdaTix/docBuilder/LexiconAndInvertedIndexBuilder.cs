@@ -291,10 +291,8 @@ namespace core.evdaTix.docBuilder
                 otByteBuilder.writeIntBigEndian(writedata, 0, BPlusOneTable[j]);
                 file.Write(writedata, 4);
             }
-            // Uses log2 without +1, so a maximum b that is an exact power of two gets one bit
-            // fewer than log2Ceiling(b+1) elsewhere would give; when maxBPlusBLarge is 1 the width
-            // is 0.
-            int BLargewidth = (int)Math.Ceiling(Math.Log((double)maxBPlusBLarge) / Math.Log(2.0));
+            // The width has room for the maximum b itself, as with the other widths above.
+            int BLargewidth = otMath.logBase2Ceiling(maxBPlusBLarge + 1);
             FixedBitWidthCompressor BLarge = new FixedBitWidthCompressor(BLargewidth * (int)collection.wordAndOccurrencesCollection.Length(), BLargewidth);
             for (long i = (long)0; i < collection.wordAndOccurrencesCollection.Length(); ++i)
             {

@@ -201,7 +201,7 @@ private otThreadMutex mLock;
 			maxOccurrenceNumber = otByteParser.readIntBigEndian(ds, fourBytes, 0);
 			
 			// Each occurrence number is stored in just enough bits to hold the maximum.
-			int wordOccurrenceNumbersBits = Math.logBase2Ceiling(maxOccurrenceNumber);
+			int wordOccurrenceNumbersBits = Math.logBase2Ceiling(maxOccurrenceNumber + 1);
 			
 			
 			int booksBits, chaptersBits, versesBits, recordsBits, offsetsBits;
