@@ -245,7 +245,7 @@ namespace core.evdaTix.docBuilder
                 double ratio = (double)word.getNumOccurrences() / (double)totalOccurrences;
                 // This is the usual Golomb choice for geometric gaps with p = ratio. For a word
                 // holding half of all occurrences, b = ceil(-ln 1.5 / ln 0.5) = 1.
-                Bs[(int)i] = (int)Math.Ceiling(-1.0 * Math.Log(2.0 - ratio) / Math.Log(1.0 - ratio));
+                Bs[(int)i] = ratio < 1.0 ? (int)Math.Ceiling(-1.0 * Math.Log(2.0 - ratio) / Math.Log(1.0 - ratio)) : 1;
                 invertedIndexGolomb.setB(Bs[(int)i]);
                 // Words with at most 50 occurrences store b in a lookup table indexed by count
                 // minus one. If two words share a count, the later word's b overwrites the earlier
@@ -269,7 +269,7 @@ namespace core.evdaTix.docBuilder
             // reader can jump straight to one word.
             Golomb firstOccurrenceGolomb = new Golomb(otMath.maximum(collection.wordAndOccurrencesCollection.Length() * 32, 1000));
             double ratio_1 = (double)collection.wordAndOccurrencesCollection.Length() / (double)totalOccurrences;
-            int B2 = (int)Math.Ceiling(-1.0 * Math.Log(2.0 - ratio_1) / Math.Log(1.0 - ratio_1));
+            int B2 = ratio_1 < 1.0 ? (int)Math.Ceiling(-1.0 * Math.Log(2.0 - ratio_1) / Math.Log(1.0 - ratio_1)) : 1;
             firstOccurrenceGolomb.setB(B2);
             // The first offset is 0, so adding one keeps the first Golomb value positive.
             firstOccurrenceGolomb.writeNextBits(firstOccurrenceGolombBitsetIndex[0] + 1);

@@ -77,7 +77,7 @@ namespace core.evdaTix.docBuilder
             // The mean is the count divided by the last word index in the verse; for 100 entries
             // ending at index 400 that gives 0.25, and b = ceil(-ln 1.75 / ln 0.75) = 2.
             double mean = (double)collection.Length() / (double)((ot_DeprecatedBookLocation)collection.GetAt(collection.Length() - 1L)).GetWordIndexInVerse();
-            int b = (int)Math.Ceiling(-1.0 * Math.Log(2.0 - mean) / Math.Log(1.0 - mean));
+            int b = mean < 1.0 ? (int)Math.Ceiling(-1.0 * Math.Log(2.0 - mean) / Math.Log(1.0 - mean)) : 1;
             wordLocationInverseLog.setB(b);
             // The first value gets one added so it is never 0; later entries store differences
             // from the previous index.
@@ -146,22 +146,18 @@ namespace core.evdaTix.docBuilder
             otByteBuilder.writeIntBigEndian(writedata, 0, import_chapterID.getNumBitsWidth());
             file.Write(writedata, 4);
             file.Write(import_chapterID.getBytesForBits(), wordLocationInverseLogBytes);
-            totalWrittenDataBytes += wordLocationInverseLogBytes;
             wordLocationInverseLogBytes = (int)Math.Ceiling(import_verse.getNumBitsWidth() * collection.Length() / 8.0);
             otByteBuilder.writeIntBigEndian(writedata, 0, import_verse.getNumBitsWidth());
             file.Write(writedata, 4);
             file.Write(import_verse.getBytesForBits(), wordLocationInverseLogBytes);
-            totalWrittenDataBytes += wordLocationInverseLogBytes;
             wordLocationInverseLogBytes = (int)Math.Ceiling(import_record.getNumBitsWidth() * collection.Length() / 8.0);
             otByteBuilder.writeIntBigEndian(writedata, 0, import_record.getNumBitsWidth());
             file.Write(writedata, 4);
             file.Write(import_record.getBytesForBits(), wordLocationInverseLogBytes);
-            totalWrittenDataBytes += wordLocationInverseLogBytes;
             wordLocationInverseLogBytes = (int)Math.Ceiling(import_offset.getNumBitsWidth() * collection.Length() / 8.0);
             otByteBuilder.writeIntBigEndian(writedata, 0, import_offset.getNumBitsWidth());
             file.Write(writedata, 4);
             file.Write(import_offset.getBytesForBits(), wordLocationInverseLogBytes);
-            totalWrittenDataBytes += wordLocationInverseLogBytes;
             wordLocationInverseLog = null;
             import_bookID = null;
             import_chapterID = null;
