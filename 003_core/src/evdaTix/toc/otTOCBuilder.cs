@@ -17,9 +17,8 @@ namespace core.evdaTix.toc {
 			tocDB.SetAllowDatabaseChangeEvents(false);
 			tocDB.BeginTransaction();
 			
-			// block_id, word_id and word_count are not in this schema yet are written and read
-			// below, so those columns must exist by some other means before the counts work.
-			tocDB.ExecuteSchemaChange("CREATE TABLE toc_index(id INTEGER PRIMARY KEY, parent_id INTEGER, title VARCHAR, file_index INTEGER, file_offset INTEGER, num_children INTEGER, anchor TEXT)");
+			// block_id, word_id and word_count are written and read below for the word counts.
+			tocDB.ExecuteSchemaChange("CREATE TABLE toc_index(id INTEGER PRIMARY KEY, parent_id INTEGER, title VARCHAR, file_index INTEGER, file_offset INTEGER, num_children INTEGER, anchor TEXT, block_id INTEGER, word_id INTEGER, word_count INTEGER)");
 			
 			tocDB.ExecuteSchemaChange("CREATE INDEX parent_index ON toc_index (parent_id)");
 			
@@ -141,9 +140,9 @@ namespace core.evdaTix.toc {
                 }
                 cursorFromQuery = null;
                 
-                // Parents only qualify once a child has a count, so each pass of the loop below
+                // Parents only qualify once every child has a count, so each pass of the loop below
                 // climbs one level of the tree.
-                otString query2 = otString.CreateString("SELECT id FROM toc_index t1 WHERE word_count IS NULL                                                           AND EXISTS (SELECT * FROM toc_index WHERE parent_id = t1.id AND word_count IS NOT NULL)");
+                otString query2 = otString.CreateString("SELECT id FROM toc_index t1 WHERE word_count IS NULL                                                           AND EXISTS (SELECT * FROM toc_index WHERE parent_id = t1.id AND word_count IS NOT NULL) AND NOT EXISTS (SELECT * FROM toc_index WHERE parent_id = t1.id AND word_count IS NULL)");
                 otSQLResultsArray results2 = tocDb.CreateResultsArrayFromQuery(query2, null);
 
                 while (results2 != null && results2.Length() > 0) {            
@@ -165,8 +164,8 @@ namespace core.evdaTix.toc {
                         query = null;
                     }
                     results2 = null;
-                    // Re-run after each pass; the loop ends when no uncounted parent has a counted
-                    // child.
+                    // Re-run after each pass; the loop ends when no uncounted parent has all its
+                    // children counted.
                     results2 = tocDb.CreateResultsArrayFromQuery(query2, null);
                 }
                 results2 = null;
