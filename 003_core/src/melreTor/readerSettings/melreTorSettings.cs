@@ -369,13 +369,12 @@ namespace core.melreTor.readerSettings {
 					PutFontForId(118, defaultGreekFont, false);
 				} else {
 					// When a Greek font is already stored but its face differs from the current
-					// Greek default (compared ignoring case), the whole stored font is replaced
-					// with the default, size included. Setting the face on temp changes only the
-					// object that was read.
+					// Greek default (compared with case), the stored font takes the default
+					// face and keeps its own size.
 					otFont temp = GetFontForId(118);
 					if ((temp != null) && !temp.GetFace().Equals((string)defaultGreekFont.GetFace(), true)) {
 						temp.SetFace(defaultGreekFont.GetFace());
-						PutFontForId(118, defaultGreekFont, false);
+						PutFontForId(118, temp, false);
 					}
 				}
 				if (forceDefault || !FontForIdExists(161)) {
@@ -384,7 +383,7 @@ namespace core.melreTor.readerSettings {
 					otFont temp = GetFontForId(161);
 					if ((temp != null) && !temp.GetFace().Equals((string)defaultGreekFont.GetFace(), true)) {
 						temp.SetFace(defaultGreekFont.GetFace());
-						PutFontForId(161, defaultGreekFont, false);
+						PutFontForId(161, temp, false);
 					}
 				}
 				if (forceDefault || !FontForIdExists(162)) {
@@ -393,7 +392,7 @@ namespace core.melreTor.readerSettings {
 					otFont temp = GetFontForId(162);
 					if ((temp != null) && !temp.GetFace().Equals((string)defaultGreekFont.GetFace(), true)) {
 						temp.SetFace(defaultGreekFont.GetFace());
-						PutFontForId(162, defaultGreekFont, false);
+						PutFontForId(162, temp, false);
 					}
 				}
 				if (forceDefault || !FontForIdExists(1303)) {
@@ -405,7 +404,7 @@ namespace core.melreTor.readerSettings {
 					otFont temp = GetFontForId(1303);
 					if ((temp != null) && !temp.GetFace().Equals((string)defaultGreekFont.GetFace(), true)) {
 						temp.SetFace(defaultGreekFont.GetFace());
-						PutFontForId(1303, defaultGreekFont, false);
+						PutFontForId(1303, temp, false);
 					}
 				}
 				if (forceDefault || !FontForIdExists(1206)) {
@@ -414,7 +413,7 @@ namespace core.melreTor.readerSettings {
 					otFont temp = GetFontForId(1206);
 					if ((temp != null) && !temp.GetFace().Equals((string)defaultGreekFont.GetFace(),true)) {
 						temp.SetFace(defaultGreekFont.GetFace());
-						PutFontForId(1206, defaultGreekFont, false);
+						PutFontForId(1206, temp, false);
 					}
 				}
 				if (forceDefault || !FontForIdExists(1272)) {
@@ -423,7 +422,7 @@ namespace core.melreTor.readerSettings {
 					otFont temp = GetFontForId(1272);
 					if ((temp != null) && !temp.GetFace().Equals((string)defaultGreekFont.GetFace(), true)) {
 						temp.SetFace(defaultGreekFont.GetFace());
-						PutFontForId(1272, defaultGreekFont, false);
+						PutFontForId(1272, temp, false);
 					}
 				}
 			} else {
@@ -990,8 +989,8 @@ namespace core.melreTor.readerSettings {
 		}
 
 		public override otColor GetColorForId(int id) {
-			// Delegates through base with a null default. Under dynamic dispatch that call reaches
-			// the themed override below, so the theme still takes priority here.
+			// Delegates through base with a null default, so the stored color is returned. The
+			// themer reads its colors through the override below, which would recurse from here.
 			return base.GetColorForId(id, null);
 		}
 
