@@ -200,7 +200,7 @@ namespace core.melreTor.util
 		private otDictionary GetContentForBlocks(long productId, long firstBlock, long lastBlock)
 		{
 			otEPubResource mainEPubFromProductId = otLibrary.Instance().GetMainEPubFromProductId(productId);
-			if (mainEPubFromProductId.ShouldDisableBlockCache())
+			if (Database == null || mainEPubFromProductId.ShouldDisableBlockCache())
 			{
 				return null;
 			}
