@@ -1014,6 +1014,8 @@ namespace core.melreTor.util
                     }
                     mutableServerURL.Append(WEB_SUBDOMAIN_WCHAR);
                     mutableServerURL.Append(STORE_SERVER_WCHAR);
+                    mutableServerURL.Append(STORE_CONTROLLER_BASE_WCHAR);
+                    mutableServerURL.Append(PLATFORM_CONTROLLER_WCHAR);
                     mutableServerURL.Append(DRM_INFO_WCHAR);
 
                     ServerDRMInfoUrlAsString = otString.CreateString(mutableServerURL);
