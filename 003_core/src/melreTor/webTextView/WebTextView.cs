@@ -40,8 +40,14 @@ namespace core.melreTor.webTextView
 
             lock (_queuedEvents)
             {
-                _queuedEvents.Enqueue(script);
+                handler = _runJavascript;
+                if (handler == null)
+                {
+                    _queuedEvents.Enqueue(script);
+                    return;
+                }
             }
+            handler(this, script);
         }
 
         public override void CustomizeSettingsCSS(otStylesheet stylesheet)
@@ -53,14 +59,14 @@ namespace core.melreTor.webTextView
         {
             add
             {
-                _runJavascript += value;
 
-                // Queued scripts are flushed to the new listener under the same lock that
-                // producers enqueue under, so scripts keep their original order. A script queued
-                // during the flush waits for the next subscription. The queue is drained only
-                // here, so scripts keep piling up until some listener is added.
+                // The listener is added and queued scripts are flushed to it under the same lock
+                // that producers enqueue under, so scripts keep their original order and none is
+                // queued once a listener exists. The queue is drained only here, so scripts keep
+                // piling up until some listener is added.
                 lock (_queuedEvents)
                 {
+                    _runJavascript += value;
                     while (_queuedEvents.Count > 0)
                     {
                         // Every queued script goes through the whole invocation list, so a
