@@ -185,6 +185,15 @@ namespace core.Tests.D
         }
 
         [Fact]
+        public void ContentWithLineBreaksIsSentAsOneScriptString()
+        {
+            string script = (string)otJavascriptManager.AddText("<p>In the beginning\r\nwas the Word</p>", 1, 2, null);
+
+            Assert.DoesNotContain("\n", script);
+            Assert.Contains("In the beginning\\r\\nwas the Word", script);
+        }
+
+        [Fact]
         public async Task PageCssFollowsTheReaderColours()
         {
             PageStandIn page = await PageStandIn.OpenAsync();

@@ -388,6 +388,8 @@ namespace core.melreTor.webTextView
             // backslashes added in front of quotes.
             escapedContent.Replace("\\", "\\\\", false);
             escapedContent.Replace("\"", "\\\"", false);
+            escapedContent.Replace("\r", "\\r", false);
+            escapedContent.Replace("\n", "\\n", false);
 
             var jsonString = otString.StringWithFormat("%1$lli, %2$lli, \"%3$@\", %4$@", firstBlockId, firstBlockAfterSection, escapedContent.ToPlatformString(),
                 extras != null ? extras.Stringify().ToPlatformString() : "{}");
