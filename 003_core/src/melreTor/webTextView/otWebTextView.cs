@@ -836,7 +836,7 @@ namespace core.melreTor.webTextView
                     otEPubBlockElement toBlock = blockIndex.GetSectionEndFromBlock(nextBlock, wordsPerScreen);
                     fromBlock = nextBlock.GetBlockId();
                     
-                    long toBlockId = toBlock.GetBlockId();
+                    long toBlockId = (toBlock != null) ? toBlock.GetBlockId() : -1;
                     
                     _injectContent(epub.GetProductId(), fromBlock, toBlockId, token);
                     
