@@ -375,8 +375,8 @@ namespace core.melreTor.workspaces
                 otString mData = mObjectToWatch.GetDataStringForContentTab();
 
                 // Writes data only when the text has changed, compared with the flag set to true;
-                // when the stored data is null, it is never replaced here.
-                if (mGetData != null && !mGetData.Equals(mData, true))
+                // null stored data is replaced by any non-null data.
+                if ((mGetData == null) ? (mData != null) : !mGetData.Equals(mData, true))
                 {
                     SetData(mData);
                 }
