@@ -41,16 +41,18 @@ namespace core.otData.managedData
         {
             _rowId++;
 
-            // Sections with no rows are not skipped: a move can stop on row 0 of an empty section,
-            // and Current then returns default.
-            if (_rowId >= _fetchController.GetTotalRowsInSection(_sectionId))
+            // Sections with no rows are skipped, so a move never stops on an empty section.
+            while (_rowId >= _fetchController.GetTotalRowsInSection(_sectionId))
             {
                 _sectionId++;
                 _rowId = 0;
 
                 // The move that passes the last section sets the section one past the end and
                 // returns false.
-                return _sectionId < _fetchController.GetTotalSections();
+                if (_sectionId >= _fetchController.GetTotalSections())
+                {
+                    return false;
+                }
             }
 
             return true;

@@ -49,13 +49,17 @@ namespace core.sybeTor.annotations
 			public bool MoveNext()
 			{
 				_rowId++;
-				if (_rowId >= _fetchController.GetTotalRowsInSection(_sectionId))
+				// Sections with no rows are skipped, so a move never stops on an empty section.
+				while (_rowId >= _fetchController.GetTotalRowsInSection(_sectionId))
 				{
 					_sectionId++;
 					_rowId = 0;
 					// Returns false once every section has been passed, and stays false for later
 					// calls because the section index keeps rising.
-					return _sectionId < _fetchController.GetTotalSections();
+					if (_sectionId >= _fetchController.GetTotalSections())
+					{
+						return false;
+					}
 				}
 
 				return true;

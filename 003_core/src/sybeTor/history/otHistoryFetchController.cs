@@ -63,15 +63,18 @@ namespace core.sybeTor.history
             public bool MoveNext()
             {
                 // Steps to the next row first. Once that passes the end of the current section, it
-                // moves to row 0 of the next section, and enumeration ends only when no section is
-                // left.
+                // moves to row 0 of the next section that has rows, and enumeration ends only when
+                // no section is left.
                 _rowId++;
 
-                if (_rowId >= _fetchController.GetTotalRowsInSection(_sectionId))
+                while (_rowId >= _fetchController.GetTotalRowsInSection(_sectionId))
                 {
                     _sectionId++;
                     _rowId = 0;
-                    return _sectionId < _fetchController.GetTotalSections();
+                    if (_sectionId >= _fetchController.GetTotalSections())
+                    {
+                        return false;
+                    }
                 }
 
                 return true;
