@@ -32,6 +32,11 @@ namespace core.otData.managedData
         protected otFetchRequest mFetchRequest;
 
         /// <summary>
+        /// The select statement set by the caller, kept so it can be put back after sectioning.
+        /// </summary>
+        private otString mSelectStatement;
+
+        /// <summary>
         /// The data manager.
         /// </summary>
         protected otManagedDataManager mDataManager;
@@ -311,11 +316,14 @@ namespace core.otData.managedData
 
             buildSectionDataIfNeeded();
             // A negative section is not rejected here and is passed straight to GetAt.
-            if (mSectionValues != null && section < mSectionValues.Length())
+            lock (mLock)
             {
-                // Range sectioning adds no section values, so this returns null for every range
-                // section.
-                ret = mSectionValues.GetAt(section) as otString;
+                if (mSectionValues != null && section < mSectionValues.Length())
+                {
+                    // Range sectioning adds no section values, so this returns null for every range
+                    // section.
+                    ret = mSectionValues.GetAt(section) as otString;
+                }
             }
 
             return ret;
@@ -372,9 +380,12 @@ namespace core.otData.managedData
             int ret = 0;
 
             buildSectionDataIfNeeded();
-            if (mResultIdSections != null)
+            lock (mLock)
             {
-                ret = mResultIdSections.Length();
+                if (mResultIdSections != null)
+                {
+                    ret = mResultIdSections.Length();
+                }
             }
 
             return ret;
@@ -467,6 +478,7 @@ namespace core.otData.managedData
                 // The second argument, the select statement's arguments, is always passed as null
                 // here.
                 mFetchRequest.SetSelectStatement(selectStatement, null);
+                mSelectStatement = selectStatement;
             }
 
             clearCaches();
@@ -679,9 +691,8 @@ namespace core.otData.managedData
             fetchStr = null;
 
             otArray<otSQLRow> rows = mDataContext.PerformFetchRequestForRows(mFetchRequest);
-            // The custom select is removed at once, so later fetches go back to the request's
-            // usual statement.
-            mFetchRequest.SetSelectStatement(null, null);
+            // The caller's select statement is put back at once, so later fetches use it again.
+            mFetchRequest.SetSelectStatement(mSelectStatement, null);
 
             if (rows != null)
             {
@@ -792,9 +803,12 @@ namespace core.otData.managedData
 
             buildSectionDataIfNeeded();
             // The array returned is the cache's own mutable array, not a copy.
-            if (mResultIdSections != null && section < mResultIdSections.Length())
+            lock (mLock)
             {
-                ret = mResultIdSections.GetAt(section);
+                if (mResultIdSections != null && section < mResultIdSections.Length())
+                {
+                    ret = mResultIdSections.GetAt(section);
+                }
             }
 
             return ret;
