@@ -45,7 +45,7 @@ namespace core.otData.managedData
         public Task<bool> SaveAsync(int timeout = 0)
         {
             // Instantiate a Cancellation Token Source for use with the next async request
-            using (var newCancellationTokenSource = new CancellationTokenSource())
+            var newCancellationTokenSource = new CancellationTokenSource();
             {
                 // Swap the new token source for the one stored (while cancelling the prior)
                 Interlocked.Exchange(ref _cancellationTokenSource, newCancellationTokenSource)?.Cancel();
@@ -55,6 +55,8 @@ namespace core.otData.managedData
                     // Save(); its returned task ends cancelled rather than returning false.
                     return Task.Delay(timeout, newCancellationTokenSource.Token).ContinueWith((t) =>
                     {
+                        // We are the same source, set the stored source to null
+                        Interlocked.CompareExchange(ref _cancellationTokenSource, null, newCancellationTokenSource);
                         // Do the save action after the delay has succeeded
                         return Save();
                     }, newCancellationTokenSource.Token, TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default);
@@ -65,8 +67,7 @@ namespace core.otData.managedData
                 }
                 finally
                 {
-                    // We are the same source, set the stored source to null
-                    Interlocked.CompareExchange(ref _cancellationTokenSource, null, newCancellationTokenSource);
+                    // The stored source is cleared by the continuation once the delay has elapsed
                 }
             }
             return Task.FromResult<bool>(false);
