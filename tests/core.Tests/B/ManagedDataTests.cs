@@ -104,6 +104,49 @@ namespace core.Tests.B
         }
     }
 
+    /// <summary>
+    /// A data set whose notes table gains, in model version 2, a to-one relationship to a folders
+    /// table; opening it migrates the notes table by adding the folder_id column.
+    /// </summary>
+    internal class FiledNotesManager : otManagedDataManager
+    {
+        private static otDataModel mDataModel;
+
+        internal FiledNotesManager(string setName) : base("managed_" + setName, "Filed notes")
+        {
+        }
+
+        public override int GetExpectedVersion()
+        {
+            return 2;
+        }
+
+        public override otDataModel GetDataModel()
+        {
+            if (mDataModel == null)
+            {
+                var folders = new otTableModel("folders", true);
+                var notes = new otTableModel(NotesManager.TableName, true);
+
+                var title = new otTableModelAttribute();
+                title.SetName(NotesManager.TitleCol);
+                title.SetType(otDataModel.MODEL_TYPE_STRING);
+                title.SetOptional(true);
+                notes.AddAttribute(title);
+
+                notes.StartMigrationVersion(2);
+                var folder = new otTableModelRelationship(notes);
+                folder.SetDestinationTable(folders);
+                notes.AddRelationship(folder);
+
+                mDataModel = new otDataModel();
+                mDataModel.AddTable(folders);
+                mDataModel.AddTable(notes);
+            }
+            return mDataModel;
+        }
+    }
+
     [Collection("core")]
     public class ManagedDataTests
     {
@@ -153,6 +196,15 @@ namespace core.Tests.B
             manager.CreateNote("second", 2);
 
             Assert.Equal(new[] { "first", "second" }, controller.Select(x => x.GetStringAtColumnNamed(NotesManager.TitleCol)).ToArray());
+        }
+
+        [Fact]
+        public void RelationshipAddedInALaterModelVersionMigratesTheTable()
+        {
+            var manager = new FiledNotesManager(NewSetName());
+
+            Assert.True(manager.InitContextManager(false, false));
+            Assert.NotNull(manager.GetManagedDataContext().GetAccessor().CreateRowsArrayFromQueryNonVirtualized("SELECT folder_id FROM notes", (otSQLArgs)null));
         }
 
         [Fact]

@@ -257,7 +257,7 @@ namespace core.otData.managedData
             // this table. One-to-many and many-to-many need no column here.
             if (relationship.IsOneToOne())
             {
-                failedAdd = alterTableAddMappingColumn(table, relationship);
+                failedAdd = !alterTableAddMappingColumn(table, relationship);
             }
             else if (relationship.IsOneToMany())
             {
@@ -265,7 +265,7 @@ namespace core.otData.managedData
             }
             else if (relationship.IsManyToOne())
             {
-                failedAdd = alterTableAddMappingColumn(table, relationship);
+                failedAdd = !alterTableAddMappingColumn(table, relationship);
             }
             else if (relationship.IsManyToMany())
             {
