@@ -43,7 +43,7 @@ namespace core.otData.managedData
 
 				if (l_rels != null)
 				{
-					for (int i = l_rels.Length(), j = 0; j < i; j++)
+					for (int i = l_rels.Length(), j = 0; (j < i) && !work_needed; j++)
 					{
 						otTableModelRelationship curr_rels = l_rels.GetAt(j);
 						if ((curr_rels != null) && (curr_rels.GetDestinationTable() != null) && curr_rels.GetDestinationTable().GetTableName().Equals(mRightTableName, true))
