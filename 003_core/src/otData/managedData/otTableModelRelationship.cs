@@ -196,6 +196,7 @@ using otString = core.talleVia.types.otString;
                 
                 // Each side stores as its own column the id column of its source table; the
                 // inverse receives the other one.
+                mInverse.mRelationshipIsOnTheLeft = !mRelationshipIsOnTheLeft;
                 if (mRelationshipIsOnTheLeft)
                 {
                     mToManyAndInverseMappingTableIdColName = null;
