@@ -273,7 +273,9 @@ namespace core.otData.sql
 			if (mName.Equals ((string)src.GetName (), true)) {
 				switch (mType) {
 				case 160:
-					isEqual = (mValueAsInt64 == src.GetValueAsInteger ());
+					isEqual = (src.GetSQLType () == 160 || src.GetSQLType () == 161
+						|| (src.GetSQLType () == 162 && src.GetValueAsString () != null && src.GetValueAsString ().ToOTInt64 () != null))
+						&& (mValueAsInt64 == src.GetValueAsInteger ());
 					break;
 				case 161:
 					isEqual = (mValueAsDouble == src.GetValueAsDouble ());
