@@ -580,12 +580,12 @@ namespace core.otData.syncservice
 
 	public static otString INSERT_NEW_ITEM_INTO_SYNCABLE_TABLE_SET_SEQUENCE_NUMBER_AND_REFERRING_TABLE_NAME_STATEMENT()
 	{
-		return otString.StringWithFormat("INSERT INTO %1$@ VALUES(NULL, ?, 0, \"?\")",SYNCABLE_ITEMS_TABLE_WCHAR);
+		return otString.StringWithFormat("INSERT INTO %1$@ VALUES(NULL, ?, 0, ?)",SYNCABLE_ITEMS_TABLE_WCHAR);
 	}
 
 	public static otString INSERT_NEW_ITEM_INTO_SYNCABLE_TABLE_SET_SUID_AND_SEQUENCE_NUMBER_AND_REFERRING_TABLE_NAME_STATEMENT()
 	{
-		return otString.StringWithFormat("INSERT INTO %1$@ VALUES(?, ?, 0, \"?\")",SYNCABLE_ITEMS_TABLE_WCHAR);
+		return otString.StringWithFormat("INSERT INTO %1$@ VALUES(?, ?, 0, ?)",SYNCABLE_ITEMS_TABLE_WCHAR);
 	}
 
 	public static otString DELETE_FROM_SYNCABLE_TABLE_WHERE_SUID_STATEMENT()
