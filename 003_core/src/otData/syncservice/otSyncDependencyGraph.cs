@@ -104,11 +104,13 @@ namespace core.otData.syncservice
 					mParent.removeChild(this);
 					
 					// add all the child to the original parent
-					int totalChildren = mChildren.Length();
-					for (int i = 0; i < totalChildren; i++)
+					otSyncDependencyGraph snapshot = new otSyncDependencyGraph();
+					snapshot.copy(this);
+					int totalChildren = snapshot.getTotalChildren();
+					for (int i = 0; i < totalChildren && originalParent != null; i++)
 					{
-						otSyncDependencyGraph child2 = mChildren.GetAt(i) as otSyncDependencyGraph;
-						otString colName = mChildrenRefColNames.GetAt(i) as otString;
+						otSyncDependencyGraph child2 = snapshot.getChildAt(i);
+						otString colName = snapshot.getChildRefColNameAt(i);
 						
 						originalParent.addDependency(child2, colName);
 					}
@@ -180,7 +182,7 @@ namespace core.otData.syncservice
 				{
 					// A child is owned by one rooted parent at a time, so it is detached from the
 					// old one first.
-					if (child.getParent() != null && child.getParent().hasChild(child))
+					if (child.getParent() != null && child.getParent() != this && child.getParent().hasChild(child))
 					{
 						child.getParent().removeChild(child);
 					}
