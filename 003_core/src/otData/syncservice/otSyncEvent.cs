@@ -36,9 +36,9 @@ namespace core.otData.syncservice
 			lock (mLock)
 			{
 				// Two events in the same millisecond get distinct stamps: if the last was 1000 and
-				// the clock again reads 1000, this one becomes 1001. Only an exact match is
-				// bumped, so a clock that steps backwards can still repeat or reorder stamps.
-				if (mLastEventTimeStamp == mEventTimeStamp)
+				// the clock again reads 1000, this one becomes 1001. Any reading at or below the
+				// last stamp is bumped past it, so stamps stay unique and increasing.
+				if (mLastEventTimeStamp >= mEventTimeStamp)
 				{
 					mEventTimeStamp = mLastEventTimeStamp + 1;
 				}
