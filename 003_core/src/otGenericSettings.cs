@@ -288,7 +288,7 @@ namespace core
                     long retval = defaultValue;
 
                     otString query1 = otString.CreateStringWithFormat("SELECT value FROM settings WHERE id = %i", id);
-                    ISQLCursor cursor = mDb.CreateCursorFromQuery(query1);
+                    ISQLCursor cursor = mDb == null ? null : mDb.CreateCursorFromQuery(query1);
                     if (cursor != null)
                     {
                         if (cursor.First())
@@ -380,7 +380,7 @@ namespace core
                     otString retval = defaultValue;
                     otString query2 = otString.CreateStringWithFormat("SELECT value FROM settings WHERE id = %i", id);
 
-                    ISQLCursor cursor = mDb.CreateCursorFromQuery(query2);
+                    ISQLCursor cursor = mDb == null ? null : mDb.CreateCursorFromQuery(query2);
                     if (cursor != null)
                     {
                         if (cursor.First())
@@ -590,7 +590,7 @@ namespace core
                 protected virtual bool _settingForIdExists(int id)
                 {
                     otString query3 = otString.CreateStringWithFormat("SELECT value FROM settings WHERE id = %i", id);
-                    ISQLCursor cursor = mDb.CreateCursorFromQuery(query3);
+                    ISQLCursor cursor = mDb == null ? null : mDb.CreateCursorFromQuery(query3);
                     bool retval = cursor != null && cursor.First();
                     query3 = null;
                     cursor = null;
@@ -645,6 +645,11 @@ namespace core
                 {
                     bool retval = false;
 
+                    if (mDb == null)
+                    {
+                        return retval;
+                    }
+
                     mDb.BeginTransaction();
                     if (_settingForIdExists(id))
                     {
@@ -664,6 +669,11 @@ namespace core
                 /// </summary>
                 protected virtual void _putNumberForId(int id, string type, long value)
                 {
+                    if (mDb == null)
+                    {
+                        return;
+                    }
+
                     mDb.BeginTransaction();
 
                     bool exists = _settingForIdExists(id);
@@ -694,6 +704,11 @@ namespace core
                 /// </summary>
                 protected virtual void _putStringForId(int id, string type, string value)
                 {
+                    if (mDb == null)
+                    {
+                        return;
+                    }
+
                     mDb.BeginTransaction();
 
                     bool exists = _settingForIdExists(id);
