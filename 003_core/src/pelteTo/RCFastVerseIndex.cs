@@ -102,13 +102,15 @@ namespace core.pelteTo
 		
 		public virtual void Close()
 		{
+			if (mFileStream == null)
+				return;
 			mFileStream.Close();
 			mFileStream = null;
 		}
 		
 		/// <summary>
 		/// Close sets mFileStream to null, so a second call (explicit close and then finalizer)
-		/// would throw NullReferenceException.
+		/// does nothing.
 		/// </summary>
 		~RCFastVerseIndex ()
 		{
@@ -196,6 +198,8 @@ namespace core.pelteTo
 					}
 					
 					locationCUIDs = null;
+					if (cuidsIndex >= 177 || (maxHits > 0 && cuidsIndex > 0 && cuidsIndex >= maxHits - 1))
+						break;
 				}
 			}
 			

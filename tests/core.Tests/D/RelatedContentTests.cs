@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using core.deprecated.dortaRia.common;
@@ -5,6 +6,7 @@ using core.melreTor.readerSettings;
 using core.pelteTo;
 using core.pelteTo.sections;
 using core.sybeTor.location;
+using core.talleVia.storage;
 using Xunit;
 
 namespace core.Tests.D
@@ -41,6 +43,22 @@ namespace core.Tests.D
             var titles = Enumerable.Range(0, restarted.GetNumberOfLookupSections()).Select(i => restarted.GetLookupSectionAtIndex(i).Title);
 
             Assert.Equal(new[] { "People", "Places", "Topics", "General Lookup" }, titles);
+        }
+
+        [Fact]
+        public void VerseIndexClosedByTheBookBuilderCanBeFinalized()
+        {
+            // As the book builder writes a content database's fast verse index and closes it.
+            string path = Path.Combine(CoreFixture.Root, "D", "content.fvi");
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllBytes(path, new byte[0]);
+            var index = new RCFastVerseIndex((IStorageFile)otApplicationData.Instance().GetItemFromPath(path), true);
+            index.AddCUIDAtLocation(43, 1, 1, 42);
+            index.CommittData();
+            index.Close();
+
+            // The finalizer closes it once more, on the finalizer thread.
+            index.Close();
         }
 
         [Fact]
