@@ -70,7 +70,7 @@ namespace core.pelteTo.displayable
 		{
 			// mSubtitleSet makes the document lookup run once even when it finds nothing, so a
 			// missing abbreviation or author is not fetched again on every call.
-			if (mSubtitle == null && !mSubtitleSet)
+			if (mSubtitle == null && !mSubtitleSet && mDoc != null)
 			{
                 mSubtitleSet = true;
 
@@ -99,7 +99,7 @@ namespace core.pelteTo.displayable
         {
             // Re-reads the document title on first access, which covers links restored from tab
             // data after the base class set a title.
-            if (!mTitleSet)
+            if (!mTitleSet && mDoc != null)
             {
                 mTitleSet = true;
                 SetTitle(mDoc.GetTitle().ToPlatformString());
@@ -110,7 +110,7 @@ namespace core.pelteTo.displayable
 
         public override otImage GetIcon()
 		{
-			if (mIcon == null)
+			if (mIcon == null && mDoc != null)
 			{
 				SetIcon(mDoc.GetCoverImage(), true);
 			}
