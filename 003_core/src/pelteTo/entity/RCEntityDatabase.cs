@@ -113,6 +113,9 @@ namespace core.pelteTo.entity
 				if(mDatabase == null) {
 					InitializeDatabase();
 				}
+				if(mDatabase == null) {
+					return this.mVerseIndex;
+				}
 				//load the fast index
                         otMutableString path = mDatabase.GetFilePath().ToOTMutableString();
                         // The index file sits next to the database with its extension swapped, so
@@ -603,6 +606,9 @@ namespace core.pelteTo.entity
 				InitializeDatabase();
 			}
 			otMutableArray<RCEntity> ret = new otMutableArray<RCEntity>();
+			if(mDatabase == null) {
+				return ret;
+			}
 			// The verses are merged into contiguous ranges so that one query runs per range, not
 			// per verse.
 			otArray<otLocationRange> ranges = solteVel.GetContiguousVerseRangesInVerses(verses);
