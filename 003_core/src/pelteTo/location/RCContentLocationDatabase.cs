@@ -173,7 +173,7 @@ namespace core.pelteTo.location
                         lMStr.AppendInt32(((RCContentLocationClass)contentClasses.GetAt(i)).GetIntIdentifier());
                     }
                 }
-                ISQLCursor lCur = lDb.CreateCursorFromQuery(lMStr.ToOTString());
+                ISQLCursor lCur = lDb == null ? null : lDb.CreateCursorFromQuery(lMStr.ToOTString());
                 lMStr = null;
                 while (lCur != null && lCur.Next())
                 {
@@ -413,7 +413,7 @@ namespace core.pelteTo.location
 
                 otMutableString lMStr = otMutableString.CreateMutableString("                                                      SELECT verse_ranges_id                                                       FROM content_for_verse_ranges                                                       WHERE content_locations_id = ");
                 lMStr.AppendInt64(cuid);
-                ISQLCursor c = db.CreateCursorFromQuery(lMStr.ToOTString());
+                ISQLCursor c = db == null ? null : db.CreateCursorFromQuery(lMStr.ToOTString());
                 lMStr = null;
 
                 // A fresh verse data object is shared by every range built here.
@@ -613,10 +613,9 @@ namespace core.pelteTo.location
         {
             // The query matches a stored range in three ways: it contains the start verse, it
             // contains the end verse, or it lies wholly inside start..end. Each bound is compared
-            // field by field, so book, chapter and verse must each pass on their own. This is not
-            // a lexicographic verse order.
+            // in verse order: book first, then chapter, then verse.
             otString qStr = otString.CreateString(
-  "\t\t  SELECT \t\t  id \t\t  FROM verse_ranges  \t\t  WHERE  \t\t  (? >= start_book AND ? >= start_chapter AND ? >= start_verse AND \t\t   ? <= end_book AND ? <= end_chapter AND ? <= end_verse) \t\t  OR \t\t  (? >= start_book AND ? >= start_chapter AND ? >= start_verse AND \t\t   ? <= end_book AND ? <= end_chapter AND ? <= end_verse) \t\t  OR \t\t  (start_book >= ? AND start_chapter >= ? AND start_verse >= ? AND \t\t   end_book <= ? AND end_chapter <= ? AND end_verse <= ?) ");
+  "\t\t  SELECT \t\t  id \t\t  FROM verse_ranges  \t\t  WHERE  \t\t  ((?1 > start_book OR (?1 = start_book AND (?2 > start_chapter OR (?2 = start_chapter AND ?3 >= start_verse)))) AND \t\t   (?4 < end_book OR (?4 = end_book AND (?5 < end_chapter OR (?5 = end_chapter AND ?6 <= end_verse))))) \t\t  OR \t\t  ((?7 > start_book OR (?7 = start_book AND (?8 > start_chapter OR (?8 = start_chapter AND ?9 >= start_verse)))) AND \t\t   (?10 < end_book OR (?10 = end_book AND (?11 < end_chapter OR (?11 = end_chapter AND ?12 <= end_verse))))) \t\t  OR \t\t  ((start_book > ?13 OR (start_book = ?13 AND (start_chapter > ?14 OR (start_chapter = ?14 AND start_verse >= ?15)))) AND \t\t   (end_book < ?16 OR (end_book = ?16 AND (end_chapter < ?17 OR (end_chapter = ?17 AND end_verse <= ?18))))) ");
 
             // The 18 bind values must follow the order of the "?" placeholders. That order is
             // start three times... no, it is start, start, end, end, start, end, with book,
@@ -1029,10 +1028,10 @@ namespace core.pelteTo.location
                     srcs.ReplaceAt(src, i);
                 }
                 otString imgSrc = srcs.GetAt(0);
-                IStorageFile lFile = eRes.GetFileAtPath(imgSrc);
+                IStorageFile lFile = eRes == null ? null : eRes.GetFileAtPath(imgSrc);
 
                 otString thumbSrc = srcs.GetAt(1);
-                IStorageFile lFbile = eRes.GetFileAtPath(thumbSrc);
+                IStorageFile lFbile = eRes == null ? null : eRes.GetFileAtPath(thumbSrc);
 
                 otEPubLocation loc1 = otEPubLocation.CreateFromPhysicalLocation(productId, bookIndex, bookOffset);
                 // Classes 13 and 113 become video locations. Every other media class becomes an
@@ -1478,7 +1477,7 @@ namespace core.pelteTo.location
                         // verse.
                         if (bLoc0 != null && !bLoc0.IsEmpty() && bloc != null)
                         {
-                            bloc.SetTitle(cAnnotation.GetTitle().ToPlatformString());
+                            bloc.SetTitle(cAnnotation.GetTitle() == null ? null : cAnnotation.GetTitle().ToPlatformString());
                             bookmarkGroup.AddCrossReference(bloc);
                             bloc = null;
                         }
