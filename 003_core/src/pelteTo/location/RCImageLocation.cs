@@ -99,6 +99,7 @@ IDocumentLocation IRCImageLocation.GetSourceLocation()
 		protected IStorageFile mThumbFile;
 		protected otImage mSmallIcon;
 		protected otImage mImage;
+		private otImage mThumbImage;
 		protected otDocumentLocation mSourceLocation;
 		protected bool mCacheEnabled;
 		public int CompareToObject(prideDex obj)
@@ -106,7 +107,11 @@ IDocumentLocation IRCImageLocation.GetSourceLocation()
 			RCImageLocation rhsLocation = (obj as RCImageLocation);
 			if (rhsLocation != null)
 			{
-				// This throws if this image has no source location.
+				// An image without a source location sorts before one that has it.
+				if (mSourceLocation == null)
+				{
+					return rhsLocation.mSourceLocation == null ? 0 : -1;
+				}
 				return mSourceLocation.Compare(rhsLocation.mSourceLocation);
 			}
 			return -1;
@@ -166,8 +171,7 @@ IDocumentLocation IRCImageLocation.GetSourceLocation()
 					return retImg ?? ic;
 				}
 			}
-			// GetThumbnail also fills mSmallIcon when caching is on, so a cached thumbnail is
-			// returned here as loaded, without this scaling.
+			// When caching is on, the previously scaled icon is returned here.
 			return mSmallIcon;
 		}
 		
@@ -228,8 +232,8 @@ IDocumentLocation IRCImageLocation.GetSourceLocation()
 		/// <returns>The thumbnail.</returns>
 		public virtual otImage GetThumbnail()
 		{
-			// The thumbnail shares the mSmallIcon field with GetIcon.
-			otImage anImage = mSmallIcon;
+			// The thumbnail is cached in its own field, apart from the scaled icon.
+			otImage anImage = mThumbImage;
 			if (anImage == null)
 			{
 				if (mThumbFile != null)
@@ -239,7 +243,7 @@ IDocumentLocation IRCImageLocation.GetSourceLocation()
 					anImage = img;
 					if (anImage != null && mCacheEnabled)
 					{
-						mSmallIcon = anImage;
+						mThumbImage = anImage;
 					}
 				}
 			}
