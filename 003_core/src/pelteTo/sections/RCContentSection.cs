@@ -76,9 +76,8 @@ namespace core.pelteTo.sections
 
         #region Bindable Properties
         /// <summary>
-        /// GetTitle already returns a localized string. This localizes that result a second time
-        /// and falls back to an empty string when there is no stored title or the lookup returns
-        /// null.
+        /// GetTitle already returns a localized string. This uses that result as it is and falls
+        /// back to an empty string when there is no stored title or the result is null.
         /// </summary>
         public string Title
         {
@@ -92,7 +91,7 @@ namespace core.pelteTo.sections
 
                 string localizeKey = title.ToPlatformString();
 
-                return IoC.Get<ILocalization>().Localize(localizeKey) ?? string.Empty;
+                return localizeKey ?? string.Empty;
             }
         }
 
@@ -487,8 +486,7 @@ namespace core.pelteTo.sections
 
                 rc_doc = this.mManager.CreateNewSectionDocument(doc.GetProductId(), true, bigIndex);
                 // false keeps the sort index just given by CreateNewSectionDocument.
-                this.AddDocument(rc_doc, false);
-                rc_doc = null;
+                rc_doc = this.AddDocument(rc_doc, false);
             }
 
             return (rc_doc);
