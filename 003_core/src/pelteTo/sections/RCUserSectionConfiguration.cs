@@ -180,11 +180,11 @@ namespace core.pelteTo.sections
             // The range check compares against the full array length, before hidden sections are
             // excluded, so an index near the end can still produce null below.
             if (mSections != null && index < mSections.Length()) {
-                // The loop bound is fixed at the original index. The index grows by one for each
+                // The loop bound follows the index. The index grows by one for each
                 // null or disabled section met before it, so the result is the index-th enabled
                 // visible section. With sections [on, off, on] and index 1, the index becomes 2
                 // and the third section is returned.
-                for (int last=index, i=0; i<=last; i++) {
+                for (int i=0; i<=index && i<mSections.Length(); i++) {
                     section = GetContentSectionAtIndex(i, false);
                     if (section == null || section.IsEnabled() == false) index ++;
                 }
@@ -332,8 +332,8 @@ namespace core.pelteTo.sections
                         otReaderSettings settings = otReaderSettings.Instance();
                         
                         // This one-time pass is guarded by setting 1255 and cleared after it runs,
-                        // so it happens once per install. Sections added here go after the lookup
-                        // section, which no longer leaves the lookup section last.
+                        // so it happens once per install. Sections added here go before the lookup
+                        // section, which stays last.
                         if (settings.GetBoolForId(1255, true)) {
                             bool isSectionMissing_chart = true;
                             bool isSectionMissing_images = true;
@@ -362,6 +362,9 @@ namespace core.pelteTo.sections
                             }
                             
                             
+                            if (findLoopDone) {
+                                mSections.RemoveAt(mSections.Length()-1);
+                            }
                             if (isSectionMissing_chart) {
                                 RCContentLocationClassSection newSection1 = RCUserSectionDataManager.Instance().CreateNewLocationTypeSection();
                                 newSection1.SetTitle("Charts");
@@ -393,6 +396,9 @@ namespace core.pelteTo.sections
                                 newSection3.SetGroupBy(0);
                                 newSection3.Save();
                                 mSections.Append(newSection3);
+                            }
+                            if (findLoopDone) {
+                                mSections.Append(mLookupSection);
                             }
                             
                             //now need to rescans lib to look for new missing section info
