@@ -18,14 +18,14 @@ namespace core.otData.sql
 		}
 		
 		/// <summary>
-		/// Only the dictionary is emptied; the ordered key list keeps its entries, so Length,
-		/// GetKeyAt and GetValueAt still see the old keys afterwards, now with null values.
+		/// Empties the dictionary and the ordered key list, so Length is zero afterwards.
 		/// </summary>
 		public virtual void Clear()
 		{
 			if (this.mKeyValues != null) {
 				this.mKeyValues.Clear();
 			}
+			this.mOrderedKeys = new core.talleVia.util.otMutableArray<core.talleVia.prideDexs.prideDex>();
 		}
 		
 		public virtual void AppendStringValue(string key, string value)
