@@ -31,9 +31,9 @@ namespace core.otData.sql
 			if (_object != null) {
 				otSQLDatabaseChangeEvent other = _object as otSQLDatabaseChangeEvent;
 				if (other != null) {
-					// Table names are compared by hash only; a non-null name against an other
-					// event with a null name calls GetHash on null.
-					if ((this.mTableName != null && this.mTableName.GetHash() == other.GetTableName().GetHash()) ||
+					// Table names are compared by hash only; a null name matches only another
+					// event with a null name.
+					if ((this.mTableName != null && other.GetTableName() != null && this.mTableName.GetHash() == other.GetTableName().GetHash()) ||
 						(this.mTableName == null && other.GetTableName() == null)) {
 						if (this.mRowId == other.GetRowId()) {
 							ret = true;
