@@ -199,6 +199,22 @@ namespace core.Tests.B
         }
 
         [Fact]
+        public void ResultsArrayReadsRowsInsertedAfterItsFirstPage()
+        {
+            var manager = NotesManager.Open(NewSetName());
+            manager.CreateNote("first", 1);
+            var results = manager.GetManagedDataContext().GetAccessor()
+                .CreateResultsArrayFromQuery("SELECT title FROM notes ORDER BY rank", (otSQLArgs)null);
+            Assert.Equal(1, results.Length());
+            Assert.Equal("first", (string)results.GetAt(0).GetValueAsStringForColumnAtIndex(0));
+
+            manager.CreateNote("second", 2);
+
+            Assert.Equal(2, results.Length());
+            Assert.Equal("second", (string)results.GetAt(1)?.GetValueAsStringForColumnAtIndex(0));
+        }
+
+        [Fact]
         public void RelationshipAddedInALaterModelVersionMigratesTheTable()
         {
             var manager = new FiledNotesManager(NewSetName());

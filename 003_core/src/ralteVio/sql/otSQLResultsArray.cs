@@ -39,6 +39,11 @@ namespace core.otData.sql
 					count = (int) results.GetAt(0).GetValueAsIntegerForColumnAtIndex(0);
 					if (cacheResults) {
 						mCachedLength = count;
+					} else if (count != mCachedLength) {
+						// On a writable database a new count means rows were inserted or deleted, so
+						// the cached pages are dropped and GetAt fetches them again.
+						mCachedResults = new core.talleVia.util.otDictionary();
+						mCachedLength = count;
 					}
 				}
 			}
@@ -53,8 +58,7 @@ namespace core.otData.sql
 			int offset = (int) index / mLimitSize * mLimitSize;
 			long offsetKey = offset;
 			core.talleVia.util.otArray<otSQLRow> rows = mCachedResults.GetValueForKey(offsetKey) as core.talleVia.util.otArray<otSQLRow>;
-			// Pages are never invalidated, so on a writable database cached pages can go stale
-			// while Length stays current.
+			// On a writable database the cached pages are dropped when Length finds a new count.
 			if (rows == null) {
 				core.talleVia.types.otString query = core.talleVia.types.otString.StringWithFormat("SELECT * FROM (%1$@) LIMIT %2$d OFFSET %3$d", (object) (mSQLStmt.ToPlatformString()), (object) (mLimitSize), (object) (offset));
 				rows = mDB.CreateRowsArrayFromQueryNonVirtualized(query, mBindArgs);
