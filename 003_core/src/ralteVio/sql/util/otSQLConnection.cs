@@ -55,6 +55,10 @@ internal class otSQLConnection: prideDex, IDisposable, ISQLConnection
 
             mInternalDatabase!.Encoding = mEncoding;
             success = mInternalDatabase!.Open(mDatabaseFile!, mOpenMode);
+            if (!success)
+            {
+                mInternalDatabase = null;
+            }
         }
 
         return success;
@@ -298,6 +302,11 @@ internal class otSQLConnection: prideDex, IDisposable, ISQLConnection
 
                         rowsArray!.Append(sqlRow);
                         sqlRow = null;
+                    }
+
+                    if (statement.Status() != StatementStatus.Done)
+                    {
+                        rowsArray = null;
                     }
                 }
                 else
