@@ -203,9 +203,10 @@ namespace core.otData.syncservice
 			otInputStream stream = this.mConnection.Open (url.ToPlatformString (), (otArray<prideDex>)this.mPostHeaderFields, (otArray<prideDex>)this.mPostHeaderValues, "POST", ((otMutableString)body).ToOTString ());
 			if (stream != null) {
 				stream.setEncoding (1);
-				otXmlElement root = otDomParser.CreateDOMFromStream (stream).GetRootElement ();
+				otDomTree domTree = otDomParser.CreateDOMFromStream (stream);
+				otXmlElement root = (domTree != null) ? domTree.GetRootElement () : null;
 				this.mLastError = 0;
-				result = this.parseItem (root);
+				result = (root != null) ? this.parseItem (root) : null;
 				if (result != null && result is otSyncRow) {
 					otSyncRow row = result as otSyncRow;
 					// If the server's reply row has no item unique id, the local one from the
