@@ -472,12 +472,12 @@ namespace core.otData.syncservice
             prepDeletionMarkedRowsCache();
 
             // Skips the suid lookup entirely while no database has any deleted items.
-            if (mHasDeletedItems)
+            if (mHasDeletedItems && mDatabaseFile != null)
             {
                 lock (mDeletionMarkerLock)
                 {
-                    // mDatabaseFile is dereferenced here without a null check;
-                    // prepDeletionMarkedRowsCache returns early in that case.
+                    // mDatabaseFile is checked above, as prepDeletionMarkedRowsCache
+                    // returns early when it is null.
                     var hashTable = mDeletionMarkerSets.GetValueForKey(otString.StringWithWChars(mDatabaseFile.GetPath())) as otDictionary;
                     if (hashTable != null)
                     {
