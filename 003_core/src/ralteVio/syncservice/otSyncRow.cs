@@ -368,7 +368,7 @@ namespace core.otData.syncservice {
 			if (src != null) {
 				if (mDeletedFlag != src.GetDeletedFlag()) {
 					ret = false;
-				} else if (!mTableName.Equals((string)src.GetTableName(),true)) {
+				} else if ((object)mTableName == null ? (object)src.GetTableName() != null : !mTableName.Equals((string)src.GetTableName(),true)) {
 					ret = false;
 				}
 
