@@ -31,10 +31,10 @@ namespace core.sybeTor.annotations.annotationUpdate
 		
 		public otAnnotationUpdaterQueueItem()
 		{
-			// The default item stores SCAN_TYPE_ALL (0) as its id and SCAN_EVERYTHING_OF_TYPE (-1)
-			// as its type, so it asks for every item of every type.
-			mRequestId = SCAN_TYPE_ALL;
-			mRequestType = SCAN_EVERYTHING_OF_TYPE;
+			// The default item stores SCAN_TYPE_ALL (0) as its type and SCAN_EVERYTHING_OF_TYPE (-1)
+			// as its id, so it asks for every item of every type.
+			mRequestType = SCAN_TYPE_ALL;
+			mRequestId = SCAN_EVERYTHING_OF_TYPE;
 		}
 		public otAnnotationUpdaterQueueItem(long type, long requestId)
 		{
