@@ -702,16 +702,19 @@ namespace core.sybeTor.annotations.annotationUpdate
         //-------------------------------------------------------------------------
         protected virtual bool updateOutdatedAnnotationsForProduct(long productId)
         {
-            // This counter is never incremented, so the method always returns true. Callers that
-            // check for failure never see one from here.
+            // This counter is incremented when the product's annotations could not all be updated,
+            // so the method returns false on failure or cancellation.
             int updatedAnnotationsCount = 0;
             otArray<otInt64> annotIds = otAnnotationUpdater.GetOutdatedWordBasedAnnotationsForProduct(productId);
             if (annotIds != null && annotIds.Length() > 0)
             {
-                // refDoc may be null if the product is not in the library. It is passed through
-                // unchecked.
+                // refDoc may be null if the product is not in the library. That counts as a
+                // failure and nothing is updated.
                 otDocument refDoc = otLibrary.Instance().GetDocumentFromProductId(productId);
-                updateOutdatedAnnotationsWithReferringDocument(annotIds, refDoc);
+                if (refDoc == null || !updateOutdatedAnnotationsWithReferringDocument(annotIds, refDoc))
+                {
+                    updatedAnnotationsCount++;
+                }
                 refDoc = null;
             }
             return (updatedAnnotationsCount == 0);
