@@ -458,8 +458,8 @@ namespace core.sybeTor.annotations{
 					return false;
 				}
 
-				//(x1 < y2 AND y1 < x2) OR (x1 < y1 AND y1 < x2)
-				return (start.IsBefore(myEnd) && myEnd.IsBefore(end)) || (start.IsBefore(myStart) && myStart.IsBefore(end));
+				//(x1 < y2 AND y1 < x2)
+				return start.IsBefore(myEnd) && myStart.IsBefore(end);
 			}
 
 			//can't call it at this point
@@ -473,9 +473,9 @@ namespace core.sybeTor.annotations{
             otDocumentLocation hereEnd = GetEndLocation();
             otVerseLocation myEnd = hereEnd == null ? null : hereEnd.GetVerseLocation();
 
-            // This is the same strict two-case test as the word overload, using
+            // Verse ranges are inclusive, so ranges sharing an endpoint overlap. The test uses
             // CompareToVerseLocation in place of IsBefore.
-            return myStart != null && myEnd != null && start != null && end != null && ((start.CompareToVerseLocation(myEnd) < 0 && myEnd.CompareToVerseLocation(end) < 0) || (start.CompareToVerseLocation(myStart) < 0 && myStart.CompareToVerseLocation(end) < 0));
+            return myStart != null && myEnd != null && start != null && end != null && start.CompareToVerseLocation(myEnd) <= 0 && myStart.CompareToVerseLocation(end) <= 0;
         }
 
 		public virtual bool IsLocationValidForCurrentVersionOfotPub() 
