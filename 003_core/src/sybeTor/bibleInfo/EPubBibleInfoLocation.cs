@@ -150,9 +150,9 @@ namespace core.sybeTor.bibleInfo
                     // Deuterocanonical
                     case 67: case 68: case 69: case 70: case 71: case 72: case 73: case 74: case 75: case 76: case 77: case 78: case 79: case 80:
                     case 81: case 82: case 83: case 84: case 85: case 86: case 87: case 88: case 89: case 90: case 91: case 92: case 93:
-                        // Books in this range are reported under the Old Testament section, so the
-                        // separate deuterocanonical sort value is never produced by this switch.
-                        return OLD_TESTAMENT;
+                        // Books in this range are reported under the deuterocanonical section and
+                        // take its separate sort value.
+                        return DEUTEROCANONICAL;
 
                     // End Matter
                     case 223:
