@@ -905,7 +905,7 @@ namespace core.sybeTor.bibleInfo
 
             // A cached row id lets the next verse be found as id + 1, with no reference lookup.
             // This assumes the ids follow reading order.
-            if (loc.GetEPubBibleInfoColIndex() >= 0)
+            if (loc.GetEPubBibleInfoColIndex() > 0)
             {
                 colIndex = loc.GetEPubBibleInfoColIndex() + 1;
             }
