@@ -7,6 +7,7 @@ using core.melreTor.util;
 using core.melreTor.webTextView;
 using core.otData.sql;
 using core.pelteTo.displayable;
+using core.sybeTor.bibleInfo;
 using core.sybeTor.history;
 using core.sybeTor.library;
 using core.sybeTor.library.drm;
@@ -88,6 +89,21 @@ namespace core.Tests.C
             // An unknown book name is refused.
             Assert.Null(VerseLocation.Parse("Hezekiah 3:16"));
             Assert.Null(await Location.BuildFromDocumentAndVerseReferenceAsync(document, "Hezekiah 3:16"));
+        }
+
+        /// <summary>
+        /// A single verse is a range of its own, as the annotation and resource guide lookups ask
+        /// the book for the ranges of one verse.
+        /// </summary>
+        [Fact]
+        public void OneVerseIsARangeOfItsOwn()
+        {
+            SampleBook.Ensure();
+            solteVel verses = otLibrary.Instance().GetMainEPubFromProductId(SampleBook.ProductId).GetVerseData();
+            otVerseLocation jn14 = new otVerseLocation(SampleBook.ProductId, 43, 1, 4, 0);
+
+            var range = Assert.Single(verses.GetContiguousVerseRangesInRange(jn14, jn14));
+            Assert.Equal(4, range.GetEndLocation().GetVerseLocation().GetVerse());
         }
 
         [Fact]

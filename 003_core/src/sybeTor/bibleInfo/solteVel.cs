@@ -1717,8 +1717,13 @@ namespace core.sybeTor.bibleInfo
             if (verses != null && verses.Length() > 0)
             {
                 otVerseLocation begVerse = verses.GetAt(0);
+                // A single verse is emitted here as a one-verse range, since the loop never runs.
+                if (verses.Length() == 1)
+                {
+                    arrayToReturn.Append(new otLocationRange(begVerse, begVerse));
+                }
                 // The loop compares each verse with the one before it, so it starts at index 1,
-                // and ranges are only emitted inside the loop.
+                // and longer lists have their ranges emitted inside the loop.
                 for (int len = verses.Length(), i = 1; i < len; i++ )
                 {
                     otVerseLocation currentVerse = verses.GetAt(i);
