@@ -760,12 +760,12 @@ namespace core.sybeTor.bookDatabase
 
 
 		/// <summary>
-		/// 774 bytes is the fixed part that write emits; each video name adds a 4-byte tag header
-		/// plus one byte per char. For example, an 8-char name gives 774 + 4 + 8 = 786.
+		/// 954 bytes is the fixed part that write emits; each video name adds a 4-byte tag header
+		/// plus one byte per char. For example, an 8-char name gives 954 + 4 + 8 = 966.
 		/// </summary>
 		public virtual int GetWrittenByteSize()
 		{
-			int size = 774;
+			int size = 954;
 
 			if (mIPhoneVideoFile != null)
 			{
