@@ -105,7 +105,7 @@ namespace core.sybeTor.dailyReading
             {
                 throw new ArgumentNullException("plan");
             }
-            return RemoveExistingDailyReadingObject((otReadingPlan)plan);
+            return RemoveDailyReadingPlan((otReadingPlan)plan);
         }
         
         /// <summary>
@@ -1105,6 +1105,10 @@ namespace core.sybeTor.dailyReading
                     // supplies the product id and verse data instead.
                     doc = otLibrary.Instance().GetDefaultBibleForVerseHyperlinks();
                 }
+                if(doc == null)
+                {
+                    return;
+                }
                 // The end and start locations both get the product id of the document being shown,
                 // so they point at the same Bible.
                 endVerseLocation.SetProductId(doc.GetProductId());
@@ -1380,9 +1384,12 @@ namespace core.sybeTor.dailyReading
                 long bundledTemplateId = ParseReadingTemplateId(otString.StringWithWChars(fileName));
                 
                 otReadingTemplateDatabase copiedTemplate = otReadingTemplateDatabase.CreateExistingReadingTemplateDatabase(copiedFile);
-                copiedFileRevision = copiedTemplate.GetInt64ValueForColumnHavingIdInTable(otReadingTemplate.REVISION_NUMBER_COL_WCHAR, bundledTemplateId,
-                                                                                          otReadingTemplate.TABLE_NAME_WCHAR);
-                copiedTemplate.Close();
+                if(copiedTemplate != null)
+                {
+                    copiedFileRevision = copiedTemplate.GetInt64ValueForColumnHavingIdInTable(otReadingTemplate.REVISION_NUMBER_COL_WCHAR, bundledTemplateId,
+                                                                                              otReadingTemplate.TABLE_NAME_WCHAR);
+                    copiedTemplate.Close();
+                }
                 copiedTemplate = null;
                 
                 otReadingTemplateDatabase bundledTemplate = otReadingTemplateDatabase.CreateExistingReadingTemplateDatabase(file);
