@@ -151,9 +151,10 @@ namespace core.sybeTor.dailyReading.readingTemplate
             // list on every call.
             if (mTotalDays <= 0)
             {
-                // GetReadingTemplateDays returns null when the fetch fails, so this call depends
-                // on Length tolerating that result.
-                mTotalDays = (int)GetReadingTemplateDays().Length();
+                // GetReadingTemplateDays returns null when the fetch fails, which counts as zero
+                // days.
+                otArray<IReadingTemplateDay> days = GetReadingTemplateDays();
+                mTotalDays = days != null ? (int)days.Length() : 0;
             }
 
             return mTotalDays;
