@@ -80,7 +80,11 @@ namespace core.sybeTor.dailyReading.readingTemplateDay
         //"constructors"
         public static IReadingTemplateDay CreateNewReadingTemplateDay(otSQLContentValues values, otReadingTemplateDatabase db)
         {
-            db.InsertNewReadingTemplateObjectWithValues(values, TABLE_NAME_WCHAR);
+            // A day row that could not be stored gives null, so the builder can report it.
+            if (!db.InsertNewReadingTemplateObjectWithValues(values, TABLE_NAME_WCHAR))
+            {
+                return null;
+            }
             return new otReadingTemplateDay(values.GetValueAsInt64(DAY_ID_COL_WCHAR), db);
         }
 

@@ -104,9 +104,15 @@ internal class otReadingTemplateBuilder: otReadingTemplateParser
         tempTemplateDayValues.AppendInt64Value(otReadingTemplateDay.DAY_NUMBER_COL_WCHAR, mCurrentDayNum);
         tempTemplateDayValues.AppendInt64Value(otReadingTemplateDay.READING_TEMPLATE_ID_COL_WCHAR, mTemplateId);
 
-        // The result is not checked, and the assignments below are linked to dayID whether or not
-        // the row was created.
-        otReadingTemplateDay.CreateNewReadingTemplateDay(tempTemplateDayValues, mDRDB);
+        // Failure to create the day row is raised as a parser error, so assignments are never
+        // linked to a day that was not stored.
+        var tempDay = otReadingTemplateDay.CreateNewReadingTemplateDay(tempTemplateDayValues, mDRDB);
+        tempTemplateDayValues = null;
+        if (tempDay == null)
+        {
+            throw (new otReadingTemplateParserException(otReadingTemplateParserException.ERROR_CREATING_MANAGED_DATA_ID,
+                                                        otReadingTemplateParserException.ERROR_CREATING_MANAGED_DATA_WCHAR));
+        }
 
         // Assignments are linked only after the day row has been written, so they always point at
         // the id that was just stored.
