@@ -73,7 +73,7 @@ namespace core.sybeTor.ePub.contentParsing.readers
             }
             else
             {
-                return new Uri(this.mBaseUri, relURI).AbsoluteUri.Substring(17);
+                return new Uri(this.mBaseUri, relURI).AbsoluteUri.Substring(18);
             }
         }
 
@@ -87,7 +87,7 @@ namespace core.sybeTor.ePub.contentParsing.readers
             this.mDelegate = parserDelegate;
             // A temporary scheme turns the plain resource path into an absolute Uri so relative
             // links can be combined with it.
-            this.mBaseUri = new Uri("ot-tmp-content://" + baseUri);
+            this.mBaseUri = new Uri("ot-tmp-content:///" + baseUri);
 
             // Create a stream for the current resource
             // This is unnormal, but we can put XML tags into the stream here which represent the current document context (this way we can run a filter at the chapter level)
