@@ -8,6 +8,7 @@ using core.melreTor.webTextView;
 using core.otData.sql;
 using core.pelteTo.displayable;
 using core.sybeTor.bibleInfo;
+using core.sybeTor.ePub.contentParsing.writers;
 using core.sybeTor.history;
 using core.sybeTor.library;
 using core.sybeTor.library.drm;
@@ -104,6 +105,20 @@ namespace core.Tests.C
 
             var range = Assert.Single(verses.GetContiguousVerseRangesInRange(jn14, jn14));
             Assert.Equal(4, range.GetEndLocation().GetVerseLocation().GetVerse());
+        }
+
+        /// <summary>
+        /// The words an annotation keeps of its text (its start and end phrases) are found near the
+        /// end of the book too, where fewer words follow than the snippet reads ahead.
+        /// </summary>
+        [Fact]
+        public void AnnotationSnippetNearTheEndOfTheBookHasItsWords()
+        {
+            SampleBook.Ensure();
+            otEPubWordLocation jn15 = new otVerseLocation(SampleBook.ProductId, 43, 1, 5, 0).CreateWordLocation();
+
+            string snippet = otAnnotationContentFragment.Create(SampleBook.ProductId, jn15, 15).GetTextFragment();
+            Assert.Equal("And the light shineth in darkness and the darkness comprehended it not", snippet);
         }
 
         [Fact]

@@ -68,6 +68,14 @@ namespace core.sybeTor.ePub.contentParsing.writers
                 otEPubBlockElement currentBlock = blockIndex.GetBlockWithBlockId(start.GetBlockId() + blockOffset);
                 if (currentBlock == null)
                 {
+                    // The book ran out first, so the range ends after the last word of the last block.
+                    if (blockOffset > 0)
+                    {
+                        otEPubBlockElement lastBlock = blockIndex.GetBlockWithBlockId(start.GetBlockId() + blockOffset - 1);
+                        otEPubWordLocation lastEndWordLocation = otEPubWordLocation.CreateFromCopy(start);
+                        lastEndWordLocation.SetBlockIdAndWordCountInBlock(start.GetBlockId() + blockOffset - 1, lastBlock.GetNumWordsInBlock() + 1);
+                        endWordLocation.SetWordLocation(lastEndWordLocation);
+                    }
                     break;
                 }
 
