@@ -367,7 +367,7 @@ namespace core.sybeTor.ePub.contentParsing.writers
 				String cssClass = topElement.GetAttr("class");
 				// Any element with a vnum class gets a space after it once text exists, even while
 				// verse numbers are hidden, so the number does not run into the following word.
-				if (mStringBuilder.Length() > 0 && cssClass != null && otRegex.IsMatch(cssClass, "\\bvnum\\b"))
+				if (mFilteringTagStack.Length() == 0 && mStringBuilder.Length() > 0 && cssClass != null && otRegex.IsMatch(cssClass, "\\bvnum\\b"))
 				{
 					if (mCopyOptions.GetIncludeVerseNumbers())
 					{
