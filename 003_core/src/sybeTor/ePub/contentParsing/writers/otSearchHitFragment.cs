@@ -284,9 +284,9 @@ namespace core.sybeTor.ePub.contentParsing.writers
             {
                 otEPubSearchResultLocation hit = mSearchWordHits.GetAt(i);
                 // A verse hit matches on verse plus word-in-verse. A block hit matches only on
-                // word-in-block, with no block id check.
+                // block id plus word-in-block.
                 bool hitFound = (((mCurrentVerse != null) && (hit.IsWordCountForVerse()) && mCurrentVerse.IsEqual(hit.GetVerseLocation()) && (hit.GetSearchResultsWordCountInVerse() == mWordCountInVerse)) ||
-                    ((!hit.IsWordCountForVerse()) && (hit.GetSearchResultsWordCountInBlock() == mWordCountInBlock)));
+                    ((!hit.IsWordCountForVerse()) && (hit.GetBlockId() == mCurrentBlockId) && (hit.GetSearchResultsWordCountInBlock() == mWordCountInBlock)));
 
                 if (hitFound)
                 {
