@@ -404,9 +404,12 @@ namespace core.sybeTor.ePub.index
             otEPubWordLocation result = null;
             if (startLoc != null)
             {
-                // The start block is dereferenced without a null check, so the start block id must
-                // exist in the index.
+                // A start block id that is not in the index gives null.
                 otEPubBlockElement startBlock = this.GetBlockWithBlockId(startLoc.GetBlockId());
+                if (startBlock == null)
+                {
+                    return null;
+                }
                 // This query does not filter by spine, so the result can fall in a different spine
                 // from the start location.
                 otString query = otString.CreateStringWithFormat("SELECT id, num_words_in_block, num_words_before_block FROM block_index                                                           WHERE (num_words_before_block - (%lli + %lli)) < %lli ORDER BY id DESC LIMIT 1", new object[]
