@@ -47,6 +47,7 @@ namespace core.sybeTor.ePub.util
                     {
                         fileIOForFile.Open();
 						validFileIO = true;
+                        fileIOForFile.Close();
                     }
                     catch (otException e)
                     {
