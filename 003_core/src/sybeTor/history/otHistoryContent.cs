@@ -159,7 +159,13 @@ namespace core.sybeTor.history
             long contentType = GetContentType();
             // The data is parsed before the type is checked, so unknown types still parse their
             // JSON. A result that is not a JSON object becomes null.
-            IJsonObject jsonObj = otJsonUtility.Parse(GetContentData().ToPlatformString()) as IJsonObject;
+            otString contentData = GetContentData();
+            string contentText = (contentData != null) ? contentData.ToPlatformString() : null;
+            if (contentText == null)
+            {
+                return null;
+            }
+            IJsonObject jsonObj = otJsonUtility.Parse(contentText) as IJsonObject;
             if (contentType == HISTORY_CONTENT_TYPE_PARSING)
             {
                 return otParsingHistoryData.TryCreateFromJson(jsonObj);
