@@ -243,6 +243,7 @@ namespace core.sybeTor.history
                 sortedTitles.Sort();
 
                 new otInt32();
+                bool[] usedData = new bool[this.mSectionTitles.Length()];
                 char currentTag = ' ';
                 char newTag = ' ';
 
@@ -255,9 +256,11 @@ namespace core.sybeTor.history
                     for (int j = 0; j < totalBooks; j++)
                     {
                         otMutableString currentTitle = this.mSectionTitles.GetAt(j);
-                        if (title.Equals(currentTitle, true))
+                        if (!usedData[j] && title.Equals(currentTitle, true))
                         {
+                            usedData[j] = true;
                             sortedData.Append(this.mSectionData.GetAt(j));
+                            break;
                         }
                     }
 
