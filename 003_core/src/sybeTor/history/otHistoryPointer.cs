@@ -208,11 +208,18 @@ namespace core.sybeTor.history
 
             // Skip over the events at the end of the chain that belong to the product.
             otHistoryEvent prev = chain_end;
+            otHistoryEvent trailing_start = null;
             // A trailing run of product events has no later node to relink, so the loop steps past
-            // it and leaves those events in place.
+            // it and the earliest event of that run is detached from the node before it.
             while (prev != null && prev.GetProductId() == productId)
             {
+                trailing_start = prev;
                 prev = prev.GetPrevious();
+            }
+            if (trailing_start != null)
+            {
+                trailing_start.SetParentId(0);
+                trailing_start.Save();
             }
 
             // Example: the chain A, B, X, X, C where X belongs to the product. The walk starts at
