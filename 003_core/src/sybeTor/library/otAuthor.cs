@@ -393,7 +393,7 @@ namespace core.sybeTor.library
 						otInt64 tmp = results.GetAt(i);
 						if (tmp != null)
 						{
-							otDocument document = otLibrary.Instance().GetDocumentFromProductId(tmp.GetValue());
+							otDocument document = mLibrary.GetDocumentFromProductId(tmp.GetValue());
 							// Depends on GetDocumentFromProductId returning a document for every
 							// associated id.
 							if (!document.IsHiddenOnThisDevice())
