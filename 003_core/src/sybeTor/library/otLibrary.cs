@@ -227,7 +227,7 @@ namespace core.sybeTor.library
 		}
 
 		/// <summary>
-		/// An id with no document gives null here, and the removal loop would throw on it.
+		/// An id with no document gives null here, and the removal loop skips it.
 		/// isProductIds is not consulted.
 		/// </summary>
 		System.Threading.Tasks.Task ILibrary.RemoveDocumentsFromProductOrDocIdsAsync (System.Collections.Generic.IEnumerable<long> productOrDocIds, bool isProductIds)
@@ -238,7 +238,8 @@ namespace core.sybeTor.library
 
 				// then remove them
 				foreach (var doc in docs)
-					doc.DeleteFilesAndHideFromDevice ();
+					if (doc != null)
+						doc.DeleteFilesAndHideFromDevice ();
 			});
 		}
 
@@ -2413,8 +2414,10 @@ namespace core.sybeTor.library
 					long productIdObj = resource.GetProductId();
 					if (productIdObj > 0)
 						anEPub = otDocument.GetNewDocumentWithProductIdWithManager(this, productIdObj);
-					else
+					else {
+						mManagedDataContext.EndContextTransaction ();
 						throw new core.talleVia.exception.otException("ePub has a bad Product Id!");
+					}
 				}
 				
 				if (changed == true && anEPub != null) {
