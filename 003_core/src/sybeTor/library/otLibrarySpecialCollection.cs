@@ -192,9 +192,9 @@ namespace core.sybeTor.library
                 }
                 else if (mCollectionDisplayMode == COLLECTION_DISPLAY_ARCHIVED)
                 {
-                    // Adds, removes and installs are not handled here. Only hiding and unhiding
+                    // Adds, removes, installs, hiding and unhiding
                     // clear the not-installed list.
-                    if (type == "LibraryChangeDocumentHidden" || type == "LibraryChangeDocumentUnhidden")
+                    if (type == "LibraryChangeDocumentAdded" || type == "LibraryChangeDocumentRemoved" || type == "LibraryChangeDocumentInstalled" || type == "LibraryChangeDocumentHidden" || type == "LibraryChangeDocumentUnhidden")
                     {
                         ClearCachedData();
                     }
