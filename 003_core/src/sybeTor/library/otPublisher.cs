@@ -320,9 +320,9 @@ namespace core.sybeTor.library
                             var mUDDID = mUDDIDs.GetAt(i);
                             if (mUDDID != null)
                             {
-                                var mUDDocDetail = otUserDocumentDetail.CreateExistingUserDocumentDetailHavingId(mUDDID.GetValue(), otLibrary.Instance());
+                                var mUDDocDetail = otUserDocumentDetail.CreateExistingUserDocumentDetailHavingId(mUDDID.GetValue(), mManager);
 
-                                var mDoc = (mUDDocDetail == null) ? null : otLibrary.Instance().GetDocumentFromProductId(mUDDocDetail.GetProductId());
+                                var mDoc = (mUDDocDetail == null) ? null : mManager.GetDocumentFromProductId(mUDDocDetail.GetProductId());
 
                                 if (mDoc != null)
                                 {
