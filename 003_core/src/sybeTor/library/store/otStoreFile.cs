@@ -959,10 +959,9 @@ namespace core.sybeTor.library.store
 				}
 				else
 				{
-					// With no positive id, the record is found or created by primaryProductId
-					// rather than by filename. That lookup always goes through the shared store
-					// instance, not the manager passed in.
-					object_ = GetExistingOrCreateNewFileWithProductId(primaryProductId);
+					// With no positive id, the record is found or created by filename through
+					// the manager passed in.
+					object_ = GetExistingOrCreateNewFileWithNameWithManager(manager, filename);
 				}
 
 				if (object_ != null)
