@@ -76,7 +76,7 @@ namespace core.sybeTor.library.store {
         public virtual bool IsUpdateable() {
             // Manifest files are left out, so a product whose only files are manifests has none to
             // check.
-            var productFiles = GetFiles().Where(sf => !sf.IsManifest()).ToArray();
+            var productFiles = (GetFiles() ?? new otMutableArray<otStoreFile>()).Where(sf => !sf.IsManifest()).ToArray();
 
             bool allDownloaded = productFiles.All(sf => sf.IsInstalled());
             bool anyUpdatable = productFiles.Any(sf => sf.IsUpdateable());
@@ -92,7 +92,7 @@ namespace core.sybeTor.library.store {
         /// </summary>
         public virtual bool IsInstalled() {
             // All() over no non-manifest files is true.
-            return GetFiles().Where(sf => !sf.IsManifest()).All(sf => sf.IsInstalled());
+            return (GetFiles() ?? new otMutableArray<otStoreFile>()).Where(sf => !sf.IsManifest()).All(sf => sf.IsInstalled());
         }
 
         // MARK: - Common methods for otStoreProduct
