@@ -223,8 +223,13 @@ namespace core.sybeTor.library.store
 
             if (!mForceUpdate && !otStoreProduct.ShouldUpdateMetaDataForProductIdsWithManager(theStore, null))
             {
-                mPercentComplete = 100;
                 PopulateUpdateableLists();
+                mPercentComplete = 100;
+
+                if (mListener != null)
+                {
+                    mListener.UpdateableProductsUpdate(this);
+                }
                 return;
             }
 
