@@ -106,10 +106,17 @@ namespace core.sybeTor.library.util
 
 		public void Update(IFileDefinition file)
 		{
-			var index = fileArray.IndexOf(x => x.Title.Equals(file.Title));
+			var files = fileArray;
+			var index = files.IndexOf(x => x.Title.Equals(file.Title));
 			if(index >= 0)
 			{
-				fileArray[index] = file;
+				files[index] = file;
+				var tempList = new otMutableArray<FileDefinition>();
+				foreach (var f in files)
+				{
+					tempList.Append((FileDefinition) f);
+				}
+				mFiles = tempList;
 			}
 		}
 		public long GetDownloadSize()
