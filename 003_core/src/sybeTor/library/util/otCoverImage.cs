@@ -38,8 +38,8 @@ namespace core.sybeTor.library.util
             path.Append(category, -1);
             path.Append("_cover", -1);
             path.Append(".png", -1);
-            // Cached covers are shared, so the first caller's product id stays on them, and
-            // MarkAsNotDownloaded applies to every later user of that cover.
+            // Cached covers only hold the image; each caller gets its own cover with its own
+            // product id, so MarkAsNotDownloaded never changes the cached one.
             cover = (genericCoverCache.GetValueForKey(path) as otCoverImage);
             if (cover == null)
             {
@@ -49,6 +49,10 @@ namespace core.sybeTor.library.util
                     cover = new otCoverImage(productId, namedImage, true);
                 }
                 genericCoverCache.SetValueForKey(path, cover);
+            }
+            if (cover != null)
+            {
+                cover = new otCoverImage(productId, cover.GetImage(), true);
             }
             category = null;
             path = null;
