@@ -164,7 +164,7 @@ namespace core.sybeTor.library.util
         }
         public virtual long GetProductId()
         {
-            return otLibrary.Instance().GetProductIdFromUserDocumentDetailId(GetObjectId());
+            return otLibrary.Instance().GetProductIdFromUserDocumentDetailId(GetUserDocumentDetailId());
         }
 
         public override otString GetTableName()
