@@ -174,7 +174,7 @@ namespace core.sybeTor.library.util
         }
         public virtual long GetProductId()
         {
-            return otLibrary.Instance().GetProductIdFromUserDocumentDetailId(GetObjectId());
+            return otLibrary.Instance().GetProductIdFromUserDocumentDetailId(GetUserDocumentDetailId());
         }
     }
 }
