@@ -134,6 +134,7 @@ namespace core.sybeTor.location
 							}
 						}
 					}
+					verseLoc = verseLoc ?? this.CreateVerseLocation ();
 				}
 				if (verseLoc != null && !verseLoc.IsEmpty())
 				{
