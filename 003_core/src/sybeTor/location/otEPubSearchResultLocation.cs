@@ -95,8 +95,9 @@ namespace core.sybeTor.location
                     // A hit is never carried into a block from a different spine item (chapter
                     // file). The loop stops and keeps the remaining count in the last block of the
                     // same file.
-                    if (((blockWithBlockID != null) && (!blockWithBlockID.GetSpineId().Equals((string)spineId, false))))
+                    if (((blockWithBlockID == null) || (!blockWithBlockID.GetSpineId().Equals((string)spineId, false))))
                     {
+                        mBlockId--;
                         blockWithBlockID = null;
                     } 
                      
@@ -384,7 +385,7 @@ namespace core.sybeTor.location
                                 }
                                 else
                                 {
-                                    if ((mSearchResultsWordCountInBlock > sortable.mSearchResultsWordCountInBlock))
+                                    if ((mSearchResultsWordCountInVerse > sortable.mSearchResultsWordCountInVerse))
                                     {
                                         retVal = 1;
                                     } 
