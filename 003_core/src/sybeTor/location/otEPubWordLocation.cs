@@ -141,6 +141,8 @@ namespace core.sybeTor.location
 					this.mBlockHash = wordLocation.mBlockHash;
 				}
 				this.mBlock = null;
+				this.mVerseLocation = null;
+				this.mPhysicalLocation = null;
 			}
 		}
 
