@@ -227,7 +227,7 @@ namespace core.sybeTor.location
 
         public override bool IsEmpty()
 	    {
-            return (mFileIndexInManifest >= 0 && (mFileByteOffset >= 0));
+            return !(mFileIndexInManifest >= 0 && (mFileByteOffset >= 0));
 	    }
 	
 	    public override bool IsEqual(prideDex obj)
