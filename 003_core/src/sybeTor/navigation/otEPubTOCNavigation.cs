@@ -260,10 +260,14 @@ namespace core.sybeTor.navigation
 				while (rowLocation == null)
 				{
 					documentNavigationNode = documentNavigationNode.GetNodeForRow(row);
+					if (documentNavigationNode == null)
+					{
+						break;
+					}
 					row = 0;
 					rowLocation = documentNavigationNode.GetLocationForRow(0L);
 				}
-				if ((physicalLocation = rowLocation.GetPhysicalLocationAsEPubLocation()) != null)
+				if (rowLocation != null && (physicalLocation = rowLocation.GetPhysicalLocationAsEPubLocation()) != null)
 				{
 					long comparison = location.CompareToEPubLocation(physicalLocation);
 					if (comparison == 0L)
@@ -277,7 +281,11 @@ namespace core.sybeTor.navigation
 						documentNavigationNode = GetNodeForRow(i);
 						if (documentNavigationNode != null)
 						{
-							return documentNavigationNode.GetTitleForLocation(location);
+							otMutableString childTitle = documentNavigationNode.GetTitleForLocation(location);
+							if (childTitle != null)
+							{
+								return childTitle;
+							}
 						}
 						return GetTitleForRow(i);
 					}
@@ -324,7 +332,10 @@ namespace core.sybeTor.navigation
 					if (child != null && child.GetName().Equals("navpoint", StringComparison.OrdinalIgnoreCase))
 					{
 						otDictionary item = otEPubTOCNavigation.ParseNavPoint(child);
-						items.Append(item);
+						if (item != null)
+						{
+							items.Append(item);
+						}
 					}
 				}
 			}
