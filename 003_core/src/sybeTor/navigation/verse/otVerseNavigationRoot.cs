@@ -80,6 +80,7 @@ namespace core.sybeTor.navigation.verse
                 // order of mBookNumbers decides where a new section starts.
                 if (currGroupId != GroupIdForBook(bookNum, groupingMode))
                 {
+                    currGroupId = GroupIdForBook(bookNum, groupingMode);
                     currBookGroup = new otMutableArray<IDocumentChooser>();
                     otGroup<IDocumentChooser> group = new otGroup<IDocumentChooser>(TitleForGroupId(currGroupId, groupingMode), currBookGroup);
                     sections.Append(group);
@@ -89,10 +90,12 @@ namespace core.sybeTor.navigation.verse
                 // GetBookName with false supplies the full title and with true the short title.
                 bookNode.SetTitle(otMutableString.StringWithWChars(solteVel.GetBookName((int)bookNum, false)));
                 bookNode.SetShortTitle(otMutableString.StringWithWChars(solteVel.GetBookName((int)bookNum, true)));
+                currBookGroup.Append(bookNode);
             
 
             }
             currBookGroup = null;
+            return sections;
 
         }
         return null;
