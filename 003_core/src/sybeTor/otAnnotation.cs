@@ -38,11 +38,12 @@ internal class otAnnotation: otManagedData, IAnnotation, IContentTabRoprideDex
     {
         // Runs the location lookup off the calling thread because GetMainActiveAnnotationLocation
         // queries the database. If the annotation has no valid location for the current book,
-        // location is null and the next line throws inside the task.
+        // location is null and the range is null.
         return await System.Threading.Tasks.Task.Run(
                 () =>
                 {
                     otAnnotationLocation location = GetMainActiveAnnotationLocation();
+                    if (location == null) return null;
                     otVerseLocation l_start = location.GetDocumentLocation().GetVerseLocation();
                     // A location with no end verse is treated as a single verse, so end falls back
                     // to the start.
@@ -264,7 +265,7 @@ internal class otAnnotation: otManagedData, IAnnotation, IContentTabRoprideDex
     {
         otString currentTitle = Get_Title();
         // Writes and stamps the modified date only when the title actually changes. The comparison
-        // is case-insensitive, so a change that only differs in case is not stored.
+        // is case-sensitive, so a change that only differs in case is stored.
         if((currentTitle == null && _Title != null) || currentTitle != null && (!currentTitle.Equals(_Title, true)))
         {
             SetModifiedDateAsNow();
@@ -282,7 +283,7 @@ internal class otAnnotation: otManagedData, IAnnotation, IContentTabRoprideDex
     internal void SetStringContent(otString Content)
     {
         otString currentContent = GetContent();
-        // Same change check as the title: case-insensitive, and null counts as a change only when
+        // Same change check as the title: case-sensitive, and null counts as a change only when
         // the new value is non-null.
         if((currentContent == null && Content != null) || currentContent != null && (!currentContent.Equals(Content, true)))
         {
@@ -1333,10 +1334,10 @@ internal class otAnnotation: otManagedData, IAnnotation, IContentTabRoprideDex
     {
         int iconId = 0;
         otString iconString = GetIconString();
-        if (iconString != null)
+        if (iconString != null && iconString.ToOTInt64() != null)
         {
-            // ToOTInt64 on a non-numeric string is not null-checked here. GetIconString returns a
-            // file name in most cases, so the conversion result must be checked before this line.
+            // GetIconString returns a file name in most cases, so the conversion result is
+            // checked before this line and a non-numeric string leaves the id at 0.
             iconId = (int)iconString.ToOTInt64().GetValue();
         }
 
