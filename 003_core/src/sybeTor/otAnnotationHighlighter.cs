@@ -355,9 +355,9 @@ internal partial class otAnnotationHighlighter: otManagedData, IAnnotationHighli
     public virtual otArray<otAnnotation> GetAnnotations(bool includeDeleted)
     {
         otMutableArray<otAnnotation> aAnns = null;
-        // Uses mManager.TableName() as the target table, ordered by id, and optionally includes
+        // Uses otAnnotation.TableName() as the target table, ordered by id, and optionally includes
         // deleted rows.
-        otArray<otInt64> annIds = GetAssociatedObjectIds(mManager.TableName(), "id ASC", includeDeleted);
+        otArray<otInt64> annIds = GetAssociatedObjectIds(otAnnotation.TableName(), "id ASC", includeDeleted);
 
         if (annIds != null)
         {
