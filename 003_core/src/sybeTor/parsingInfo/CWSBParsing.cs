@@ -68,6 +68,7 @@ namespace core.sybeTor.parsingInfo
             while (toParse.Length() > 0)
 			{
 				parse.Clear();
+				isIrregular = false;
 				// With no comma left, the rest of the input is the last code. Otherwise the code
 				// runs up to the comma, and the comma itself is dropped from toParse. For example,
 				// "ad,nn" gives "ad" and leaves "nn". Two commas in a row produce an empty code,
@@ -85,14 +86,13 @@ namespace core.sybeTor.parsingInfo
 					toParse.SetToSubstring(nextIndex + 1, toParse.Length() - (nextIndex + 1));
 					substr = null;
 				}
-				// A code ending in "MULTIPLY" marks the form as irregular. The last character is
-				// cut off before the lookup below.
+				// A code ending in "MULTIPLY" marks the form as irregular. The marker is cut off
+				// before the lookup below.
 				if (parse.EndsWith("MULTIPLY", false))
 				{
-					// This flag is never reset inside the loop. Once any code sets it, every later
-					// code in the same call is also marked irregular.
+					// This flag is reset at the start of each pass, so it applies only to this code.
 					isIrregular = true;
-					parse.SetToSubstring(0, parse.Length() - 1);
+					parse.SetToSubstring(0, parse.Length() - "MULTIPLY".Length);
 				}
 
 				// These are separate if statements, not else-if. Still, at most one can match:
