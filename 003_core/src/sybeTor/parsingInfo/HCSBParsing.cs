@@ -392,7 +392,7 @@ namespace core.sybeTor.parsingInfo
                         if (toParse.CharAt(1) == 'c')
                         {
                             englishParsingOut.Append("coordinating, ", - 1);
-                            if (toParse.Length() > 2)
+                            if (toParse.Length() > 3)
                             {
                                 switch (toParse.CharAt(3))
                                 {
@@ -434,7 +434,7 @@ namespace core.sybeTor.parsingInfo
                             englishParsingOut.Append("subordinating, ", - 1);
                             // The subordinating subtype uses its own letter set, also read at
                             // index 3.
-                            if (toParse.Length() > 2)
+                            if (toParse.Length() > 3)
                             {
                                 switch (toParse.CharAt(3))
                                 {
@@ -615,7 +615,7 @@ namespace core.sybeTor.parsingInfo
                     {
                         englishParsingOut.Append("particle, ", - 1);
                         // The particle subtype is read from index 2, after a separator at index 1.
-                        if (toParse.Length() > 1)
+                        if (toParse.Length() > 2)
                         {
                             switch (toParse.CharAt(2))
                             {
