@@ -385,7 +385,7 @@ namespace core.sybeTor.parsingInfo
 						englishParsingOut.Append("coordinating, ",-1);
 						// The length check is here because database didn't always
 						// have this additional subclassification code
-						if (toParse.Length() > 2)
+						if (toParse.Length() > 3)
 						{ // it does
 							switch (toParse.CharAt(3))
 							{
@@ -425,7 +425,7 @@ namespace core.sybeTor.parsingInfo
 					else if (toParse.CharAt(1) == 's')
 					{ // subordinating
 						englishParsingOut.Append("subordinating, ",-1);
-						if (toParse.Length() > 2)
+						if (toParse.Length() > 3)
 						{ // it does
 							switch (toParse.CharAt(3))
 							{
@@ -585,9 +585,9 @@ namespace core.sybeTor.parsingInfo
 					break;
 				case 'q': // particle
 					englishParsingOut.Append("particle, ",-1);
-					// The check is Length() > 1, but index 2 is read, so a two-character particle
-					// code reaches CharAt(2).
-					if (toParse.Length() > 1)
+					// The subtype letter is read from index 2 only when the code is long enough to
+					// hold it.
+					if (toParse.Length() > 2)
 					{
 						switch (toParse.CharAt(2))
 						{
