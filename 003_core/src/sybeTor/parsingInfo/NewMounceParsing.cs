@@ -97,9 +97,9 @@ namespace core.sybeTor.parsingInfo
 					break;
 				case 'S': // crasis
 					englishParsingOut.Append("Crasis, ",-1);
-					// Case, gender and number are appended only when the code is longer than 4. A
-					// four-letter crasis code such as "SNMS" yields just "Crasis".
-					if (toParse.Length() > 4)
+					// Case, gender and number are appended only when the code has at least 4
+					// characters. A shorter crasis code yields just "Crasis".
+					if (toParse.Length() > 3)
 					{
 						parseCase(toParse.CharAt(1), englishParsingOut);
 						parseGender(toParse.CharAt(2), englishParsingOut);
