@@ -29,7 +29,7 @@ namespace core.sybeTor.search
 
         public InvertedIndex(syleVel ds, Lexicon lex)
         {
-            lexicon = new Lexicon(ds);
+            lexicon = lex ?? new Lexicon(ds);
             mIntComparer = new SimpleIntComparer();
             patternMatcher = new PatternMatcher();
             mLock = new otThreadMutex();
