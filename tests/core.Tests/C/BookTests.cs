@@ -136,6 +136,8 @@ namespace core.Tests.C
             var everywhere = engine.SearchAll("darkness", null);
             Assert.Contains(everywhere.SelectMany(g => g.Children).OfType<IRCSearchHitsInDocumentLink>(),
                 link => link.Document.ProductId == SampleBook.ProductId);
+            // The search pane's progress bar is full once search-all is done.
+            Assert.Equal(1.0f, engine.SearchProgress());
         }
 
         [Fact]

@@ -207,6 +207,8 @@ namespace core.sybeTor.search
         public virtual otArray<RCDisplayableGroup> SearchAll(otMutableString searchTerm, otManagedSearchFilter filter)
         {
             otLibrary library = otLibrary.Instance();
+            mSearchProgresss = 0.0f;
+            mMaxSearchProgress = 7 + library.GetCategories().Length();
             otMutableArray<RCDisplayableGroup> allHits = new otMutableArray<RCDisplayableGroup>();
 
             otSearchParam searchParam = new otSearchParam(); // autorelease	
