@@ -365,6 +365,7 @@ namespace core.sybeTor.search
 				 for (int arrayCount = 0;arrayCount < numSearchStrings;arrayCount++)
 				 {
 					 core.talleVia.types.IArray<int> newWordIDs = this.invertedIndex[this.searchDatabaseIndex].CreateWordIDs(searchStringArray.GetAt(arrayCount), this.searchDatabaseTypes[this.searchDatabaseIndex]);
+					 if (newWordIDs == null) continue;
 					 int[] newWordIDsData = newWordIDs.RawData();
 					 int newWordIDsLength = newWordIDs.Length();
 					 for (int newWordIDsCount = 0;newWordIDsCount < newWordIDsLength;newWordIDsCount++)
