@@ -1147,6 +1147,7 @@ namespace core.sybeTor.search
 							{
 								MoveFilterFromIndexToIndex(cur.GetPriority(), MAX_FILTER_SORT_INDEX);
 								cur.SetPriority(otManagedSearchFilter.SEARCH_FILTER_DEFAULT_ANONYMOUS_RANGE_ID);
+								cur.Save();
 								cv.AppendInt64Value(otManagedSearchEvent.SEARCH_EVENT_FILTER_ID_COL_WCHAR, cur.GetObjectId());
 							}
 							cur = null;
