@@ -314,9 +314,8 @@ namespace core.sybeTor.search.util
 			while (!foundAndSearch && i < eleArr.Length())
 			{
 				otMutableString ele = eleArr.GetAt(i).ToOTMutableString();
-				// Assumes every element is non-empty; an empty element from a double space would
-				// make CharAt(0) out of range.
-				if (ele.CharAt(0) == '(')
+				// An empty element, such as one from a double space, is skipped.
+				if (ele.Length() > 0 && ele.CharAt(0) == '(')
 				{
 					ele.RemoveCharAt(ele.Length() - 1);
 					ele.RemoveCharAt(0);
