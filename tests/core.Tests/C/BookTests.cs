@@ -16,6 +16,7 @@ using core.sybeTor.library.util;
 using core.sybeTor.location;
 using core.sybeTor.navigation;
 using core.sybeTor.search;
+using core.sybeTor.search.util;
 using core.talleVia.types;
 using core.talleVia.util;
 using core.talleVia.storage;
@@ -138,6 +139,17 @@ namespace core.Tests.C
                 link => link.Document.ProductId == SampleBook.ProductId);
             // The search pane's progress bar is full once search-all is done.
             Assert.Equal(1.0f, engine.SearchProgress());
+        }
+
+        [Fact]
+        public void SearchQueryKeepsItsGroupsAndCountsEachWildcardGroupApart()
+        {
+            // A group among other words is formatted once, in place; a word after it still joins an OR.
+            Assert.Equal("god (light | life) day", otSearchString.CreateFormattedString("god (light | life) day", true, 0).GetString());
+            Assert.Equal("((light | life) god) | day", otSearchString.CreateFormattedString("(light | life) god | day", true, 0).GetString());
+            // In a phrase, each group between wildcards gets the distance of its own words.
+            Assert.Equal("(((the | a) beginning  1wo)* god 0vo)", otSearchString.CreateFormattedString("\"(the | a) beginning * god\"", true, 0).GetString());
+            Assert.Equal("((in the  1wo)* (god created  1wo)* earth 0vo)", otSearchString.CreateFormattedString("\"in the * god created * earth\"", true, 0).GetString());
         }
 
         [Fact]

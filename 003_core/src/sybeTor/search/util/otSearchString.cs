@@ -129,7 +129,7 @@ namespace core.sybeTor.search.util {
 							// The inner expression is formatted by its own instance, then spliced
 							// back over the original text; an error inside it sets this instance's
 							// error too.
-							otString parenthesisExpression = searchStringToModify.Substring(lastOpIndex + 1, closeParenthesisIndex + 1);
+							otString parenthesisExpression = searchStringToModify.Substring(lastOpIndex + 1, closeParenthesisIndex);
 							otSearchString parenFormatter = new otSearchString(parenthesisExpression.ToPlatformString());
 							parenFormatter.FormatSearchString(allowWithinVerseOption);
 							parenthesisExpression = parenFormatter.searchStringToModify.ToOTString();
@@ -142,8 +142,8 @@ namespace core.sybeTor.search.util {
 							searchStringToModify.RemoveSubstring(lastOpIndex + 1, closeParenthesisIndex - (lastOpIndex + 1));
 							searchStringToModify.InsertAt(lastOpIndex + 1, parenthesisExpression.ToPlatformString());
 
-                            lastOpIndex = closeParenthesisIndex + 2 + searchStringToModify.Length() - ( closeParenthesisIndex - (lastOpIndex + 1));
-							lastOpIndex += searchStringToModify.Length() + 3;
+                            lastOpIndex = closeParenthesisIndex + 2 - ( closeParenthesisIndex - (lastOpIndex + 1));
+							lastOpIndex += parenthesisExpression.Length();
 							isFirstExpression = false;
 						}
 					} else if(searchStringToModify.CharAt(lastOpIndex) == '|') {
@@ -356,10 +356,10 @@ namespace core.sybeTor.search.util {
 							minAndMaxNumberOfResults = null;
 						}
 
-						currentIndex = endParenthesisIndex + 2;
 						if(exprCount == 0) {
 							expressionStartIndex = currentIndex;
 						}
+						currentIndex = endParenthesisIndex + 2;
 
 						exprCount++;
 
@@ -401,6 +401,8 @@ namespace core.sybeTor.search.util {
 						currentIndex += 2;
 						expressionStartIndex = currentIndex;
 						exprCount = 0;
+						numResultsMin = 0;
+						numResultsMax = 0;
 					} else {
 						int spaceIndex = searchStringToModify.IndexOf(currentIndex,' ');
 
