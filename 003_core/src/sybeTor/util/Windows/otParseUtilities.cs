@@ -91,7 +91,7 @@ namespace core.sybeTor.parsingInfo
         {
             talleVia.util.otArray<talleVia.types.otString> lemmas = GetLemmasForWord((talleVia.types.otString)word);
             if (lemmas != null) {
-                return System.Linq.Enumerable.ToList(System.Linq.Enumerable.Cast<string>(lemmas));
+                return System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(System.Linq.Enumerable.Cast<talleVia.types.otString>(lemmas), l => (string)l));
             }
             else {
                 return null;
