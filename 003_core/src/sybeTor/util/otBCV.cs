@@ -424,6 +424,7 @@ namespace core.sybeTor.util {
 			tag.Append ((string)AsString ());
 			tag.Append ("</xb>");
 
+			buff.Clear ();
 			buff.Append ((string)tag);
 
 			tag = null;
@@ -447,6 +448,7 @@ namespace core.sybeTor.util {
 			tag.Append ((string)AsString ());
 			tag.Append ("</xb>");
 
+			buff.Clear ();
 			buff.Append ((string)tag);
 
 			tag = null;
