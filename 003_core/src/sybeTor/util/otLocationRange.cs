@@ -175,7 +175,7 @@ namespace core.sybeTor.util {
 					s.Append(solteVel.GetShortBookName(iStartBook, bUseShortForm));
 					s.Append(" ");
 					s.Append(solteVel.GetFormattedVerseNumber(iStartChapter, bUseShortForm));
-					if (iStartChapter < 200) {
+					if (iEndVerse < 200) {
 						s.Append(":");
 						s.Append(solteVel.GetFormattedVerseNumber(iStartVerse, bUseShortForm));
 						s.Append("-");
