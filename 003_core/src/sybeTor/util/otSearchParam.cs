@@ -420,7 +420,7 @@ namespace core.sybeTor.util {
 								i++;
 							}
 							if (ch == ' ') {
-								i++;
+								i--;
 							}
 						}
 
