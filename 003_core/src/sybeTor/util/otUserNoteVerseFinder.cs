@@ -1065,6 +1065,9 @@ namespace core.sybeTor.util
 
 							if (is_dash_char(delimChar))
 							{
+								stored_with_colon.Append(nextRef, -1);
+								stored_with_colon.Append(delimChar);
+								nextRef.Clear();
 
 								delimChar = mOriginalText.CharAt(++mWordIndex);
 								while (delimChar >= '0' && delimChar <= '9')
