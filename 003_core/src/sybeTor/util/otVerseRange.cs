@@ -407,10 +407,10 @@ namespace core.sybeTor.util {
       }
       xmlTag.Append('>');
       // Both this and the result share mRefText, so the buffer is cleared first and the finished
-      // tag appended afterwards; the returned object is overwritten by the next formatting call.
+      // tag copied over it afterwards; the returned object is overwritten by the next formatting call.
       xmlTag.Append(use_original_ref_text ? OriginalRef() : AsString());
       xmlTag.Append("</xb>");
-      mRefText.Append(xmlTag);
+      mRefText.Strcpy(xmlTag);
       xmlTag = null;
       return mRefText;
     }
