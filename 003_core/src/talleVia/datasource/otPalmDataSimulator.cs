@@ -258,7 +258,7 @@ namespace core.talleVia.datasource
 
         public virtual void ParseRecordTableFromByteArrayOfRecords(otMutableArray<otByteArray> records)
         {
-            if (records.Length() > mRecordTableLength || mRecordOffsetTable == null)
+            if (records.Length() >= mRecordTableLength || mRecordOffsetTable == null)
             {
                 if (mRecordOffsetTable != null)
                 {
@@ -270,12 +270,12 @@ namespace core.talleVia.datasource
             }
 
             int offsetFileRecord = 78; //78 bytes
-            offsetFileRecord += (mRecordTableLength * 8);
+            offsetFileRecord += ((records.Length() + 1) * 8);
 
             mRecordOffsetTable[0] = offsetFileRecord;
             offsetFileRecord += 6746;
 
-            for (int i = 0; i < mRecordTableLength - 1; i++)
+            for (int i = 0; i < records.Length(); i++)
             {
                 otByteArray arrayOfBytes = records.GetAt(i);
                 if (arrayOfBytes != null)
