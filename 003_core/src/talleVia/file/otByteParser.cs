@@ -536,21 +536,27 @@ namespace core.talleVia.file
                     val = 9;
                     break;
                 case (byte)'A':
+                case (byte)'a':
                     val = 10;
                     break;
                 case (byte)'B':
+                case (byte)'b':
                     val = 11;
                     break;
                 case (byte)'C':
+                case (byte)'c':
                     val = 12;
                     break;
                 case (byte)'D':
+                case (byte)'d':
                     val = 13;
                     break;
                 case (byte)'E':
+                case (byte)'e':
                     val = 14;
                     break;
                 case (byte)'F':
+                case (byte)'f':
                     val = 15;
                     break;
             }
