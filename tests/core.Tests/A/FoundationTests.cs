@@ -190,6 +190,20 @@ namespace core.Tests.A
             Assert.Throws<otException>(() => download.doTask(new otCancelationToken()));
             Assert.Null(folder.GetFile("none.sqlite"));
         }
+
+        [Fact]
+        public void ResponseTextKeepsCharactersSplitAcrossReads()
+        {
+            // The é straddles the first 512-byte read.
+            string text = new string('a', 511) + "é ὁ λόγος";
+            Directory.CreateDirectory(Path.Combine(CoreFixture.Services.Folder, "templates"));
+            File.WriteAllText(Path.Combine(CoreFixture.Services.Folder, "templates", "utf8.txt"), text);
+
+            using (otInputStream stream = otHTTPConnection.CreateInstance().Open(ServerUrl("/templates/files/utf8.txt"), null, null))
+            {
+                Assert.Equal(text, stream.ToOTString().ToPlatformString());
+            }
+        }
     }
 
     internal class CountingListener : INotificationListener

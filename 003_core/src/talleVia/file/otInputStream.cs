@@ -81,10 +81,10 @@ namespace core.talleVia.file
 			{
 				var dataBytes = new byte[length];
 				var numRead = read(dataBytes, 0, length);
-				// GetChars returns the number of chars it produced. Subtracting dataOffset from
-				// that means the result is correct only when dataOffset is 0.
+				// GetChars returns the number of chars it produced, which is the count returned
+				// here.
 				numRead = otEncoding.Utf8().GetChars(dataBytes, 0, 
-					numRead, pData, dataOffset) - dataOffset;
+					numRead, pData, dataOffset);
 				dataBytes = null;
 				return numRead;
 			}
@@ -187,20 +187,20 @@ namespace core.talleVia.file
 		public override otString ToOTString()
 		{
 			var retStr = otMutableString.CreateMutableString();
-			// One extra slot leaves room for the '\0' written after a full chunk of 512 chars.
-			char[] theData = new char[512+1];
+			var decoder = System.Text.Encoding.UTF8.GetDecoder();
+			var theBytes = new byte[512];
+			// One extra slot leaves room for the '\0' written after a full chunk of decoded chars.
+			char[] theData = new char[System.Text.Encoding.UTF8.GetMaxCharCount(512)+1];
 			var noMoreData = false;
 			while (!noMoreData)
 			{
-				var numCharsRead = this.readChars(theData, 0, 512, ENCODING_UTF_8);
+				var numBytesRead = this.read(theBytes, 0, 512);
+				noMoreData = numBytesRead <= 0;
+				var numCharsRead = decoder.GetChars(theBytes, 0, noMoreData ? 0 : numBytesRead, theData, 0, noMoreData);
 				if (numCharsRead > 0)
 				{
 					theData[numCharsRead] = '\0';
 					retStr.Append(theData, -1);
-				}
-				else
-				{
-					noMoreData = true;
 				}
 			}
 			theData =null ;
