@@ -433,8 +433,8 @@ namespace core.talleVia.file
 			}
 
 			otByteArray bytes = null;
-			// otFileLength excludes the header, but there is no seek past the header here, so the
-			// read starts at the current position.
+			// otFileLength excludes the header, so the read starts just past the header.
+			SeekToEndOfRalvoLiaBinaryHeader ();
 			var length = otFileLength();
 			if (length > 0)
 			{
@@ -667,6 +667,7 @@ namespace core.talleVia.file
 			}
 			data = null;
 			buildr = null;
+			mReadRalvoLiaBinaryHeader = false;
 		}
 
 
@@ -692,6 +693,7 @@ namespace core.talleVia.file
 			// The checks compare the bytes as unsigned values (0..255), which matches the
 			// signature written above.
 			var ralvoLiaBinaryHeaderPrefix = new byte[8];
+			Seek(0, otEnum.SeekDir.Seek_Set);
 			var numBytesRead = Read(ralvoLiaBinaryHeaderPrefix,8);
 
 			// All fields are reset before parsing, so a failed or repeated read never leaves stale
