@@ -253,13 +253,14 @@ namespace core.talleVia.graphics {
 
             alpha               = color.alpha;
 
-	        // A null name in the source leaves this object's current name in place, so the names
-	        // of the two colours can differ after the copy. A non-null name is copied character by
+	        // A null name in the source clears this object's name, so GetName resolves it from the
+	        // copied colorId. A non-null name is copied character by
 	        // character into this object's own string, so the two do not share it.
 	        if (color.user_name != null) {
 		        if (this.user_name == null) this.user_name = otMutableString.CreateMutableString();
 		        this.user_name.Strcpy((string) color.user_name);
 	        }
+	        else this.user_name = null;
             identifier          = color.identifier;
             colorId             = color.colorId;
 
@@ -595,9 +596,8 @@ namespace core.talleVia.graphics {
 		    double C	= this.GetChroma();
 		    double L	= this.GetLightness();
 		
-		    // The divisor is 2L at or below the midpoint and 2 - 2L above it. L=0 returns 0 to
-		    // avoid dividing by zero. L=1 needs pure white, and then C is 0, so the result is 0/0,
-		    // which gives NaN.
+		    // The divisor is 2L at or below the midpoint and 2 - 2L above it. L=0 and L=1 return 0
+		    // to avoid dividing by zero.
 		    if(L <= 0.5) {
 			    if(L != 0)
 				    return C / (2 * L);
@@ -605,7 +605,10 @@ namespace core.talleVia.graphics {
 			    return 0;
 		    }
 
-		    return (C / (2 - 2 * L));
+		    if(L != 1)
+			    return (C / (2 - 2 * L));
+
+		    return 0;
 	    }
     	
 	    public virtual double GetValue() {
