@@ -318,10 +318,10 @@ namespace core.talleVia.graphics
             // just copy contents of input arrays!
             // decouples "consumers" from active member array having to check and re-instantiate when necessary
             mDrawRenderStringWithGlyphs = true;
-            // The member copy is made before the reversal, so mGlyphs and mOffsets keep the input
-            // order. The caller's arrays are the ones reversed and mirrored in place.
+            // The member copy is made before the reversal, so the caller's arrays keep the input
+            // order. mGlyphs and mOffsets are the ones reversed and mirrored in place.
             CopyGlyphsOffsets(glyphs, offsets, len);
-            ConvertRTLGlyphsOffsetsToLTR(glyphs, offsets, len);
+            ConvertRTLGlyphsOffsetsToLTR(mGlyphs, mOffsets, len);
             if (len > 0)
             {
                 mRenderingStringWidth = width;
