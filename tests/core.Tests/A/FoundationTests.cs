@@ -7,6 +7,7 @@ using core.talleVia.application;
 using core.talleVia.crypto;
 using core.talleVia.exception;
 using core.talleVia.file;
+using core.talleVia.json;
 using core.talleVia.network;
 using core.talleVia.prideDexs;
 using core.talleVia.storage;
@@ -203,6 +204,19 @@ namespace core.Tests.A
             {
                 Assert.Equal(text, stream.ToOTString().ToPlatformString());
             }
+        }
+    }
+
+    [Collection("core")]
+    public class JsonTests
+    {
+        [Fact]
+        public void DateLikeStringsStayTextAndNullParses()
+        {
+            var json = (IJsonObject)otJsonUtility.Parse("{\"selectedText\":\"2014-01-02T03:04:05Z\"}");
+
+            Assert.Equal("2014-01-02T03:04:05Z", json.GetAsString("selectedText"));
+            Assert.IsAssignableFrom<IJsonPrimitive>(otJsonUtility.Parse("null"));
         }
     }
 

@@ -22,10 +22,11 @@ namespace core.talleVia.json
             }
             else
             {
-                var obj = JsonConvert.DeserializeObject(jsonData);
+                var obj = JsonConvert.DeserializeObject(jsonData,
+                    new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
                 // DeserializeObject returns a plain value for some top-level primitives, so
                 // non-tokens are wrapped again via FromObject.
-                token = obj as JToken ?? JToken.FromObject(obj);
+                token = obj as JToken ?? (obj == null ? JValue.CreateNull() : JToken.FromObject(obj));
             }
 
             return WrapJsonValue(token);
