@@ -47,7 +47,7 @@ namespace core.talleVia.json.windows
                 case JTokenType.Integer:
                     // Numbers use round-trip format so parsing the string gives back the same
                     // double; booleans become "1" and "0".
-                    return jsonValue.Value<double>().ToString("R");
+                    return jsonValue.Value<double>().ToString("R", CultureInfo.InvariantCulture);
                 case JTokenType.Boolean:
                     return jsonValue.Value<bool>() ? "1" : "0";
                 default:
@@ -67,7 +67,7 @@ namespace core.talleVia.json.windows
                     return 0d;
                 case JTokenType.String:
                     double val;
-                    return !double.TryParse(jsonValue.Value<string>(), out val) ? 0d : val;
+                    return !double.TryParse(jsonValue.Value<string>(), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out val) ? 0d : val;
                 case JTokenType.Null:
                     return 0d;
                 default:
