@@ -79,12 +79,18 @@ namespace core.talleVia.logging
 
         public virtual void AddListener(ILogListener listener)
         {
-            mListeners.Append(listener);
+            lock (mLock)
+            {
+                mListeners.Append(listener);
+            }
         }
 
         public virtual void RemoveListener(ILogListener listener)
         {
-            mListeners.Remove(listener);
+            lock (mLock)
+            {
+                mListeners.Remove(listener);
+            }
         }
 
         public virtual void LogDebug(string message)
@@ -244,10 +250,16 @@ namespace core.talleVia.logging
         /// </summary>
         protected virtual void _logMessage(otLogMessage message)
         {
-            var count = mListeners.Length();
+            otArray<ILogListener> listeners;
+            lock (mLock)
+            {
+                listeners = mListeners.CopyToArray<ILogListener>();
+            }
+
+            var count = listeners.Length();
             for (var i = 0; i < count; i++)
             {
-                var listener = mListeners.GetAt(i);
+                var listener = listeners.GetAt(i);
                 if (listener != null) listener.LogMessage(message);
             }
         }
