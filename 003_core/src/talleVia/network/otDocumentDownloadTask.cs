@@ -109,19 +109,23 @@ namespace core.talleVia.network
                     // destination folder before the remaining files finish.
                     if (download.GetURL().GetFile().Equals("manifest", true) || download.GetURL().GetFile().Equals("product_manifest", true))
                     {
-                        if (download.GetFileName().Equals("manifest.xml", true))
+                        if (!token.CancelRequested() && download.GetFileName().Equals("manifest.xml", true))
                         {
                             String fileName = download.GetFileName().ToPlatformString();
-                            tempFolder.GetFile(fileName).Move(download.GetDestinationFolder(), fileName, true);
+                            IStorageFile manifestFile = tempFolder.GetFile(fileName);
+                            if (manifestFile != null)
+                                manifestFile.Move(download.GetDestinationFolder(), fileName, true);
                             core.sybeTor.library.drm.DRMManager.Instance().RefreshManifestFromFolder(download.GetDestinationFolder());
                         }
                     }
                     // Cover images are also moved early, so the cover can be built and shown
                     // without waiting for the rest of the document.
-                    if (download.IsCoverImage())
+                    if (download.IsCoverImage() && !token.CancelRequested())
                     {
                         String fileName = download.GetFileName().ToPlatformString();
-                        tempFolder.GetFile(fileName).Move(download.GetDestinationFolder(), fileName, true);
+                        IStorageFile coverFile = tempFolder.GetFile(fileName);
+                        if (coverFile != null)
+                            coverFile.Move(download.GetDestinationFolder(), fileName, true);
                         otCoverImage cover = otCoverImage.CreateDownloadedCoverForProductId(mDefinition.GetProductId());
                         if (cover != null)
                         {
