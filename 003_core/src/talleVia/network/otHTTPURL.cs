@@ -234,6 +234,10 @@ namespace core.talleVia.network
                     mPath.Strncpy(locUrl, locLastOffset);
                     locUrl.SetToSubstring(locLastOffset + 1, locUrl.Length() - (locLastOffset + 1));
                 }
+                else if (locLastOffset == 0)
+                {
+                    locUrl.SetToSubstring(1, locUrl.Length() - 1);
+                }
             }
 
             // Is there a filename and a query?
@@ -253,9 +257,9 @@ namespace core.talleVia.network
                 // Get all the extraneous data if any.
                 if (locUrl.Length() > 0)
                 {
-                    // Unescaping happens before splitting, so an encoded '&' or '=' inside a value
-                    // will split it wrongly.
-                    otArray<otString> locParamData = otStringUtilities.CreateStringByUnescapingEntitiesForURL(locUrl).Explode('&');
+                    // Splitting happens before unescaping, so an encoded '&' or '=' inside a value
+                    // stays part of that value.
+                    otArray<otString> locParamData = locUrl.Explode('&');
 
                     if (locParamData.Length() > 0)
                     {
@@ -276,7 +280,7 @@ namespace core.talleVia.network
 
                                     if (locKey.Length() > 0 && locVal.Length() > 0)
                                     {
-                                        mQuery.SetValueForKey(locKey, locVal);
+                                        mQuery.SetValueForKey(otStringUtilities.CreateStringByUnescapingEntitiesForURL(otMutableString.CreateMutableString(locKey)), otStringUtilities.CreateStringByUnescapingEntitiesForURL(otMutableString.CreateMutableString(locVal)));
                                     }
                                 }
                             }
