@@ -178,7 +178,7 @@ namespace core.talleVia.settings
 
         public virtual bool EmailPasswordReset(otString email)
         {
-            bool isError = false;
+            bool emailSent = false;
 
             otMutableString passwordResetUrl = otMutableString.CreateMutableString(otRalvoLiaUrlManager.GetServerAccountPasswordResetUrlAsString());
             passwordResetUrl.Append("?email=");
@@ -197,14 +197,14 @@ namespace core.talleVia.settings
                 otString resultString = inputStream.ToOTString();
                 if (resultString != null)
                 {
-                    if (resultString.IndexOfSubstring(0, "Email Sent", false) > 0)
+                    if (resultString.IndexOfSubstring(0, "Email Sent", false) >= 0)
                     {
-                        isError = true;
+                        emailSent = true;
                     }
                 }
             }
 
-            return isError;
+            return emailSent;
         }
 
         public virtual otAnonymousSignInActionResponse CreateAnonymousSignInActionFromServerResponse(
