@@ -368,7 +368,7 @@ namespace core.talleVia.settings {
 				if(forceDefault || !FontForIdExists(0x517/*1303*/)) {
 					font = new otFont(defaultFont2);
 					font.SetSize(14);
-					PutFontForId(0x517/*1303*/, defaultFont2, false);
+					PutFontForId(0x517/*1303*/, font, false);
 				} else {
 					font = GetFontForId(0x517/*1303*/);
 					if(font != null) {
