@@ -56,6 +56,25 @@ namespace core.Tests.H
         }
 
         [Fact]
+        public void SignInToAnotherAccountStoresThatAccountsCustomerId()
+        {
+            SignIn();
+            var passwords = IoC.Get<IPasswordManager>();
+            // The credentials stay while the customer id is not known yet, as after a settings migration.
+            core.Properties.Settings.Default.LastKnownCustomerId = 0;
+            try
+            {
+                Assert.True(passwords.AttemptToSetRalvoLiaUsernameAndPassword("second." + Email, Password, true));
+                Assert.True(RalvoLiaAccountManager.Instance().Login("second." + Email, Password));
+                Assert.Equal(RalvoLiaAccountManager.Instance().GetLastCustomerId(), passwords.GetRalvoLiaCustomerId(false));
+            }
+            finally
+            {
+                Assert.True(passwords.AttemptToSetRalvoLiaUsernameAndPassword(Email, Password, false));
+            }
+        }
+
+        [Fact]
         public void SignInWithAWrongPasswordIsRefusedAndKeepsTheAccountSignedIn()
         {
             SignIn();

@@ -98,7 +98,7 @@ namespace core.talleVia.settings
 			{
 				// Read before storing new credentials so the change notification carries the
 				// previous account's id.
-				oldCustomerId = _getRalvoLiaCustomerIdUsingServerIfNecessary();
+				oldCustomerId = GetRalvoLiaCustomerId(false);
 				_putUsernameAndPasswordForDomain(@"ralvolia.com", 
 					(otString) user, (otString) pass);
 				newCustomerId = _accountManager.GetLastCustomerId();

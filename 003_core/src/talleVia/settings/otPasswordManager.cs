@@ -120,7 +120,7 @@ namespace core.talleVia.settings
                     {
                         if (result)
                         {
-                            oldCustomerId = _getRalvoLiaCustomerIdUsingServerIfNecessary();
+                            oldCustomerId = GetRalvoLiaCustomerId(false);
                             _putUsernameAndPasswordForDomain("ralvolia.com", user, pass);
                             newCustomerIdString = otString.StringWithInteger(RalvoLiaAccountManager.Instance().GetLastCustomerId());
                             readerSettings.PutStringForId(CustomerIdSettingId, newCustomerIdString, false);
