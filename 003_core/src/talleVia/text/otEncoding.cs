@@ -60,10 +60,10 @@ namespace core.talleVia.text
                 {
                     locReturnValue = s_utf8 = new otUtf8Encoding();
                 }
+                locReturnValue = s_utf8;
             }
 
-            // If another thread won the race, this returns null rather than the existing s_utf8,
-            // so callers should be ready for a null on first use.
+            // If another thread won the race, this returns the existing s_utf8.
             return locReturnValue;
         }
 
@@ -84,10 +84,10 @@ namespace core.talleVia.text
                 {
                     locReturnValue = s_utf16 = new otUtf16Encoding();
                 }
+                locReturnValue = s_utf16;
             }
 
-            // As in Utf8, a caller that loses the creation race gets null here instead of the
-            // shared instance.
+            // As in Utf8, a caller that loses the creation race gets the shared instance here.
             return locReturnValue;
         }
 
