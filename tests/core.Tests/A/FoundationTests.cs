@@ -11,6 +11,7 @@ using core.talleVia.json;
 using core.talleVia.network;
 using core.talleVia.prideDexs;
 using core.talleVia.storage;
+using core.talleVia.thread;
 using core.talleVia.types;
 using core.talleVia.xml.sax2;
 using core.talleVia.xml.sax2.nodes;
@@ -171,6 +172,58 @@ namespace core.Tests.A
             var entities = new RecordingSaxDelegate();
             new otCoreSaxReader().StartParsing(new otMemoryStream(otString.CreateString(otCoreSaxReader.XHtmlEntityDTD + "<p>a&nbsp;b&amp;c</p>")), entities);
             Assert.Contains("text:a\u00a0b&c", entities.Events);
+        }
+
+        [Fact]
+        public void DomPathOfABlockRebuildsItsAncestorsAttribute()
+        {
+            var div = core.talleVia.xml.dom2.otDomParser.CreateDOMFromString("<div data-refs='[\"Gen.1.1\",[\"John.1.1\"]]'><p>Jesus wept.</p></div>").GetRootElement();
+            var p = (otXmlElement)div.GetChildren().GetAt(0);
+
+            var rebuilt = otXmlElement.BuildDOMStackFromString(p.GetDOMPathToThisElement(true, true)).Peek();
+
+            Assert.Equal("div", rebuilt.GetName());
+            Assert.Equal("[\"Gen.1.1\",[\"John.1.1\"]]", rebuilt.GetAttr("data-refs"));
+        }
+    }
+
+    /// <summary>A task that runs the given action with its token.</summary>
+    internal class ActionTask : prideDex, ITask
+    {
+        private readonly Action<otCancelationToken> mAction;
+
+        public ActionTask(Action<otCancelationToken> action) { mAction = action; }
+
+        public void doTask(otCancelationToken token) { mAction(token); }
+        public string TaskName() { return "test task"; }
+    }
+
+    [Collection("core")]
+    public class TaskTests
+    {
+        [Fact]
+        public void TasksQueuedAfterCancelAllStillRun()
+        {
+            var controller = new otSerialTaskController();
+            var started = new ManualResetEventSlim();
+            controller.EnqueueTask(new ActionTask(token => { started.Set(); while (!token.CancelRequested()) Thread.Sleep(10); }));
+            controller.StartQueuedTasks();
+            Assert.True(started.Wait(TimeSpan.FromSeconds(10)));
+
+            controller.CancelAll();
+            var ran = new ManualResetEventSlim();
+            controller.EnqueueTask(new ActionTask(token => ran.Set()));
+            controller.StartQueuedTasks();
+
+            Assert.True(ran.Wait(TimeSpan.FromSeconds(10)));
+        }
+
+        [Fact]
+        public void ATaskThatThrowsStopsRunning()
+        {
+            var runner = otTaskRunner.StartNew(new ActionTask(token => throw new InvalidOperationException("no data")), true, false, null);
+
+            Assert.True(SpinWait.SpinUntil(() => !runner.IsRunning(), TimeSpan.FromSeconds(10)));
         }
     }
 

@@ -110,14 +110,15 @@ namespace core.talleVia.thread
 
 
 		/// <summary>
-		/// Cancelling a task does not trigger its finish handler, so mTaskRunner stays set. Later
-		/// StartQueuedTasks calls then do nothing.
+		/// Cancelling a task does not trigger its finish handler, so mTaskRunner is cleared here. Later
+		/// StartQueuedTasks calls can then start new tasks.
 		/// </summary>
 		public virtual void CancelAll()
 		{
 			lock (mQueueLock) {
 				if (mTaskRunner != null) {
 					mTaskRunner.RequestCancel();
+					mTaskRunner = null;
 				}
 				mQueue.Clear();
 			}
