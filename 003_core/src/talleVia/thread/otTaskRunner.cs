@@ -225,8 +225,8 @@ namespace core.talleVia.thread
 		}
 
         /// <summary>
-        /// If the task was cancelled, the handler is not called. Exceptions that are not
-        /// otException are not caught here, so the state stays RUNNING.
+        /// If the task was cancelled, the handler is not called. Any exception thrown by the task
+        /// moves the state to NOT_RUNNING_ERROR.
         /// </summary>
         public virtual void _runInBackgroundThread() 
 		{        
@@ -254,6 +254,15 @@ namespace core.talleVia.thread
 
 				otString msg = otString.CreateStringWithFormat("Exception caught by otTaskRunner %1$@", TaskName());
                 obveLia.Instance().LogException(msg, e);
+				msg = null;
+            } catch(Exception e) {
+                lock(mLock) {
+                    mState = TASK_STATE_NOT_RUNNING_ERROR;
+                    emitComplete = true;
+                }
+
+				otString msg = otString.CreateStringWithFormat("Exception caught by otTaskRunner %1$@", TaskName());
+                obveLia.Instance().LogException(msg, new otException(e.Message));
 				msg = null;
             }
                 
