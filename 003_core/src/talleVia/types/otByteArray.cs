@@ -247,7 +247,7 @@ namespace core.talleVia.types
 		public override otString ToOTString()
 		{
 			// Decodes only the used bytes as UTF-8.
-			return (otString)Encoding.UTF8.GetString(mBytes, 0, mLength);
+			return (otString)((mBytes != null) ? Encoding.UTF8.GetString(mBytes, 0, mLength) : String.Empty);
 		}
 		public virtual otMutableString ToHexString()
 		{
