@@ -364,6 +364,8 @@ namespace core.talleVia.types
         public override void AppendUTF8String(byte[] str, int count = -1)
         {
             var byteCount = count >= 0 ? count : str.IndexOf(b => b == 0);
+            if (byteCount < 0)
+                byteCount = str.Length;
             Append(Encoding.UTF8.GetString(str, 0, byteCount));
         }
 
@@ -614,7 +616,7 @@ namespace core.talleVia.types
 
             // The list becomes one character class after escaping, so each listed character is
             // removed on its own.
-            string pattern = "[" + Regex.Escape(list) + "]";
+            string pattern = "[" + Regex.Escape(list).Replace("-", "\\-").Replace("]", "\\]") + "]";
             string newStr = Regex.Replace(cleanString, pattern, string.Empty);
             SetContents(newStr);
         }
