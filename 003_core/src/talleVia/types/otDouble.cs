@@ -56,14 +56,17 @@ namespace core.talleVia.types
 		public virtual void SetValue(double value)
 		{
 			mValue = value;
+			mHashedValue = 0;
 		}
 		public virtual void Increment()
 		{
 			mValue++;
+			mHashedValue = 0;
 		}
 		public virtual void Decrement()
 		{
 			mValue--;
+			mHashedValue = 0;
 		}
 		public override otString ToOTString()
 		{
@@ -77,7 +80,7 @@ namespace core.talleVia.types
 		}
 		/// <summary>
 		/// Only the unseeded hash is cached. A hash of 0 is never treated as cached, so it is
-		/// recomputed each call; SetValue and Increment here do not clear the cache.
+		/// recomputed each call; SetValue, Increment and Decrement clear the cache.
 		/// </summary>
 		public override long GetHash(long initval)
 		{
