@@ -288,7 +288,7 @@ namespace core.talleVia.types
 					// Checked before the general "s" branch, so "radius" becomes "radii" instead
 					// of being returned as is.
 					var str = otMutableString.CreateMutableString( word.Substring( 0, word.Length() - 2 ) );
-					str.Append( "ii" );
+					str.Append( "i" );
 					result = str.ToOTString();
 				}
 				else if( word.EndsWith( "datum", false ) )
