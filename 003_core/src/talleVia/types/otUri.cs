@@ -34,14 +34,14 @@ namespace core.talleVia.types
 				// The Uri.MakeRelativeUri method requires that both Uris being compared are absolute
 				// Since we are only interested in the relative paths (not the Scheme or Host) we
 				// set artificial Uri Scheme and Host properties then remove them after the call to MakeRelativeUri
-				targetUri = new Uri("ot-temp://" + targetUriStr, UriKind.Absolute);
+				targetUri = new Uri("ot-temp://" + (targetUriStr.StartsWith("/") ? "" : "/") + targetUriStr, UriKind.Absolute);
 			}
 			var sourceUri = new Uri(sourceUriStr, UriKind.RelativeOrAbsolute);
 			if (!sourceUri.IsAbsoluteUri)
 			{
 				// The source borrows the target's scheme and host so both share the same root and
 				// only paths differ.
-				sourceUri = new Uri(string.Format("{0}://{1}{2}", targetUri.Scheme, targetUri.Host, sourceUriStr), UriKind.Absolute);
+				sourceUri = new Uri(string.Format("{0}://{1}{2}{3}", targetUri.Scheme, targetUri.Host, sourceUriStr.StartsWith("/") ? "" : "/", sourceUriStr), UriKind.Absolute);
 			}
 			var result = targetUri.MakeRelativeUri(sourceUri).OriginalString;
 			// Strips the placeholder scheme in case the result came back absolute.
