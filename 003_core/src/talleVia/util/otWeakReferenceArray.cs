@@ -175,7 +175,7 @@ namespace core.talleVia.util
             IObject _object = null;
             lock (mLock)
             {
-                _object = mObjects.GetAt(index);
+                _object = mObjects.GetAt(index).Get();
             }
             return _object;
         }
