@@ -419,6 +419,14 @@ namespace core.talleVia.xml.sax2.nodes
 					otString tag = parts.GetAt(tagIndex);
 					int bracketLocation = tag.IndexOf(0, '[');
 					int EndBracketLocation = tag.IndexOf(0, ']');
+					// The attribute section ends at the last ']', since quoted values may contain brackets.
+					while (EndBracketLocation >= 0 && EndBracketLocation + 1 < tag.Length())
+					{
+						int nextBracketLocation = tag.IndexOf(EndBracketLocation + 1, ']');
+						if (nextBracketLocation < 0)
+							break;
+						EndBracketLocation = nextBracketLocation;
+					}
 					otString tagName = tag;
 					// Only a '[' after position 0 counts; a segment starting with '[' keeps its
 					// whole text as the name.
@@ -443,9 +451,9 @@ namespace core.talleVia.xml.sax2.nodes
 									// by block id produce the same stack.
 									if (!attrName.Equals(ATTRIBUTE_BLOCK_ID, true))
 									{
-										otMutableString attrValue =
-											otStringUtilities.CreateStringByUnescapingEntitiesForURL(attribute.Substring(
-												equalLocation + 1, attribute.Length() - 1));
+										otMutableString attrValue = otMutableString.CreateMutableString(
+											otStringUtilities.CreateStringByUnescapingEntitiesForXML(attribute.Substring(
+												equalLocation + 1, attribute.Length() - 1)).ToPlatformString());
 										// Strips the single quotes that AppendAttributesString
 										// wraps around each value.
 										if (attrValue.Length() > 0 && attrValue.CharAt(0) == '\'')
