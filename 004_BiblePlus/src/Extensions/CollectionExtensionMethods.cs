@@ -385,9 +385,12 @@ namespace BiblePlus.Extensions
 		                                                     )
 		{
 			var seenValues = new HashSet<TValue>();
-			return enumerable.Select(item => new { item, compareValue = compareValueAccessor(item) })
-			                 .Where(a => seenValues.Add(a.compareValue))
-			                 .Select(a => a.item);
+			foreach (var distinctItem in enumerable.Select(item => new { item, compareValue = compareValueAccessor(item) })
+			                                       .Where(a => seenValues.Add(a.compareValue))
+			                                       .Select(a => a.item))
+			{
+				yield return distinctItem;
+			}
 		}
 
 		/// <summary>
