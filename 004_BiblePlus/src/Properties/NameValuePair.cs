@@ -24,10 +24,10 @@ namespace BiblePlus.Properties
 		}
 
 		[NotNull]
-		public string Name { get; }
+		public string Name { get; set; }
 
 		[NotNull]
-		public string Value { get; }
+		public string Value { get; set; }
 
 		public override bool Equals(object obj)
 		{
@@ -54,7 +54,7 @@ namespace BiblePlus.Properties
 			unchecked
 			{
 				// The null checks cover instances built by the parameterless constructor, whose
-				// Name and Value stay null.
+				// Name and Value start out null.
 				return ((Name?.GetHashCode() ?? 0) * 397) ^ (Value?.GetHashCode() ?? 0);
 			}
 		}
