@@ -60,7 +60,10 @@ namespace BiblePlus.Properties
          // Consumes the wrapper element, then every following element the serializer recognises,
          // stopping at the first it does not. Entries are appended to any already held; nothing is
          // cleared first.
+         bool isEmpty = reader.IsEmptyElement;
          reader.ReadStartElement();
+         if (isEmpty)
+            return;
          while (Serializer.IsStartObject(reader))
             _users.Add((UserSettingsData)Serializer.ReadObject(reader));
          reader.ReadEndElement();
