@@ -28,6 +28,8 @@ namespace BiblePlus.Utils
         {
             if (manager == null) throw new ArgumentNullException("manager");
             if (notificationCenter == null) throw new ArgumentNullException("notificationCenter");
+
+            notificationCenter.Register(this, "LibraryChangedEvent");
         }
 
         public void HandleNotification(object sender, string notificationName, object data)
