@@ -41,8 +41,9 @@ namespace BiblePlus.Utils
 			if(ApplicationDeployment.IsNetworkDeployed)
 			{
 				ApplicationDeployment ad = ApplicationDeployment.CurrentDeployment;
-				// A handler is added on every call, so repeated checks leave several handlers
-				// attached to the same deployment.
+				// The handler is removed before it is added, so repeated checks leave a single
+				// handler attached to the same deployment.
+				ad.CheckForUpdateCompleted -= CheckForUpdateCompleted;
 				ad.CheckForUpdateCompleted += CheckForUpdateCompleted;
 
 				ad.CheckForUpdateAsync();
@@ -58,7 +59,9 @@ namespace BiblePlus.Utils
 			if(ApplicationDeployment.IsNetworkDeployed)
 			{
 				ApplicationDeployment ad = ApplicationDeployment.CurrentDeployment;
+				ad.UpdateCompleted -= UpdateCompleted;
 				ad.UpdateCompleted += UpdateCompleted;
+				ad.UpdateProgressChanged -= UpdateProgressChanged;
 				ad.UpdateProgressChanged += UpdateProgressChanged;
 				ad.UpdateAsync();
 			}
