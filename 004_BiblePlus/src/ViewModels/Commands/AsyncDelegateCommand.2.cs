@@ -46,9 +46,9 @@ namespace BiblePlus.ViewModels.Commands
 
 		public override async Task Execute(T parameter)
 		{
-			// With no can-execute delegate nothing runs here, so only the two-argument constructor
-			// gives a command that executes.
-			if(_canExecuteMethod != null && await _canExecuteMethod(parameter))
+			// With no can-execute delegate the action always runs; otherwise the async check
+			// must pass first.
+			if(_canExecuteMethod == null || await _canExecuteMethod(parameter))
 			{
 				await _executeMethod(parameter);
 			}
