@@ -58,11 +58,12 @@ namespace BiblePlus.ViewModels.MyStuff
 
 		private async void BuildCategoryTreeFromRoot()
 		{
+			var root = _rootCategory;
 			var rootCat = await _annotationManager.GetRootCategoryAsync();
 
 			// The root category is assigned before the null check, so a missing root leaves the
 			// view model with a null Category and no children.
-			_rootCategory.Category = rootCat;
+			root.Category = rootCat;
 			if (rootCat == null)
 			{
 				return;
@@ -76,11 +77,11 @@ namespace BiblePlus.ViewModels.MyStuff
 				{
 					var vm = IoC.Get<ManagedCategoryViewModel>();
 					vm.Category = cat;
-					vm.Parent = _rootCategory;
+					vm.Parent = root;
 					// Children are attached before their own subcategories arrive, since
 					// GetChildCategories does not wait for them.
 					GetChildCategories(vm);
-					_rootCategory.Children.Add(vm);
+					root.Children.Add(vm);
 				}
 			}
 		}
