@@ -84,19 +84,18 @@ namespace BiblePlus.ViewModels.MyStuff.DailyReading
 
 				// The plan is resolved, then its template, then the day by object id. If any step
 				// finds nothing, the view is left empty.
-				await Task.Run(() =>
+				IReadingTemplateDay restoredDay = await Task.Run<IReadingTemplateDay>(() =>
 				{
 					IDailyReadingManager manager = vm._manager;
 					IReadingPlan plan = manager.CreateExistingReadingPlanFromId(_planId);
-					if (plan == null) return;
+					if (plan == null) return null;
 					IReadingTemplate template = manager.GetReadingTemplateHavingId(plan.ReadingTemplateId);
-					if (template == null) return;
+					if (template == null) return null;
 					IReadingTemplateDay day = template.GetDays().FirstOrDefault(d => d.GetObjectId() == _dayId);
-					if (day == null) return;
-					// This call is not awaited, so LoadState can complete before the items are
-					// loaded.
-					vm.LoadFromDay(day, _planId);
+					return day;
 				}).ConfigureAwait(true);
+				// The items are loaded on the calling thread and awaited before LoadState completes.
+				if (restoredDay != null) await vm.LoadFromDay(restoredDay, _planId);
 			}
 
 			//Saving State
@@ -104,8 +103,8 @@ namespace BiblePlus.ViewModels.MyStuff.DailyReading
 			{
 				await base.SaveState(vm);
 				_planId = vm._planId;
-				// SaveState requires Day to be set. Calling it before LoadFromDay throws.
-				_dayId = vm.Day.GetObjectId();
+				// The day id is only stored when Day is set.
+				if (vm.Day != null) _dayId = vm.Day.GetObjectId();
 			}
 		}
 	}

@@ -41,8 +41,8 @@ namespace BiblePlus.ViewModels.MyStuff.DailyReading
             public override async Task SaveState(T vm)
             {
                 await base.SaveState(vm);
-                // Throws if no plan was ever set, since the plan is dereferenced without a check.
-                _planId = vm._plan.GetObjectId();
+                // The plan id is only stored when a plan is set.
+                if (vm._plan != null) _planId = vm._plan.GetObjectId();
             }
         }
 

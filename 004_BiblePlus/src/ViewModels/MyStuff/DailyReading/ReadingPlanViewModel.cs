@@ -170,9 +170,9 @@ namespace BiblePlus.ViewModels.MyStuff.DailyReading
 			{
 				await base.SaveState(vm);
 
-				// Saving assumes a plan is set; the saved state holds only its id and the plan is
-				// rebuilt from it on load.
-				_planId = vm._plan.GetObjectId();
+				// The saved state holds only the plan's id, stored when a plan is set, and the plan
+				// is rebuilt from it on load.
+				if (vm._plan != null) _planId = vm._plan.GetObjectId();
 			}
 		}
 	}
