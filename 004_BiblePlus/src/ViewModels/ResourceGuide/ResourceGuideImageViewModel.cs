@@ -72,7 +72,7 @@ namespace BiblePlus.ViewModels.ResourceGuide
 			// the image's source. Without the clear, the book's back history would start with
 			// stale entries. The continuations are not awaited, so failures are not observed here.
 			bookVm.Init(srcDoc, NavigationParent.IsInPopup ? WindowType.PopupEntityContent : WindowType.Primary)
-				.ContinueWith(t => _historyManager.ClearAllAsync(bookVm.WebTextView.WindowId))
+				.ContinueWith(t => _historyManager.ClearAllAsync(bookVm.WebTextView.WindowId)).Unwrap()
 				.ContinueWith(t => bookVm.ChangeLocationAsync(loc, true));
 		}
 
