@@ -335,7 +335,7 @@ namespace BiblePlus.ViewModels.Search
 				var filter = vm._selectedFilter;
 				// The entire-Bible filter has no SearchFilter, so only a real filter's object id
 				// is persisted.
-				if (filter != ENTIRE_BIBLE_FILTER)
+				if (filter != null && filter != ENTIRE_BIBLE_FILTER)
 					this._searchfilter = filter.SearchFilter.GetObjectId();
 			}
 		}
