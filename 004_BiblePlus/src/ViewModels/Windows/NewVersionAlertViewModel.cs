@@ -114,11 +114,13 @@ namespace BiblePlus.ViewModels.Windows
                                                   // requires one. Otherwise the window simply closes.
                                                   if (e.RestartRequired)
                                                   {
-                                                      // If the user answers Yes, the method returns here
+                                                      // If the user answers Yes, the updated application restarts
                                                       // and no close request is raised. Answering No falls
                                                       // through and closes the window.
                                                       if (_message.Show("The application has been updated. Restart? (If you do not restart now, the new version will not take effect until after you quit and launch the application again.)", "Restart Application", System.Windows.MessageBoxButton.YesNo))
                                                       {
+                                                          System.Windows.Forms.Application.Restart();
+                                                          System.Windows.Application.Current.Shutdown();
                                                           return;
                                                       }
                                                   }
