@@ -41,11 +41,11 @@ namespace BiblePlus.Views.Behaviors
                 else
                 {
                     // A non-focusable container is made focusable just long enough to take focus.
-                    // Focus then moves down to its first focusable child, and the flag is
+                    // Focus then moves on to its first focusable child, and the flag is
                     // restored.
                     AssociatedObject.Focusable = true;
                     AssociatedObject.Focus();
-                    AssociatedObject.MoveFocus(new TraversalRequest(FocusNavigationDirection.Down));
+                    AssociatedObject.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
                     AssociatedObject.Focusable = false;
                 }
             }
