@@ -7,6 +7,8 @@ using core.melreTor.util;
 using core.melreTor.webTextView;
 using core.otData.sql;
 using core.pelteTo.displayable;
+using core.sybeTor.bibleInfo;
+using core.sybeTor.ePub.contentParsing.writers;
 using core.sybeTor.history;
 using core.sybeTor.library;
 using core.sybeTor.library.drm;
@@ -14,6 +16,7 @@ using core.sybeTor.library.util;
 using core.sybeTor.location;
 using core.sybeTor.navigation;
 using core.sybeTor.search;
+using core.sybeTor.search.util;
 using core.talleVia.types;
 using core.talleVia.util;
 using core.talleVia.storage;
@@ -90,6 +93,35 @@ namespace core.Tests.C
             Assert.Null(await Location.BuildFromDocumentAndVerseReferenceAsync(document, "Hezekiah 3:16"));
         }
 
+        /// <summary>
+        /// A single verse is a range of its own, as the annotation and resource guide lookups ask
+        /// the book for the ranges of one verse.
+        /// </summary>
+        [Fact]
+        public void OneVerseIsARangeOfItsOwn()
+        {
+            SampleBook.Ensure();
+            solteVel verses = otLibrary.Instance().GetMainEPubFromProductId(SampleBook.ProductId).GetVerseData();
+            otVerseLocation jn14 = new otVerseLocation(SampleBook.ProductId, 43, 1, 4, 0);
+
+            var range = Assert.Single(verses.GetContiguousVerseRangesInRange(jn14, jn14));
+            Assert.Equal(4, range.GetEndLocation().GetVerseLocation().GetVerse());
+        }
+
+        /// <summary>
+        /// The words an annotation keeps of its text (its start and end phrases) are found near the
+        /// end of the book too, where fewer words follow than the snippet reads ahead.
+        /// </summary>
+        [Fact]
+        public void AnnotationSnippetNearTheEndOfTheBookHasItsWords()
+        {
+            SampleBook.Ensure();
+            otEPubWordLocation jn15 = new otVerseLocation(SampleBook.ProductId, 43, 1, 5, 0).CreateWordLocation();
+
+            string snippet = otAnnotationContentFragment.Create(SampleBook.ProductId, jn15, 15).GetTextFragment();
+            Assert.Equal("And the light shineth in darkness and the darkness comprehended it not", snippet);
+        }
+
         [Fact]
         public async Task SearchFindsWordsInOneBookAndInAllBooks()
         {
@@ -105,6 +137,19 @@ namespace core.Tests.C
             var everywhere = engine.SearchAll("darkness", null);
             Assert.Contains(everywhere.SelectMany(g => g.Children).OfType<IRCSearchHitsInDocumentLink>(),
                 link => link.Document.ProductId == SampleBook.ProductId);
+            // The search pane's progress bar is full once search-all is done.
+            Assert.Equal(1.0f, engine.SearchProgress());
+        }
+
+        [Fact]
+        public void SearchQueryKeepsItsGroupsAndCountsEachWildcardGroupApart()
+        {
+            // A group among other words is formatted once, in place; a word after it still joins an OR.
+            Assert.Equal("god (light | life) day", otSearchString.CreateFormattedString("god (light | life) day", true, 0).GetString());
+            Assert.Equal("((light | life) god) | day", otSearchString.CreateFormattedString("(light | life) god | day", true, 0).GetString());
+            // In a phrase, each group between wildcards gets the distance of its own words.
+            Assert.Equal("(((the | a) beginning  1wo)* god 0vo)", otSearchString.CreateFormattedString("\"(the | a) beginning * god\"", true, 0).GetString());
+            Assert.Equal("((in the  1wo)* (god created  1wo)* earth 0vo)", otSearchString.CreateFormattedString("\"in the * god created * earth\"", true, 0).GetString());
         }
 
         [Fact]

@@ -63,15 +63,18 @@ namespace core.sybeTor.history
             public bool MoveNext()
             {
                 // Steps to the next row first. Once that passes the end of the current section, it
-                // moves to row 0 of the next section, and enumeration ends only when no section is
-                // left.
+                // moves to row 0 of the next section that has rows, and enumeration ends only when
+                // no section is left.
                 _rowId++;
 
-                if (_rowId >= _fetchController.GetTotalRowsInSection(_sectionId))
+                while (_rowId >= _fetchController.GetTotalRowsInSection(_sectionId))
                 {
                     _sectionId++;
                     _rowId = 0;
-                    return _sectionId < _fetchController.GetTotalSections();
+                    if (_sectionId >= _fetchController.GetTotalSections())
+                    {
+                        return false;
+                    }
                 }
 
                 return true;
@@ -240,6 +243,7 @@ namespace core.sybeTor.history
                 sortedTitles.Sort();
 
                 new otInt32();
+                bool[] usedData = new bool[this.mSectionTitles.Length()];
                 char currentTag = ' ';
                 char newTag = ' ';
 
@@ -252,9 +256,11 @@ namespace core.sybeTor.history
                     for (int j = 0; j < totalBooks; j++)
                     {
                         otMutableString currentTitle = this.mSectionTitles.GetAt(j);
-                        if (title.Equals(currentTitle, true))
+                        if (!usedData[j] && title.Equals(currentTitle, true))
                         {
+                            usedData[j] = true;
                             sortedData.Append(this.mSectionData.GetAt(j));
+                            break;
                         }
                     }
 
