@@ -280,7 +280,7 @@ namespace core.talleVia.network
 
                                     if (locKey.Length() > 0 && locVal.Length() > 0)
                                     {
-                                        mQuery.SetValueForKey(otStringUtilities.CreateStringByUnescapingEntitiesForURL(otMutableString.CreateMutableString(locKey)), otStringUtilities.CreateStringByUnescapingEntitiesForURL(otMutableString.CreateMutableString(locVal)));
+                                        mQuery.SetValueForKey(otStringUtilities.CreateStringByUnescapingEntitiesForURL(locKey), otStringUtilities.CreateStringByUnescapingEntitiesForURL(locVal));
                                     }
                                 }
                             }

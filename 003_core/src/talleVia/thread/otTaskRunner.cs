@@ -246,15 +246,6 @@ namespace core.talleVia.thread
                     }
                 }
             
-            } catch(otException e) {
-                lock(mLock) {
-                    mState = TASK_STATE_NOT_RUNNING_ERROR;
-                    emitComplete = true;
-                }
-
-				otString msg = otString.CreateStringWithFormat("Exception caught by otTaskRunner %1$@", TaskName());
-                obveLia.Instance().LogException(msg, e);
-				msg = null;
             } catch(Exception e) {
                 lock(mLock) {
                     mState = TASK_STATE_NOT_RUNNING_ERROR;
@@ -262,7 +253,7 @@ namespace core.talleVia.thread
                 }
 
 				otString msg = otString.CreateStringWithFormat("Exception caught by otTaskRunner %1$@", TaskName());
-                obveLia.Instance().LogException(msg, new otException(e.Message));
+                obveLia.Instance().LogException(msg, e as otException ?? new otException(e.Message));
 				msg = null;
             }
                 

@@ -453,7 +453,7 @@ namespace core.talleVia.xml.sax2.nodes
 									{
 										otMutableString attrValue = otMutableString.CreateMutableString(
 											otStringUtilities.CreateStringByUnescapingEntitiesForXML(attribute.Substring(
-												equalLocation + 1, attribute.Length() - 1)).ToPlatformString());
+												equalLocation + 1, attribute.Length() - 1)));
 										// Strips the single quotes that AppendAttributesString
 										// wraps around each value.
 										if (attrValue.Length() > 0 && attrValue.CharAt(0) == '\'')
