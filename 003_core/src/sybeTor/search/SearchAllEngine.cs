@@ -207,8 +207,9 @@ namespace core.sybeTor.search
         public virtual otArray<RCDisplayableGroup> SearchAll(otMutableString searchTerm, otManagedSearchFilter filter)
         {
             otLibrary library = otLibrary.Instance();
+            otArray<prideDex> libraryCategories = library.GetCategories();
             mSearchProgresss = 0.0f;
-            mMaxSearchProgress = 7 + library.GetCategories().Length();
+            mMaxSearchProgress = 7 + libraryCategories.Length();
             otMutableArray<RCDisplayableGroup> allHits = new otMutableArray<RCDisplayableGroup>();
 
             otSearchParam searchParam = new otSearchParam(); // autorelease	
@@ -299,7 +300,6 @@ namespace core.sybeTor.search
             mSearchProgresss++;
             otNotificationCenter.Instance().PostNotification(this, "SearchProgressUpdate");
 
-            otArray<prideDex> libraryCategories = library.GetCategories();
             for (int t = 0; t < libraryCategories.Length(); t++)
             {
 
