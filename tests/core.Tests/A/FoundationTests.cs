@@ -181,6 +181,8 @@ namespace core.Tests.A
             var p = (otXmlElement)div.GetChildren().GetAt(0);
 
             var rebuilt = otXmlElement.BuildDOMStackFromString(p.GetDOMPathToThisElement(true, true)).Peek();
+            // An element holds its parent weakly, so the root is kept until the path is built.
+            GC.KeepAlive(div);
 
             Assert.Equal("div", rebuilt.GetName());
             Assert.Equal("[\"Gen.1.1\",[\"John.1.1\"]]", rebuilt.GetAttr("data-refs"));

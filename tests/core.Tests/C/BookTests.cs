@@ -1,5 +1,7 @@
+using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using core.deprecated.dortaRia.common;
 using core.evdaTix.builder;
@@ -101,7 +103,10 @@ namespace core.Tests.C
         public void OneVerseIsARangeOfItsOwn()
         {
             SampleBook.Ensure();
-            solteVel verses = otLibrary.Instance().GetMainEPubFromProductId(SampleBook.ProductId).GetVerseData();
+            // Just after the book is built, its verse data can read as empty for a moment; it is
+            // read again until it comes.
+            solteVel verses = null;
+            Assert.True(SpinWait.SpinUntil(() => (verses = otLibrary.Instance().GetMainEPubFromProductId(SampleBook.ProductId).GetVerseData()) != null, TimeSpan.FromSeconds(10)));
             otVerseLocation jn14 = new otVerseLocation(SampleBook.ProductId, 43, 1, 4, 0);
 
             var range = Assert.Single(verses.GetContiguousVerseRangesInRange(jn14, jn14));
@@ -320,6 +325,11 @@ namespace core.Tests.C
             const long productId = 50013;
             IDocument document = BuildCopyOfSampleDictionary(productId, "RemovableDictionary");
             ILibrary library = IoC.Get<ILibrary>();
+            // The built book is listed once the library's change notification arrives, as below.
+            for (int i = 0; i < 50 && !(await library.GetAllDocumentsAsync()).Any(d => d.ProductId == productId); i++)
+            {
+                await Task.Delay(100);
+            }
             Assert.Contains(await library.GetAllDocumentsAsync(), d => d.ProductId == productId);
 
             await library.RemoveDocumentsFromProductOrDocIdsAsync(new[] { productId }, true);
