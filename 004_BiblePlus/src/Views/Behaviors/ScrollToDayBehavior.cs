@@ -59,11 +59,13 @@ namespace BiblePlus.Views.Behaviors
 
             var position = item.TranslatePoint(new Point(0, 0), scroller);
             // Only scrolls forward: an item at or above the top is left as is. The Y found is
-            // relative to the current view, so this is exact only when the list is scrolled to the
-            // top.
+            // relative to the current view, so it is added to the current offset, or the index is
+            // used when the list scrolls by item.
             if(position.Y <= 0) return;
 
-            scroller.ScrollToVerticalOffset(position.Y);
+            scroller.ScrollToVerticalOffset(scroller.CanContentScroll
+                                                ? index
+                                                : scroller.VerticalOffset + position.Y);
         }
     }
 }
