@@ -71,7 +71,7 @@ namespace BiblePlus.Views.Controls
 
         public static void SetEnterKeyCommand(UIElement obj, Button button)
         {
-            obj.SetValue(EnterKeyCommandProperty, button);
+            obj.SetValue(EnterKeyCommandProperty, button?.Command);
         }
 
         public static void GetEnterKeyCommand(UIElement obj)
