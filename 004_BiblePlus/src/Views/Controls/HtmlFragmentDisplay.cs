@@ -121,6 +121,11 @@ namespace BiblePlus.Views.Controls
             {
                 // No action needed here but debugger should be configured to ignore exceptions of this type.
             }
+            catch (XmlException)
+            {
+                // Malformed markup renders as an empty document unless a newer render has taken over.
+                if (!cts.Token.IsCancellationRequested) Document = new FlowDocument();
+            }
             finally
             {
                 // The cancellation source is per method invocation:
