@@ -66,8 +66,9 @@ namespace BiblePlus.Views.Controls
         public void sizeImageToFit()
         {
             var scalar = CalculateImageScalar(ActualWidth, ActualHeight, Image.ActualWidth, Image.ActualHeight);
-            // NaN comes from 0/0 before layout; the fit waits for a later size change.
-            if (Double.IsNaN(scalar)) return;
+            // NaN (0/0) or infinity (a size over 0) comes before the image's layout; the fit waits
+            // for a later size change.
+            if (Double.IsNaN(scalar) || Double.IsInfinity(scalar)) return;
 
             // Setting MinScale to the fit scale stops zooming out below the fitted size.
             Zoombox.MinScale = scalar;
