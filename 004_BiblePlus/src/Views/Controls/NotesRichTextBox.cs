@@ -78,7 +78,7 @@ namespace BiblePlus.Views.Controls
 				}
 
 				var doc = Document;
-				new TextRange(doc.ContentStart, doc.ContentEnd).Text = text;
+				new TextRange(doc.ContentStart, doc.ContentEnd).Text = text ?? string.Empty;
 				_needsSaved = false;
 			}
 			catch
@@ -349,7 +349,7 @@ namespace BiblePlus.Views.Controls
 				var text = Clipboard.GetText();
 				// Rejects the whole paste rather than cutting it down. The selected text that
 				// would be replaced is still counted.
-				if (textBox.Length + text.Length > textBox.MaxLength)
+				if (textBox.MaxLength > 0 && textBox.Length + text.Length > textBox.MaxLength)
 				{
 					textBox.ShowError(string.Format("Notes cannot be longer than {0:N0} characters. The contents of the clipboard are too long to paste.", 48000));
 					return;
@@ -386,7 +386,7 @@ namespace BiblePlus.Views.Controls
 		private static void OnCanExecutePaste(object target, CanExecuteRoutedEventArgs args)
 		{
 			var box = (NotesRichTextBox) target;
-			args.CanExecute = box.IsEnabled && !box.IsReadOnly && box.Length < box.MaxLength && Clipboard.ContainsText();
+			args.CanExecute = box.IsEnabled && !box.IsReadOnly && (box.MaxLength <= 0 || box.Length < box.MaxLength) && Clipboard.ContainsText();
 			// Marked handled so the base RichTextBox paste check cannot override this result.
 			args.Handled = true;
 		}
@@ -417,15 +417,15 @@ namespace BiblePlus.Views.Controls
 				return;
 			}
 
+			var links = await GetLinks();
+
+			// Detached so that adding hyperlinks does not call this method again.
+			TextChanged -= TextChangedEventHandler;
+
+			BeginChange();
+
 			try
 			{
-				var links = await GetLinks();
-
-				// Detached so that adding hyperlinks does not call this method again.
-				TextChanged -= TextChangedEventHandler;
-
-				BeginChange();
-
 				var range = new TextRange(Document.ContentStart, Document.ContentEnd);
 				// Clearing properties resets the formatting of the whole range before the links
 				// are added.
