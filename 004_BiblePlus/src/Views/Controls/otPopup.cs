@@ -192,9 +192,9 @@ namespace BiblePlus.Views.Controls
             }
         }
 
-        protected override void OnPreviewKeyDown(KeyEventArgs e)
+        protected override void OnKeyDown(KeyEventArgs e)
         {
-            base.OnPreviewKeyDown(e);
+            base.OnKeyDown(e);
 
             // Only an unhandled Escape closes, so inner controls that consume Escape keep the
             // popup open.
