@@ -20,7 +20,7 @@ namespace BiblePlus.Views.Library
             if (uielement != null)
             {
                 ListViewItem listViewItem = uielement.FindParentOfType<ListViewItem>();
-                var doc2 = listViewItem.DataContext as IDocument;
+                var doc2 = listViewItem?.DataContext as IDocument;
                 if (doc2 == null)
                 {
                     return;
