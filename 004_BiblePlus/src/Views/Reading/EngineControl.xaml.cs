@@ -291,8 +291,10 @@ namespace BiblePlus.Views.Reading
             // 600×450.
             var size = BrowserHost.PointToScreen(new Point(BrowserHost.ActualWidth, BrowserHost.ActualHeight))
                        - BrowserHost.PointToScreen(new Point(0, 0));
-            // The cast truncates the fraction. WebBrowser must already exist here, and that is
-            // true for every caller inside SetupBrowserAsync.
+            // The cast truncates the fraction. WebBrowser is null once the control has been
+            // unloaded, and then nothing is resized.
+            if (WebBrowser == null)
+                return;
             WebBrowser.Width = (int)size.X;
             WebBrowser.Height = (int)size.Y;
         }
@@ -882,7 +884,10 @@ namespace BiblePlus.Views.Reading
                     // The point is in browser client pixels and is converted to screen pixels on
                     // the UI thread. WebBrowser may be null here if the control was unloaded
                     // between the click and this dispatch.
-                    var point = ec.WebBrowser.PointToScreen(new System.Drawing.Point(x, y));
+                    var wb = ec.WebBrowser;
+                    if (wb == null)
+                        return;
+                    var point = wb.PointToScreen(new System.Drawing.Point(x, y));
                     LowLevelMouseHook.RaiseStaticMouseDown(mb, new Point(point.X, point.Y));
                 });
             }
