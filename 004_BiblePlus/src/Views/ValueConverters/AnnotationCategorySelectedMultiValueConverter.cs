@@ -49,7 +49,8 @@ namespace BiblePlus.Views.ValueConverters
                 
                 // Because the annotation.GetCategory() will never return the same object as we get from the root category call,
                 // we need to just get the Ids to do the compare otherwise value.Equals(otherValue) will fail for another copy of the same thing
-                if (annotation.GetCategoryAsync().Result.GetObjectId() == rootCategory.GetObjectId())
+                var currentCategory = annotation.GetCategoryAsync().Result;
+                if (currentCategory != null && currentCategory.GetObjectId() == rootCategory.GetObjectId())
                 {
                     category = rootCategory;    
                 }
