@@ -21,9 +21,9 @@ namespace BiblePlus.Views.ValueConverters
         {
             try
             {
-                // Any non-null value collapses, even false, since the null check is ORed in; only
+                // Convertible values are inverted; any other non-null value collapses and only
                 // null shows.
-                return value is IConvertible && System.Convert.ToBoolean(value) || value != null ? Visibility.Collapsed : Visibility.Visible;
+                return (value is IConvertible ? System.Convert.ToBoolean(value) : value != null) ? Visibility.Collapsed : Visibility.Visible;
             }
             catch
             {
@@ -37,8 +37,8 @@ namespace BiblePlus.Views.ValueConverters
     {
         protected override object ConvertCore(object value, Type targetType, object parameter)
         {
-            // Calls ToString on the value, so a null value throws.
-            return base.ConvertCore(!value.ToString().IsNullOrEmpty(), targetType, parameter);
+            // Calls ToString on a non-null value; a null value counts as empty.
+            return base.ConvertCore(value != null && !value.ToString().IsNullOrEmpty(), targetType, parameter);
         }
     }
 
@@ -46,7 +46,7 @@ namespace BiblePlus.Views.ValueConverters
     {
         protected override object ConvertCore(object value, Type targetType, object parameter)
         {
-            return base.ConvertCore(value.ToString().IsNullOrEmpty(), targetType, parameter);
+            return base.ConvertCore(value == null || value.ToString().IsNullOrEmpty(), targetType, parameter);
         }
     }
 }
