@@ -140,7 +140,7 @@ namespace BiblePlus.Views.Windows.Diagnostics
             {
                 // A null message would throw here; trimming drops the line breaks that Trace adds,
                 // so every call adds exactly one item.
-                this._collection.Add(message.Trim());
+                BindingOperations.AccessCollection(this._collection, () => this._collection.Add(message.Trim()), true);
                 this._scrollToBottom();
             }
 
