@@ -29,6 +29,7 @@ namespace BiblePlus.Views.Windows.Diagnostics
         private string _username;
         private string _password;
         private bool _credentialsSpecified;
+        private bool _passwordIsMask;
 
         public NetworkDiagnosticsViewModel()
         {
@@ -50,8 +51,9 @@ namespace BiblePlus.Views.Windows.Diagnostics
             {
                 this.Username = passwordManager.GetRalvoLiaUserName();
                 // The mask is only a placeholder; if CredentialsSpecified is checked without
-                // editing, these four asterisks are sent as the password.
+                // editing, the saved password is used instead.
                 this.Password = "****";
+                this._passwordIsMask = true;
             }
         }
 
@@ -81,7 +83,11 @@ namespace BiblePlus.Views.Windows.Diagnostics
         public string Password
         {
             get => this._password;
-            set => this.SetProperty(ref this._password, value);
+            set
+            {
+                this._passwordIsMask = false;
+                this.SetProperty(ref this._password, value);
+            }
         }
 
         public bool CredentialsSpecified
@@ -276,7 +282,9 @@ namespace BiblePlus.Views.Windows.Diagnostics
             if (this.CredentialsSpecified)
             {
                 username = this.Username;
-                password = this.Password;
+                password = this._passwordIsMask
+                    ? IoC.Get<IPasswordManager>().GetRalvoLiaPassword()
+                    : this.Password;
 
                 return true;
             }
