@@ -59,7 +59,6 @@ namespace core.melreTor.webTextView
         {
             add
             {
-
                 // The listener is added and queued scripts are flushed to it under the same lock
                 // that producers enqueue under, so scripts keep their original order and none is
                 // queued once a listener exists. The queue is drained only here, so scripts keep

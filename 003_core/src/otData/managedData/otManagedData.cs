@@ -65,10 +65,6 @@ namespace core.otData.managedData
                 {
                     // Do nothing, this is just notification that our controller has been reused
                 }
-                finally
-                {
-                    // The stored source is cleared by the continuation once the delay has elapsed
-                }
             }
             return Task.FromResult<bool>(false);
         }

@@ -192,8 +192,7 @@ namespace core.sybeTor.library
                 }
                 else if (mCollectionDisplayMode == COLLECTION_DISPLAY_ARCHIVED)
                 {
-                    // Adds, removes, installs, hiding and unhiding
-                    // clear the not-installed list.
+                    // Adds, removes, installs, hiding and unhiding clear the not-installed list.
                     if (type == "LibraryChangeDocumentAdded" || type == "LibraryChangeDocumentRemoved" || type == "LibraryChangeDocumentInstalled" || type == "LibraryChangeDocumentHidden" || type == "LibraryChangeDocumentUnhidden")
                     {
                         ClearCachedData();

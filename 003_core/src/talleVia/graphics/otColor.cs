@@ -254,8 +254,8 @@ namespace core.talleVia.graphics {
             alpha               = color.alpha;
 
 	        // A null name in the source clears this object's name, so GetName resolves it from the
-	        // copied colorId. A non-null name is copied character by
-	        // character into this object's own string, so the two do not share it.
+	        // copied colorId. A non-null name is copied character by character into this object's
+	        // own string, so the two do not share it.
 	        if (color.user_name != null) {
 		        if (this.user_name == null) this.user_name = otMutableString.CreateMutableString();
 		        this.user_name.Strcpy((string) color.user_name);

@@ -58,7 +58,7 @@ namespace core.talleVia.text
                 // between the unlocked read and taking the lock.
                 if (s_utf8 == null)
                 {
-                    locReturnValue = s_utf8 = new otUtf8Encoding();
+                    s_utf8 = new otUtf8Encoding();
                 }
                 locReturnValue = s_utf8;
             }
@@ -82,7 +82,7 @@ namespace core.talleVia.text
             {
                 if (s_utf16 == null)
                 {
-                    locReturnValue = s_utf16 = new otUtf16Encoding();
+                    s_utf16 = new otUtf16Encoding();
                 }
                 locReturnValue = s_utf16;
             }

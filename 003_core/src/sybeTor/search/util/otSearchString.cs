@@ -142,8 +142,8 @@ namespace core.sybeTor.search.util {
 							searchStringToModify.RemoveSubstring(lastOpIndex + 1, closeParenthesisIndex - (lastOpIndex + 1));
 							searchStringToModify.InsertAt(lastOpIndex + 1, parenthesisExpression.ToPlatformString());
 
-                            lastOpIndex = closeParenthesisIndex + 2 - ( closeParenthesisIndex - (lastOpIndex + 1));
-							lastOpIndex += parenthesisExpression.Length();
+							// Steps past the '(', the formatted group, the ')' and the character after it.
+							lastOpIndex += parenthesisExpression.Length() + 3;
 							isFirstExpression = false;
 						}
 					} else if(searchStringToModify.CharAt(lastOpIndex) == '|') {
