@@ -1,4 +1,4 @@
-// Stand-in for the WPF host's dispatcher (004_BiblePlus Utils/Dispatcher) where no WPF runs:
+// Stand-in for the WPF host's dispatcher (BiblePlus Utils/Dispatcher) where no WPF runs:
 // every action runs at once on the calling thread.
 using System;
 using System.Threading.Tasks;
