@@ -36,7 +36,7 @@ namespace core
             /// an autorelease(d) object is added it is added to the autorelease thread's
             /// autorelease pool stack.
             /// </remarks>
-            internal class otAutoReleasePool : prideDex
+            internal class otAutoReleasePool : otObject
             {
                 /// <summary>
                 /// Static, so a single exit pool is shared by every pool instance.

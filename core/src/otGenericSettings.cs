@@ -26,7 +26,7 @@ namespace core
             /// <remarks>
             /// Settings are read on application startup (constructor) - 
             ///	</remarks>
-            internal class otGenericSettings : prideDex
+            internal class otGenericSettings : otObject
             {
                 /// <summary>
                 /// Post/Receive notifications of setting changes ...
@@ -201,7 +201,7 @@ namespace core
                 /// <param name="sender">the object sending the notification, if any</param>
                 /// <param name="notificationName">the name of the notification, case sensitive, arbitrary</param>
                 /// <param name="notificationData">the data (if any) sent along with the notification</param>
-                public override void HandleNotification(prideDex sender, string notificationName, prideDex notificationData)
+                public override void HandleNotification(otObject sender, string notificationName, otObject notificationData)
                 {
                 }
 
@@ -870,7 +870,7 @@ namespace core
                             settingIDs.Append(otInt64.Int64WithValue(settingID));
                         }
 
-                        prideDex parms = null;
+                        otObject parms = null;
                         if (settingIDs != null)
                         {
                             parms = settingIDs;

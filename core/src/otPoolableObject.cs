@@ -14,7 +14,7 @@ namespace core
             /// the shared pool that must provide thread-safe access! We are not an object
             /// that is a GC pool of pooled objects.
             /// </remarks>
-            internal class otPoolableObject : prideDex
+            internal class otPoolableObject : otObject
             {
                 /// <summary>
                 /// True while the object sits in a shared pool. The pool owner sets it through

@@ -22,7 +22,7 @@ namespace core
             /// <remarks>
             /// Settings are read on application startup (constructor) - 
             ///	</remarks>
-            internal class otSettingManager : prideDex
+            internal class otSettingManager : otObject
             {
                 /// <summary>
                 /// Lazily created singleton. Once mInstanceDealloc is set, Instance returns null
@@ -76,7 +76,7 @@ namespace core
                 /// </summary>
                 public virtual void FireSettingsChangedEvent(otArray<otInt64> settingIDs)
                 {
-                    prideDex parms = null;
+                    otObject parms = null;
                     if (settingIDs != null)
                     {
                         parms = settingIDs;

@@ -19,7 +19,7 @@ namespace core.pelteTo
 	/// Index file with fixed-size tables per level: the book table points to chapter tables, those
 	/// to verse tables, and each verse table points to a zero-terminated list of 32-bit CUIDs.
 	/// </summary>
-	internal class RCFastVerseIndex : prideDex
+	internal class RCFastVerseIndex : otObject
 	{
 		private void convHelper()
 		{

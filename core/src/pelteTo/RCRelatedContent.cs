@@ -24,7 +24,7 @@ namespace core.pelteTo
     using core.pelteTo.location;
     using core.pelteTo.sections;
 
-    internal class RCRelatedContent : prideDex, IRCRelatedContent
+    internal class RCRelatedContent : otObject, IRCRelatedContent
     {
 
         #region Interface for Note Transfer...
@@ -545,7 +545,7 @@ namespace core.pelteTo
                 talleVia.util.otArray<RCContentSectionDocument> documents = section.GetDocuments();
                 int count = documents.Length();
                 talleVia.util.otMutableArray<displayable.RCBookLink> emptyHitsBook = new talleVia.util.otMutableArray<displayable.RCBookLink>();
-                talleVia.util.otArray<prideDex> locationsClasses = classSection.GetBookClasses();
+                talleVia.util.otArray<otObject> locationsClasses = classSection.GetBookClasses();
                 bool openBookToFirstLocation = classSection.IsOpenBookToFirstLocation();
                 int groupBy = (int)classSection.GetGroupBy();
 
@@ -865,13 +865,13 @@ namespace core.pelteTo
         } // end GetContentForSection() function
 
         // used for more locations in the sidebar
-        public virtual talleVia.util.otArray<displayable.RCDisplayableGroup> GetRelatedContentByClassFromDocument(sybeTor.library.otDocument doc, talleVia.util.otArray<talleVia.prideDexs.prideDex> contentClasses, int groupBy)
+        public virtual talleVia.util.otArray<displayable.RCDisplayableGroup> GetRelatedContentByClassFromDocument(sybeTor.library.otDocument doc, talleVia.util.otArray<talleVia.prideDexs.otObject> contentClasses, int groupBy)
         { 
             return this.GetContentLocationDatabase().GetContentLocationsByClassFromDocument(doc, contentClasses);
         }
         
         // - groups the content locations by verse when groupBy is ZALDAZO_GROUP_BY_VERSE
-        public virtual talleVia.util.otArray<displayable.RCDisplayableGroup> GetRelatedContentByClassFromDocument(sybeTor.library.otDocument doc, sybeTor.location.otVerseLocation start, sybeTor.location.otVerseLocation end, talleVia.util.otArray<talleVia.prideDexs.prideDex> contentClasses, int groupBy)
+        public virtual talleVia.util.otArray<displayable.RCDisplayableGroup> GetRelatedContentByClassFromDocument(sybeTor.library.otDocument doc, sybeTor.location.otVerseLocation start, sybeTor.location.otVerseLocation end, talleVia.util.otArray<talleVia.prideDexs.otObject> contentClasses, int groupBy)
         {
             // Null bounds give null, while other empty results give an empty array.
             if (start == null || end == null) { return null; }
@@ -965,7 +965,7 @@ namespace core.pelteTo
             return temp;
         } // end GetRelatedContentByClassFromDocument() function - used for more in the sidebar...
 
-        public virtual int GetRelatedContentCountByClassFromDocument(sybeTor.library.otDocument doc, sybeTor.location.otVerseLocation start, sybeTor.location.otVerseLocation end, talleVia.util.otArray<talleVia.prideDexs.prideDex> contentClasses)
+        public virtual int GetRelatedContentCountByClassFromDocument(sybeTor.library.otDocument doc, sybeTor.location.otVerseLocation start, sybeTor.location.otVerseLocation end, talleVia.util.otArray<talleVia.prideDexs.otObject> contentClasses)
         {
             if (mLocationDatabase == null)
             {

@@ -31,7 +31,7 @@ namespace annotations
 /// its title, content, icon, type and dates. Its places in a book are separate otAnnotationLocation
 /// rows reached through a mapping, and category, highlighter and tags are mapped the same way.
 /// </summary>
-internal class otAnnotation: otManagedData, IAnnotation, IContentTabRoprideDex
+internal class otAnnotation: otManagedData, IAnnotation, IContentTabRootObject
 {
 // BEGIN Data Accessors
     public async System.Threading.Tasks.Task<IVerseRange> GetVerseRangeAsync()

@@ -353,7 +353,7 @@ internal partial class otAnnotationCategory: otManagedData, IAnnotationCategory
                 if (result)
                 {
                     // Posted only when the association succeeds. Removal posts nothing.
-                    otNotificationCenter.Instance().PostNotification((prideDex)mManager, ANNOTATION_CATEGORY_ADDED_NOTIFICATION_WCHAR, this);
+                    otNotificationCenter.Instance().PostNotification((otObject)mManager, ANNOTATION_CATEGORY_ADDED_NOTIFICATION_WCHAR, this);
                 }
             }
         }

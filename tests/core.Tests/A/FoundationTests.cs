@@ -129,7 +129,7 @@ namespace core.Tests.A
     }
 
     /// <summary>Records what the SAX reader hands to its delegate, in order.</summary>
-    internal class RecordingSaxDelegate : prideDex, ISaxReaderDelegate
+    internal class RecordingSaxDelegate : otObject, ISaxReaderDelegate
     {
         public readonly List<string> Events = new List<string>();
         private readonly List<otXmlElement> _started = new List<otXmlElement>();
@@ -190,7 +190,7 @@ namespace core.Tests.A
     }
 
     /// <summary>A task that runs the given action with its token.</summary>
-    internal class ActionTask : prideDex, ITask
+    internal class ActionTask : otObject, ITask
     {
         private readonly Action<otCancelationToken> mAction;
 

@@ -114,7 +114,7 @@ namespace core.Tests.E
             builder.writeSearchFile(false, null);
 
             var index = new SearchInvertedIndex(1, file);
-            IArray<int> john = prideDexFactory.CreateArray<int>(new[] { 43 }, 1, true);
+            IArray<int> john = otObjectFactory.CreateArray<int>(new[] { 43 }, 1, true);
             Assert.Equal(30, index.doSearch(otString.CreateString("word"), true, 0, john).GetNumHits());
         }
     }

@@ -28,13 +28,13 @@ using core.talleVia.prideDexs;
 
 namespace core.evdaTix.builder
 {
-    internal class evdaTix : prideDex
+    internal class evdaTix : otObject
     {
         internal static int BLOCK_WORD_THRESHHOLD = 50;
         internal static string INDEX_FILES_PATH = "OEBPS/indexes/";
 
         private evdaTixDelegate mDelegate;
-        private otMutableArray<prideDex> mNewItemsToAddToManifest;
+        private otMutableArray<otObject> mNewItemsToAddToManifest;
 
         private BuildMessageLog mDocBuilderBuildMessageLog;
         private int mMinOtPubApiVersion;
@@ -44,7 +44,7 @@ namespace core.evdaTix.builder
         public evdaTix ()
         {
             mDocBuilderBuildMessageLog = null;
-            mNewItemsToAddToManifest = new otMutableArray<prideDex> ();
+            mNewItemsToAddToManifest = new otMutableArray<otObject> ();
             mDelegate = null;
         }
 
@@ -1029,7 +1029,7 @@ namespace core.evdaTix.builder
 
                 if (def != null)
                 {
-                    otArray<prideDex> categories = def.GetCategories ();
+                    otArray<otObject> categories = def.GetCategories ();
                     if(categories != null)
                     {
                         for (int i = 0; i < categories.Length (); i++)
@@ -1050,7 +1050,7 @@ namespace core.evdaTix.builder
                         }
                     }
 
-                    otArray<prideDex> publishers = def.GetPublishers ();
+                    otArray<otObject> publishers = def.GetPublishers ();
                     if (publishers != null) {
                         for (int i = 0; i < publishers.Length (); i++) {
                             otPublisher publisher = publishers.GetAt (i) as otPublisher;
@@ -1066,7 +1066,7 @@ namespace core.evdaTix.builder
                         }
                     }
 
-                    otArray<prideDex> authors = def.GetAuthors ();
+                    otArray<otObject> authors = def.GetAuthors ();
                     if (authors != null) {
                         for (int i = 0; i < authors.Length (); i++) {
                             otAuthor author = authors.GetAt (i) as otAuthor;
@@ -1393,7 +1393,7 @@ namespace core.evdaTix.builder
             }
 
             db.ExecuteSchemaChange ("CREATE TABLE guide_items (id INTEGER PRIMARY KEY, title VARCHAR, href VARCHAR, type VARCHAR, product_id INTEGER)");
-            otArray<prideDex> guideItems = ePub.GetContentData().GetGuideItems ();
+            otArray<otObject> guideItems = ePub.GetContentData().GetGuideItems ();
             if (guideItems != null)
             {
                 for (int item = 0; item < guideItems.Length (); item++)
@@ -1488,7 +1488,7 @@ namespace core.evdaTix.builder
             {
                 return ePub != null && ePub.IsBible();
             }
-            otArray<prideDex> categories = def.GetCategories();
+            otArray<otObject> categories = def.GetCategories();
             if (categories != null)
             {
                 for (int catIndex = 0; catIndex < categories.Length(); catIndex++)
@@ -1664,7 +1664,7 @@ namespace core.evdaTix.builder
                 testFile = null;
             }
 
-            string archiveName = prideDexFactory.CreateFormatString ("%1$@.epub", folderName.ToPlatformString ());
+            string archiveName = otObjectFactory.CreateFormatString ("%1$@.epub", folderName.ToPlatformString ());
 
             otZipArchive.CreateInstance (appDataFolder, archiveName, CreationOptions.CreationOptionReplaceExisting).ZipContentsOfFolder(baseFolder);
             IStorageFile outFile =  appDataFolder.GetFile (archiveName);

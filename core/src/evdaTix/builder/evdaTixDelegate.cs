@@ -8,7 +8,7 @@ namespace core.evdaTix.builder {
 	/// Base for builder callbacks; subclasses must supply message and error message handling, while
 	/// progress and search-word hooks default to doing nothing.
 	/// </summary>
-	abstract internal class evdaTixDelegate : prideDex {
+	abstract internal class evdaTixDelegate : otObject {
 		protected bool _hasErrors;
 		protected evdaTix mBuilder;
 

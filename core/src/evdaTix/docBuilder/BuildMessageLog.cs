@@ -9,7 +9,7 @@ namespace core.evdaTix.docBuilder
 	/// Collects build errors, warnings and info messages and posts each as a DocBuilder
 	/// notification.
 	/// </summary>
-	internal class BuildMessageLog:core.talleVia.prideDexs.prideDex
+	internal class BuildMessageLog:core.talleVia.prideDexs.otObject
 	{
 		
 		void convHelper()

@@ -6,7 +6,7 @@ namespace core.evdaTix.docBuilder
 	/// Holds a word-id range and short-value storage; Size is the allocated length, Length the part
 	/// in use.
 	/// </summary>
-	internal class DictionaryArray:core.talleVia.prideDexs.prideDex
+	internal class DictionaryArray:core.talleVia.prideDexs.otObject
 	{
 		public int mFirstWordId;
 		public int mLastWordId;

@@ -12,7 +12,7 @@ namespace core.evdaTix.docBuilder
     /// null), so the constructor arguments and the count fields are never used by this class
     /// itself.
     /// </summary>
-    internal class DictionaryBuilder : prideDex
+    internal class DictionaryBuilder : otObject
     {
         public int count_TotalWords;
         public int count_UniqueWords;

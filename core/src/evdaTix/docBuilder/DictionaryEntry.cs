@@ -5,7 +5,7 @@ namespace core.evdaTix.docBuilder
     /// <summary>
     /// Holds one word with its number; the constructor leaves word null, not empty.
     /// </summary>
-    internal class DictionaryEntry : prideDex
+    internal class DictionaryEntry : otObject
     {
         public string word;
         public int wordNumber;

@@ -15,7 +15,7 @@ namespace core.evdaTix.docBuilder
 	/// Gathers every search word with its location, then writes a header, a lexicon with inverted
 	/// index and a location convertor to one file.
 	/// </summary>
-	internal class InvertedIndexSearchFileBuilder : core.talleVia.prideDexs.prideDex
+	internal class InvertedIndexSearchFileBuilder : core.talleVia.prideDexs.otObject
 	{
 		IStorageFile outputFile;
 		int lastBook;

@@ -16,21 +16,21 @@ namespace core.evdaTix.docBuilder
     /// Collects each word with its occurrence list, builds every rotation of each word, and writes
     /// the lexicon and the inverted index as one stream of big-endian ints and packed bit fields.
     /// </summary>
-    internal class LexiconAndInvertedIndexBuilder : prideDex
+    internal class LexiconAndInvertedIndexBuilder : otObject
     {
         /// <summary>
         /// Separates the end of a rotated word from its wrapped-around start, so the original word
         /// can be rebuilt from any rotation.
         /// </summary>
         private const char endOfWordMarker = '$';
-        private otMutableArray<prideDex> wordAndOccurrencesCollection;
-        private otMutableArray<prideDex> expandedLexiconCollection;
+        private otMutableArray<otObject> wordAndOccurrencesCollection;
+        private otMutableArray<otObject> expandedLexiconCollection;
 
         private BuildMessageLog buildMessageLog;
 
         public LexiconAndInvertedIndexBuilder()
         {
-            wordAndOccurrencesCollection = new otMutableArray<prideDex>(10000, 20000);
+            wordAndOccurrencesCollection = new otMutableArray<otObject>(10000, 20000);
             this.expandedLexiconCollection = null;
         }
 
@@ -39,7 +39,7 @@ namespace core.evdaTix.docBuilder
             wordAndOccurrencesCollection.Append(wordAndOccurrences);
         }
 
-        public virtual otMutableArray<prideDex> getWordAndOccurrencesCollection()
+        public virtual otMutableArray<otObject> getWordAndOccurrencesCollection()
         {
             return wordAndOccurrencesCollection;
         }
@@ -54,7 +54,7 @@ namespace core.evdaTix.docBuilder
             expandedLexiconCollection = null;
             // The initial capacity is sized for about ten rotations per word; the array grows past
             // that.
-            expandedLexiconCollection = new otMutableArray<prideDex>(wordAndOccurrencesCollection.Length() * 10, wordAndOccurrencesCollection.Length() * 5);
+            expandedLexiconCollection = new otMutableArray<otObject>(wordAndOccurrencesCollection.Length() * 10, wordAndOccurrencesCollection.Length() * 5);
             for (long i = 0L; i < wordAndOccurrencesCollection.Length(); ++i)
             {
                 otString theWord = ((WordAndOccurrences)wordAndOccurrencesCollection.GetAt(i)).getWord();

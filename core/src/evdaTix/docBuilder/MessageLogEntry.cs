@@ -6,7 +6,7 @@ namespace core.evdaTix.docBuilder
     /// <summary>
     /// A single build message with its location. msg and context start out null.
     /// </summary>
-    internal class MessageLogEntry : prideDex
+    internal class MessageLogEntry : otObject
     {
         public string context;
         public int lineNum;

@@ -13,7 +13,7 @@ namespace core.evdaTix.docBuilder
     /// Collects one location per word occurrence and writes, for every occurrence, packed book,
     /// chapter, verse, record and offset columns, each sized to its own maximum.
     /// </summary>
-    internal class OccurrenceNumbersAndBookChapterVerseConvertorBuilder : prideDex
+    internal class OccurrenceNumbersAndBookChapterVerseConvertorBuilder : otObject
     {
         private int maxBook;
         private int maxChapter;
@@ -21,7 +21,7 @@ namespace core.evdaTix.docBuilder
         private int maxRecord;
         private int maxVerse;
         private int maxWordOccurrenceNumber;
-        private otMutableArray<prideDex> collection;
+        private otMutableArray<otObject> collection;
 
         private BuildMessageLog buildMessageLog;
 
@@ -31,7 +31,7 @@ namespace core.evdaTix.docBuilder
             maxChapter = 0;
             maxVerse = 0;
             maxWordOccurrenceNumber = 0;
-            this.collection = new otMutableArray<prideDex>(10000, 20000);
+            this.collection = new otMutableArray<otObject>(10000, 20000);
         }
 
         /// <summary>

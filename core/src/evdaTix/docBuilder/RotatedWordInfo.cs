@@ -9,7 +9,7 @@ namespace core.evdaTix.docBuilder
     /// One rotation of a lexicon word. It orders by rotated text alone, so rotations that compare
     /// equal keep no defined order.
     /// </summary>
-    internal class RotatedWordInfo : prideDex
+    internal class RotatedWordInfo : otObject
     {
         private otMutableString rotatedWord;
         private int numRotations;

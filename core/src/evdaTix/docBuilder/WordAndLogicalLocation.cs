@@ -9,7 +9,7 @@ namespace core.evdaTix.docBuilder
     /// A word occurrence with its book, chapter, verse, word number, record and offset. It sorts
     /// either by word or by location, depending on a static flag.
     /// </summary>
-    internal class WordAndLogicalLocation : prideDex
+    internal class WordAndLogicalLocation : otObject
     {
         /// <summary>
         /// Static, so the flag changes the ordering for every instance at once; set it before

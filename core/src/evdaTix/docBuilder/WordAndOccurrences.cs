@@ -9,7 +9,7 @@ namespace core.evdaTix.docBuilder
     /// One lexicon word with its occurrence positions. numOccurrences is set separately and is
     /// assumed to match the array length.
     /// </summary>
-    internal class WordAndOccurrences : prideDex
+    internal class WordAndOccurrences : otObject
     {
         private otString word;
         private int numOccurrences;

@@ -11,7 +11,7 @@ using core.talleVia.util;
 using core.melreTor.webTextView;
 
 namespace core.melreTor.contentSync {
-internal class otContentSyncGroup : prideDex {
+internal class otContentSyncGroup : otObject {
 
 
 	public bool ContainsListener(IContentSyncListener listener) {
@@ -34,7 +34,7 @@ internal class otContentSyncGroup : prideDex {
 		otNotificationCenter.Instance().RegisterObjectForNotification(this, "WEB_TEXT_VIEW_USER_FOCUS");
 	}
 
-	override public void HandleNotification(prideDex sender, string notificationName, prideDex notificationData) {
+	override public void HandleNotification(otObject sender, string notificationName, otObject notificationData) {
 		if(notificationName == "WINDOW_LOCATION_UPDATE") {
 			
 			otLocationRange locationRange = notificationData as otLocationRange;

@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 using core.sybeTor.location;
 
 namespace core.melreTor.contentSync {
-internal class otContentSyncManager : prideDex, IContentSyncManager {
+internal class otContentSyncManager : otObject, IContentSyncManager {
     internal static int SYNC_WINDOWS_WIN1_AND_WIN2_LEAD = 0;
     internal static int SYNC_WINDOWS_WIN1_LEAD = 1;
     internal static int SYNC_WINDOWS_WIN2_LEAD = 2;
@@ -137,7 +137,7 @@ internal class otContentSyncManager : prideDex, IContentSyncManager {
 	public virtual otContentSyncGroup GetContainingGroupForListener(IContentSyncListener leadOrFolllow) {
 		otContentSyncGroup containingGroup = null;
 		lock (mLock) {
-			otArray<prideDex> groups = mSyncGroups.GetValues();
+			otArray<otObject> groups = mSyncGroups.GetValues();
 			for (int x = 0; x < groups.Length(); x++) {
 				otContentSyncGroup group = groups.GetAt(x) as otContentSyncGroup;
 				// Returns the first match in dictionary order; MoveListenerIntoGroup keeps that to
@@ -154,7 +154,7 @@ internal class otContentSyncManager : prideDex, IContentSyncManager {
 	public virtual void UnregisterFromAllGroups(IContentSyncListener leadOrFollow) {
 		otWebTextView leader = leadOrFollow as otWebTextView;
 		lock (mLock) {
-			otArray<prideDex> groups = mSyncGroups.GetValues();
+			otArray<otObject> groups = mSyncGroups.GetValues();
 			for (int x = 0; x < groups.Length(); x++) {
 				otContentSyncGroup group = groups.GetAt(x) as otContentSyncGroup;
 				if (group != null) {
@@ -166,7 +166,7 @@ internal class otContentSyncManager : prideDex, IContentSyncManager {
 		}
 	}
 
-	public sealed class BridgedSyncListener : prideDex, IContentSyncListener, core.melreTor.contentSync.windows.IContentSyncListener
+	public sealed class BridgedSyncListener : otObject, IContentSyncListener, core.melreTor.contentSync.windows.IContentSyncListener
 	{
 		private readonly WeakReference<core.melreTor.contentSync.windows.IContentSyncListener> _handler;
 

@@ -14,7 +14,7 @@ namespace core.melreTor.messages
     /// A task that posts one subscribe or unsubscribe request for a message channel and records
     /// whether the server echoed the channel id back.
     /// </summary>
-    internal class otChannelSubscriptionUpdateTask : prideDex, ITask {
+    internal class otChannelSubscriptionUpdateTask : otObject, ITask {
         protected long mChannelID;
         protected bool mSubscribed;
         protected bool mSuccess;

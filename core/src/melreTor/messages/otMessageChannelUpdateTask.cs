@@ -18,7 +18,7 @@ namespace core.melreTor.messages
 	/// local channels the server no longer lists. DidSucceed is true only when a non-null response
 	/// body was received.
 	/// </summary>
-	class otMessageChannelUpdateTask : prideDex, ITask
+	class otMessageChannelUpdateTask : otObject, ITask
 	{
 		protected bool mDidSucceed;
 		

@@ -17,7 +17,7 @@ namespace core.melreTor.messages
 	/// pull and push messages the server no longer lists. DidSucceed is true only when a non-null
 	/// body was received.
 	/// </summary>
-	class otMessageUpdateTask : prideDex, ITask
+	class otMessageUpdateTask : otObject, ITask
 	{
 		protected bool mSucess;
 		

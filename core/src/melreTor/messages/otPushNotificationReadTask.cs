@@ -15,7 +15,7 @@ namespace core.melreTor.messages
 	/// Reports one user interaction with a push notification to the server. The outcome is only
 	/// logged and is not exposed through the task.
 	/// </summary>
-	class otPushNotificationReadTask : prideDex, ITask
+	class otPushNotificationReadTask : otObject, ITask
 	{
 		protected int mMessageID;
 		protected int mEventType;

@@ -14,7 +14,7 @@ namespace core.melreTor.messages
 	/// <summary>
 	/// Turns platform push registration on or off, depending on the flag fixed at construction.
 	/// </summary>
-	class otPushNotificationUpdateTask : prideDex, ITask
+	class otPushNotificationUpdateTask : otObject, ITask
 	{
 		protected bool mSubscribe;
 		

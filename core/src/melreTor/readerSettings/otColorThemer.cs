@@ -2,7 +2,7 @@ using core.talleVia.graphics;
 using core.talleVia.prideDexs;
 
 namespace core.melreTor.readerSettings {
-internal class otColorThemer : prideDex {
+internal class otColorThemer : otObject {
 
 	private void convHelper() {
 	}

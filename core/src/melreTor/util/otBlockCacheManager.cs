@@ -28,7 +28,7 @@ using core.melreTor.buildIdDiviner;
 
 namespace core.melreTor.util
 {
-	internal class otBlockCacheManager : prideDex
+	internal class otBlockCacheManager : otObject
 	{
 		private static readonly IDatabase Database;
 
@@ -184,7 +184,7 @@ namespace core.melreTor.util
 		{
 			// The range is a single block, so the result holds at most that one key. Null means a
 			// miss or a product with caching turned off.
-			prideDex valueForKey = GetContentForBlocks(productId, blockId, blockId)?.GetValueForKey(blockId);
+			otObject valueForKey = GetContentForBlocks(productId, blockId, blockId)?.GetValueForKey(blockId);
 			otString content;
 			if (valueForKey == null)
 			{
@@ -224,7 +224,7 @@ namespace core.melreTor.util
 				try
 				{
 					string initializer = crypto.DecryptAsString(value, bytes, isCompressed: true);
-					blocks.SetValueForKey(key, (prideDex)otString.CreateString(initializer));
+					blocks.SetValueForKey(key, (otObject)otString.CreateString(initializer));
 				}
 				catch
 				{
@@ -376,7 +376,7 @@ namespace core.melreTor.util
 			return flag;
 		}
 
-		public override void HandleNotification(prideDex sender, string notificationName, prideDex notificationData)
+		public override void HandleNotification(otObject sender, string notificationName, otObject notificationData)
 		{
 			if (!(notificationName == "Core_LibraryChangedEvent"))
 			{
@@ -593,7 +593,7 @@ namespace core.melreTor.util
 				otString cachedContent = null;
 				if (shouldCache && cachedBlocks != null)
 				{
-					prideDex cachedValue = cachedBlocks.GetValueForKey(blockId);
+					otObject cachedValue = cachedBlocks.GetValueForKey(blockId);
 					if (cachedValue != null && cachedValue is IString)
 					{
 						cachedContent = cachedValue.ToOTString();

@@ -3,7 +3,7 @@ using core.sybeTor.library.util;
 using core.melreTor.webTextView;
 namespace core.melreTor.util
 {
-  class otFileOpenAttempt: core.talleVia.prideDexs.prideDex , IFileOpenAttempt
+  class otFileOpenAttempt: core.talleVia.prideDexs.otObject , IFileOpenAttempt
   {
     protected otWebTextView mTargetWebTextView = null;
     protected core.sybeTor.library.otDocument mTargetDocument = null;

@@ -19,7 +19,7 @@ using core.talleVia.prideDexs.windows;
 
 namespace core.melreTor.util
 {
-    class otRalvoLiaUrlManager : prideDex, IRalvoLiaUrlManager
+    class otRalvoLiaUrlManager : otObject, IRalvoLiaUrlManager
     {
         private static otThreadMutex mLock = new otThreadMutex();
 

@@ -15,7 +15,7 @@ using core.melreTor.readerSettings;
 
 namespace core.melreTor.webTextView
 {
-    internal class otJavascriptManager : prideDex
+    internal class otJavascriptManager : otObject
     {
         /// <summary>
         /// Only the args are joined with dots. count is not used. Example:

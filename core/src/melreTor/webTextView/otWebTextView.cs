@@ -34,7 +34,7 @@ using core.otData.syncservice;
 
 namespace core.melreTor.webTextView
 {    
-    internal abstract class otWebTextView : prideDex, core.melreTor.contentSync.IContentSyncListener
+    internal abstract class otWebTextView : otObject, core.melreTor.contentSync.IContentSyncListener
     {
         protected long mWindowId;
         protected int mWindowType;
@@ -805,7 +805,7 @@ namespace core.melreTor.webTextView
                 
             } else {
                 // call an osx/android hook for extensibility
-                otNotificationCenter.Instance().PostNotification(this, eventName, (eventData != null ? eventData.ToPrideDex() : null));
+                otNotificationCenter.Instance().PostNotification(this, eventName, (eventData != null ? eventData.ToOtObject() : null));
             }
         }
         
@@ -1084,7 +1084,7 @@ namespace core.melreTor.webTextView
             return extras;
         }
         
-        public override void HandleNotification(prideDex sender, string notificationName, prideDex notificationData)
+        public override void HandleNotification(otObject sender, string notificationName, otObject notificationData)
         {
             bool showAnnotations = ShouldDisplayAnnotations();
             otEPubWordLocation startLoc = otEPubWordLocation.CreateWithBlockIdAndWordCount(mProductId, mStartContentBlockId, 0);
@@ -1200,7 +1200,7 @@ namespace core.melreTor.webTextView
                     LoadHighlighters();
                     
                     if (changesDict != null) {
-                        otArray<prideDex> results = changesDict.GetValueForKey(otAnnotationManager.Instance().GetManagedDataSetName()) as otArray<prideDex>;
+                        otArray<otObject> results = changesDict.GetValueForKey(otAnnotationManager.Instance().GetManagedDataSetName()) as otArray<otObject>;
                         if (results != null && results.Length() > 0) {
                             
                             otMutableString str = otMutableString.CreateMutableString();

@@ -10,7 +10,7 @@ namespace core.melreTor.webTextView
 	/// Tracks open text view windows by ID and type, holding them only through weak references, so
 	/// views the UI drops disappear from every lookup.
 	/// </summary>
-	abstract internal class otWebTextViewManager : prideDex, ITextViewManager
+	abstract internal class otWebTextViewManager : otObject, ITextViewManager
 	{
 		protected otWeakReferenceArray mWebTextViews;
 		protected long mHighestWindowId;

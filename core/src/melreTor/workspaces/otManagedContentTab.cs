@@ -130,7 +130,7 @@ namespace core.melreTor.workspaces
             tempString = null;
         }
 
-        public static otManagedContentTab CreateWithObject(IContentTabRoprideDex obj)
+        public static otManagedContentTab CreateWithObject(IContentTabRootObject obj)
         {
             otManagedContentTab retVal = null;
             // Returns null when the workspace has no data context or the insert does not yield a
@@ -205,7 +205,7 @@ namespace core.melreTor.workspaces
         /// </summary>
         internal static otTableModel mTableModel = null;
 
-        IContentTabRoprideDex mObjectToWatch;
+        IContentTabRootObject mObjectToWatch;
 
         public otManagedContentTab(long iuid, otWorkspaceContextManager manager)
             : base(iuid, TableName(), (manager != null) ? manager.GetManagedDataContext() : null)
@@ -288,12 +288,12 @@ namespace core.melreTor.workspaces
             return data;
         }
 
-        public virtual void WatchObjectForChanges(IContentTabRoprideDex obj)
+        public virtual void WatchObjectForChanges(IContentTabRootObject obj)
         {
             // Unregisters from the old object's notifications before switching, so updates from a
             // replaced object no longer reach this tab.
-            prideDex originalObj;
-            if (mObjectToWatch != null && (originalObj = mObjectToWatch as prideDex) != null)
+            otObject originalObj;
+            if (mObjectToWatch != null && (originalObj = mObjectToWatch as otObject) != null)
             {
                 otArray<otString> notifications = mObjectToWatch.GetNotificationsWhichUpdateData();
 
@@ -315,9 +315,9 @@ namespace core.melreTor.workspaces
 
             mObjectToWatch = obj;
 
-            // Only prideDex instances can be senders, so other watched objects get no
+            // Only otObject instances can be senders, so other watched objects get no
             // notifications; each registration is limited to that sender.
-            if (mObjectToWatch != null && (originalObj = obj as prideDex) != null)
+            if (mObjectToWatch != null && (originalObj = obj as otObject) != null)
             {
                 otArray<otString> notifications = mObjectToWatch.GetNotificationsWhichUpdateData();
 
@@ -336,7 +336,7 @@ namespace core.melreTor.workspaces
             }
         }
 
-        public override void HandleNotification(prideDex sender, string notificationName, prideDex notificationData)
+        public override void HandleNotification(otObject sender, string notificationName, otObject notificationData)
         {
             if (mObjectToWatch == null)
             {
@@ -345,7 +345,7 @@ namespace core.melreTor.workspaces
 
             // A notification from the watched object always triggers a refresh; otherwise only the
             // close of this tab's own workspace does.
-            bool shouldUpdate = (mObjectToWatch as prideDex == sender);
+            bool shouldUpdate = (mObjectToWatch as otObject == sender);
 
             if ((!shouldUpdate) && (notificationName == "WorkspaceWillClose"))
             {

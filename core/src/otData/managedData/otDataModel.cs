@@ -10,7 +10,7 @@ namespace core.otData.managedData
 	/// Holds the table models by name and in insertion order, and builds the sync dependency graph
 	/// from them on first request.
 	/// </summary>
-	internal class otDataModel : prideDex
+	internal class otDataModel : otObject
 	{
 		internal static int MODEL_TYPE_STRING = 1;
 		internal static int MODEL_TYPE_INT64 = 2;

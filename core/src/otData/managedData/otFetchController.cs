@@ -17,7 +17,7 @@ namespace core.otData.managedData
     /// <summary>
     /// A class which handles the fetch requests for various objects.
     /// </summary>
-    internal class otFetchController : prideDex, IBaseFetchController, ISQLDatabaseChangeListener
+    internal class otFetchController : otObject, IBaseFetchController, ISQLDatabaseChangeListener
     {
         #region member vars
 
@@ -59,7 +59,7 @@ namespace core.otData.managedData
         /// <summary>
         /// This is used to provide the cache of theain data rows for the requested sections.
         /// </summary>
-        protected otMutableArray<prideDex> mRowCacheSections;
+        protected otMutableArray<otObject> mRowCacheSections;
         /// <summary>
         /// Whether row cache sections is dirty and needs update
         /// </summary>
@@ -78,7 +78,7 @@ namespace core.otData.managedData
         /// <summary>
         /// This holds the unique categories which are used for sectioning
         /// </summary>
-        private otMutableArray<prideDex> mSectionValues;
+        private otMutableArray<otObject> mSectionValues;
         /// <summary>
         /// Whether sectionValues is stale (should be)
         /// </summary>
@@ -550,7 +550,7 @@ namespace core.otData.managedData
                 {
                     //this gets wiped not just when dirty, but also when we need to rebuild the cache because of changes
                     mRowCacheSections = null;
-                    mRowCacheSections = new otMutableArray<prideDex>();
+                    mRowCacheSections = new otMutableArray<otObject>();
                 }
 
                 // The row caches are created lazily, one for each section asked for, and not from
@@ -637,7 +637,7 @@ namespace core.otData.managedData
 
                     mResultIdSections = new otMutableArray<otMutableArray<otInt64>>();
                     mSectionValues = null;
-                    mSectionValues = new otMutableArray<prideDex>();
+                    mSectionValues = new otMutableArray<otObject>();
 
                     // Column sectioning takes priority; the id ranges are used only when no column
                     // is set.
@@ -816,7 +816,7 @@ namespace core.otData.managedData
 
         #endregion data building functions
 
-        #region prideDexObserver Protocol
+        #region otObjectObserver Protocol
 
         /// <summary>
 		/// This handles how the data changes when a notification events occurs.  This allows the fetchControllers to be more responsive to application events.  As more
@@ -825,7 +825,7 @@ namespace core.otData.managedData
 		/// <param name="sender">the sender of the notification being handled.</param>
 		/// <param name="notificationName">the name of the notification being handled.</param>
 		/// <param name="notificationData">the data that is provided with the notification.</param>
-		public override void HandleNotification(prideDex sender, string notificationName, prideDex notificationData)
+		public override void HandleNotification(otObject sender, string notificationName, otObject notificationData)
         {
             // Notification data is expected to be the table name; anything else is ignored.
             if (notificationName == "CreateNewManagedDataObjectInTable" || notificationName == "RemovedManagedDataObjectFromTable")

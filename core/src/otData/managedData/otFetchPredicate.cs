@@ -9,7 +9,7 @@ namespace core.otData.managedData
 	/// Builds a SQL WHERE fragment with "?" placeholders and, alongside it, the argument list that
 	/// fills them in order.
 	/// </summary>
-	internal class otFetchPredicate : prideDex
+	internal class otFetchPredicate : otObject
 	{
 		/// <summary>
 		/// Comparison operators are spliced into the SQL text, so each one carries its own
@@ -484,7 +484,7 @@ namespace core.otData.managedData
 		/// 
 		/// This API is useful for predicates of the form "where id in (select id from tbl where col_id_condition=true)". Since we cannot create new fetch requests anywhere near a sqlite cursor, we have to implement as two separate queries (one to pull back the full result set of the inner select statement into memory, and again to use the results as the predicate for the outer query statement).
 		/// </summary>
-		public virtual void AndContainedInSet(string colName, otArray<prideDex> values)
+		public virtual void AndContainedInSet(string colName, otArray<otObject> values)
 		{
 			// The placeholders are appended before the values, matching the order used by the
 			// single-value overloads.
@@ -497,7 +497,7 @@ namespace core.otData.managedData
 		/// 
 		/// This API is useful for predicates of the form "where id in (select id from tbl where col_id_condition=true)". Since we cannot create new fetch requests anywhere near a sqlite cursor, we have to implement as two separate queries (one to pull back the full result set of the inner select statement into memory, and again to use the results as the predicate for the outer query statement).
 		/// </summary>
-		public virtual void AndContainedInSet(otString colName, otArray<prideDex> values)
+		public virtual void AndContainedInSet(otString colName, otArray<otObject> values)
 		{
 			appendContainedInSet(colName, values.Length(), true);
 			mPredicateArgs.AddAllFromArray(values);
@@ -751,7 +751,7 @@ namespace core.otData.managedData
 		/// 
 		/// This API is useful for predicates of the form "where id IN (select id from tbl where col_id_condition=true)". Since we cannot create new fetch requests anywhere near a sqlite cursor, we have to implement as two separate queries (one to pull back the full result set of the inner select statement into memory, and again to use the results as the predicate for the outer query statement).
 		/// </summary>
-		public virtual void orContainedInSet(string colName, otArray<prideDex> values)
+		public virtual void orContainedInSet(string colName, otArray<otObject> values)
 		{
 			appendContainedInSet(colName, values.Length(), false);
 			mPredicateArgs.AddAllFromArray(values);
@@ -762,7 +762,7 @@ namespace core.otData.managedData
 		/// 
 		/// This API is useful for predicates of the form "where id IN (select id from tbl where col_id_condition=true)". Since we cannot create new fetch requests anywhere near a sqlite cursor, we have to implement as two separate queries (one to pull back the full result set of the inner select statement into memory, and again to use the results as the predicate for the outer query statement).
 		/// </summary>
-		public virtual void orContainedInSet(otString colName, otArray<prideDex> values)
+		public virtual void orContainedInSet(otString colName, otArray<otObject> values)
 		{
 			appendContainedInSet(colName, values.Length(), false);
 			mPredicateArgs.AddAllFromArray(values);

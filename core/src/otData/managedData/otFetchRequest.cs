@@ -21,7 +21,7 @@ namespace core.otData.managedData
 	// Third, it will sort all rows that are still equal by the age column
 	//
 	// This gives the result suggested by the array (sort the results lexicographically by last name, then first name, and finally by age so that the eldest persons appear in the first rows).
-	internal class otFetchRequest : prideDex
+	internal class otFetchRequest : otObject
 	{
 		/// <summary>
 		/// Fields are left unset until used. A null predicate or null sort list means no WHERE or

@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 
 namespace core.otData.managedData
 {
-    internal class otManagedData : prideDex, IManagedData
+    internal class otManagedData : otObject, IManagedData
     {
         private CancellationTokenSource _cancellationTokenSource;
 
@@ -256,8 +256,8 @@ namespace core.otData.managedData
                     var modifiedKeys = modifiedProperties.GetKeys();
                     for (int index = 0; index < modifiedKeys.Length(); ++index)
                     {
-                        prideDex currKey = modifiedKeys.GetAt(index);
-                        prideDex currModifiedValue = mModifiedProperties.GetValueForKey(currKey);
+                        otObject currKey = modifiedKeys.GetAt(index);
+                        otObject currModifiedValue = mModifiedProperties.GetValueForKey(currKey);
                         if (currModifiedValue == null)
                         {
                             // Nothing has changed from our failed save to now, repopulate our dictionary with the failed values
@@ -435,7 +435,7 @@ namespace core.otData.managedData
         /// here; only the reference check in Equals can match them. Two contexts count as the same
         /// store when they are the same instance or report equal store names.
         /// </summary>
-        public override bool IsEqual(prideDex _object)
+        public override bool IsEqual(otObject _object)
         {
             otManagedData compareManagedData = _object as otManagedData;
             if (compareManagedData == null)
@@ -488,7 +488,7 @@ namespace core.otData.managedData
         /// Returns null both when the column has no pending value and when the pending value itself
         /// is null.
         /// </summary>
-        prideDex getCachedValueForColumn(otString columnName)
+        otObject getCachedValueForColumn(otString columnName)
         {
             if (mModifiedProperties.ContainsKey(columnName))
             {

@@ -19,7 +19,7 @@ namespace core.otData.managedData
     /// from the data model, caches rows per record, and applies relationship delete rules. It also
     /// listens for store relocation and direct sync changes.
     /// </summary>
-    internal class otManagedDataContext : prideDex, IPersistentStoreListener, IDirectSyncListener
+    internal class otManagedDataContext : otObject, IPersistentStoreListener, IDirectSyncListener
     {
         private readonly otThreadMutex mAccessorLock;
         private otDataModel mModel;
@@ -992,11 +992,11 @@ namespace core.otData.managedData
             }
 
             otSQLContentValues values = new otSQLContentValues();
-            otArray<prideDex> keys = changes.GetKeys();
+            otArray<otObject> keys = changes.GetKeys();
             for (int ctr = 0; ctr < (int)keys.Length(); ++ctr)
             {
                 otString key = keys.GetAt(ctr) as otString;
-                prideDex value = changes.GetValueForKey(key);
+                otObject value = changes.GetValueForKey(key);
                 if (value != null)
                 {
                     values.AppendObject(key, value);
@@ -1053,11 +1053,11 @@ namespace core.otData.managedData
         {
             if (dict != null)
             {
-                otArray<prideDex> changesKeys = dict.GetKeys();
+                otArray<otObject> changesKeys = dict.GetKeys();
                 int keysCount = changesKeys.Length();
                 for (int keysCtr = 0; keysCtr < keysCount; ++keysCtr)
                 {
-                    otArray<prideDex> keyEvents = dict.GetValueForKey(changesKeys.GetAt(keysCtr)) as otArray<prideDex>;
+                    otArray<otObject> keyEvents = dict.GetValueForKey(changesKeys.GetAt(keysCtr)) as otArray<otObject>;
                     if (keyEvents != null)
                     {
                         int keyEventsLength = keyEvents.Length();

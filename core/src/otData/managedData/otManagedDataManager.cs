@@ -18,7 +18,7 @@ using System.Linq;
 using System.Reflection;
 
 namespace core.otData.managedData {
-	abstract class otManagedDataManager : prideDex, IManagedDataManager, ISyncClientDatabaseHandleChangeEventListener, IManagedDataDirtyListenerDelegate {
+	abstract class otManagedDataManager : otObject, IManagedDataManager, ISyncClientDatabaseHandleChangeEventListener, IManagedDataDirtyListenerDelegate {
 		/// <summary>
 		/// Priorities are quiet periods in milliseconds that ShouldSyncNow waits after the last
 		/// edit: VERY_LOW is 300000 (5 minutes), MEDIUM is 60000 (1 minute), VERY_HIGH is 10000 (10
@@ -1016,7 +1016,7 @@ namespace core.otData.managedData {
 		}
 
 		// notifications
-		public override void HandleNotification(prideDex sender, string notificationName, prideDex notificationData) {
+		public override void HandleNotification(otObject sender, string notificationName, otObject notificationData) {
 			// A zero value for setting 1275 stops a running service, and a positive value starts a
 			// sync when the service is idle.
 			if (notificationName == "SettingsChangeEvent" && mBackgroundSyncThread != null) {

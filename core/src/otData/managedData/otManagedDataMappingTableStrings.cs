@@ -8,7 +8,7 @@ namespace core.otData.managedData
     /// Works out the mapping table and join column names linking two tables, using the first
     /// relationship of table1 that points at table2.
     /// </summary>
-    internal class otManagedDataMappingTableStrings : prideDex
+    internal class otManagedDataMappingTableStrings : otObject
     {
 		protected otString mMappingTableName;
 		protected otString mLeftMappingColName; // mLeftMappingColName corresponds to mLeftTableName.

@@ -11,11 +11,11 @@ using core.melreTor.readerSettings;
 
 namespace core.otData.managedData
 {
-	internal class otManagedDataPersistentStoreCoordinator : prideDex, IPasswordManagerLoginChangeListener
+	internal class otManagedDataPersistentStoreCoordinator : otObject, IPasswordManagerLoginChangeListener
 	{
 		protected otWeakReferenceArray mRegisteredContexts;
 		protected long mCurrentCustomerId;
-		protected otMutableArray<prideDex> mDatabaseHandleChangedListeners;
+		protected otMutableArray<otObject> mDatabaseHandleChangedListeners;
 		protected otThreadMutex mLock;
 		private static otManagedDataPersistentStoreCoordinator mInstance;
 
@@ -110,10 +110,10 @@ namespace core.otData.managedData
 			lock (mLock)
 			{
 				if (mDatabaseHandleChangedListeners == null)
-					mDatabaseHandleChangedListeners = new otMutableArray<prideDex>();
-				// Listeners that are not prideDex instances are silently ignored, because the list
-				// stores prideDex.
-				prideDex lObject = listener as prideDex;
+					mDatabaseHandleChangedListeners = new otMutableArray<otObject>();
+				// Listeners that are not otObject instances are silently ignored, because the list
+				// stores otObject.
+				otObject lObject = listener as otObject;
 				if (lObject != null)
 					mDatabaseHandleChangedListeners.AddUniqueInstance(lObject);
 			}
@@ -125,7 +125,7 @@ namespace core.otData.managedData
 			{
 				if (mDatabaseHandleChangedListeners != null)
 				{
-					prideDex lObject = listener as prideDex;
+					otObject lObject = listener as otObject;
 					if (lObject != null)
 						mDatabaseHandleChangedListeners.Remove(lObject);
 				}

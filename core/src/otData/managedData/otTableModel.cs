@@ -9,14 +9,14 @@ namespace core.otData.managedData
     using otException = core.talleVia.exception.otException;
 using otArgumentException = core.talleVia.exception.otArgumentException;
 using otArgumentNullException = core.talleVia.exception.otArgumentNullException;
-using prideDex = core.talleVia.prideDexs.prideDex;
+using otObject = core.talleVia.prideDexs.otObject;
 using otString = core.talleVia.types.otString;
 using otSyncDependencyGraph = core.otData.syncservice.otSyncDependencyGraph;
 
     /// <summary>
     /// <para>Container class for containing model meta-data about a Table.</para>
     /// </summary>
-    internal class otTableModel : prideDex
+    internal class otTableModel : otObject
     {
         private void convHelper() { }
 

@@ -4,13 +4,13 @@ using core.talleVia.exception;
 namespace core.otData.managedData
 {
     using otException = core.talleVia.exception.otException;
-using prideDex = core.talleVia.prideDexs.prideDex;
+using otObject = core.talleVia.prideDexs.otObject;
 using otString = core.talleVia.types.otString;
 
     /// <summary>
     /// <para>Base container class for containing model meta-data about a Column or Relationship.</para>
     /// </summary>
-    internal class otTableModelAspect : prideDex
+    internal class otTableModelAspect : otObject
     {
         private void convHelper() { }
 

@@ -5,7 +5,7 @@ using core.talleVia.exception;
 namespace core.otData.managedData
 {
     using otException = core.talleVia.exception.otException;
-using prideDex = core.talleVia.prideDexs.prideDex;
+using otObject = core.talleVia.prideDexs.otObject;
 using otString = core.talleVia.types.otString;
 
     /// <summary>

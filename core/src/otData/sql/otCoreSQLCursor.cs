@@ -3,7 +3,7 @@ using core.talleVia.prideDexs;
 
 namespace core.otData.sql
 {
-	internal class otCoreSQLCursor : prideDex, ISQLCursor
+	internal class otCoreSQLCursor : otObject, ISQLCursor
 	{
 		private otSQLDatabase mDatabase;
 		private otString mStatement;

@@ -192,7 +192,7 @@ namespace core.otData.sql
 		/// </summary>
 		protected virtual void invalidateActiveConnectionsAndClearPooledConnections () {
 			lock (mPooledConnectionsLock) {
-				otArray<prideDex> keys = mActiveConnections.GetKeys ();
+				otArray<otObject> keys = mActiveConnections.GetKeys ();
 				for (int i = 0; i < keys.Length(); i++) {
 					ISQLConnection conn = (mActiveConnections.GetValueForKey (keys.GetAt (i))) as ISQLConnection;
 					if (conn != null) {
@@ -630,13 +630,13 @@ namespace core.otData.sql
 
 
 		/// <summary>
-		/// Listeners that are not prideDex instances are silently not registered.
+		/// Listeners that are not otObject instances are silently not registered.
 		/// </summary>
 		public override void AddChangeListener (ISQLDatabaseChangeListener listener) {
 			if (mChangeListeners == null) {
 				mChangeListeners = new otWeakReferenceArray();
 			}
-			prideDex obj = listener as prideDex;
+			otObject obj = listener as otObject;
 			if (obj != null) {
 				mChangeListeners.Append (obj);
 			}
@@ -645,7 +645,7 @@ namespace core.otData.sql
 
 
 		public override void RemoveChangeListener (ISQLDatabaseChangeListener listener) {
-			prideDex obj = listener as prideDex;
+			otObject obj = listener as otObject;
 			if (obj != null && mChangeListeners != null) {
 				mChangeListeners.Remove (obj);
 			}
@@ -763,7 +763,7 @@ namespace core.otData.sql
 			lock (mPooledConnectionsLock) {
 				connectionsToClose = mPooledConnections;
 				mPooledConnections = new otMutableArray<ISQLConnection>();
-				otArray<prideDex> activeConnections = mActiveConnections.GetValues ();
+				otArray<otObject> activeConnections = mActiveConnections.GetValues ();
 				if (activeConnections != null) {
 					int maxC = activeConnections.Length ();
 					for (int c = 0; c < maxC; c++) {
@@ -781,7 +781,7 @@ namespace core.otData.sql
 			connectionsToClose = null;
 		}
 		
-		public override void HandleNotification(prideDex sender, string notificationName, prideDex notificationData) {
+		public override void HandleNotification(otObject sender, string notificationName, otObject notificationData) {
 			IStorageFile mydb = mDatabaseFile;
 			// A ManagedDataUpdatedOnOtherThread notice carrying this file's name is turned into a
 			// generic change event.
@@ -826,7 +826,7 @@ namespace core.otData.sql
 					} else {
 						connection = buildConnection ();
 					}
-					mActiveConnections.SetValueForKey (threadId, connection as prideDex);
+					mActiveConnections.SetValueForKey (threadId, connection as otObject);
 				}
 			}
 			if (connection == null) {

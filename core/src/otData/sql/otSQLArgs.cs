@@ -10,7 +10,7 @@ namespace core.otData.sql {
 	/*!
 		@ingroup core_otSQL
 	*/
-	internal class otSQLArgs : prideDex
+	internal class otSQLArgs : otObject
 	{
 		/// <summary>
 		/// Every argument is kept as text. Numbers are formatted on the way in.
@@ -87,14 +87,14 @@ namespace core.otData.sql {
 		{
 			mArgs.Append (arg);
 		}
-		public virtual void AddAllFromArray (otArray<prideDex> values)
+		public virtual void AddAllFromArray (otArray<otObject> values)
 		{
 			// values must not be null. Null entries are skipped, so later arguments shift down a
 			// position. otInt64 is formatted as an integer, and everything else, doubles included,
 			// goes through ToOTString.
 			int argsCount = values.Length ();
 			for (int i = 0; i < argsCount; i++) {
-				prideDex obj = values.GetAt (i);
+				otObject obj = values.GetAt (i);
 				if (obj is otInt64) {
 					otInt64 intObj = (otInt64)obj;
 					AddInt64 (intObj.GetValue ());

@@ -10,7 +10,7 @@ namespace core.otData.sql
 	/*!
 		Initially to be used for SQL queries where the results are cached
 	*/
-	internal class otSQLCol : prideDex
+	internal class otSQLCol : otObject
 	{
 		protected otString mName;
 		protected int mType;

@@ -4,17 +4,17 @@ namespace core.otData.sql
 	/// Holds column values for an insert or update; a dictionary gives lookup by key and a parallel
 	/// list keeps the order keys were appended, so index-based access follows append order.
 	/// </summary>
-	internal class otSQLContentValues: core.talleVia.prideDexs.prideDex
+	internal class otSQLContentValues: core.talleVia.prideDexs.otObject
 	{
 		protected core.talleVia.util.otDictionary mKeyValues;
-		protected core.talleVia.util.otMutableArray<core.talleVia.prideDexs.prideDex> mOrderedKeys;
+		protected core.talleVia.util.otMutableArray<core.talleVia.prideDexs.otObject> mOrderedKeys;
 		
 		protected core.talleVia.types.otString mNilValue;
 		
 		public otSQLContentValues()
 		{
 			this.mKeyValues = new core.talleVia.util.otDictionary();
-			this.mOrderedKeys = new core.talleVia.util.otMutableArray<core.talleVia.prideDexs.prideDex>();
+			this.mOrderedKeys = new core.talleVia.util.otMutableArray<core.talleVia.prideDexs.otObject>();
 		}
 		
 		/// <summary>
@@ -25,7 +25,7 @@ namespace core.otData.sql
 			if (this.mKeyValues != null) {
 				this.mKeyValues.Clear();
 			}
-			this.mOrderedKeys = new core.talleVia.util.otMutableArray<core.talleVia.prideDexs.prideDex>();
+			this.mOrderedKeys = new core.talleVia.util.otMutableArray<core.talleVia.prideDexs.otObject>();
 		}
 		
 		public virtual void AppendStringValue(string key, string value)
@@ -168,7 +168,7 @@ namespace core.otData.sql
 		/// Stores any object unconverted; GetValueAsString only formats strings, 64-bit integers
 		/// and doubles, so other types read back as the null marker.
 		/// </summary>
-		public virtual void AppendObject(core.talleVia.types.otString key, core.talleVia.prideDexs.prideDex value)
+		public virtual void AppendObject(core.talleVia.types.otString key, core.talleVia.prideDexs.otObject value)
 		{
 			if (key == null) {
 				throw new core.talleVia.exception.otArgumentNullException("key");
@@ -202,7 +202,7 @@ namespace core.otData.sql
 			core.talleVia.types.otString ret = null;
 			// Returns null when the key is absent or the value is a byte array; any other
 			// unrecognised type yields the null marker string.
-			core.talleVia.prideDexs.prideDex value = this.mKeyValues.GetValueForKey(key);
+			core.talleVia.prideDexs.otObject value = this.mKeyValues.GetValueForKey(key);
 			if (value != null) {
 				if (value is core.talleVia.types.otString) {
 					ret = value as core.talleVia.types.otString;
@@ -236,7 +236,7 @@ namespace core.otData.sql
 			}
 			
 			long ret = 0;
-			core.talleVia.prideDexs.prideDex value = this.mKeyValues.GetValueForKey(key);
+			core.talleVia.prideDexs.otObject value = this.mKeyValues.GetValueForKey(key);
 			if (value != null) {
 				if (value is core.talleVia.types.otString) {
 					// A stored string is parsed, so the null marker or non-numeric text gives
@@ -267,7 +267,7 @@ namespace core.otData.sql
 			}
 			
 			double ret = 0.0;
-			core.talleVia.prideDexs.prideDex value = this.mKeyValues.GetValueForKey(key);
+			core.talleVia.prideDexs.otObject value = this.mKeyValues.GetValueForKey(key);
 			if (value != null) {
 				if (value is core.talleVia.types.otString) {
 					ret = core.talleVia.types.otStringExtensions.ToDouble(value as core.talleVia.types.otString);

@@ -4,7 +4,7 @@ namespace core.otData.sql
 	/// Base for a SQLite database wrapper: execution, cursors and transactions are left to
 	/// subclasses, while change notices and status logging are handled here.
 	/// </summary>
-	internal abstract class otSQLDatabase : core.talleVia.prideDexs.prideDex
+	internal abstract class otSQLDatabase : core.talleVia.prideDexs.otObject
 	{
 		protected core.talleVia.util.otWeakReferenceArray mChangeListeners;
 		protected core.talleVia.util.otMutableArray<core.talleVia.logging.IStatusLogger> mErrorLoggers;
@@ -315,9 +315,9 @@ namespace core.otData.sql
 			if (this.mChangeListeners == null) {
 				this.mChangeListeners = new core.talleVia.util.otWeakReferenceArray();
 			}
-			// Only listeners that are prideDex instances can be stored in the weak array; others
+			// Only listeners that are otObject instances can be stored in the weak array; others
 			// are silently ignored.
-			core.talleVia.prideDexs.prideDex _listener = listener as core.talleVia.prideDexs.prideDex;
+			core.talleVia.prideDexs.otObject _listener = listener as core.talleVia.prideDexs.otObject;
 			if (_listener != null) {
 				this.mChangeListeners.Append(_listener);
 			}
@@ -325,7 +325,7 @@ namespace core.otData.sql
 
 		public virtual void RemoveChangeListener(ISQLDatabaseChangeListener listener)
 		{
-			core.talleVia.prideDexs.prideDex _listener = listener as core.talleVia.prideDexs.prideDex;
+			core.talleVia.prideDexs.otObject _listener = listener as core.talleVia.prideDexs.otObject;
 			if (_listener != null && this.mChangeListeners != null) {
 				this.mChangeListeners.Remove(_listener);
 			}
@@ -375,7 +375,7 @@ namespace core.otData.sql
 			}
 		}
 
-		public override void HandleNotification(core.talleVia.prideDexs.prideDex sender, string notificationName, core.talleVia.prideDexs.prideDex notificationData)
+		public override void HandleNotification(core.talleVia.prideDexs.otObject sender, string notificationName, core.talleVia.prideDexs.otObject notificationData)
 		{
 			core.talleVia.storage.IStorageFile dbFile = this.mDatabaseFile;
 			// A string payload is treated as a file name; a match with this database's file name

@@ -4,7 +4,7 @@ namespace core.otData.sql
 	/// One queued change notice, a table name and row id, used to drop duplicates while change
 	/// events are held.
 	/// </summary>
-	internal class otSQLDatabaseChangeEvent : core.talleVia.prideDexs.prideDex
+	internal class otSQLDatabaseChangeEvent : core.talleVia.prideDexs.otObject
 	{
 		protected core.talleVia.types.otString mTableName;
 		protected long mRowId;
@@ -25,7 +25,7 @@ namespace core.otData.sql
 			return this.mRowId;
 		}
 		
-		public override bool IsEqual(core.talleVia.prideDexs.prideDex _object)
+		public override bool IsEqual(core.talleVia.prideDexs.otObject _object)
 		{
 			bool ret = false;
 			if (_object != null) {

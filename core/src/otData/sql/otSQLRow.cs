@@ -14,7 +14,7 @@ namespace core.otData.sql
 	/*!
 		Initially to be used for SQL queries where the results are cached
 	*/
-	internal class otSQLRow : prideDex, core.otData.sql.windows.ISQLRow, ISQLRow
+	internal class otSQLRow : otObject, core.otData.sql.windows.ISQLRow, ISQLRow
 	{
 		/// <summary>
 		/// Columns in insertion order. Index getters address this order, and names are not checked

@@ -13,7 +13,7 @@ namespace core.otData.syncservice
 		/// <summary>
 		/// lastItem marks the final item of the upload batch.
 		/// </summary>
-		prideDex SyncItem (otSyncRow itemPayload, bool lastItem);
+		otObject SyncItem (otSyncRow itemPayload, bool lastItem);
 
 		/// <summary>
 		/// aboveCutoff limits the status query to changes past that sequence number.
@@ -26,7 +26,7 @@ namespace core.otData.syncservice
 
 		bool BeginUpdateRequest (long seqNum);
 
-		prideDex UpdateGetNextItem ();
+		otObject UpdateGetNextItem ();
 
 		bool EndUpdateRequest ();
 
@@ -40,7 +40,7 @@ namespace core.otData.syncservice
 
 		bool ReleaseDeviceLock ();
 
-		otArray<prideDex> GetTableSchemaAndOrMigrations (otString tableName, int fromVersion);
+		otArray<otObject> GetTableSchemaAndOrMigrations (otString tableName, int fromVersion);
 
 		otString GetManagedDataSetName ();
 

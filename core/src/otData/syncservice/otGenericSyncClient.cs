@@ -17,7 +17,7 @@ namespace core.otData.syncservice
 	 @brief A class that implements the syncservice APIs.
 	
 	*/
-	internal class otGenericSyncClient : prideDex, IStatusLogger
+	internal class otGenericSyncClient : otObject, IStatusLogger
 	{
 		internal static int gInstanceCount = 0;
 
@@ -41,7 +41,7 @@ namespace core.otData.syncservice
 		private long mTotalDirtyAtStartOfSync;
 		private double mPullPercentWeight;
 		private double mPushPercentWeight;
-		private otMutableArray<prideDex> mListeners;
+		private otMutableArray<otObject> mListeners;
 		private otThreadMutex mListenerLock;
 		private long mLastDeletedId;
         private long mCurrentSyncId;
@@ -93,7 +93,7 @@ namespace core.otData.syncservice
 			mSQLDb = new otSyncDatabase();
 			mDatabaseName = null;
             
-			mListeners = new otMutableArray<prideDex>();
+			mListeners = new otMutableArray<otObject>();
 			mListenerLock = new otThreadMutex();
 		}
 
@@ -545,7 +545,7 @@ namespace core.otData.syncservice
             if (listener == null)
                 return;
 
-            prideDex o = listener as prideDex;
+            otObject o = listener as otObject;
             if (o == null)
                 return;
 
@@ -565,7 +565,7 @@ namespace core.otData.syncservice
             if (listener == null)
                 return;
 
-            prideDex o = listener as prideDex;
+            otObject o = listener as otObject;
             if (o == null)
                 return;
 
@@ -657,9 +657,9 @@ namespace core.otData.syncservice
 					mSyncChangesDictionary = new otDictionary();
 				}
             
-				otMutableArray<prideDex> syncItemsArray = mSyncChangesDictionary.GetValueForKey(mManagedDataSetName) as otMutableArray<prideDex>;
+				otMutableArray<otObject> syncItemsArray = mSyncChangesDictionary.GetValueForKey(mManagedDataSetName) as otMutableArray<otObject>;
 				if (syncItemsArray == null) {
-					syncItemsArray = new otMutableArray<prideDex>();
+					syncItemsArray = new otMutableArray<otObject>();
 					mSyncChangesDictionary.SetValueForKey(mManagedDataSetName, syncItemsArray);
 				}
           
@@ -689,7 +689,7 @@ namespace core.otData.syncservice
 			int numItemsRead = 0;
 
 			if (server.BeginUpdateRequest(mCachedSequenceNumber)) {
-				prideDex od = null;
+				otObject od = null;
                 otSQLDatabase db = mSQLDb.GetDatabase();
               
 				while (!cancelToken.CancelRequested() && !hadError && (od = server.UpdateGetNextItem()) != null) {
@@ -914,7 +914,7 @@ namespace core.otData.syncservice
 							item.SetDeletedFlag(otSQLStatements.SYNC_NOT_DELETED_MARKER);
 						}
 						
-						prideDex response = server.SyncItem(item, shouldShowServerWeAreDone);
+						otObject response = server.SyncItem(item, shouldShowServerWeAreDone);
 						otSyncRow responseItem = response as otSyncRow;
                         if (responseItem != null) {
 							lastItemWasNotSent = shouldShowServerWeAreDone;
@@ -1856,7 +1856,7 @@ namespace core.otData.syncservice
 				if (cachedTableVersionNumber == item.GetTableVersion() && mSQLDb.TableExists(item.GetTableName())) {
 					retVal = true;
 				} else if (cachedTableVersionNumber < item.GetTableVersion() || !mSQLDb.TableExists(item.GetTableName())) {
-					otArray<prideDex> statements = server.GetTableSchemaAndOrMigrations(item.GetTableName(), cachedTableVersionNumber);
+					otArray<otObject> statements = server.GetTableSchemaAndOrMigrations(item.GetTableName(), cachedTableVersionNumber);
 					if (statements != null && statements.Length() > 0) {
 						for (int j = statements.Length(), i = 0; i < j; i++) {
 							otTableSchemaOrMigration tm = statements.GetAt(i) as otTableSchemaOrMigration;

@@ -19,7 +19,7 @@ namespace core.otData.syncservice
 	/// master sequence number, the server status and the pending update count between calls, and
 	/// mLastError holds the error from the most recent operation.
 	/// </summary>
-	internal class otGenericSyncServer : prideDex, IGenericSyncServer, IPasswordManagerLoginChangeListener
+	internal class otGenericSyncServer : otObject, IGenericSyncServer, IPasswordManagerLoginChangeListener
 	{
 		private void convHelper ()
 		{
@@ -36,9 +36,9 @@ namespace core.otData.syncservice
 
 		private otString mCustomerId;
 
-		private otMutableArray<prideDex> mPostHeaderFields;
+		private otMutableArray<otObject> mPostHeaderFields;
 
-		private otMutableArray<prideDex> mPostHeaderValues;
+		private otMutableArray<otObject> mPostHeaderValues;
 
 		private int mServerStatus;
 
@@ -84,9 +84,9 @@ namespace core.otData.syncservice
 			this.mCustomerId = null;
 		}
 
-		public virtual prideDex SyncItem (otSyncRow itemPayload, bool lastItem)
+		public virtual otObject SyncItem (otSyncRow itemPayload, bool lastItem)
 		{
-			prideDex result = null;
+			otObject result = null;
 			otMutableString body = otMutableString.CreateMutableString (4096);
 			this.mLastError = 0;
 			otString customerId = this.GetCustomerId ();
@@ -179,14 +179,14 @@ namespace core.otData.syncservice
 				body.Append ("  </syncable>\n", -1);
 			}
 			if (this.mPostHeaderFields == null) {
-				this.mPostHeaderFields = new otMutableArray<prideDex> ();
+				this.mPostHeaderFields = new otMutableArray<otObject> ();
 				otMutableString contentTypeField = otMutableString.CreateMutableString ("Content-Type");
 				otMutableString acceptField = otMutableString.CreateMutableString ("Accept");
 				this.mPostHeaderFields.Append (contentTypeField);
 				this.mPostHeaderFields.Append (acceptField);
 			}
 			if (this.mPostHeaderValues == null) {
-				this.mPostHeaderValues = new otMutableArray<prideDex> ();
+				this.mPostHeaderValues = new otMutableArray<otObject> ();
 				otMutableString contentTypeValue = otMutableString.CreateMutableString ("text/xml");
 				otMutableString acceptValue = otMutableString.CreateMutableString ("text/xml");
 				this.mPostHeaderValues.Append (contentTypeValue);
@@ -200,7 +200,7 @@ namespace core.otData.syncservice
 				// way.
 				url.Append ("?release_lock=true", -1);
 			}
-			otInputStream stream = this.mConnection.Open (url.ToPlatformString (), (otArray<prideDex>)this.mPostHeaderFields, (otArray<prideDex>)this.mPostHeaderValues, "POST", ((otMutableString)body).ToOTString ());
+			otInputStream stream = this.mConnection.Open (url.ToPlatformString (), (otArray<otObject>)this.mPostHeaderFields, (otArray<otObject>)this.mPostHeaderValues, "POST", ((otMutableString)body).ToOTString ());
 			if (stream != null) {
 				stream.setEncoding (1);
 				otDomTree domTree = otDomParser.CreateDOMFromStream (stream);
@@ -235,7 +235,7 @@ namespace core.otData.syncservice
 			url.AppendInt32 (otGenericSyncServer.SYNC_CLIENT_PROTOCOL_VERSION);
 			// Unlike the status query, this URL carries no reader_version, and the lock is
 			// released with an HTTP DELETE.
-			otInputStream stream = this.mConnection.Open (url.ToPlatformString (), (otArray<prideDex>)null, (otArray<prideDex>)null, "DELETE", (otString)null);
+			otInputStream stream = this.mConnection.Open (url.ToPlatformString (), (otArray<otObject>)null, (otArray<otObject>)null, "DELETE", (otString)null);
 			return stream != null && this.mConnection.GetLastError () == 0;
 		}
 
@@ -306,7 +306,7 @@ namespace core.otData.syncservice
 				url.AppendInt32 (otGenericSyncServer.SYNC_CLIENT_PROTOCOL_VERSION);
 				url.Append ("&reader_version=", -1);
 				url.Append (this.getReaderVersionString (), -1);
-				otInputStream stream = this.mConnection.Open (url.ToPlatformString (), (otArray<prideDex>)null, (otArray<prideDex>)null);
+				otInputStream stream = this.mConnection.Open (url.ToPlatformString (), (otArray<otObject>)null, (otArray<otObject>)null);
 				if (stream != null) {
 					otMutableString sequenceTag = otMutableString.CreateMutableString (this.mManagedDataSetName);
 					sequenceTag.Append ("-sequence-number", -1);
@@ -391,7 +391,7 @@ namespace core.otData.syncservice
 					otMutableString url = otMutableString.CreateMutableString (otRalvoLiaUrlManager.GetServerSyncGetUserInfoUrlAsString ());
 					// do_not_lock keeps this lookup from taking the device lock.
 					url.Append ("&do_not_lock=true", -1);
-					otInputStream stream = this.mConnection.Open (url.ToPlatformString (), (otArray<prideDex>)null, (otArray<prideDex>)null);
+					otInputStream stream = this.mConnection.Open (url.ToPlatformString (), (otArray<otObject>)null, (otArray<otObject>)null);
 					if (stream != null) {
 						stream.setEncoding (1);
 						otDomTree domTree = otDomParser.CreateDOMFromStream (stream);
@@ -445,7 +445,7 @@ namespace core.otData.syncservice
 				url.Append ("&reader_version=", -1);
 				url.Append (this.getReaderVersionString (), -1);
 				this.setConnectionsCredentials ();
-				otInputStream stream = this.mConnection.Open (url.ToPlatformString (), (otArray<prideDex>)null, (otArray<prideDex>)null);
+				otInputStream stream = this.mConnection.Open (url.ToPlatformString (), (otArray<otObject>)null, (otArray<otObject>)null);
 				url = null;
 				if (stream == null) {
 					this.mLastError = this.mConnection.GetLastError ();
@@ -467,7 +467,7 @@ namespace core.otData.syncservice
 			return result;
 		}
 
-		public virtual prideDex parseSyncableItem (otXmlElement tag)
+		public virtual otObject parseSyncableItem (otXmlElement tag)
 		{
 			otSyncRow row = new otSyncRow ();
 			bool hasClientId = false;
@@ -575,7 +575,7 @@ namespace core.otData.syncservice
 			return row;
 		}
 
-		private prideDex parseExceptionItem (otXmlElement tag)
+		private otObject parseExceptionItem (otXmlElement tag)
 		{
 			otSyncServerError error = new otSyncServerError ();
 			otArray<otXmlNode> children = tag.GetChildren ();
@@ -596,7 +596,7 @@ namespace core.otData.syncservice
 			return error;
 		}
 
-		private prideDex parseItem (otXmlElement tag)
+		private otObject parseItem (otXmlElement tag)
 		{
 			if (tag.IsTagNamed ("syncable")) {
 				return this.parseSyncableItem (tag);
@@ -607,9 +607,9 @@ namespace core.otData.syncservice
 			return null;
 		}
 
-		public virtual otArray<prideDex> GetTableSchemaAndOrMigrations (otString tableName, int fromVersion)
+		public virtual otArray<otObject> GetTableSchemaAndOrMigrations (otString tableName, int fromVersion)
 		{
-			otMutableArray<prideDex> result = new otMutableArray<prideDex> ();
+			otMutableArray<otObject> result = new otMutableArray<otObject> ();
 			// A separate connection is used here, so this call leaves the shared connection and
 			// its state alone.
 			otHTTPConnection connection = otHTTPConnection.CreateInstance ();
@@ -624,7 +624,7 @@ namespace core.otData.syncservice
 				url.AppendInt32 (fromVersion);
 				// The URL has the form ".../<dataset>/<table>/<fromVersion>.xml".
 				url.Append (".xml", -1);
-				otInputStream stream = connection.Open (url.ToPlatformString (), (otArray<prideDex>)null, (otArray<prideDex>)null);
+				otInputStream stream = connection.Open (url.ToPlatformString (), (otArray<otObject>)null, (otArray<otObject>)null);
 				if (stream != null) {
 					stream.setEncoding (1);
 					otDomTree domTree = otDomParser.CreateDOMFromStream (stream);
@@ -678,7 +678,7 @@ namespace core.otData.syncservice
 			return this.mLastError;
 		}
 
-		public virtual prideDex UpdateGetNextItem ()
+		public virtual otObject UpdateGetNextItem ()
 		{
 			this.mLastError = 0;
 			otXmlElement item = null;

@@ -8,7 +8,7 @@ namespace core.otData.syncservice
 	/// substituted in through positional %n$@ placeholders, and each ? is left for the caller to
 	/// bind.
 	/// </summary>
-	internal class otSQLStatements:prideDex
+	internal class otSQLStatements:otObject
 	{
 		void convHelper()
 		{

@@ -3,7 +3,7 @@ using core.talleVia.prideDexs;
 
 namespace core.otData.syncservice
 {
-	internal class otSyncChangeEvent : prideDex
+	internal class otSyncChangeEvent : otObject
 	{
 		protected int mSyncChangeEventType;
 		protected otSyncRow mSyncRow;

@@ -12,7 +12,7 @@ namespace core.otData.syncservice
 {
     //this class wraps a SQLDatabase
     //it provides a greatly simplifed SQL interface for syncing
-    internal class otSyncDatabase : prideDex
+    internal class otSyncDatabase : otObject
     {
         //protected properties
         protected otSQLDatabase mSQLDb;

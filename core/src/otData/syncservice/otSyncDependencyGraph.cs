@@ -9,15 +9,15 @@ namespace core.otData.syncservice
 	/// Node of a table dependency tree: each child is a table whose rows reference this table
 	/// through the column stored at the same index in mChildrenRefColNames.
 	/// </summary>
-	internal class otSyncDependencyGraph : prideDex
+	internal class otSyncDependencyGraph : otObject
 	{
 		private otString mTableName;
 		/// <summary>
 		/// Kept index-aligned with mChildrenRefColNames; every add or remove must touch both arrays
 		/// at the same position.
 		/// </summary>
-		private otMutableArray<prideDex> mChildren; // a collection of otSyncDependencyGraph objects
-		private otMutableArray<prideDex> mChildrenRefColNames; // a collection of column names that map to each child table
+		private otMutableArray<otObject> mChildren; // a collection of otSyncDependencyGraph objects
+		private otMutableArray<otObject> mChildrenRefColNames; // a collection of column names that map to each child table
 		private otSyncDependencyGraph mParent;
 		private bool mIsRoot;
 		
@@ -146,12 +146,12 @@ namespace core.otData.syncservice
 				
 				if (mChildren == null)
 				{
-					mChildren = new otMutableArray<prideDex>();
+					mChildren = new otMutableArray<otObject>();
 				}
 				
 				if (mChildrenRefColNames == null)
 				{
-					mChildrenRefColNames = new otMutableArray<prideDex>();
+					mChildrenRefColNames = new otMutableArray<otObject>();
 				}
 				
 				// first find out how many children
@@ -337,7 +337,7 @@ namespace core.otData.syncservice
 			}
 			else
 			{
-				mChildren = new otMutableArray<prideDex>();
+				mChildren = new otMutableArray<otObject>();
 			}
 			
 			if (mChildrenRefColNames != null)
@@ -346,7 +346,7 @@ namespace core.otData.syncservice
 			}
 			else
 			{
-				mChildrenRefColNames = new otMutableArray<prideDex>();
+				mChildrenRefColNames = new otMutableArray<otObject>();
 			}
 			
 			mParent = null;
@@ -369,11 +369,11 @@ namespace core.otData.syncservice
 				
 				if (mChildren == null)
 				{
-					mChildren = new otMutableArray<prideDex>();
+					mChildren = new otMutableArray<otObject>();
 				}
 				if (mChildrenRefColNames == null)
 				{
-					mChildrenRefColNames = new otMutableArray<prideDex>();
+					mChildrenRefColNames = new otMutableArray<otObject>();
 				}
 				
 				// now copy children

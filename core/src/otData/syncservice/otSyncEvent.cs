@@ -9,7 +9,7 @@ namespace core.otData.syncservice
 	/// Sync event whose timestamps are unique and increasing among events created in the same
 	/// millisecond.
 	/// </summary>
-	internal class otSyncEvent : prideDex
+	internal class otSyncEvent : otObject
 	{
 		/// <summary>
 		/// Shared across all instances and guarded by mLock so concurrent constructors see one

@@ -24,7 +24,7 @@ namespace core.otData.syncservice
     /// sync-related settings changes. Most state is guarded by mLock; mPercentDone is written
     /// inside and outside the lock.
     /// </summary>
-    internal class otSyncManager : prideDex, ISyncManager
+    internal class otSyncManager : otObject, ISyncManager
     {
         internal static otSyncManager mInstance;
 
@@ -597,7 +597,7 @@ namespace core.otData.syncservice
         /// with one set queued give 50/3 + 100/3 = 50. The result is capped at 100 because the
         /// queued count can shrink while old reporters stay in the dictionary.
         /// </summary>
-        public virtual void HandleSyncPercentDone(otInt32 percent, prideDex sender)
+        public virtual void HandleSyncPercentDone(otInt32 percent, otObject sender)
         {
             if (percent != null && sender != null)
             {
@@ -608,7 +608,7 @@ namespace core.otData.syncservice
                 lock (mLock)
                 {
                     mPercents.SetValueForKey(sender, percent);
-                    otArray<prideDex> percentArray = mPercents.GetValues();
+                    otArray<otObject> percentArray = mPercents.GetValues();
                     double totalSyncers = percentArray.Length() + mSyncQueueService.GetTotalManagedDataQueuedForSync(true);
                     int numItems = percentArray.Length();
                     for (int i = 0; i < numItems; ++i)
@@ -752,7 +752,7 @@ namespace core.otData.syncservice
         /// Notifications posted by this object are ignored so that the manager does not react to
         /// its own posts.
         /// </summary>
-        override public void HandleNotification(prideDex sender, string notificationName, prideDex notificationData)
+        override public void HandleNotification(otObject sender, string notificationName, otObject notificationData)
         {
             if (sender != this && notificationName == "SyncQueueFinishedSyncForManagedDataSet")
             {

@@ -9,7 +9,7 @@ namespace core.otData.syncservice {
 	/// values (unique id, sequence number, deleted flag). Column order is insertion order and
 	/// duplicate names are not rejected.
 	/// </summary>
-	class otSyncRow : prideDex , ISQLRow {
+	class otSyncRow : otObject , ISQLRow {
 		protected otString			mTableName;
 		protected int				mTableVersion;
 		protected otMutableArray<otSyncAttribute>	mColumns;

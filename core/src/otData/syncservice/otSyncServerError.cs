@@ -5,7 +5,7 @@ namespace core.otData.syncservice {
 	/// Holds a server error type and message. Both start as empty strings rather than null, so
 	/// GetDescription can always build its text.
 	/// </summary>
-	class otSyncServerError : prideDex {
+	class otSyncServerError : otObject {
 		protected otString	mErrorType;
 		protected otString	mErrorMessage;
 

@@ -8,13 +8,13 @@ namespace core.otData.syncservice {
 	/// refers to one dataset's name, update count and master sequence number, so every add or
 	/// remove must touch all three.
 	/// </summary>
-	class otSyncServerStatusMessage : prideDex {
+	class otSyncServerStatusMessage : otObject {
 		protected int	mServerStatus;
 		protected int	mLastError;
 		protected int	mServerMinProtocolVersion;
-		protected otMutableArray<prideDex>	mManagedDataSetNames;
-		protected otMutableArray<prideDex>	mManagedDataSetUpdateCounts;
-		protected otMutableArray<prideDex>	mManagedDataSetMasterSeqNums;
+		protected otMutableArray<otObject>	mManagedDataSetNames;
+		protected otMutableArray<otObject>	mManagedDataSetUpdateCounts;
+		protected otMutableArray<otObject>	mManagedDataSetMasterSeqNums;
 		protected int		mClientPushUpdateWait;
 
 		/// <summary>
@@ -31,9 +31,9 @@ namespace core.otData.syncservice {
 			mServerStatus = 12303;
 			mLastError = 0;
 			mServerMinProtocolVersion = 0;
-			mManagedDataSetNames = new otMutableArray<prideDex>();
-			mManagedDataSetUpdateCounts = new otMutableArray<prideDex>();
-			mManagedDataSetMasterSeqNums = new otMutableArray<prideDex>();
+			mManagedDataSetNames = new otMutableArray<otObject>();
+			mManagedDataSetUpdateCounts = new otMutableArray<otObject>();
+			mManagedDataSetMasterSeqNums = new otMutableArray<otObject>();
 		}
 		public virtual void SetLastError(int lastError) {
 			mLastError = lastError;

@@ -81,7 +81,7 @@ namespace core.otData.syncservice {
 			// "&update_count=notes:42,bookmarks:7". mRefreshNeeded is cleared under the same lock,
 			// so a registration made after this point triggers another poll.
 			lock (mLock) {
-				otArray<prideDex> keys = mManagedDataSets.GetKeys();
+				otArray<otObject> keys = mManagedDataSets.GetKeys();
 				int total = keys.Length();
 				int appendedValues = 0;
 				int i;
@@ -110,7 +110,7 @@ namespace core.otData.syncservice {
 			// and the client protocol version.
 			fullUrl.Append("&do_not_lock=true&sync_client_protocol_version=",-1);
 			fullUrl.AppendInt32(otGenericSyncServer.SYNC_CLIENT_PROTOCOL_VERSION);
-			stream = mConnection.Open(fullUrl.ToPlatformString(), (otArray<prideDex>)null, (otArray<prideDex>)null);
+			stream = mConnection.Open(fullUrl.ToPlatformString(), (otArray<otObject>)null, (otArray<otObject>)null);
 			fullUrl = null;
 
 			if (stream != null) {

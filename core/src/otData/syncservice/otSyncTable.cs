@@ -5,7 +5,7 @@ namespace core.otData.syncservice {
 	/// Growable list of rows. The array grows by 10 slots at a time and keeps insertion order. Null
 	/// and duplicate rows are accepted.
 	/// </summary>
-	class otSyncTable : prideDex	{
+	class otSyncTable : otObject	{
 		protected otSyncRow[]		mTuples;
 		protected int				mTupleTotal;
 		protected int				mCurrentCapacity;

@@ -5,7 +5,7 @@ namespace core.otData.syncservice {
 	/// A schema or migration statement tagged with the table version it applies to, so a list of
 	/// them can be sorted by version.
 	/// </summary>
-	class otTableSchemaOrMigration : prideDex	{
+	class otTableSchemaOrMigration : otObject	{
 		protected int		mTableVersion;
 		protected otString	mSchemaOrMigrationStatement;
 

@@ -20,7 +20,7 @@ namespace core.pelteTo.displayable
 	class RCBookLink : RCDisplayable, IRCBookLink
     {
         protected otDocument mDoc;
-        protected otArray<prideDex> mBookClasses;
+        protected otArray<otObject> mBookClasses;
         protected bool mOpenBookToFirstLocation;
         protected int mContentCount;
         protected int mGroupBy;
@@ -32,7 +32,7 @@ namespace core.pelteTo.displayable
 
         IList<IObject> IRCBookLink.GetBookClasses()
         {
-            return GetBookClasses().SafeToList<prideDex, IObject>(false);
+            return GetBookClasses().SafeToList<otObject, IObject>(false);
         }
 	
 		public RCBookLink()
@@ -46,7 +46,7 @@ namespace core.pelteTo.displayable
 			mContentCount = -1;
 		}
 	
-		public RCBookLink(otDocument doc, otArray<prideDex> bookClasses)
+		public RCBookLink(otDocument doc, otArray<otObject> bookClasses)
 		{
 			mDoc = doc;
 			mBookClasses = bookClasses;
@@ -136,7 +136,7 @@ namespace core.pelteTo.displayable
 		public virtual void SetGroupBy(int groupBy)			{ mGroupBy = groupBy; }
 	
 		public virtual otDocument GetDocument()				{ return mDoc; }
-		public virtual otArray<prideDex> GetBookClasses()	{ return mBookClasses; }
+		public virtual otArray<otObject> GetBookClasses()	{ return mBookClasses; }
 
 		public virtual bool GetOpenBookToFirstLocation()		{ return mOpenBookToFirstLocation; }
 		public virtual void SetOpenBookToFirstLocation(bool openToFirstLocation)	{ mOpenBookToFirstLocation = openToFirstLocation; }
@@ -198,7 +198,7 @@ namespace core.pelteTo.displayable
 			mGroupBy = (int)groupby.GetValue();
 		
 			mBookClasses = null;
-			mBookClasses = new otMutableArray<prideDex>();
+			mBookClasses = new otMutableArray<otObject>();
 		
 			if (strIds != null)
 			{
@@ -209,7 +209,7 @@ namespace core.pelteTo.displayable
 					// Ids that no longer resolve to a class are dropped silently.
 					if (cls != null)
 					{
-						((otMutableArray<prideDex>)mBookClasses).Append(cls);
+						((otMutableArray<otObject>)mBookClasses).Append(cls);
 					}
 				}
 			}

@@ -25,7 +25,7 @@ namespace core.pelteTo.displayable
 	/// Base class for items shown in zaldazo. It holds title, subtitle, caption, note and
 	/// icon, and serializes them to and from tab data.
 	/// </summary>
-	class RCDisplayable : prideDex, IRCDisplayable
+	class RCDisplayable : otObject, IRCDisplayable
 	{
         public virtual string Title { get { return GetTitle() ?? string.Empty; } }
 		public string Subtitle { get { return GetSubtitle() ?? string.Empty; } }

@@ -15,7 +15,7 @@ namespace core.pelteTo.displayable
 	/// Ordered list of displayable items that can collapse its tail behind a single "more" link
 	/// once it grows past a configured maximum.
 	/// </summary>
-	internal class RCDisplayableGroup : prideDex, IRCDisplayableGroup
+	internal class RCDisplayableGroup : otObject, IRCDisplayableGroup
     {
 		protected otMutableArray<RCDisplayable>			mItems;
 		protected otMutableString						mTitle;

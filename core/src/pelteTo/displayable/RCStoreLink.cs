@@ -99,7 +99,7 @@ namespace core.pelteTo.displayable
 				storeTitle = null;
 				mutableTitle = null;
 				
-				otArray<prideDex> contentClasses = null;
+				otArray<otObject> contentClasses = null;
 				if (section is RCContentBookCategorySection) {
 					contentClasses = ((RCContentBookCategorySection)section).GetBookClasses();
 				}

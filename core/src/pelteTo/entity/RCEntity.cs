@@ -88,7 +88,7 @@ namespace core.pelteTo.entity
 				return cachedItem;
 			}
 			RCEntity e = RCRelatedContent.Instance().GetEntityDatabase().GetEntityFromCUID(cuid);
-			(mEntityPool).SetValueForKey(((long)(cuid)), (prideDex)e);
+			(mEntityPool).SetValueForKey(((long)(cuid)), (otObject)e);
 			return e;
 		}
 
@@ -104,7 +104,7 @@ namespace core.pelteTo.entity
 				mEntityPool = new otDictionaryCache(((int)(50)));
 			}
 			// Identifier lookup scans every cached value, since the pool is keyed by CUID only.
-			otArray<prideDex> cachedItems = mEntityPool.GetValues();
+			otArray<otObject> cachedItems = mEntityPool.GetValues();
 			int count = cachedItems.Length();
 			for (int i = 0; i < count; i++)
 			{
@@ -115,7 +115,7 @@ namespace core.pelteTo.entity
 				}
 			}
 			RCEntity e = RCRelatedContent.Instance().GetEntityDatabase().GetEntityFromIdentifier(identifier);
-			(mEntityPool).SetValueForKey(((long)((e.GetDatabaseCUID()))), (prideDex)e);
+			(mEntityPool).SetValueForKey(((long)((e.GetDatabaseCUID()))), (otObject)e);
 			return e;
 		}
 		public RCEntity() : base()
@@ -216,7 +216,7 @@ namespace core.pelteTo.entity
 		/// Gets the common names.
 		/// </summary>
 		/// <returns>The common names.</returns>
-		public virtual otArray<prideDex> GetCommonNames()
+		public virtual otArray<otObject> GetCommonNames()
 		{
 			return null;
 		}

@@ -20,7 +20,7 @@ namespace core.pelteTo.entity
 
 		An entity DB is a ot SQLite database opened read only.
 	 */
-	internal class RCEntityDatabase : prideDex {
+	internal class RCEntityDatabase : otObject {
 		//
 		// Class Declarations
 		//

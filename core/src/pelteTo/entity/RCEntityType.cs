@@ -13,7 +13,7 @@ namespace core.pelteTo.entity
 	/// Describes one kind of zaldazo entity; the int id is the key, and the char id,
 	/// localized titles and icon are all derived from it when constructed.
 	/// </summary>
-	class RCEntityType : prideDex
+	class RCEntityType : otObject
 	{
 		protected int mIntIdentifier;
 		protected otMutableString mIdentifier;
@@ -32,7 +32,7 @@ namespace core.pelteTo.entity
 		/// Shared cache used by TypeForIdentifier so each int id maps to a single instance;
 		/// ClearCache empties it so the next lookup rebuilds titles and icons.
 		/// </summary>
-		internal static otMutableArray<prideDex> types;
+		internal static otMutableArray<otObject> types;
 
 		public static void ClearCache()
 		{
@@ -111,7 +111,7 @@ namespace core.pelteTo.entity
 	
 			if (types == null)
 			{
-				types = new otMutableArray<prideDex>();
+				types = new otMutableArray<otObject>();
 			}
 	
 			count = types.Length();

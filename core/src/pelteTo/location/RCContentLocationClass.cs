@@ -4,9 +4,9 @@ namespace core.pelteTo.location
     /// A content type, mapping an integer type id to a text key, localized singular and plural
     /// titles and an icon.
     /// </summary>
-    internal class RCContentLocationClass : core.talleVia.prideDexs.prideDex, core.pelteTo.location.IRCContentLocationClass, core.talleVia.prideDexs.windows.IObject, System.ComponentModel.INotifyPropertyChanged
+    internal class RCContentLocationClass : core.talleVia.prideDexs.otObject, core.pelteTo.location.IRCContentLocationClass, core.talleVia.prideDexs.windows.IObject, System.ComponentModel.INotifyPropertyChanged
     {
-        protected static core.talleVia.util.otMutableArray<core.talleVia.prideDexs.prideDex> types;
+        protected static core.talleVia.util.otMutableArray<core.talleVia.prideDexs.otObject> types;
         protected core.talleVia.types.otString mIdentifier;
         protected core.talleVia.image.otImage mIcon;
         protected core.talleVia.types.otString mTitle;
@@ -88,7 +88,7 @@ namespace core.pelteTo.location
         {
             if (types == null)
             {
-                types = new core.talleVia.util.otMutableArray<core.talleVia.prideDexs.prideDex>();
+                types = new core.talleVia.util.otMutableArray<core.talleVia.prideDexs.otObject>();
             }
             {
                 int numTypes = types.Length();

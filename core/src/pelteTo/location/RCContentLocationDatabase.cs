@@ -28,7 +28,7 @@ using core.melreTor;
 
 namespace core.pelteTo.location
 {
-    internal class RCContentLocationDatabase : prideDex, IRCContentLocationDatabase
+    internal class RCContentLocationDatabase : otObject, IRCContentLocationDatabase
     {
         #region IRCContentLocationDatabase implementation
         Task<IList<IRCDisplayableGroup>> IRCContentLocationDatabase.GetLocationsForWordAsync(string word, bool checkForEntityMatches, bool includeAnnotations, bool includeStoreLink)
@@ -78,7 +78,7 @@ namespace core.pelteTo.location
                     // Content databases are opened read-only and cached by product id until closed
                     // or cleared.
                     db.Open(dbFile, (int)OpenModeEnum.otOpenModeReadOnly);
-                    prideDex o = db;
+                    otObject o = db;
                     mDBCache.SetValueForKey(doc.GetProductId(), o);
 
                 }
@@ -129,7 +129,7 @@ namespace core.pelteTo.location
             mFastVerseIndexCache.Clear();
             // Databases are closed before the cache is cleared, so no open handle is left without
             // an owner.
-            otArray<prideDex> keys = mDBCache.GetValues();
+            otArray<otObject> keys = mDBCache.GetValues();
             for (int i = 0; i < keys.Length(); i++)
             {
                 otSQLDatabase db = keys.GetAt(i) as otSQLDatabase;
@@ -147,7 +147,7 @@ namespace core.pelteTo.location
 
         // Given a document, return all content locations associated with that document
         // This could be very slow, depending on how many content locations are in the document.
-        public virtual otMutableArray<RCDisplayableGroup> GetContentLocationsByClassFromDocument(otDocument doc, otArray<prideDex> contentClasses)
+        public virtual otMutableArray<RCDisplayableGroup> GetContentLocationsByClassFromDocument(otDocument doc, otArray<otObject> contentClasses)
         {
             if (doc == null)
             {
@@ -205,7 +205,7 @@ namespace core.pelteTo.location
         // If that count is zero, then if the doc is a Bible, it looks up in verse chooser and returns that count.
         // If that count is still zero, then it returns zero. (In other words, if the count is zero the "No results found" should be displayed by the reader.)
         // Uses FastVerseIndex always if it is there.
-        public virtual int CountContentLocationsByClassFromVersesFromDocument(otDocument doc, otArray<otVerseLocation> verses, otArray<prideDex> contentClasses)
+        public virtual int CountContentLocationsByClassFromVersesFromDocument(otDocument doc, otArray<otVerseLocation> verses, otArray<otObject> contentClasses)
         {
             if (doc.ShouldBlockAccess())
             {
@@ -255,7 +255,7 @@ namespace core.pelteTo.location
             return rVal;
         }
 
-        public virtual int CountContentLocationsByClassFromVerseRangeFromDocument(otDocument doc,  otVerseLocation startLoc, otVerseLocation endLoc, otArray<prideDex> contentClasses)
+        public virtual int CountContentLocationsByClassFromVerseRangeFromDocument(otDocument doc,  otVerseLocation startLoc, otVerseLocation endLoc, otArray<otObject> contentClasses)
         {
             // The document for the start verse's product id supplies the versification. Without
             // one, KJV verse data is used.
@@ -274,7 +274,7 @@ namespace core.pelteTo.location
         }
 
         // Gets the content for the array of verses, regardless of whether the verses are contiguous.
-        public virtual otMutableArray<RCContentLocation> GetContentLocationsByClassFromVersesFromDocument(otDocument doc, otArray<otVerseLocation> verses, otArray<prideDex> contentClasses)
+        public virtual otMutableArray<RCContentLocation> GetContentLocationsByClassFromVersesFromDocument(otDocument doc, otArray<otVerseLocation> verses, otArray<otObject> contentClasses)
         {
             // performance improvement, first eliminate docs that we do not/should not care about
             // in this method.
@@ -323,7 +323,7 @@ namespace core.pelteTo.location
             return array;
         }
 
-        public virtual otMutableArray<RCContentLocation> GetContentLocationsByClassFromVerseRangeFromDocument(otDocument doc,  otVerseLocation startLoc, otVerseLocation endLoc, otArray<prideDex> contentClasses)
+        public virtual otMutableArray<RCContentLocation> GetContentLocationsByClassFromVerseRangeFromDocument(otDocument doc,  otVerseLocation startLoc, otVerseLocation endLoc, otArray<otObject> contentClasses)
         {
             otEPubResource eRes = otLibrary.Instance().GetMainEPubFromProductId(startLoc.GetProductId());
             solteVel verseData = null;
@@ -340,7 +340,7 @@ namespace core.pelteTo.location
             return GetContentLocationsByClassFromVersesFromDocument(doc, locations, contentClasses);
         }
 
-        protected virtual int CountContentLocationsByClassFromVersesFromDocumentsFastVerseIndex(RCFastVerseIndex index, otDocument doc, otArray<otVerseLocation> locations, otArray<prideDex> contentClasses)
+        protected virtual int CountContentLocationsByClassFromVersesFromDocumentsFastVerseIndex(RCFastVerseIndex index, otDocument doc, otArray<otVerseLocation> locations, otArray<otObject> contentClasses)
         {
             int count = 0;
             // Blocked or null input gives 0.
@@ -385,7 +385,7 @@ namespace core.pelteTo.location
             return count;
         }
 
-        protected virtual int CountContentLocationsByClassFromVerseRangeFromDocumentsFastVerseIndex(RCFastVerseIndex index, otDocument doc, otVerseLocation start, otVerseLocation end, otArray<prideDex> contentClasses)
+        protected virtual int CountContentLocationsByClassFromVerseRangeFromDocumentsFastVerseIndex(RCFastVerseIndex index, otDocument doc, otVerseLocation start, otVerseLocation end, otArray<otObject> contentClasses)
         {
             otEPubResource eRes = otLibrary.Instance().GetDocumentFromProductId(start.GetProductId()).GetMainEPubResource();
             solteVel verseData = null;
@@ -452,7 +452,7 @@ namespace core.pelteTo.location
         //*  Private methods for lookup
         //*************************************************************************
 
-        protected virtual otMutableArray<RCContentLocation> GetContentLocationsByClassFromVersesFromDocumentsFastVerseIndex(RCFastVerseIndex index, otDocument doc, otArray<otVerseLocation> verses, otArray<prideDex> contentClasses)
+        protected virtual otMutableArray<RCContentLocation> GetContentLocationsByClassFromVersesFromDocumentsFastVerseIndex(RCFastVerseIndex index, otDocument doc, otArray<otVerseLocation> verses, otArray<otObject> contentClasses)
         {
             if (doc.ShouldBlockAccess())
             {
@@ -522,7 +522,7 @@ namespace core.pelteTo.location
             return array;
         }
 
-        protected virtual otMutableArray<RCContentLocation> GetContentLocationsByClassFromVerseRangeFromDocumentsFastVerseIndex(RCFastVerseIndex index, otDocument doc, otVerseLocation start, otVerseLocation end, otArray<prideDex> contentClasses)
+        protected virtual otMutableArray<RCContentLocation> GetContentLocationsByClassFromVerseRangeFromDocumentsFastVerseIndex(RCFastVerseIndex index, otDocument doc, otVerseLocation start, otVerseLocation end, otArray<otObject> contentClasses)
         {
             otEPubResource eRes = otLibrary.Instance().GetDocumentFromProductId(start.GetProductId()).GetMainEPubResource();
             solteVel verseData = null;
@@ -538,7 +538,7 @@ namespace core.pelteTo.location
             return GetContentLocationsByClassFromVersesFromDocumentsFastVerseIndex(index, doc, locations, contentClasses);
         }
 
-        protected virtual otMutableArray<RCContentLocation> GetContentLocationsByClassFromVersesFromDocumentsContentDatabase(otSQLDatabase db, otDocument doc, otArray<otVerseLocation> verses, otArray<prideDex> contentClasses)
+        protected virtual otMutableArray<RCContentLocation> GetContentLocationsByClassFromVersesFromDocumentsContentDatabase(otSQLDatabase db, otDocument doc, otArray<otVerseLocation> verses, otArray<otObject> contentClasses)
         {
             if (doc.ShouldBlockAccess())
             {
@@ -586,7 +586,7 @@ namespace core.pelteTo.location
             return array;
         }
 
-        protected virtual otMutableArray<RCContentLocation> GetContentLocationsByClassFromVerseRangeFromDocumentsContentDatabase(otSQLDatabase db, otDocument doc, otVerseLocation start, otVerseLocation end, otArray<prideDex> contentClasses)
+        protected virtual otMutableArray<RCContentLocation> GetContentLocationsByClassFromVerseRangeFromDocumentsContentDatabase(otSQLDatabase db, otDocument doc, otVerseLocation start, otVerseLocation end, otArray<otObject> contentClasses)
         {
             if (doc.ShouldBlockAccess())
             {
@@ -647,7 +647,7 @@ namespace core.pelteTo.location
         }
 
         // Checks to see if the location matches any of the class types in contentClasses.
-        protected virtual bool DoesContentForLocationMatchClassType(RCContentLocation location, otArray<prideDex> contentClasses)
+        protected virtual bool DoesContentForLocationMatchClassType(RCContentLocation location, otArray<otObject> contentClasses)
         {
             // A null or empty class list matches every location.
             bool isInClass = contentClasses == null || contentClasses.Length() <= 0;
@@ -660,7 +660,7 @@ namespace core.pelteTo.location
             return isInClass;
         }
 
-        protected virtual void AddContentForCUIDToArray(otSQLDatabase db, RCContentLocation location, otArray<prideDex> contentClasses, otMutableArray<RCContentLocation> content, otDocument doc, otVerseLocation start)
+        protected virtual void AddContentForCUIDToArray(otSQLDatabase db, RCContentLocation location, otArray<otObject> contentClasses, otMutableArray<RCContentLocation> content, otDocument doc, otVerseLocation start)
         {
             if (doc.ShouldBlockAccess())
             {
@@ -1925,7 +1925,7 @@ namespace core.pelteTo.location
         }
 
 
-        public override void HandleNotification(prideDex sender, string notificationName, prideDex notificationData)
+        public override void HandleNotification(otObject sender, string notificationName, otObject notificationData)
         {
             // Library changes drop both caches, so later calls reopen files from the current
             // library state.

@@ -231,7 +231,7 @@ namespace core.pelteTo.location
 			if (mSourceLocation != null && mSourceLocation is otVerseLocation)
 			{
 				otVerseLocation selfLoc = (otVerseLocation)mSourceLocation;
-				otMutableArray<prideDex> chaps = new otMutableArray<prideDex>();
+				otMutableArray<otObject> chaps = new otMutableArray<otObject>();
 				// Walking backwards keeps RemoveAt from shifting the indices still to be visited.
 				// It also leaves chaps in descending order, so prepending its items one by one
 				// restores ascending order at the front.

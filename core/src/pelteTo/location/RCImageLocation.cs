@@ -102,7 +102,7 @@ IDocumentLocation IRCImageLocation.GetSourceLocation()
 		private otImage mThumbImage;
 		protected otDocumentLocation mSourceLocation;
 		protected bool mCacheEnabled;
-		public int CompareToObject(prideDex obj)
+		public int CompareToObject(otObject obj)
 		{
 			RCImageLocation rhsLocation = (obj as RCImageLocation);
 			if (rhsLocation != null)

@@ -41,17 +41,17 @@ namespace core.pelteTo.sections
             return retVal;
         }
 
-        public virtual otArray<prideDex> GetBookClasses()
+        public virtual otArray<otObject> GetBookClasses()
         {
                     // Unlike the location-class section, nothing is cached here, so every call
                     // fetches again; mManager must be non-null.
-                    otArray<prideDex> classes = mManager.GetSectionClassesForContentSection(this);
-                    otMutableArray<prideDex> retVal = new otMutableArray<prideDex>();
+                    otArray<otObject> classes = mManager.GetSectionClassesForContentSection(this);
+                    otMutableArray<otObject> retVal = new otMutableArray<otObject>();
 
                     for (int i = 0, size = classes.Length(); i < size; i++)
                     {
                         RCContentSectionClass temp = (RCContentSectionClass)classes.GetAt(i);
-                        retVal.Append((prideDex)temp.GetLocationClass());
+                        retVal.Append((otObject)temp.GetLocationClass());
                     }
 
                     return retVal;

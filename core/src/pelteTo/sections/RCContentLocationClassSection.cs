@@ -13,7 +13,7 @@ namespace core.pelteTo.sections
     /// </summary>
     internal class RCContentLocationClassSection : RCContentSection
     {
-        private otMutableArray<prideDex> mSectionClasses;
+        private otMutableArray<otObject> mSectionClasses;
 
         public RCContentLocationClassSection(long iuid, RCUserSectionDataManager manager) : base(iuid, manager)
         {
@@ -51,19 +51,19 @@ namespace core.pelteTo.sections
         /// <summary>
         /// Returns null when there is no manager and nothing is cached yet.
         /// </summary>
-        public virtual otArray<prideDex> GetContentClasses()
+        public virtual otArray<otObject> GetContentClasses()
         {
             if (mSectionClasses == null)
             {
                 if (mManager != null)
                 {
-                    otArray<prideDex> classes = mManager.GetSectionClassesForContentSection(this);
-                    mSectionClasses = new otMutableArray<prideDex>();
+                    otArray<otObject> classes = mManager.GetSectionClassesForContentSection(this);
+                    mSectionClasses = new otMutableArray<otObject>();
 
                     for (int i = 0, size = classes.Length(); i < size; i++)
                     {
                         RCContentSectionClass temp = (RCContentSectionClass)classes.GetAt(i);
-                        mSectionClasses.Append((prideDex)temp.GetLocationClass());
+                        mSectionClasses.Append((otObject)temp.GetLocationClass());
                     }
                 }
             }

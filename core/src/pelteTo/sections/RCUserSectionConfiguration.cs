@@ -19,11 +19,11 @@ using core.melreTor;
 namespace core.pelteTo.sections
 {
 
-    class RCUserSectionConfiguration: prideDex, IRCUserSectionConfiguration
+    class RCUserSectionConfiguration: otObject, IRCUserSectionConfiguration
     {
         protected static RCUserSectionConfiguration mInstance;
 
-        protected otMutableArray<prideDex> mSections;
+        protected otMutableArray<otObject> mSections;
         protected RCContentBookCategorySection mLookupSection;
         protected bool mSetRescanLibraryFlag;
         protected int mSectionToHide;
@@ -233,7 +233,7 @@ namespace core.pelteTo.sections
             if (mSectionToHide >= 0 && fromIndex >= mSectionToHide) fromIndex ++;
             if (mSectionToHide >= 0 && toIndex >= mSectionToHide) toIndex ++;
             
-            prideDex obj = mSections.GetAt(fromIndex);
+            otObject obj = mSections.GetAt(fromIndex);
 
              // When moving down, insert after the target first, then remove the source. The
              // earlier removal shifts the inserted item back by one, so it lands just after the
@@ -259,7 +259,7 @@ namespace core.pelteTo.sections
             
             // Observers of this event re-read the configuration. The notification goes out only
             // after all sort indices have been saved.
-            otNotificationCenter.Instance().PostNotification(this as prideDex, "RelatedContentConfigurationChangedEvent");
+            otNotificationCenter.Instance().PostNotification(this as otObject, "RelatedContentConfigurationChangedEvent");
         }
         //@}
         
@@ -287,7 +287,7 @@ namespace core.pelteTo.sections
         /// If sections is NULL then we will create the config
         /// So getters for wudSections should call this method first to fill if it's NULL!
         /// @returns the new section configuration.
-        protected virtual otMutableArray<prideDex> GetUserSectionConfiguration(bool skipBuildingIfWeNeedToScanLibrary) {
+        protected virtual otMutableArray<otObject> GetUserSectionConfiguration(bool skipBuildingIfWeNeedToScanLibrary) {
             // The build runs once per null mSections. CheckDocumentShouldBeAddedToSection sets
             // mSections back to null when the library is not yet ready, which makes the next
             // getter rebuild from storage; after its own scans the build puts back the array it is
@@ -297,7 +297,7 @@ namespace core.pelteTo.sections
                 if (!skipBuildingIfWeNeedToScanLibrary || !RCUserSectionDataManager.Instance().NeedsToDoLibraryScanOnNextConfigurationSetup())
                 {
                     bool needToRescanSections = false;
-                    otMutableArray<prideDex> sections = RCUserSectionDataManager.Instance().GetAllSections();
+                    otMutableArray<otObject> sections = RCUserSectionDataManager.Instance().GetAllSections();
                     // There are two paths: load stored sections and upgrade them, or, when storage
                     // is empty, create the full default set.
                     if (sections!=null && sections.Length() > 0) {
@@ -311,7 +311,7 @@ namespace core.pelteTo.sections
                             RCContentSection section = (RCContentSection)mSections.GetAt(i);
                             if (section is RCContentBookCategorySection) {
                                 RCContentBookCategorySection bookCatSection = section as RCContentBookCategorySection;
-                                otArray<prideDex> classes = bookCatSection.GetBookClasses();
+                                otArray<otObject> classes = bookCatSection.GetBookClasses();
                                 for (int j = classes.Length(), o = 0; findLoopDone==false && o<j; o++) {
                                     if ((classes.GetAt(o) as RCContentLocationClass).GetIntIdentifier() == 17) {
                                         mLookupSection = null;
@@ -477,7 +477,7 @@ namespace core.pelteTo.sections
                             needToRescanSections = true;
                             //if no sections and not acceptable to skip - create new sections and check library
                             otArray<otDocument> docs = otLibrary.Instance().GetAllDocuments(false);
-                            mSections = sections = new otMutableArray<prideDex>();
+                            mSections = sections = new otMutableArray<otObject>();
 
                             RCContentLocationClassSection section1 = RCUserSectionDataManager.Instance().CreateNewLocationTypeSection();
                             section1.AddContentClass(RCContentLocationClass.ClassFromIdentifier(8));
@@ -797,7 +797,7 @@ namespace core.pelteTo.sections
                     if (section.IsDocumentInList(doc) == false) {
                         bool found = false;
                         if (section is RCContentBookCategorySection) {
-                            otArray<prideDex> classes = (section as RCContentBookCategorySection).GetBookClasses();
+                            otArray<otObject> classes = (section as RCContentBookCategorySection).GetBookClasses();
                             for (int j=classes.Length(), o=0; found == false && o<j; o++) {
                                 int categoryInt = ((RCContentLocationClass)classes.GetAt(o)).GetIntIdentifier();
                                 int userCategory = 0;
@@ -859,7 +859,7 @@ namespace core.pelteTo.sections
                             }
                         }
                         else if (section is RCContentLocationClassSection) { //Location Type
-                            otArray<prideDex> types = (section as RCContentLocationClassSection).GetContentClasses();
+                            otArray<otObject> types = (section as RCContentLocationClassSection).GetContentClasses();
                             for (int l=types.Length(), o=0; found == false && types != null && o<l; o++) { //Only one (or more?) of the types need to be found
                                 int categoryInt = ((RCContentLocationClass)types.GetAt(o)).GetIntIdentifier();
                                 // The category shortcut applies only to classes 1, 2, 9, 10 and

@@ -309,7 +309,7 @@ namespace core.pelteTo.sections
         /// Returns the class rows whose foreign key column points at this section; an empty array
         /// when nothing matches.
         /// </summary>
-        public virtual otArray<prideDex> GetSectionClassesForContentSection(RCContentSection section)
+        public virtual otArray<otObject> GetSectionClassesForContentSection(RCContentSection section)
         {
             otFetchRequest fetchRequest = new otFetchRequest();
             fetchRequest.SetTableName(RCContentSectionClass.TableName());
@@ -331,13 +331,13 @@ namespace core.pelteTo.sections
             tempArgs = null;
             datePred = null;
 
-            otMutableArray<prideDex> retVal = new otMutableArray<prideDex>();
+            otMutableArray<otObject> retVal = new otMutableArray<otObject>();
             if (ids != null)
             {
                 for (int i = 0, size = ids.Length(); i < size; i++)
                 {
                     RCContentSectionClass newItem = new RCContentSectionClass(ids.GetAt(i).GetValue(), this);
-                    retVal.Append((prideDex)newItem);
+                    retVal.Append((otObject)newItem);
                     newItem = null;
 
                 }
@@ -350,7 +350,7 @@ namespace core.pelteTo.sections
         /// Ordered by the section sort-order column; each row is read once as a plain section to
         /// learn its type, then rebuilt as the matching subclass.
         /// </summary>
-        public virtual otMutableArray<prideDex> GetAllSections()
+        public virtual otMutableArray<otObject> GetAllSections()
         {
             otFetchRequest fetchRequest = new otFetchRequest();
             fetchRequest.SetTableName(RCContentSection.TableName());
@@ -362,7 +362,7 @@ namespace core.pelteTo.sections
             sortOrder = null;
             sortDesc = null;
 
-            otMutableArray<prideDex> retVal = new otMutableArray<prideDex>();
+            otMutableArray<otObject> retVal = new otMutableArray<otObject>();
             otArray<otInt64> ids = mManagedDataContext.PerformFetchRequest(fetchRequest);
             fetchRequest = null;
             if (ids != null)
@@ -378,27 +378,27 @@ namespace core.pelteTo.sections
                     if (type == RCContentSection.CONTENT_SECTION_BOOK_TYPE)
                     {
                         RCContentBookCategorySection section1 = new RCContentBookCategorySection(id.GetValue(), this);
-                        retVal.Append((prideDex)section1);
+                        retVal.Append((otObject)section1);
                     }
                     else if (type == RCContentSection.CONTENT_SECTION_ENTITY_TYPE)
                     {
                         RCContentEntitySection section1 = new RCContentEntitySection(id.GetValue(), this);
-                        retVal.Append((prideDex)section1);
+                        retVal.Append((otObject)section1);
                     }
                     else if (type == RCContentSection.CONTENT_SECTION_LOCATION_TYPE)
                     {
                         RCContentLocationClassSection section1 = new RCContentLocationClassSection(id.GetValue(), this);
-                        retVal.Append((prideDex)section1);
+                        retVal.Append((otObject)section1);
                     }
                     else if (type == RCContentSection.CONTENT_SECTION_USER_NOTE_TYPE)
                     {
                         RCContentUserNoteSection section1 = new RCContentUserNoteSection(id.GetValue(), this);
-                        retVal.Append((prideDex)section1);
+                        retVal.Append((otObject)section1);
                     }
                     else if (type == RCContentSection.CONTENT_SECTION_TAG_TYPE)
                     {
                         RCContentTagSection section1 = new RCContentTagSection(id.GetValue(), this);
-                        retVal.Append((prideDex)section1);
+                        retVal.Append((otObject)section1);
                     }
                 }
             }

@@ -139,7 +139,7 @@ namespace core.sybeTor.annotations
 			return anno;
 		}
 
-		public override void HandleNotification(prideDex sender, string notificationName, prideDex notificationData)
+		public override void HandleNotification(otObject sender, string notificationName, otObject notificationData)
 		{
 			// Only inserts and removals matter here; any other notification is ignored.
 			if ((notificationName == "CreateNewManagedDataObjectInTable") || (notificationName == "RemovedManagedDataObjectFromTable"))

@@ -852,7 +852,7 @@ namespace core.sybeTor.annotations
 			}
 			otInt64 ann_data = otInt64.Int64WithValue(annotationType);
 			// The notification is posted even when the removal failed or the context was null.
-			otNotificationCenter.Instance().PostNotificationDelayed((prideDex)annotation, "DeletedAnnotationData", (prideDex)ann_data);
+			otNotificationCenter.Instance().PostNotificationDelayed((otObject)annotation, "DeletedAnnotationData", (otObject)ann_data);
 
 			return success;
 		}
@@ -2355,7 +2355,7 @@ namespace core.sybeTor.annotations
 				this.mManagedDataContext.EndContextTransaction();
 			}
 
-			otNotificationCenter.Instance().PostNotification((prideDex)this, "AddedAnnotationData", annotation);
+			otNotificationCenter.Instance().PostNotification((otObject)this, "AddedAnnotationData", annotation);
 
 			return annotation;
 		}
@@ -2407,7 +2407,7 @@ namespace core.sybeTor.annotations
 				this.mManagedDataContext.EndContextTransaction();
 			}
 
-			otNotificationCenter.Instance().PostNotification((prideDex)this, "AddedAnnotationData", annotation);
+			otNotificationCenter.Instance().PostNotification((otObject)this, "AddedAnnotationData", annotation);
 
 			return annotation;
 		}
@@ -2515,7 +2515,7 @@ namespace core.sybeTor.annotations
 				}
 				this.mManagedDataContext.EndContextTransaction();
 			}
-			otNotificationCenter.Instance().PostNotification((prideDex)this, "AddedAnnotationData", annotation);
+			otNotificationCenter.Instance().PostNotification((otObject)this, "AddedAnnotationData", annotation);
 			return annotation;
 		}
 
@@ -2537,7 +2537,7 @@ namespace core.sybeTor.annotations
 				annotation.SetLocationAsVerseLocation(startLocation, endLocation);
 				this.mManagedDataContext.EndContextTransaction();
 			}
-			otNotificationCenter.Instance().PostNotification((prideDex)this, "AddedAnnotationData", annotation);
+			otNotificationCenter.Instance().PostNotification((otObject)this, "AddedAnnotationData", annotation);
 
 			return annotation;
 		}
@@ -2752,7 +2752,7 @@ namespace core.sybeTor.annotations
 			{
 				//this is the singleton annotations manager, so notify managers that depend 
 				//on annotation getting nulled that this manager's handle has changed
-				otNotificationCenter.Instance().PostNotification((prideDex)this, "AnnotationContextManagerChangedDatabaseHandle");
+				otNotificationCenter.Instance().PostNotification((otObject)this, "AnnotationContextManagerChangedDatabaseHandle");
 			}
 
 			base.SyncClientDatabaseHandleChanged();
@@ -3035,7 +3035,7 @@ namespace core.sybeTor.annotations
 
 		private const string HIGHLIGHTER_UPDATED_NOTIFICATION = "HighlighterUpdatedNotification";
 
-		public override void HandleNotification(prideDex sender, string notificationName, prideDex notificationData)
+		public override void HandleNotification(otObject sender, string notificationName, otObject notificationData)
 		{
 			if (notificationName == "Core_LibraryChangedEvent")
 			{
@@ -3057,7 +3057,7 @@ namespace core.sybeTor.annotations
 				{
 					// Only changes to the annotations table are handled. Original-row snapshots
 					// are skipped, and deletes are routed through the update path.
-					otArray<prideDex> changes = dat.GetValueForKey(this.GetManagedDataSetName()) as otArray<prideDex>;
+					otArray<otObject> changes = dat.GetValueForKey(this.GetManagedDataSetName()) as otArray<otObject>;
 					if (changes != null)
 					{
 						int len = changes.Length();

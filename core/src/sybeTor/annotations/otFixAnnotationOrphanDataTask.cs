@@ -16,7 +16,7 @@ namespace core.sybeTor.annotations
 	/// added to the root category, and categories whose parent no longer exists are moved under the
 	/// root.
 	/// </summary>
-	internal class otFixAnnotationOrphanDataTask : prideDex, ITask
+	internal class otFixAnnotationOrphanDataTask : otObject, ITask
 	{
 		private void convHelper()
 		{

@@ -19,7 +19,7 @@ namespace core.sybeTor.bibleInfo
     /// otEPubBibleInfoLocation represents a location within an ePub bible (document).
     /// Also see otEPubBibleInfo.
     /// </summary>
-    class otEPubBibleInfoLocation : prideDex, IVerseChooserItem
+    class otEPubBibleInfoLocation : otObject, IVerseChooserItem
     {
         // special constants used to sort the canonical group (section) nodes in the presented tree
         private const string INTRODUCTION = "norlazo_introduction";
@@ -435,7 +435,7 @@ namespace core.sybeTor.bibleInfo
     /// Wraps a book entry as a leaf that navigates to the same location as the book, shown as "go"
     /// in the grid and "go - &lt;book title&gt;" in full.
     /// </summary>
-    class GotoChapterItem : prideDex, IVerseChooserItem
+    class GotoChapterItem : otObject, IVerseChooserItem
     {
         private readonly IVerseChooserItem _wrappedItem;
 

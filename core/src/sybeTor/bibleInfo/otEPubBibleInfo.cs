@@ -1531,7 +1531,7 @@ namespace core.sybeTor.bibleInfo
 
         private IArray<Int64> ExecuteQueryIntArray(otString stmt)
         {
-            IArrayList<Int64> resultArray = prideDexFactory.CreateList<Int64>();
+            IArrayList<Int64> resultArray = otObjectFactory.CreateList<Int64>();
 
             mDb.BeginTransaction();
 

@@ -8,7 +8,7 @@ namespace core.sybeTor.bookDatabase
     /// <summary>
     /// Palm-style database header, stored big-endian (68k order), unlike the ARM-order book header.
     /// </summary>
-    class PalmPilotDb:prideDex
+    class PalmPilotDb:otObject
     {
         public char[] sPalmName;
         public int attributes;

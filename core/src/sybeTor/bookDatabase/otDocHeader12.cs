@@ -10,7 +10,7 @@ namespace core.sybeTor.bookDatabase
     /// Fixed binary header of a book database file, read and written in ARM byte order. The field
     /// order in read and write is the file layout, so the two must stay in step.
     /// </summary>
-    class otDocHeader12:prideDex
+    class otDocHeader12:otObject
     {
         public byte Signature01;
         public byte Signature02;

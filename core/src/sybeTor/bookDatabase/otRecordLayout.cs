@@ -7,7 +7,7 @@ namespace core.sybeTor.bookDatabase
 	/// Four 16-bit ARM-order fields that give a run of records and its use; read and write are 8
 	/// bytes each.
 	/// </summary>
-	class otRecordLayout:prideDex
+	class otRecordLayout:otObject
 	{
 	    private void convHelper()
 	    {

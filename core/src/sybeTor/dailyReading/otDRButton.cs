@@ -13,7 +13,7 @@ namespace core.sybeTor.dailyReading
 	/// <summary>
 	/// A "next reading" link placed into the reader page, which raises a notification when pressed.
 	/// </summary>
-	internal class otDRButton : prideDex
+	internal class otDRButton : otObject
 	{
 		protected IDRButtonDelegate mButtonDelegate;
 		protected otVerseLocation mLoc;
@@ -112,7 +112,7 @@ namespace core.sybeTor.dailyReading
 			return (buttonElementWrapper);
 		}
 
-		public override void HandleNotification (prideDex sender, string notificationName, prideDex notificationData)
+		public override void HandleNotification (otObject sender, string notificationName, otObject notificationData)
 		{
 			if (notificationName == DAILY_READING_BUTTON_PRESSED) {
 				// Copied to a local so a later SetButtonListener cannot change which delegate the

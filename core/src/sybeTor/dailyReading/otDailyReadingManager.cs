@@ -1524,7 +1524,7 @@ namespace core.sybeTor.dailyReading
         /// <param name="sender">Object notification is coming from.</param>
         /// <param name="notificationName">Notification name.</param>
         /// <param name="notificationData">Notification data.</param>
-        public override void HandleNotification(prideDex sender, string notificationName, prideDex notificationData)
+        public override void HandleNotification(otObject sender, string notificationName, otObject notificationData)
         {
             if(notificationName == NotifCreatedNewReadingPlan
                 || notificationName == "SyncDidFinishOnOtherThread"

@@ -32,7 +32,7 @@ namespace core.sybeTor.dailyReading
         internal static string READING_TEMPLATE_ID_COL_WCHAR = "reading_template_id";
 
         protected IReadingTemplate mReadingTemplate;
-        protected otArray<prideDex> mReadingDays;
+        protected otArray<otObject> mReadingDays;
 
 
         public string CompletedStatus { get { return (string)GetDaysCompleteString(); } }

@@ -18,7 +18,7 @@ namespace core.sybeTor.dailyReading
 	/// Wraps one per-template SQLite file with its own four tables; all accessors return false,
 	/// null or 0 once the accessor is null, except GetInt64ValueForColumnHavingIdInTable.
 	/// </summary>
-	internal class otReadingTemplateDatabase : prideDex, IReadingTemplateDatabase
+	internal class otReadingTemplateDatabase : otObject, IReadingTemplateDatabase
 	{
 		/* 
 		 * This is like otReadingPlanDatabase; it has assignments of 

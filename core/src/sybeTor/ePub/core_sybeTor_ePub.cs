@@ -287,7 +287,7 @@ internal interface IEPubResourceContent : core.talleVia.prideDexs.IObject
 
 	core.talleVia.util.otArray<otEPubManifestItem> GetCSSManifestItems();
 
-	core.talleVia.util.otArray<core.talleVia.prideDexs.prideDex> GetGuideItems();
+	core.talleVia.util.otArray<core.talleVia.prideDexs.otObject> GetGuideItems();
 
 	bool GetCreateTocFromVerseData();
 

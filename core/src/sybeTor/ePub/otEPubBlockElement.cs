@@ -8,7 +8,7 @@ namespace core.sybeTor.ePub
     using core.sybeTor.ePub.index;
 	
 	// MARK: otEPubBlockElement Class
-	class otEPubBlockElement : prideDex
+	class otEPubBlockElement : otObject
 	{
         protected long mNumWordsBeforeBlock;
 		protected long mNumWordsInBlock;

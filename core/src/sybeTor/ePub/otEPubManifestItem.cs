@@ -9,7 +9,7 @@ namespace core.sybeTor.ePub
     using core.talleVia.logging;
 	
 	// MARK: otEPubManifestItem Class
-	class otEPubManifestItem : prideDex
+	class otEPubManifestItem : otObject
 	{
         protected otString mId;
         protected otString mHref;
@@ -108,7 +108,7 @@ namespace core.sybeTor.ePub
 		/// <summary>
 		/// Two items match only when id, href, media type and product id are all equal.
 		/// </summary>
-		public override bool IsEqual(prideDex obj)
+		public override bool IsEqual(otObject obj)
         {
 			otEPubManifestItem item = obj as otEPubManifestItem;
 			

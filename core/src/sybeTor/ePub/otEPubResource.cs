@@ -19,7 +19,7 @@ using core.sybeTor.ePub.util;
 
 namespace core.sybeTor.ePub
 {
-  internal abstract class otEPubResource : prideDex, IEPubResource
+  internal abstract class otEPubResource : otObject, IEPubResource
   {
     protected bool mBasicAttributesParsed;
     protected IEPubResourceContent mContentData;

@@ -7,7 +7,7 @@ namespace core.sybeTor.ePub
 	/// One itemref of the package spine: the manifest id it points to and the spine (e.g. "main")
 	/// it belongs to.
 	/// </summary>
-	internal class otEPubSpineItem : prideDex
+	internal class otEPubSpineItem : otObject
 	{
 		protected otString mSpineId;
 		protected otString mIdRef;

@@ -382,7 +382,7 @@ namespace core.sybeTor.history
 
 		#region otNotificationListener
 
-		public override void HandleNotification(prideDex sender, string notificationName, prideDex notificationData)
+		public override void HandleNotification(otObject sender, string notificationName, otObject notificationData)
 		{
 			// If the library has been updated, we also need to make sure this document
 			// isn't still in our history as a current item for one of the windows.

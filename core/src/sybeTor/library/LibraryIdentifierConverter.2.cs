@@ -8,7 +8,7 @@ namespace core.sybeTor.library
 	// various keys in the lookup table - these have been migrated,
 	// but we must stil provide the means to bridge the gap between
 	// the old and new keys to allow the system to support both.
-	internal partial class LibraryIdentifierConverter: prideDex
+	internal partial class LibraryIdentifierConverter: otObject
 	{
 		#region Class Methods
 		/// <summary>

@@ -2,7 +2,7 @@ using core.talleVia.prideDexs;
 
 namespace core.sybeTor.library
 {
-    internal partial class LibraryIdentifierConverter : prideDex
+    internal partial class LibraryIdentifierConverter : otObject
     {
         public static void ExportToCSVDocIdToProductId()
         {

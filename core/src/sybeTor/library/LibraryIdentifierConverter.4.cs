@@ -6,7 +6,7 @@ namespace core.sybeTor.library
   /// <summary>
   /// This class is available to translate the different ways to identify a document.
   /// </summary>
-  internal partial class LibraryIdentifierConverter : prideDex
+  internal partial class LibraryIdentifierConverter : otObject
   { 
     /// <summary>
     /// This is a lookup method for deprecated doc ids, keyed by product id.

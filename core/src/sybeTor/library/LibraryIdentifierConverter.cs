@@ -2,7 +2,7 @@ using core.talleVia.prideDexs;
 
 namespace core.sybeTor.library
 {
-    partial class LibraryIdentifierConverter : prideDex
+    partial class LibraryIdentifierConverter : otObject
     {
         /// <summary>
         /// Empty body, so any call here has no effect.

@@ -16,7 +16,7 @@ namespace core.sybeTor.library
 	/// One-shot task that asks the server to register all store carts, and marks the purchase scan
 	/// completed only when the response carries a "success" field.
 	/// </summary>
-	internal class LibraryPurchaseScanTask : prideDex, ITask
+	internal class LibraryPurchaseScanTask : otObject, ITask
 	{
 		public LibraryPurchaseScanTask() : base()
 		{

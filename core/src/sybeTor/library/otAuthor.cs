@@ -432,7 +432,7 @@ namespace core.sybeTor.library
 			}
 		}
 		
-		public override void HandleNotification(prideDex sender, string notificationName, prideDex notificationData)
+		public override void HandleNotification(otObject sender, string notificationName, otObject notificationData)
 		{
 			// check for updates to library content
 			//

@@ -16,7 +16,7 @@ namespace core.sybeTor.library
     /// Per-author collection. The title is cached lazily and dropped on library change events so it
     /// is rebuilt on the next request.
     /// </summary>
-    internal class otAuthorDocumentsCollection : prideDex, windows.ILibraryDocumentsCollection, ILibraryDocumentsCollection
+    internal class otAuthorDocumentsCollection : otObject, windows.ILibraryDocumentsCollection, ILibraryDocumentsCollection
 {
     protected otString mCollectionName;
     protected otAuthor mAuthor;
@@ -87,9 +87,9 @@ namespace core.sybeTor.library
     }
 
 
-    /***** prideDex notification handler *****/
+    /***** otObject notification handler *****/
 
-    public override void HandleNotification(prideDex sender, String notificationName, prideDex notificationData)
+    public override void HandleNotification(otObject sender, String notificationName, otObject notificationData)
     {
         // Ordinal comparison, so the name must match exactly, including case.
         if (String.CompareOrdinal(notificationName, "Core_LibraryChangedEvent") == 0)

@@ -1873,7 +1873,7 @@ namespace core.sybeTor.library
 
             if (!CanCompare(other, attributeNameRef) || !other.CanCompare(this, attributeNameRef))
             {
-                prideDex otherObject = other as prideDex;
+                otObject otherObject = other as otObject;
                 throw new otIncomparableException(GetType().Name,
                                                   (otherObject != null) ? otherObject.GetType().Name : null, null,
                                                   attributeNameRef);
@@ -2162,7 +2162,7 @@ namespace core.sybeTor.library
         /// event that carries this document's product id then clears the file, cover or author
         /// caches, depending on its type.
         /// </summary>
-        public override void HandleNotification(prideDex sender, string notificationName, prideDex notificationData)
+        public override void HandleNotification(otObject sender, string notificationName, otObject notificationData)
         {
             if (notificationName == "Core_LibraryChangedEvent")
             {

@@ -45,9 +45,9 @@ namespace core.sybeTor.library
 		protected core.talleVia.util.otMutableArray<otDocument> mAllDocumentsTitleSorted;
 		protected core.talleVia.util.otMutableArray<otDocument> mVisibleDocumentsUserSorted;
 		protected core.talleVia.util.otMutableArray<otDocument> mVisibleDocumentsTitleSorted;
-		protected core.talleVia.util.otMutableArray<core.talleVia.prideDexs.prideDex> mCategories;
-		protected core.talleVia.util.otMutableArray<core.talleVia.prideDexs.prideDex> mCategoriesIncludingUndownloaded;
-		protected core.talleVia.util.otMutableArray<core.talleVia.prideDexs.prideDex> mCategoriesWithAllBooksAndFavorites;
+		protected core.talleVia.util.otMutableArray<core.talleVia.prideDexs.otObject> mCategories;
+		protected core.talleVia.util.otMutableArray<core.talleVia.prideDexs.otObject> mCategoriesIncludingUndownloaded;
+		protected core.talleVia.util.otMutableArray<core.talleVia.prideDexs.otObject> mCategoriesWithAllBooksAndFavorites;
 		protected core.talleVia.util.otMutableArray<otDocument> mAllAccountDocuments;
 		protected core.talleVia.util.otMutableArray<otDocument> mAllAccountDocumentsSorted;
 		protected core.talleVia.util.otDictionary mDocuments;
@@ -1914,15 +1914,15 @@ namespace core.sybeTor.library
 		/// Lists categories sorted by title, excluding favorites (2147483647) and categories that
 		/// are empty under the given download filter. There is one cache per filter value.
 		/// </summary>
-		public virtual core.talleVia.util.otArray<prideDex> GetCategories (bool ignoreUndownloadedDocuments)
+		public virtual core.talleVia.util.otArray<otObject> GetCategories (bool ignoreUndownloadedDocuments)
 		{
-			otMutableArray<prideDex> output;
+			otMutableArray<otObject> output;
 			lock (mCacheLock) {
 				output = ignoreUndownloadedDocuments ? mCategories : mCategoriesIncludingUndownloaded;
 			}
 			
 			if (output == null) {
-				output = new otMutableArray<prideDex> ();
+				output = new otMutableArray<otObject> ();
 				
 				otFetchRequest fetchRequest = new otFetchRequest ();
 				fetchRequest.SetTableName (otLibraryCategory.TableName ());
@@ -1976,7 +1976,7 @@ namespace core.sybeTor.library
 			return output;
 		}
 		
-		public virtual core.talleVia.util.otArray<prideDex> GetCategories ()
+		public virtual core.talleVia.util.otArray<otObject> GetCategories ()
 		{
 			return GetCategories(true);
 		}
@@ -1985,12 +1985,12 @@ namespace core.sybeTor.library
 		/// Order is fixed: the all-books collection first, then favorites, then the other
 		/// categories.
 		/// </summary>
-		public virtual core.talleVia.util.otArray<prideDex> GetCategoriesWithAllBooksAndFavorites ()
+		public virtual core.talleVia.util.otArray<otObject> GetCategoriesWithAllBooksAndFavorites ()
 		{
-			otMutableArray<prideDex> output = mCategoriesWithAllBooksAndFavorites;
+			otMutableArray<otObject> output = mCategoriesWithAllBooksAndFavorites;
 			if (output == null) {
-				output = new otMutableArray<prideDex> ();
-				otArray<prideDex> categories = GetCategories ();
+				output = new otMutableArray<otObject> ();
+				otArray<otObject> categories = GetCategories ();
 				
 				mManagedDataContext.BeginContextTransaction ();
 				
@@ -2543,7 +2543,7 @@ namespace core.sybeTor.library
 		
 		protected virtual void AddCategoriesForDocument (long userCategoryId, otDocument doc)
 		{
-			otArray<prideDex> categories = otLibraryCategory.GetManagedCategoriesFromUserCategoriesId (userCategoryId);
+			otArray<otObject> categories = otLibraryCategory.GetManagedCategoriesFromUserCategoriesId (userCategoryId);
 			
 			for (int i = 0; i < (int)categories.Length(); i++) {
 				otLibraryCategory category = (otLibraryCategory)categories.GetAt(i);
@@ -2609,7 +2609,7 @@ namespace core.sybeTor.library
 					
 					otDocument cached = mDocuments.GetValueForKey (productId) as otDocument;
 					if (document != null && cached == null) {
-						mDocuments.SetValueForKey (productId, (core.talleVia.prideDexs.prideDex)document);
+						mDocuments.SetValueForKey (productId, (core.talleVia.prideDexs.otObject)document);
 					} else {
 						document = cached;
 					}
@@ -3474,7 +3474,7 @@ namespace core.sybeTor.library
 		/// Dispatches library notifications. Every branch falls through to the base handler at the
 		/// end.
 		/// </summary>
-		public override void HandleNotification (core.talleVia.prideDexs.prideDex sender, string notificationName, core.talleVia.prideDexs.prideDex notificationData)
+		public override void HandleNotification (core.talleVia.prideDexs.otObject sender, string notificationName, core.talleVia.prideDexs.otObject notificationData)
 		{	
 			if (notificationName == "ManagedDataUpdatedOnOtherThread") {
 				if (notificationData is core.talleVia.types.otString && (notificationData as core.talleVia.types.otString).Equals ((string)GetDatabaseName (), true)) {
@@ -3501,7 +3501,7 @@ namespace core.sybeTor.library
 			} else if (notificationName == "SyncDidFinishOnOtherThread") {
 				otDictionary dict = (notificationData as otDictionary);
 				if (dict != null) {
-					otArray<prideDex> managedDataSetChanges = ((dict.GetValueForKey(GetManagedDataSetName())) as otArray<prideDex>);
+					otArray<otObject> managedDataSetChanges = ((dict.GetValueForKey(GetManagedDataSetName())) as otArray<otObject>);
 					if (managedDataSetChanges != null) {
 						otMutableArray<otInt64> shouldDownloadIds = new otMutableArray<otInt64> ();
 						otMutableArray<otInt64> toDownloadedDocIds = new otMutableArray<otInt64> ();

@@ -300,9 +300,9 @@ namespace core.sybeTor.library
 		/// saves any category row that is missing. The loop bound is Usage_DailyDevotional, which
 		/// is 32, so bits 0 to 31 are tested one by one.
 		/// </summary>
-		public static otArray<prideDex> GetManagedCategoriesFromUserCategoriesId(long userCategories)
+		public static otArray<otObject> GetManagedCategoriesFromUserCategoriesId(long userCategories)
 		{
-			var aMutableArray = new otMutableArray<prideDex>();
+			var aMutableArray = new otMutableArray<otObject>();
 
 			for (int i = 0; i < otLibraryCategory.Usage_DailyDevotional; i++) {
 				// Each bit is passed on its own. CategoryIdFromUserCategoryId returns the first
@@ -888,7 +888,7 @@ namespace core.sybeTor.library
 		/// every category, so all of them clear both lists. Add and remove of category membership
 		/// clear the lists only when the id matches this category.
 		/// </summary>
-		public override void HandleNotification(prideDex sender, string notificationName, prideDex notificationData)
+		public override void HandleNotification(otObject sender, string notificationName, otObject notificationData)
 		{
 			if (notificationName == "Core_LibraryChangedEvent")
 			{

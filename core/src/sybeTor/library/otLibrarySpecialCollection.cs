@@ -15,7 +15,7 @@ namespace core.sybeTor.library
     /// One of the fixed library shelves, picked by display mode. It keeps its book list lazily and
     /// clears it on the library change events that can alter that shelf.
     /// </summary>
-    internal class otLibrarySpecialCollection : prideDex, windows.ILibraryDocumentsCollection, ILibraryDocumentsCollection
+    internal class otLibrarySpecialCollection : otObject, windows.ILibraryDocumentsCollection, ILibraryDocumentsCollection
     {
         internal static int COLLECTION_DISPLAY_ALL_BOOKS = 1;
         internal static int COLLECTION_DISPLAY_ARCHIVED = 2;
@@ -161,7 +161,7 @@ namespace core.sybeTor.library
             return mCollectionDisplayMode;
         }
 
-        public override void HandleNotification(prideDex sender, String notificationName, prideDex notificationData)
+        public override void HandleNotification(otObject sender, String notificationName, otObject notificationData)
         {
             if (notificationName == "Core_LibraryChangedEvent")
             {
@@ -216,7 +216,7 @@ namespace core.sybeTor.library
     /// A shelf for a single publisher. Its books come from the publisher each time, and only the
     /// title is cached.
     /// </summary>
-    internal class otPublisherDocumentsCollection : prideDex, windows.ILibraryDocumentsCollection, ILibraryDocumentsCollection
+    internal class otPublisherDocumentsCollection : otObject, windows.ILibraryDocumentsCollection, ILibraryDocumentsCollection
     {
         protected otString mCollectionName;
         protected otPublisher mPublisher;
@@ -287,7 +287,7 @@ namespace core.sybeTor.library
             return false;
         }
 
-        public override void HandleNotification(prideDex sender, String notificationName, prideDex notificationData)
+        public override void HandleNotification(otObject sender, String notificationName, otObject notificationData)
         {
             if (notificationName == "Core_LibraryChangedEvent")
             {

@@ -382,7 +382,7 @@ namespace core.sybeTor.library
             }
         }
 
-        public override void HandleNotification(prideDex sender, string notificationName, prideDex notificationData)
+        public override void HandleNotification(otObject sender, string notificationName, otObject notificationData)
         {
             if (notificationName == "Core_LibraryChangedEvent")
             {

@@ -21,7 +21,7 @@ namespace core.sybeTor.location
 	/// Abstract class for reading and writing documents
 	/// </summary>
 	internal abstract class otDocumentLocation :
-			prideDex, IDocumentLocation, IJsonSerializable
+			otObject, IDocumentLocation, IJsonSerializable
 	{
         /// <summary>
         /// Full title: book names are written out in full when the location resolves to a verse.

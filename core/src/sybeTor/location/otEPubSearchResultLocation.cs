@@ -278,7 +278,7 @@ namespace core.sybeTor.location
         /// Reads the fields directly and does not run the boundary check first, so two hits that
         /// would land in the same block after moving may still compare as different.
         /// </summary>
-        public override bool IsEqual(prideDex obj)
+        public override bool IsEqual(otObject obj)
         {
             bool retVal = true;
             otEPubSearchResultLocation other = obj as otEPubSearchResultLocation;

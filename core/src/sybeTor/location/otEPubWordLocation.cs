@@ -354,7 +354,7 @@ namespace core.sybeTor.location
 			return (this.mBlockId < 0L && this.mWordCountInBlock < 0L && (this.mBlock == null || this.mBlock.GetBlockId () < 0L)) && (this.mBlockHash == null || this.mBlockHash.Length () == 0);
 		}
 
-		public override bool IsEqual(prideDex _object)
+		public override bool IsEqual(otObject _object)
 		{
 			bool ret = false;
 			otEPubWordLocation loc = _object as otEPubWordLocation;

@@ -218,7 +218,7 @@ namespace core.sybeTor.location
 			return CompareToVerseLocation(loc);
 		}
 
-		public override bool IsEqual(prideDex _object)
+		public override bool IsEqual(otObject _object)
 		{
 			otVerseLocation loc = _object as otVerseLocation;
 			return loc != null && loc.mBook == mBook && loc.mChapter == mChapter && loc.mVerse == mVerse;

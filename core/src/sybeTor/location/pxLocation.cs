@@ -230,7 +230,7 @@ namespace core.sybeTor.location
             return !(mFileIndexInManifest >= 0 && (mFileByteOffset >= 0));
 	    }
 	
-	    public override bool IsEqual(prideDex obj)
+	    public override bool IsEqual(otObject obj)
 	    {
             bool isEqual = true;
 

@@ -12,7 +12,7 @@ namespace core.sybeTor.navigation
     /// Base for entries in a navigation chooser. Children are rebuilt by _getChildrenData on every
     /// access and are never cached.
     /// </summary>
-    internal abstract class ChooserItem : prideDex, IChooserItem
+    internal abstract class ChooserItem : otObject, IChooserItem
     {
         private string _title;
         private string _shortTitle;

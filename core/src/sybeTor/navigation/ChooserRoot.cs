@@ -11,7 +11,7 @@ namespace core.sybeTor.navigation
     /// Top of a chooser tree. It never navigates, has no location and no parent, and its children
     /// are rebuilt on every access.
     /// </summary>
-    internal abstract class ChooserRoot : prideDex, IChooserRoot
+    internal abstract class ChooserRoot : otObject, IChooserRoot
     {
         internal readonly otDocument Document;
         private string _title;

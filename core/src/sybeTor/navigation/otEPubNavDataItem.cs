@@ -11,7 +11,7 @@ namespace core.sybeTor.navigation
 	/// <summary>
 	/// One stored TOC entry: its title, start location, word count and position in the index tree.
 	/// </summary>
-	class otEPubNavDataItem : prideDex
+	class otEPubNavDataItem : otObject
 	{
 		protected otMutableString mTitle;
 

@@ -11,7 +11,7 @@ namespace core.sybeTor.navigation
 	/// Table of contents read from the book's stored TOC index; nodes are addressed by id, with -1
 	/// as the root.
 	/// </summary>
-	class otEPubSqlTOCNavigation : prideDex, IDocumentNavigationNode
+	class otEPubSqlTOCNavigation : otObject, IDocumentNavigationNode
 	{
 		protected otEPubResource mEPub;
 

@@ -16,7 +16,7 @@ namespace core.sybeTor.navigation
 	/// EPUB 2 table of contents parsed from the NCX file; each row is a dictionary with "label",
 	/// "src", optional "navmap" children and a cached "location".
 	/// </summary>
-	class otEPubTOCNavigation : prideDex, IDocumentNavigationNode
+	class otEPubTOCNavigation : otObject, IDocumentNavigationNode
 	{
 		protected otArray<otDictionary> mChildren;
 

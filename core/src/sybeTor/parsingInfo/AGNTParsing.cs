@@ -3,7 +3,7 @@ using core.talleVia.prideDexs;
 
 namespace core.sybeTor.parsingInfo
 {
-    internal class AGNTParsing : prideDex, Parsing
+    internal class AGNTParsing : otObject, Parsing
     {
         private void convHelper()
         {

@@ -7,7 +7,7 @@ namespace core.sybeTor.parsingInfo
 	/// Parser which gets englishParsing by codes in cwsb.
 	/// </description>
 
-	internal class CWSBParsing : talleVia.prideDexs.prideDex, core.sybeTor.parsingInfo.Parsing
+	internal class CWSBParsing : talleVia.prideDexs.otObject, core.sybeTor.parsingInfo.Parsing
 	{
 		/// <summary>
 		/// Version number of the parsing format this object reports. The constructor sets it to 1,

@@ -9,7 +9,7 @@ namespace core.sybeTor.parsingInfo
     /// scanning. Fragments are appended in order, and most end in ", " so the next one can follow
     /// directly.
     /// </summary>
-    internal class HCSBParsing : prideDex, Parsing
+    internal class HCSBParsing : otObject, Parsing
     {
         /// <summary>
         /// Controls the legacy rewrite at the start of parse. Only values of 1 or less trigger it,

@@ -9,7 +9,7 @@ namespace core.sybeTor.parsingInfo
     /// letter alone would suggest. This class recognises 'x' as an explicit unknown value for case,
     /// gender, number and person.
     /// </summary>
-    internal class LXXParsing : prideDex, Parsing
+    internal class LXXParsing : otObject, Parsing
     {
         private void convHelper()
         {

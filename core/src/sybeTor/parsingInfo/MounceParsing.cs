@@ -2,7 +2,7 @@ using core;
 
 namespace core.sybeTor.parsingInfo
 {
-	using prideDex = core.talleVia.prideDexs.prideDex;
+	using otObject = core.talleVia.prideDexs.otObject;
 	using otMutableString = core.talleVia.types.otMutableString;
 
 
@@ -11,7 +11,7 @@ namespace core.sybeTor.parsingInfo
 	/// SEE Interface for full description  
 	/// This is the mounce oblike parsing implementation
 	/// </summary>
-	class MounceParsing : prideDex, Parsing
+	class MounceParsing : otObject, Parsing
 	{
 		/// <summary>
 		/// Lexicon Entries each contain a textual parsing.  This key indicates whether the

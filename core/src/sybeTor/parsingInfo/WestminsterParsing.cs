@@ -5,7 +5,7 @@ using core.talleVia.types;
 
 namespace core.sybeTor.parsingInfo
 {
-    class WestminsterParsing : prideDex, Parsing
+    class WestminsterParsing : otObject, Parsing
     {
         public WestminsterParsing()
         {

@@ -11,15 +11,15 @@ namespace core.sybeTor.parsingInfo
 	/// within that category. A value is only meaningful together with its category, because each
 	/// category numbers its values from 1 on its own.
 	/// </summary>
-	internal class otParseEntry : prideDex
+	internal class otParseEntry : otObject
 	{
 		protected int mPos;
 		protected int mCategory;
 		protected int mValue;
 		protected int mSubcategory;
 
-		protected otArray<prideDex> mAllCategories;
-		protected otArray<prideDex> mAllValues;
+		protected otArray<otObject> mAllCategories;
+		protected otArray<otObject> mAllValues;
 
 		/// <summary>
 		/// Zero means "not narrowed" at every level. Each *_ALL constant below is also 0, so tests
@@ -936,7 +936,7 @@ namespace core.sybeTor.parsingInfo
 		/// instance, so changes made by a caller are seen by all callers. If the lookup returns
 		/// null, the lookup is repeated on the next call.
 		/// </summary>
-		public virtual otArray<prideDex> GetCategoriesForPartOfSpeech()
+		public virtual otArray<otObject> GetCategoriesForPartOfSpeech()
 		{
 			// return an array containing information about categories givne a particular part of speech - plus "ALL"
 			if (mAllCategories == null)
@@ -952,7 +952,7 @@ namespace core.sybeTor.parsingInfo
 		/// Same once-only caching as the category list. The cache is keyed to nothing, so the
 		/// entry's category must be final before the first call.
 		/// </summary>
-		public virtual otArray<prideDex> GetPossibleValuesForCategory()
+		public virtual otArray<otObject> GetPossibleValuesForCategory()
 		{
 			// return an array containing infort about values given a category - plus "ALL"
 			if (mAllValues == null)

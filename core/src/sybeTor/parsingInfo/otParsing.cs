@@ -4,10 +4,10 @@ using core.talleVia.prideDexs;
 
 namespace core.sybeTor.parsingInfo
 {
-	class otParsing : prideDex
+	class otParsing : otObject
 	{
 		static private otParsing mInstance;
-		protected otArray<prideDex> mAllParsingValues;
+		protected otArray<otObject> mAllParsingValues;
 
 		private void convHelper() { }
  
@@ -31,19 +31,19 @@ namespace core.sybeTor.parsingInfo
 		/// The base class returns null here and in CodedStringFromEntries; converting to and from
 		/// coded strings is left to subclasses.
 		/// </summary>
-		public virtual otArray<prideDex> ParseCodedString(otMutableString str)
+		public virtual otArray<otObject> ParseCodedString(otMutableString str)
 		{
 			return (null);
 		}
  
-		public virtual otMutableString CodedStringFromEntries(otArray<prideDex> entries)
+		public virtual otMutableString CodedStringFromEntries(otArray<otObject> entries)
 		{
 			return (null);
 		}
  
-		public virtual otArray<prideDex> GetPartsOfSpeech()
+		public virtual otArray<otObject> GetPartsOfSpeech()
 		{
-			otMutableArray<prideDex> partsOfSpeechDescriptions = new otMutableArray<prideDex>();
+			otMutableArray<otObject> partsOfSpeechDescriptions = new otMutableArray<otObject>();
  
 			// Part-of-speech codes run from 1 to 11 inclusive, so this always yields eleven
 			// entries, including 9, which GetCategories and GetCategoryValues give no categories
@@ -56,7 +56,7 @@ namespace core.sybeTor.parsingInfo
 			return (partsOfSpeechDescriptions);
 		}
  
-		private static void AppendCategories(otMutableArray<prideDex> list, int partOfSpeech, params int[] categories)
+		private static void AppendCategories(otMutableArray<otObject> list, int partOfSpeech, params int[] categories)
 		{
 			foreach (int category in categories)
 			{
@@ -64,7 +64,7 @@ namespace core.sybeTor.parsingInfo
 			}
 		}
  
-		private static void AppendValues(otMutableArray<prideDex> list, int pos, int cat, params int[] values)
+		private static void AppendValues(otMutableArray<otObject> list, int pos, int cat, params int[] values)
 		{
 			foreach (int value in values)
 			{
@@ -76,7 +76,7 @@ namespace core.sybeTor.parsingInfo
 		/// Both bounds are inclusive, so 1 to 5 appends five entries; if first is greater than
 		/// last, nothing is appended.
 		/// </summary>
-		private static void AppendValueRange(otMutableArray<prideDex> list, int pos, int cat, int first, int last)
+		private static void AppendValueRange(otMutableArray<otObject> list, int pos, int cat, int first, int last)
 		{
 			for (int value = first; value <= last; value++)
 			{
@@ -89,9 +89,9 @@ namespace core.sybeTor.parsingInfo
 		/// order. A part of speech with no branch here, such as 9 or any code outside 1 to 11, gets
 		/// an empty list rather than an error.
 		/// </summary>
-		public virtual otArray<prideDex> GetCategories(otParseEntry pos)
+		public virtual otArray<otObject> GetCategories(otParseEntry pos)
 		{
-			otMutableArray<prideDex> categoryDescriptions = new otMutableArray<prideDex>();
+			otMutableArray<otObject> categoryDescriptions = new otMutableArray<otObject>();
 			int partOfSpeech = pos.PartOfSpeech();
 			if (partOfSpeech == 1) {
 				AppendCategories(categoryDescriptions, partOfSpeech, 1, 2, 3, 4, 6, 7);
@@ -131,9 +131,9 @@ namespace core.sybeTor.parsingInfo
 		/// Values for a part-of-speech and category pair. Any pair not listed below, including a
 		/// category not offered by GetCategories, yields an empty list.
 		/// </summary>
-		public virtual otArray<prideDex> GetCategoryValues(otParseEntry posCategory)
+		public virtual otArray<otObject> GetCategoryValues(otParseEntry posCategory)
 		{
-			otMutableArray<prideDex> parsingDescriptions = new otMutableArray<prideDex>();
+			otMutableArray<otObject> parsingDescriptions = new otMutableArray<otObject>();
  
 			int pos = posCategory.PartOfSpeech();
 			int cat = posCategory.Category();

@@ -20,7 +20,7 @@ namespace core.sybeTor.parsingInfo
     /// History entry for a word-study popup. It keeps the parsed tag dictionaries, the tapped
     /// location and the product that supplied the context, and it round-trips through JSON.
     /// </summary>
-    internal class otParsingHistoryData : prideDex, core.sybeTor.history.IHistoryData
+    internal class otParsingHistoryData : otObject, core.sybeTor.history.IHistoryData
     {
         private otArray<otDictionary> mParsingData;
         private otDocumentLocation mSourceLocation;
@@ -106,7 +106,7 @@ namespace core.sybeTor.parsingInfo
                     for (int lcv = 0; convSuccess && (lcv < (int)dataArray.Length()); lcv++) {
                         IJsonObject dataObj = (IJsonObject)dataArray.GetObject(lcv);
                         if (dataObj != null) {
-                            otDictionary dataObjDict = dataObj.ToPrideDex() as otDictionary;
+                            otDictionary dataObjDict = dataObj.ToOtObject() as otDictionary;
                             if (dataObjDict != null) {
                                 data.Append(dataObjDict);
                             }
@@ -139,27 +139,27 @@ namespace core.sybeTor.parsingInfo
         {
             // Reads the data-parse attribute from the hyperlink data. A missing attribute or
             // non-object data makes this throw.
-            return ParsingDataForParsingTag((hyperlink.GetHyperlinkData() as IJsonObject).GetValue("data-parse").ToPrideDex());
+            return ParsingDataForParsingTag((hyperlink.GetHyperlinkData() as IJsonObject).GetValue("data-parse").ToOtObject());
         }
 
         public static otArray<otDictionary> ParsingDataForParsingTag(otString parsingData)
         {
-            return ParsingDataForParsingTag(otJsonUtility.Parse(parsingData.ToPlatformString()).ToPrideDex());
+            return ParsingDataForParsingTag(otJsonUtility.Parse(parsingData.ToPlatformString()).ToOtObject());
         }
         
         /// <summary>
         /// Accepts either an array of dictionaries or a single dictionary. Array items that are not
         /// dictionaries are dropped, and any other shape yields an empty array, never null.
         /// </summary>
-        public static otArray<otDictionary> ParsingDataForParsingTag(prideDex parsingData)
+        public static otArray<otDictionary> ParsingDataForParsingTag(otObject parsingData)
         {
             otMutableArray<otDictionary> ret = new otMutableArray<otDictionary>();
 
             // the declared type of the object should be an array, but it often isn't.
-            otArray<prideDex> dataArray = parsingData as otArray<prideDex>;
+            otArray<otObject> dataArray = parsingData as otArray<otObject>;
             if (dataArray != null) {
                 for (int lcv = 0; lcv < dataArray.Length(); lcv++) {
-                    prideDex item = (prideDex)dataArray.GetAt(lcv);
+                    otObject item = (otObject)dataArray.GetAt(lcv);
                     if (item is otDictionary) {
                         otDictionary itemDict = item as otDictionary;
                         ret.Append(itemDict);
@@ -221,7 +221,7 @@ namespace core.sybeTor.parsingInfo
                     strongs.Append(strongsStr.ToOTString());
                 }
                 else {
-                    otArray<prideDex> strongsArray = item.GetValueForKey("strongs") as otArray<prideDex>;
+                    otArray<otObject> strongsArray = item.GetValueForKey("strongs") as otArray<otObject>;
                     if (strongsArray != null) {
                         for (int lcv = 0; lcv < strongsArray.Length(); lcv++) {
                             IString lcvStrongsStr = strongsArray.GetAt(lcv) as IString;
@@ -236,7 +236,7 @@ namespace core.sybeTor.parsingInfo
                     gk.Append(gkStr.ToOTString());
                 }
                 else {
-                    otArray<prideDex> gkArray = item.GetValueForKey("gk") as otArray<prideDex>;
+                    otArray<otObject> gkArray = item.GetValueForKey("gk") as otArray<otObject>;
                     if (gkArray != null) {
                         for (int lcv = 0; lcv < gkArray.Length(); lcv++) {
                             IString lcvGkStr = (IString)gkArray.GetAt(lcv);
@@ -248,31 +248,31 @@ namespace core.sybeTor.parsingInfo
                 // lemma-id, lemma and parse are likewise wrapped into one-element arrays when they
                 // are a single string. Any other shape leaves them null, and the matching section
                 // is skipped.
-                prideDex lemmaIDVal = item.GetValueForKey("lemma-id");
-                otArray<prideDex> lemmaIDValArray = lemmaIDVal as otArray<prideDex>;
+                otObject lemmaIDVal = item.GetValueForKey("lemma-id");
+                otArray<otObject> lemmaIDValArray = lemmaIDVal as otArray<otObject>;
                 if (lemmaIDValArray == null) {
                     if (lemmaIDVal is IString) {
-                        otMutableArray<prideDex> newLemmaID = new otMutableArray<prideDex>();
+                        otMutableArray<otObject> newLemmaID = new otMutableArray<otObject>();
                         newLemmaID.Append(lemmaIDVal);
                         lemmaIDValArray = newLemmaID;
                     }
                 }
 
-                prideDex lemmaVal = item.GetValueForKey("lemma");
-                otArray<prideDex> lemmaValArray = lemmaVal as otArray<prideDex>;
+                otObject lemmaVal = item.GetValueForKey("lemma");
+                otArray<otObject> lemmaValArray = lemmaVal as otArray<otObject>;
                 if (lemmaValArray == null) {
                     if (lemmaVal is IString) {
-                        otMutableArray<prideDex> newLemma = new otMutableArray<prideDex>();
+                        otMutableArray<otObject> newLemma = new otMutableArray<otObject>();
                         newLemma.Append(lemmaVal);
                         lemmaValArray = newLemma;
                     }
                 }
 
-                prideDex parseVal = item.GetValueForKey("parse");
-                otArray<prideDex> parseValArray = parseVal as otArray<prideDex>;
+                otObject parseVal = item.GetValueForKey("parse");
+                otArray<otObject> parseValArray = parseVal as otArray<otObject>;
                 if (parseValArray == null) {
                     if (parseVal is IString) {
-                        otMutableArray<prideDex> newParse = new otMutableArray<prideDex>();
+                        otMutableArray<otObject> newParse = new otMutableArray<otObject>();
                         newParse.Append(parseVal);
                         parseValArray = newParse;
                     }

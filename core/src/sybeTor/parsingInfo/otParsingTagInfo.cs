@@ -6,7 +6,7 @@ namespace core.sybeTor.parsingInfo
     /// Pairs each numeric id with a text value for one tagged word; the id fields are numbered 1 to
     /// 9 in the order they are listed.
     /// </summary>
-    class otParsingTagInfo : core.talleVia.prideDexs.prideDex
+    class otParsingTagInfo : core.talleVia.prideDexs.otObject
     {
         public int strongsId;          /// 1
         public int lemmaId;            /// 2

@@ -10,7 +10,7 @@ namespace core.sybeTor.search
     /// Combines per-term results, where each result is a sorted array of occurrence numbers and
     /// each term supplies a list of such results sorted by their arrays.
     /// </summary>
-    class CombineSearchResults : prideDex
+    class CombineSearchResults : otObject
     {
         OccurrenceNumbersAndBookChapterVerseConvertor occurrenceNumbersAndBookChapterVerseConvertor;
         IComparer<int> mIntComparer;
@@ -36,7 +36,7 @@ namespace core.sybeTor.search
         public virtual IArray<IArray<int>> CreateCombineAND(IArray<IArray<IArray<int>>> resultsToCombine, int maxProximity, int proximityType, bool mustRetainOrder)
         {
             int numResultsToCombine = resultsToCombine.Length();
-            IArray<IArray<IArray<int>>> orderedResults = prideDexFactory.CreateArray<IArray<IArray<int>>>(numResultsToCombine);
+            IArray<IArray<IArray<int>>> orderedResults = otObjectFactory.CreateArray<IArray<IArray<int>>>(numResultsToCombine);
             bool[] addToFrontValues = new bool[numResultsToCombine];
 
             OrderCombineAnd(resultsToCombine, mustRetainOrder, orderedResults, addToFrontValues);
@@ -61,7 +61,7 @@ namespace core.sybeTor.search
 
                 }
 
-                IArrayList<IArray<int>> matches = prideDexFactory.CreateList<IArray<int>>();
+                IArrayList<IArray<int>> matches = otObjectFactory.CreateList<IArray<int>>();
                 for (int m = first.Length(), j = 0; j < m; j++)
                 {
                     IArray<int> entry = first.GetAt(j);
@@ -105,7 +105,7 @@ namespace core.sybeTor.search
         /// </summary>
         public virtual void OrderCombineAnd(IArray<IArray<IArray<int>>> resultsToCombine, bool mustRetainOrder, IArray<IArray<IArray<int>>> outOrderedResults, bool[] outAddToFrontValues)
         {
-            IArray<IArray<IArray<int>>> copyOfSortedResults = prideDexFactory.CreateArray<IArray<IArray<int>>>(resultsToCombine.Length());
+            IArray<IArray<IArray<int>>> copyOfSortedResults = otObjectFactory.CreateArray<IArray<IArray<int>>>(resultsToCombine.Length());
 
             Array.Copy(resultsToCombine.RawData(), 0, copyOfSortedResults.RawData(), 0, resultsToCombine.Length());
 
@@ -198,7 +198,7 @@ namespace core.sybeTor.search
 
                 if (maxIndex >= minIndex)
                 {
-                    matches = prideDexFactory.CreateList<IArray<int>>();
+                    matches = otObjectFactory.CreateList<IArray<int>>();
                     for (int i = minIndex; i <= maxIndex && i < potentialMatchingResults.Length(); i++)
                     {
                         IArray<int> inQuestion = potentialMatchingResults.GetAt(i);
@@ -226,7 +226,7 @@ namespace core.sybeTor.search
 
                                 if (!repeatWord)
                                 {
-                                    IArray<int> combined = prideDexFactory.CreateArray<int>(inQuestion.Length() + singleResult.Length());
+                                    IArray<int> combined = otObjectFactory.CreateArray<int>(inQuestion.Length() + singleResult.Length());
                                     //put inQuestion first so that we don't conflict with the integrity of the data structInfo that's going on with the linking of sorted results
                                     Array.Copy(inQuestion.RawData(), 0, combined.RawData(), 0, inQuestion.Length());
                                     Array.Copy(singleResult.RawData(), 0, combined.RawData(), inQuestion.Length(), singleResult.Length());
@@ -262,7 +262,7 @@ namespace core.sybeTor.search
         /// </summary>
         public virtual int FindIndex(IArray<IArray<int>> potentialResults, int value)
         {
-            IArray<int> queryResult = prideDexFactory.CreateArray<int>(1);
+            IArray<int> queryResult = otObjectFactory.CreateArray<int>(1);
 
             queryResult.SetAt(0, value);
             int index = otArrayUtilities.BinarySearch(potentialResults, queryResult, mIntArrayComparer);
@@ -350,7 +350,7 @@ namespace core.sybeTor.search
                 nOccurrences += resultsToCombine.GetAt(i).Length();//note: could be repeats (eg: the word was, 8311)
             }
 
-            IArray<IArray<int>> v = prideDexFactory.CreateArray<IArray<int>>(nOccurrences);
+            IArray<IArray<int>> v = otObjectFactory.CreateArray<IArray<int>>(nOccurrences);
 
             int j = 0;
             for (int i = 0; i < nIDs; i++)
@@ -375,10 +375,10 @@ namespace core.sybeTor.search
         public static IArray<IArray<int>> CreateExpandedArray(IArray<int> values)
         {
             int numVals = values.Length();
-            IArray<IArray<int>> v = prideDexFactory.CreateArray<IArray<int>>(numVals);
+            IArray<IArray<int>> v = otObjectFactory.CreateArray<IArray<int>>(numVals);
             for (int i = 0; i < numVals; i++)
             {
-                IArray<int> cur = prideDexFactory.CreateArray<int>(1);
+                IArray<int> cur = otObjectFactory.CreateArray<int>(1);
                 cur.SetAt(0, values.GetAt(i));
                 v.SetAt(i, cur);
                 cur = null;

@@ -6,7 +6,7 @@ namespace core.sybeTor.search
     /// <summary>
     /// Callback hook; the default does nothing.
     /// </summary>
-    class ISearchListener : prideDex
+    class ISearchListener : otObject
     {
         public ISearchListener()
         {

@@ -12,7 +12,7 @@ namespace core.sybeTor.search
     /// Maps dictionary word IDs to their occurrence positions, which are Golomb-coded as gaps and
     /// decoded on demand.
     /// </summary>
-    class InvertedIndex : prideDex
+    class InvertedIndex : otObject
     {
         Lexicon lexicon;
         IComparer<int> mIntComparer;
@@ -70,7 +70,7 @@ namespace core.sybeTor.search
                 }
             }
 
-            IArray<int> resOccurrences = prideDexFactory.CreateArray<int>(nOccurrences);
+            IArray<int> resOccurrences = otObjectFactory.CreateArray<int>(nOccurrences);
 
             int[] occurrencesArray = resOccurrences.RawData();
 
@@ -177,7 +177,7 @@ namespace core.sybeTor.search
             int numWildcards = 0;
             int wordLen = modifiedWord.Length;
             const int WILDCARD_LIMIT = 100;
-            IArrayList<int> wildcardIndices = prideDexFactory.CreateList<int>();
+            IArrayList<int> wildcardIndices = otObjectFactory.CreateList<int>();
 
             for (int i = 0; i < wordLen && numWildcards < WILDCARD_LIMIT; i++)
             {
@@ -380,7 +380,7 @@ namespace core.sybeTor.search
         {
             int numWildcards = wildcardIndices.Length();
             int wordLen = modifiedWord.Length;
-            IArrayList<string> sortedSequencesToMatch = prideDexFactory.CreateList<string>();
+            IArrayList<string> sortedSequencesToMatch = otObjectFactory.CreateList<string>();
             IArray<int> leastAmbiguousCharcterSequences = null;
 
             otString ofWord = otString.CreateString(modifiedWord);
@@ -444,7 +444,7 @@ namespace core.sybeTor.search
             else
             {
 
-                IArrayList<int> res = prideDexFactory.CreateList<int>();
+                IArrayList<int> res = otObjectFactory.CreateList<int>();
                 for (int j = 0; j < leastAmbiguousCharcterSequences.Length(); j++)
                 {
                     int res_i = leastAmbiguousCharcterSequences.GetAt(j);
@@ -484,8 +484,8 @@ namespace core.sybeTor.search
             }
             int numEntriesInLexicon = lexicon.getNumEntriesInLexicon();
 
-            bitArrayIndices = prideDexFactory.CreateArray<int>(numEntriesInLexicon);
-            bValues = prideDexFactory.CreateArray<int>(numEntriesInLexicon);
+            bitArrayIndices = otObjectFactory.CreateArray<int>(numEntriesInLexicon);
+            bValues = otObjectFactory.CreateArray<int>(numEntriesInLexicon);
 
 
             byte[] int_buf = new byte[4];
@@ -494,7 +494,7 @@ namespace core.sybeTor.search
             int numBytesForBits = otByteParser.readIntBigEndian(ds, int_buf, 0);
 
 
-            IArray<byte> bitsetBytes = prideDexFactory.CreateArray<byte>(numBytesForBits);
+            IArray<byte> bitsetBytes = otObjectFactory.CreateArray<byte>(numBytesForBits);
             ds.Read(bitsetBytes.RawData(), numBytesForBits);
 
             //make handler for meta data about the bitset and create it
@@ -514,7 +514,7 @@ namespace core.sybeTor.search
 
             //negate memory mapped array effect
             IArray<int> doneWithMemMap = bitArrayIndices;
-            bitArrayIndices = prideDexFactory.CreateMemoryMappedArray<int>(doneWithMemMap);
+            bitArrayIndices = otObjectFactory.CreateMemoryMappedArray<int>(doneWithMemMap);
             doneWithMemMap = null;
 
             //clear up some memory
@@ -549,7 +549,7 @@ namespace core.sybeTor.search
             {
                 //negate memory mapped array effect
                 bvaluestoconvert = bValues;
-                bValues = prideDexFactory.CreateMemoryMappedArray<int>(bvaluestoconvert);
+                bValues = otObjectFactory.CreateMemoryMappedArray<int>(bvaluestoconvert);
                 bvaluestoconvert = null;
             }
 

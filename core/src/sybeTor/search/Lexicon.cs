@@ -18,7 +18,7 @@ namespace core.sybeTor.search
     /// Word list built from rotations of each dictionary word, so prefix, suffix and substring
     /// matches all become range lookups in one sorted list.
     /// </summary>
-    internal class Lexicon : talleVia.prideDexs.prideDex
+    internal class Lexicon : talleVia.prideDexs.otObject
     {
         private IStorageFile mMemoryData = null;
 
@@ -80,7 +80,7 @@ namespace core.sybeTor.search
             }
 
             int length = endIndex - startIndex;
-            IArray<byte> utf8EncodedWord = prideDexFactory.CreateArray<byte>(length);
+            IArray<byte> utf8EncodedWord = otObjectFactory.CreateArray<byte>(length);
             for (int i = 0; i < length; i++)
             {
                 utf8EncodedWord.SetAt(i, dictionaryWords.GetAt(startIndex + i));
@@ -193,7 +193,7 @@ namespace core.sybeTor.search
             // word, so one exact lookup is enough.
             if (!allowPrefixes && !allowSuffixes)
             {
-                string wordplus = prideDexFactory.CreateFormatString("%1$@%2$c", sequence, EndOfWordMarker);
+                string wordplus = otObjectFactory.CreateFormatString("%1$@%2$c", sequence, EndOfWordMarker);
                 int index = binarySearchForWordInExpandedLexicon(wordplus);
                 wordplus = null;
 
@@ -209,7 +209,7 @@ namespace core.sybeTor.search
                     return null;
                 }
 
-                IArray<int> values = prideDexFactory.CreateArray<int>(1);
+                IArray<int> values = otObjectFactory.CreateArray<int>(1);
                 values.SetAt(0L, index);
                 return values;
             }
@@ -223,13 +223,13 @@ namespace core.sybeTor.search
             {
                 // Prefix only: rotation zero puts the marker after the word, so "ca" becomes
                 // "ca$".
-                query1 = prideDexFactory.CreateFormatString("%1$@%2$c", sequence, EndOfWordMarker);
+                query1 = otObjectFactory.CreateFormatString("%1$@%2$c", sequence, EndOfWordMarker);
             }
             else if (!allowPrefixes)
             {
                 // Suffix only: the marker must come right before the sequence, so "at" becomes
                 // "$at", matching rotations that start with the word's tail.
-                query1 = prideDexFactory.CreateFormatString("%2$c%1$@", sequence, EndOfWordMarker);
+                query1 = otObjectFactory.CreateFormatString("%2$c%1$@", sequence, EndOfWordMarker);
             }
             else
             {
@@ -241,7 +241,7 @@ namespace core.sybeTor.search
             if (!allowSuffixes)
             {
                 // Upper bound for the prefix range, formed by putting '%' after the sequence.
-                query2 = prideDexFactory.CreateFormatString("%1$@%2$c", sequence, '%');
+                query2 = otObjectFactory.CreateFormatString("%1$@%2$c", sequence, '%');
             }
             else
             {
@@ -293,7 +293,7 @@ namespace core.sybeTor.search
             if (!imposeLengthRestrictions)
             {
                 int num2 = endIndex - startIndex + 1;
-                values2 = prideDexFactory.CreateArray<int>(num2);
+                values2 = otObjectFactory.CreateArray<int>(num2);
                 for (int k = 0; k < num2; k++)
                 {
                     values2.SetAt(k, startIndex + k);
@@ -325,7 +325,7 @@ namespace core.sybeTor.search
                 }
             }
 
-            values2 = prideDexFactory.CreateArray<int>(num3);
+            values2 = otObjectFactory.CreateArray<int>(num3);
             int num5 = 0;
             for (int m = 0; m < endIndex - startIndex + 1; m++)
             {
@@ -399,16 +399,16 @@ namespace core.sybeTor.search
             numEntriesInExpandedLexicon = otByteParser.readIntBigEndian(ds, buffer, 0);
 
             // create memory for occurrences list
-            numOccurrences = prideDexFactory.CreateArray<int>(numEntriesInLexicon);
+            numOccurrences = otObjectFactory.CreateArray<int>(numEntriesInLexicon);
             var numBytes = otByteParser.readIntBigEndian(ds, buffer, 0);
-            var occ = prideDexFactory.CreateArray<byte>(numBytes);
+            var occ = otObjectFactory.CreateArray<byte>(numBytes);
             ds.Read(occ.RawData(), numBytes);
             var dc = new util.DeltaCode();
             dc.setBytesForBits(occ, numBytes);
             dc.readNextBits(numOccurrences.RawData(), numOccurrences.Length());
 
             // The decoded counts are replaced by a memory-mapped copy after decoding.
-            var mmT1 = prideDexFactory.CreateMemoryMappedArray(numOccurrences);
+            var mmT1 = otObjectFactory.CreateMemoryMappedArray(numOccurrences);
             numOccurrences = mmT1;
 
             // read dictionaryWordIDs
@@ -423,7 +423,7 @@ namespace core.sybeTor.search
 
             // First per-word stream, read in step with the second in the loop below; each value is
             // the number of leading bytes shared with the previous word.
-            IArray<byte> nextBits = prideDexFactory.CreateArray<byte>(requiredNumBytes);
+            IArray<byte> nextBits = otObjectFactory.CreateArray<byte>(requiredNumBytes);
             ds.Read(nextBits.RawData(), requiredNumBytes);
             util.FixedBitWidthCompressor fbwc1 = new util.FixedBitWidthCompressor(numBitsPerValue);
             fbwc1.setBytesForBits(nextBits, requiredNumBytes);
@@ -433,7 +433,7 @@ namespace core.sybeTor.search
 
             // Second per-word stream: the number of new bytes each word adds after the shared
             // part.
-            IArray<byte> nextBits2 = prideDexFactory.CreateArray<byte>(requiredNumBytes);
+            IArray<byte> nextBits2 = otObjectFactory.CreateArray<byte>(requiredNumBytes);
             ds.Read(nextBits2.RawData(), requiredNumBytes);
             util.FixedBitWidthCompressor fbwc2 = new util.FixedBitWidthCompressor(numBitsPerValue);
             fbwc2.setBytesForBits(nextBits2, requiredNumBytes);
@@ -446,7 +446,7 @@ namespace core.sybeTor.search
 
             int byteCountOfData = otByteParser.readIntBigEndian(ds, buffer, 0);
 
-            dictionaryWords = prideDexFactory.CreateArray<byte>(byteCountOfData);
+            dictionaryWords = otObjectFactory.CreateArray<byte>(byteCountOfData);
             // The first word shares nothing, so its shared count is read and ignored and its
             // new-byte count is its whole length.
             fbwc1.readNextBits();
@@ -487,7 +487,7 @@ namespace core.sybeTor.search
 
             dictionaryWordsIndexer.MapDataToFile();
 
-            var mmT = prideDexFactory.CreateMemoryMappedArray(dictionaryWords);
+            var mmT = otObjectFactory.CreateMemoryMappedArray(dictionaryWords);
             dictionaryWords = mmT;
 
             fbwc1 = null;

@@ -25,7 +25,7 @@ using System.Linq;
 
 namespace core.sybeTor.search
 {
-    class SearchAllEngine : prideDex, ISearchAllEngine
+    class SearchAllEngine : otObject, ISearchAllEngine
     {
         //MARK:- Variables -
         private otDictionaryCache mCachedSearchEngines;
@@ -207,7 +207,7 @@ namespace core.sybeTor.search
         public virtual otArray<RCDisplayableGroup> SearchAll(otMutableString searchTerm, otManagedSearchFilter filter)
         {
             otLibrary library = otLibrary.Instance();
-            otArray<prideDex> libraryCategories = library.GetCategories();
+            otArray<otObject> libraryCategories = library.GetCategories();
             mSearchProgresss = 0.0f;
             mMaxSearchProgress = 7 + libraryCategories.Length();
             otMutableArray<RCDisplayableGroup> allHits = new otMutableArray<RCDisplayableGroup>();
@@ -687,9 +687,9 @@ namespace core.sybeTor.search
             return hits;
         }
 
-        public virtual otArray<prideDex> SearchAutocompleteList(otString str, otDocument document, int maxHitsForWordSuggestions)
+        public virtual otArray<otObject> SearchAutocompleteList(otString str, otDocument document, int maxHitsForWordSuggestions)
         {
-            otMutableArray<prideDex> hits = new otMutableArray<prideDex>();
+            otMutableArray<otObject> hits = new otMutableArray<otObject>();
             if (str == null || document == null)
             {
                 return hits;

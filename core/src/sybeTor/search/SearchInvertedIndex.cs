@@ -19,7 +19,7 @@ namespace core.sybeTor.search
 	/// the constructor.  The class must be created by calling <see cref="SearchInvertedIndex.SearchInvertedIndex(long, IStorageFile)"/>.
 	/// function <see cref="doSearch(otString, bool, int)" /> performs the search and will return an object that represents the result of the search.
 	/// </remarks>
-	internal class SearchInvertedIndex : prideDex
+	internal class SearchInvertedIndex : otObject
 	{
 		/// <summary>
 		///product id </summary>
@@ -355,7 +355,7 @@ namespace core.sybeTor.search
 				return null;
 			}
 
-			IArrayList<int> allowedWordIDs = prideDexFactory.CreateList<int>();
+			IArrayList<int> allowedWordIDs = otObjectFactory.CreateList<int>();
 
 			/* for each incoming string, we need to find the wordID's and store them, they are added into the
 			 * list, which will be turned into an array later:
@@ -466,7 +466,7 @@ namespace core.sybeTor.search
 			/*
 			 * initialize the array of main arrays, expanded, then locationsorted.
 			 */
-			var locationSortedArray = prideDexFactory.CreateArray<IArray<IArray<int>>>(numTokens);
+			var locationSortedArray = otObjectFactory.CreateArray<IArray<IArray<int>>>(numTokens);
 
 			// The loop stops at the first syntax error, including one found inside a parenthesised
 			// sub-query.
@@ -504,7 +504,7 @@ namespace core.sybeTor.search
 				{
 					// A token with no hits becomes an empty list rather than null, so the combiner
 					// always receives numTokens entries.
-					arrayIndexTemp = prideDexFactory.CreateArray<IArray<int>>(0);
+					arrayIndexTemp = otObjectFactory.CreateArray<IArray<int>>(0);
 				}
 
 				locationSortedArray.SetAt(counter, arrayIndexTemp);

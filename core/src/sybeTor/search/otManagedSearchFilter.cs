@@ -298,7 +298,7 @@ namespace core.sybeTor.search
                 range = null;
             }
 
-            otNotificationCenter.Instance().PostNotification((prideDex)this, "SearchRangesChanged");
+            otNotificationCenter.Instance().PostNotification((otObject)this, "SearchRangesChanged");
         }
 
         public virtual void AddBook_ChangeToBCVRange(int book)
@@ -391,7 +391,7 @@ namespace core.sybeTor.search
         
     }
     
-    internal class otSearchAutocompleteHit : prideDex, ISearchAutocompleteHit
+    internal class otSearchAutocompleteHit : otObject, ISearchAutocompleteHit
     {
         private otString mTitle;
         private int mHitCount;

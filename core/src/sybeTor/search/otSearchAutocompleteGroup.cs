@@ -8,7 +8,7 @@ namespace core.sybeTor.search
 	/// A titled group of autocomplete hits, with an optional subtitle and icon, shown together in
 	/// the suggestion list.
 	/// </summary>
-	internal class otSearchAutocompleteGroup : prideDex
+	internal class otSearchAutocompleteGroup : otObject
 	{
 		private otMutableArray<otSearchAutocompleteHit> mHits;
 		private otString mTitle;

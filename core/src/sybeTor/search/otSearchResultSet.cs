@@ -18,7 +18,7 @@ namespace core.sybeTor.search
 	/// sorts them, then turns them into display hits and exact word locations through the
 	/// converter.
 	/// </summary>
-	internal class otSearchResultSet : prideDex
+	internal class otSearchResultSet : otObject
 	{
 		protected long mProductId;
 		protected OccurrenceNumbersAndBookChapterVerseConvertor mBcvConverter;
@@ -77,7 +77,7 @@ namespace core.sybeTor.search
 				return;
 			}
 			int numberOfLocations = mLocations.Length();
-			IArrayList<IArray<int>> filteredLocations = prideDexFactory.CreateList <IArray<int>>();
+			IArrayList<IArray<int>> filteredLocations = otObjectFactory.CreateList <IArray<int>>();
 			for (int locationIndex = 0; locationIndex < numberOfLocations; locationIndex++)
 			{
 				IArray<int> locationArray = mLocations.GetAt(locationIndex);

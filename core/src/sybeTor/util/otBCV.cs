@@ -10,7 +10,7 @@ namespace core.sybeTor.util {
 	/// mLoc from the fields so IsValid, Increment and formatting see the same position. Book,
 	/// chapter or verse of 0 means "not given", so IsBook and IsChapter test for zeros.
 	/// </summary>
-	internal class otBCV : prideDex, IBCV {
+	internal class otBCV : otObject, IBCV {
 		public bool mAbbreviated;
 		protected int Book;
 		protected int Chapter;

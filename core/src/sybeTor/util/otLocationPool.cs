@@ -5,7 +5,7 @@ namespace core.sybeTor.util
 	/// <summary>
 	/// Returns a new location on each call; the pool fields are not used here.
 	/// </summary>
-	internal class otLocationPool : prideDex
+	internal class otLocationPool : otObject
 	{
 		protected long mPoolLength;
 		protected ot_DeprecatedBookLocation[] mPool;

@@ -13,7 +13,7 @@ namespace core.sybeTor.util {
 	/// </summary>
 	/// <seealso cref="ILocationRange">
 	/// </seealso>
-	internal class otLocationRange : prideDex, ILocationRange, IJsonSerializable {
+	internal class otLocationRange : otObject, ILocationRange, IJsonSerializable {
 		#region ILocationRange implementation
 		/// <summary>
 		/// The interface members forward to the virtual getters, so a subclass that overrides them

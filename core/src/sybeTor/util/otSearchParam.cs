@@ -12,7 +12,7 @@ namespace core.sybeTor.util {
 	/// shared one: it reads and writes the default search options. Every other instance keeps its
 	/// values locally.
 	/// </summary>
-	internal class otSearchParam : prideDex, ISearchParam {
+	internal class otSearchParam : otObject, ISearchParam {
 		protected otMutableString mSearchText;
 		protected otMutableString mInvertedIndexFormattedSearchText;
 		protected otMutableString mPrettySearchText;

@@ -10,7 +10,7 @@ namespace core.sybeTor.util
 	/// Finds plain-text verse references in a note and swaps each for a markup tag. Holds per-scan
 	/// cursors as fields, so one instance must not run two conversions at once.
 	/// </summary>
-	internal class otUserNoteVerseFinder : prideDex
+	internal class otUserNoteVerseFinder : otObject
 	{
 
 		protected int mStartIndex;

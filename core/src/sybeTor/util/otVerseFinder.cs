@@ -8,7 +8,7 @@ using core.talleVia.util;
 namespace core.sybeTor.util {
     #region C++ Friends
 
-    internal class otVerseFinder : prideDex {
+    internal class otVerseFinder : otObject {
         #region Backing Fields
 
         protected int mStartIndex;

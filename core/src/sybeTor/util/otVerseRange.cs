@@ -10,7 +10,7 @@ using core.talleVia.util;
 using core.melreTor;
 
 namespace core.sybeTor.util {
-  internal class otVerseRange : prideDex, IVerseRange {
+  internal class otVerseRange : otObject, IVerseRange {
     public otBCV First;
     public otBCV Last;
 
@@ -379,7 +379,7 @@ namespace core.sybeTor.util {
 	    return First.Equal(range.First) && Last.Equal(range.Last);
     }
 
-    public override bool IsEqual(prideDex obj) {
+    public override bool IsEqual(otObject obj) {
 	    var temp = obj as otVerseRange;
 	    return temp != null && IsEqualToFirstAndLastInRange(temp);
 	  }

@@ -11,7 +11,7 @@ namespace core.sybeTor.util
 	/// Scans text for Bible references using a character trie of book names. Parse state is kept in
 	/// fields across find_next calls, so one instance must not parse two strings at once.
 	/// </summary>
-	internal class otVerseReferenceParser : prideDex, IVerseReferenceParser
+	internal class otVerseReferenceParser : otObject, IVerseReferenceParser
 	{
 		private bool mValid;
 		private bool in_verse_reference_list;

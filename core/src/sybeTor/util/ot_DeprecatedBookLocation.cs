@@ -12,7 +12,7 @@ namespace core.sybeTor.util
 	/// word index, document id, timestamp and user category that old books, search files and
 	/// settings stored with it.
 	/// </summary>
-	internal class ot_DeprecatedBookLocation : prideDex, IBookLocation
+	internal class ot_DeprecatedBookLocation : otObject, IBookLocation
 	{
 		// Settings record tags (see otConstValues OT_DATA_ot_DeprecatedBookLocation_*).
 		private const int TAG_BOOK_CHAPTER_VERSE = 201;

@@ -6,13 +6,13 @@ namespace core.sybeTor.util
 	/// <summary>
 	/// sybeTorNode is used to build a tree for parsing bible references
 	/// </summary>
-	internal class torsaViaBookNode : prideDex
+	internal class torsaViaBookNode : otObject
 	{
 		private bool mValid;
 		private char mTheChar;
 		private bool mCapitalize;
 		private int mBook;
-		private otMutableArray<prideDex> mBibleBookNodes;
+		private otMutableArray<otObject> mBibleBookNodes;
 
 		private void convHelper()
 		{
@@ -25,7 +25,7 @@ namespace core.sybeTor.util
 			mCapitalize = capitalize;
 			mBook = book;
 
-			mBibleBookNodes = new otMutableArray<prideDex>();
+			mBibleBookNodes = new otMutableArray<otObject>();
 		}
 
 		public virtual bool IsValid()

@@ -12,7 +12,7 @@ namespace core.talleVia.application
     /// Bridges platform listeners onto the core notification center, registering itself once per
     /// notification name and fanning each event out to its own weakly held listeners.
     /// </summary>
-    internal class WindowsNotificationCenter : prideDex, INotificationCenter
+    internal class WindowsNotificationCenter : otObject, INotificationCenter
     {
         public void PostAsync([NotNull] string notificationName, object sender = null, object data = null)
         {
@@ -24,7 +24,7 @@ namespace core.talleVia.application
         private void PostNotificationAsyncImpl(string notificationName, object sender, object data)
         {
             // Plain strings and numbers become core objects and anything else is wrapped, so the
-            // casts below to prideDex cannot fail for a non-null value.
+            // casts below to otObject cannot fail for a non-null value.
             sender = CoreObjectConverter.GetCoreObject(sender);
             data = CoreObjectConverter.GetCoreObject(data);
 
@@ -32,9 +32,9 @@ namespace core.talleVia.application
             // thread and this method returns before any of them run.
             Task.Run(() =>
                 _notificationCenter.PostNotification(
-                    (prideDex)sender,
+                    (otObject)sender,
                     notificationName,
-                    (prideDex)data));
+                    (otObject)data));
         }
 
         public void Register([NotNull] INotificationListener listener, [NotNull] string notificationName)
@@ -104,7 +104,7 @@ namespace core.talleVia.application
             }
         }
 
-        public override void HandleNotification(prideDex sender, string notificationName, prideDex notificationData)
+        public override void HandleNotification(otObject sender, string notificationName, otObject notificationData)
         {
             var name = notificationName;
             var platformSender = CoreObjectConverter.GetPlatformObject(sender);
@@ -147,7 +147,7 @@ namespace core.talleVia.application
         /// Carries a platform object through the core center unchanged; GetPlatformObject unwraps
         /// it on the way out.
         /// </summary>
-        private class CoreWrapper : prideDex
+        private class CoreWrapper : otObject
         {
             private readonly object _object;
 
@@ -166,7 +166,7 @@ namespace core.talleVia.application
 
         private static class CoreObjectConverter
         {
-            public static prideDex GetCoreObject(object @object)
+            public static otObject GetCoreObject(object @object)
             {
                 if (@object == null) return null;
 
@@ -181,7 +181,7 @@ namespace core.talleVia.application
                 return ToPlatformConversions.Select(f => f(@object)).FirstOrDefault(o => o != null) ?? @object;
             }
 
-            private static readonly Func<object, prideDex>[] ToCoreConversions =
+            private static readonly Func<object, otObject>[] ToCoreConversions =
             {
                 o =>
                 {

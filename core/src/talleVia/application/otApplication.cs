@@ -16,7 +16,7 @@ otApplication class
 
 ***************************************************************************/
 
-    internal abstract class otApplication : prideDex, IApplication
+    internal abstract class otApplication : otObject, IApplication
     {
 /***Protected member variables***************************************************/
 
@@ -86,7 +86,7 @@ otApplication class
 
 		public abstract otString GetBuildIdentifier();
 
-		public override void HandleNotification (prideDex sender, string notificationName, prideDex notificationData)
+		public override void HandleNotification (otObject sender, string notificationName, otObject notificationData)
 		{
 			base.HandleNotification (sender, notificationName, notificationData);
 		}

@@ -8,7 +8,7 @@ namespace core.talleVia.application
 	/// Maps numeric error codes to localized text and publishes them as Error notifications on the
 	/// shared notification center.
 	/// </summary>
-	class otErrorManager : prideDex
+	class otErrorManager : otObject
 	{
 		protected int mLastErrorNo;
 		private static otErrorManager mInstance;

@@ -11,7 +11,7 @@ namespace core.talleVia.application
 	/// Holds, for each notification name, a list of tokens that weakly reference listeners, and
 	/// delivers posts to them either at once or on a background task.
 	/// </summary>
-	class otNotificationCenter : prideDex
+	class otNotificationCenter : otObject
 	{
 		protected otDictionary mTokenDictionary;
 		protected otThreadMutex mMutex;
@@ -39,7 +39,7 @@ namespace core.talleVia.application
 
 		#region Loop back protocol notification methods
 
-		public override void HandleNotification(prideDex sender, string notificationName, prideDex notificationData)
+		public override void HandleNotification(otObject sender, string notificationName, otObject notificationData)
 		{
 			if (notificationName == LowMemory)
 			{
@@ -68,7 +68,7 @@ namespace core.talleVia.application
 
 		#endregion
 
-		virtual public otNotificationToken RegisterObjectForNotification(prideDex listener, string notificationName)
+		virtual public otNotificationToken RegisterObjectForNotification(otObject listener, string notificationName)
 		{
 			otNotificationToken token = null;
 
@@ -98,7 +98,7 @@ namespace core.talleVia.application
 			return token;
 		}
 
-		virtual public void UnregisterObjectForNotification(prideDex listener, string notificationName)
+		virtual public void UnregisterObjectForNotification(otObject listener, string notificationName)
 		{
 			if (listener == null)
 			{
@@ -141,7 +141,7 @@ namespace core.talleVia.application
 			return hasListeners;
 		}
 
-		virtual protected void _postNotification(prideDex sender, string notificationName, prideDex notificationData)
+		virtual protected void _postNotification(otObject sender, string notificationName, otObject notificationData)
 		{
             otMutableArray<otNotificationToken> listeners = null;
 
@@ -195,12 +195,12 @@ namespace core.talleVia.application
 
 		#region Post notification methods
 
-        virtual public void PostNotificationAsync(prideDex sender, string notificationName)
+        virtual public void PostNotificationAsync(otObject sender, string notificationName)
         {
             this.PostNotificationAsync(sender, notificationName, null);
         }
 
-        virtual public void PostNotificationAsync(prideDex sender, string notificationName, prideDex notificationData)
+        virtual public void PostNotificationAsync(otObject sender, string notificationName, otObject notificationData)
         {
             var localSender = sender;
             var localName = notificationName;
@@ -214,22 +214,22 @@ namespace core.talleVia.application
 			});
         }
 
-        virtual public void PostNotification(prideDex sender, string notificationName)
+        virtual public void PostNotification(otObject sender, string notificationName)
 		{
 			this.PostNotification(sender, notificationName, null);
 		}
 
-        virtual public void PostNotification(prideDex sender, string notificationName, prideDex notificationData)
+        virtual public void PostNotification(otObject sender, string notificationName, otObject notificationData)
 		{
 			_postNotification(sender, notificationName, notificationData);
 		}
 
-        virtual public void PostNotificationDelayed(prideDex sender, string notificationName)
+        virtual public void PostNotificationDelayed(otObject sender, string notificationName)
 		{
 			PostNotificationDelayed(sender, notificationName, null);
 		}
 
-        virtual public void PostNotificationDelayed(prideDex sender, string notificationName, prideDex notificationData)
+        virtual public void PostNotificationDelayed(otObject sender, string notificationName, otObject notificationData)
 		{
             // Delayed posting has no timer; it is the same as posting on a background task.
             PostNotificationAsync(sender, notificationName, notificationData);

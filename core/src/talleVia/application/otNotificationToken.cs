@@ -9,20 +9,20 @@ namespace core.talleVia.application
 	/// Weakly holds a listener and, once FromSender is called, a sender filter; a false return from
 	/// posting tells the center to drop the token.
 	/// </summary>
-	class otNotificationToken : prideDex
+	class otNotificationToken : otObject
 	{
-		private otWeakReference<prideDex> mRefObject;
-		private otWeakReference<prideDex> mSenderObject;
+		private otWeakReference<otObject> mRefObject;
+		private otWeakReference<otObject> mSenderObject;
 		private otThreadMutex mLock;
 
-		public otNotificationToken(prideDex refObject)
+		public otNotificationToken(otObject refObject)
 		{
-			mRefObject = new otWeakReference<prideDex>(refObject);
+			mRefObject = new otWeakReference<otObject>(refObject);
 			mSenderObject = null;
 			mLock = new otThreadMutex();
 		}
 
-		virtual public bool PostNotification(prideDex sender, string name, prideDex data)
+		virtual public bool PostNotification(otObject sender, string name, otObject data)
 		{
 			var target = mRefObject.Get();
 			if (target == null)
@@ -30,7 +30,7 @@ namespace core.talleVia.application
 				return false;
 			}
 
-			otWeakReference<prideDex> senderObject = null;
+			otWeakReference<otObject> senderObject = null;
 
 			lock (mLock)
 			{
@@ -39,7 +39,7 @@ namespace core.talleVia.application
 
 			if (senderObject != null)
 			{
-				prideDex senderRecipient = senderObject.Get();
+				otObject senderRecipient = senderObject.Get();
 				if (senderRecipient == null)
 				{
 					// A sender filter whose sender has been collected makes the token dead, even
@@ -66,7 +66,7 @@ namespace core.talleVia.application
 				return false;
 			}
 
-			otWeakReference<prideDex> senderObject = null;
+			otWeakReference<otObject> senderObject = null;
 
 			lock (mLock)
 			{
@@ -81,12 +81,12 @@ namespace core.talleVia.application
 			return true;
 		}
 
-		virtual public otNotificationToken FromSender(prideDex sender)
+		virtual public otNotificationToken FromSender(otObject sender)
 		{
 			lock (mLock)
 			{
 				mSenderObject = null;
-				mSenderObject = new otWeakReference<prideDex>(sender);
+				mSenderObject = new otWeakReference<otObject>(sender);
 			}
 
 			return this;
@@ -96,7 +96,7 @@ namespace core.talleVia.application
 		/// Equality is identity of the live listeners, so two tokens whose listener has been
 		/// collected never compare equal to anything but themselves.
 		/// </summary>
-		public override bool IsEqual(prideDex _object)
+		public override bool IsEqual(otObject _object)
 		{
 			if (_object == null)
 			{

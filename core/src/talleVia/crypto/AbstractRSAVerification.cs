@@ -9,7 +9,7 @@ AbstractRSAVerification class
 
 ***************************************************************************/
 
-	class AbstractRSAVerification : prideDex {
+	class AbstractRSAVerification : otObject {
 
 /***Public Class Methods***************************************************/
 

@@ -8,7 +8,7 @@ AbstractSymmetricCrypto class
 
 ***************************************************************************/
 
-	class AbstractSymmetricCrypto : prideDex {
+	class AbstractSymmetricCrypto : otObject {
 
 /***Protected Member Variables***********************************************/
 

@@ -8,7 +8,7 @@ RSASignedMessage class
 
 ***************************************************************************/
 
-	class RSASignedMessage : prideDex {
+	class RSASignedMessage : otObject {
 
 /***Protected Member Variables******************************************************/
 

@@ -8,7 +8,7 @@ using core.talleVia.font;
 namespace core.talleVia.css
 {
 // https://www.w3.org/wiki/CSS_basic_selectors
-    internal class otCSSRule : prideDex, ICSSRule
+    internal class otCSSRule : otObject, ICSSRule
     {
         void ICSSRule.SetProperty(string name, string value)
         {
@@ -80,7 +80,7 @@ namespace core.talleVia.css
             str.Append(mSelector, -1);
             str.Append(" {\n", -1);
 
-            otArray<prideDex> keys = mProperties.GetKeys();
+            otArray<otObject> keys = mProperties.GetKeys();
             int count = keys.Length();
             for (int i = 0; i < count; i++)
             {

@@ -6,7 +6,7 @@ using core.talleVia.logging;
 
 namespace core.talleVia.css
 {
-    internal class otStylesheet : prideDex, IStylesheet
+    internal class otStylesheet : otObject, IStylesheet
     {
         void IStylesheet.AddRule(ICSSRule rule)
         {
@@ -15,7 +15,7 @@ namespace core.talleVia.css
 
         public otStylesheet()
         {
-            mRules = new otMutableArray<prideDex>();
+            mRules = new otMutableArray<otObject>();
             mRuleDict = new otDictionary();
         }
 
@@ -28,7 +28,7 @@ namespace core.talleVia.css
 
             mRules.Append(rule);
 
-            prideDex obj = mRuleDict.GetValueForKey(rule.GetSelector());
+            otObject obj = mRuleDict.GetValueForKey(rule.GetSelector());
             if (obj != null)
             {
                 otCSSRule existingRule = obj as otCSSRule;
@@ -78,7 +78,7 @@ namespace core.talleVia.css
             return GetRuleWithSelector(selectorStr);
         }
 
-        protected otMutableArray<prideDex> mRules;
+        protected otMutableArray<otObject> mRules;
         protected otDictionary mRuleDict;
     }
 }

@@ -28,7 +28,7 @@ namespace core.talleVia.datasource {
 	///
 	/// @sa otFileDataSource, otMemoryDataSource
 	/// </summary>
-	class otIDataSource : prideDex {
+	class otIDataSource : otObject {
 		/// <summary>
 		/// The largest url length
 		/// </summary>
@@ -64,7 +64,7 @@ namespace core.talleVia.datasource {
 		/// <summary>
 		/// An array of the author names.
 		/// </summary>
-		protected otMutableArray<prideDex> mAuthors;
+		protected otMutableArray<otObject> mAuthors;
 		
 		/// <summary>
 		/// message
@@ -74,7 +74,7 @@ namespace core.talleVia.datasource {
 		/// <summary>
 		/// An array containing category names.
 		/// </summary>
-		protected otMutableArray<prideDex> mCategories;
+		protected otMutableArray<otObject> mCategories;
 
 		/// <summary>
 		/// The current open mode the file descriptor is opened with
@@ -499,7 +499,7 @@ namespace core.talleVia.datasource {
 					// marker is skipped using its length.
 					if (marker == 0x01) {
 						if (mCategories == null) {
-							mCategories = new otMutableArray<prideDex>();
+							mCategories = new otMutableArray<otObject>();
 						}
 						var cat = otMutableString.CreateMutableString();
 						for (var j = 0; j < length; j++) {
@@ -541,7 +541,7 @@ namespace core.talleVia.datasource {
 		/// <summary>
 		/// Returns the document "categories".
 		/// </summary>
-		public virtual otArray<prideDex> GetCategories() {
+		public virtual otArray<otObject> GetCategories() {
 			return mCategories;
 		}
 
@@ -550,7 +550,7 @@ namespace core.talleVia.datasource {
 		///
 		/// This method does *not* return a copy.  After the call this object no longer holds the categories.
 		/// </summary>
-		public virtual otMutableArray<prideDex> GetCategories_TransferOwnership() {
+		public virtual otMutableArray<otObject> GetCategories_TransferOwnership() {
 			// Transfers ownership: after this call the object holds no categories, and a second
 			// call returns null.
 			var pointer = mCategories;
@@ -681,9 +681,9 @@ namespace core.talleVia.datasource {
 		///
 		/// This method first clears the array and then fills it with the non-empty authors of the document header.
 		/// </summary>
-		public virtual otArray<prideDex> GetAuthors() {
+		public virtual otArray<otObject> GetAuthors() {
 			if (mAuthors == null) {
-				mAuthors = new otMutableArray<prideDex>();
+				mAuthors = new otMutableArray<otObject>();
 			}
 			
 			// Rebuilt on every call, so a previously returned array is changed in place.

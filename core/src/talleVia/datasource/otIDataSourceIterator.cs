@@ -20,7 +20,7 @@ namespace core.talleVia.datasource {
 	///
 	/// @sa otFileIterator
 	/// </summary>
-	class otIDataSourceIterator : prideDex {
+	class otIDataSourceIterator : otObject {
 		/// <summary>
 		/// Listeners are held weakly, so collected listeners simply drop out of notifications.
 		/// </summary>

@@ -11,7 +11,7 @@ namespace core.talleVia.datasource {
 	/// Creates a document in BCO on memory as opposed to file based for testing.
 	/// </summary>
 	class otMemoryDataSource : otPalmDataSimulator {
-		protected otMutableArray<prideDex> mRecords;
+		protected otMutableArray<otObject> mRecords;
 		protected Int32 mFilePosition;
 		
 		private void convHelper()
@@ -22,7 +22,7 @@ namespace core.talleVia.datasource {
 		/// Constructor
 		/// </summary>
 		public otMemoryDataSource() {
-			mRecords = new otMutableArray<prideDex>();
+			mRecords = new otMutableArray<otObject>();
 			mFilePosition = 0;
 		}
 

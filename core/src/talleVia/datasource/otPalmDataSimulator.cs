@@ -83,7 +83,7 @@ namespace core.talleVia.datasource
             mHeaderRecordsLen = null;
         }
 
-        public override void HandleNotification(prideDex sender, string notificationName, prideDex notificationData)
+        public override void HandleNotification(otObject sender, string notificationName, otObject notificationData)
         {
             //  ----------------------------------------------------LowMemory
             if (notificationName == "LowMemory")

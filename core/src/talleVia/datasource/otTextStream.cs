@@ -6,7 +6,7 @@ using core.talleVia.prideDexs;
 
 namespace core.talleVia.datasource
 {
-    internal class otTextStream : prideDex
+    internal class otTextStream : otObject
     {
         private const int NOTYPE = 0;
         private const int WRITE_TEXT_ACCESS_WITH_CLOSE = 4;

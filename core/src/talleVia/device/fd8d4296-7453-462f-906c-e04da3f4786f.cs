@@ -15,7 +15,7 @@ namespace core.talleVia.device
 	/// Platform device abstraction. It is resolved as a singleton through IoC and tracks network
 	/// activity for the activity indicator.
 	/// </summary>
-	internal abstract class otDevice : prideDex, IDevice
+	internal abstract class otDevice : otObject, IDevice
 	{
         public abstract int GetLocalTime();
         public abstract long GetUTCTime();
@@ -281,7 +281,7 @@ namespace core.talleVia.device
         }
     }
 
-    internal class otNetworkAvailability : prideDex
+    internal class otNetworkAvailability : otObject
     {
         public otNetworkAvailability()
         {

@@ -10,7 +10,7 @@ namespace core.talleVia.@file
     /// running index; no bounds are checked, so the buffer must be large enough for everything
     /// written.
     /// </summary>
-    class otByteBuilder : prideDex
+    class otByteBuilder : otObject
     {
         protected byte[] mData;
         protected int mIndex;

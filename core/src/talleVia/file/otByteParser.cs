@@ -7,7 +7,7 @@ using core.talleVia.prideDexs;
 
 namespace core.talleVia.file
 {
-    internal class otByteParser : prideDex
+    internal class otByteParser : otObject
     {
 
         //#####################################################

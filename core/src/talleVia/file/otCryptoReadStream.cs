@@ -9,7 +9,7 @@ namespace core.talleVia.file
     //#################################################################
     //# CLASS otCryptoReadStream
     //#################################################################
-    internal class otCryptoReadStream : prideDex, IReadStream
+    internal class otCryptoReadStream : otObject, IReadStream
     {
         #region FIELDS
         protected IReadStream mStream;

@@ -8,7 +8,7 @@ using core.talleVia.prideDexs;
 
 namespace core.talleVia.file
 {
-    internal class otCryptoWriteStream : prideDex, IWriteStream
+    internal class otCryptoWriteStream : otObject, IWriteStream
     {
         #region FIELDS
         protected IWriteStream mStream;

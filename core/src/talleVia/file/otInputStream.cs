@@ -12,7 +12,7 @@ namespace core.talleVia.file
 	/// 
 	/// 
 	/// </summary>
-	internal class otInputStream:prideDex,IReadStream,IDisposable
+	internal class otInputStream:otObject,IReadStream,IDisposable
 	{
 		private const int ENCODING_UTF_8 = 1;
 		private const int ENCODING_UCS_2 = 2;

@@ -9,7 +9,7 @@ namespace core.talleVia.file
 	/// <summary>  
 	/// A read-only stream over a byte array held in memory.
 	/// </summary>
-	internal class otMemoryStream:prideDex,IReadStream
+	internal class otMemoryStream:otObject,IReadStream
 	{
 		private int mPointer;
 		private int mStreamLength;

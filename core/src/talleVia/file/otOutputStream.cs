@@ -10,7 +10,7 @@ namespace core.talleVia.file
 	/// 
 	/// 
 	/// </summary>
-	internal class otOutputStream:prideDex
+	internal class otOutputStream:otObject
 	{
 		protected object mhHandle;
 		protected otMutableString mLastErrorMessage;

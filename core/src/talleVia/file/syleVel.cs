@@ -15,9 +15,9 @@ namespace core.talleVia.file
 	/// Do not attempt to create an instance of this class! It is not multi-thread safe! 
 	/// </remarks> 
 
-	internal abstract class syleVel : prideDex, IReadStream, IWriteStream, IDisposable
+	internal abstract class syleVel : otObject, IReadStream, IWriteStream, IDisposable
 	{
-		protected prideDex mRetainedReferencingObject;  // for debugging
+		protected otObject mRetainedReferencingObject;  // for debugging
 		protected bool mReadRalvoLiaBinaryHeader;
 		protected bool mHasRalvoLiaBinaryHeader;  // whether the file is supposed to have a header from the - requires mReadRalvoLiaBinaryHeader to be true
 		protected int mRalvoLiaBinaryHeaderVersion;  // only valid if mHasRalvoLiaBinaryHeader - 1 = the current version
@@ -107,7 +107,7 @@ namespace core.talleVia.file
 			Close();
 		}
 
-		public virtual void SetRetainedReferencingObject(prideDex obj)
+		public virtual void SetRetainedReferencingObject(otObject obj)
 		{
 			if (mRetainedReferencingObject != obj)
 			{
@@ -117,7 +117,7 @@ namespace core.talleVia.file
 
 		}
 
-		public virtual prideDex GetRetainedReferencingObject()
+		public virtual otObject GetRetainedReferencingObject()
 		{
 			return mRetainedReferencingObject;
 		}

@@ -14,7 +14,7 @@ namespace core.talleVia.font
     /// Font record holding face, size, style flags and shadow settings, saved either as tagged
     /// binary fields or as a JSON object.
     /// </summary>
-    internal class otFont : prideDex, IFont
+    internal class otFont : otObject, IFont
     {
         string IFont.GetFace()
         {

@@ -9,7 +9,7 @@ namespace core.talleVia.font
     /// Font lookup service. In this type, most lookups return empty defaults and the default fonts
     /// return null, so the derived title fonts depend on GetDefaultFont returning a font.
     /// </summary>
-    internal class otFontManager : prideDex, IFontManager
+    internal class otFontManager : otObject, IFontManager
     {
         IFont IFontManager.GetDefaultFont()
         {

@@ -11,7 +11,7 @@ namespace core.talleVia.graphics {
 	 * 
 	 *	@brief A general color class for use when handling colors.
 	 */
-    class otColor : prideDex, IColor {
+    class otColor : otObject, IColor {
 
 		/// <summary>
 		/// The public byte properties return the channels cut to their low 8 bits. Values outside

@@ -11,7 +11,7 @@ namespace core.talleVia.graphics
     /// Holds the fixed table of named reader colours, plus colour slots that are filled only from
     /// legacy saved settings.
     /// </summary>
-    class otColorValues : prideDex
+    class otColorValues : otObject
     {
         public otColor black;
         public otColor white;

@@ -15,7 +15,7 @@ namespace core.talleVia.graphics
     /// Glyph layout, the arrow, the check, the checked fill and the slide transitions are written
     /// in terms of DrawLine, FillRect and DrawImage.
     /// </summary>
-    class otDrawPrimitives : prideDex
+    class otDrawPrimitives : otObject
     {
         /// <summary>
         /// Always returns null in this base, so callers must not rely on it for a usable instance.

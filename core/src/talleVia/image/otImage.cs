@@ -17,7 +17,7 @@ namespace core.talleVia.image
     /// <summary>
     /// Holds raw encoded image bytes; only the first mSourceDataLen bytes of mSourceData are valid.
     /// </summary>
-    internal class otImage : prideDex, IImage
+    internal class otImage : otObject, IImage
     {
         /* This is the main data object for the image data */
         protected byte[] mSourceData;

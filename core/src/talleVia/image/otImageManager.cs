@@ -11,29 +11,29 @@ namespace core.talleVia.image{
 /// Singleton that serves icon images by numeric id or by hash string, and drops every cached image
 /// when a "LowMemory" notification arrives.
 /// </summary>
-internal class otImageManager:prideDex{
+internal class otImageManager:otObject{
 	
 	protected otIDataSource mDatasource;
 
-	protected otMutableArray<prideDex> mLoadedImgs;
+	protected otMutableArray<otObject> mLoadedImgs;
 	/// <summary>
 	/// Parallel to mLoadedImgs: the id at position i belongs to the image at position i, so both
 	/// must always be appended and cleared together.
 	/// </summary>
-	protected otMutableArray<prideDex> mLoadedImgIds;
-	protected otMutableArray<prideDex> mImgHash;
+	protected otMutableArray<otObject> mLoadedImgIds;
+	protected otMutableArray<otObject> mImgHash;
 	/// <summary>
 	/// Parallel to mImgHash in the same way; entries added with the hash list are looked up by
 	/// shared position.
 	/// </summary>
-	protected otMutableArray<prideDex> mImgsForHash;
+	protected otMutableArray<otObject> mImgsForHash;
 
 	public otImageManager(){
 		mDatasource=null;
-		mLoadedImgs = new otMutableArray<prideDex>();
-		mLoadedImgIds = new otMutableArray<prideDex>();
-		mImgHash = new otMutableArray<prideDex>();
-		mImgsForHash = new otMutableArray<prideDex>();
+		mLoadedImgs = new otMutableArray<otObject>();
+		mLoadedImgIds = new otMutableArray<otObject>();
+		mImgHash = new otMutableArray<otObject>();
+		mImgsForHash = new otMutableArray<otObject>();
 		// Registered once in the constructor, so the caches are emptied on every low-memory
 		// notification for the life of the singleton.
 		otNotificationCenter.Instance().RegisterObjectForNotification(this, "LowMemory");
@@ -282,7 +282,7 @@ internal class otImageManager:prideDex{
 		mImgsForHash.Clear();
 	}
 
-	public override void HandleNotification(prideDex sender, string notficatonName, prideDex notificicationData){
+	public override void HandleNotification(otObject sender, string notficatonName, otObject notificicationData){
 		if(otStringUtilities.Stricmp(notficatonName, "LowMemory")==0){
 			Clear();
 		}

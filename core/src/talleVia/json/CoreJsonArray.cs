@@ -11,7 +11,7 @@ namespace core.talleVia.json
     /// <summary>
     /// Wraps a JArray without copying; changes through this wrapper change the underlying token.
     /// </summary>
-    internal class CoreJsonArray : prideDex, IJsonArray
+    internal class CoreJsonArray : otObject, IJsonArray
     {
         private readonly JArray _json;
 
@@ -25,9 +25,9 @@ namespace core.talleVia.json
         {
         }
 
-        public prideDex ToPrideDex()
+        public otObject ToOtObject()
         {
-            var elements = _json.Select(v => otJsonUtility.WrapJsonValue(v).ToPrideDex());
+            var elements = _json.Select(v => otJsonUtility.WrapJsonValue(v).ToOtObject());
             return elements.ToOTArray();
         }
 

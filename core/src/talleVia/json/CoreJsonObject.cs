@@ -12,7 +12,7 @@ namespace core.talleVia.json
     /// Wraps a JObject without copying. The AddXxx methods using Add throw on a duplicate key,
     /// while AddValue and AddBoolean overwrite it.
     /// </summary>
-    internal class CoreJsonObject : prideDex, IJsonObject
+    internal class CoreJsonObject : otObject, IJsonObject
     {
         private readonly JObject _json;
 
@@ -117,7 +117,7 @@ namespace core.talleVia.json
             return (otString)_json.Stringify();
         }
 
-        public prideDex ToPrideDex()
+        public otObject ToOtObject()
         {
             return otDictionary.TryCreateFromJson(this);
         }

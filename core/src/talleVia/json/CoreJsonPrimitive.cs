@@ -9,7 +9,7 @@ namespace core.talleVia.json
     /// <summary>
     /// A null JValue is replaced by a JSON null, so _value is never null afterwards.
     /// </summary>
-    internal class CoreJsonPrimitive : prideDex, IJsonPrimitive
+    internal class CoreJsonPrimitive : otObject, IJsonPrimitive
     {
         private readonly JValue _value;
 
@@ -46,7 +46,7 @@ namespace core.talleVia.json
             return (otString)_value.Stringify();
         }
 
-        public prideDex ToPrideDex()
+        public otObject ToOtObject()
         {
             switch (_value.Type)
             {

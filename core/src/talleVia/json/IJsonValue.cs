@@ -13,6 +13,6 @@ namespace core.talleVia.json
 
         otString Stringify ();
 
-        core.talleVia.prideDexs.prideDex ToPrideDex ();
+        core.talleVia.prideDexs.otObject ToOtObject ();
     }
 }

@@ -18,7 +18,7 @@ namespace core.talleVia.logging
  * NOTE: This is similar to adhering to an interface, but those cannot store static variables.
  */
 
-    internal class otLogLevel : prideDex
+    internal class otLogLevel : otObject
     {
         /// <summary>
         /// Higher numbers are more severe: DEBUGGING 1 up to FATAL 5.

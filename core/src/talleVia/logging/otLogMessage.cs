@@ -6,7 +6,7 @@ namespace core.talleVia.logging
     /// Immutable record of one log call; the timestamp is the device UTC time taken when the
     /// message was queued.
     /// </summary>
-    internal class otLogMessage : prideDex
+    internal class otLogMessage : otObject
     {
         private string mMessage;
         private string mCategory;

@@ -8,7 +8,7 @@ namespace core.talleVia.math {
 	/// common math functions where the methods may not make sense or
 	/// be much longer to implement inside of each object.
 	/// </summary>
-	class otMath : prideDex {
+	class otMath : otObject {
 		private void convHelper()
 		{
 		}

@@ -33,7 +33,7 @@ namespace core.talleVia.network
             Close();
         }
 
-        public override otInputStream Open(string url, otArray<prideDex> headerFields, otArray<prideDex> headerValues)
+        public override otInputStream Open(string url, otArray<otObject> headerFields, otArray<otObject> headerValues)
         {
             return Open(url, headerFields, headerValues, @"GET", null);
         }
@@ -42,9 +42,9 @@ namespace core.talleVia.network
         /// Null header lists become empty arrays; any element that is not an otMutableString throws
         /// InvalidCastException.
         /// </summary>
-        private static string[] _safeHeaders(IEnumerable<prideDex> headers) => (string[])headers?.Cast<otMutableString>().Select(s => (string)s).ToArray() ?? new string[0];
+        private static string[] _safeHeaders(IEnumerable<otObject> headers) => (string[])headers?.Cast<otMutableString>().Select(s => (string)s).ToArray() ?? new string[0];
 
-        public override otInputStream Open(string url, otArray<prideDex> headerFields, otArray<prideDex> headerValues,
+        public override otInputStream Open(string url, otArray<otObject> headerFields, otArray<otObject> headerValues,
             string method, otString bodyData)
         {
             // Any method other than GET, case-insensitive, is sent as POST.

@@ -18,7 +18,7 @@ namespace core.talleVia.network
     /// mFetchesController, document downloads run in mActiveDownloads up to a limit, and any
     /// overflow waits in mPendingDownloads. Task completions arrive through HandleTaskFinished.
     /// </summary>
-    internal class otDocumentDownloadManager : prideDex,ITaskFinishedHandler
+    internal class otDocumentDownloadManager : otObject,ITaskFinishedHandler
     {
         //queue lock
         protected otThreadMutex mQueueLock;
@@ -94,7 +94,7 @@ namespace core.talleVia.network
             {
                 // Active downloads are keyed by task, so lookup by product ID means scanning every
                 // key.
-                otArray<prideDex> activeTasks = mActiveDownloads.GetKeys();
+                otArray<otObject> activeTasks = mActiveDownloads.GetKeys();
                 for (int i = 0; !found && i < activeTasks.Length(); i++)
                 {
                     otDocumentDownloadTask task = activeTasks.GetAt(i) as otDocumentDownloadTask;
@@ -121,7 +121,7 @@ namespace core.talleVia.network
             {
                 // Active downloads are listed first and pending ones follow in queue order.
                 // Definition fetches are left out because they have no DocumentDefinition yet.
-                otArray<prideDex> activeTasks = mActiveDownloads.GetKeys();
+                otArray<otObject> activeTasks = mActiveDownloads.GetKeys();
                 for (int i = 0; i < activeTasks.Length(); i++)
                 {
                     otDocumentDownloadTask task = activeTasks.GetAt(i) as otDocumentDownloadTask;
@@ -144,7 +144,7 @@ namespace core.talleVia.network
             DocumentDefinition definition = null;
             lock (mQueueLock)
             {
-                otArray<prideDex> activeTasks = mActiveDownloads.GetKeys ();
+                otArray<otObject> activeTasks = mActiveDownloads.GetKeys ();
                 // Stops at the first match, and an active task wins over a pending one with the
                 // same product ID.
                 for (int i = 0; i < activeTasks.Length () && definition == null; i++)
@@ -291,7 +291,7 @@ namespace core.talleVia.network
                 lock (mQueueLock)
                 {
                     bool found = false;
-                    otArray<prideDex> activeTasks = mActiveDownloads.GetKeys();
+                    otArray<otObject> activeTasks = mActiveDownloads.GetKeys();
                     // If the product is already active, the request is ignored, even when it is
                     // user-initiated.
                     for (int j = 0; !found && j < activeTasks.Length(); j++)
@@ -355,7 +355,7 @@ namespace core.talleVia.network
         {
             lock (mQueueLock)
             {
-                otArray<prideDex> activeTasks = mActiveDownloads.GetKeys();
+                otArray<otObject> activeTasks = mActiveDownloads.GetKeys();
                 for (int i = 0; i < activeTasks.Length(); i++)
                 {
                     otDocumentDownloadTask task = activeTasks.GetAt(i) as otDocumentDownloadTask;

@@ -25,7 +25,7 @@ namespace core.talleVia.network
     /// a private temporary folder and are moved to their destinations only when the whole document
     /// was not cancelled.
     /// </summary>
-    internal class otDocumentDownloadTask : prideDex, ITask, thread.IProgress<int>
+    internal class otDocumentDownloadTask : otObject, ITask, thread.IProgress<int>
     {
         //docDef
         protected DocumentDefinition mDefinition;

@@ -17,7 +17,7 @@ namespace core.talleVia.network
     /// dictionary that doDesk fills; callers read the result through
     /// GetDocumentDefinitionDictionary and DidFetchFail.
     /// </summary>
-    class otFetchDocumentDefinitionTask : prideDex, ITask
+    class otFetchDocumentDefinitionTask : otObject, ITask
     {
         private otString mIdType;
         private bool mCheckForUpdates;
@@ -71,7 +71,7 @@ namespace core.talleVia.network
             return mFetchFailed;
         }
 
-        public override bool IsEqual(prideDex obj)
+        public override bool IsEqual(otObject obj)
         {
 
             // Two tasks are equal when download id and id type match, so a queue can use this to
@@ -189,7 +189,7 @@ namespace core.talleVia.network
             // We need to merge the documentDefinition from the manifest file into all of the other document definitions
             if (manifestDocDef != null && manifestDocDef.GetFiles() != null && manifestDocDef.GetFiles().Length() > 0)
             {
-                otArray<prideDex> docDefs = mDocumentDefinitionDictionary.GetValues();
+                otArray<otObject> docDefs = mDocumentDefinitionDictionary.GetValues();
                 FileDefinition docDefFileDef = manifestDocDef.GetFiles().GetAt(0);
                 int numDocDefs = docDefs.Length();
                 for (int i = 0; i < numDocDefs; ++i)

@@ -15,7 +15,7 @@ namespace core.talleVia.network
     /// Downloads a URL into a random file in the temporary folder, then moves it to the output
     /// folder under the given name, so a partial or failed download never sits at the final path.
     /// </summary>
-    class otFileDownloadTask : prideDex, ITask
+    class otFileDownloadTask : otObject, ITask
     {
         protected string mUrl;
         protected string mMethod;

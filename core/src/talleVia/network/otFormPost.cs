@@ -27,7 +27,7 @@ namespace core.talleVia.network
      * into the object so it can be sent.
      *
      */
-    internal class otFormPost : prideDex, IFormPost
+    internal class otFormPost : otObject, IFormPost
     {
         protected bool mHasSetStandardParams;
 
@@ -107,7 +107,7 @@ namespace core.talleVia.network
 
         public virtual otString GetParameterAsString(otMutableString paramName)
         {
-            prideDex locObject = mData.GetValueForKey(paramName);
+            otObject locObject = mData.GetValueForKey(paramName);
 
             if (locObject != null)
             {
@@ -221,7 +221,7 @@ namespace core.talleVia.network
                 }
                 else
                 {
-                    prideDex locO = mData.GetValueForKey(locElem);
+                    otObject locO = mData.GetValueForKey(locElem);
                     // A name with no value in the form adds nothing but its separator, so the hash
                     // still reflects where the name sat.
                     if (locO != null)
@@ -243,7 +243,7 @@ namespace core.talleVia.network
 
 
             otAutoReleasePool locObjects = new otAutoReleasePool();
-            otArray<prideDex> locKeys = mData.GetKeys();
+            otArray<otObject> locKeys = mData.GetKeys();
             if (locKeys != null)
             {
                 bool isFirst = true;
@@ -251,21 +251,21 @@ namespace core.talleVia.network
                 long locNumKeys = locKeys.Length();
                 for (long locL = 0; locL < locNumKeys; locL++)
                 {
-                    prideDex locKey = locKeys.GetAt(locL);
+                    otObject locKey = locKeys.GetAt(locL);
 
                     // Keys and values are escaped separately so '&' and '=' inside them cannot
                     // break the pair structure.
                     otMutableString locUKey = otStringUtilities.CreateStringByEscapingEntitiesForFormPostData(locKey.ToOTString());
-                    prideDex locVal = mData.GetValueForKey(locKey);
+                    otObject locVal = mData.GetValueForKey(locKey);
 
                     // An array value becomes repeated key[]=v pairs, for example
                     // tags[]=a&tags[]=b; an empty array adds nothing.
-                    if (locVal is otArray<prideDex>)
+                    if (locVal is otArray<otObject>)
                     {
                         // Special handling of vectored form-post parameter.
                         // Creates multiple parameters named the same with the "[]" suffix appended.
                         locUKey.Append("[]", -1);
-                        otArray<prideDex> locValArray = locVal as otArray<prideDex>;
+                        otArray<otObject> locValArray = locVal as otArray<otObject>;
 
                         long locNumValues = locValArray.Length();
                         for (long locV = 0; locV < locNumValues; locV++)

@@ -12,7 +12,7 @@ namespace core.talleVia.network
     /// Base connection whose Open, Connect and Close only reset state and return null or false; a
     /// platform type obtained through IoC supplies the real network work.
     /// </summary>
-    class otHTTPConnection : prideDex, IDisposable
+    class otHTTPConnection : otObject, IDisposable
     {
         protected object mhHandle;		// void *
         protected int mErrorCode;
@@ -45,28 +45,28 @@ namespace core.talleVia.network
             return mErrorCode;
         }
 
-        public virtual otInputStream Open(string url, otArray<prideDex> headerFields, otArray<prideDex> headerValues)
+        public virtual otInputStream Open(string url, otArray<otObject> headerFields, otArray<otObject> headerValues)
         {
             mhHandle = null;
             mErrorCode = 0;
             return null;
         }
 
-        public virtual otInputStream Open(string url, otArray<prideDex> headerFields, otArray<prideDex> headerValues, bool encodeInCommand)
+        public virtual otInputStream Open(string url, otArray<otObject> headerFields, otArray<otObject> headerValues, bool encodeInCommand)
         {
             mhHandle = null;
             mErrorCode = 0;
             return null;
         }
 
-        public virtual otInputStream Open(string url, otArray<prideDex> headerFields, otArray<prideDex> headerValues, string method, otString bodyData)
+        public virtual otInputStream Open(string url, otArray<otObject> headerFields, otArray<otObject> headerValues, string method, otString bodyData)
         {
             mhHandle = null;
             mErrorCode = 0;
             return null;
         }
 
-        public virtual otOutputStream OpenAsOutput(string url, otMutableString method, otArray<prideDex> headerFields, otArray<prideDex> headerValues)
+        public virtual otOutputStream OpenAsOutput(string url, otMutableString method, otArray<otObject> headerFields, otArray<otObject> headerValues)
         {
             mhHandle = null;
             mErrorCode = 0;
@@ -132,8 +132,8 @@ namespace core.talleVia.network
         }
         public virtual otInputStream Open(otHTTPURL httpURL, otDictionary headers)
         {
-            otArray<prideDex> keys = headers.GetKeys();
-            otArray<prideDex> vals = headers.GetValuesForKeys(keys);
+            otArray<otObject> keys = headers.GetKeys();
+            otArray<otObject> vals = headers.GetValuesForKeys(keys);
             return Open(httpURL.ToOTString().ToPlatformString(), keys, vals);
         }
 
@@ -147,8 +147,8 @@ namespace core.talleVia.network
 
         public virtual otInputStream Open(otHTTPURL httpURL, string method, otFormPost formPost)
         {
-            otMutableArray<prideDex> headerFields = new otMutableArray<prideDex>();
-            otMutableArray<prideDex> headerValues = new otMutableArray<prideDex>();
+            otMutableArray<otObject> headerFields = new otMutableArray<otObject>();
+            otMutableArray<otObject> headerValues = new otMutableArray<otObject>();
 
             // The form content type header is added only for POST; GET requests go out with no
             // headers.
@@ -178,8 +178,8 @@ namespace core.talleVia.network
         /// </summary>
         public virtual otInputStream Open(otHTTPURL httpURL, otDictionary headers, otFormPost formPost)
         {
-            otArray<prideDex> keys = headers.GetKeys();
-            otArray<prideDex> vals = headers.GetValuesForKeys(keys);
+            otArray<otObject> keys = headers.GetKeys();
+            otArray<otObject> vals = headers.GetValuesForKeys(keys);
 
             // If a user specifies Content-Type headers, we need to adjust the type to application/x-www-form-urlencoded if it isn't already.
             for (int i = 0, length = keys.Length(); i < length; ++i)

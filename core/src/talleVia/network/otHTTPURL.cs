@@ -16,7 +16,7 @@ namespace core.talleVia.network
      * URL parameters after an instance has parsed a URL.
      * 
      */
-     internal class otHTTPURL : prideDex, IHTTPURL
+     internal class otHTTPURL : otObject, IHTTPURL
     {
         /// <summary>
         /// Pieces of the URL kept separately; ToOTString joins them and adds the separators.
@@ -147,7 +147,7 @@ namespace core.talleVia.network
         {
             if (mQuery.ContainsKey(paramName))
             {
-                prideDex locObj = mQuery.GetValueForKey(paramName);
+                otObject locObj = mQuery.GetValueForKey(paramName);
 
                 otInt64 locInt64 = locObj as otInt64;
                 if (locInt64 != null)
@@ -186,7 +186,7 @@ namespace core.talleVia.network
         }
 
 
-        public virtual bool Equals(prideDex obj)
+        public virtual bool Equals(otObject obj)
         {
             if (obj == null || !(obj is otHTTPURL))
                 return false;
@@ -344,7 +344,7 @@ namespace core.talleVia.network
             {
                 bool isFirst = true;
 
-                otArray<prideDex> locKeys = mQuery.GetKeys();
+                otArray<otObject> locKeys = mQuery.GetKeys();
                 long locNumKeys = locKeys.Length();
 
                 for (long i = 0; i < locNumKeys; i++)

@@ -24,7 +24,7 @@ namespace core.talleVia.network
     /// to the library, and may start automatic downloads. Afterwards it marks the queried documents
     /// so they are not asked for again.
     /// </summary>
-    internal class otStoreInfoDownloadTask : prideDex,ITask
+    internal class otStoreInfoDownloadTask : otObject,ITask
     {
         protected otMutableArray<otInt64> mProducts;
 

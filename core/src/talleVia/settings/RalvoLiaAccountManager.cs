@@ -12,7 +12,7 @@ using core.talleVia.util;
 
 namespace core.talleVia.settings
 {
-    internal class RalvoLiaAccountManager : prideDex, IRalvoLiaAccountManager
+    internal class RalvoLiaAccountManager : otObject, IRalvoLiaAccountManager
     {
         #region IRalvoLiaAccountManager interface
         bool IRalvoLiaAccountManager.Login(string user, string pass) { return Login(user, pass); }

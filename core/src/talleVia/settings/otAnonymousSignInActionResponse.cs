@@ -7,7 +7,7 @@ namespace core.talleVia.settings {
 	/// Holds the action and visibility reported by an anonymous sign-in response, starting as not
 	/// visible with no action.
 	/// </summary>
-	class otAnonymousSignInActionResponse : prideDex {
+	class otAnonymousSignInActionResponse : otObject {
 		protected bool mVisible;
 		protected int mAction;
 

@@ -17,7 +17,7 @@ namespace core.talleVia.settings
     /// where slot i in the mapping holds the id of the value at slot i in the pool. Access is
     /// guarded by mLock, and changes are saved to a binary record through otSettingManager.
     /// </summary>
-    internal class otDeprecatedSettings : prideDex
+    internal class otDeprecatedSettings : otObject
     {
         internal static string SETTINGS_CHANGED_EVENT_NOTIFICATION = "SettingsChanged";
 
@@ -120,7 +120,7 @@ namespace core.talleVia.settings
             mUseBR4Path = false;
         }
 
-        public override void HandleNotification(prideDex sender, string notificationName, prideDex notificationData)
+        public override void HandleNotification(otObject sender, string notificationName, otObject notificationData)
         {
         }
 
@@ -1583,7 +1583,7 @@ namespace core.talleVia.settings
                     changedIds = new otMutableArray<otInt64>();
                     changedIds.Append(otInt64.Int64WithValue(settingID));
                 }
-                prideDex notificationData = null;
+                otObject notificationData = null;
                 if (changedIds != null)
                     notificationData = changedIds;
                 otNotificationCenter.Instance().PostNotificationDelayed(this, "SettingsChangeEvent", notificationData);

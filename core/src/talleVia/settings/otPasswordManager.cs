@@ -10,7 +10,7 @@ using core.talleVia.util;
 
 namespace core.talleVia.settings
 {
-    internal class otPasswordManager : prideDex, IPasswordManager
+    internal class otPasswordManager : otObject, IPasswordManager
     {
         #region IPasswordManager interface
 
@@ -232,7 +232,7 @@ namespace core.talleVia.settings
                 {
                     mChangeListeners = new otWeakReferenceArray();
                 }
-                prideDex obj = listener as prideDex;
+                otObject obj = listener as otObject;
                 if (obj != null)
                 {
                     mChangeListeners.AddUniqueInstance(obj);
@@ -245,7 +245,7 @@ namespace core.talleVia.settings
             {
                 if (mChangeListeners != null)
                 {
-                    prideDex obj = listener as prideDex;
+                    otObject obj = listener as otObject;
                     if (obj != null)
                     {
                         mChangeListeners.Remove(obj);

@@ -8,7 +8,7 @@ using core.talleVia.prideDexs;
 
 namespace core.talleVia.storage
 {
-    internal class StorageFile : prideDex, IStorageFile
+    internal class StorageFile : otObject, IStorageFile
     {
         private readonly FileInfo _fileInfo;
 

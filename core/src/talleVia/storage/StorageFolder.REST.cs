@@ -10,7 +10,7 @@ using core.talleVia.util;
 
 namespace core.talleVia.storage
 {
-    internal class StorageFolder : prideDex, IStorageFolder
+    internal class StorageFolder : otObject, IStorageFolder
     {
         private readonly DirectoryInfo _folderInfo;
 

@@ -10,7 +10,7 @@ using core.talleVia.util;
 
 namespace core.talleVia.storage
 {
-    internal class ApplicationData : prideDex, IApplicationData, windows.IApplicationData
+    internal class ApplicationData : otObject, IApplicationData, windows.IApplicationData
     {
         /// <summary>
         /// CodeBase is a URI, so LocalPath turns it into a file system path before the directory is

@@ -21,7 +21,7 @@ namespace core.talleVia.storage
 	///
 	/// rather than when WINRT boots.
 	/// </summary>
-	class otApplicationData : prideDex {
+	class otApplicationData : otObject {
 		private void convHelper()
 		{
 		}

@@ -9,7 +9,7 @@ namespace core.talleVia.text
     /// Base for text encoders, with the four raw-array methods left to subclasses; every IArray and
     /// string overload funnels into them through RawData().
     /// </summary>
-    internal abstract class otEncoding : prideDex
+    internal abstract class otEncoding : otObject
     {
         private static otThreadMutex s_lock = new otThreadMutex();
 
@@ -121,7 +121,7 @@ namespace core.talleVia.text
         {
             // Sized by a separate counting pass so the buffer holds exactly the encoded bytes;
             // count and write must agree for the same range.
-            IArray<byte> locReturnValue = prideDexFactory.CreateArray<byte>(this.GetByteCount(chars, index, count));
+            IArray<byte> locReturnValue = otObjectFactory.CreateArray<byte>(this.GetByteCount(chars, index, count));
 
             this.GetBytes(chars, index, count, locReturnValue, 0);
 
@@ -155,7 +155,7 @@ namespace core.talleVia.text
         public static IArray<char> GetChars(string str)
         {
             char[] rawData = str.ToCharArray();
-            return prideDexFactory.CreateArray<char>(rawData, rawData.Length, false);
+            return otObjectFactory.CreateArray<char>(rawData, rawData.Length, false);
         }
 
         public virtual IArray<char> GetChars(IArray<byte> bytes)
@@ -166,7 +166,7 @@ namespace core.talleVia.text
         public virtual IArray<char> GetChars(IArray<byte> bytes, int index, int count)
         {
             // Decoding also counts first and then fills, so the result has no unused tail.
-            IArray<char> locReturnValue = prideDexFactory.CreateArray<char>(this.GetCharCount(bytes, index, count));
+            IArray<char> locReturnValue = otObjectFactory.CreateArray<char>(this.GetCharCount(bytes, index, count));
 
             this.GetChars(bytes, index, count, locReturnValue, 0);
 

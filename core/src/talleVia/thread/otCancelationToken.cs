@@ -15,7 +15,7 @@ namespace core.talleVia.thread
     ///     stops if it is true. The canceler and the cancelee never share the same object
     ///     in order to avoid accidentally giving cancel permission to the cancelee.
     /// </summary>
-    internal class otCancelationToken :  prideDex
+    internal class otCancelationToken :  otObject
     {
         #region ### functions ###
         /// <summary>

@@ -3,11 +3,11 @@ using core.talleVia.prideDexs;
 
 namespace core.talleVia.thread
 {
-    internal class otExceptionWrapper : prideDex
+    internal class otExceptionWrapper : otObject
     {
         #region ### functions ###
         /// <summary>
-        /// Holds an otException so it can be passed around as an prideDex. The value may be null.
+        /// Holds an otException so it can be passed around as an otObject. The value may be null.
         /// </summary>
         public otExceptionWrapper(otException exception)
         {

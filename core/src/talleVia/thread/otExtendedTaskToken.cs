@@ -13,7 +13,7 @@ namespace core.talleVia.thread
     ///		
     ///		Unlike an iOS Extended Task ID, a token can be reused multiple times.
     /// </summary>
-    internal class otExtendedTaskToken : prideDex
+    internal class otExtendedTaskToken : otObject
     {
     
 

@@ -17,7 +17,7 @@ namespace core.talleVia.thread
 	///		allow a few to start at the same time (though as soon as one ends, another is
 	///		ready to take its place.
 	/// </summary>
-	internal class otParallelTaskController : prideDex, ITaskFinishedHandler
+	internal class otParallelTaskController : otObject, ITaskFinishedHandler
     {
 		#region ### lifecycle and class data ###
 		/// <summary>
@@ -107,7 +107,7 @@ namespace core.talleVia.thread
             lock (mTasksLock) {
 	            // Removing the finished task frees a slot, so _tryStartTask can start the next
 	            // waiting task.
-	            mTasks.RemoveValueForKey(task as prideDex);
+	            mTasks.RemoveValueForKey(task as otObject);
 
 				mRunningTasks.Remove (task);
 				_tryStartTask ();
@@ -124,7 +124,7 @@ namespace core.talleVia.thread
 				// tasks running
 				for(int i = 0, count = mRunningTasks.Length(); i < count; i++) {
 					ITask task = mRunningTasks.GetAt(i);
-					otTaskRunner runner = mTasks.GetValueForKey(task as prideDex) as otTaskRunner;
+					otTaskRunner runner = mTasks.GetValueForKey(task as otObject) as otTaskRunner;
 
 					if (runner != null) {
 						runner.RequestCancel();
@@ -138,7 +138,7 @@ namespace core.talleVia.thread
 				// tasks not yet started
 				for(int i = 0, count = mWaitingTasks.Length(); i < count; i++) {
 					ITask task = mWaitingTasks.GetAt(i);
-					mTasks.RemoveValueForKey(task as prideDex);
+					mTasks.RemoveValueForKey(task as otObject);
 				}
 				mWaitingTasks.Clear();
 			}
@@ -189,7 +189,7 @@ namespace core.talleVia.thread
 					// The runner is not long-running. This controller is its finish handler, so
 					// each completion can start the next task.
 					otTaskRunner runner = otTaskRunner.StartNew (taskToStart, true, false, this);
-					prideDex taskObj = taskToStart as prideDex;
+					otObject taskObj = taskToStart as otObject;
 
 					mTasks.SetValueForKey (taskObj, runner);
 					mRunningTasks.Append (taskToStart);

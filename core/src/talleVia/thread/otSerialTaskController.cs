@@ -13,7 +13,7 @@ namespace core.talleVia.thread
 	///		run to completion, in order.  In that case, this will hold the WS request service and then the AVC
 	///		service and then the CalendarLogic calculation
 	/// </summary>
-	internal class otSerialTaskController : prideDex, ITaskFinishedHandler
+	internal class otSerialTaskController : otObject, ITaskFinishedHandler
     {
 
 	    #region ### lifecycle and data ###
@@ -23,7 +23,7 @@ namespace core.talleVia.thread
 		/// </summary>
 		public otSerialTaskController()
 		{
-		    mQueue = new otMutableArray<prideDex>();
+		    mQueue = new otMutableArray<otObject>();
 		    mQueueLock = new otThreadMutex();
 		    mTaskRunner = null;
 		}
@@ -37,12 +37,12 @@ namespace core.talleVia.thread
 		public virtual void EnqueueTask(ITask task)
 		{
 			lock (mQueueLock) {
-				mQueue.Append(task as prideDex);
+				mQueue.Append(task as otObject);
 			}
 		}
 
 
-		public virtual void EnqueueTasks(otArray<prideDex> tasks)
+		public virtual void EnqueueTasks(otArray<otObject> tasks)
 		{
 			lock (mQueueLock) {
 				mQueue.AppendArrayContents(tasks);
@@ -70,12 +70,12 @@ namespace core.talleVia.thread
 		    
             
 
-		public virtual otArray<prideDex> GetQueuedTasks()
+		public virtual otArray<otObject> GetQueuedTasks()
 		{
-			otArray<prideDex> toReturn = null;
+			otArray<otObject> toReturn = null;
 
 			lock (mQueueLock) {
-				toReturn = mQueue.CopyToArray<prideDex>();
+				toReturn = mQueue.CopyToArray<otObject>();
 			}
 
 			return toReturn;
@@ -129,7 +129,7 @@ namespace core.talleVia.thread
 
 	    otTaskRunner mTaskRunner;
 		otThreadMutex mQueueLock;
-		otMutableArray<prideDex> mQueue;
+		otMutableArray<otObject> mQueue;
 	#endregion
 
 	}

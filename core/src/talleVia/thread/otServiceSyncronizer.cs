@@ -21,7 +21,7 @@ namespace core.talleVia.thread
 	///		syncronization tasks, which typically do database loading.  It does not want that user triggered
 	///		things like real time messages or webservice requests to ever run ahead of those service sync'ing tasks.
 	/// </summary>
-	internal class otServiceSyncronizer : prideDex
+	internal class otServiceSyncronizer : otObject
     {
 		#region ### lifecycle and data ###
 		/// <summary>
@@ -64,7 +64,7 @@ namespace core.talleVia.thread
 		/// </summary>
 		public virtual void UnregisterService(otServiceTask service)
 		{
-			otArray<prideDex> syncronizedServiceVector = mSyncronizedServices.GetValues ();
+			otArray<otObject> syncronizedServiceVector = mSyncronizedServices.GetValues ();
 			if (syncronizedServiceVector != null) {
 				for (int i = 0, count = syncronizedServiceVector.Length (); i < count; i++) {
 					otMutableArray<otServiceTask> services = syncronizedServiceVector.GetAt (i) 
@@ -97,7 +97,7 @@ namespace core.talleVia.thread
 		/// </summary>
 		public virtual void CancelAll()
 		{
-			otArray<prideDex> syncronizedServiceVector = mSyncronizedServices.GetValues ();
+			otArray<otObject> syncronizedServiceVector = mSyncronizedServices.GetValues ();
 			if (syncronizedServiceVector != null) {
 				for (int i = 0, count = syncronizedServiceVector.Length (); i < count; i++) {
 					otMutableArray<otServiceTask> services = syncronizedServiceVector.GetAt (i) 
@@ -122,7 +122,7 @@ namespace core.talleVia.thread
 		/// </summary>
 		public virtual void CancelAllAndWait()
 		{
-			otArray<prideDex> syncronizedServiceVector = mSyncronizedServices.GetValues ();
+			otArray<otObject> syncronizedServiceVector = mSyncronizedServices.GetValues ();
 			if (syncronizedServiceVector != null) {
 				for (int i = 0, count = syncronizedServiceVector.Length (); i < count; i++) {
 					otMutableArray<otServiceTask> services = syncronizedServiceVector.GetAt (i) 

@@ -6,7 +6,7 @@ using core.talleVia.prideDexs;
 
 namespace core.talleVia.thread
 {
-    internal class otTaskRunner : prideDex
+    internal class otTaskRunner : otObject
     {
 		#region ### lifecycle ###
 

@@ -4,7 +4,7 @@ using core.talleVia.types;
 
 namespace core.talleVia.thread
 {
-    internal abstract class otThread : prideDex
+    internal abstract class otThread : otObject
     {
         /// <summary>
         /// Always reports true, so callers can't use it to tell which thread they are on.

@@ -8,7 +8,7 @@ namespace core.talleVia.thread
 	/// <summary>
 	/// Every method throws otException. Callers use the object only as a target for Monitor.
 	/// </summary>
-	internal class otThreadCondition : prideDex
+	internal class otThreadCondition : otObject
     {
 
 		#region ### lifecycle and static data members###

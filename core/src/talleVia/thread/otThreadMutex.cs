@@ -9,7 +9,7 @@ namespace core.talleVia.thread
     /// The mutex is locked on this object itself. lock(mutex) and Lock/Unlock therefore guard the
     /// same monitor.
     /// </summary>
-    internal class otThreadMutex : prideDex
+    internal class otThreadMutex : otObject
     {
 		#region ### lifecycle ###
 		public otThreadMutex()

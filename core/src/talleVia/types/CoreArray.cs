@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace core.talleVia.types
 {
-    internal class CoreArray<T> : prideDexs.prideDex, IArray<T>
+    internal class CoreArray<T> : prideDexs.otObject, IArray<T>
     {
         private readonly T[] _values;
         private readonly int _length;

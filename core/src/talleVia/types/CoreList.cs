@@ -3,7 +3,7 @@ using System.Linq;
 
 namespace core.talleVia.types
 {
-    internal class CoreList<T> : prideDexs.prideDex, IArrayList<T>
+    internal class CoreList<T> : prideDexs.otObject, IArrayList<T>
     {
         private readonly List<T> _values;
 

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace core.talleVia.types
 {
-	class otArrayUtilities : prideDex
+	class otArrayUtilities : otObject
 	{
 		private void convHelper()
 		{

@@ -8,7 +8,7 @@ namespace core.talleVia.types
 	/// Growable byte buffer: mLength bytes are in use out of mSize allocated, and only a buffer it
 	/// owns is ever reallocated.
 	/// </summary>
-	class otByteArray : prideDex, IByteArray
+	class otByteArray : otObject, IByteArray
 	{
 		protected byte[] mBytes;
 		protected int mLength;

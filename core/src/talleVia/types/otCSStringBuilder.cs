@@ -141,7 +141,7 @@ namespace core.talleVia.types
         /// <summary>
         /// Compares ordinally against either string type; any other object is unequal.
         /// </summary>
-        public override bool IsEqual(prideDex obj)
+        public override bool IsEqual(otObject obj)
         {
             otString ostring = obj as otString;
             if (ostring != null)

@@ -6,7 +6,7 @@ using System.Diagnostics;
 namespace core.talleVia.types
 {
 	[DebuggerDisplay("{mValue}")]
-	class otDouble : prideDex, IDouble
+	class otDouble : otObject, IDouble
 	{
 		protected double mValue = 0.0;
 

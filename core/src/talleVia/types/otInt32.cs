@@ -6,7 +6,7 @@ using System.Diagnostics;
 namespace core.talleVia.types
 {
 	[DebuggerDisplay("{mValue}")]
-	class otInt32 : prideDex, IInt32
+	class otInt32 : otObject, IInt32
 	{
 		int mValue = 0;
 

@@ -8,7 +8,7 @@ using System.Diagnostics;
 namespace core.talleVia.types
 {
 	[DebuggerDisplay("{mValue}")]
-	class otInt64 : prideDex, IInt64, IJsonSerializable
+	class otInt64 : otObject, IInt64, IJsonSerializable
 	{
 		protected long mValue;
 
@@ -150,7 +150,7 @@ namespace core.talleVia.types
 			}
 			return hashValue;
 		}
-		public override bool IsEqual(prideDex obj)
+		public override bool IsEqual(otObject obj)
 		{
 			otInt64 other = obj as otInt64;
 			if (other == null)
@@ -202,7 +202,7 @@ namespace core.talleVia.types
 			// see if we are talking about the same attribute.
 			if (!CanCompare(other, attributeNameRef) || (!other.CanCompare(this, attributeNameRef)))
 			{ // we will throw an exception and get outta here.
-				prideDex otogjNext = other as prideDex;
+				otObject otogjNext = other as otObject;
 				throw new otIncomparableException(GetType().Name, otogjNext.GetType().Name, null, attributeNameRef);
 			}
 			otInt64 int64 = other as otInt64;

@@ -6,7 +6,7 @@ using core.talleVia.util;
 
 namespace core.talleVia.types
 {
-  internal abstract class otMutableString : prideDex, IString, IJsonSerializable
+  internal abstract class otMutableString : otObject, IString, IJsonSerializable
   {
     #region Conversion.
 
@@ -118,7 +118,7 @@ namespace core.talleVia.types
 
     public virtual void AppendFormat(string format, params object[] args)
     {
-      Append(prideDexFactory.CreateFormatString(format, args));
+      Append(otObjectFactory.CreateFormatString(format, args));
     }
 
     public static otMutableString StringWithString(otString copy)
@@ -165,7 +165,7 @@ namespace core.talleVia.types
       // Both sides must accept the comparison, and any attribute name is refused.
       if (!CanCompare(other, attributeNameRef) || !other.CanCompare(this, attributeNameRef))
       {
-        prideDex otRightObject = other as prideDex;
+        otObject otRightObject = other as otObject;
         throw new otIncomparableException(GetType().Name, otRightObject.GetType().Name, null, attributeNameRef);
       }
 

@@ -5,7 +5,7 @@ using System;
 
 namespace core.talleVia.types
 {
-	internal abstract class otString : prideDex, IString
+	internal abstract class otString : otObject, IString
 	{
 		#region static utilities
 
@@ -135,8 +135,8 @@ namespace core.talleVia.types
 			if( !CanCompare( other, attributeNameRef ) ||
 				!other.CanCompare( this, attributeNameRef ) )
 			{
-				var obj = other as prideDex;
-				// obj is null when other is an otSortable that is not an prideDex, and GetType
+				var obj = other as otObject;
+				// obj is null when other is an otSortable that is not an otObject, and GetType
 				// would then throw.
 				exception = new otIncomparableException( GetType().Name, obj.GetType().Name, null, attributeNameRef );
 				throw exception;
@@ -173,7 +173,7 @@ namespace core.talleVia.types
 			return CompareToObject( other, null );
 		}
 
-		public override bool IsEqual( prideDex obj )
+		public override bool IsEqual( otObject obj )
 		{
 			var thatString = obj as IString;
 			// The equality check is case-sensitive, while Compare orders case-insensitively, so

@@ -3,7 +3,7 @@ using System;
 
 namespace core.talleVia.types
 {
-	class otUri : prideDex
+	class otUri : otObject
 	{
 		private string mOriginalString;
 

@@ -3,7 +3,7 @@ using System;
 
 namespace core.talleVia.types
 {
-	class otWeakReference<T> : prideDex where T : class
+	class otWeakReference<T> : otObject where T : class
 	{
 		private readonly WeakReference<T> _refObject;
 

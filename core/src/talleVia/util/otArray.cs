@@ -13,7 +13,7 @@ namespace core.talleVia.util
 	/// Read-only view backed by a List; mutation is left to otMutableArray.
 	/// </summary>
 	[DebuggerDisplay("Count = {Length()}")]
-	internal class otArray<T> : prideDex, IEnumerable<T>, IJsonSerializable where T : class, IObject
+	internal class otArray<T> : otObject, IEnumerable<T>, IJsonSerializable where T : class, IObject
 	{
 		protected List<T> mObjects;
 		
@@ -79,7 +79,7 @@ namespace core.talleVia.util
 			return retArray;
 		}
 		
-		public static otArray<U> CreateArrayFromObject<U>(U obj) where U : prideDex
+		public static otArray<U> CreateArrayFromObject<U>(U obj) where U : otObject
 		{
 			otArray<U> retArray = new otArray<U>();
 			
@@ -277,7 +277,7 @@ namespace core.talleVia.util
 		
 		internal IArrayList<T> ToList()
 		{
-			return prideDexFactory.CreateList<T>(RawData(), Length());
+			return otObjectFactory.CreateList<T>(RawData(), Length());
 		}
 	}
 }

@@ -10,7 +10,7 @@ namespace core.talleVia.util
 	/// A point in time held as UTC, stepped in whole days. Equals compares the calendar day only;
 	/// LessThan/GreaterThan compare the exact time.
 	/// </summary>
-	internal class otDate : prideDex
+	internal class otDate : otObject
 	{
 		public static readonly DateTime Epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
@@ -111,7 +111,7 @@ namespace core.talleVia.util
 			return other != null && mDate.Date == other.mDate.Date;
 		}
 
-		public override bool IsEqual(prideDex obj)
+		public override bool IsEqual(otObject obj)
 		{
 			return Equals(obj as otDate);
 		}

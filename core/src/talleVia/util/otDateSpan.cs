@@ -7,12 +7,12 @@ namespace core.talleVia.util
     /// An inclusive range from start to end, plus specific blackout dates and a weekday bitmask
     /// that GetNextDate and GetSpanLength skip.
     /// </summary>
-    internal class otDateSpan : prideDex
+    internal class otDateSpan : otObject
     {
         protected otDate mStart;
         protected otDate mEnd;
         protected otDate mCur;
-        protected otMutableArray<prideDex> mBlackoutDates;
+        protected otMutableArray<otObject> mBlackoutDates;
         protected int mBlackOutDayFlag;
 
         private void convHelper()
@@ -28,7 +28,7 @@ namespace core.talleVia.util
             // day.
             mEnd.Copy(mStart);
             mCur.Copy(mStart);
-            mBlackoutDates = new otMutableArray<prideDex>();
+            mBlackoutDates = new otMutableArray<otObject>();
             mBlackOutDayFlag = 0;
         }
 
@@ -122,7 +122,7 @@ namespace core.talleVia.util
             return mEnd;
         }
 
-        public virtual otMutableArray<prideDex> GetBlackoutDates()
+        public virtual otMutableArray<otObject> GetBlackoutDates()
         {
             return mBlackoutDates;
         }
@@ -140,7 +140,7 @@ namespace core.talleVia.util
             }
             else
             {
-                mBlackoutDates = new otMutableArray<prideDex>();
+                mBlackoutDates = new otMutableArray<otObject>();
             }
         }
 

@@ -11,85 +11,85 @@ namespace core.talleVia.util
     /// empty or cleared dictionary has null bins and every lookup returns false/null without
     /// hashing.
     /// </summary>
-    internal class otDictionary : prideDex, IDictionary, IJsonSerializable
+    internal class otDictionary : otObject, IDictionary, IJsonSerializable
     {
         protected int mTotalBins;
         protected otDictionaryListItem[] mBins;
 
         #region Convenience (TRANSITION) Method Bridges
-        public void SetValueForKey(otString key, prideDex value)
+        public void SetValueForKey(otString key, otObject value)
         {
-            SetValueForKey((prideDex)key, value);
+            SetValueForKey((otObject)key, value);
         }
 
-        public void SetValueForKey(otMutableString key, prideDex value)
+        public void SetValueForKey(otMutableString key, otObject value)
         {
-            SetValueForKey((prideDex)key, value);
+            SetValueForKey((otObject)key, value);
         }
 
         public void SetValueForKey(string key, otString value)
         {
-            SetValueForKey((otString)key, (prideDex)value);
+            SetValueForKey((otString)key, (otObject)value);
         }
 
         public void SetValueForKey(otString key, otString value)
         {
-            SetValueForKey(key, (prideDex)value);
+            SetValueForKey(key, (otObject)value);
         }
 
         public void SetValueForKey(otMutableString key, otString value)
         {
-            SetValueForKey(key.ToOTString(), (prideDex)value);
+            SetValueForKey(key.ToOTString(), (otObject)value);
         }
 
         public void SetValueForKey(string key, otMutableString value)
         {
-            SetValueForKey((otString)key, (prideDex)value);
+            SetValueForKey((otString)key, (otObject)value);
         }
 
         public void SetValueForKey(otString key, otMutableString value)
         {
-            SetValueForKey(key, (prideDex)value);
+            SetValueForKey(key, (otObject)value);
         }
 
         public void SetValueForKey(otMutableString key, otMutableString value)
         {
-            SetValueForKey(key.ToOTString(), (prideDex)value);
+            SetValueForKey(key.ToOTString(), (otObject)value);
         }
 
         public void SetValueForKey(Int64 key, core.talleVia.prideDexs.windows.IObject value)
         {
-            SetValueForKey(key, (prideDex)value);
+            SetValueForKey(key, (otObject)value);
         }
 
-        public prideDex GetValueForKey(otMutableString key)
+        public otObject GetValueForKey(otMutableString key)
         {
-            return GetValueForKey((prideDex)key);
+            return GetValueForKey((otObject)key);
         }
 
-        public prideDex GetValueForKey(otString key)
+        public otObject GetValueForKey(otString key)
         {
-            return GetValueForKey((prideDex)key);
+            return GetValueForKey((otObject)key);
         }
 
         public bool RemoveValueForKey(otMutableString key)
         {
-            return RemoveValueForKey((prideDex)key);
+            return RemoveValueForKey((otObject)key);
         }
 
         public bool RemoveValueForKey(otString key)
         {
-            return RemoveValueForKey((prideDex)key);
+            return RemoveValueForKey((otObject)key);
         }
 
         public bool ContainsKey(otMutableString key)
         {
-            return ContainsKey((prideDex)key);
+            return ContainsKey((otObject)key);
         }
 
         public bool ContainsKey(otString key)
         {
-            return ContainsKey((prideDex)key);
+            return ContainsKey((otObject)key);
         }
 
         public void AddKeyValuePairsFromDelimitedString(string dataString)
@@ -200,12 +200,12 @@ namespace core.talleVia.util
             mBins = null;
         }
 
-        public virtual bool ContainsKey(prideDex key)
+        public virtual bool ContainsKey(otObject key)
         {
             return containsKey(key);
         }
 
-        protected virtual bool containsKey(prideDex key)
+        protected virtual bool containsKey(otObject key)
         {
             var retVal = false;
 
@@ -227,7 +227,7 @@ namespace core.talleVia.util
             return retVal;
         }
 
-        public virtual prideDex GetValueForKey(prideDex key)
+        public virtual otObject GetValueForKey(otObject key)
         {
             var v = getListItemForKey(key);
             if (v != null)
@@ -237,7 +237,7 @@ namespace core.talleVia.util
             return null;
         }
 
-        protected virtual otDictionaryListItem getListItemForKey(prideDex key)
+        protected virtual otDictionaryListItem getListItemForKey(otObject key)
         {
             otDictionaryListItem retVal = null;
             if (mBins != null && key != null)
@@ -260,7 +260,7 @@ namespace core.talleVia.util
         /// same hash but different content still fall through to IsEqual, so collisions resolve
         /// correctly.
         /// </summary>
-        protected virtual bool doesListItemRepresentThisKey(otDictionaryListItem listItem, prideDex key)
+        protected virtual bool doesListItemRepresentThisKey(otDictionaryListItem listItem, otObject key)
         {
             if (listItem == null)
             {
@@ -310,9 +310,9 @@ namespace core.talleVia.util
         /// <summary>
         /// Keys come out in bin order, then newest-first within a bin, not in insertion order.
         /// </summary>
-        public virtual otArray<prideDex> GetKeys()
+        public virtual otArray<otObject> GetKeys()
         {
-            var retVal = new otMutableArray<prideDex>();
+            var retVal = new otMutableArray<otObject>();
             if (mBins != null)
             {
                 for (var i = 0; i < mTotalBins; i++)
@@ -330,12 +330,12 @@ namespace core.talleVia.util
         }
 
         #region Interface IDictionary (Continued)
-        public virtual void SetValueForKey(prideDex key, prideDex value)
+        public virtual void SetValueForKey(otObject key, otObject value)
         {
             setValueForKey(key, value);
         }
 
-        protected virtual void setValueForKey(prideDex key, prideDex value)
+        protected virtual void setValueForKey(otObject key, otObject value)
         {
             // A null key or null value is silently ignored; null cannot be stored to mean
             // "absent".
@@ -376,12 +376,12 @@ namespace core.talleVia.util
         }
 
         #region Interface IDictionary (Continued)
-        public virtual bool RemoveValueForKey(prideDex key)
+        public virtual bool RemoveValueForKey(otObject key)
         {
             return removeListItemForKey(key);
         }
 
-        protected virtual bool removeListItemForKey(prideDex key)
+        protected virtual bool removeListItemForKey(otObject key)
         {
             if (mBins != null && key != null)
             {
@@ -427,14 +427,14 @@ namespace core.talleVia.util
             return retVal;
         }
 
-        public virtual void SetValueForKey(Int64 key, prideDex value)
+        public virtual void SetValueForKey(Int64 key, otObject value)
         {
             var newKey = new otInt64(key, true);
             SetValueForKey(newKey, value);
             newKey = null;
         }
 
-        public virtual prideDex GetValueForKey(Int64 key)
+        public virtual otObject GetValueForKey(Int64 key)
         {
             var newKey = new otInt64(key, true);
             var retVal = GetValueForKey(newKey);
@@ -458,7 +458,7 @@ namespace core.talleVia.util
             return retVal;
         }
 
-        public virtual void SetValueForKey(string key, prideDex value)
+        public virtual void SetValueForKey(string key, otObject value)
         {
             var newKey = otString.CreateString(key);
             SetValueForKey(newKey, value);
@@ -474,7 +474,7 @@ namespace core.talleVia.util
             newKey = null;
         }
 
-        public virtual prideDex GetValueForKey(string key)
+        public virtual otObject GetValueForKey(string key)
         {
             var newKey = otString.CreateString(key);
             var retVal = GetValueForKey(newKey);
@@ -495,9 +495,9 @@ namespace core.talleVia.util
         /// <summary>
         /// Entries with a null value are skipped, so GetValues can be shorter than GetKeys.
         /// </summary>
-        public virtual otArray<prideDex> GetValues()
+        public virtual otArray<otObject> GetValues()
         {
-            var retVal = new otMutableArray<prideDex>();
+            var retVal = new otMutableArray<otObject>();
 
             if (mBins != null)
             {
@@ -519,9 +519,9 @@ namespace core.talleVia.util
         /// Lookup is all-or-nothing: if any key is missing, the method returns null rather than a
         /// partial array. A null key list yields an empty array.
         /// </summary>
-        public virtual otArray<prideDex> GetValuesForKeys(otArray<prideDex> keys)
+        public virtual otArray<otObject> GetValuesForKeys(otArray<otObject> keys)
         {
-            var retVal = new otMutableArray<prideDex>();
+            var retVal = new otMutableArray<otObject>();
             if (keys != null)
             {
                 var length = keys.Length();
@@ -684,7 +684,7 @@ namespace core.talleVia.util
                     {
                         var key = keyAndValue.GetAt(0);
                         var value = keyAndValue.GetAt(1);
-                        prideDex v = value;
+                        otObject v = value;
                         // Integer is tried before floating point, so "12" becomes otInt64 and
                         // "1.5" becomes otDouble. Unescaping applies only to values that are not
                         // numeric.
@@ -742,7 +742,7 @@ namespace core.talleVia.util
                     {
                         var key = keyAndValue.GetAt(0);
                         var value = keyAndValue.GetAt(1);
-                        prideDex v = value;
+                        otObject v = value;
                         if (value.IsNumber())
                         {
                             v = new otInt64(value.ToINT64());
@@ -800,7 +800,7 @@ namespace core.talleVia.util
             {
                 var key = keys.GetAt(i);
                 var value = jsonObject.GetValue(key.ToPlatformString());
-                dictionary.SetValueForKey(key, value.ToPrideDex());
+                dictionary.SetValueForKey(key, value.ToOtObject());
             }
             return dictionary;
         }

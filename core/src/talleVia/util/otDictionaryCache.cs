@@ -11,8 +11,8 @@ namespace core.talleVia.util
     internal class otDictionaryCache : otDictionary
     {
         private int mCacheSize;
-        private readonly LinkedList<prideDex> mUseOrder = new LinkedList<prideDex>();
-        private readonly Dictionary<prideDex, LinkedListNode<prideDex>> mUseNodes = new Dictionary<prideDex, LinkedListNode<prideDex>>(new KeyComparer());
+        private readonly LinkedList<otObject> mUseOrder = new LinkedList<otObject>();
+        private readonly Dictionary<otObject, LinkedListNode<otObject>> mUseNodes = new Dictionary<otObject, LinkedListNode<otObject>>(new KeyComparer());
 
         public otDictionaryCache() : this(256)
         {
@@ -29,7 +29,7 @@ namespace core.talleVia.util
             trim();
         }
 
-        public override prideDex GetValueForKey(prideDex key)
+        public override otObject GetValueForKey(otObject key)
         {
             var value = base.GetValueForKey(key);
             if (value != null)
@@ -39,7 +39,7 @@ namespace core.talleVia.util
             return value;
         }
 
-        public override void SetValueForKey(prideDex key, prideDex value)
+        public override void SetValueForKey(otObject key, otObject value)
         {
             base.SetValueForKey(key, value);
             if (key != null && value != null)
@@ -49,9 +49,9 @@ namespace core.talleVia.util
             }
         }
 
-        public override bool RemoveValueForKey(prideDex key)
+        public override bool RemoveValueForKey(otObject key)
         {
-            LinkedListNode<prideDex> node;
+            LinkedListNode<otObject> node;
             if (key != null && mUseNodes.TryGetValue(key, out node))
             {
                 mUseNodes.Remove(key);
@@ -67,9 +67,9 @@ namespace core.talleVia.util
             base.Clear();
         }
 
-        private void touch(prideDex key)
+        private void touch(otObject key)
         {
-            LinkedListNode<prideDex> node;
+            LinkedListNode<otObject> node;
             if (mUseNodes.TryGetValue(key, out node))
             {
                 mUseOrder.Remove(node);
@@ -92,14 +92,14 @@ namespace core.talleVia.util
         /// <summary>
         /// Matches keys the way the dictionary does: by GetHash, then IsEqual.
         /// </summary>
-        private class KeyComparer : IEqualityComparer<prideDex>
+        private class KeyComparer : IEqualityComparer<otObject>
         {
-            public bool Equals(prideDex x, prideDex y)
+            public bool Equals(otObject x, otObject y)
             {
                 return ReferenceEquals(x, y) || (x != null && y != null && x.GetHash() == y.GetHash() && x.IsEqual(y));
             }
 
-            public int GetHashCode(prideDex obj)
+            public int GetHashCode(otObject obj)
             {
                 return obj.GetHash().GetHashCode();
             }

@@ -8,19 +8,19 @@ namespace core.talleVia.util
 	/// </summary>
 	internal class otDictionaryListItem
 	{
-		private readonly prideDex mKey;
-		private readonly prideDex mValue;
+		private readonly otObject mKey;
+		private readonly otObject mValue;
 		private readonly long mKeyHash;
 		private otDictionaryListItem mNext;
 
-		public otDictionaryListItem(prideDex key, prideDex value)
+		public otDictionaryListItem(otObject key, otObject value)
 		{
 			mKey = key;
 			mValue = value;
 			mKeyHash = key.GetHash();
 		}
 
-		public prideDex GetKey()
+		public otObject GetKey()
 		{
 			return mKey;
 		}
@@ -30,7 +30,7 @@ namespace core.talleVia.util
 			return mKeyHash;
 		}
 
-		public prideDex GetValue()
+		public otObject GetValue()
 		{
 			return mValue;
 		}

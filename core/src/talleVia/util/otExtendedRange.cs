@@ -5,7 +5,7 @@ namespace core.talleVia.util
 	/// <summary>
 	/// A range of 64-bit ids from start to end, both included.
 	/// </summary>
-	internal class otExtendedRange : prideDex
+	internal class otExtendedRange : otObject
 	{
 		protected long mRangeStart;
 		protected long mRangeEnd;

@@ -7,7 +7,7 @@ namespace core.talleVia.util
     /// <summary>
     /// Holds a title and a snapshot of items.
     /// </summary>
-    internal class otGroup<T> : prideDex
+    internal class otGroup<T> : otObject
         where T : class
         , IObject
     {

@@ -15,7 +15,7 @@ namespace core.talleVia.util
 	/// Offsets are positions in the string being tagged; a word that ends after its last text was
 	/// reported in an earlier string gets offset -1.
 	/// </summary>
-	internal class otLinguisticTagger : prideDex
+	internal class otLinguisticTagger : otObject
 	{
 		private otLinguisticTaggerDelegate mDelegate;
 		private bool mInWord;

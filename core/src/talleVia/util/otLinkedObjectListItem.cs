@@ -7,18 +7,18 @@ namespace core.talleVia.util
     /// Singly linked node used by otQueue. It holds one payload and a link to the next node, which
     /// is null at the tail.
     /// </summary>
-    internal class otLinkedObjectListItem : prideDex
+    internal class otLinkedObjectListItem : otObject
     {
-        protected prideDex mItemData;
+        protected otObject mItemData;
         protected otLinkedObjectListItem mNextQueueItem;
 
-        public otLinkedObjectListItem(prideDex data)
+        public otLinkedObjectListItem(otObject data)
         {
 
             mItemData = data;
             mNextQueueItem = null;
         }
-        public virtual prideDex getItemData()
+        public virtual otObject getItemData()
         {
             return mItemData;
         }

@@ -40,7 +40,7 @@ namespace core.talleVia.util
 			mSizeIncrement = 10;
 		}
 		
-		public static otMutableArray<U> CreateMutableArrayFromObject<U>(U obj) where U : prideDex
+		public static otMutableArray<U> CreateMutableArrayFromObject<U>(U obj) where U : otObject
 		{
 			otMutableArray<U> retArray = new otMutableArray<U>();
 			
@@ -283,7 +283,7 @@ namespace core.talleVia.util
 				return default(T);
 			}
 			
-			int _index = this.mObjects.BinarySearch(_object, prideDex.GetComparer<T>());
+			int _index = this.mObjects.BinarySearch(_object, otObject.GetComparer<T>());
 			
 			if(_index < 0)
 			{
@@ -338,12 +338,12 @@ namespace core.talleVia.util
 		
 		public virtual IArray<T> ToArray()
 		{
-			return prideDexFactory.CreateArray(RawData(), Length(), true);
+			return otObjectFactory.CreateArray(RawData(), Length(), true);
 		}
 		
 		public virtual void Sort()
 		{
-			this.mObjects.Sort(prideDex.GetComparer<T>());
+			this.mObjects.Sort(otObject.GetComparer<T>());
 		}
 		
 		public virtual void SortWith(IObjectComparator<T> comparator)
@@ -355,7 +355,7 @@ namespace core.talleVia.util
 			
 			// OrderBy is a stable sort, unlike List.Sort in Sort(), so equal items keep their
 			// relative order.
-			this.mObjects = this.mObjects.OrderBy(x => x, new prideDex.prideDexComparator<T>(comparator)).ToList();
+			this.mObjects = this.mObjects.OrderBy(x => x, new otObject.otObjectComparator<T>(comparator)).ToList();
 		}
 		
 		/// <summary>

@@ -3,7 +3,7 @@ using core.talleVia.prideDexs;
 
 namespace core.talleVia.util
 {
-    internal class otPid : prideDex
+    internal class otPid : otObject
     {
         protected double mImax;
         protected double mImin;

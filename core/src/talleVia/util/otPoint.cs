@@ -6,7 +6,7 @@ namespace core.talleVia.util
     /// <summary>
     /// Mutable 2D point with public fields. The default constructor gives (0, 0).
     /// </summary>
-    internal class otPoint : prideDex
+    internal class otPoint : otObject
     {
         public double x;
         public double y;

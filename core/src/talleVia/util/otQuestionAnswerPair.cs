@@ -9,7 +9,7 @@ namespace core.talleVia.util
     /// A question posted as a notification for a UI to present. The answer comes back through the
     /// notification named by notificationWhenDone.
     /// </summary>
-    internal class otQuestionAnswerPair : prideDex
+    internal class otQuestionAnswerPair : otObject
     {
         /// <summary>
         /// Type codes stored in mQuestionType. GetQuestionType returns one of these values.
@@ -24,7 +24,7 @@ namespace core.talleVia.util
 
         protected otMutableString mNotificationWhenDone;
 
-        protected prideDex mData;
+        protected otObject mData;
 
         protected otArray<otMutableString> mMultipleChoiceOptions;
         protected otMutableString mTextAnswer;
@@ -37,14 +37,14 @@ namespace core.talleVia.util
         /// The question is posted delayed with a null sender under a fixed name. Listeners answer
         /// it by calling one of the Answer methods on the pair.
         /// </summary>
-        public static void AskTextQuestion(string optionalTitle, string question, string notificationWhenDone, prideDex data)
+        public static void AskTextQuestion(string optionalTitle, string question, string notificationWhenDone, otObject data)
         {
             otQuestionAnswerPair pair = new otQuestionAnswerPair(TextQuestionAnswer, optionalTitle, question, null, notificationWhenDone, data);
             otNotificationCenter.Instance().PostNotificationDelayed(null, "TextQuestion", pair);
             pair = null;
         }
 
-        public static void AskMulipleChoiceQuestion(string optionalTitle, string question, otArray<otMutableString> choices, int cancelIndex, string notificationWhenDone, prideDex data)
+        public static void AskMulipleChoiceQuestion(string optionalTitle, string question, otArray<otMutableString> choices, int cancelIndex, string notificationWhenDone, otObject data)
         {
             otQuestionAnswerPair pair = new otQuestionAnswerPair(MultipleChoiceQuestionAnswer, optionalTitle, question, choices, notificationWhenDone, data);
 
@@ -54,7 +54,7 @@ namespace core.talleVia.util
             pair = null;
         }
 
-        public static void AskYesNoQuestion(string optionalTitle, string question, string notificationWhenDone, prideDex data)
+        public static void AskYesNoQuestion(string optionalTitle, string question, string notificationWhenDone, otObject data)
         {
             otQuestionAnswerPair pair = new otQuestionAnswerPair(YesNoQuestionAnswer, optionalTitle, question, null, notificationWhenDone, data);
 
@@ -62,7 +62,7 @@ namespace core.talleVia.util
             pair = null;
         }
 
-        public otQuestionAnswerPair(int questionType, string optionalTitle, string question, otArray<otMutableString> choices, string notificationWhenDone, prideDex data)
+        public otQuestionAnswerPair(int questionType, string optionalTitle, string question, otArray<otMutableString> choices, string notificationWhenDone, otObject data)
         {
             mQuestionType = questionType;
 
@@ -104,7 +104,7 @@ namespace core.talleVia.util
             return mMultipleChoiceOptions;
         }
 
-        public virtual prideDex GetData()
+        public virtual otObject GetData()
         {
             return mData;
         }

@@ -7,7 +7,7 @@ namespace core.talleVia.util
     /// FIFO queue over linked nodes. Null objects are never stored, so a null from Peek or Pop
     /// means the queue is empty.
     /// </summary>
-    internal class otQueue : prideDex
+    internal class otQueue : otObject
     {
         protected otLinkedObjectListItem mQueueRoot;
         protected otLinkedObjectListItem mQueueTail;
@@ -30,7 +30,7 @@ namespace core.talleVia.util
             mQueueLength = 0;
         }
 
-        public virtual void Push(prideDex obj)
+        public virtual void Push(otObject obj)
         {
             if (obj != null)
             {
@@ -55,7 +55,7 @@ namespace core.talleVia.util
             }
         }
 
-        public virtual prideDex Peek()
+        public virtual otObject Peek()
         {
             if (mQueueRoot != null)
             {
@@ -68,9 +68,9 @@ namespace core.talleVia.util
         /// <summary>
         /// Returns null on an empty queue and then leaves the count unchanged.
         /// </summary>
-        public virtual prideDex Pop()
+        public virtual otObject Pop()
         {
-            prideDex mQueueData = null;
+            otObject mQueueData = null;
             otLinkedObjectListItem mNextItem = null;
 
             if (mQueueRoot != null)

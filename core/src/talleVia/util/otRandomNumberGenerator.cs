@@ -3,7 +3,7 @@ using core.talleVia.prideDexs;
 
 namespace core.talleVia.util
 {
-    internal abstract class otRandomNumberGenerator : prideDex
+    internal abstract class otRandomNumberGenerator : otObject
     {
         public static otRandomNumberGenerator CreateInstance()
         {

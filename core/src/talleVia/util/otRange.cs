@@ -6,7 +6,7 @@ namespace core.talleVia.util
     /// <summary>
     /// Location -1 marks an empty or unset range.
     /// </summary>
-    internal class otRange : prideDex
+    internal class otRange : otObject
     {
 
         protected int mLocation;

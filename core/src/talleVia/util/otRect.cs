@@ -8,7 +8,7 @@ namespace core.talleVia.util
     /// Rectangle made of an origin point and a size. Both are separate mutable objects owned by
     /// this rect.
     /// </summary>
-    internal class otRect : prideDex
+    internal class otRect : otObject
     {
 
 

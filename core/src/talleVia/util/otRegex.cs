@@ -5,7 +5,7 @@ using core.talleVia.prideDexs;
 
 namespace core.talleVia.util
 {
-    internal class otRegex : prideDex
+    internal class otRegex : otObject
     {
         private readonly Regex _backingRegex;
 

@@ -6,7 +6,7 @@ namespace core.talleVia.util
     /// <summary>
     /// Mutable width and height. The default constructor gives zero by zero.
     /// </summary>
-    internal class otSize : prideDex
+    internal class otSize : otObject
     {
         public double width;
         public double height;

@@ -6,7 +6,7 @@ namespace core.talleVia.util
     /// LIFO stack whose top is the last array element. Nulls are refused, so a null from Pop or
     /// Peek means the stack is empty.
     /// </summary>
-    internal class otStack<T> : prideDex where T : class, IObject
+    internal class otStack<T> : otObject where T : class, IObject
     {
 
         protected otMutableArray<T> mStack;

@@ -5,7 +5,7 @@ using core.talleVia.types;
 
 namespace core.talleVia.util
 {
-    internal class otStringPool : prideDex
+    internal class otStringPool : otObject
     {
 
         private static otStringPool mInstance = null;

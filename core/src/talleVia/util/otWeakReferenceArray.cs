@@ -9,7 +9,7 @@ namespace core.talleVia.util
     /// List of weak references, so listed objects can still be collected. Dead entries stay in the
     /// list until GetAliveObjects or Remove prunes them.
     /// </summary>
-    internal class otWeakReferenceArray : prideDex
+    internal class otWeakReferenceArray : otObject
     {
 
         protected otThreadMutex mLock;

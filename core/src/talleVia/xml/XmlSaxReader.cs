@@ -16,7 +16,7 @@ using JetBrains.Annotations;
 using static core.deprecated.dortaRia.common.otEnum;
 
 namespace core.talleVia.xml {
-  internal class XmlSaxReader : prideDex, ISaxReader {
+  internal class XmlSaxReader : otObject, ISaxReader {
     private CancellationTokenSource _cts;
 
     private class ReadStreamAdapter : Stream {

@@ -10,7 +10,7 @@ using core.talleVia.exception;
 using core.talleVia.zip;
 
 namespace core.talleVia.zip {
-internal class otZipArchive : prideDex {
+internal class otZipArchive : otObject {
 
 	private void convHelper() {
 	}

@@ -46,7 +46,7 @@ namespace core.evdaTix.builder.domTransforms
 	/// block_index row per block. One instance can serve several spine documents, since the word
 	/// tagger sequence stays open across Transform calls.
 	/// </summary>
-	internal class otDomAssignBlockIds : prideDex, otLinguisticTaggerDelegate
+	internal class otDomAssignBlockIds : otObject, otLinguisticTaggerDelegate
 	{
 		private otMutableArray<otString> mWordCollectorForHashing;
 		private otMutableString mTextContentInBlockCollector;

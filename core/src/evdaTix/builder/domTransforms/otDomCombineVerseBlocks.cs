@@ -24,7 +24,7 @@ namespace core.evdaTix.builder.domTransforms
 	/// Moves data-verse markers onto a neighbouring block element that has a block id, so that a
 	/// verse can be found through its block.
 	/// </summary>
-	internal class otDomCombineVerseBlocks : prideDex
+	internal class otDomCombineVerseBlocks : otObject
 	{
 		private void convHelper()
 		{

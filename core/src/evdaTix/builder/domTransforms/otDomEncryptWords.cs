@@ -52,7 +52,7 @@ namespace core.evdaTix.builder.domTransforms
 	/// Replaces each word in the text nodes with a base-59 dictionary id token, and builds the
 	/// dictionary that is written to dictionary.otd.
 	/// </summary>
-	internal class otDomEncryptWords : prideDex, otLinguisticTaggerDelegate
+	internal class otDomEncryptWords : otObject, otLinguisticTaggerDelegate
 	{
 		private otLinguisticTagger mWordTagger;
 		private otMutableString mDRMCurrentText;
@@ -128,7 +128,7 @@ namespace core.evdaTix.builder.domTransforms
 			mWordTagger.BeginStringTaggingSequence();
 			_collectWords(node, uniqueWords);
 			mWordTagger.EndStringTaggingSequence();
-			otMutableArray<prideDex> wdOccurArray = uniqueWords.GetValues() as otMutableArray<prideDex>;
+			otMutableArray<otObject> wdOccurArray = uniqueWords.GetValues() as otMutableArray<otObject>;
 			wdOccurArray.Sort();
 			for (int i = 0; i < wdOccurArray.Length(); i++)
 			{

@@ -10,7 +10,7 @@ using core.talleVia.xml.sax2.nodes;
 namespace core.evdaTix.builder.domTransforms
 {
 
-    internal class otDomOTPubForm : prideDex
+    internal class otDomOTPubForm : otObject
     {
         public otDomOTPubForm()
         {
@@ -105,12 +105,12 @@ namespace core.evdaTix.builder.domTransforms
             // lemmas filled in and the same key checks.
             if (element.GetAttr("data-parse") != null)
             {
-                otArray<otDictionary> parsingData = core.sybeTor.parsingInfo.otParsingHistoryData.ParsingDataForParsingTag(otJsonUtility.Parse(element.GetAttr("data-parse")).ToPrideDex());
+                otArray<otDictionary> parsingData = core.sybeTor.parsingInfo.otParsingHistoryData.ParsingDataForParsingTag(otJsonUtility.Parse(element.GetAttr("data-parse")).ToOtObject());
                 for (int k = 0; k < parsingData.Length(); k++)
                 {
                     otDictionary parseEntry = parsingData.GetAt(k);
                     otString strongsValue = parseEntry.GetValueForKey("strongs") as otString;
-                    prideDex lemma = parseEntry.GetValueForKey("lemma");
+                    otObject lemma = parseEntry.GetValueForKey("lemma");
                     // A lemma already present is never overwritten; a Strong's number with no
                     // match in the lookup leaves the entry without one.
                     if (strongsValue != null && lemma == null)
@@ -122,7 +122,7 @@ namespace core.evdaTix.builder.domTransforms
                         }
                     }
                     // A null key list is treated as an empty dictionary and stops the build.
-                    otArray<prideDex> keys = parseEntry.GetKeys();
+                    otArray<otObject> keys = parseEntry.GetKeys();
                     if (keys == null)
                     {
                         throw new evdaTixException(otString.StringWithFormat("data-parse contains an empty JSON dictionary. %1$@", new object[]

@@ -8,7 +8,7 @@ using core.sybeTor.location;
 
 namespace core.evdaTix.builder.util
 {
-	internal class otPubDomNode : prideDex
+	internal class otPubDomNode : otObject
 	{
 		protected otXmlNode mNode;
 		protected otDocumentLocation mLocation;

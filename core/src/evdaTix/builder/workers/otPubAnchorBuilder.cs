@@ -8,7 +8,7 @@ using core.otData.sql;
 using core.talleVia.xml.sax2.nodes;
 namespace core.evdaTix.builder.workers
 {
-	class otPubAnchorBuilder : prideDex
+	class otPubAnchorBuilder : otObject
 	{
 		private otSQLDatabase mDb;
 

@@ -10,7 +10,7 @@ using core.talleVia.xml.sax2.nodes;
 
 namespace core.evdaTix.builder.workers
 {
-	class otPubDictionaryBuilder : prideDex
+	class otPubDictionaryBuilder : otObject
 	{
 		private otSQLDatabase mDb;
 

@@ -13,7 +13,7 @@ using core.talleVia.xml.sax2.nodes;
  */
 namespace core.evdaTix.builder.workers
 {
-	class otPubDomWriter : prideDex
+	class otPubDomWriter : otObject
 	{
 		private long mProductId;
 		private long mFileIndex;

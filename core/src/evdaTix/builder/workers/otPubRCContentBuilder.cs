@@ -21,7 +21,7 @@ namespace core.evdaTix.builder.workers
     /// media_locations or 3 cross_reference_groups, with verse ranges and entities hanging off that
     /// row.
     /// </summary>
-    class otPubRCContentBuilder : prideDex
+    class otPubRCContentBuilder : otObject
     {
         private otSQLDatabase mDb;
 

@@ -16,7 +16,7 @@ namespace core.evdaTix.builder.workers
 	/// Walks one spine item's DOM, feeds text to a linguistic tagger and sends each word to that
 	/// spine's search index builder. It also writes the per-block word count back to block_index.
 	/// </summary>
-	internal class otPubSearchIndexBuilder : prideDex, otLinguisticTaggerDelegate
+	internal class otPubSearchIndexBuilder : otObject, otLinguisticTaggerDelegate
 	{
 		private otSQLDatabase mBlocksDb;
 		private otLinguisticTagger mWordTagger;
@@ -141,7 +141,7 @@ namespace core.evdaTix.builder.workers
 				}
 				if(elem.GetAttr("data-parse") != null)
 				{
-					otArray<otDictionary> parsingArrayOfDicts = otParsingHistoryData.ParsingDataForParsingTag(otJsonUtility.Parse(elem.GetAttr("data-parse")).ToPrideDex());
+					otArray<otDictionary> parsingArrayOfDicts = otParsingHistoryData.ParsingDataForParsingTag(otJsonUtility.Parse(elem.GetAttr("data-parse")).ToOtObject());
 
 					for(int i = 0; i < parsingArrayOfDicts.Length(); i++)
 					{
@@ -149,20 +149,20 @@ namespace core.evdaTix.builder.workers
 
 						IString parsingStrongs = currParsingData.GetValueForKey("strongs") as IString;
 						IString parsingGK = currParsingData.GetValueForKey("gk") as IString;
-						prideDex result3 = currParsingData.GetValueForKey("lemma");
+						otObject result3 = currParsingData.GetValueForKey("lemma");
 						// "lemma" and "parse" may be a single string or an array. Both are
 						// normalised to an array so one loop handles them.
-						otMutableArray<prideDex> parsingLemmas = result3 as otMutableArray<prideDex>;
+						otMutableArray<otObject> parsingLemmas = result3 as otMutableArray<otObject>;
 						if(parsingLemmas == null && result3 is IString)
 						{
-							parsingLemmas = new otMutableArray<prideDex>();
+							parsingLemmas = new otMutableArray<otObject>();
 							parsingLemmas.Append(result3);
 						}
-						prideDex result = currParsingData.GetValueForKey("parse");
-						otMutableArray<prideDex> parsingParses = result as otMutableArray<prideDex>;
+						otObject result = currParsingData.GetValueForKey("parse");
+						otMutableArray<otObject> parsingParses = result as otMutableArray<otObject>;
 						if(parsingParses == null && result is IString)
 						{
-							parsingParses = new otMutableArray<prideDex>();
+							parsingParses = new otMutableArray<otObject>();
 							parsingParses.Append(result);
 						}
 
@@ -339,7 +339,7 @@ namespace core.evdaTix.builder.workers
 		{
 			if(mSearchIndexes.GetNumberOfKeys() != 0)
 			{
-				otArray<prideDex> searchIndexes = mSearchIndexes.GetValues();
+				otArray<otObject> searchIndexes = mSearchIndexes.GetValues();
 				for(int i = 0; i < searchIndexes.Length(); i++)
 				{
 					InvertedIndexSearchFileBuilder aSearchIndex = searchIndexes.GetAt(i) as InvertedIndexSearchFileBuilder;

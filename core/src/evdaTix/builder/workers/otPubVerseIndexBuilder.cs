@@ -16,7 +16,7 @@ namespace core.evdaTix.builder.workers
 	/// Writes book_index, chapter_index and verse_index rows. Each row gives the packed file
 	/// location, block id and word offset where a book, chapter or verse begins in a spine item.
 	/// </summary>
-	internal class otPubVerseIndexBuilder : prideDex, otLinguisticTaggerDelegate
+	internal class otPubVerseIndexBuilder : otObject, otLinguisticTaggerDelegate
 	{
 		private otSQLDatabase mDb;
 		private otLinguisticTagger mWordTagger;

@@ -15,7 +15,7 @@ namespace core.melreTor.webTextView.util
     /// Starts a location change in the page, then waits for the page's stage-two notification
     /// before running the full change.
     /// </summary>
-    internal class otChangeLocationTask : prideDex, ITask
+    internal class otChangeLocationTask : otObject, ITask
     {
         private otWebTextView mContext;
         private otDocumentLocation mLocation;
@@ -56,7 +56,7 @@ namespace core.melreTor.webTextView.util
             }
         }
 
-        public override void HandleNotification(prideDex sender, string name, prideDex data)
+        public override void HandleNotification(otObject sender, string name, otObject data)
         {
             // Notifications from other web text views are ignored, so each task reacts only to its
             // own view.

@@ -19,7 +19,7 @@ namespace core.melreTor.webTextView.util
     /// Carries what the page reports about one activated hyperlink: type, href, target, raw data,
     /// on-screen rectangle and the resolved anchor location.
     /// </summary>
-    internal class otHyperlinkContext : prideDex, IHyperlinkContext
+    internal class otHyperlinkContext : otObject, IHyperlinkContext
     {
         protected long mWindowId;
         protected otString mHREF;
@@ -126,7 +126,7 @@ namespace core.melreTor.webTextView.util
                 return null;
             }
 
-            otString hyperlinkData = mHyperlinkData.ToPrideDex() as otString;
+            otString hyperlinkData = mHyperlinkData.ToOtObject() as otString;
 
             if (hyperlinkData == null) {
                 return null;
@@ -227,7 +227,7 @@ namespace core.melreTor.webTextView.util
             // "data-parse" arrives as XML-escaped JSON text; it is unescaped, parsed and stored
             // back into the same data object so consumers always see an array.
             IJsonValue dataParseJson = data == null ? null : data.GetValue("data-parse");
-            otString str = dataParseJson == null ? null : dataParseJson.ToPrideDex() as otString;
+            otString str = dataParseJson == null ? null : dataParseJson.ToOtObject() as otString;
             
             if (str != null) {
                 str = otStringUtilities.CreateStringByUnescapingEntitiesForXML(str).ToOTString();

@@ -11,7 +11,7 @@ namespace core.melreTor.webTextView.util
     /// Runs one event message from the page, which may hold a single event object or an array of
     /// them.
     /// </summary>
-    internal class otJavaScriptEventTask : prideDex, ITask
+    internal class otJavaScriptEventTask : otObject, ITask
     {
         private otWebTextView mContext;
         private otString mData;

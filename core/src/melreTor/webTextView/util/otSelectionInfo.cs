@@ -11,7 +11,7 @@ namespace core.melreTor.webTextView.util
     /// Selection reported by the page: its location range, on-screen rectangle, text, whether it
     /// covers verses, and any word parsings.
     /// </summary>
-    internal class otSelectionInfo : prideDex, ISelectionInfo
+    internal class otSelectionInfo : otObject, ISelectionInfo
     {
         private otLocationRange mLocationRange;
         private otRect          mClientPosition;

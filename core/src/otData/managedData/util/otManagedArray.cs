@@ -1,11 +1,11 @@
 namespace core.otData.managedData.util
 {
     using core.talleVia.util;
-    using prideDex = core.talleVia.prideDexs.prideDex;
+    using otObject = core.talleVia.prideDexs.otObject;
     /// <summary>
     /// Read-only view over a list of objects kept in order by their index.
     /// </summary>
-    internal class otManagedArray : prideDex
+    internal class otManagedArray : otObject
     {
         private void convHelper() { }
 
@@ -14,7 +14,7 @@ namespace core.otData.managedData.util
         /// </summary>
         public otManagedArray()
         {
-            mObjects = new otMutableArray<prideDex>();
+            mObjects = new otMutableArray<otObject>();
         }
 
         /// <summary>
@@ -40,6 +40,6 @@ namespace core.otData.managedData.util
         /// <summary>
         /// <para>Internal: Don't use externally (until refactored).</para>
         /// </summary>
-        protected otMutableArray<prideDex> mObjects;
+        protected otMutableArray<otObject> mObjects;
     }
 }

@@ -1,6 +1,6 @@
 namespace core.otData.managedData.util
 {
-    using prideDex = core.talleVia.prideDexs.prideDex;
+    using otObject = core.talleVia.prideDexs.otObject;
     /// <summary>
     /// Mutable ordered list that, when index updating is on, keeps each item's stored index equal
     /// to its position in the list and reports changes to the container.
@@ -54,8 +54,8 @@ namespace core.otData.managedData.util
         
         virtual public void InsertAt(IManagedIterableData managedIterableObject, int index)
         {
-            prideDex managedIterableObjectCasted = managedIterableObject as prideDex;
-            // Objects that are not prideDex are silently ignored, and the container is not
+            otObject managedIterableObjectCasted = managedIterableObject as otObject;
+            // Objects that are not otObject are silently ignored, and the container is not
             // notified.
             if (managedIterableObjectCasted == null)
             {
@@ -126,7 +126,7 @@ namespace core.otData.managedData.util
         
         virtual public void Remove(IManagedIterableData managedIterableObject)
         {
-            prideDex managedIterableObjectCasted = managedIterableObject as prideDex;
+            otObject managedIterableObjectCasted = managedIterableObject as otObject;
             if (managedIterableObjectCasted != null)
             {
                 // An object that is not in the list gives a negative index, which RemoveAt
@@ -193,7 +193,7 @@ namespace core.otData.managedData.util
 
         virtual public void ReplaceObjectAtIndex(IManagedIterableData managedIterableObject, int index)
         {
-            prideDex managedIterableObjectCasted = managedIterableObject as prideDex;
+            otObject managedIterableObjectCasted = managedIterableObject as otObject;
             if (managedIterableObjectCasted == null)
             {
                 return;
@@ -254,7 +254,7 @@ namespace core.otData.managedData.util
                 return;
             }
 
-            if (!(managedIterableObject is prideDex))
+            if (!(managedIterableObject is otObject))
             {
                 return;
             }

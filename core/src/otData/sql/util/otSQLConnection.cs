@@ -13,7 +13,7 @@ namespace core.otData.sql.util;
 /// Wraps one database file opened through IoC; transactions nest by counting depth and stacking
 /// savepoints that all share the name "save".
 /// </summary>
-internal class otSQLConnection: prideDex, IDisposable, ISQLConnection
+internal class otSQLConnection: otObject, IDisposable, ISQLConnection
 {
 #pragma warning disable 414
     private IStorageFile? mDatabaseFile = null;
@@ -513,7 +513,7 @@ internal class otSQLConnection: prideDex, IDisposable, ISQLConnection
                 // We can bind the columns
                 if (columnValueDict != null)
                 {
-                    otArray<prideDex>? keysArray = columnValueDict.GetKeys();
+                    otArray<otObject>? keysArray = columnValueDict.GetKeys();
 
                     for (int i = 0; i < keysArray!.Length(); i++)
                     {

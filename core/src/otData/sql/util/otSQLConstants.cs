@@ -3,7 +3,7 @@ using core.talleVia.types;
 
 namespace core.otData.sql.util;
 
-internal class otSQLConstants: prideDex
+internal class otSQLConstants: otObject
 {
     internal const int OT_SQLITE_READWRITE = 0;
     internal const int OT_SQLITE_READONLY = 1;

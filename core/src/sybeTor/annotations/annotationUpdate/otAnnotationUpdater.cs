@@ -18,7 +18,7 @@ using core.talleVia.thread;
 
 namespace core.sybeTor.annotations.annotationUpdate
 {
-	internal class otAnnotationUpdater : prideDex
+	internal class otAnnotationUpdater : otObject
 	{
 		private IAnnotationUpdatedDelegate mDelegate;
 
@@ -488,7 +488,7 @@ namespace core.sybeTor.annotations.annotationUpdate
 			otMutableString searchString = otMutableString.CreateMutableStringWithFormat ("(%1$@ %2$dwo)", phrase, wordCount);
 			IArray<int> limitingBookNumbers = null;
 			if (referenceLocation != null) {
-				limitingBookNumbers = prideDexFactory.CreateArray<int> (1);
+				limitingBookNumbers = otObjectFactory.CreateArray<int> (1);
 				limitingBookNumbers.SetAt (0, referenceLocation.GetBook ());
 			}
 			otAnnotationUpdaterSearchResult result = null;
@@ -499,7 +499,7 @@ namespace core.sybeTor.annotations.annotationUpdate
 			// widening happens only when a reference verse exists.
 			if (result.GetCount () == 0 && referenceLocation != null && !cancelationToken.CancelRequested ()) {
 				limitingBookNumbers = null;
-				limitingBookNumbers = prideDexFactory.CreateArray<int> (3);
+				limitingBookNumbers = otObjectFactory.CreateArray<int> (3);
 				limitingBookNumbers.SetAt (0, referenceLocation.GetBook () - 1);
 				limitingBookNumbers.SetAt (1, referenceLocation.GetBook ());
 				limitingBookNumbers.SetAt (2, referenceLocation.GetBook () + 1);

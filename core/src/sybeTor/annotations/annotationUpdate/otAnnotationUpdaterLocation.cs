@@ -14,7 +14,7 @@ namespace core.sybeTor.annotations.annotationUpdate
 	/// Gathers candidate start and end word locations for one annotation, then chooses the pair
 	/// that best fits the annotation's expected word count and its recorded verse range.
 	/// </summary>
-	internal class otAnnotationUpdaterLocation : prideDex
+	internal class otAnnotationUpdaterLocation : otObject
 	{
 		private otAnnotation mAnnotation;
 

@@ -12,7 +12,7 @@ namespace core.sybeTor.annotations.annotationUpdate
 	/// A queued rescan request, identified by a request type and a request id; two items are equal
 	/// only when both fields match.
 	/// </summary>
-	internal class otAnnotationUpdaterQueueItem : prideDex
+	internal class otAnnotationUpdaterQueueItem : otObject
 	{
 		/// <summary>
 		/// These values are static but not readonly, so assigning to them elsewhere would change
@@ -61,7 +61,7 @@ namespace core.sybeTor.annotations.annotationUpdate
 		/// Matches only another queue item with the same type and id, so a repeated request can be
 		/// found as a duplicate; any other object, including null, is never equal.
 		/// </summary>
-		public override bool IsEqual(prideDex _object)
+		public override bool IsEqual(otObject _object)
 		{
 			bool bIsEqual = false;
 			otAnnotationUpdaterQueueItem otherObj = _object as otAnnotationUpdaterQueueItem;

@@ -13,7 +13,7 @@ namespace core.sybeTor.annotations.annotationUpdate
 	/// One candidate location for an annotation, with how it was found and where its search text
 	/// came from.
 	/// </summary>
-	internal class otAnnotationUpdaterSearchMatch : prideDex
+	internal class otAnnotationUpdaterSearchMatch : otObject
 	{
 		internal const int MATCH_TYPE_BCV_SNAP = 1;
 		internal const int MATCH_TYPE_ADVANCED_SEARCH = 2;

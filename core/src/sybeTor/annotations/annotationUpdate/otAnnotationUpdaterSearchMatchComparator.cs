@@ -12,7 +12,7 @@ namespace core.sybeTor.annotations.annotationUpdate
 	/// Orders candidate matches by source, then by distance from the reference location, then by
 	/// match type.
 	/// </summary>
-	internal class otAnnotationUpdaterSearchMatchComparator : prideDex, IObjectComparator<otAnnotationUpdaterSearchMatch>
+	internal class otAnnotationUpdaterSearchMatchComparator : otObject, IObjectComparator<otAnnotationUpdaterSearchMatch>
 	{
         private otEPubWordLocation mReferenceLocation;
 		private bool mSortMatchTypeDescending;

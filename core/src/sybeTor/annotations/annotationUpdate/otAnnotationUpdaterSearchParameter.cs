@@ -13,7 +13,7 @@ namespace core.sybeTor.annotations.annotationUpdate
 	/// Input for one annotation search: the text to look for, which end of a hit to use, and the
 	/// source of the text.
 	/// </summary>
-	internal class otAnnotationUpdaterSearchParameter : prideDex
+	internal class otAnnotationUpdaterSearchParameter : otObject
 	{
 		private string mSearchString;
 		private bool mUseLocationAtEnd;

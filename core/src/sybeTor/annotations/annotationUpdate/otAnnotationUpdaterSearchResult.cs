@@ -13,7 +13,7 @@ namespace core.sybeTor.annotations.annotationUpdate
 	/// Wraps a search result set together with the hit count above which the hits are too many to
 	/// be useful.
 	/// </summary>
-	internal class otAnnotationUpdaterSearchResult : prideDex
+	internal class otAnnotationUpdaterSearchResult : otObject
 	{
 		private int mMaxHits;
 		private otSearchResultSet mSearchHits;

@@ -10,7 +10,7 @@ namespace core.sybeTor.dailyReading.assignmentLocation
     /// Verse location row keyed by its location hash. The getters load each column lazily and cache
     /// it, using -1 as "not loaded".
     /// </summary>
-    class otAssignmentLocation : prideDex, IAssignmentLocation
+    class otAssignmentLocation : otObject, IAssignmentLocation
     {
         internal static  string TABLE_NAME_WCHAR = "assignment_locations";
         internal static  string LOCATION_ID_COL_WCHAR = "id";

@@ -17,7 +17,7 @@ namespace core.sybeTor.dailyReading.readingTemplate
     /// A reading template stored in its own database file, with every column loaded lazily from
     /// that database and cached in a field until the object is discarded.
     /// </summary>
-    internal class otReadingTemplate : prideDex, windows.IReadingTemplate, IReadingTemplate, IReadingTemplateObject
+    internal class otReadingTemplate : otObject, windows.IReadingTemplate, IReadingTemplate, IReadingTemplateObject
     {
         protected otReadingTemplateDatabase mDRDB;
         protected int mTotalDays;

@@ -15,7 +15,7 @@ namespace core.sybeTor.dailyReading.readingTemplateAssignment
     /// One reading of a template day: a passage from a start location to an end location, kept in
     /// the template's database. Its completion for a plan is kept in that plan's reading assignment.
     /// </summary>
-    internal class otReadingTemplateAssignment : prideDex, Windows.IReadingTemplateAssignment, IReadingTemplateAssignment, IReadingTemplateObject
+    internal class otReadingTemplateAssignment : otObject, Windows.IReadingTemplateAssignment, IReadingTemplateAssignment, IReadingTemplateObject
     {
         internal static string TABLE_NAME_WCHAR = "template_assignments";
         internal static string ASSIGNMENT_ID_COL_WCHAR = "id";

@@ -17,7 +17,7 @@ namespace core.sybeTor.dailyReading.readingTemplateDay
     /// One day of a template, linking its ordered assignments to the matching day record of a given
     /// plan.
     /// </summary>
-    internal class otReadingTemplateDay : prideDex, windows.IReadingTemplateDay, IReadingTemplateDay, IReadingTemplateObject
+    internal class otReadingTemplateDay : otObject, windows.IReadingTemplateDay, IReadingTemplateDay, IReadingTemplateObject
     {
         protected otReadingTemplateDatabase mDRDB;
 

@@ -22,7 +22,7 @@ namespace core.sybeTor.dailyReading.templateParser
     /// info tag closes; only after that are text and tags routed to plan parsing. Subclasses supply
     /// the storage through the Create* factory methods.
     /// </summary>
-    abstract class otReadingTemplateParser : prideDex, ISaxReaderDelegate
+    abstract class otReadingTemplateParser : otObject, ISaxReaderDelegate
     {		
     	internal static  string ROOT_TAG = "otReadingTemplate";
 

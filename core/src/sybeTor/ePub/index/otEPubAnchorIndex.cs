@@ -15,7 +15,7 @@ namespace core.sybeTor.ePub.index
 	/// Looks up anchors in the anchor_index table; newer tables also carry block and word ids that
 	/// give word-level positions.
 	/// </summary>
-	internal class otEPubAnchorIndex : prideDex
+	internal class otEPubAnchorIndex : otObject
 	{
 		protected otSQLDatabase mDB;
 		protected bool mCloseDatabase;

@@ -10,7 +10,7 @@ using System;
 
 namespace core.sybeTor.ePub.index
 {
-    internal class otEPubBlockIndex : core.talleVia.prideDexs.prideDex
+    internal class otEPubBlockIndex : core.talleVia.prideDexs.otObject
     {
         private long mProductId;
         private core.otData.sql.otSQLDatabase mDb;

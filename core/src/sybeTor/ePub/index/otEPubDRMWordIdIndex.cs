@@ -18,7 +18,7 @@ namespace core.sybeTor.ePub.index
     /// which may be read through a decrypting stream; up to 20 jump tables translate a word number
     /// into its offset.
     /// </summary>
-    internal class otEPubDRMWordIdIndex : prideDex
+    internal class otEPubDRMWordIdIndex : otObject
     {
         protected long mProductId;
         protected DictionaryHeader mDictionaryHeader;
@@ -52,7 +52,7 @@ namespace core.sybeTor.ePub.index
             mProductId = productId;
             mLock = new otThreadMutex();
             mDictionaryHeader = new DictionaryHeader();
-            mDictionaryJumpTable = prideDexFactory.CreateArray<IArray<int>>(20);
+            mDictionaryJumpTable = otObjectFactory.CreateArray<IArray<int>>(20);
             mDictionaryJumpTableLengths = new int[20];
             mDictionaryHeaderInfo = null;
 
@@ -278,7 +278,7 @@ namespace core.sybeTor.ePub.index
             // Skips the 200-word dictionary list area that follows the counts.
             parser.SkipWord(200); // dictionary list
 
-            mDictionaryHeaderInfo = prideDexFactory.CreateArray<DictionaryHeaderInfo>(mDictionaryHeader.numDictionaries);
+            mDictionaryHeaderInfo = otObjectFactory.CreateArray<DictionaryHeaderInfo>(mDictionaryHeader.numDictionaries);
 
             for (i = 0; i < mDictionaryHeader.numDictionaries; i++)
             {
@@ -313,7 +313,7 @@ namespace core.sybeTor.ePub.index
             {
                 throw new otException("Invalid OT Dictionary Header.");
             }
-            IArray<int> firstJumpTable = prideDexFactory.CreateArray<int>((int)numBytesInHeader0);
+            IArray<int> firstJumpTable = otObjectFactory.CreateArray<int>((int)numBytesInHeader0);
             mDictionaryJumpTable.SetAt(0, firstJumpTable);
             mDictionaryJumpTableLengths[0] = numBytesInHeader0;
 
@@ -346,7 +346,7 @@ namespace core.sybeTor.ePub.index
                 parser.Initialize(djtData);
                 // An odd byte length drops its last byte.
                 int jtSize = bytesToRead / 2;
-                IArray<int> jt = prideDexFactory.CreateArray<int>((int)jtSize);
+                IArray<int> jt = otObjectFactory.CreateArray<int>((int)jtSize);
                 mDictionaryJumpTable.SetAt(i, jt);
                 mDictionaryJumpTableLengths[i] = jtSize;
 

@@ -9,7 +9,7 @@ using System;
 
 namespace core.sybeTor.ePub.index
 {
-    internal class otEPubDictionaryData : core.talleVia.prideDexs.prideDex
+    internal class otEPubDictionaryData : core.talleVia.prideDexs.otObject
     {
         protected otEPubResource mEPub;
         protected core.otData.sql.otSQLDatabase mDb;

@@ -15,7 +15,7 @@ namespace core.sybeTor.ePub.index
     /// Read-only lookups of glosses and lexicon anchors from a SQLite lexeme database; when nothing
     /// is found, null is returned rather than an exception being thrown.
     /// </summary>
-    internal class otEPubLexemesIndex : prideDex
+    internal class otEPubLexemesIndex : otObject
     {
         protected otSQLDatabase mDb;
         protected long mProductId;

@@ -12,7 +12,7 @@ namespace core.sybeTor.ePub.index
     /// <summary>
     /// Read-only lookup of grammatical parsing descriptions by code from a SQLite database.
     /// </summary>
-    internal class otEPubParsingsIndex : prideDex
+    internal class otEPubParsingsIndex : otObject
     {
         protected otSQLDatabase mDb;
         protected long mProductId;

@@ -12,7 +12,7 @@ namespace core.sybeTor.ePub.index
 	/// One passage's worth of word matches; the first stored match stands for the whole hit when
 	/// locating it.
 	/// </summary>
-	internal class otEPubSearchHit : prideDex, IEPubSearchHit
+	internal class otEPubSearchHit : otObject, IEPubSearchHit
 	{
 		private string _htmlFragment;
 		private string _groupTitle;

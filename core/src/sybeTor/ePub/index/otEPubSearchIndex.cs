@@ -16,7 +16,7 @@ namespace core.sybeTor.ePub.index
 	/// Runs queries against the inverted index file for one product; the encryption key passed in
 	/// is not kept.
 	/// </summary>
-	internal class otEPubSearchIndex : prideDex
+	internal class otEPubSearchIndex : otObject
 	{
 		protected otThreadMutex mLock;
 		protected SearchInvertedIndex mSearchInverted;
@@ -60,7 +60,7 @@ namespace core.sybeTor.ePub.index
 				if (booksArray != null)
 				{
 					numItems = booksArray.Length();
-					bookNumbers = prideDexFactory.CreateArray<int>(numItems);
+					bookNumbers = otObjectFactory.CreateArray<int>(numItems);
 					for (int i = 0; i < numItems; i++)
 					{
 						otInt32 curItem = booksArray.GetAt(i);

@@ -15,7 +15,7 @@ namespace core.sybeTor.ePub.index
     /// Table-of-contents navigation over the toc_index table. Rows with a negative file_index are
     /// excluded from every item query.
     /// </summary>
-    internal class otEPubTocIndex : prideDex
+    internal class otEPubTocIndex : otObject
     {
         protected otSQLDatabase mDb;
         protected long mProductId;

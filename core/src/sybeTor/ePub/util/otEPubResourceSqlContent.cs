@@ -12,7 +12,7 @@ using core.talleVia.logging;
 
 namespace core.sybeTor.ePub.util
 {
-    internal class otEPubResourceSqlContent : prideDex, IEPubResourceContent
+    internal class otEPubResourceSqlContent : otObject, IEPubResourceContent
     {
         // NOTE: the xml resource needs to be the fallback for sql manifests and spines
         // because we need to use the handling code
@@ -22,7 +22,7 @@ namespace core.sybeTor.ePub.util
         protected otEPubResource                mEPub;
         protected otDictionary                  mManifest;
         protected otArray<otEPubSpineItem>      mSpineItems;
-        protected otArray<prideDex>             mGuideItems;
+        protected otArray<otObject>             mGuideItems;
         protected otString                      mRootOpfPath;
         protected otSQLDatabase                 mDatabase;  // sqlite database file
         protected IStorageFile                  mDbFile;
@@ -483,9 +483,9 @@ namespace core.sybeTor.ePub.util
             return null;
         }
 
-        public virtual otArray<prideDex> GetGuideItems()
+        public virtual otArray<otObject> GetGuideItems()
         {
-            otArray<prideDex> aValue = null;
+            otArray<otObject> aValue = null;
             lock (this.mLock)
             {
                 if (this.mGuideItems == null)
@@ -499,12 +499,12 @@ namespace core.sybeTor.ePub.util
                             ISQLCursor cursor = this.mDatabase.CreateCursorFromQuery("SELECT * FROM guide_items");
                             if (cursor != null)
                             {
-                                otMutableArray<prideDex> guideItems = null;
+                                otMutableArray<otObject> guideItems = null;
                                 while (cursor.Next())
                                 {
                                     if (guideItems == null)
                                     {
-                                        guideItems = new otMutableArray<prideDex>();
+                                        guideItems = new otMutableArray<otObject>();
                                     }
                                     otEPubManifestItem guideItem = this._manifestItemFromCursor(cursor);
                                     if (guideItem != null)
@@ -1035,7 +1035,7 @@ namespace core.sybeTor.ePub.util
 
         public virtual otEPubManifestItem GuideItemForType(String type)
         {
-            otArray<prideDex> guideItems = this.GetGuideItems();
+            otArray<otObject> guideItems = this.GetGuideItems();
             if (guideItems != null)
             {
                 for (int i = 0; i < guideItems.Length(); i++)

@@ -19,7 +19,7 @@ namespace core.sybeTor.ePub.util
 	/// "ot_productid" ("urn:ot_productid:N"), otdc:* elements and meta refines="#sybeTorID"
 	/// property="ot:*".
 	/// </summary>
-	internal class otEPubResourceXMLContent : prideDex
+	internal class otEPubResourceXMLContent : otObject
 	{
 		private const string CONTAINER_PATH = "META-INF/container.xml";
 		private const string PRODUCT_ID_PREFIX = "urn:ot_productid:";
@@ -30,7 +30,7 @@ namespace core.sybeTor.ePub.util
 		protected otDictionary mManifest;
 		protected otMutableArray<otEPubManifestItem> mManifestItems;
 		protected otMutableArray<otEPubSpineItem> mSpineItems;
-		protected otMutableArray<prideDex> mGuideItems;
+		protected otMutableArray<otObject> mGuideItems;
 		protected otString mTocItemId;
 		protected long mProductId;
 
@@ -41,7 +41,7 @@ namespace core.sybeTor.ePub.util
 			mManifest = new otDictionary();
 			mManifestItems = new otMutableArray<otEPubManifestItem>();
 			mSpineItems = new otMutableArray<otEPubSpineItem>();
-			mGuideItems = new otMutableArray<prideDex>();
+			mGuideItems = new otMutableArray<otObject>();
 			otDomTree opf = mRootOpfPath == null ? null : ReadXml(ePub, mRootOpfPath);
 			if (opf == null || opf.GetRootElement() == null)
 			{
@@ -370,7 +370,7 @@ namespace core.sybeTor.ePub.util
 			return mManifest;
 		}
 
-		public virtual otArray<prideDex> GetGuideItems()
+		public virtual otArray<otObject> GetGuideItems()
 		{
 			return mGuideItems;
 		}

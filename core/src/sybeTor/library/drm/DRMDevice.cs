@@ -10,7 +10,7 @@ namespace core.sybeTor.library.drm
 	//
 	//	DRMDevice
 	//
-	class DRMDevice : prideDex
+	class DRMDevice : otObject
 	{
 		/// <summary>
 		/// Holds the text of the last &lt;deviceKey&gt; child; it is empty if there is none.

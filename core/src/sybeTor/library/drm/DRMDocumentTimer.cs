@@ -12,7 +12,7 @@ using core.talleVia.application;
 
 namespace core.sybeTor.library.drm
 {
-    internal class DRMDocumentTimer : prideDex, IDRMDocumentTimer
+    internal class DRMDocumentTimer : otObject, IDRMDocumentTimer
     {
         #region Interface implementation
 

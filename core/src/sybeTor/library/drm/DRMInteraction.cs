@@ -19,7 +19,7 @@ namespace core.sybeTor.library.drm
     /// Describes why access to a title, or to a set of blocked documents, was refused or limited,
     /// and builds the POST for the server's licence page.
     /// </summary>
-    internal class DRMInteraction : prideDex, IDRMInteraction
+    internal class DRMInteraction : otObject, IDRMInteraction
     {
         #region Interface implementation
 
@@ -47,7 +47,7 @@ namespace core.sybeTor.library.drm
         
 
         public virtual void SetNotificationOnSuccess(string notificationName,
-            [CanBeNull] prideDex dataOrNull)
+            [CanBeNull] otObject dataOrNull)
         {
             // Copied into a new mutable string; a later call replaces both the name and the data.
             mSuccessNotificationName = otMutableString.CreateMutableString(notificationName);
@@ -224,7 +224,7 @@ namespace core.sybeTor.library.drm
         protected bool mRegistrationAttempted;
 
         protected otMutableString mSuccessNotificationName;
-        protected prideDex mSuccessNotificationData;
+        protected otObject mSuccessNotificationData;
 
         /// <summary>
         /// Single-product form: mBlockedDocs stays null, which makes GetFormPostForBasePage send

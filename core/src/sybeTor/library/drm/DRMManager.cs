@@ -35,7 +35,7 @@ namespace core.sybeTor.library.drm
 	// and makes them available to the app. 
 	//
 
-	class DRMManager : prideDex, IDRMManager, IPasswordManagerLoginChangeListener, ITaskFinishedHandler
+	class DRMManager : otObject, IDRMManager, IPasswordManagerLoginChangeListener, ITaskFinishedHandler
 	{
 		/// <summary>
 		/// Keyed by customer ID (-1 bundled, 0 anonymous, &gt;0 signed in); holds at most one

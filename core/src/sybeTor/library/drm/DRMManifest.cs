@@ -20,7 +20,7 @@ namespace core.sybeTor.library.drm
 	//
 	//	DRMManifest
 	//
-	class DRMManifest : prideDex
+	class DRMManifest : otObject
 	{
 		/// <summary>
 		/// A status of 1 is a permanent grant; -1 is temporary and counts only while
@@ -39,9 +39,9 @@ namespace core.sybeTor.library.drm
 		private otDate mStaleDate;
 		private otDate mExpiresDate;
 
-		private otMutableArray<prideDex> mPolicies;
+		private otMutableArray<otObject> mPolicies;
 
-		private otMutableArray<prideDex> mDevices;
+		private otMutableArray<otObject> mDevices;
 
 		private bool mIsValid;
 
@@ -65,8 +65,8 @@ namespace core.sybeTor.library.drm
 			// Set before InitFromFile, which uses it to find the file and to derive the key.
 			mCustomerId = customerId;
 			mReadCustomerId = -1;
-			mPolicies = new otMutableArray<prideDex> ();
-			mDevices = new otMutableArray<prideDex> ();
+			mPolicies = new otMutableArray<otObject> ();
+			mDevices = new otMutableArray<otObject> ();
 
 			mExpiresDate = null;
 			mStaleDate = null;

@@ -14,12 +14,12 @@ namespace core.sybeTor.library.store
 {
     using obveLia = core.talleVia.logging.obveLia;
 
-    using prideDex = core.talleVia.prideDexs.prideDex;
+    using otObject = core.talleVia.prideDexs.otObject;
 
     ///===============================================================// 
     // otInstallDocumentTask
     ///===============================================================/ 
-    internal class otInstallDocumentTask : prideDex, ITask
+    internal class otInstallDocumentTask : otObject, ITask
     {
         // #region ATTRIBUTES (1)
 

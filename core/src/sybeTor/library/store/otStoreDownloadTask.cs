@@ -8,7 +8,7 @@ namespace core.sybeTor.library.store
 	using otHTTPURL = core.talleVia.network.otHTTPURL;
 	using otInt64 = core.talleVia.types.otInt64;
 	using otString = core.talleVia.types.otString;
-	using prideDex = core.talleVia.prideDexs.prideDex;
+	using otObject = core.talleVia.prideDexs.otObject;
 	using otCancelationToken = core.talleVia.thread.otCancelationToken;
 	using otISynchCancelable = core.talleVia.thread.ITask;
 	using System;
@@ -16,7 +16,7 @@ namespace core.sybeTor.library.store
     /// <summary>
     /// otStoreDownloadTask
     /// </summary>
-    internal class otStoreDownloadTask : prideDex, otISynchCancelable
+    internal class otStoreDownloadTask : otObject, otISynchCancelable
 	{
 		// #region ATTRIBUTES (2)
 

@@ -11,7 +11,7 @@ namespace core.sybeTor.library.store
     using otHTTPURL = core.talleVia.network.otHTTPURL;
     using otInt64 = core.talleVia.types.otInt64;
     using otString = core.talleVia.types.otString;
-    using prideDex = core.talleVia.prideDexs.prideDex;
+    using otObject = core.talleVia.prideDexs.otObject;
     using otThreadMutex = core.talleVia.thread.otThreadMutex;
     using otCancelationToken = core.talleVia.thread.otCancelationToken;
     using otTaskRunner = core.talleVia.thread.otTaskRunner;
@@ -27,7 +27,7 @@ namespace core.sybeTor.library.store
     /// Runs one otStoreDownloadTask at a time and queues further products. The shared mLock guards
     /// both the queue and the running-task field.
     /// </summary>
-    internal class otStoreDownloader : prideDex, ITaskFinishedHandler
+    internal class otStoreDownloader : otObject, ITaskFinishedHandler
     {
         // #region STATIC ATTRIBUTES (2)
 

@@ -616,7 +616,7 @@ namespace core.sybeTor.library.store {
 		/// Returns true only when no matching product has main metadata updated at or after 24
 		/// hours ago.
 		/// </summary>
-		public static bool ShouldUpdateMetaDataForProductIdsWithManager(otStore storeManager, otArray<prideDex> productIds) {
+		public static bool ShouldUpdateMetaDataForProductIdsWithManager(otStore storeManager, otArray<otObject> productIds) {
 			// if no manager, we will never update, always return false
 			if (storeManager == null) {return false;}
 		

@@ -17,7 +17,7 @@ namespace core.sybeTor.library.store
     /// Background task that posts a list of product IDs to the store's register endpoint, logs one
     /// line per reported attempt or error, and can then start downloading those products.
     /// </summary>
-    internal class otStoreRegisterTask : prideDex, ITask
+    internal class otStoreRegisterTask : otObject, ITask
     {
         /// <summary>
         /// Stays null until a setter runs; doTask returns without any request while it is null or

@@ -10,14 +10,14 @@ namespace core.sybeTor.library.store
     using otHTTPURL = core.talleVia.network.otHTTPURL;
     using otInt64 = core.talleVia.types.otInt64;
     using otString = core.talleVia.types.otString;
-    using prideDex = core.talleVia.prideDexs.prideDex;
+    using otObject = core.talleVia.prideDexs.otObject;
     using otCancelationToken = core.talleVia.thread.otCancelationToken;
     using otISynchCancelable = core.talleVia.thread.ITask;
 
     /// <summary>
     /// otStoreUpdateTask
     /// </summary>
-    internal class otStoreUpdateTask : prideDex, IStoreUpdateTask, otISynchCancelable
+    internal class otStoreUpdateTask : otObject, IStoreUpdateTask, otISynchCancelable
     {
         /*
 		This class is instantiated with the necessary information and run

@@ -20,7 +20,7 @@ namespace core.sybeTor.library.util
     /// Describes one server file to download: source URL and optional form post, destination folder
     /// and name, and progress counters that raise change notifications for bound views.
     /// </summary>
-    internal class FileDefinition : prideDex, IFileDefinition, IObject, INotifyPropertyChanged
+    internal class FileDefinition : otObject, IFileDefinition, IObject, INotifyPropertyChanged
     {
         public string Title => GetFileName();
 

@@ -14,7 +14,7 @@ using core.talleVia.xml.sax2.nodes;
 
 namespace core.sybeTor.library.util
 {
-	internal class DocumentDefinition : talleVia.prideDexs.prideDex, IDocumentDefinition
+	internal class DocumentDefinition : talleVia.prideDexs.otObject, IDocumentDefinition
 	{
 		internal static string STORE_PRODUCT_ID_TYPE = "product_id";
 
@@ -27,7 +27,7 @@ namespace core.sybeTor.library.util
 		protected otString mTitle, mAbbreviatedTitle,
 			mCoverImageURL, mKeyHexStr;
 
-		protected otMutableArray<talleVia.prideDexs.prideDex> mPublishers, mAuthors, mCategories;
+		protected otMutableArray<talleVia.prideDexs.otObject> mPublishers, mAuthors, mCategories;
 		protected otArray<otString> mResourceTypes;
 		protected otCoverImage mCoverImage;
 		protected bool mNewInstall;
@@ -365,11 +365,11 @@ namespace core.sybeTor.library.util
 		}
 
 
-		public virtual otArray<talleVia.prideDexs.prideDex> GetPublishers()
+		public virtual otArray<talleVia.prideDexs.otObject> GetPublishers()
 		{
 			return mPublishers;
 		}
-		public virtual otArray<talleVia.prideDexs.prideDex> GetAuthors()
+		public virtual otArray<talleVia.prideDexs.otObject> GetAuthors()
 		{
 			return mAuthors;
 		}
@@ -381,7 +381,7 @@ namespace core.sybeTor.library.util
 		{
 			return mFiles;
 		}
-		public virtual otArray<talleVia.prideDexs.prideDex> GetCategories()
+		public virtual otArray<talleVia.prideDexs.otObject> GetCategories()
 		{
 			return mCategories;
 		}
@@ -992,7 +992,7 @@ namespace core.sybeTor.library.util
 									}
 									if (mAuthors == null)
 									{
-										mAuthors = new otMutableArray<talleVia.prideDexs.prideDex>();
+										mAuthors = new otMutableArray<talleVia.prideDexs.otObject>();
 									}
 									mAuthors.Append(author);
 									author = null;
@@ -1042,7 +1042,7 @@ namespace core.sybeTor.library.util
 									libCategory.SetTitle(categoryName);
 									if (mCategories == null)
 									{
-										mCategories = new otMutableArray<talleVia.prideDexs.prideDex>();
+										mCategories = new otMutableArray<talleVia.prideDexs.otObject>();
 									}
 									mCategories.Append(libCategory);
 									libCategory = null;
@@ -1084,7 +1084,7 @@ namespace core.sybeTor.library.util
 							publisher.SetName(publisherName);
 							if (mPublishers == null)
 							{
-								mPublishers = new otMutableArray<talleVia.prideDexs.prideDex>();
+								mPublishers = new otMutableArray<talleVia.prideDexs.otObject>();
 							}
 							mPublishers.Append(publisher);
 							publisher = null;

@@ -8,7 +8,7 @@ namespace core.sybeTor.library.util
     using core.talleVia.types;
     using core.talleVia.util;
 
-    internal class otCoverImage : prideDex
+    internal class otCoverImage : otObject
     {
         private void convHelper()
         {

@@ -189,8 +189,8 @@ namespace core.sybeTor.library.util {
 			return result;
 		}
 
-		public static otArray<prideDex> GetExistingLastReadLocationsForDocumentOnAllDevicesWithManager(otLibrary library, otDocument doc, bool exceptThisDevice) {
-			otMutableArray<prideDex> result = null;
+		public static otArray<otObject> GetExistingLastReadLocationsForDocumentOnAllDevicesWithManager(otLibrary library, otDocument doc, bool exceptThisDevice) {
+			otMutableArray<otObject> result = null;
 			if (doc != null && library != null) {
 				otManagedDataContext ctx = library.GetManagedDataContext ();
 				if (ctx != null) {
@@ -218,7 +218,7 @@ namespace core.sybeTor.library.util {
 					// document, library or context.
 					if (resultIds != null && resultIds.Length() > 0) {
 						int count = resultIds.Length ();
-						result = new otMutableArray<prideDex> (count, 5);
+						result = new otMutableArray<otObject> (count, 5);
 						for (int i = 0; i < count; i++) {
 							otInt64 tempIUID = resultIds.GetAt (i);
 							// Each fetched id is checked again for existence before an object is
@@ -238,7 +238,7 @@ namespace core.sybeTor.library.util {
 			return result;
 		}
 
-		public static otArray<prideDex> GetExistingLastReadLocationsForDocumentOnAllDevices(otDocument doc, bool exceptThisDevice) {
+		public static otArray<otObject> GetExistingLastReadLocationsForDocumentOnAllDevices(otDocument doc, bool exceptThisDevice) {
 			return otLastReadLocation.GetExistingLastReadLocationsForDocumentOnAllDevicesWithManager (otLibrary.Instance(), doc, exceptThisDevice);
 		}
 

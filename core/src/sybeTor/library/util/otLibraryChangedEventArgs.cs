@@ -6,7 +6,7 @@ namespace core.sybeTor.library.util
 	// PURPOSE:
 	//  - Simple major-notification object
 	//
-	internal class otLibraryChangedEventArgs : prideDex
+	internal class otLibraryChangedEventArgs : otObject
 	{
 		private void convHelper()
 		{

@@ -29,7 +29,7 @@ namespace core.sybeTor.library.util
     //     confusing, wait for contrib to see
     //     his proposal for this use-case)
 
-	internal class otLibraryValidator : prideDex, ITaskFinishedHandler
+	internal class otLibraryValidator : otObject, ITaskFinishedHandler
 	{
 		//-- There is only one validator in the game.                  --//
 

@@ -13,7 +13,7 @@ namespace core.sybeTor.navigation.verse
     /// Offers the books of one EPUB's verse data as a chooser tree, with each book sorted into a
     /// group whose id and title come from the static helpers below.
     /// </summary>
-    internal class otVerseNavigationRoot : prideDex, IDocumentChooser
+    internal class otVerseNavigationRoot : otObject, IDocumentChooser
     {
         protected otEPubResource mEPub;
         protected otMutableString mTitle;

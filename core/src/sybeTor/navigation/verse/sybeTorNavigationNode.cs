@@ -10,7 +10,7 @@ namespace core.sybeTor.navigation.verse
 	/// Base node of the verse chooser: has a title and short title, no children and no location of
 	/// its own.
 	/// </summary>
-	class sybeTorNavigationNode : prideDex, IDocumentChooser
+	class sybeTorNavigationNode : otObject, IDocumentChooser
 	{
 		protected otEPubResource mEPub;
 

@@ -10,7 +10,7 @@ namespace core.sybeTor.search.util
 	/// Stores a monotone list of positions compactly: every 2^p-th value is kept as a full int, and
 	/// the values between are kept as fixed-width offsets from the preceding full value.
 	/// </summary>
-	internal class ArrayIndexer : prideDex
+	internal class ArrayIndexer : otObject
 	{
 		/// <summary>
 		///The number of elements to index </summary>
@@ -70,7 +70,7 @@ namespace core.sybeTor.search.util
 				sizeOfFullIndices++;
 			}
 
-			fullIndices = prideDexFactory.CreateArray<int>(sizeOfFullIndices);
+			fullIndices = otObjectFactory.CreateArray<int>(sizeOfFullIndices);
 		}
 
 		/// <summary>
@@ -89,7 +89,7 @@ namespace core.sybeTor.search.util
 
 			// also do not make the call to clean the full indices structure but rather use it as the access point for the mapped version:
 			var cleanVersion1 = fullIndices;
-			fullIndices = prideDexFactory.CreateMemoryMappedArray<int>(cleanVersion1);
+			fullIndices = otObjectFactory.CreateMemoryMappedArray<int>(cleanVersion1);
 			cleanVersion1 = null;
 		}
 

@@ -152,7 +152,7 @@ namespace core.sybeTor.search.util
 		public static FixedBitWidthCompressor CreateMappedFixedBitCompressor(FixedBitWidthCompressor compresser)
 		{
 			var backingArray = compresser.mByteArray;
-			var memMapArray = prideDexFactory.CreateMemoryMappedArray<byte>(backingArray);
+			var memMapArray = otObjectFactory.CreateMemoryMappedArray<byte>(backingArray);
 			// Only the bit width is copied; the mapped instance reads from the mapped bytes.
 			var mappedSet = new FixedBitWidthCompressor(){numBitsWidth = compresser.numBitsWidth};
 			mappedSet.setBytesForBits(memMapArray, backingArray.Length());

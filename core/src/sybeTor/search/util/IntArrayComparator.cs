@@ -3,7 +3,7 @@ using core.talleVia.types;
 
 namespace core.sybeTor.search.util
 {
-	internal class IntArrayComparator : core.talleVia.prideDexs.prideDex, System.Collections.Generic.IComparer<int[]>, System.Collections.Generic.IComparer<IArray<int>>, core.talleVia.types.IComparer<core.talleVia.types.IArray<int>>, core.talleVia.prideDexs.IObject
+	internal class IntArrayComparator : core.talleVia.prideDexs.otObject, System.Collections.Generic.IComparer<int[]>, System.Collections.Generic.IComparer<IArray<int>>, core.talleVia.types.IComparer<core.talleVia.types.IArray<int>>, core.talleVia.prideDexs.IObject
 	{
         /// <summary>
         /// Delegates to compare with the full array lengths; a null x or y throws here before

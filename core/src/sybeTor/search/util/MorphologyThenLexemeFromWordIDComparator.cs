@@ -9,7 +9,7 @@ namespace core.sybeTor.search.util
 	/// Orders word ids by their dictionary words, compared char by char after rotation, with
 	/// shorter prefixes sorting first.
 	/// </summary>
-	internal class MorphologyThenLexemeFromWordIDComparator : prideDex, IComparer<int>
+	internal class MorphologyThenLexemeFromWordIDComparator : otObject, IComparer<int>
 	{
 		/// <summary>
 		///The deck of words we are comparing

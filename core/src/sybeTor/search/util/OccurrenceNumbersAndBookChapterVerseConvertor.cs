@@ -18,7 +18,7 @@ namespace core.sybeTor.search.util {
 	/// <code>OccurrenceNumbersAndBookChapterVerseConvertor</code> should be
 	/// instantiated with the created file.
 	/// </summary>
-	class OccurrenceNumbersAndBookChapterVerseConvertor : prideDex {
+	class OccurrenceNumbersAndBookChapterVerseConvertor : otObject {
 
 /// <summary>
 /// Guards every read of the compressed arrays; each getter takes it, so calls from several threads
@@ -212,7 +212,7 @@ private otThreadMutex mLock;
 				int golombParameter = otByteParser.readIntBigEndian(ds, fourBytes, 0);
 				int golombBits = otByteParser.readIntBigEndian(ds, fourBytes, 0);
 				
-				IArray<byte> golombArray = prideDexFactory.CreateArray<byte>(golombBits);
+				IArray<byte> golombArray = otObjectFactory.CreateArray<byte>(golombBits);
                 ds.Read(golombArray.RawData(), golombBits);
 				
 				Golomb golombCompressor = new Golomb();

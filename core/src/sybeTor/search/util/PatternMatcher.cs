@@ -12,7 +12,7 @@ namespace core.sybeTor.search.util {
     /// matching.
     /// 
     /// </summary>
-	internal class PatternMatcher : prideDex {
+	internal class PatternMatcher : otObject {
 
 
 		/**

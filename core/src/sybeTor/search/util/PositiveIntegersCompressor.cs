@@ -8,7 +8,7 @@ namespace core.sybeTor.search.util
 	/**
 	 * Allows the caller to append bits to a byte array
 	 */
-	internal class PositiveIntegersCompressor : prideDex
+	internal class PositiveIntegersCompressor : otObject
 	{private void convHelper()
 		{
 		}protected IArray<byte> mByteArray;
@@ -56,7 +56,7 @@ namespace core.sybeTor.search.util
             // The file is closed while the view is created and then reopened, so the position is
             // restored with Seek rather than kept.
             ds.Close();
-            mByteArray = prideDexFactory.CreateMappedFileView(ds.GetFileReference(), startingOffset, bytesForBitsLength);
+            mByteArray = otObjectFactory.CreateMappedFileView(ds.GetFileReference(), startingOffset, bytesForBitsLength);
             ds.Open();
             ds.Seek(startingOffset + bytesForBitsLength, core.deprecated.dortaRia.common.otEnum.SeekDir.Seek_Set);
 			bytesForBitsByteOffset = 0;
@@ -76,7 +76,7 @@ namespace core.sybeTor.search.util
 			// Calculate the number of bytes that we need, in increments of 8 bits.
 			int numBytesNeeded = otMath.ceiling(this.maxNumBits / 8.0d);
 			mByteArray = null;
-			mByteArray = prideDexFactory.CreateArray<byte>(numBytesNeeded);
+			mByteArray = otObjectFactory.CreateArray<byte>(numBytesNeeded);
             
         }
 		
@@ -367,7 +367,7 @@ namespace core.sybeTor.search.util
 			// The returned compressor uses a memory-mapped array built from this byte array,
 			// starting at offset 0 and covering its full length.
 			IArray<byte> byteArr = compresser.mByteArray;
-			IArray<byte> mappedByteArr = prideDexFactory.CreateMemoryMappedArray<byte>(byteArr);
+			IArray<byte> mappedByteArr = otObjectFactory.CreateMemoryMappedArray<byte>(byteArr);
 			PositiveIntegersCompressor newCompresser = new PositiveIntegersCompressor();
 			newCompresser.setBytesForBits(mappedByteArr, byteArr.Length());
 			return newCompresser;

@@ -35,7 +35,7 @@ namespace core.sybeTor.search.util
 	 *      2|before (word1 word2 word3)
 	 * 3 - Type "|"
 	 */
-	internal class SearchElements : prideDex
+	internal class SearchElements : otObject
 	{private void convHelper()
 		{
 		}public const int SEARCH_TYPE_AND = 0;

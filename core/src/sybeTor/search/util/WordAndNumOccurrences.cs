@@ -5,7 +5,7 @@ namespace core.sybeTor.search.util
 	/**
 	 * This class is a helper class to node iterator, which will return a word and tell how many times it appears in the given node.
 	 */
-	internal class WordAndNumOccurrences: prideDex
+	internal class WordAndNumOccurrences: otObject
 	{private void convHelper()
 		{
 		}protected otString mWord;

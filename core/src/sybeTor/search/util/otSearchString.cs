@@ -11,7 +11,7 @@ namespace core.sybeTor.search.util {
 	/// Rewrites a user query into the internal syntax: spaces or &amp; mean AND, | means OR, and a
 	/// trailing count with w, c or v (written with o after it) gives a proximity.
 	/// </summary>
-	class otSearchString : prideDex {
+	class otSearchString : otObject {
 
         
 

@@ -42,7 +42,7 @@ namespace core.sybeTor.parsingInfo
     /// file name starts with "ot_Mapper". Each database must have a mappings table with lemma_form
     /// and inflected_form columns.
     /// </summary>
-    internal class otLemmaLookup : talleVia.prideDexs.prideDex, ILemmaLookup
+    internal class otLemmaLookup : talleVia.prideDexs.otObject, ILemmaLookup
     {
         private void convHelper()
         {
@@ -54,7 +54,7 @@ namespace core.sybeTor.parsingInfo
         /// </summary>
         public otLemmaLookup()
         {
-            mLookupDatabases = new talleVia.util.otMutableArray<talleVia.prideDexs.prideDex>();
+            mLookupDatabases = new talleVia.util.otMutableArray<talleVia.prideDexs.otObject>();
             talleVia.util.otArray<talleVia.storage.IStorageFile> files = talleVia.storage.otApplicationData.Instance().GetInstallFolder().GetFiles();
             for (int lcv = 0, len = ((int)files.Length()); lcv < len; lcv++) {
                 core.talleVia.storage.IStorageFile storageFile = files.GetAt(lcv);
@@ -63,7 +63,7 @@ namespace core.sybeTor.parsingInfo
                     // words bind as UTF-8 text.
                     core.otData.sql.otSQLDatabase sqlDatabase = (core.otData.sql.otSQLDatabase)core.otData.sql.otSQLDatabase.Create(core.deprecated.dortaRia.common.otEnum.TextEncodingType.Encoding_UTF_8);
                     sqlDatabase.Open(storageFile, 1);
-                    mLookupDatabases.Append((talleVia.prideDexs.prideDex)sqlDatabase);
+                    mLookupDatabases.Append((talleVia.prideDexs.otObject)sqlDatabase);
                     sqlDatabase = null;
                 }
             }
@@ -245,6 +245,6 @@ namespace core.sybeTor.parsingInfo
         {
         }
 
-        protected talleVia.util.otMutableArray<talleVia.prideDexs.prideDex> mLookupDatabases;
+        protected talleVia.util.otMutableArray<talleVia.prideDexs.otObject> mLookupDatabases;
     }
 }

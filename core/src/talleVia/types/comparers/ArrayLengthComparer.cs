@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace core.talleVia.types.comparers
 {
-	class ArrayLengthComparer<T> : prideDex, IComparer<IArray<T>>
+	class ArrayLengthComparer<T> : otObject, IComparer<IArray<T>>
 	{
 		private void convHelper()
 		{

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace core.talleVia.types.comparers
 {
-	class SimpleIntComparer : prideDex, IComparer<int>
+	class SimpleIntComparer : otObject, IComparer<int>
 	{
 		private void convHelper()
 		{

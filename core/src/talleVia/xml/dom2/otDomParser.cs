@@ -10,7 +10,7 @@ using core.deprecated.dortaRia.common;
 
 namespace core.talleVia.xml.dom2
 {
-    internal class otDomParser : prideDex, ISaxReaderDelegate
+    internal class otDomParser : otObject, ISaxReaderDelegate
     {
         private void convHelper()
         {

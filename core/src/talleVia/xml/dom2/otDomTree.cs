@@ -5,7 +5,7 @@ using core.talleVia.prideDexs;
 
 namespace core.talleVia.xml.dom2
 {
-    internal class otDomTree : prideDex
+    internal class otDomTree : otObject
     {
         private void convHelper()
         {

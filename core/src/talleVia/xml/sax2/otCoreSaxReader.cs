@@ -12,7 +12,7 @@ namespace core.talleVia.xml.sax2
 	/// ISaxReaderDelegate as otXml nodes, in document order. The end tag event carries the same
 	/// element that its start tag event did.
 	/// </summary>
-	internal class otCoreSaxReader : prideDex
+	internal class otCoreSaxReader : otObject
 	{
 		/// <summary>
 		/// Put in front of content that has no prolog of its own: declares the XHTML named

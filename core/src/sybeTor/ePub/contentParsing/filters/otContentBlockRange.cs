@@ -18,7 +18,7 @@ namespace core.sybeTor.ePub.contentParsing.filters
 	/// Filter that forwards to the writer only the content of blocks from the start block id
 	/// through the end block id, or of the start block alone when no distinct end is given.
 	/// </summary>
-	internal class otContentBlockRange : prideDex, IContentFilter {
+	internal class otContentBlockRange : otObject, IContentFilter {
 		private void convHelper ()
 		{
 		}

@@ -11,7 +11,7 @@ namespace core.sybeTor.ePub.contentParsing.filters
 	/// Filter that writes one element and its descendants, assuming the reader starts it at that
 	/// element's opening tag. Parsing stops once that element closes.
 	/// </summary>
-	internal class otContentTagRange : prideDex, IContentFilter {
+	internal class otContentTagRange : otObject, IContentFilter {
 		private void convHelper ()
 		{
 		}

@@ -18,7 +18,7 @@ namespace core.sybeTor.ePub.contentParsing.filters
 	/// the end is null or equal to the start. Tags opened before the start are held back and
 	/// replayed so the output is well nested.
 	/// </summary>
-	internal class otContentVerseRange : prideDex, IContentFilter {
+	internal class otContentVerseRange : otObject, IContentFilter {
 		private void convHelper ()
 		{
 		}
@@ -45,7 +45,7 @@ namespace core.sybeTor.ePub.contentParsing.filters
 			this.mEndLocation = null;
 			// An end equal to the start is dropped so the single-verse path through
 			// PARSING_LAST_VERSE is taken.
-			if ((end != null) && !end.IsEqual((prideDex)start)) {
+			if ((end != null) && !end.IsEqual((otObject)start)) {
 				this.mEndLocation = end;
 			}
 			this.mFragmentTagStack = new otStack<otXmlElement>();
@@ -75,7 +75,7 @@ namespace core.sybeTor.ePub.contentParsing.filters
 				case PARSING_INSIDE_CONTENT:
 					// The end verse's own content is still written; the state changes so the next
 					// verse marker ends the range.
-					if ((this.mEndLocation != null) && this.mEndLocation.IsEqual((prideDex)location)) {
+					if ((this.mEndLocation != null) && this.mEndLocation.IsEqual((otObject)location)) {
 						this.mParsingState = PARSING_LAST_VERSE;
 					}
 					break;

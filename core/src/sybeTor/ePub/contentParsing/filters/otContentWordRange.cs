@@ -19,7 +19,7 @@ namespace core.sybeTor.ePub.contentParsing.filters
 	/// counting words from the block's data-block_id tag. With no end, output runs until the
 	/// document ends.
 	/// </summary>
-	internal class otContentWordRange : prideDex, IContentFilter {
+	internal class otContentWordRange : otObject, IContentFilter {
 		private void convHelper ()
 		{
 		}

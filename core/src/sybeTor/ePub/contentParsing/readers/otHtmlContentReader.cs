@@ -14,7 +14,7 @@ namespace core.sybeTor.ePub.contentParsing.readers
     /// Passes markup straight through to the filter: every text run is sent as text inside a word,
     /// with no word splitting, event queue or link resolving.
     /// </summary>
-    internal class otHtmlContentReader : prideDex, ISaxReaderDelegate, IContentReader
+    internal class otHtmlContentReader : otObject, ISaxReaderDelegate, IContentReader
     {
         protected IContentFilter mDelegate;
         protected otCoreSaxReader mCoreReader;

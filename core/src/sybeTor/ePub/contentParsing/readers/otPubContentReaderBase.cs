@@ -18,7 +18,7 @@ namespace core.sybeTor.ePub.contentParsing.readers
     /// resolves links against the chapter's location, leaving the handling of tags and text to
     /// subclasses.
     /// </summary>
-    internal abstract class otPubContentReaderBase : prideDex, ISaxReaderDelegate, IContentReader
+    internal abstract class otPubContentReaderBase : otObject, ISaxReaderDelegate, IContentReader
     {
         protected IContentFilter mDelegate;
         protected otCoreSaxReader mCoreReader;

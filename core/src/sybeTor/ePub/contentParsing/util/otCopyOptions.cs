@@ -6,7 +6,7 @@ namespace core.sybeTor.ePub.contentParsing.util
 	/// Holds the options for copying passage text; each field is read and written only through its
 	/// virtual Get and Set pair.
 	/// </summary>
-	internal class otCopyOptions : prideDex, ICopyOptions
+	internal class otCopyOptions : otObject, ICopyOptions
 	{
 		protected bool bIncludeHeadings;
 		protected bool bIncludeVerseNumbers;

@@ -9,7 +9,7 @@ namespace core.sybeTor.ePub.contentParsing.util
 	/// Serves the tag context bytes first and then continues from the wrapped stream, as one
 	/// read-only sequence; only reading and IsOpen are supported.
 	/// </summary>
-	internal class otTagContextStream : prideDex, core.talleVia.file.IReadStream
+	internal class otTagContextStream : otObject, core.talleVia.file.IReadStream
 	{
 		private core.talleVia.file.IReadStream mStream;
 		private otByteArray mTagContextBytes;

@@ -7,7 +7,7 @@ namespace core.sybeTor.ePub.contentParsing.util
 	/// Records one start or end tag event with its element, so tags can be replayed in the order
 	/// they were seen.
 	/// </summary>
-	internal class otXmlContentEvent : prideDex
+	internal class otXmlContentEvent : otObject
 	{
 		private int mEventType;
 		private otXmlElement mTagData;

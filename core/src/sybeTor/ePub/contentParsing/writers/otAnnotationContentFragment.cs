@@ -25,7 +25,7 @@ namespace core.sybeTor.ePub.contentParsing.writers
     /// Collects a short plain-text snippet from a word range, skipping text inside footnote, vnum
     /// and drop-cap tags and counting numeric tokens separately instead of copying them.
     /// </summary>
-    class otAnnotationContentFragment : prideDex, IContentWriter
+    class otAnnotationContentFragment : otObject, IContentWriter
     {
         protected otMutableString mStringBuilder;
         protected int mTotalWords;

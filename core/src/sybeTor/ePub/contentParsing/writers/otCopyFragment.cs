@@ -27,7 +27,7 @@ namespace core.sybeTor.ePub.contentParsing.writers
 	/// and verse reference around it and hiding footnotes, drop caps, headings or verse numbers as
 	/// the options say.
 	/// </summary>
-	class otCopyFragment : prideDex, IContentWriter
+	class otCopyFragment : otObject, IContentWriter
 	{
 		protected long mProductId;
 		protected otDocumentLocation mStartLocation;
@@ -431,7 +431,7 @@ namespace core.sybeTor.ePub.contentParsing.writers
             String plainText = Regex.Replace(
                 Regex.Replace(
                     Regex.Replace(
-                        GetPlainText(otDomParser.CreateDOMFromString(prideDexFactory.CreateFormatString("<div>%1$@</div>", copiedFragment)).GetRootElement()),
+                        GetPlainText(otDomParser.CreateDOMFromString(otObjectFactory.CreateFormatString("<div>%1$@</div>", copiedFragment)).GetRootElement()),
                     @"[\u200B\u200C\u200D]", String.Empty), // Remove zero-width unicode characters
                 @"^\s+|\s+$", string.Empty, RegexOptions.Multiline), // remove empty lines
                 @"[\s-[\n]]+", " ");// collapse multiple whitespace, except newlines, to a single space

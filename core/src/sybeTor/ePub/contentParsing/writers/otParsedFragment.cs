@@ -17,7 +17,7 @@ namespace core.sybeTor.ePub.contentParsing.writers
 	/// Gathers the "lemma" value from the first entry of each anchor's data-parse JSON array inside
 	/// a word range, joined by single spaces.
 	/// </summary>
-	class otParsedFragment : prideDex, IContentWriter
+	class otParsedFragment : otObject, IContentWriter
 	{
 		protected otLocationRange mLocationRange;
 		protected otMutableArray<otString> mLemmas; 

@@ -14,7 +14,7 @@ namespace core.sybeTor.ePub.contentParsing.writers
 	/// Writes the raw markup, tags included, between two word or verse locations, unlike the other
 	/// writers, which extract text.
 	/// </summary>
-	class otPubContentFragment : prideDex, IContentWriter
+	class otPubContentFragment : otObject, IContentWriter
 	{
 		protected otMutableString mStringBuilder;
 		

@@ -14,7 +14,7 @@ namespace core.sybeTor.ePub.contentParsing.writers
     /// Builds a search-result excerpt as HTML. Matched words are wrapped in a mark element, and any
     /// number of hits in one excerpt is supported.
     /// </summary>
-    internal class otSearchHitFragment : prideDex, IContentWriter
+    internal class otSearchHitFragment : otObject, IContentWriter
     {
         // **************************************************
         #region Members we need to initialize

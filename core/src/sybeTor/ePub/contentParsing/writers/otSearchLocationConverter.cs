@@ -15,7 +15,7 @@ namespace core.sybeTor.ePub.contentParsing.writers
     /// Turns a search-index word count into a real block and word position by replaying the block
     /// and counting words the same way the indexer did.
     /// </summary>
-    internal class otSearchLocationConverter : prideDex, IContentWriter
+    internal class otSearchLocationConverter : otObject, IContentWriter
     {
         // ***********************************
         #region Members we need to initialize

@@ -16,7 +16,7 @@ namespace core.sybeTor.ePub.contentParsing.writers
     /// Writes parsed content back out as HTML for a web view. Text and punctuation are XML-escaped;
     /// whitespace is copied as is.
     /// </summary>
-    internal class otWebViewFragmentBase : prideDex, IContentWriter
+    internal class otWebViewFragmentBase : otObject, IContentWriter
     {
         // ***********************************
         #region Members we need to initialize

@@ -5,7 +5,7 @@ using core.talleVia.util;
 namespace core.sybeTor.library.drm.dictionary
 {
 	//	DRMDictionaryArray
-	class DRMDictionaryArray : prideDex
+	class DRMDictionaryArray : otObject
 	{
 		/// <summary>
 		/// Taken from the first word added; later calls' indexes are ignored.

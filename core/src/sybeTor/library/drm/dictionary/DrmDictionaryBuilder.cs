@@ -17,7 +17,7 @@ namespace core.sybeTor.library.drm.dictionary
     /// characters, each word's offset going into a jump table of 16-bit entries; built output is
     /// OTD header, DRM header with first jump table, further jump tables, then word data.
     /// </summary>
-    internal class DRMDictionaryBuilder: prideDex {
+    internal class DRMDictionaryBuilder: otObject {
 
         protected BuildMessageLog mMsgLog;
         protected int MaxNumberDictionaries_BeforeDynamic;

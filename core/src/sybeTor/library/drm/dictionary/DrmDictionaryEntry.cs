@@ -8,7 +8,7 @@ namespace core.sybeTor.library.drm.dictionary
     /// <summary>
     /// Pairs one word with its numeric id.
     /// </summary>
-    internal class DRMDictionaryEntry : prideDex
+    internal class DRMDictionaryEntry : otObject
     {
         protected string mWord;
         protected int mWordId;

@@ -5,7 +5,7 @@ using core.talleVia.types;
 
 namespace core.sybeTor.library.drm.dictionary
 {
-    internal class DRMDictionaryHeaderInfo: prideDex {
+    internal class DRMDictionaryHeaderInfo: otObject {
         protected int startingWordNumber;
         protected int endingWordNumber;
         protected int recordNumber;
@@ -17,7 +17,7 @@ namespace core.sybeTor.library.drm.dictionary
     /// <summary>
     /// Fixed leading part of the dictionary header: version, section count and 200 zeroed spares.
     /// </summary>
-    internal class DRMDictionaryHeader: prideDex 
+    internal class DRMDictionaryHeader: otObject 
     {
         public short version;
         /// <summary>

@@ -34,7 +34,7 @@ namespace core.talleVia.xml.sax2.nodes
 			}
 		}
 		#endregion
-		public override bool IsEqual(prideDex obj)
+		public override bool IsEqual(otObject obj)
 		{
 			otXmlCDataNode tNode = obj as otXmlCDataNode;
 			if (obj == null || tNode == null)

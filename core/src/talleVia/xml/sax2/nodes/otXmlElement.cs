@@ -243,7 +243,7 @@ namespace core.talleVia.xml.sax2.nodes
 
 		public virtual string GetAttr(string name)
 		{
-			prideDex value = mAttributes.GetValueForKey(name);
+			otObject value = mAttributes.GetValueForKey(name);
 			// Missing attributes yield null, not an empty string.
 			return value == null ? null : value.ToOTString().ToPlatformString();
 		}
@@ -340,7 +340,7 @@ namespace core.talleVia.xml.sax2.nodes
 			int count = atts.GetNumberOfKeys();
 			if (count == 0)
 				return;
-			otArray<prideDex> keys = atts.GetKeys();
+			otArray<otObject> keys = atts.GetKeys();
 			for (int i = 0; i < count; i++)
 			{
 				otString attKey = keys.GetAt(i).ToOTString();
@@ -504,7 +504,7 @@ namespace core.talleVia.xml.sax2.nodes
 			if (cDataNode != null)
 			{
 				// CDATA text is written unescaped inside the section.
-				return prideDexFactory.CreateFormatString("<![CDATA[%1$@]]>", cDataNode.GetText());
+				return otObjectFactory.CreateFormatString("<![CDATA[%1$@]]>", cDataNode.GetText());
 			}
 			return "";
 		}
@@ -544,7 +544,7 @@ namespace core.talleVia.xml.sax2.nodes
 			otXmlCDataNode cDataNode = node as otXmlCDataNode;
 			if (cDataNode != null)
 			{
-				string s = prideDexFactory.CreateFormatString("<![CDATA[%1$@]]>", cDataNode.GetText());
+				string s = otObjectFactory.CreateFormatString("<![CDATA[%1$@]]>", cDataNode.GetText());
 				file.otWriteStringAsUTF8(s);
 				s = null;
 				return;
@@ -555,7 +555,7 @@ namespace core.talleVia.xml.sax2.nodes
 		/// Structural equality: same tag name ignoring case, same attribute set and values, and
 		/// equal children in the same order.
 		/// </summary>
-		public override bool IsEqual(prideDex obj)
+		public override bool IsEqual(otObject obj)
 		{
 			otXmlElement element = obj as otXmlElement;
 			if (obj == null || element == null)
@@ -567,7 +567,7 @@ namespace core.talleVia.xml.sax2.nodes
 			if (d1.GetNumberOfKeys() != d2.GetNumberOfKeys())
 				return false;
 			int keyCount = d1.GetNumberOfKeys();
-			otArray<prideDex> d1Keys = d1.GetKeys();
+			otArray<otObject> d1Keys = d1.GetKeys();
 			if (d1Keys != null)
 			{
 				for (int i = 0; i < keyCount; i++)

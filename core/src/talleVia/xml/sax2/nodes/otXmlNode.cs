@@ -8,7 +8,7 @@ namespace core.talleVia.xml.sax2.nodes
     /// Base for all tree nodes. The parent link is weak, so a child alone does not keep its parent
     /// alive.
     /// </summary>
-    internal class otXmlNode : prideDex
+    internal class otXmlNode : otObject
 	{
         protected string mName;
         protected otWeakReference<otXmlElement> mParent;

@@ -1,6 +1,6 @@
 namespace core.talleVia.xml.sax2.nodes
 {
-	using prideDex = core.talleVia.prideDexs.prideDex;
+	using otObject = core.talleVia.prideDexs.otObject;
 	using System.Diagnostics;
 
 	/// <summary>
@@ -36,7 +36,7 @@ namespace core.talleVia.xml.sax2.nodes
 			}
 		}
 		#endregion
-		public override bool IsEqual(prideDex obj)
+		public override bool IsEqual(otObject obj)
 		{
 			otXmlTextNode tNode = obj as otXmlTextNode;
 			if (obj == null || tNode == null)

@@ -2,7 +2,7 @@ using core.talleVia.@file;
 
 
 namespace core.deprecated.dortaRia.common.gui.widgets {
-    internal class otShortcutMapping : core.talleVia.prideDexs.prideDex {
+    internal class otShortcutMapping : core.talleVia.prideDexs.otObject {
 
         public static bool RestoreSettings(otByteParser byteParser) {
 

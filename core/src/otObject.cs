@@ -17,7 +17,7 @@ namespace core
             /// <remarks>
             /// Based on Cocoa's Apples and Oranges.
             /// </remarks>
-            internal class prideDex : BindableBase, System.Collections.Generic.IComparer<prideDex>, IComparable, IObject, otSortable, windows.IObject // from IObject hierarchy : otSortable, IObject<prideDex> hierarchy: otCoding, otCopying, otEquals
+            internal class otObject : BindableBase, System.Collections.Generic.IComparer<otObject>, IComparable, IObject, otSortable, windows.IObject // from IObject hierarchy : otSortable, IObject<otObject> hierarchy: otCoding, otCopying, otEquals
             {
                 protected long mHashedValue;
 
@@ -31,15 +31,15 @@ namespace core
                 /// parameterless constructor, as GetComparer does, it falls back to
                 /// CompareToObject.
                 /// </summary>
-                internal class prideDexComparator<T> : System.Collections.Generic.IComparer<T> where T : IObject
+                internal class otObjectComparator<T> : System.Collections.Generic.IComparer<T> where T : IObject
                 {
                     private readonly IObjectComparator<T> _coreComparator;
 
-                    public prideDexComparator()
+                    public otObjectComparator()
                     {
                     }
 
-                    public prideDexComparator([NotNull] IObjectComparator<T> coreComparator)
+                    public otObjectComparator([NotNull] IObjectComparator<T> coreComparator)
                     {
                         if (coreComparator == null)
                         {
@@ -60,22 +60,22 @@ namespace core
                     }
                 }
 
-                int System.Collections.Generic.IComparer<prideDex>.Compare(prideDex x, prideDex y)
+                int System.Collections.Generic.IComparer<otObject>.Compare(otObject x, otObject y)
                 {
                     return x.Compare(y);
                 }
 
                 /// <summary>
-                /// An argument that is not an prideDex arrives here as null.
+                /// An argument that is not an otObject arrives here as null.
                 /// </summary>
                 int IComparable.CompareTo(object obj)
                 {
-                    return (int)CompareToObject((otSortable)(obj as prideDex));
+                    return (int)CompareToObject((otSortable)(obj as otObject));
                 }
 
                 internal static System.Collections.Generic.IComparer<T> GetComparer<T>() where T : IObject
                 {
-                    return new prideDexComparator<T>();
+                    return new otObjectComparator<T>();
                 }
 
                 public virtual int Compare(object obj)
@@ -89,12 +89,12 @@ namespace core
                 }
 
                 /// <summary>
-                /// By default, only another prideDex compared with no named attribute counts as
+                /// By default, only another otObject compared with no named attribute counts as
                 /// comparable.
                 /// </summary>
                 public virtual bool CanCompare(otSortable toObject, string attributeNameRef)
                 {
-                    return toObject is prideDex && attributeNameRef == null;
+                    return toObject is otObject && attributeNameRef == null;
                 }
 
 
@@ -110,24 +110,24 @@ namespace core
                 /// <summary>
                 /// Equality is reference identity unless a subclass overrides it.
                 /// </summary>
-                public virtual bool IsEqual(prideDex _object)
+                public virtual bool IsEqual(otObject _object)
                 {
                     return this == _object;
                 }
 
                 public virtual bool IsEqual(IObject _object)
                 {
-                    prideDex obj = _object as prideDex;
+                    otObject obj = _object as otObject;
                     return IsEqual(obj);
                 }
 
                 public virtual long CompareToObject(IObject _object)
                 {
-                    prideDex obj = _object as prideDex;
+                    otObject obj = _object as otObject;
                     return CompareToObject((otSortable)obj);
                 }
 
-                public virtual void HandleNotification(prideDex sender, string notificationName, prideDex notificationData)
+                public virtual void HandleNotification(otObject sender, string notificationName, otObject notificationData)
                 {
                 }
 

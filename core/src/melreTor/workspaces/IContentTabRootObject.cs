@@ -6,7 +6,7 @@ namespace core.melreTor.workspaces
     /// <summary>
     /// Internal contract for objects that a content tab can rebuild from a data string.
     /// </summary>
-    internal interface IContentTabRoprideDex
+    internal interface IContentTabRootObject
     {
         otArray<otString> GetNotificationsWhichUpdateData();
         otString GetNameForContentTab();

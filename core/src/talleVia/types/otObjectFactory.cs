@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace core.talleVia.types
 {
-	class prideDexFactory
+	class otObjectFactory
 	{
 		public static string CreateFormatString(string format, params object[] args)
 		{
