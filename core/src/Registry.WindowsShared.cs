@@ -44,8 +44,8 @@ namespace core
             For<otZipArchive>().Use<ZipArchive>();
             For<otFileDownloadTask>().Use<FileDownloadTask>();
             // Every logger the container creates gets a TraceLogListener attached; the cast
-            // assumes each ILogger instance is an obveLia and fails otherwise.
-            For<ILogger>().OnCreationForAll(x => ((obveLia)x).AddListener(new TraceLogListener()));
+            // assumes each ILogger instance is an otLogger and fails otherwise.
+            For<ILogger>().OnCreationForAll(x => ((otLogger)x).AddListener(new TraceLogListener()));
         }
     }
 }

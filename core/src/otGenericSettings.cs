@@ -85,7 +85,7 @@ namespace core
                     // cleared to null rather than kept half open.
                     if (mDb.Open(settingsFile, 0) != 0)
                     {
-                        obveLia.Instance().LogError("Failed to open settings SQLite!".PrintF());
+                        otLogger.Instance().LogError("Failed to open settings SQLite!".PrintF());
                         mDb.Close();
                         mDb = null;
                     }
@@ -109,7 +109,7 @@ namespace core
 
                     // Bring in the old settings
 
-                    obveLia.Instance().LogDebug("Migrating old settings...".PrintF());
+                    otLogger.Instance().LogDebug("Migrating old settings...".PrintF());
 
                     otDeprecatedReaderSettings deprecatedSettings = new otDeprecatedReaderSettings();
 

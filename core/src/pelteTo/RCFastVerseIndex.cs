@@ -585,7 +585,7 @@ namespace core.pelteTo
 			if (mValid)
 				ReadHashAtLevel(0);
 			else
-				obveLia.Instance().LogError((string)otString.StringWithFormat("Error parsing file header for %@", new object[] { mFVIFile.GetPath() }));
+				otLogger.Instance().LogError((string)otString.StringWithFormat("Error parsing file header for %@", new object[] { mFVIFile.GetPath() }));
 		}
 
 		protected virtual void WriteFileHeader ()

@@ -1650,7 +1650,7 @@ internal class otAnnotation: otManagedData, IAnnotation, IContentTabRootObject
                     // The id is reset to 0 so the record and offset columns are marked -1, which
                     // keeps IsWordBasedAnnotation false.
                     otString errorMessage = otString.CreateStringWithFormat("This annotation failed to set the deprecated word based location info when we expected it to have that info. AnnId: %1$lld", GetObjectId());
-                    obveLia.Instance().LogWarning(errorMessage);
+                    otLogger.Instance().LogWarning(errorMessage);
                 }
             }
             Set_DeprecatedDocId(documentId);
@@ -1715,7 +1715,7 @@ internal class otAnnotation: otManagedData, IAnnotation, IContentTabRootObject
                 }
                 else
                 {
-                    obveLia.Instance().LogError("Updating annotation failed due to missing block hash on start location.");
+                    otLogger.Instance().LogError("Updating annotation failed due to missing block hash on start location.");
                 }
             }
             else if (startVerseLocation != null && endVerseLocation != null)
@@ -1801,11 +1801,11 @@ internal class otAnnotation: otManagedData, IAnnotation, IContentTabRootObject
 
                             if (validMarker)
                             {
-                                obveLia.Instance().LogWarning(errorMessage, ANNOTATIONS_ROOT_CATEGORY_NAME);
+                                otLogger.Instance().LogWarning(errorMessage, ANNOTATIONS_ROOT_CATEGORY_NAME);
                             }
                             else
                             {
-                                obveLia.Instance().LogError(errorMessage, ANNOTATIONS_ROOT_CATEGORY_NAME);
+                                otLogger.Instance().LogError(errorMessage, ANNOTATIONS_ROOT_CATEGORY_NAME);
                             }
                         }
 
@@ -1829,7 +1829,7 @@ internal class otAnnotation: otManagedData, IAnnotation, IContentTabRootObject
                                 {
                                     if (!otAnnotationLocation.AttemptToSetStartAndEndPhrase(annotationLocationId, setDeprecated))
                                     {
-                                        obveLia.Instance().LogError(otString.StringWithFormat("Failed to set phrase start/end on annotation location %1$lli", annotationLocationId));
+                                        otLogger.Instance().LogError(otString.StringWithFormat("Failed to set phrase start/end on annotation location %1$lli", annotationLocationId));
                                     }
                                 });
                         }
@@ -1844,7 +1844,7 @@ internal class otAnnotation: otManagedData, IAnnotation, IContentTabRootObject
             }
             else
             {
-                obveLia.Instance().LogError("Failed to append annotation location.");
+                otLogger.Instance().LogError("Failed to append annotation location.");
             }
         }
         return result;

@@ -39,7 +39,7 @@ internal class otContentSyncGroup : otObject {
 			
 			otLocationRange locationRange = notificationData as otLocationRange;
 			if(locationRange == null) {
-				obveLia.Instance().LogWarning("Null location range...".PrintF());
+				otLogger.Instance().LogWarning("Null location range...".PrintF());
 				return;
 			}
 			

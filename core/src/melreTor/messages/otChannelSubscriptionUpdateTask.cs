@@ -49,7 +49,7 @@ namespace core.melreTor.messages
                 otInputStream inputStream = connection.Open(channelSubscirptionUpdateUrl, updateChannelForm);
                 if (inputStream != null) {
                     otString channelSubscriptionUpdateResults = inputStream.ToOTString();
-                    obveLia.Instance().LogInfo(otStringExtensions.PrintF("Message Center: Got result from message channel subscription: %@", channelSubscriptionUpdateResults
+                    otLogger.Instance().LogInfo(otStringExtensions.PrintF("Message Center: Got result from message channel subscription: %@", channelSubscriptionUpdateResults
                         .ToPlatformString()), "MESSAGES");
 
                     long channelID = otStringExtensions.ToINT64(channelSubscriptionUpdateResults);
@@ -58,7 +58,7 @@ namespace core.melreTor.messages
                     // notification.
                     mSuccess = channelID == mChannelID;
                 } else {
-                    obveLia.Instance().LogWarning(otStringExtensions.PrintF("Message Center: Failed to Update subscription for message channel %lli", mChannelID), "MESSAGES");
+                    otLogger.Instance().LogWarning(otStringExtensions.PrintF("Message Center: Failed to Update subscription for message channel %lli", mChannelID), "MESSAGES");
                     mSuccess = false;
 
                     // The failure notification is sent only when no response arrives, and carries

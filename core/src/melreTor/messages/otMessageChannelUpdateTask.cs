@@ -51,7 +51,7 @@ namespace core.melreTor.messages
 			if (istream != null) {
 				otString result = istream.ToOTString();
 				if (result != null) {
-					obveLia.Instance().LogInfo(otStringExtensions.PrintF("Message center got channel data: %@", result.ToPlatformString()), "MESSAGES");
+					otLogger.Instance().LogInfo(otStringExtensions.PrintF("Message center got channel data: %@", result.ToPlatformString()), "MESSAGES");
 					
 					// The response is assumed to be a JSON object with a "message_channels" array.
 					// A body that is not an object, or has no such array, fails on the next lines
@@ -77,7 +77,7 @@ namespace core.melreTor.messages
 								
 								// auto-subscribe to default channels
 								if (insertLocation.GetValueAsBool() && channelObject.GetAsBoolean("default")) {
-									obveLia.Instance().LogInfo(otStringExtensions.PrintF("Message Center: Auto-subscribing to default channel ID %lli", managedChannel.GetObjectId()), "MESSAGES");
+									otLogger.Instance().LogInfo(otStringExtensions.PrintF("Message Center: Auto-subscribing to default channel ID %lli", managedChannel.GetObjectId()), "MESSAGES");
 									managedChannel.Subscribe();
 								}
 								
@@ -97,9 +97,9 @@ namespace core.melreTor.messages
 							// delete...
 							long channelSubID = channel.IsSubscribed() ? channel.GetObjectId() : -1;
 							
-							obveLia.Instance().LogInfo(otStringExtensions.PrintF("Message Center: Deleting message channel ID %lli", channel.GetObjectId()), "MESSAGES");
+							otLogger.Instance().LogInfo(otStringExtensions.PrintF("Message Center: Deleting message channel ID %lli", channel.GetObjectId()), "MESSAGES");
 							if (!otMessageDataManager.Instance().GetManagedDataContext().RemoveExistingManagedData(channel)) {
-								obveLia.Instance().LogWarning(otStringExtensions.PrintF("Message Center: Failed to delete message channel ID %lli", channel.GetObjectId()), "MESSAGES");
+								otLogger.Instance().LogWarning(otStringExtensions.PrintF("Message Center: Failed to delete message channel ID %lli", channel.GetObjectId()), "MESSAGES");
 							}
 							
 							// Only IDs above zero count as a subscription, so -1 means "not
@@ -107,10 +107,10 @@ namespace core.melreTor.messages
 							if (channelSubID > 0) {
 								otManagedMessageChannelSubscription channelSub = otManagedMessageChannelSubscription.GetExistingMessageChannelSubscriptionWithId(channelSubID);
 								if (!otMessageDataManager.Instance().GetManagedDataContext().RemoveExistingManagedData(channelSub)) {
-									obveLia.Instance().LogWarning(otStringExtensions.PrintF("Message Center: Failed to delete message channel subscription for channel ID %lli", channelSubID), "MESSAGES");
+									otLogger.Instance().LogWarning(otStringExtensions.PrintF("Message Center: Failed to delete message channel subscription for channel ID %lli", channelSubID), "MESSAGES");
 								}
 								else {
-									obveLia.Instance().LogInfo(otStringExtensions.PrintF("Message Center: Deleted message channel subscription for channel ID %lli", channelSubID), "MESSAGES");
+									otLogger.Instance().LogInfo(otStringExtensions.PrintF("Message Center: Deleted message channel subscription for channel ID %lli", channelSubID), "MESSAGES");
 								}
 							}
 						}
@@ -123,12 +123,12 @@ namespace core.melreTor.messages
 					mDidSucceed = true;
 				}
 				else {
-					obveLia.Instance().LogWarning(otStringExtensions.PrintF("Message Center: Got null channel data."), "MESSAGES");
+					otLogger.Instance().LogWarning(otStringExtensions.PrintF("Message Center: Got null channel data."), "MESSAGES");
 					mDidSucceed = false;
 				}
 			}
 			else {
-				obveLia.Instance().LogWarning(otStringExtensions.PrintF("Message Center: Failed to get channel data."), "MESSAGES");
+				otLogger.Instance().LogWarning(otStringExtensions.PrintF("Message Center: Failed to get channel data."), "MESSAGES");
 				mDidSucceed = false;
 			}
 			

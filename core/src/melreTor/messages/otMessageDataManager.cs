@@ -50,18 +50,18 @@ namespace core.melreTor.messages
 			// skipped by the greater-than-zero check below.
 			long readMessageID = message.IsRead() ? message.GetObjectId() : -1;
 			
-			obveLia.Instance().LogInfo(otStringExtensions.PrintF("Message Data Manager: Deleting message ID %lli", message.GetObjectId()), "MESSAGES");
+			otLogger.Instance().LogInfo(otStringExtensions.PrintF("Message Data Manager: Deleting message ID %lli", message.GetObjectId()), "MESSAGES");
 			if (!otMessageDataManager.Instance().GetManagedDataContext().RemoveExistingManagedData(message)) {
-				obveLia.Instance().LogWarning(otStringExtensions.PrintF("Message Data Manager: Failed to delete message with ID %lli", message.GetObjectId()), "MESSAGES");
+				otLogger.Instance().LogWarning(otStringExtensions.PrintF("Message Data Manager: Failed to delete message with ID %lli", message.GetObjectId()), "MESSAGES");
 			}
 			
 			if (readMessageID > 0) {
 				otManagedReadMessage readMessage = otManagedReadMessage.GetExistingReadMessageWithId(readMessageID);
 				if (!otMessageDataManager.Instance().GetManagedDataContext().RemoveExistingManagedData(readMessage)) {
-					obveLia.Instance().LogWarning(otStringExtensions.PrintF("Message Data Manager: Failed to delete read message marker for message ID %lli", readMessageID), "MESSAGES");
+					otLogger.Instance().LogWarning(otStringExtensions.PrintF("Message Data Manager: Failed to delete read message marker for message ID %lli", readMessageID), "MESSAGES");
 				}
 				else {
-					obveLia.Instance().LogInfo(otStringExtensions.PrintF("Message Data Manager: Deleted read message marker for message ID %lli", readMessageID), "MESSAGES");
+					otLogger.Instance().LogInfo(otStringExtensions.PrintF("Message Data Manager: Deleted read message marker for message ID %lli", readMessageID), "MESSAGES");
 				}
 			}
 		}

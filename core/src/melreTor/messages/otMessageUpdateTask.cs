@@ -45,7 +45,7 @@ namespace core.melreTor.messages
 			if (istream != null) {
 				otString result = istream.ToOTString();
 				if (result != null) {
-					obveLia.Instance().LogInfo(otStringExtensions.PrintF("Message center got message data: %@", result.ToPlatformString()), "MESSAGES");
+					otLogger.Instance().LogInfo(otStringExtensions.PrintF("Message center got message data: %@", result.ToPlatformString()), "MESSAGES");
 					
 					// Like the channel task, this assumes a JSON object containing "messages" and
 					// "featured" arrays; neither is null-checked. Only "push" is checked, because
@@ -144,12 +144,12 @@ namespace core.melreTor.messages
 					mSucess = true;
 				}
 				else {
-					obveLia.Instance().LogWarning(otStringExtensions.PrintF("Message Center: Got null message data."), "MESSAGES");
+					otLogger.Instance().LogWarning(otStringExtensions.PrintF("Message Center: Got null message data."), "MESSAGES");
 					mSucess = false;
 				}
 			}
 			else {
-				obveLia.Instance().LogWarning(otStringExtensions.PrintF("Message Center: Failed to get message data."), "MESSAGES");
+				otLogger.Instance().LogWarning(otStringExtensions.PrintF("Message Center: Failed to get message data."), "MESSAGES");
 				mSucess = false;
 			}
 			

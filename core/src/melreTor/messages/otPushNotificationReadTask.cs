@@ -62,14 +62,14 @@ namespace core.melreTor.messages
 				// The server acknowledges with the body "true", compared here with the second
 				// argument set to true. Any other body is logged as a failed notification.
 				if (result.Equals("true", true)) {
-					obveLia.Instance().LogInfo(otStringExtensions.PrintF("Message Center: Got result from push notification interaction ping (message %i, event type %i): %@", mMessageID, mEventType, result.ToPlatformString()), "MESSAGES");
+					otLogger.Instance().LogInfo(otStringExtensions.PrintF("Message Center: Got result from push notification interaction ping (message %i, event type %i): %@", mMessageID, mEventType, result.ToPlatformString()), "MESSAGES");
 				}
 				else {
-					obveLia.Instance().LogWarning(otStringExtensions.PrintF("Message Center: Failed to notify OT server of push notification interaction (message %i, event type %i) (%@)", mMessageID, mEventType, result.ToPlatformString()), "MESSAGES");
+					otLogger.Instance().LogWarning(otStringExtensions.PrintF("Message Center: Failed to notify OT server of push notification interaction (message %i, event type %i) (%@)", mMessageID, mEventType, result.ToPlatformString()), "MESSAGES");
 				}
 			}
 			else {
-				obveLia.Instance().LogWarning(otStringExtensions.PrintF("Message Center: Failed to notify OT server of push notification interaction (message %i, event type %i)", mMessageID, mEventType), "MESSAGES");
+				otLogger.Instance().LogWarning(otStringExtensions.PrintF("Message Center: Failed to notify OT server of push notification interaction (message %i, event type %i)", mMessageID, mEventType), "MESSAGES");
 			}
 			
 			url = null;

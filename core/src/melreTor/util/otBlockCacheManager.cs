@@ -147,7 +147,7 @@ namespace core.melreTor.util
 				}
 				catch (Exception ex)
 				{
-					obveLia.Instance().LogError($"Error caching blocks. {ex.Message}");
+					otLogger.Instance().LogError($"Error caching blocks. {ex.Message}");
 				}
 			}, 2000);
 		}
@@ -228,7 +228,7 @@ namespace core.melreTor.util
 				}
 				catch
 				{
-					obveLia.Instance().LogError($"Error in loading cached block: {key} in product: {productId}");
+					otLogger.Instance().LogError($"Error in loading cached block: {key} in product: {productId}");
 				}
 			}
 			// Every row read is touched, including rows that failed to decrypt, so that aging goes
@@ -601,13 +601,13 @@ namespace core.melreTor.util
 				}
 				if (cachedContent != null)
 				{
-					obveLia.Instance().LogInfo(otStringExtensions.PrintF("Cache hit for product %1$lli block %2$lli", productId, blockId), "BLOCK CACHE");
+					otLogger.Instance().LogInfo(otStringExtensions.PrintF("Cache hit for product %1$lli block %2$lli", productId, blockId), "BLOCK CACHE");
 					fragment.Append((string)cachedContent, -1);
 					continue;
 				}
 				if (shouldCache)
 				{
-					obveLia.Instance().LogInfo(otStringExtensions.PrintF("Cache miss for product %1$lli block %2$lli", productId, blockId), "BLOCK CACHE");
+					otLogger.Instance().LogInfo(otStringExtensions.PrintF("Cache miss for product %1$lli block %2$lli", productId, blockId), "BLOCK CACHE");
 				}
 				otPubContentReaderBase reader = otPubContentReaderBase.CreateContentReaderForOTPub(mainEPubFromProductId);
 				otContentBlockRange blockRange = new otContentBlockRange(productId, otInt64.Int64WithValue(blockId), null);

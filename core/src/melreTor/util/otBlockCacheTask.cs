@@ -63,7 +63,7 @@ namespace core.melreTor.util
 				}
 				catch (System.Exception e)
 				{
-					obveLia.Instance().LogError("Block cache for product " + productId + " failed: " + e.Message);
+					otLogger.Instance().LogError("Block cache for product " + productId + " failed: " + e.Message);
 				}
 				endServicing();
 

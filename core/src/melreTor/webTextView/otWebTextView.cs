@@ -420,7 +420,7 @@ namespace core.melreTor.webTextView
         void _injectContent(long productID, long fromBlock, long toBlock, otCancelationToken token)
         {
             if (toBlock < fromBlock) {
-                obveLia.Instance().LogWarning(otStringExtensions.PrintF("Tried to load content from block %1$lli to %2$lli in product %3$lli", fromBlock, toBlock, productID));
+                otLogger.Instance().LogWarning(otStringExtensions.PrintF("Tried to load content from block %1$lli to %2$lli in product %3$lli", fromBlock, toBlock, productID));
                 return;
             }
             
@@ -432,7 +432,7 @@ namespace core.melreTor.webTextView
             if (fragment == null || fragment.Length == 0) {
                 otNotificationCenter.Instance().PostNotification(this, WEB_TEXT_VIEW_CONTENT_LOAD_ERROR, otInt64.Int64WithValue(productID));
                 otString str = otString.CreateStringWithFormat("Failed to load content for blocks %1$lli through %2$lli for product %3$lli in window %4$lli", fromBlock, toBlock, productID, mWindowId);
-                obveLia.Instance().LogError(str);
+                otLogger.Instance().LogError(str);
                 str = null;
             }
             

@@ -150,7 +150,7 @@ namespace core.otData.managedData
             if (mManagedDataContext != null && mModifiedProperties.GetNumberOfKeys() > 0)
             {
                 otMutableString buf = otMutableString.MutableStringWithFormat("%1$@ : %2$@ was dealloc'd with pending changes: %3$@", GetType().Name, ToOTString().ToPlatformString(), mModifiedProperties.ToOTString().ToPlatformString());
-                obveLia.Instance().LogError((string)buf.ToOTString());
+                otLogger.Instance().LogError((string)buf.ToOTString());
             }
         }
 
@@ -244,7 +244,7 @@ namespace core.otData.managedData
             if (!success)
             {
                 var buf = otStringExtensions.PrintF("Failed to save object with changes: %1$@", modifiedProperties.ToOTString().ToPlatformString());
-                obveLia.Instance().LogError(buf);
+                otLogger.Instance().LogError(buf);
 
                 // On failure the attempted values are merged back, but a key set again since the
                 // save began keeps its newer value; the failed value for it is dropped and only
@@ -266,7 +266,7 @@ namespace core.otData.managedData
                         else
                         {
                             var failedModifiedValue = modifiedProperties.GetValueForKey(currKey);
-                            obveLia.Instance().LogError(otStringExtensions.PrintF("Dropped change for key '%1$@'.  Save failed for '%2$@', updated in the meantime to '%3$@'", currKey.ToOTString().ToPlatformString(), failedModifiedValue.ToOTString().ToPlatformString(), currModifiedValue.ToOTString().ToPlatformString()));
+                            otLogger.Instance().LogError(otStringExtensions.PrintF("Dropped change for key '%1$@'.  Save failed for '%2$@', updated in the meantime to '%3$@'", currKey.ToOTString().ToPlatformString(), failedModifiedValue.ToOTString().ToPlatformString(), currModifiedValue.ToOTString().ToPlatformString()));
                         }
                     }
                 }

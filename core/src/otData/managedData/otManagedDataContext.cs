@@ -551,7 +551,7 @@ namespace core.otData.managedData
                                     if (!mAccessor.RecordCurrentTableVersionNumber(tableModel.GetTableName(), 1))
                                     {
                                         failed = true;
-                                        obveLia.Instance().LogDebug(otStringExtensions.PrintF("FAILED: otManagedDataContext::InitPersistentStore - Unable to record table version %1$@", new object[] { tableModel.GetTableName().ToPlatformString() }), "SQL");
+                                        otLogger.Instance().LogDebug(otStringExtensions.PrintF("FAILED: otManagedDataContext::InitPersistentStore - Unable to record table version %1$@", new object[] { tableModel.GetTableName().ToPlatformString() }), "SQL");
                                     }
                                 }
                                 else
@@ -566,12 +566,12 @@ namespace core.otData.managedData
 
                             if (!failedTableCreateFlag)
                             {
-                                obveLia.Instance().LogDebug(otStringExtensions.PrintF("FAILED: otManagedDataContext::InitPersistentStore - Unable to create table %1$@",
+                                otLogger.Instance().LogDebug(otStringExtensions.PrintF("FAILED: otManagedDataContext::InitPersistentStore - Unable to create table %1$@",
                                     new object[] { tableModel.GetTableName().ToPlatformString() }), "SQL");
                             }
                             else if (!failedMapTableCreateFlag)
                             {
-                                obveLia.Instance().LogDebug(otStringExtensions.PrintF("FAILED: otManagedDataContext::InitPersistentStore - Unable to create mapping tables for table %1$@",
+                                otLogger.Instance().LogDebug(otStringExtensions.PrintF("FAILED: otManagedDataContext::InitPersistentStore - Unable to create mapping tables for table %1$@",
                                     new object[] { tableModel.GetTableName().ToPlatformString() }), "SQL");
                             }
                             int colIndexesLength = colIndexes.Length();
@@ -583,7 +583,7 @@ namespace core.otData.managedData
                                 if (!mAccessor.ExecuteSchemaChangeSQLStatement(currIndex.ToOTString()))
                                 {
                                     failed = true;
-                                    obveLia.Instance().LogDebug(otStringExtensions.PrintF("FAILED: otManagedDataContext::InitPersistentStore - Unable to create indexes for table %1$@", new object[] { tableModel.GetTableName().ToPlatformString() }), "SQL");
+                                    otLogger.Instance().LogDebug(otStringExtensions.PrintF("FAILED: otManagedDataContext::InitPersistentStore - Unable to create indexes for table %1$@", new object[] { tableModel.GetTableName().ToPlatformString() }), "SQL");
                                 }
                             }
 
@@ -798,11 +798,11 @@ namespace core.otData.managedData
                                     index2.Append(" (", -1);
                                     index2.Append(currRelationship.GetToManyInverseMappingRightTableIdColName(), -1);
                                     index2.Append(")", -1);
-                                    obveLia.Instance().LogDebug(otStringExtensions.PrintF("%1$@ -- %2$@", new object[] { index1.ToPlatformString(), index2.ToPlatformString() }), "SQL");
+                                    otLogger.Instance().LogDebug(otStringExtensions.PrintF("%1$@ -- %2$@", new object[] { index1.ToPlatformString(), index2.ToPlatformString() }), "SQL");
                                     if ((!mAccessor.ExecuteSchemaChangeSQLStatement(index1.ToOTString())) || (!mAccessor.ExecuteSchemaChangeSQLStatement(index2.ToOTString())))
                                     {
                                         failed = true;
-                                        obveLia.Instance().LogDebug(otStringExtensions.PrintF("FAILED: otManagedDataContext::createMappingTablesForTable - Unable to create mapping table %1$@", new object[] { currMapTableName.ToPlatformString() }), "SQL");
+                                        otLogger.Instance().LogDebug(otStringExtensions.PrintF("FAILED: otManagedDataContext::createMappingTablesForTable - Unable to create mapping table %1$@", new object[] { currMapTableName.ToPlatformString() }), "SQL");
                                     }
                                     index1 = null;
                                     index2 = null;
@@ -822,7 +822,7 @@ namespace core.otData.managedData
                                         if (!mAccessor.ExecuteSQLStatement(registerQuery.ToOTString()))
                                         {
                                             failed = true;
-                                            obveLia.Instance().LogDebug(otStringExtensions.PrintF("FAILED: otManagedDataContext::createMappingTablesForTable - Unable to Insert mapping table %1$@ into the mapping tables table", new object[] { currMapTableName.ToPlatformString() }), "SQL");
+                                            otLogger.Instance().LogDebug(otStringExtensions.PrintF("FAILED: otManagedDataContext::createMappingTablesForTable - Unable to Insert mapping table %1$@ into the mapping tables table", new object[] { currMapTableName.ToPlatformString() }), "SQL");
                                         }
                                         registerQuery = null;
                                     }
@@ -1154,7 +1154,7 @@ namespace core.otData.managedData
                 }
                 if (currData == null)
                 {
-                    obveLia.Instance().LogDebug(otStringExtensions.PrintF("Failed to create the requested data element as it exists: %1$d deleted: %2$d",
+                    otLogger.Instance().LogDebug(otStringExtensions.PrintF("Failed to create the requested data element as it exists: %1$d deleted: %2$d",
                         new object[] { rowExists, isItemDeleted }), "SQL");
                 }
 
@@ -1291,7 +1291,7 @@ namespace core.otData.managedData
             long tempUniqueId = GenerateNonDefaultUniqueId();
             if (!CreateNewManagedDataWithIdInTableWithValues(tempUniqueId, tableName, values))
             {
-                obveLia.Instance().LogWarning(otStringExtensions.PrintF("Managed data: fell into error condition with duplicate iuid %lli", new object[] { tempUniqueId }));
+                otLogger.Instance().LogWarning(otStringExtensions.PrintF("Managed data: fell into error condition with duplicate iuid %lli", new object[] { tempUniqueId }));
 
                 long origUniqueId = tempUniqueId;
                 // The second attempt must use a different id from the first; the loop redraws
@@ -1300,10 +1300,10 @@ namespace core.otData.managedData
                 {
                     tempUniqueId = GenerateNonDefaultUniqueId();
                 } while (tempUniqueId == origUniqueId);
-                obveLia.Instance().LogWarning(otStringExtensions.PrintF("Managed data: created alternate iuid %lli", new object[] { tempUniqueId }));
+                otLogger.Instance().LogWarning(otStringExtensions.PrintF("Managed data: created alternate iuid %lli", new object[] { tempUniqueId }));
                 if (!CreateNewManagedDataWithIdInTableWithValues(tempUniqueId, tableName, values))
                 {
-                    obveLia.Instance().LogError(otStringExtensions.PrintF("Managed data: returned object is still null", new object[0]));
+                    otLogger.Instance().LogError(otStringExtensions.PrintF("Managed data: returned object is still null", new object[0]));
                     // If we get here we have already attempted to generate an Iuid twice so if we dont have a
                     // valid object we are in a very bad state so we return invalid iuid instead.
                     return -1;
@@ -1396,7 +1396,7 @@ namespace core.otData.managedData
                     }
                     if (!success)
                     {
-                        obveLia.Instance().LogWarning((string)otString.StringWithFormat("Failed to handle delete rules for object %1$lli in table %2$@",
+                        otLogger.Instance().LogWarning((string)otString.StringWithFormat("Failed to handle delete rules for object %1$lli in table %2$@",
                             managedObject.GetObjectId(), tableName.ToPlatformString()));
                     }
                 }

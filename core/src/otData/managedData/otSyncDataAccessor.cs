@@ -48,7 +48,7 @@ namespace core.otData.managedData
 
 			// Only the otString overloads log the statement. The string overloads run it without
 			// logging.
-			obveLia.Instance().LogDebug(otStringExtensions.PrintF("%1$@", sqlStatement.ToPlatformString()), "SQL");
+			otLogger.Instance().LogDebug(otStringExtensions.PrintF("%1$@", sqlStatement.ToPlatformString()), "SQL");
 			return mSQLDb.ExecuteSchemaChange(sqlStatement);
 		}
 
@@ -69,7 +69,7 @@ namespace core.otData.managedData
                 return false;
             }
 
-			obveLia.Instance().LogDebug(otStringExtensions.PrintF("%1$@", sqlStatement.ToPlatformString()), "SQL");
+			otLogger.Instance().LogDebug(otStringExtensions.PrintF("%1$@", sqlStatement.ToPlatformString()), "SQL");
             return mSQLDb.Execute(sqlStatement);
         }
 
@@ -90,7 +90,7 @@ namespace core.otData.managedData
                 return false;
             }
 
-			obveLia.Instance().LogDebug(otStringExtensions.PrintF("%1$@", sqlStatement.ToPlatformString()), "SQL");
+			otLogger.Instance().LogDebug(otStringExtensions.PrintF("%1$@", sqlStatement.ToPlatformString()), "SQL");
 			return mSQLDb.ExecuteWithBindArgs(sqlStatement, bindArgs);
         }
 

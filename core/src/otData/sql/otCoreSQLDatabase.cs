@@ -569,9 +569,9 @@ namespace core.otData.sql
 		/// </summary>
 		public override void FireDatabaseChangedEvent(otString tableName, long rowid) {
 			if (tableName != null) {
-				obveLia.Instance().LogDebug (otStringExtensions.PrintF ("** Database Change - Table: %1$@ Rowid: %2$lld", tableName.ToPlatformString (), rowid), "SQL");
+				otLogger.Instance().LogDebug (otStringExtensions.PrintF ("** Database Change - Table: %1$@ Rowid: %2$lld", tableName.ToPlatformString (), rowid), "SQL");
 			} else {
-				obveLia.Instance().LogDebug (otStringExtensions.PrintF ("** Database Change - Unknown table"), "SQL");
+				otLogger.Instance().LogDebug (otStringExtensions.PrintF ("** Database Change - Unknown table"), "SQL");
 			}
 
 			if (!mAllowDatabaseChangeEvents) {
@@ -621,9 +621,9 @@ namespace core.otData.sql
 				}
 			}
 			if (isError) {
-				obveLia.Instance().LogError ((string)message, "DB");
+				otLogger.Instance().LogError ((string)message, "DB");
 			} else {
-				obveLia.Instance().LogWarning ((string)message, "DB");
+				otLogger.Instance().LogWarning ((string)message, "DB");
 			}
 		}
 
@@ -832,7 +832,7 @@ namespace core.otData.sql
 			if (connection == null) {
 				string name = mDatabaseFile != null ? mDatabaseFile.GetPath () : "(null)";
 				otString errMsg = otString.StringWithFormat ("Returned null connection to '%1$@' for process %2$lli", name, threadId);
-				obveLia.Instance ().LogWarning ((string)errMsg, "Database");
+				otLogger.Instance ().LogWarning ((string)errMsg, "Database");
 				
 			}
 			return connection;	

@@ -249,9 +249,9 @@ namespace core.otData.sql
 		public virtual void FireDatabaseChangedEvent(core.talleVia.types.otString tableName, long rowid)
 		{
 			if (tableName != null) {
-				core.talleVia.logging.obveLia.Instance().LogDebug(core.talleVia.types.otStringExtensions.PrintF("** Database Change - Table: %1$@ Rowid: %2$lld", (new object [] {tableName.ToPlatformString(), rowid})), "SQL");
+				core.talleVia.logging.otLogger.Instance().LogDebug(core.talleVia.types.otStringExtensions.PrintF("** Database Change - Table: %1$@ Rowid: %2$lld", (new object [] {tableName.ToPlatformString(), rowid})), "SQL");
 			} else {
-				core.talleVia.logging.obveLia.Instance().LogDebug(core.talleVia.types.otStringExtensions.PrintF("** Database Change - Unknown table", (new object [] { })), "SQL");
+				core.talleVia.logging.otLogger.Instance().LogDebug(core.talleVia.types.otStringExtensions.PrintF("** Database Change - Unknown table", (new object [] { })), "SQL");
 			}
 			// Change events are off unless SetAllowDatabaseChangeEvents(true) has been called; the
 			// debug log line is still written.
@@ -304,9 +304,9 @@ namespace core.otData.sql
 			}
 			
 			if (isError) {
-				core.talleVia.logging.obveLia.Instance().LogError(message, core.talleVia.types.otString.StringWithWChars("DB"));
+				core.talleVia.logging.otLogger.Instance().LogError(message, core.talleVia.types.otString.StringWithWChars("DB"));
 			} else {
-				core.talleVia.logging.obveLia.Instance().LogWarning(message, core.talleVia.types.otString.StringWithWChars("DB"));
+				core.talleVia.logging.otLogger.Instance().LogWarning(message, core.talleVia.types.otString.StringWithWChars("DB"));
 			}
 		}
 

@@ -364,7 +364,7 @@ namespace core.otData.syncservice
             }
             else
             {
-                obveLia.Instance()
+                otLogger.Instance()
                     .LogWarning(
                         otString.StringWithFormat("Failed to delete row %1$lli from table %2$@", iuid,
                             referringTable.ToPlatformString()));

@@ -1775,7 +1775,7 @@ namespace core.pelteTo.location
                         }
                         if (anId == null)
                         {
-                            obveLia.Instance().LogWarning("Got an RCDisplayable from dictionary lookup with no anchor".PrintF());
+                            otLogger.Instance().LogWarning("Got an RCDisplayable from dictionary lookup with no anchor".PrintF());
                         }
                     }
                     dict = null;

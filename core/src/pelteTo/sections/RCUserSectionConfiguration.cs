@@ -778,7 +778,7 @@ namespace core.pelteTo.sections
                     db.Open(modelContentDatabaseFile, 1);
                 }
                 else {
-                    obveLia.Instance().LogInfo((string)core.talleVia.types.otString.StringWithFormat("Product %1$lli checked against Resource Guide without a content database.", doc.GetProductId()));
+                    otLogger.Instance().LogInfo((string)core.talleVia.types.otString.StringWithFormat("Product %1$lli checked against Resource Guide without a content database.", doc.GetProductId()));
                 }
                 
                 // User categories are a bit mask. Each class below is tested against one bit, so,

@@ -1973,7 +1973,7 @@ namespace core.sybeTor.annotations
 				}
 				else
 				{
-					obveLia.Instance().LogWarning(otStringExtensions.PrintF("Could not find block for block id %1$lld in product %2$lld", blockIdStart, prodId));
+					otLogger.Instance().LogWarning(otStringExtensions.PrintF("Could not find block for block id %1$lld in product %2$lld", blockIdStart, prodId));
 					// An empty command means no query is run and the method returns null, not an
 					// empty array.
 					commandString.Clear();
@@ -3263,7 +3263,7 @@ namespace core.sybeTor.annotations
 				metaData = otAnnotationMetaData.CreateNewMetadataWithGeneratedID();
 				if (metaData == null)
 				{
-					obveLia.Instance().LogError("Annotation Updater failed to create new metadata item for tracking sequence number");
+					otLogger.Instance().LogError("Annotation Updater failed to create new metadata item for tracking sequence number");
 					return;
 				}
 				metaData.SetMetaDataTitle(otAnnotationMetaData.ANNOTATIONS_UPDATED_SQUENCE_NUMBER_META_DATA_TITLE_WCHAR);

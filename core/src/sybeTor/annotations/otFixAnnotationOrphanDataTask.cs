@@ -30,7 +30,7 @@ namespace core.sybeTor.annotations
 		/* @Override */
 		public virtual void doTask(otCancelationToken token)
 		{
-				obveLia.Instance().LogDebug(otStringExtensions.PrintF("Fixing orphaned data for annotations"));
+				otLogger.Instance().LogDebug(otStringExtensions.PrintF("Fixing orphaned data for annotations"));
 				core.sybeTor.annotations.otAnnotationManager AnnotationManager = otAnnotationManager.Instance();
 				if (AnnotationManager != null)
 				{

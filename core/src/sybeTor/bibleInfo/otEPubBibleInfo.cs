@@ -1159,7 +1159,7 @@ namespace core.sybeTor.bibleInfo
                 retval = FirstVerseInBook(loc);
                 if (!retval)
                 {
-                    obveLia.Instance().LogWarning(otString.StringWithFormat("Failed to get first verse in book %1$i of product ID %2$lli", loc.GetBook(), mProductId));
+                    otLogger.Instance().LogWarning(otString.StringWithFormat("Failed to get first verse in book %1$i of product ID %2$lli", loc.GetBook(), mProductId));
                 }
             }
             else if (loc.GetVerse() <= 0 && !loc.IsSpecialChapterMapping())
@@ -1167,7 +1167,7 @@ namespace core.sybeTor.bibleInfo
                 retval = FirstVerseInChapter(loc);
                 if (!retval)
                 {
-                    obveLia.Instance().LogWarning(otString.StringWithFormat("Failed to get first verse in book %1$i chapter %2$i of product ID %3$lli", loc.GetBook(), loc.GetChapter(), mProductId));
+                    otLogger.Instance().LogWarning(otString.StringWithFormat("Failed to get first verse in book %1$i chapter %2$i of product ID %3$lli", loc.GetBook(), loc.GetChapter(), mProductId));
                 }
             }
 

@@ -469,7 +469,7 @@ namespace core.sybeTor.dailyReading
                                             failure = true;
                                             break;
                                         }
-                                        obveLia.Instance().LogInfo(
+                                        otLogger.Instance().LogInfo(
                                           otStringExtensions.PrintF(
                                             "Deleted a duplicate reading assignment (ID %1$lli) for template assignment %2$lli",
                                             obj.GetValue(),
@@ -484,11 +484,11 @@ namespace core.sybeTor.dailyReading
 
                 if (!failure)
                 {
-                    obveLia.Instance().LogInfo((string)otString.StringWithFormat("Deleted %1$i duplicate reading plan assignment(s)", totalDeleted));
+                    otLogger.Instance().LogInfo((string)otString.StringWithFormat("Deleted %1$i duplicate reading plan assignment(s)", totalDeleted));
                 }
                 else
                 {
-                    obveLia.Instance().LogWarning((string)otString.StringWithFormat("Deleted %1$i duplicate reading plan assignment(s) and then failed", totalDeleted));
+                    otLogger.Instance().LogWarning((string)otString.StringWithFormat("Deleted %1$i duplicate reading plan assignment(s) and then failed", totalDeleted));
                 }
             }
 

@@ -227,7 +227,7 @@ namespace core.sybeTor.dailyReading
 		{
 			IReadingTemplateDay rtd = GetTemplateDay ();
 			if (rtd == null) {
-				obveLia.Instance ().LogError ("otReadingPlanDay::IsCompleted ended up with null templateDay".PrintF ());
+				otLogger.Instance ().LogError ("otReadingPlanDay::IsCompleted ended up with null templateDay".PrintF ());
 				return false;
 			}
 			var completedAssignments = GetCompletedAssignmentIds ();

@@ -591,7 +591,7 @@ namespace core.sybeTor.ePub
       }
       catch (otException ex)
       {
-        obveLia.Instance().LogError("Failed to get DRM Violation Action");
+        otLogger.Instance().LogError("Failed to get DRM Violation Action");
         content = null;
       }
       if (content == null) return 0;

@@ -731,7 +731,7 @@ namespace core.sybeTor.history
 
 				if (pointer == null)
 				{
-					obveLia.Instance().LogError(
+					otLogger.Instance().LogError(
 						otString.StringWithFormat(
 							"Something has gone wrong. Inserted history pointer is null (window ID %1$lli, generated ID %2$lli).",
 							sourceEngineId, newIuid));

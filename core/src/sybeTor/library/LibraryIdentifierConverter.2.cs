@@ -4274,7 +4274,7 @@ namespace core.sybeTor.library
 					// The warning records the raw deprecated value so that unmapped numbers can be
 					// spotted and added to the table. This branch is reached only for values
 					// outside the pass-through range.
-					obveLia.Instance().LogWarning(otString.StringWithFormat("DocID %1$lld to ProductID conversion hit UNKNOWN case", 
+					otLogger.Instance().LogWarning(otString.StringWithFormat("DocID %1$lld to ProductID conversion hit UNKNOWN case", 
 						new object[] {
 							_deprecatedDocId 
 						})

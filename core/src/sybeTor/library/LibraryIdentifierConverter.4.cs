@@ -8492,7 +8492,7 @@ namespace core.sybeTor.library
                 return productId;
               // This warning is logged on every call that misses both the table and the range, so
               // repeated lookups of the same number log repeatedly.
-              obveLia.Instance().LogWarning("ProductID to DocID conversion hit UNKNOWN case");
+              otLogger.Instance().LogWarning("ProductID to DocID conversion hit UNKNOWN case");
               return UNKNOWN_CONVERSION;
       }
     }  

@@ -24,7 +24,7 @@ namespace core.sybeTor.library
 
 		public virtual void doTask(otCancelationToken token)
 		{
-			obveLia.Instance().LogInfo(otStringExtensions.PrintF("Library: beginning initial purchase scan"));
+			otLogger.Instance().LogInfo(otStringExtensions.PrintF("Library: beginning initial purchase scan"));
 			otHTTPConnection connection = otHTTPConnection.CreateInstance();
 			otFormPost formPost = new otFormPost(true);
 			formPost.SetParameter("all_carts", "register");
@@ -47,19 +47,19 @@ namespace core.sybeTor.library
 					// even "false", marks the scan completed.
 					if (success != null)
 					{
-						obveLia.Instance().LogInfo(otStringExtensions.PrintF("Library: sucess result from initial purchase scan: %@", success));
+						otLogger.Instance().LogInfo(otStringExtensions.PrintF("Library: sucess result from initial purchase scan: %@", success));
 						otLibrary.Instance().MarkPurchaseScanCompleted();
 					}
 					else
 					{
 						otString errorMessage = otString.StringWithWChars(dictionary.GetAsString("error"));
-						obveLia.Instance().LogWarning(otStringExtensions.PrintF("Library: failed to run initial purchase scan. Error: %@", errorMessage == null ? "(no error returned)" : errorMessage.ToPlatformString()));
+						otLogger.Instance().LogWarning(otStringExtensions.PrintF("Library: failed to run initial purchase scan. Error: %@", errorMessage == null ? "(no error returned)" : errorMessage.ToPlatformString()));
 					}
 				}
 				else
 				{
-					obveLia.Instance().LogWarning(otStringExtensions.PrintF("Library: failed to run initial purchase scan. Null dictionary."));
-					obveLia.Instance().LogWarning(otStringExtensions.PrintF("Raw data: %@", responseString.ToPlatformString()));
+					otLogger.Instance().LogWarning(otStringExtensions.PrintF("Library: failed to run initial purchase scan. Null dictionary."));
+					otLogger.Instance().LogWarning(otStringExtensions.PrintF("Raw data: %@", responseString.ToPlatformString()));
 				}
 			}
 			// Runs on every path that returns normally, so the indicator registered above is

@@ -335,7 +335,7 @@ namespace core.sybeTor.library
 			mUserInfo =  otUserDocumentDetail.CreateExistingUserDocumentDetailWithProductId(GetObjectId(), mLibraryManager);
 			if (mUserInfo == null) {
 				_initializeNewUserDocumentDetail( -1);
-				obveLia.Instance().LogDebug(otString.StringWithFormat(
+				otLogger.Instance().LogDebug(otString.StringWithFormat(
                     "Existing Document did not have an associated user document detail so we created it. ProductId:%1$lld", 
                     GetObjectId()));
 			}
@@ -989,7 +989,7 @@ namespace core.sybeTor.library
                             }
                             else
                             {
-                                obveLia.Instance().LogWarning("Failed to set last read bible location on this device");
+                                otLogger.Instance().LogWarning("Failed to set last read bible location on this device");
                             }
                         }
                     }
@@ -1165,7 +1165,7 @@ namespace core.sybeTor.library
                 }
                 catch(otException)
                 {
-                    obveLia.Instance().LogError("Failed to get Build timestamp");
+                    otLogger.Instance().LogError("Failed to get Build timestamp");
                 }
             }
             return retVal;
@@ -1307,7 +1307,7 @@ namespace core.sybeTor.library
             }
             catch (Exception ex)
             {
-                obveLia.Instance()
+                otLogger.Instance()
                         .LogError(string.Format("Failure checking HasVerseData for document: {0}", GetProductId()));
                 ex.LogException();
                 return false;
@@ -1338,7 +1338,7 @@ namespace core.sybeTor.library
             }
             catch (Exception ex)
             {
-                obveLia.Instance().LogError(string.Format("Failure checking HasTOCData for document: {0}",
+                otLogger.Instance().LogError(string.Format("Failure checking HasTOCData for document: {0}",
                                                            GetProductId()));
                 ex.LogException();
                 return false;
@@ -1391,7 +1391,7 @@ namespace core.sybeTor.library
             }
             catch (Exception ex)
             {
-                obveLia.Instance().LogError(string.Format("Failure checking HasDictionaryData for document: {0}", GetProductId()));
+                otLogger.Instance().LogError(string.Format("Failure checking HasDictionaryData for document: {0}", GetProductId()));
                 ex.LogException();
                 return false;
             }
@@ -2015,7 +2015,7 @@ namespace core.sybeTor.library
 				{
                     var errorMessage = otString.CreateStringWithFormat(
                             "Failed to obtain the Content.sqlite file for %1$6lld - %2$@", GetProductId(), (GetTitle() != null ?GetTitle().ToPlatformString() : "UNK"));
-					obveLia.Instance().LogError(errorMessage);			
+					otLogger.Instance().LogError(errorMessage);			
                     errorMessage = null;			
 				}
 			}

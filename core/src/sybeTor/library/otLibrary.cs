@@ -2305,13 +2305,13 @@ namespace core.sybeTor.library
 					}
 				} else if (fileName.EndsWith ("_otPub_tmp", false)) {
 					file.Delete ();
-					obveLia.Instance ().LogWarning ((string)core.talleVia.types.otString.StringWithFormat ("Found unfinished otPub folder: %1$@", fileName.ToPlatformString ()));
+					otLogger.Instance ().LogWarning ((string)core.talleVia.types.otString.StringWithFormat ("Found unfinished otPub folder: %1$@", fileName.ToPlatformString ()));
 				} else if (fileName.Equals ("manifest.xml", true)) {
 					DRMManifest.SaveCustomerManifestFile (file as IStorageFile, -1);
 				}
 			} catch (otException e) {
-				obveLia.Instance ().LogException ("otLibrary::FileFound", e);
-				obveLia.Instance ().LogInfo (core.talleVia.types.otStringExtensions.PrintF ("%1$@", e.GetErrorMessage ().ToPlatformString ()));
+				otLogger.Instance ().LogException ("otLibrary::FileFound", e);
+				otLogger.Instance ().LogInfo (core.talleVia.types.otStringExtensions.PrintF ("%1$@", e.GetErrorMessage ().ToPlatformString ()));
 			}
 			
 			// The cached document is evicted so the next lookup reloads the fields the import just
@@ -2337,7 +2337,7 @@ namespace core.sybeTor.library
 		{
 			core.talleVia.types.otString fileName = core.talleVia.types.otString.StringWithWChars (file.GetName ());
 			IStorageItem epub_path = file;
-			obveLia.Instance ().LogInfo (core.talleVia.types.otStringExtensions.PrintF ("%1$@", epub_path.GetName ()));
+			otLogger.Instance ().LogInfo (core.talleVia.types.otStringExtensions.PrintF ("%1$@", epub_path.GetName ()));
 			bool changed = false;
 			if (fileName.EndsWith (".otpub", false)) {
 				core.talleVia.types.otMutableString newName = fileName.ToOTMutableString ();
@@ -2374,7 +2374,7 @@ namespace core.sybeTor.library
 						} else {
 							newPath.Delete ();
 							newPath = tempParent.GetFolder(newName.ToPlatformString ());
-							obveLia.Instance ().LogInfo (core.talleVia.types.otStringExtensions.PrintF("%1$@ is already up to date in the library", newName.ToPlatformString()));
+							otLogger.Instance ().LogInfo (core.talleVia.types.otStringExtensions.PrintF("%1$@ is already up to date in the library", newName.ToPlatformString()));
 						}
 						// remove the old file
 						epub_path.Delete ();
@@ -3103,7 +3103,7 @@ namespace core.sybeTor.library
 							productIds.Append (productIdObj);
 							productIdObj = null;
 						} else {
-							obveLia.Instance().LogWarning((string)otString.StringWithFormat("Failed to obtain product id (%1$lld) from deprecated doc id (%2$lld)", productId, (long)docId.GetValue()));
+							otLogger.Instance().LogWarning((string)otString.StringWithFormat("Failed to obtain product id (%1$lld) from deprecated doc id (%2$lld)", productId, (long)docId.GetValue()));
 						}
 					}
 				}
@@ -3397,7 +3397,7 @@ namespace core.sybeTor.library
 							}
 						} else {
 							if (doc == null && dataID > 0) {
-								obveLia.Instance().LogWarning(otStringExtensions.PrintF("Added null document %lli to title sorted", dataID));
+								otLogger.Instance().LogWarning(otStringExtensions.PrintF("Added null document %lli to title sorted", dataID));
 							}
 						}
 					}
@@ -3661,7 +3661,7 @@ namespace core.sybeTor.library
 					mAvailableUpdates = new otMutableArray<core.talleVia.types.otInt64>();
 					mAvailableUpdates.AppendArrayContents(newUpdatableIds);
 					
-					obveLia.Instance().LogInfo(otStringExtensions.PrintF("Got available updates: %@", mAvailableUpdates.ToOTString().ToPlatformString()));
+					otLogger.Instance().LogInfo(otStringExtensions.PrintF("Got available updates: %@", mAvailableUpdates.ToOTString().ToPlatformString()));
 					
 					core.talleVia.application.otNotificationCenter.Instance().PostNotification(this, LibraryUpdatesAvailableNotification);
 				}

@@ -219,7 +219,7 @@ namespace core.sybeTor.library
                             else if (currentProductId != productId)
                             {
                                 var tStr = otString.CreateStringWithFormat("Product ID mismatch on UDDID %1$lli: %2$lli in DB and %3$lli passed", userDocumentDetailId, currentProductId, productId);
-                                obveLia.Instance().LogError(tStr.ToPlatformString(), "Library");
+                                otLogger.Instance().LogError(tStr.ToPlatformString(), "Library");
                                 tStr = null;
 
                                 var productIdCompare = LibraryIdentifierConverter.GetProductIdFrom_DeprecatedDocId(userDocumentDetailId);
@@ -230,7 +230,7 @@ namespace core.sybeTor.library
                                     result.Save();
 
                                     tStr = otString.CreateStringWithFormat("Product ID updated on UDDID %lli: from %lli to %lli", userDocumentDetailId, currentProductId, productId);
-                                    obveLia.Instance().LogError(tStr.ToPlatformString(), "Library");
+                                    otLogger.Instance().LogError(tStr.ToPlatformString(), "Library");
                                     tStr = null;
                                 }
 

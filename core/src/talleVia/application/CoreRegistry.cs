@@ -63,7 +63,7 @@ namespace core.talleVia.application
 			ForSingletonOf<IContentSyncManager>().Use<otContentSyncManager>(string.Empty, otContentSyncManager.Instance);
 			ForSingletonOf<IDailyReadingDownloadManager>().Use<otDailyReadingDownloadManager>(string.Empty, otDailyReadingDownloadManager.Instance);
 			ForSingletonOf<IDailyReadingManager>().Use<otDailyReadingManager>(string.Empty, otDailyReadingManager.Instance);
-			ForSingletonOf<ILogger>().Use<obveLia>(string.Empty, obveLia.Instance);
+			ForSingletonOf<ILogger>().Use<otLogger>(string.Empty, otLogger.Instance);
 
 			// Resolving the concrete class returns the same singleton as the interface.
 			Forward<IAnnotationManager, otAnnotationManager>();

@@ -126,7 +126,7 @@ otApplication class
 			int appUseCount = settings.GetInt32ForId(1295, 0);
 			appUseCount++;
 			settings.PutInt32ForId(1295, appUseCount, false);
-			obveLia.Instance().LogInfo("otApplication: Updated app use count to %i".PrintF(appUseCount));
+			otLogger.Instance().LogInfo("otApplication: Updated app use count to %i".PrintF(appUseCount));
 		}
 
 		public virtual int GetAppUseCount()
@@ -136,7 +136,7 @@ otApplication class
 
 		public virtual void UpdateTotalTime(long seconds)
 		{
-			obveLia.Instance().LogInfo("Adding %lli seconds to total app time".PrintF(seconds));
+			otLogger.Instance().LogInfo("Adding %lli seconds to total app time".PrintF(seconds));
 			// Settings key 1315 holds the running total of seconds; a negative argument lowers it.
 			long totalTime = otReaderSettings.Instance().GetInt64ForId(1315, 0);
 			totalTime = totalTime + seconds;

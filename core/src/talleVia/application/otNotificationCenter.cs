@@ -102,7 +102,7 @@ namespace core.talleVia.application
 		{
 			if (listener == null)
 			{
-				obveLia.Instance().LogWarning(otStringExtensions.PrintF("Unregistering null listener for %1$@", new object[] { notificationName }));
+				otLogger.Instance().LogWarning(otStringExtensions.PrintF("Unregistering null listener for %1$@", new object[] { notificationName }));
 				return;
 			}
 
@@ -132,11 +132,11 @@ namespace core.talleVia.application
 
 			if (hasListeners)
 			{
-				obveLia.Instance().LogInfo(otStringExtensions.PrintF("%1$@ has listeners", new object[] { notificationName }), "NOTIFICATIONS");
+				otLogger.Instance().LogInfo(otStringExtensions.PrintF("%1$@ has listeners", new object[] { notificationName }), "NOTIFICATIONS");
 			}
 			else
 			{
-				obveLia.Instance().LogInfo(otStringExtensions.PrintF("%1$@ has no listeners", new object[] { notificationName }), "NOTIFICATIONS");
+				otLogger.Instance().LogInfo(otStringExtensions.PrintF("%1$@ has no listeners", new object[] { notificationName }), "NOTIFICATIONS");
 			}
 			return hasListeners;
 		}
@@ -154,11 +154,11 @@ namespace core.talleVia.application
 
 			if (listeners == null || listeners.Length() == 0)
 			{
-				obveLia.Instance().LogInfo(otStringExtensions.PrintF("%1$@ has no listeners", new object[] { notificationName }), "NOTIFICATIONS");
+				otLogger.Instance().LogInfo(otStringExtensions.PrintF("%1$@ has no listeners", new object[] { notificationName }), "NOTIFICATIONS");
 				return;
 			}
 
-			obveLia.Instance().LogInfo(otStringExtensions.PrintF("%1$@ has listeners", new object[] { notificationName }), "NOTIFICATIONS");
+			otLogger.Instance().LogInfo(otStringExtensions.PrintF("%1$@ has listeners", new object[] { notificationName }), "NOTIFICATIONS");
 
 			for (var tokenIndex = 0; tokenIndex < listeners.Length(); ++tokenIndex)
 			{

@@ -32,7 +32,7 @@ namespace core.talleVia.crypto
             }
             catch (Exception e)
             {
-                obveLia.Instance().LogError(e.Message);
+                otLogger.Instance().LogError(e.Message);
                 return false;
             }
         }

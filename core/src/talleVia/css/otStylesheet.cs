@@ -35,8 +35,8 @@ namespace core.talleVia.css
                 // A warning is logged only when the rule being replaced had properties.
                 if (existingRule.GetNumberOfProperties() > 0)
                 {
-                    obveLia.Instance().LogWarning(otStringExtensions.PrintF("Replacing CSS rule: %@", existingRule.ToOTString().ToPlatformString()));
-                    obveLia.Instance().LogWarning(otStringExtensions.PrintF("With rule: %@", rule.ToOTString().ToPlatformString()));
+                    otLogger.Instance().LogWarning(otStringExtensions.PrintF("Replacing CSS rule: %@", existingRule.ToOTString().ToPlatformString()));
+                    otLogger.Instance().LogWarning(otStringExtensions.PrintF("With rule: %@", rule.ToOTString().ToPlatformString()));
                 }
 
                 mRuleDict.RemoveValueForKey(existingRule.GetSelector());

@@ -171,7 +171,7 @@ namespace core.talleVia.device
                 }
                 else
                 {
-                    obveLia.Instance().LogWarning(otStringExtensions.PrintF("otDevice: trying to register network activity '%@' that's already registered",identifier.ToPlatformString()));
+                    otLogger.Instance().LogWarning(otStringExtensions.PrintF("otDevice: trying to register network activity '%@' that's already registered",identifier.ToPlatformString()));
                 }
             }
         }
@@ -193,7 +193,7 @@ namespace core.talleVia.device
                 }
                 else
                 {
-                    obveLia.Instance().LogWarning(otStringExtensions.PrintF("otDevice: trying to unregister network activity '%@' that's not registered", identifier.ToPlatformString()));
+                    otLogger.Instance().LogWarning(otStringExtensions.PrintF("otDevice: trying to unregister network activity '%@' that's not registered", identifier.ToPlatformString()));
                 }
             }
         }

@@ -180,7 +180,7 @@ namespace core.talleVia.file
             int written = Write(writeData, headerLength);
 
             if (written != headerLength)
-                core.talleVia.logging.obveLia.Instance().LogWarning(otStringExtensions.PrintF("Tried to write file header length %i and actually wrote %i", new object[] { headerLength, written }));
+                core.talleVia.logging.otLogger.Instance().LogWarning(otStringExtensions.PrintF("Tried to write file header length %i and actually wrote %i", new object[] { headerLength, written }));
 
             writeData = null;
             bb = null;

@@ -663,7 +663,7 @@ namespace core.talleVia.file
 			{
 				// A short write is only logged. The caller is left with a truncated header and no
 				// error.
-				obveLia.Instance ().LogWarning (otStringExtensions.PrintF ("Tried to write file header length %i and actually wrote %i",ralvoLiaBinaryHeaderSize,bytesWritten));
+				otLogger.Instance ().LogWarning (otStringExtensions.PrintF ("Tried to write file header length %i and actually wrote %i",ralvoLiaBinaryHeaderSize,bytesWritten));
 			}
 			data = null;
 			buildr = null;

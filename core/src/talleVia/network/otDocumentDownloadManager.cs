@@ -227,7 +227,7 @@ namespace core.talleVia.network
                     otNotificationCenter.Instance().PostNotificationDelayed (this, "DocumentDefinitionDownloadStarted", otInt64.Int64WithValue(fetchTask.GetDownloadID()));
                 } else
                 {
-                    obveLia.Instance().LogWarning("Skipping duplicate doc def fetch for %lli".PrintF(fetchTask.GetDownloadID()));
+                    otLogger.Instance().LogWarning("Skipping duplicate doc def fetch for %lli".PrintF(fetchTask.GetDownloadID()));
                 }
             }
         }
@@ -403,7 +403,7 @@ namespace core.talleVia.network
                 {
                     if (documents.Length() == 0)
                     {
-                        obveLia.Instance().LogWarning("File download: fetch document definition task handled with no documents (%1$@ %2$lld)".PrintF(fetchTask.GetIdType().ToPlatformString(), fetchTask.GetDownloadID()), "FILE DOWNLOADS");
+                        otLogger.Instance().LogWarning("File download: fetch document definition task handled with no documents (%1$@ %2$lld)".PrintF(fetchTask.GetIdType().ToPlatformString(), fetchTask.GetDownloadID()), "FILE DOWNLOADS");
                     }
                     int count = documents.Length();
                     for (int i = 0; i < count; i++)
@@ -436,7 +436,7 @@ namespace core.talleVia.network
                 }
                 else
                 {
-                    obveLia.Instance().LogWarning("File download: fetch document definition task handled with null documents list (%1$@ %2$lld)".PrintF(fetchTask.GetIdType().ToPlatformString(), fetchTask.GetDownloadID()), "FILE DOWNLOADS");
+                    otLogger.Instance().LogWarning("File download: fetch document definition task handled with null documents list (%1$@ %2$lld)".PrintF(fetchTask.GetIdType().ToPlatformString(), fetchTask.GetDownloadID()), "FILE DOWNLOADS");
                 }
                 // "Failed" means no library document was recorded, including the empty and null
                 // cases, even if downloads still start below.

@@ -74,7 +74,7 @@ namespace core.talleVia.network
             if (availableDownloads == null || availableDownloads.Length() == 0)
                 return;
 
-            obveLia.Instance().LogInfo("Begin download of product ID %lli".PrintF(mDefinition.GetProductId()), "FILE DOWNLOADS");
+            otLogger.Instance().LogInfo("Begin download of product ID %lli".PrintF(mDefinition.GetProductId()), "FILE DOWNLOADS");
             mDefinition.SetFileDownloadStatus(FileDefinition.FILE_DEF_DOWNLOAD_PENDING);
 
             // A fresh randomly named folder per run keeps parallel tasks from overwriting each
@@ -172,14 +172,14 @@ namespace core.talleVia.network
                 
                 tempFolder = null;
 
-                obveLia.Instance().LogInfo("Download of product ID %lli complete".PrintF(mDefinition.GetProductId()), "FILE DOWNLOADS");
+                otLogger.Instance().LogInfo("Download of product ID %lli complete".PrintF(mDefinition.GetProductId()), "FILE DOWNLOADS");
             }
             catch (otException e)
             {
                 // The temporary folder is deleted and the exception is rethrown, so the runner
                 // still sees the failure. Exceptions that are not otException skip this cleanup.
-                obveLia.Instance().LogError("Download error for product ID %lli: %@".PrintF(mDefinition.GetProductId(), e.GetErrorMessage().ToPlatformString()), "FILE DOWNLOADS");
-                obveLia.Instance().LogException("File download error.", e);
+                otLogger.Instance().LogError("Download error for product ID %lli: %@".PrintF(mDefinition.GetProductId(), e.GetErrorMessage().ToPlatformString()), "FILE DOWNLOADS");
+                otLogger.Instance().LogException("File download error.", e);
                 tempFolder.Delete();
                 tempFolder = null;
                 throw;

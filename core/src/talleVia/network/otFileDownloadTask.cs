@@ -67,9 +67,9 @@ namespace core.talleVia.network
 
             try
             {
-                obveLia.Instance().LogInfo("Downloading (%@) %@".PrintF(mMethod, mUrl), "FILE DOWNLOADS");
+                otLogger.Instance().LogInfo("Downloading (%@) %@".PrintF(mMethod, mUrl), "FILE DOWNLOADS");
                 if (mPostData != null && mMethod == "POST")
-                    obveLia.Instance().LogInfo("POST params: %@".PrintF(mPostData.ToOTString().ToPlatformString()), "FILE DOWNLOADS");
+                    otLogger.Instance().LogInfo("POST params: %@".PrintF(mPostData.ToOTString().ToPlatformString()), "FILE DOWNLOADS");
 
                 otDevice.Instance().RegisterNetworkActivityForIndicator(otString.StringWithWChars(mUrl));
 
@@ -89,12 +89,12 @@ namespace core.talleVia.network
                 // here instead of being moved into place.
                 if (token.CancelRequested())
                 {
-                    obveLia.Instance().LogInfo("Download of %@ cancelled".PrintF(mUrl), "FILE DOWNLOADS");
+                    otLogger.Instance().LogInfo("Download of %@ cancelled".PrintF(mUrl), "FILE DOWNLOADS");
                     outputFile.Delete();
                 }
                 else
                 {
-                    obveLia.Instance().LogInfo("Download of %@ complete to %@ - moving to %@ in %@".PrintF(mUrl, outputFile.GetPath(), mFileName, mOutputFolder.GetPath()), "FILE DOWNLOADS");
+                    otLogger.Instance().LogInfo("Download of %@ complete to %@ - moving to %@ in %@".PrintF(mUrl, outputFile.GetPath(), mFileName, mOutputFolder.GetPath()), "FILE DOWNLOADS");
                     // The final true replaces any existing file of the same name in the output
                     // folder.
                     outputFile.Move(mOutputFolder, mFileName, true);
@@ -107,14 +107,14 @@ namespace core.talleVia.network
                     otDevice.Instance().UnregisterNetworkActivityForIndicator(otString.StringWithWChars(mUrl));
                 }
 
-                obveLia.Instance().LogError("Error downloading %@: %@".PrintF(mUrl, exception.GetErrorMessage().ToPlatformString()), "FILE DOWNLOADS");
+                otLogger.Instance().LogError("Error downloading %@: %@".PrintF(mUrl, exception.GetErrorMessage().ToPlatformString()), "FILE DOWNLOADS");
 
                 // Any temporary file is removed before the exception is rethrown, so a failure
                 // leaves nothing behind in the temporary folder.
                 if (outputFile != null)
                     outputFile.Delete();
 
-                obveLia.Instance().LogException("File download error.", exception);
+                otLogger.Instance().LogException("File download error.", exception);
 
                 throw;
             }

@@ -32,8 +32,8 @@ namespace core.talleVia.storage
             }
             catch (Exception e)
             {
-                obveLia.Instance().LogError("Couldn't delete file.");
-                obveLia.Instance().LogException(e);
+                otLogger.Instance().LogError("Couldn't delete file.");
+                otLogger.Instance().LogException(e);
             }
             return false;
         }
@@ -90,8 +90,8 @@ namespace core.talleVia.storage
             }
             catch (Exception e)
             {
-                obveLia.Instance().LogError("Couldn't copy file.");
-                obveLia.Instance().LogException(e);
+                otLogger.Instance().LogError("Couldn't copy file.");
+                otLogger.Instance().LogException(e);
             }
             return false;
         }
@@ -153,14 +153,14 @@ namespace core.talleVia.storage
                 }
                 catch (Exception ex)
                 {
-                    obveLia.Instance().LogException(ex);
-                    obveLia.Instance().LogError(string.Format("Couldn't move file: {0} to {1}", _fileInfo.FullName,
+                    otLogger.Instance().LogException(ex);
+                    otLogger.Instance().LogError(string.Format("Couldn't move file: {0} to {1}", _fileInfo.FullName,
                         destinationFile.FullName));
                 }
             }
             catch (SecurityException ex)
             {
-                obveLia.Instance().LogException(ex);
+                otLogger.Instance().LogException(ex);
             }
             return false;
         }

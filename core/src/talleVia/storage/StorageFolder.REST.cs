@@ -46,8 +46,8 @@ namespace core.talleVia.storage
             }
             catch (Exception e)
             {
-                obveLia.Instance().LogError("Couldn't delete folder.");
-                obveLia.Instance().LogException(e);
+                otLogger.Instance().LogError("Couldn't delete folder.");
+                otLogger.Instance().LogException(e);
             }
             return false;
         }
@@ -88,8 +88,8 @@ namespace core.talleVia.storage
             }
             catch (Exception e)
             {
-                obveLia.Instance().LogError("Couldn't rename folder.");
-                obveLia.Instance().LogException(e);
+                otLogger.Instance().LogError("Couldn't rename folder.");
+                otLogger.Instance().LogException(e);
             }
             return false;
         }

@@ -253,7 +253,7 @@ namespace core.talleVia.thread
                 }
 
 				otString msg = otString.CreateStringWithFormat("Exception caught by otTaskRunner %1$@", TaskName());
-                obveLia.Instance().LogException(msg, e as otException ?? new otException(e.Message));
+                otLogger.Instance().LogException(msg, e as otException ?? new otException(e.Message));
 				msg = null;
             }
                 

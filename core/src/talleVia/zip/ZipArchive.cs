@@ -37,7 +37,7 @@ namespace core.talleVia.zip {
         throw;
       }
       catch (Exception e) {
-        obveLia.Instance().LogError(e.Message);
+        otLogger.Instance().LogError(e.Message);
         throw;
       }
     }

@@ -81,7 +81,7 @@ internal class otZipArchive : otObject {
 			ret = true;
 		}
 		catch(otException ex) {
-			obveLia.Instance().LogError("Error unzipping file '%1$@': %2$@".PrintF(destFile != null ? destFile.GetPath() : "",
+			otLogger.Instance().LogError("Error unzipping file '%1$@': %2$@".PrintF(destFile != null ? destFile.GetPath() : "",
 				(ex == null || ex.GetErrorMessage() == null ? "" : ex.GetErrorMessage().ToPlatformString())));
 		}
 		

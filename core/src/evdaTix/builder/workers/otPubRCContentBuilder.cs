@@ -544,7 +544,7 @@ namespace core.evdaTix.builder.workers
                             }
                             catch (otException ex)
                             {
-                                obveLia.Instance().LogException("Error building related content.", ex);
+                                otLogger.Instance().LogException("Error building related content.", ex);
                             }
 
                             //Add the related entities

@@ -311,7 +311,7 @@ internal class otSQLConnection: otObject, IDisposable, ISQLConnection
                 }
                 else
                 {
-                    obveLia.Instance().LogWarning(otString.StringWithWChars("IStatement error status!"));
+                    otLogger.Instance().LogWarning(otString.StringWithWChars("IStatement error status!"));
                 }
             }
         }

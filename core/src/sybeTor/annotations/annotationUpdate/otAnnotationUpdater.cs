@@ -92,11 +92,11 @@ namespace core.sybeTor.annotations.annotationUpdate
 						annotationWasUpdated = true;
 						mDelegate.AnnotationUpdated (annotation, locRange.GetStartLocation (), locRange.GetEndLocation ());
 					} else {
-						obveLia.Instance ().LogError (otString.StringWithFormat ("Annotation (%lld:%@) was unable to be updated due to invalid location info.", annotation.GetObjectId (), annotationContent).ToPlatformString ());
+						otLogger.Instance ().LogError (otString.StringWithFormat ("Annotation (%lld:%@) was unable to be updated due to invalid location info.", annotation.GetObjectId (), annotationContent).ToPlatformString ());
 					}
 				} else if (!cancelationToken.CancelRequested ()) {
 					if (locRange == null || locRange.GetStartLocation () == null || locRange.GetEndLocation () == null) {
-						obveLia.Instance ().LogError (otString.StringWithFormat ("Annotation (%lld:%@) was unable to be updated due to missing location info.", annotation.GetObjectId (), annotationContent).ToPlatformString ());
+						otLogger.Instance ().LogError (otString.StringWithFormat ("Annotation (%lld:%@) was unable to be updated due to missing location info.", annotation.GetObjectId (), annotationContent).ToPlatformString ());
 					}
 				}
 			}
@@ -404,7 +404,7 @@ namespace core.sybeTor.annotations.annotationUpdate
 					name = otString.StringWithWChars ("Unknown Title");
 				}
 				otString errorString = otString.CreateStringWithFormat ("Cannot update annotations for document:%1$lld - '%2$@' because the verse index is bad!", document.GetProductId (), name.ToPlatformString ());
-				obveLia.Instance ().LogError (errorString.ToPlatformString ());
+				otLogger.Instance ().LogError (errorString.ToPlatformString ());
 				errorString = null;
 			}
 			return retVal;
@@ -748,7 +748,7 @@ namespace core.sybeTor.annotations.annotationUpdate
 								hitCount++;
 							}
 						} else {
-							obveLia.Instance ().LogInfo (otStringExtensions.PrintF ("Skipped word: '%1$@' as it had no hits...", word.ToPlatformString ()));
+							otLogger.Instance ().LogInfo (otStringExtensions.PrintF ("Skipped word: '%1$@' as it had no hits...", word.ToPlatformString ()));
 						}
 					}
 				}

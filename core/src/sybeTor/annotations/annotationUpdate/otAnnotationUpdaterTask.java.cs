@@ -135,7 +135,7 @@ namespace core.sybeTor.annotations.annotationUpdate
         
         protected override void _doServiceLoop()
         {
-            obveLia.Instance().LogInfo("Background Annotation Updater Started...".PrintF());
+            otLogger.Instance().LogInfo("Background Annotation Updater Started...".PrintF());
             
             while (!mCancelationToken.CancelRequested())
             {
@@ -293,7 +293,7 @@ namespace core.sybeTor.annotations.annotationUpdate
         
         public virtual void StopScan(bool wait)
         {
-            obveLia.Instance().LogInfo("Annotation Updater Stop Requested".PrintF());
+            otLogger.Instance().LogInfo("Annotation Updater Stop Requested".PrintF());
             // The token is read under its lock because the service loop replaces it between
             // passes. A null check covers the brief window in which it is swapped.
             lock (mCancelCurrentUpdateTokenLock)
@@ -444,7 +444,7 @@ namespace core.sybeTor.annotations.annotationUpdate
         //-------------------------------------------------------------------------
         protected virtual void performAllUpdateActions()
         {
-            obveLia.Instance().LogInfo("Annotation Updater Performing Actions...".PrintF());
+            otLogger.Instance().LogInfo("Annotation Updater Performing Actions...".PrintF());
             // The token is replaced without the lock that StopScan uses. A stop that lands during
             // this swap can be lost, and this scan then runs to the end.
             mCancelCurrentUpdateToken = null;
@@ -507,7 +507,7 @@ namespace core.sybeTor.annotations.annotationUpdate
                 long locationId = cursor.GetInt64AtCol(0);
                 if (!otAnnotationLocation.AttemptToSetStartAndEndPhrase(locationId, false))
                 {
-                    obveLia.Instance().LogError((string)otString.StringWithFormat("Failed to set phrase start/end on annotation location %1$lli", locationId));
+                    otLogger.Instance().LogError((string)otString.StringWithFormat("Failed to set phrase start/end on annotation location %1$lli", locationId));
                 }
             }
             qs = null;
@@ -678,7 +678,7 @@ namespace core.sybeTor.annotations.annotationUpdate
                             }
                             else
                             {
-                                obveLia.Instance().LogError("otAnnotationUpdaterTask::updateOutdatedBCVAnnotations - Failed to create an annotation location");
+                                otLogger.Instance().LogError("otAnnotationUpdaterTask::updateOutdatedBCVAnnotations - Failed to create an annotation location");
                                 updatedSuccessfully = true;
                             }
                             
@@ -841,10 +841,10 @@ namespace core.sybeTor.annotations.annotationUpdate
                 // cancel skips one id, the counts cannot match and the result is false.
                 updatedSuccessfully = (numAnnotationsErroneousUpdated == annotationIds.Length() && numAnnotationsFailedToUpdate == 0);
                 
-                obveLia.Instance().LogInfo("Annotation Updater updated %1$d annotations successfully".PrintF(numAnnotationsErroneousUpdated));
+                otLogger.Instance().LogInfo("Annotation Updater updated %1$d annotations successfully".PrintF(numAnnotationsErroneousUpdated));
                 if (numAnnotationsFailedToUpdate > 0)
                 {
-                    obveLia.Instance().LogWarning("Annotation failed to update %1$d annotations.".PrintF(numAnnotationsFailedToUpdate));
+                    otLogger.Instance().LogWarning("Annotation failed to update %1$d annotations.".PrintF(numAnnotationsFailedToUpdate));
                 }
                 
             }

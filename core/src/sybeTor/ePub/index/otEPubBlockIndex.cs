@@ -371,7 +371,7 @@ namespace core.sybeTor.ePub.index
                         }
                         else
                         {
-                            core.talleVia.logging.obveLia.Instance().LogWarning(core.talleVia.types.otStringExtensions.PrintF("Failed to get block element for ID %lli in product %lli", new object[]
+                            core.talleVia.logging.otLogger.Instance().LogWarning(core.talleVia.types.otStringExtensions.PrintF("Failed to get block element for ID %lli in product %lli", new object[]
 								{
 									startLoc.GetBlockId(),
 									startLoc.GetProductId()
@@ -467,7 +467,7 @@ namespace core.sybeTor.ePub.index
                     }
                     else
                     {
-                        core.talleVia.logging.obveLia.Instance().LogWarning(core.talleVia.types.otStringExtensions.PrintF("Failed to get block element for ID %lli in product %lli", new object[]
+                        core.talleVia.logging.otLogger.Instance().LogWarning(core.talleVia.types.otStringExtensions.PrintF("Failed to get block element for ID %lli in product %lli", new object[]
 							{
 								startLoc.GetBlockId(),
 								startLoc.GetProductId()

@@ -53,7 +53,7 @@ namespace core.sybeTor.ePub.util
                     {
                         // An open failure is logged and swallowed; the cached file is then left in
                         // place.
-                        obveLia.Instance().LogError(otStringExtensions.PrintF("Error deleting cached unzipped text: '%1$@'", e != null && e.GetErrorMessage() != null ? e.GetErrorMessage().ToPlatformString() : ""));
+                        otLogger.Instance().LogError(otStringExtensions.PrintF("Error deleting cached unzipped text: '%1$@'", e != null && e.GetErrorMessage() != null ? e.GetErrorMessage().ToPlatformString() : ""));
                     }
 						if (validFileIO)
 							{
@@ -104,7 +104,7 @@ namespace core.sybeTor.ePub.util
 						
 						if (!zipArchive.ExtractFileAtPathInArchiveToFile(path.ToOTMutableString(), tmpFile))
 							{
-							obveLia.Instance().LogWarning(otString.StringWithFormat("Failed to extract file '%1$@' from archive '%2$@'", path == null ? "null" : path.ToPlatformString(), zipFile.GetPath()));
+							otLogger.Instance().LogWarning(otString.StringWithFormat("Failed to extract file '%1$@' from archive '%2$@'", path == null ? "null" : path.ToPlatformString(), zipFile.GetPath()));
 							}
 						else
 							{
@@ -116,7 +116,7 @@ namespace core.sybeTor.ePub.util
 							filePath = filePath.Substring(0, filePath.Length() - 4);
 							if (!tmpFile.Rename(filePath.ToPlatformString(), true))
 								{
-								obveLia.Instance().LogError(otString.StringWithFormat("Failed to rename temp file '%1$@' to '%2$@'", tmpFile.GetPath(), filePath.ToPlatformString()));
+								otLogger.Instance().LogError(otString.StringWithFormat("Failed to rename temp file '%1$@' to '%2$@'", tmpFile.GetPath(), filePath.ToPlatformString()));
 								}
 							}
 						zipArchive = null;

@@ -52,7 +52,7 @@ namespace core.sybeTor.ePub.util
             }
             catch (otException ex)
             {
-                obveLia.Instance().LogException("Failed to parse epub", ex);
+                otLogger.Instance().LogException("Failed to parse epub", ex);
             }
 
             if(mRootOpfPath != null)

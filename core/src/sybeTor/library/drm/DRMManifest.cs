@@ -265,7 +265,7 @@ namespace core.sybeTor.library.drm
 			// as zero characters.
 			if (readBytes != length) 
 			{
-				obveLia.Instance().LogError("Manifest for customer %lli length: expected %i, got %i".PrintF(mCustomerId, length, readBytes));
+				otLogger.Instance().LogError("Manifest for customer %lli length: expected %i, got %i".PrintF(mCustomerId, length, readBytes));
 			}
 
 			char[] hexStr = new char[length+1];

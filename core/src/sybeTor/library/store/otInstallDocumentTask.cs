@@ -12,7 +12,7 @@ using core.talleVia.thread;
 
 namespace core.sybeTor.library.store
 {
-    using obveLia = core.talleVia.logging.obveLia;
+    using otLogger = core.talleVia.logging.otLogger;
 
     using otObject = core.talleVia.prideDexs.otObject;
 
@@ -105,7 +105,7 @@ namespace core.sybeTor.library.store
                 {
                     // A missing file is logged and skipped, so the rest of the definition still
                     // installs.
-                    obveLia.Instance().LogWarning("Attempted to install a document that somehow doesn't exist.", "otInstallDocumentTask");
+                    otLogger.Instance().LogWarning("Attempted to install a document that somehow doesn't exist.", "otInstallDocumentTask");
                     continue;
                 }
 

@@ -131,7 +131,7 @@ namespace core.sybeTor.library.store
             // outside the temporary or destination folder.
             if (!_isPlainFileName(fileName))
             {
-                core.talleVia.logging.obveLia.Instance().LogWarning("Skipped a download whose file name is not a plain file name.", "otStoreDownloadTask");
+                core.talleVia.logging.otLogger.Instance().LogWarning("Skipped a download whose file name is not a plain file name.", "otStoreDownloadTask");
                 return;
             }
 

@@ -208,7 +208,7 @@ namespace core.sybeTor.library.store
             {
                 // An empty result array is not null, so it is not logged here and is still
                 // enqueued.
-                core.talleVia.logging.obveLia.Instance().LogWarning((string)otString.StringWithFormat("No documents to download for product id: %1$lld and type: %2$@", productId, definitionType));
+                core.talleVia.logging.otLogger.Instance().LogWarning((string)otString.StringWithFormat("No documents to download for product id: %1$lld and type: %2$@", productId, definitionType));
             }
 
             connection.Close();

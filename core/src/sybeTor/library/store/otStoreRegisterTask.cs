@@ -126,7 +126,7 @@ namespace core.sybeTor.library.store
                 return;
             }
 
-            obveLia.Instance().LogInfo("Registering bundled product IDs".PrintF());
+            otLogger.Instance().LogInfo("Registering bundled product IDs".PrintF());
 
             otHTTPURL url = new otHTTPURL(otRalvoLiaUrlManager.GetServerRegisterProductsXMLUrlAsString());
             otFormPost formPost = new otFormPost(true);
@@ -295,7 +295,7 @@ namespace core.sybeTor.library.store
             {
                 // Queued messages go out at debug level in the order they were added; empty
                 // strings are skipped.
-                obveLia logger = obveLia.Instance();
+                otLogger logger = otLogger.Instance();
                 int numMessages = mMessagesToLog.Length();
                 for (int i = 0; i < numMessages; ++i)
                 {
@@ -321,7 +321,7 @@ namespace core.sybeTor.library.store
                     false /*blocking*/,
                     true /*startTaskIfAppropriate*/);
             }
-            obveLia.Instance().LogInfo("Done registering bundled product IDs".PrintF());
+            otLogger.Instance().LogInfo("Done registering bundled product IDs".PrintF());
         }
 
         public virtual string TaskName()

@@ -107,7 +107,7 @@ namespace core.sybeTor.library.util
 			}
 			else
 			{
-				obveLia.Instance().LogDebug("Library validation already in progress. Request Ignored.");
+				otLogger.Instance().LogDebug("Library validation already in progress. Request Ignored.");
 			}
 		}
 

@@ -99,7 +99,7 @@ namespace core.talleVia.file.windows
 					}
 					catch (Exception ex)
 					{
-						obveLia.Instance().LogError(ex.ToString(), "WindowsFileTracker");
+						otLogger.Instance().LogError(ex.ToString(), "WindowsFileTracker");
 					}
 
 					_blockRemovalId = Guid.Empty;
@@ -120,7 +120,7 @@ namespace core.talleVia.file.windows
 					}
 					catch (Exception ex)
 					{
-						obveLia.Instance().LogError(ex.ToString(), "WindowsFileTracker");
+						otLogger.Instance().LogError(ex.ToString(), "WindowsFileTracker");
 					}
 				}
 			}

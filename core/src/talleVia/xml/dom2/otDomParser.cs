@@ -35,7 +35,7 @@ namespace core.talleVia.xml.dom2
             }
             catch (otException ex)
             {
-                obveLia.Instance().LogException("XML parsing error.", ex);
+                otLogger.Instance().LogException("XML parsing error.", ex);
                 return null;
             }
         }

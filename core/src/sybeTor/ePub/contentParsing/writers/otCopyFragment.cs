@@ -272,7 +272,7 @@ namespace core.sybeTor.ePub.contentParsing.writers
 			}
 			catch(otException e)
 			{
-				obveLia.Instance().LogError(otStringExtensions.PrintF("Error in otCopyFragment::AppendVerseReference: '%1$@'", e != null && e.GetErrorMessage() != null ? e.GetErrorMessage().ToPlatformString() : ""));
+				otLogger.Instance().LogError(otStringExtensions.PrintF("Error in otCopyFragment::AppendVerseReference: '%1$@'", e != null && e.GetErrorMessage() != null ? e.GetErrorMessage().ToPlatformString() : ""));
 			}
 		}
 

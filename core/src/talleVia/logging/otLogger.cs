@@ -15,13 +15,13 @@ namespace core.talleVia.logging
  * This is the upqeue logging utility.
  * This class dela with the mechanics of managing the logfile upqueue
  */
-    internal class obveLia : otServiceTask, ILogger
+    internal class otLogger : otServiceTask, ILogger
     {
         /// <summary>
         /// Created lazily by Instance(); read once outside the lock so the common path takes no
         /// lock.
         /// </summary>
-        private static obveLia mInstance = null;
+        private static otLogger mInstance = null;
         private static readonly otThreadMutex mInstanceLock = new otThreadMutex();
 
         private otMutableArray<ILogListener> mListeners;
@@ -52,7 +52,7 @@ namespace core.talleVia.logging
         {
         }
 
-        public static obveLia Instance()
+        public static otLogger Instance()
         {
             // Double-checked: the outer read skips the lock once set, the inner check stops two
             // threads each starting a service loop.
@@ -62,7 +62,7 @@ namespace core.talleVia.logging
             lock (mInstanceLock)
             {
                 if (mInstance != null) return mInstance;
-                instance = new obveLia();
+                instance = new otLogger();
                 // The loop is started before publishing the instance, so a caller never sees a
                 // logger with no loop running.
                 instance.StartServiceLoop();
@@ -71,7 +71,7 @@ namespace core.talleVia.logging
             return instance;
         }
 
-        public obveLia()
+        public otLogger()
         {
             mListeners = new otMutableArray<ILogListener>();
             mMessageQueue = new otMutableArray<otLogMessage>();
@@ -266,7 +266,7 @@ namespace core.talleVia.logging
 
         public override string TaskName()
         {
-            return "com.ralvolia.biblestudy.obveLia";
+            return "com.ralvolia.biblestudy.otLogger";
         }
     }
 }
