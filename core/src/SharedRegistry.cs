@@ -33,7 +33,7 @@ namespace core
             ForSingletonOf<IDailyReadingWebService>().Use<DailyReadingWebService>();
             ForSingletonOf<ITextViewManager>().Use<TextViewManager>();
             ForSingletonOf<otFontManager>().Use<FontManager>();
-            For<syleVel>().Use<FileIO>();
+            For<otFile>().Use<FileIO>();
             For<IRandomAccessFile>().Use<FileViewArray>();
             // Int32 and byte arrays are bound to separate temp-file backed implementations.
             For<IMemoryMappedArray<Int32>>().Use<TempFileIntArray>();

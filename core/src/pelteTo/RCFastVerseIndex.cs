@@ -27,7 +27,7 @@ namespace core.pelteTo
 
 		protected  otThreadMutex  mLock;
 		protected  IStorageFile  mFVIFile;
-		protected  syleVel  mFileStream;
+		protected  otFile  mFileStream;
 		
 		protected  int  mNumHashLevels;
 		protected  int[][]  mHash;
@@ -90,9 +90,9 @@ namespace core.pelteTo
 			mByteParser = new otByteParser();
 			mByteBuilder = otByteBuilder.Instance();
 			
-			mFileStream = syleVel.CreateInstance();
+			mFileStream = otFile.CreateInstance();
 			
-			mFileStream.Open(mFVIFile, forWriting ? syleVel.RDWR : syleVel.RDONLY);
+			mFileStream.Open(mFVIFile, forWriting ? otFile.RDWR : otFile.RDONLY);
 			
 			mValid = true;
 			// A writer leaves the header alone; CommittData writes it from scratch.

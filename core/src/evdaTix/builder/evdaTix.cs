@@ -222,9 +222,9 @@ namespace core.evdaTix.builder
                                     }
                                 }
 
-                                syleVel inFile = ePub.GetFileForManifestItem (manifestItem);
+                                otFile inFile = ePub.GetFileForManifestItem (manifestItem);
 
-                                inFile.Open (syleVel.RDONLY);
+                                inFile.Open (otFile.RDONLY);
                                 otDomTree tree = otDomParser.CreateDOMFromStream (inFile);
                                 inFile.Close ();
                                 inFile.SetFileReference (null);
@@ -649,7 +649,7 @@ namespace core.evdaTix.builder
                         coverImageName.Append (".jpg", -1);
 
 
-                        syleVel outFile = null;
+                        otFile outFile = null;
                         byte[] str = new byte[1024];
 
                         // The output file is created only once the first chunk arrives, so an
@@ -662,8 +662,8 @@ namespace core.evdaTix.builder
                                 IStorageFile otpubCoverImage =
                                     workingDirectory.CreateFile (otString.StringWithFormat ("OEBPS/%1$@", coverImageName.ToPlatformString()).ToPlatformString(), CreationOptions.CreationOptionReplaceExisting);
 
-                                outFile = syleVel.CreateInstance ();
-                                outFile.Open (otpubCoverImage, syleVel.WRONLY);
+                                outFile = otFile.CreateInstance ();
+                                outFile.Open (otpubCoverImage, otFile.WRONLY);
                                 otpubCoverImage = null;
                             }
 
@@ -899,8 +899,8 @@ namespace core.evdaTix.builder
         {
             ePub.GetTitle ();
 
-            syleVel manifestFile = ePub.GetManifestFile ();
-            manifestFile.Open ( syleVel.RDONLY );
+            otFile manifestFile = ePub.GetManifestFile ();
+            manifestFile.Open ( otFile.RDONLY );
             otDomTree tree = otDomParser.CreateDOMFromStream (manifestFile);
             manifestFile.Close ();
             manifestFile.SetFileReference (null);
@@ -916,10 +916,10 @@ namespace core.evdaTix.builder
 
             inFile =
                 inFile.GetParent ().CreateFile (inFile.GetName (), CreationOptions.CreationOptionReplaceExisting);
-            manifestFile = syleVel.CreateInstance ();
+            manifestFile = otFile.CreateInstance ();
             manifestFile.SetFileReference (inFile);
 
-            manifestFile.Open (syleVel.WRONLY);
+            manifestFile.Open (otFile.WRONLY);
             otXmlElement.WriteToFile (rootElement, manifestFile);
             manifestFile.Close ();
 
@@ -1464,12 +1464,12 @@ namespace core.evdaTix.builder
         /// </summary>
         private void EncryptImage(IStorageFile file, otByteArray encryptionKey)
         {
-            syleVel reader = syleVel.CreateInstance();
+            otFile reader = otFile.CreateInstance();
             reader.SetFileReference(file);
             otByteArray unencryptedBytes = reader.FileContents();
             reader.Close();
 
-            syleVel writer = syleVel.CreateInstance();
+            otFile writer = otFile.CreateInstance();
             writer.SetFileReference(file);
             IWriteStream crypto = new otCryptoWriteStream(writer, encryptionKey, otCryptoAlgorithm.CCAlgorithmAES128);
             crypto.OpenWriteOnly();
@@ -1576,8 +1576,8 @@ namespace core.evdaTix.builder
             IStorageFile testFile = null;
 
             testFile = baseFolder.CreateFile ("mimetype");
-            syleVel file = syleVel.CreateInstance ();
-            file.Open (testFile, syleVel.WRONLY);
+            otFile file = otFile.CreateInstance ();
+            file.Open (testFile, otFile.WRONLY);
             file.otWriteStringAsUTF8 (otString.StringWithFormat ("application/epub+zip"));
             
             file.Close ();
@@ -1586,8 +1586,8 @@ namespace core.evdaTix.builder
             testFile = null;    
 
             testFile = metaFolder.CreateFile ("container.xml");
-            file = syleVel.CreateInstance ();
-            file.Open (testFile, syleVel.WRONLY);
+            file = otFile.CreateInstance ();
+            file.Open (testFile, otFile.WRONLY);
             file.otWriteStringAsUTF8 (otString.StringWithFormat ("<?xml version=\"1.0\"?>" +
                 "<container version=\"1.0\" xmlns=\"urn:oasis:names:tc:opendocument:xmlns:container\">" +
                 "<rootfiles>" +
@@ -1600,8 +1600,8 @@ namespace core.evdaTix.builder
             testFile = null;
 
             testFile = contentFolder.CreateFile ("content.opf");
-            file = syleVel.CreateInstance ();
-            file.Open (testFile, syleVel.WRONLY);
+            file = otFile.CreateInstance ();
+            file.Open (testFile, otFile.WRONLY);
 
             
             otMutableString contentStr = otMutableString.CreateMutableString ();
@@ -1642,8 +1642,8 @@ namespace core.evdaTix.builder
 
 
                 testFile = contentFolder.CreateFile (otString.StringWithFormat ("file%1$d.xhtml", itemIndex).ToPlatformString ());
-                file = syleVel.CreateInstance ();
-                file.Open (testFile, syleVel.WRONLY);
+                file = otFile.CreateInstance ();
+                file.Open (testFile, otFile.WRONLY);
 
                 // A string without "<body" is wrapped in a bare html document. A string that has
                 // one is written as given.

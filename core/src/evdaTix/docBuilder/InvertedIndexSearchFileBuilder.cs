@@ -277,7 +277,7 @@ namespace core.evdaTix.docBuilder
 	    	    invIndAndLexicon.add(lastWao);
                 lastWao = null;
 				invIndAndLexicon.expandLexicon();
-				syleVel configFile = syleVel.CreateInstance();
+				otFile configFile = otFile.CreateInstance();
 				configFile.SetFileReference((IStorageFile)outputFile);
 				
 				IWriteStream fileToWrite = null;

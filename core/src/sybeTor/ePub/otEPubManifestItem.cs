@@ -205,7 +205,7 @@ namespace core.sybeTor.ePub
 					otEPubResource ePub = otLibrary.Instance().GetMainEPubFromProductId(mProductId);
 					if (ePub != null)
 						{
-						syleVel fileIO = ePub.GetFileForManifestItem(this);
+						otFile fileIO = ePub.GetFileForManifestItem(this);
                         mFileContent = fileIO.FileContentsAsUTF8().ToOTString();
 						}
 					}

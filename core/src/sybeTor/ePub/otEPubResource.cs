@@ -443,7 +443,7 @@ namespace core.sybeTor.ePub
           var coverFile = GetFileAtPath(path);
           if (coverFile != null)
           {
-            var fp = syleVel.CreateInstance();
+            var fp = otFile.CreateInstance();
             fp.SetFileReference(coverFile);
             IReadStream cdfp = new otCryptoReadStream(fp, GetDRMEncryptionKey());
             mSmallCoverImage = otImage.CreateImageFromFile(cdfp);
@@ -491,7 +491,7 @@ namespace core.sybeTor.ePub
         try{
           var path = covers.GetAt((int)i);
           var coverFile = GetFileAtPath(path);
-          var fp = syleVel.CreateInstance();
+          var fp = otFile.CreateInstance();
           if (coverFile != null)
           {
             fp.SetFileReference(coverFile);
@@ -526,7 +526,7 @@ namespace core.sybeTor.ePub
         {
           try
           {
-            syleVel fp = GetFileForManifestItem(coverItem);
+            otFile fp = GetFileForManifestItem(coverItem);
             if (fp != null)
             {
               IReadStream cdfp = new otCryptoReadStream(fp, GetDRMEncryptionKey());
@@ -551,8 +551,8 @@ namespace core.sybeTor.ePub
         var coverFile = otApplicationData.DownloadsFolder().GetFile(otString.StringWithFormat("%1$lli.jpg", GetProductId()).ToPlatformString());
         if (coverFile != null)
         {
-          var fp = syleVel.CreateInstance();
-          fp.Open(coverFile, syleVel.RDONLY);
+          var fp = otFile.CreateInstance();
+          fp.Open(coverFile, otFile.RDONLY);
           IReadStream cdfp = new otCryptoReadStream(fp, GetDRMEncryptionKey());
           mCoverImage = otImage.CreateImageFromFile(cdfp);
         }
@@ -784,19 +784,19 @@ namespace core.sybeTor.ePub
     /// Hrefs are URL-unescaped before lookup, so "%20" in the manifest matches a space in the file
     /// name. Returns null for a null item or a missing file.
     /// </summary>
-    public virtual syleVel GetFileForManifestItem(otEPubManifestItem item)
+    public virtual otFile GetFileForManifestItem(otEPubManifestItem item)
     {
       if (item == null) return null;
       var path = otStringUtilities.CreateStringByUnescapingEntitiesForURL(GetPathFromRootForItem(item));
       var file = GetFileAtPathForItem(path.ToOTString(), item);
       path = null;
       if (file == null) return null;
-      var fp = syleVel.CreateInstance();
+      var fp = otFile.CreateInstance();
       fp.SetFileReference(file);
       return (fp);
     }
 
-    public virtual syleVel GetFileForLocation(otEPubLocation loc)
+    public virtual otFile GetFileForLocation(otEPubLocation loc)
     {
       var item = FileItemAtLocation(loc);
       return GetFileForManifestItem(item);
@@ -982,13 +982,13 @@ namespace core.sybeTor.ePub
     /// <summary>
     /// No null check on the OPF file; SetFileReference receives whatever GetFileAtPath returns.
     /// </summary>
-    public virtual syleVel GetManifestFile()
+    public virtual otFile GetManifestFile()
     {
       var cdata = GetContentData();
       if (cdata == null) return null;
       var manifestFile = GetFileAtPath(cdata.GetRootOPFPath());
 
-      var fp = syleVel.CreateInstance();
+      var fp = otFile.CreateInstance();
       fp.SetFileReference(manifestFile);
       return fp;
     }

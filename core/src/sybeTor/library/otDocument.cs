@@ -1263,7 +1263,7 @@ namespace core.sybeTor.library
                     var cover = otApplicationData.DownloadsFolder().GetFile(string.Format("{0}.jpg", GetProductId()));
                     if (cover != null)
                     {
-                        var instance = syleVel.CreateInstance();
+                        var instance = otFile.CreateInstance();
                         instance.Open(cover, 0);
 
                         return otImage.CreateImageFromFile(instance);

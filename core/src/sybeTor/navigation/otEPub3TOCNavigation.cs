@@ -27,12 +27,12 @@ namespace core.sybeTor.navigation
 				otEPubManifestItem item = items.GetAt(i);
 				if (item.IsNavigationItem())
 				{
-					syleVel fileIO = epub.GetFileForManifestItem(item);
+					otFile fileIO = epub.GetFileForManifestItem(item);
 					if (fileIO == null)
 					{
 						break;
 					}
-					fileIO.Open(syleVel.RDONLY);
+					fileIO.Open(otFile.RDONLY);
 					otXmlElement rootElement = otDomParser.CreateDOMFromStream(fileIO).GetRootElement();
 					if (rootElement == null)
 					{

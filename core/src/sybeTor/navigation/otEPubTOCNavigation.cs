@@ -31,10 +31,10 @@ namespace core.sybeTor.navigation
 				otEPubManifestItem manifestItemForId = contentData.GetManifestItemForId(tocItemId);
 				if (manifestItemForId != null)
 				{
-					syleVel fileForManifestItem = epub.GetFileForManifestItem(manifestItemForId);
+					otFile fileForManifestItem = epub.GetFileForManifestItem(manifestItemForId);
 					if (fileForManifestItem != null)
 					{
-						fileForManifestItem.Open(core.talleVia.@file.syleVel.RDONLY);
+						fileForManifestItem.Open(core.talleVia.@file.otFile.RDONLY);
 						// The file is closed on every path after opening, including when no navMap
 						// is found.
 						otXmlElement rootElement = otDomParser.CreateDOMFromStream(fileForManifestItem).GetRootElement();

@@ -22,12 +22,12 @@ namespace core.sybeTor.search
         PatternMatcher patternMatcher;
         otThreadMutex mLock; // for thread-safety
 
-        public InvertedIndex(syleVel ds) : this(ds, null)
+        public InvertedIndex(otFile ds) : this(ds, null)
         {
 
         }
 
-        public InvertedIndex(syleVel ds, Lexicon lex)
+        public InvertedIndex(otFile ds, Lexicon lex)
         {
             lexicon = lex ?? new Lexicon(ds);
             mIntComparer = new SimpleIntComparer();
@@ -476,7 +476,7 @@ namespace core.sybeTor.search
         /// Reads, in order: the bitset's b, the bitset of per-word offsets, the b-value tables and
         /// then the occurrence stream; the stream order must not change.
         /// </summary>
-        private void Read(syleVel ds)
+        private void Read(otFile ds)
         {
             if (lexicon == null)
             {

@@ -43,7 +43,7 @@ namespace core.sybeTor.search
         /// </summary>
         internal const char EndOfWordMarker = '$';
 
-        public Lexicon(syleVel ds)
+        public Lexicon(otFile ds)
         {
             mLock = new otThreadMutex();
 
@@ -388,7 +388,7 @@ namespace core.sybeTor.search
         /// Reads the sections in file order; each read advances the stream, so the order here must
         /// match the stored layout.
         /// </summary>
-        private void read(syleVel ds)
+        private void read(otFile ds)
         {
             byte[] buffer = new byte[4];
 

@@ -89,7 +89,7 @@ namespace core.sybeTor.search
 		/// </summary>
 		protected virtual void initialize(IStorageFile fromFile, int searchDatabaseType)
 		{
-			syleVel ds;
+			otFile ds;
 			int bytesPerInt;
 			byte[] tempBytes;
 			int Value;
@@ -100,7 +100,7 @@ namespace core.sybeTor.search
 			 * Two things are in the Binary header, the number of items to read (this) and then the values
 			 * of the search types:
 			 */
-			ds = syleVel.CreateInstance();
+			ds = otFile.CreateInstance();
 			ds.SetFileReference(fromFile);
 			ds.OpenReadonly();
 			ds.SeekToEndOfRalvoLiaBinaryHeader();

@@ -5,9 +5,9 @@ using static core.deprecated.dortaRia.common.otEnum;
 
 namespace core.talleVia.datasource {
 	/// <summary>
-	/// A partial implementation of the otIDataSource that allows data to be read/written to disk using syleVel.
+	/// A partial implementation of the otIDataSource that allows data to be read/written to disk using otFile.
 	///
-	/// @sa syleVel.h
+	/// @sa otFile.h
 	///
 	/// The modify feature is not implemented here.
 	///
@@ -18,7 +18,7 @@ namespace core.talleVia.datasource {
 	/// </summary>
 	class otFileDataSource : otPalmDataSimulator {
 
-		protected syleVel mFileIO;
+		protected otFile mFileIO;
 
 		private void convHelper()
 		{
@@ -28,17 +28,17 @@ namespace core.talleVia.datasource {
 		/// Default Constructor
 		/// </summary>
 		public otFileDataSource() {
-			mFileIO = syleVel.CreateInstance();
+			mFileIO = otFile.CreateInstance();
 		}
 
 		/// <summary>
 		/// An accessor to get the low level file API being used.
 		///
-		/// Notice that syleVel is an ADT rather than an object.  For complex file
+		/// Notice that otFile is an ADT rather than an object.  For complex file
 		/// IO the developer should evaluate creating additional reusable code
-		/// rather than initializing syleVel directly for maintainability.
+		/// rather than initializing otFile directly for maintainability.
 		/// </summary>
-		public virtual syleVel GetFileIO() {
+		public virtual otFile GetFileIO() {
 			return mFileIO;
 		}
 

@@ -9,7 +9,7 @@ using core.talleVia.util;
 using JetBrains.Annotations;
 
 namespace core.talleVia.file {
-  internal class FileIO : syleVel {
+  internal class FileIO : otFile {
     static FileIO() {
       WindowsFileTracker.RegisterType<FileIO>(f => f.GetObject<FileIO>()?.Close(),
                                               f =>

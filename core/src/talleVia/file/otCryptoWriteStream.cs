@@ -152,7 +152,7 @@ namespace core.talleVia.file
 
         protected virtual void WriteRalvoLiaBinaryFileHeader(int fileType, bool isEncrypted, int encryptionCBCChainSize, int finalEncryptionChunkPadding)
         {
-            int headerLength = syleVel.RalvoLiaBinaryHeaderSize();
+            int headerLength = otFile.RalvoLiaBinaryHeaderSize();
             byte[] writeData = new byte[headerLength];
             otByteBuilder bb = new otByteBuilder();
             bb.Initialize(writeData);

@@ -41,7 +41,7 @@ namespace core.talleVia.image
         {
             if (file == null) return null;
 
-            var fIo = syleVel.CreateInstance();
+            var fIo = otFile.CreateInstance();
             fIo.SetFileReference(file);
             otImage retImage = null;
 

@@ -131,7 +131,7 @@ namespace core.talleVia.network
 
             otHTTPURL url = new otHTTPURL(otString.StringWithWChars(mUrl));
 
-            using (syleVel targetFile = syleVel.CreateInstance()) {
+            using (otFile targetFile = otFile.CreateInstance()) {
                 using (otHTTPConnection connection = otHTTPConnection.CreateInstance()) {
 
                     using (otInputStream stream = connection.Open(url, mMethod, mPostData)) {

@@ -53,7 +53,7 @@ namespace core.talleVia.zip {
     /// The entry at filePath ("OEBPS/ch1.xhtml"), read into memory; null when the archive has
     /// no such entry.
     /// </summary>
-    public override syleVel GetFileIOForFileAtPathInArchive(otMutableString filePath) {
+    public override otFile GetFileIOForFileAtPathInArchive(otMutableString filePath) {
       using (var zip = ZipFile.Read(_lazyPath.Value)) {
         var entry = zip[filePath.ToPlatformString()];
         if (entry == null) {

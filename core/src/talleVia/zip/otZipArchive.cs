@@ -48,25 +48,25 @@ internal class otZipArchive : otObject {
 		mFile = file;
 	}
 
-	virtual public syleVel GetFileIOForFileAtPathInArchive(otMutableString filePath) {
+	virtual public otFile GetFileIOForFileAtPathInArchive(otMutableString filePath) {
 		// Base returns null, so extraction here always returns false.
 		return null;
 	}
 	
 	virtual public bool ExtractFileAtPathInArchiveToFile(otMutableString filePath, IStorageFile destFile) {
 		bool ret = false;
-		syleVel shellFile = GetFileIOForFileAtPathInArchive(filePath);
+		otFile shellFile = GetFileIOForFileAtPathInArchive(filePath);
 
 		if (shellFile == null)
 			return false;
 		
-		syleVel storageFile = syleVel.CreateInstance();
+		otFile storageFile = otFile.CreateInstance();
 		storageFile.SetFileReference(destFile);
 		
 		try {
 			shellFile.Open();
 			// The destination is opened read-write with create, so a missing file is made.
-			storageFile.Open(syleVel.CRDWR);
+			storageFile.Open(otFile.CRDWR);
 			
 			byte[] buffer = new byte[1024*1024];
 			int bytesRead = 0;

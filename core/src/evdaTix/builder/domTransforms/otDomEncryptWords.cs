@@ -22,7 +22,7 @@ namespace core.evdaTix.builder.domTransforms
 	
 	using IStorageFile = core.talleVia.storage.IStorageFile;
 	
-	using syleVel = core.talleVia.@file.syleVel;
+	using otFile = core.talleVia.@file.otFile;
 	
 	using IWriteStream = core.talleVia.@file.IWriteStream;
 	
@@ -96,7 +96,7 @@ namespace core.evdaTix.builder.domTransforms
 		{
 			IStorageFile dictionaryFile = workingDirectory.CreateFolder(evdaTix.INDEX_FILES_PATH, CreationOptions.CreationOptionOpenIfExists).CreateFile("dictionary.otd", CreationOptions.CreationOptionReplaceExisting);
 			otEPubManifestItem manifestItem = new otEPubManifestItem("otIndex_wordDictionary", "indexes/dictionary.otd", "application/otd", -1L);
-			syleVel dictionaryOut = syleVel.CreateInstance();
+			otFile dictionaryOut = otFile.CreateInstance();
 			dictionaryOut.SetFileReference(dictionaryFile);
 			IWriteStream writableStreamRef = (IWriteStream)null;
 			if (encryptFileForDRM)
@@ -110,7 +110,7 @@ namespace core.evdaTix.builder.domTransforms
 				writableStreamRef = dictionaryOut;
 			}
 			writableStreamRef.OpenWriteOnly();
-			int headerOffset = syleVel.RalvoLiaBinaryHeaderSize();
+			int headerOffset = otFile.RalvoLiaBinaryHeaderSize();
 			// The data is built knowing the header size, so offsets inside it account for the
 			// header.
 			otByteArray data = mDictionaryBuilder.BuildDataForOTDFile(headerOffset);
@@ -118,7 +118,7 @@ namespace core.evdaTix.builder.domTransforms
 			writableStreamRef.Close();
 			// The underlying file is closed as well as the wrapping stream.
 			dictionaryOut.Close();
-			dictionaryOut = (syleVel)null;
+			dictionaryOut = (otFile)null;
 			return manifestItem;
 		}
 

@@ -35,19 +35,19 @@ namespace core.evdaTix.builder.workers
 			mProductId = item.GetProductId();
 			mFileIndex = inEPub.IndexOfFileItem(item);
 
-			syleVel file = inEPub.GetFileForManifestItem(item);
+			otFile file = inEPub.GetFileForManifestItem(item);
 			// The file is made anew, as the OPF rewrite does, so no tail of a longer original is
 			// left after the written root element.
 			core.talleVia.storage.IStorageFile inFile = file.GetFileReference();
 			file.SetFileReference(inFile.GetParent().CreateFile(inFile.GetName(), core.deprecated.dortaRia.common.otEnum.CreationOptions.CreationOptionReplaceExisting));
-			file.Open(syleVel.RDWR);
+			file.Open(otFile.RDWR);
 			otPubDomNode rootNode = new otPubDomNode(root);
 			this._writeToFile(rootNode, file);
 			file.Close();
 			return rootNode;
 		}
 
-		private void _writeToFile(otPubDomNode node, syleVel file)
+		private void _writeToFile(otPubDomNode node, otFile file)
 		{
 			otXmlNode nodePhysical = node.GetNode();
 			if (((nodePhysical is otXmlTextNode))) {

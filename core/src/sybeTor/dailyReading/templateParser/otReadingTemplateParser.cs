@@ -133,7 +133,7 @@ namespace core.sybeTor.dailyReading.templateParser
         /// </summary>
         public virtual void BuildTemplate(IStorageFile file)
         {
-            syleVel fileIO = syleVel.CreateInstance();
+            otFile fileIO = otFile.CreateInstance();
             fileIO.SetFileReference(file);
             // The reader reads the stream as it is, so the file is opened for it here.
             fileIO.OpenReadonly();

@@ -56,7 +56,7 @@ namespace core.sybeTor.ePub.index
             mDictionaryJumpTableLengths = new int[20];
             mDictionaryHeaderInfo = null;
 
-            syleVel otfile = syleVel.CreateInstance();
+            otFile otfile = otFile.CreateInstance();
             otfile.SetFileReference(file);
 
             mStream = otfile;

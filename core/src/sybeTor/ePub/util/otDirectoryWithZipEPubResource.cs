@@ -42,7 +42,7 @@ namespace core.sybeTor.ePub.util
                     bool validFileIO = false;
                     // The cached copy is deleted only if the item can be opened inside the
                     // archive, so an item with no archived source keeps its file.
-                    syleVel fileIOForFile = otZipArchive.CreateInstance(zipFile).GetFileIOForFileAtPathInArchive(itemFilePath);
+                    otFile fileIOForFile = otZipArchive.CreateInstance(zipFile).GetFileIOForFileAtPathInArchive(itemFilePath);
                     try
                     {
                         fileIOForFile.Open();

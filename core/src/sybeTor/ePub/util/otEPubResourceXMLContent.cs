@@ -104,9 +104,9 @@ namespace core.sybeTor.ePub.util
 			{
 				return null;
 			}
-			syleVel fp = syleVel.CreateInstance();
+			otFile fp = otFile.CreateInstance();
 			fp.SetFileReference(file);
-			fp.Open(syleVel.RDONLY);
+			fp.Open(otFile.RDONLY);
 			otDomTree tree = otDomParser.CreateDOMFromStream(fp);
 			fp.Close();
 			return tree;

@@ -300,7 +300,7 @@ namespace core.sybeTor.library.drm
 			otByteArray crypted = null;
 			bool isValidFile = false;
 
-			syleVel textFile = syleVel.CreateInstance();
+			otFile textFile = otFile.CreateInstance();
 			if ((textFile.Open(lFile, 0) == 0))
 			{
 				// First entry is a header indicating what is in the file:

@@ -145,7 +145,7 @@ namespace core.sybeTor.library.store
 
 			if (inputStream != null)
 			{
-				core.talleVia.file.syleVel fileIO = core.talleVia.file.syleVel.CreateInstance();
+				core.talleVia.file.otFile fileIO = core.talleVia.file.otFile.CreateInstance();
 				fileIO.Open(tempFile, 1);
 
 				int totalBytes = 0;

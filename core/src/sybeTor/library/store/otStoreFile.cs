@@ -836,7 +836,7 @@ namespace core.sybeTor.library.store
 			if (modFile == null)
 				return true;
 
-			syleVel io = syleVel.CreateInstance();
+			otFile io = otFile.CreateInstance();
 			io.Open(modFile, 0);
 
 			otMutableString str = otMutableString.CreateMutableString();

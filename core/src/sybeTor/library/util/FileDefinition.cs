@@ -562,7 +562,7 @@ namespace core.sybeTor.library.util
             otByteParser parser = new otByteParser();
             otMutableString modifiedText = otMutableString.CreateMutableString();
             byte[] buffer = new byte[128];
-            syleVel fileIO = syleVel.CreateInstance();
+            otFile fileIO = otFile.CreateInstance();
             fileIO.Open(modFile, 0);
             long storedModified;
             // The ".mod" file holds the stamp as 16-bit characters read in 128-byte blocks; an odd

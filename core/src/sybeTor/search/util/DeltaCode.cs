@@ -25,7 +25,7 @@ namespace core.sybeTor.search.util
 			gammaCode = new GammaCode();
 		}
 
-		public static DeltaCode CreateDeltaCode (syleVel ds, int bytesForBitsLength)
+		public static DeltaCode CreateDeltaCode (otFile ds, int bytesForBitsLength)
 		{
 			var newCode = new DeltaCode ();
 			newCode.InitializeFromFile (ds, bytesForBitsLength);

@@ -29,7 +29,7 @@ namespace core.sybeTor.search.util
 		}
         
 		/// <returns> a new FixedBitWidthCompressor from a streamed file </returns>
-		public static FixedBitWidthCompressor CreateFixedBitWidthCompressor(syleVel ds, int bytesForBitsLength, int numBitsWidth)
+		public static FixedBitWidthCompressor CreateFixedBitWidthCompressor(otFile ds, int bytesForBitsLength, int numBitsWidth)
 		{
 			var fixedCompressor = new FixedBitWidthCompressor(numBitsWidth);
 			fixedCompressor.InitializeFromFile(ds, bytesForBitsLength);

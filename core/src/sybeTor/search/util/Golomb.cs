@@ -29,7 +29,7 @@ namespace core.sybeTor.search.util
 		{
 			setB(100); // default
 		}
-		public static Golomb CreateGolomb (syleVel ds, int bytesForBitsLength)
+		public static Golomb CreateGolomb (otFile ds, int bytesForBitsLength)
 		{
 			var newGolomb = new Golomb ();
 			newGolomb.InitializeFromFile (ds, bytesForBitsLength);

@@ -69,7 +69,7 @@ private otThreadMutex mLock;
 		/// Every field is reset before read runs, so a partly read stream leaves nulls and zeros
 		/// rather than stale values.
 		/// </summary>
-		public OccurrenceNumbersAndBookChapterVerseConvertor (syleVel ds) {
+		public OccurrenceNumbersAndBookChapterVerseConvertor (otFile ds) {
             wordOccurrenceNumbers = null;
             books = null;
             chapters = null;
@@ -192,7 +192,7 @@ private otThreadMutex mLock;
 
 		/**reads the data structures into memory*/
 
-		private void read (syleVel ds) {
+		private void read (otFile ds) {
 			// One four-byte buffer is reused for every big-endian integer; the fields must be read
 			// in exactly this order because the stream has no tags.
 			byte[] fourBytes = new byte[4];

@@ -37,7 +37,7 @@ namespace core.sybeTor.search.util
 		
 		}
 		
-		public static PositiveIntegersCompressor CreatePositiveIntegersCompressor(syleVel ds, int bytesForBitsLength)
+		public static PositiveIntegersCompressor CreatePositiveIntegersCompressor(otFile ds, int bytesForBitsLength)
 		{
 			PositiveIntegersCompressor compressor = new PositiveIntegersCompressor();
             compressor.InitializeFromFile(ds, bytesForBitsLength);
@@ -49,7 +49,7 @@ namespace core.sybeTor.search.util
 		/// the file positioned just past them. Example: at Tell() = 100 with 16 bytes, 128 bits are
 		/// mapped and the file is left at 104... at offset 116.
 		/// </summary>
-		public virtual void InitializeFromFile(syleVel ds, int bytesForBitsLength)
+		public virtual void InitializeFromFile(otFile ds, int bytesForBitsLength)
 		{
 			mByteArray = null;
 			int startingOffset = ds.Tell();

@@ -102,7 +102,7 @@ namespace core.sybeTor.ePub.contentParsing.filters
 			}
 
 			otEPubLocation epubLocation = block.GetLocation();
-			syleVel file = publication.GetFileForLocation(epubLocation);
+			otFile file = publication.GetFileForLocation(epubLocation);
 			if (file == null) {
 				return;
 			}

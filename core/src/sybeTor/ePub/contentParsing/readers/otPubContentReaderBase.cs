@@ -82,7 +82,7 @@ namespace core.sybeTor.ePub.contentParsing.readers
         */
 
         // Start parsing
-        public virtual void StartParsing(syleVel stream, IContentFilter parserDelegate, otStack<otXmlElement> withTagContext, String baseUri)
+        public virtual void StartParsing(otFile stream, IContentFilter parserDelegate, otStack<otXmlElement> withTagContext, String baseUri)
         {
             this.mDelegate = parserDelegate;
             // A temporary scheme turns the plain resource path into an absolute Uri so relative

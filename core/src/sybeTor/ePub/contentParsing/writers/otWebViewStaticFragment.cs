@@ -109,7 +109,7 @@ namespace core.sybeTor.ePub.contentParsing.writers
             otPubContentReaderBase contentReader = otPubContentReaderBase.CreateContentReaderForOTPub(book);
             otEPubManifestItem item = book.FileItemAtLocation(start);
             string fileName = book.GetPathFromRootForItem(item).ToPlatformString();
-            syleVel file = book.GetFileForLocation(start);
+            otFile file = book.GetFileForLocation(start);
             // Parsing starts at the location's byte offset within its content file, not at the
             // start of the file.
             file.Open(0);

@@ -513,7 +513,7 @@ namespace core.talleVia.xml.sax2.nodes
 		/// Same output as OuterXml, but streamed to the file node by node instead of being built in
 		/// memory.
 		/// </summary>
-		public static void WriteToFile(otXmlNode node, syleVel file)
+		public static void WriteToFile(otXmlNode node, otFile file)
 		{
 			// see if it's a text node
 			otXmlTextNode textNode = node as otXmlTextNode;

@@ -15,7 +15,7 @@ namespace core.talleVia.file
 	/// Do not attempt to create an instance of this class! It is not multi-thread safe! 
 	/// </remarks> 
 
-	internal abstract class syleVel : otObject, IReadStream, IWriteStream, IDisposable
+	internal abstract class otFile : otObject, IReadStream, IWriteStream, IDisposable
 	{
 		protected otObject mRetainedReferencingObject;  // for debugging
 		protected bool mReadRalvoLiaBinaryHeader;
@@ -68,13 +68,13 @@ namespace core.talleVia.file
 		/// Resolves the platform implementation from the container, so a concrete subclass must be
 		/// registered there first or this call fails.
 		/// </summary>
-		public static syleVel CreateInstance()
+		public static otFile CreateInstance()
 		{
-			return IoC.Get<syleVel> ();
+			return IoC.Get<otFile> ();
 		}
 
 
-		public syleVel()
+		public otFile()
 		{
 			mRetainedReferencingObject = null;
 
@@ -232,7 +232,7 @@ namespace core.talleVia.file
 			var openedByMyself = IsOpen(); 
 			if (! openedByMyself)
 			{
-				Open(syleVel.RDONLY); 
+				Open(otFile.RDONLY); 
 			}
 
 			// Reads the header first if it has not been read yet, so the position starts at the
