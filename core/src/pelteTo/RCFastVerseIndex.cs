@@ -124,7 +124,7 @@ namespace core.pelteTo
 		
 		public virtual int[] CreateCUIDsInRange (otVerseLocation start, otVerseLocation end, int maxHits)
 		{
-			solteVel verseInfo = otLibrary.Instance ().GetDocumentFromProductId (start.GetProductId ()).GetMainEPubResource ().GetVerseData ();
+			otBibleInfo verseInfo = otLibrary.Instance ().GetDocumentFromProductId (start.GetProductId ()).GetMainEPubResource ().GetVerseData ();
 			// When the document has no verse data, ordering falls back to the KJV versification.
 			if (verseInfo == null)
 				verseInfo = otKJVBibleInfo.GetInstance ();

@@ -477,7 +477,7 @@ namespace core.pelteTo
                 sybeTor.library.otDocument doc = otLibrary.Instance().GetDocumentFromProductId(start.GetProductId());
                 sybeTor.ePub.otEPubResource res = (doc == null) ? null : doc.GetMainEPubResource();
 
-                sybeTor.bibleInfo.solteVel verseInfo = null;
+                sybeTor.bibleInfo.otBibleInfo verseInfo = null;
 
                 // Get res locations... 
                 if (res != null)
@@ -854,7 +854,7 @@ namespace core.pelteTo
             // The versification comes from the start's product, falling back to KJV.
             sybeTor.library.otDocument doc = otLibrary.Instance().GetDocumentFromProductId(start.GetProductId());
             sybeTor.ePub.otEPubResource res = (doc == null) ? null : doc.GetMainEPubResource();
-            sybeTor.bibleInfo.solteVel verseInfo = (res == null) ? null : res.GetVerseData();
+            sybeTor.bibleInfo.otBibleInfo verseInfo = (res == null) ? null : res.GetVerseData();
             if (verseInfo == null)
             {
                 verseInfo = sybeTor.bibleInfo.otKJVBibleInfo.GetInstance();

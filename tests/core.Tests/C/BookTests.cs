@@ -105,7 +105,7 @@ namespace core.Tests.C
             SampleBook.Ensure();
             // Just after the book is built, its verse data can read as empty for a moment; it is
             // read again until it comes.
-            solteVel verses = null;
+            otBibleInfo verses = null;
             Assert.True(SpinWait.SpinUntil(() => (verses = otLibrary.Instance().GetMainEPubFromProductId(SampleBook.ProductId).GetVerseData()) != null, TimeSpan.FromSeconds(10)));
             otVerseLocation jn14 = new otVerseLocation(SampleBook.ProductId, 43, 1, 4, 0);
 

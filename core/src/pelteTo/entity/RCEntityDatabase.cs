@@ -463,7 +463,7 @@ namespace core.pelteTo.entity
 		 * @param start verse location, end verse location, maxHitsPerType for limited results -1 for all
 		 */
 		public virtual otArray<RCEntity> GetEntitiesFromVerseRange(otVerseLocation start, otVerseLocation end, int maxHitsPerType) {
-			solteVel bi = null;
+			otBibleInfo bi = null;
 			// Verse ordering comes from the product's own ePub when one exists; otherwise the KJV
 			// verse data is used.
 			otEPubResource res = otLibrary.Instance().GetMainEPubFromProductId(start.GetProductId());
@@ -587,7 +587,7 @@ namespace core.pelteTo.entity
 		protected virtual otArray<RCEntity> GetEntitiesFromVerseRange_WithFastVerseIndex(otVerseLocation start, otVerseLocation end, int maxHitsPerType) {
 			// Unlike the public range method, this one does not check whether the document or its
 			// ePub is null.
-			solteVel bi = otLibrary.Instance().GetDocumentFromProductId(start.GetProductId()).GetMainEPubResource().GetVerseData();
+			otBibleInfo bi = otLibrary.Instance().GetDocumentFromProductId(start.GetProductId()).GetMainEPubResource().GetVerseData();
 			if(bi == null) {
 				bi = otKJVBibleInfo.GetInstance();
 			}
@@ -611,7 +611,7 @@ namespace core.pelteTo.entity
 			}
 			// The verses are merged into contiguous ranges so that one query runs per range, not
 			// per verse.
-			otArray<otLocationRange> ranges = solteVel.GetContiguousVerseRangesInVerses(verses);
+			otArray<otLocationRange> ranges = otBibleInfo.GetContiguousVerseRangesInVerses(verses);
 			for(int i = 0; i < ranges.Length();++i) {
 				otLocationRange range = ranges.GetAt(i);
 				otVerseLocation start = range.GetStartLocation().GetVerseLocation();
@@ -695,7 +695,7 @@ namespace core.pelteTo.entity
 		 * @param start verse location, end verse location
 		 */
 		protected virtual otArray<RCEntity> GetEntitiesFromVerseRange_WithQuery(otVerseLocation start, otVerseLocation end) {
-			solteVel bi = null;
+			otBibleInfo bi = null;
 			otEPubResource res = otLibrary.Instance().GetMainEPubFromProductId(start.GetProductId());
 			if (res != null) {
 				bi = res.GetVerseData();

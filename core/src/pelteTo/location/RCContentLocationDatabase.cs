@@ -260,7 +260,7 @@ namespace core.pelteTo.location
             // The document for the start verse's product id supplies the versification. Without
             // one, KJV verse data is used.
             otEPubResource eRes = otLibrary.Instance().GetDocumentFromProductId(startLoc.GetProductId()).GetMainEPubResource();
-            solteVel verseData = null;
+            otBibleInfo verseData = null;
             if (eRes != null)
             {
                 verseData = eRes.GetVerseData();
@@ -326,7 +326,7 @@ namespace core.pelteTo.location
         public virtual otMutableArray<RCContentLocation> GetContentLocationsByClassFromVerseRangeFromDocument(otDocument doc,  otVerseLocation startLoc, otVerseLocation endLoc, otArray<otObject> contentClasses)
         {
             otEPubResource eRes = otLibrary.Instance().GetMainEPubFromProductId(startLoc.GetProductId());
-            solteVel verseData = null;
+            otBibleInfo verseData = null;
             if (eRes != null)
             {
                 verseData = eRes.GetVerseData();
@@ -388,7 +388,7 @@ namespace core.pelteTo.location
         protected virtual int CountContentLocationsByClassFromVerseRangeFromDocumentsFastVerseIndex(RCFastVerseIndex index, otDocument doc, otVerseLocation start, otVerseLocation end, otArray<otObject> contentClasses)
         {
             otEPubResource eRes = otLibrary.Instance().GetDocumentFromProductId(start.GetProductId()).GetMainEPubResource();
-            solteVel verseData = null;
+            otBibleInfo verseData = null;
             if (eRes != null)
             {
                 verseData = eRes.GetVerseData();
@@ -417,7 +417,7 @@ namespace core.pelteTo.location
                 lMStr = null;
 
                 // A fresh verse data object is shared by every range built here.
-                solteVel verseData = new solteVel();
+                otBibleInfo verseData = new otBibleInfo();
                 while (c != null && c.Next())
                 {
                     int verseRangeId = (int)c.GetInt64AtCol(0);
@@ -525,7 +525,7 @@ namespace core.pelteTo.location
         protected virtual otMutableArray<RCContentLocation> GetContentLocationsByClassFromVerseRangeFromDocumentsFastVerseIndex(RCFastVerseIndex index, otDocument doc, otVerseLocation start, otVerseLocation end, otArray<otObject> contentClasses)
         {
             otEPubResource eRes = otLibrary.Instance().GetDocumentFromProductId(start.GetProductId()).GetMainEPubResource();
-            solteVel verseData = null;
+            otBibleInfo verseData = null;
             if (eRes != null)
             {
                 verseData = eRes.GetVerseData();
@@ -549,7 +549,7 @@ namespace core.pelteTo.location
 
             // The verses are split into contiguous runs. Each run costs one range query, rather
             // than one query per verse. Non-adjacent verses, such as 1:1 and 1:5, become two runs.
-            otArray<otLocationRange> ranges = solteVel.GetContiguousVerseRangesInVerses(verses);
+            otArray<otLocationRange> ranges = otBibleInfo.GetContiguousVerseRangesInVerses(verses);
             for (int i = 0; i < ranges.Length(); i++)
             {
                 otLocationRange range = ranges.GetAt(i);
@@ -596,7 +596,7 @@ namespace core.pelteTo.location
             otEPubResource eRes = doc.GetMainEPubResource();
             if (eRes != null)
             {
-                solteVel verseData = eRes.GetVerseData();
+                otBibleInfo verseData = eRes.GetVerseData();
                 if (verseData == null)
                 {
                     verseData = otKJVBibleInfo.GetInstance();
@@ -675,7 +675,7 @@ namespace core.pelteTo.location
 
                 // The book name comes from the verse passed in, so the caller decides which book
                 // the outline subtitle names.
-                otString subtitle = otString.StringWithFormat(IoC.Get<ILocalization>().Localize("rg_outline_of_XSX"), solteVel.GetFullBookName(start.GetBook(), false));
+                otString subtitle = otString.StringWithFormat(IoC.Get<ILocalization>().Localize("rg_outline_of_XSX"), otBibleInfo.GetFullBookName(start.GetBook(), false));
 
                 otString title = doc.GetTitle();
                 location.SetTitle(title.ToPlatformString());

@@ -1732,7 +1732,7 @@ namespace core.sybeTor.annotations
 			if (end != null)
 			{
 				long productId = start.GetProductId();
-				solteVel bookInfo = null;
+				otBibleInfo bookInfo = null;
 
 				otEPubResource epubResource = otLibrary.Instance().GetMainEPubFromProductId(productId);
 				if (epubResource != null)

@@ -1,11 +1,11 @@
 namespace core.sybeTor.bibleInfo {
     /// <summary>
-    /// Static facade; all lookups go to solteVel.
+    /// Static facade; all lookups go to otBibleInfo.
     /// </summary>
     public static class BibleInfo {
         public static int StartOfCanonicalSectionContainingBookNum(int bookNum) {
-            // Result and bad-input handling come entirely from solteVel.
-            return solteVel.StartOfCanonicalSectionContainingBookNum(bookNum);
+            // Result and bad-input handling come entirely from otBibleInfo.
+            return otBibleInfo.StartOfCanonicalSectionContainingBookNum(bookNum);
         }
     }
 }

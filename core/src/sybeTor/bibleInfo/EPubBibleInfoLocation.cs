@@ -49,7 +49,7 @@ namespace core.sybeTor.bibleInfo
             {
                 // The section name is taken from the book number, so chapter and verse entries
                 // report their book's section here.
-                return solteVel.CanonicalSectionNameForBookNum(this.GetVerseLocation().GetBook());
+                return otBibleInfo.CanonicalSectionNameForBookNum(this.GetVerseLocation().GetBook());
             }
         }
 
@@ -174,11 +174,11 @@ namespace core.sybeTor.bibleInfo
             {
                 // A book whose number is a special constant has no chapters to drill into, so it
                 // navigates directly and acts as a leaf.
-                return solteVel.IdentifierIsSpecialConstant(this.mVerseLocation.GetBook());
+                return otBibleInfo.IdentifierIsSpecialConstant(this.mVerseLocation.GetBook());
             }
             else if (IsChapterLevel())
             {
-                return solteVel.IdentifierIsSpecialConstant(this.mVerseLocation.GetChapter());
+                return otBibleInfo.IdentifierIsSpecialConstant(this.mVerseLocation.GetChapter());
             }
 
             // Verse-level entries, and any entry whose level was never set, always navigate and
@@ -357,14 +357,14 @@ namespace core.sybeTor.bibleInfo
 
             if (this.IsBookLevel())
             {
-                title = otMutableString.CreateMutableString(solteVel.GetShortBookName(this.mVerseLocation.GetBook()));
+                title = otMutableString.CreateMutableString(otBibleInfo.GetShortBookName(this.mVerseLocation.GetBook()));
             }
             else if (this.IsChapterLevel())
             {
                 //these chapter numbers are constants
                 if (this.mVerseLocation.GetChapter() >= 200)
                 {
-                    title = otMutableString.CreateMutableString(solteVel.VerseNumberToSpecialTextMapping_Short(this.mVerseLocation.GetChapter()));
+                    title = otMutableString.CreateMutableString(otBibleInfo.VerseNumberToSpecialTextMapping_Short(this.mVerseLocation.GetChapter()));
                 }
                 else
                 {
@@ -377,7 +377,7 @@ namespace core.sybeTor.bibleInfo
                 // special text, lower values print as plain numbers.
                 if (this.mVerseLocation.GetVerse() >= 200)
                 {
-                    title = otMutableString.CreateMutableString(solteVel.VerseNumberToSpecialTextMapping_Short(this.mVerseLocation.GetVerse()));
+                    title = otMutableString.CreateMutableString(otBibleInfo.VerseNumberToSpecialTextMapping_Short(this.mVerseLocation.GetVerse()));
                 }
                 else
                 {

@@ -26,7 +26,7 @@ namespace core.sybeTor.bibleInfo
 	/// stepping and range queries add to or compare ids. Overloads without a spine id use the
 	/// "main" section.
 	/// </summary>
-	internal class otEPubBibleInfo : solteVel, IEPubBibleInfo
+	internal class otEPubBibleInfo : otBibleInfo, IEPubBibleInfo
 	{
 		IEnumerable<long> IEPubBibleInfo.GetChapterNumbersForBook (Int32 bookNum)
 		{
@@ -1487,7 +1487,7 @@ namespace core.sybeTor.bibleInfo
             Int32 count = bookNumbers.Length();
             for (Int32 i = 0; i < count; i++)
             {
-                otString bookName = otString.CreateString(solteVel.GetBookName((Int32)bookNumbers.GetAt(i), abbreviated));
+                otString bookName = otString.CreateString(otBibleInfo.GetBookName((Int32)bookNumbers.GetAt(i), abbreviated));
                 mutToReturn.Append(bookName);
                 bookName = null;
             }

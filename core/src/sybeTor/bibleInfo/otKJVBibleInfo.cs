@@ -6,7 +6,7 @@ namespace core.sybeTor.bibleInfo
 	/// The King James versification: 66 books with their chapter and verse counts. Used to check
 	/// and step through references when no document's own verse data applies.
 	/// </summary>
-	internal class otKJVBibleInfo : solteVel
+	internal class otKJVBibleInfo : otBibleInfo
 	{
 		private static otKJVBibleInfo mInstance;
 

@@ -136,17 +136,17 @@ namespace core.sybeTor.location
 
 		public virtual bool IsSpecialBookMapping()
 		{
-			return solteVel.IdentifierIsSpecialConstant(mBook);
+			return otBibleInfo.IdentifierIsSpecialConstant(mBook);
 		}
 
 		public virtual bool IsSpecialChapterMapping()
 		{
-			return solteVel.IdentifierIsSpecialConstant(mChapter);
+			return otBibleInfo.IdentifierIsSpecialConstant(mChapter);
 		}
 
 		public virtual bool IsSpecialLocation()
 		{
-			return IsSpecialBookMapping() || IsSpecialChapterMapping() || solteVel.IdentifierIsSpecialConstant(mVerse);
+			return IsSpecialBookMapping() || IsSpecialChapterMapping() || otBibleInfo.IdentifierIsSpecialConstant(mVerse);
 		}
 
 		public override bool IsEmpty()
@@ -157,7 +157,7 @@ namespace core.sybeTor.location
 		/// <summary>
 		/// The versification of the location's own document when it has verse data, else KJV.
 		/// </summary>
-		protected virtual solteVel GetBibleInfo()
+		protected virtual otBibleInfo GetBibleInfo()
 		{
 			if (GetProductId() > 0L)
 			{
@@ -236,17 +236,17 @@ namespace core.sybeTor.location
 		public virtual otString GetFormattedString(bool useFullBookName)
 		{
 			System.Text.StringBuilder sb = new System.Text.StringBuilder();
-			sb.Append(solteVel.GetBookName(mBook, !useFullBookName));
+			sb.Append(otBibleInfo.GetBookName(mBook, !useFullBookName));
 			if (mChapter > 0)
 			{
 				sb.Append(' ');
 				sb.Append(mChapter >= 200
-					? (useFullBookName ? solteVel.VerseNumberToSpecialTextMapping_Full(mChapter) : solteVel.VerseNumberToSpecialTextMapping_Short(mChapter))
-					: solteVel.GetFormattedVerseNumber(mChapter));
+					? (useFullBookName ? otBibleInfo.VerseNumberToSpecialTextMapping_Full(mChapter) : otBibleInfo.VerseNumberToSpecialTextMapping_Short(mChapter))
+					: otBibleInfo.GetFormattedVerseNumber(mChapter));
 				if (mVerse > 0)
 				{
 					sb.Append(':');
-					sb.Append(solteVel.GetFormattedVerseNumber(mVerse));
+					sb.Append(otBibleInfo.GetFormattedVerseNumber(mVerse));
 				}
 			}
 			return otString.CreateString(sb.ToString());
@@ -276,7 +276,7 @@ namespace core.sybeTor.location
 			int nameLength = 0;
 			for (int b = 1; b <= 96; b++)
 			{
-				string names = solteVel.GetAllBookNames(b, ignoreLocalization);
+				string names = otBibleInfo.GetAllBookNames(b, ignoreLocalization);
 				if (string.IsNullOrEmpty(names))
 				{
 					continue;

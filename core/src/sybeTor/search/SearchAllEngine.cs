@@ -578,8 +578,8 @@ namespace core.sybeTor.search
                     otVerseLocation vloc = ((bibleData != null) ? hit.GetVerseLocationForHit() : null);
                     if (vloc != null)
                     {
-                        bookTitle.Strcpy(solteVel.GetFullBookName(vloc.GetBook()));
-                        shortBookTitle.Strcpy(solteVel.GetShortBookName(vloc.GetBook()));
+                        bookTitle.Strcpy(otBibleInfo.GetFullBookName(vloc.GetBook()));
+                        shortBookTitle.Strcpy(otBibleInfo.GetShortBookName(vloc.GetBook()));
                     }
 
                     RCDisplayableGroup childGroupForBook;
@@ -728,26 +728,26 @@ namespace core.sybeTor.search
                 // Each book is matched against its full name, then its short name, then its first
                 // abbreviation, then every comma-separated alternate name. Only the first form
                 // that matches is offered, so a book adds at most one hit.
-                bookNameMutableStr.Strcpy(solteVel.GetFullBookName(i));
+                bookNameMutableStr.Strcpy(otBibleInfo.GetFullBookName(i));
                 if (bookNameMutableStr.StartsWith(strMutableComparisonCopy))
                 {
                     addThisHit = bookNameMutableStr.ToOTString();
                 }
                 else
                 {
-                    comparisonMutableStr.Strcpy(solteVel.GetShortBookName(i));
+                    comparisonMutableStr.Strcpy(otBibleInfo.GetShortBookName(i));
                     if (comparisonMutableStr.StartsWith(strMutableComparisonCopy))
                     {
                         addThisHit = comparisonMutableStr.ToOTString();
                     }
                     else {
-                        bookAbbrMutableStr.Strcpy(solteVel.GetAbbr01BookName(i));
+                        bookAbbrMutableStr.Strcpy(otBibleInfo.GetAbbr01BookName(i));
                         if (bookAbbrMutableStr.StartsWith(strMutableComparisonCopy))
                         {
                             addThisHit = bookAbbrMutableStr.ToOTString();
                         }
                         else {
-                            otArray<otString> comparisonNames = otString.CreateString(solteVel.GetAllBookNames(i)).Explode(',');
+                            otArray<otString> comparisonNames = otString.CreateString(otBibleInfo.GetAllBookNames(i)).Explode(',');
                             for (int j = 0; j < comparisonNames.Length(); j++)
                             {
                                 otString aComparisonName = comparisonNames.GetAt(j);

@@ -16,7 +16,7 @@ namespace core.sybeTor.util {
 		protected int Chapter;
 		protected int Verse;
 		protected otMutableString buff;
-		protected solteVel mBibleInfo;
+		protected otBibleInfo mBibleInfo;
 		protected otVerseLocation mLoc;
 		protected bool mBookIgnoreCase;
 
@@ -29,7 +29,7 @@ namespace core.sybeTor.util {
 
 		}
 
-		protected virtual void Init (solteVel b_info) {
+		protected virtual void Init (otBibleInfo b_info) {
 			Book = 0;
 			Chapter = 0;
 			Verse = 0;
@@ -41,17 +41,17 @@ namespace core.sybeTor.util {
 
 		public otBCV () {
 			mBookIgnoreCase = true;
-			solteVel b_info = new otKJVBibleInfo ();
+			otBibleInfo b_info = new otKJVBibleInfo ();
 			Init (b_info);
 			b_info = null;
 		}
 
-		public otBCV (solteVel b_info) {
+		public otBCV (otBibleInfo b_info) {
 			mBookIgnoreCase = true;
 			Init (b_info);
 		}
 
-		public otBCV (int book, int chapter, int verse, solteVel b_info) {
+		public otBCV (int book, int chapter, int verse, otBibleInfo b_info) {
 			mBookIgnoreCase = true;
 			Init (b_info);
 			Book = book;
@@ -62,7 +62,7 @@ namespace core.sybeTor.util {
 
 		public otBCV (int book, int chapter, int verse) {
 			mBookIgnoreCase = true;
-			solteVel b_info = new otKJVBibleInfo ();
+			otBibleInfo b_info = new otKJVBibleInfo ();
 			Init (b_info);
 			b_info = null;
 			Book = book;
@@ -71,7 +71,7 @@ namespace core.sybeTor.util {
 			mLoc.SetVerse (0, Book, Chapter, Verse, 0);
 		}
 
-		public otBCV (otString _ref, solteVel b_info, bool book_ignore_case) {
+		public otBCV (otString _ref, otBibleInfo b_info, bool book_ignore_case) {
 			mBookIgnoreCase = book_ignore_case;
 			Init (b_info);
 			Set (_ref, false);
@@ -79,14 +79,14 @@ namespace core.sybeTor.util {
 
 		public otBCV (otString _ref, bool book_ignore_case) {
 			mBookIgnoreCase = book_ignore_case;
-			solteVel b_info = new otKJVBibleInfo ();
+			otBibleInfo b_info = new otKJVBibleInfo ();
 			Init (b_info);
 			b_info = null;
 			Set (_ref, false);
 
 		}
 
-		public otBCV (otString _ref, solteVel b_info, bool book_ignore_case, bool useLastVerseForNotFullyQualifiedVerses) {
+		public otBCV (otString _ref, otBibleInfo b_info, bool book_ignore_case, bool useLastVerseForNotFullyQualifiedVerses) {
 			mBookIgnoreCase = book_ignore_case;
 			Init (b_info);
 			Set (_ref, false, useLastVerseForNotFullyQualifiedVerses);
@@ -94,13 +94,13 @@ namespace core.sybeTor.util {
 
 		public otBCV (otString _ref, bool book_ignore_case, bool useLastVerseForNotFullyQualifiedVerses) {
 			mBookIgnoreCase = book_ignore_case;
-			solteVel b_info = new otKJVBibleInfo ();
+			otBibleInfo b_info = new otKJVBibleInfo ();
 			Init (b_info);
 			b_info = null;
 			Set (_ref, false, useLastVerseForNotFullyQualifiedVerses);
 		}
 
-		public otBCV (string _ref, solteVel b_info, bool book_ignore_case) {
+		public otBCV (string _ref, otBibleInfo b_info, bool book_ignore_case) {
 			mBookIgnoreCase = book_ignore_case;
 			Init (b_info);
 			Set (_ref, false);
@@ -108,7 +108,7 @@ namespace core.sybeTor.util {
 
 		public otBCV (string _ref, bool book_ignore_case) {
 			mBookIgnoreCase = book_ignore_case;
-			solteVel b_info = new otKJVBibleInfo ();
+			otBibleInfo b_info = new otKJVBibleInfo ();
 			Init (b_info);
 			b_info = null;
 			Set (_ref, false);
@@ -119,7 +119,7 @@ namespace core.sybeTor.util {
 		/// The location is copied, so the caller's instance is not shared. The IsValid result is
 		/// discarded.
 		/// </summary>
-		public otBCV (otVerseLocation loc, solteVel b_info) {
+		public otBCV (otVerseLocation loc, otBibleInfo b_info) {
 			mBookIgnoreCase = true;
 			Init (b_info);
 			Book = loc.GetBook ();
@@ -132,7 +132,7 @@ namespace core.sybeTor.util {
 
 		public otBCV (otVerseLocation loc) {
 			mBookIgnoreCase = true;
-			solteVel b_info = new otKJVBibleInfo ();
+			otBibleInfo b_info = new otKJVBibleInfo ();
 			Init (b_info);
 			b_info = null;
 			Book = loc.GetBook ();
@@ -144,7 +144,7 @@ namespace core.sybeTor.util {
 		}
 
 
-		public virtual void SetBibleInfo (solteVel b_info) {
+		public virtual void SetBibleInfo (otBibleInfo b_info) {
 			if (mBibleInfo != b_info) {
 				mBibleInfo = null;
 				mBibleInfo = b_info;
@@ -259,7 +259,7 @@ namespace core.sybeTor.util {
 			return Verse;
 		}
 
-		public virtual solteVel GetBibleInfo () {
+		public virtual otBibleInfo GetBibleInfo () {
 			return mBibleInfo;
 		}
 
@@ -363,9 +363,9 @@ namespace core.sybeTor.util {
 						// being printed as digits.
 						if (mLoc != null && GetVerse () >= 200) {
 							if (condensed) {
-								buff.Append (solteVel.VerseNumberToSpecialTextMapping_Short (GetVerse (), false));
+								buff.Append (otBibleInfo.VerseNumberToSpecialTextMapping_Short (GetVerse (), false));
 							} else {
-								buff.Append (solteVel.VerseNumberToSpecialTextMapping_Full (GetVerse (), false));
+								buff.Append (otBibleInfo.VerseNumberToSpecialTextMapping_Full (GetVerse (), false));
 							}
 						} else {
 							buff.AppendInt32 (GetVerse ());
@@ -373,9 +373,9 @@ namespace core.sybeTor.util {
 					} else {
 						if (mLoc != null && GetChapter () >= 200) {
 							if (condensed) {
-								buff.Append (solteVel.VerseNumberToSpecialTextMapping_Short (GetChapter (), false));
+								buff.Append (otBibleInfo.VerseNumberToSpecialTextMapping_Short (GetChapter (), false));
 							} else {
-								buff.Append (solteVel.VerseNumberToSpecialTextMapping_Full (GetChapter (), false));
+								buff.Append (otBibleInfo.VerseNumberToSpecialTextMapping_Full (GetChapter (), false));
 							}
 						} else {
 							buff.AppendInt32 (GetChapter ());
@@ -384,9 +384,9 @@ namespace core.sybeTor.util {
 						if (mLoc != null && GetVerse () >= 200) {
 							buff.Append (" ");
 							if (condensed) {
-								buff.Append (solteVel.VerseNumberToSpecialTextMapping_Short (GetVerse (), false));
+								buff.Append (otBibleInfo.VerseNumberToSpecialTextMapping_Short (GetVerse (), false));
 							} else {
-								buff.Append (solteVel.VerseNumberToSpecialTextMapping_Full (GetVerse (), false));
+								buff.Append (otBibleInfo.VerseNumberToSpecialTextMapping_Full (GetVerse (), false));
 							}
 						} else {
 							buff.Append (":");
@@ -461,9 +461,9 @@ namespace core.sybeTor.util {
 
 			if (IsValid ()) {
 				if (mAbbreviated) {
-					buff.Append (solteVel.GetShortBookName (Book));
+					buff.Append (otBibleInfo.GetShortBookName (Book));
 				} else {
-					buff.Append (solteVel.GetFullBookName (Book));
+					buff.Append (otBibleInfo.GetFullBookName (Book));
 				}
 				buff.Append (' ');
 				buff.AppendInt32 (Chapter);
@@ -480,9 +480,9 @@ namespace core.sybeTor.util {
 			buff.Clear ();
 
 			if (mAbbreviated) {
-				buff.Append (solteVel.GetShortBookName (Book, false));
+				buff.Append (otBibleInfo.GetShortBookName (Book, false));
 			} else {
-				buff.Append (solteVel.GetFullBookName (Book, false));
+				buff.Append (otBibleInfo.GetFullBookName (Book, false));
 			}
 			return buff;
 		}

@@ -158,28 +158,28 @@ namespace core.sybeTor.util {
 					s.Append(" - ");
 					s.Append(vEnd.GetFormattedString(longTitles));
 				} else if (bDiffChapter) {
-					s.Append(solteVel.GetShortBookName(iStartBook, bUseShortForm));
+					s.Append(otBibleInfo.GetShortBookName(iStartBook, bUseShortForm));
 					s.Append(" ");
-					s.Append(solteVel.GetFormattedVerseNumber(iStartChapter, bUseShortForm));
+					s.Append(otBibleInfo.GetFormattedVerseNumber(iStartChapter, bUseShortForm));
 					if (iStartChapter < 200) {
 						s.Append(":");
-						s.Append(solteVel.GetFormattedVerseNumber(iStartVerse, bUseShortForm));
+						s.Append(otBibleInfo.GetFormattedVerseNumber(iStartVerse, bUseShortForm));
 					}
 					s.Append(" - ");
-					s.Append(solteVel.GetFormattedVerseNumber(iEndChapter, bUseShortForm));
+					s.Append(otBibleInfo.GetFormattedVerseNumber(iEndChapter, bUseShortForm));
 					if (iEndVerse < 200) {
 						s.Append(":");
-						s.Append(solteVel.GetFormattedVerseNumber(iEndVerse, bUseShortForm));
+						s.Append(otBibleInfo.GetFormattedVerseNumber(iEndVerse, bUseShortForm));
 					}
 				} else if (!bSameVerse) {
-					s.Append(solteVel.GetShortBookName(iStartBook, bUseShortForm));
+					s.Append(otBibleInfo.GetShortBookName(iStartBook, bUseShortForm));
 					s.Append(" ");
-					s.Append(solteVel.GetFormattedVerseNumber(iStartChapter, bUseShortForm));
+					s.Append(otBibleInfo.GetFormattedVerseNumber(iStartChapter, bUseShortForm));
 					if (iEndVerse < 200) {
 						s.Append(":");
-						s.Append(solteVel.GetFormattedVerseNumber(iStartVerse, bUseShortForm));
+						s.Append(otBibleInfo.GetFormattedVerseNumber(iStartVerse, bUseShortForm));
 						s.Append("-");
-						s.Append(solteVel.GetFormattedVerseNumber(iEndVerse, bUseShortForm));	// needed in case of 1-200, only thing we add
+						s.Append(otBibleInfo.GetFormattedVerseNumber(iEndVerse, bUseShortForm));	// needed in case of 1-200, only thing we add
 					}
 				}
 			} else if (vStart != null) {

@@ -32,7 +32,7 @@ namespace core.sybeTor.util
 		protected otVerseRange mVerseRange;
 		protected otMutableString mCovertedText;
 		protected otMutableString mOriginalText;
-		protected solteVel mBibleInfo;
+		protected otBibleInfo mBibleInfo;
 		protected otMutableString mPreviousBook;
 		protected otMutableString mPreviousBookChapter;
 		protected otMutableString mTemp;

@@ -16,7 +16,7 @@ namespace core.sybeTor.util {
 
     private otMutableString mRefText;
     private otMutableString mOrigText;
-    private solteVel mBibleInfo;
+    private otBibleInfo mBibleInfo;
     private bool mBookIgnoreCase;
     private bool mBriefXBTag;
     private bool mIgnoreTags;
@@ -30,7 +30,7 @@ namespace core.sybeTor.util {
       if (!Translations.TryGetValue(forBookId, out translation)) {
         translation = "ESV";
       }
-      return new Uri(String.Format("http://bible-reader.example/read/{6}/{0}/{1}.{2}/to/{3}/{4}.{5}", solteVel.GetBookName(First.GetBook(), false, true), First.GetChapter(), First.GetVerse(), solteVel.GetBookName(Last.GetBook(), false, true), Last.GetChapter(), Last.GetVerse(), translation));
+      return new Uri(String.Format("http://bible-reader.example/read/{6}/{0}/{1}.{2}/to/{3}/{4}.{5}", otBibleInfo.GetBookName(First.GetBook(), false, true), First.GetChapter(), First.GetVerse(), otBibleInfo.GetBookName(Last.GetBook(), false, true), Last.GetChapter(), Last.GetVerse(), translation));
     }
 
     /// <summary>
@@ -94,7 +94,7 @@ namespace core.sybeTor.util {
       return verseRange;
     }
 
-    public otVerseRange(int s_book, int s_chap, int s_verse, int e_book, int e_chap, int e_verse, solteVel b_info) {
+    public otVerseRange(int s_book, int s_chap, int s_verse, int e_book, int e_chap, int e_verse, otBibleInfo b_info) {
       mBibleInfo = b_info;
       mIgnoreTags = false;
       mBookIgnoreCase = true;
@@ -133,7 +133,7 @@ namespace core.sybeTor.util {
     /// Parses the reference at once; callers should check IsValid, since a failed parse still
     /// leaves First and Last set.
     /// </summary>
-    public otVerseRange(otString _ref, solteVel b_info) {
+    public otVerseRange(otString _ref, otBibleInfo b_info) {
 	      mIgnoreTags = false;
 	      mBookIgnoreCase = true;
 	      mRefText = null;
@@ -145,7 +145,7 @@ namespace core.sybeTor.util {
 	      Set(_ref, mBookIgnoreCase);
     }
 
-    public otVerseRange(string _ref, solteVel b_info) {
+    public otVerseRange(string _ref, otBibleInfo b_info) {
       mIgnoreTags = false;
       mBookIgnoreCase = true;
       mRefText = null;
@@ -590,7 +590,7 @@ namespace core.sybeTor.util {
       if (bibleInfo == null) {
         bibleInfo = otKJVBibleInfo.GetInstance();
       }
-      return new otVerseRange(@ref, (solteVel) bibleInfo);
+      return new otVerseRange(@ref, (otBibleInfo) bibleInfo);
     }
 
     public static string GetStringForRange(IVerseLocation startLocation, IVerseLocation endLocation, bool abbreviate = false) {

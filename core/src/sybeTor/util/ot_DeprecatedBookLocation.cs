@@ -198,7 +198,7 @@ namespace core.sybeTor.util
 
 		public virtual string VerseNumberToSpecialTextMapping_Full(int number)
 		{
-			return solteVel.VerseNumberToSpecialTextMapping_Full(number);
+			return otBibleInfo.VerseNumberToSpecialTextMapping_Full(number);
 		}
 
 		public virtual string GetFormattedString(bool useFullBookName)

@@ -66,9 +66,9 @@ namespace core.sybeTor.ePub.index
 				// e.g. book 19 gives Wisdom, Psalms and EntireBible on top of its testament.
 				var canonicalGroup = BibleCanonicalGroup.Unknown;
 				int whichBook = VerseLocationHit.GetBook();
-				if (bibleInfo.solteVel.IsSybeTor(whichBook)) { canonicalGroup = BibleCanonicalGroup.OldTestament; }
-				else if (bibleInfo.solteVel.IsNTBook(whichBook)) { canonicalGroup = BibleCanonicalGroup.NewTestament; }
-				else if (bibleInfo.solteVel.IsApocryphaBook(whichBook)) { canonicalGroup = BibleCanonicalGroup.Deuterocanonical; }
+				if (bibleInfo.otBibleInfo.IsSybeTor(whichBook)) { canonicalGroup = BibleCanonicalGroup.OldTestament; }
+				else if (bibleInfo.otBibleInfo.IsNTBook(whichBook)) { canonicalGroup = BibleCanonicalGroup.NewTestament; }
+				else if (bibleInfo.otBibleInfo.IsApocryphaBook(whichBook)) { canonicalGroup = BibleCanonicalGroup.Deuterocanonical; }
 
 				if (1 <= whichBook && whichBook <= 199) canonicalGroup |= BibleCanonicalGroup.EntireBible;
 

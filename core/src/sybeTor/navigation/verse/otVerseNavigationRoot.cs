@@ -88,8 +88,8 @@ namespace core.sybeTor.navigation.verse
                 }
                 sybeTorNavigationNode bookNode = new sybeTorNavigationNode(mEPub);
                 // GetBookName with false supplies the full title and with true the short title.
-                bookNode.SetTitle(otMutableString.StringWithWChars(solteVel.GetBookName((int)bookNum, false)));
-                bookNode.SetShortTitle(otMutableString.StringWithWChars(solteVel.GetBookName((int)bookNum, true)));
+                bookNode.SetTitle(otMutableString.StringWithWChars(otBibleInfo.GetBookName((int)bookNum, false)));
+                bookNode.SetShortTitle(otMutableString.StringWithWChars(otBibleInfo.GetBookName((int)bookNum, true)));
                 currBookGroup.Append(bookNode);
             
 
@@ -155,7 +155,7 @@ namespace core.sybeTor.navigation.verse
         // id, so ids here are book numbers, not 0-5.
         if (groupingMode == otVerseNavigationRoot.VERSE_CHOOSER_CANONICAL_GROUPING)
         {
-            return solteVel.StartOfCanonicalSectionContainingBookNum((int)bookNum);
+            return otBibleInfo.StartOfCanonicalSectionContainingBookNum((int)bookNum);
         }
         // Numbers that match no testament range (e.g. 200 or 224) fall through to 0 and so share
         // the Intro id.

@@ -13,7 +13,7 @@ namespace core.sybeTor.bibleInfo
     /// Base Bible layout with empty counts. Every navigation and count method returns a neutral
     /// value, and subclasses override them for a real versification.
     /// </summary>
-    internal class solteVel : otObject, IBibleInfo
+    internal class otBibleInfo : otObject, IBibleInfo
     {
         public int NUMBER_OF_BOOKS_IN_BIBLE;
         public int NUMBER_OF_CHAPTERS_IN_BIBLE;
@@ -21,7 +21,7 @@ namespace core.sybeTor.bibleInfo
 
         private void convHelper() { }
 
-        public solteVel()
+        public otBibleInfo()
         {
             NUMBER_OF_BOOKS_IN_BIBLE = 0;
             NUMBER_OF_CHAPTERS_IN_BIBLE = 0;
