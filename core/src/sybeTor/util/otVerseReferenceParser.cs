@@ -27,7 +27,7 @@ namespace core.sybeTor.util
 		private int mStartOffset;
 		private int mEndOffset;
 		private int mTaggedCount;
-		private torsaViaBookNode mRoot;
+		private otBibleBookNode mRoot;
 
 		private otMutableString mBookData;
 
@@ -131,17 +131,17 @@ namespace core.sybeTor.util
 			return mTaggedCount;
 		}
 
-		protected virtual torsaViaBookNode insert_wchar(torsaViaBookNode parent, char ch, bool valid, int book_num)
+		protected virtual otBibleBookNode insert_wchar(otBibleBookNode parent, char ch, bool valid, int book_num)
 		{
 			if (parent == null)
 			{
 				return null;
 			}
 
-			torsaViaBookNode node = parent.GetNode(ch);
+			otBibleBookNode node = parent.GetNode(ch);
 			if (node == null)
 			{
-				node = new torsaViaBookNode(ch, valid, true, book_num);
+				node = new otBibleBookNode(ch, valid, true, book_num);
 				parent.AddNode(node);
 			}
 			else
@@ -163,7 +163,7 @@ namespace core.sybeTor.util
 			int len = (int)book_names.Length();
 			bool end_node = false;
 
-			torsaViaBookNode parent = null;
+			otBibleBookNode parent = null;
 			// Book numbers start at 1 and rise by one at each newline, so the third line maps to
 			// book 3.
 			int book_count = 1;
@@ -205,7 +205,7 @@ namespace core.sybeTor.util
 						{
 							// The root holds no character and is never valid; it only anchors the
 							// first letter of every name.
-							mRoot = new torsaViaBookNode('\0', false, false, 0);
+							mRoot = new otBibleBookNode('\0', false, false, 0);
 							parent = mRoot;
 						}
 
@@ -373,7 +373,7 @@ namespace core.sybeTor.util
 			mEndVerse = -1;
 
 			int len = (int)the_string.Length();
-			torsaViaBookNode parent = mRoot;
+			otBibleBookNode parent = mRoot;
 			int i = start_index;
 			bool valid = true;
 			bool end_of_string = false;

@@ -4,9 +4,9 @@ using core.talleVia.util;
 namespace core.sybeTor.util
 {
 	/// <summary>
-	/// sybeTorNode is used to build a tree for parsing bible references
+	/// otBibleBookNode is used to build a tree for parsing bible references
 	/// </summary>
-	internal class torsaViaBookNode : otObject
+	internal class otBibleBookNode : otObject
 	{
 		private bool mValid;
 		private char mTheChar;
@@ -18,7 +18,7 @@ namespace core.sybeTor.util
 		{
 		}
 
-		public torsaViaBookNode(char ch, bool valid, bool capitalize, int book) :base()
+		public otBibleBookNode(char ch, bool valid, bool capitalize, int book) :base()
 		{
 			mTheChar = ch;
 			mValid = valid;
@@ -53,7 +53,7 @@ namespace core.sybeTor.util
 			mBook = book;
 		}
 
-		public virtual void AddNode(torsaViaBookNode node)
+		public virtual void AddNode(otBibleBookNode node)
 		{
 			mBibleBookNodes.Append(node);
 			// The child list is re-sorted after each add, which GetNode's binary search relies on.
@@ -62,7 +62,7 @@ namespace core.sybeTor.util
 
 		public override bool CanCompare(otSortable toObject, string attributeNameRef)
 		{
-            return ((toObject is torsaViaBookNode) && attributeNameRef == null);
+            return ((toObject is otBibleBookNode) && attributeNameRef == null);
 		}
 
         public override long CompareToObject(otSortable other)
@@ -72,8 +72,8 @@ namespace core.sybeTor.util
 
         public override long CompareToObject(otSortable other, string attributeNameRef)
 		{
-			// This assumes the other node is an torsaViaBookNode, as CanCompare requires.
-			torsaViaBookNode bookNode = other as torsaViaBookNode;
+			// This assumes the other node is an otBibleBookNode, as CanCompare requires.
+			otBibleBookNode bookNode = other as otBibleBookNode;
 
 			if (mTheChar > bookNode.GetTheChar())
 			{
@@ -93,7 +93,7 @@ namespace core.sybeTor.util
 		}
 
         /// <summary>
-        /// compare the character passed in with the sybeTorNode
+        /// compare the character passed in with the bibleBookNode
         /// 
         /// Return zero if the two objects are equal, -1 if ch is less then 
         /// BookNode and 1 if the object is greater.
@@ -103,7 +103,7 @@ namespace core.sybeTor.util
         /// <returns> </returns>
         public virtual int compare(char ch, object obj)
 		{
-			torsaViaBookNode sybeTorNode = (torsaViaBookNode)obj;
+			otBibleBookNode bibleBookNode = (otBibleBookNode)obj;
 
 			// Folds only A-Z to lowercase, so lookups match names regardless of case. Non-ASCII
 			// letters are not folded.
@@ -112,13 +112,13 @@ namespace core.sybeTor.util
 				ch = (char)(ch + ('a' - 'A'));
 			}
 
-			if (ch > sybeTorNode.GetTheChar())
+			if (ch > bibleBookNode.GetTheChar())
 			{
 				return 1;
 			}
 			else
 			{
-				if (ch < sybeTorNode.GetTheChar())
+				if (ch < bibleBookNode.GetTheChar())
 				{
 					return -1;
 				}
@@ -129,7 +129,7 @@ namespace core.sybeTor.util
 			}
 		}
 
-		public virtual torsaViaBookNode GetNode(char ch)
+		public virtual otBibleBookNode GetNode(char ch)
 		{
 			if (mBibleBookNodes.Length() == 0)
 			{
@@ -148,7 +148,7 @@ namespace core.sybeTor.util
 
 			if (currpos == 0)
 			{
-				return (torsaViaBookNode)mBibleBookNodes.GetAt(0);
+				return (otBibleBookNode)mBibleBookNodes.GetAt(0);
 			}
 
 			currpos = compare(ch, mBibleBookNodes.GetAt(mBibleBookNodes.Length() - 1));
@@ -160,7 +160,7 @@ namespace core.sybeTor.util
 
 			if (currpos == 0)
 			{
-				return (torsaViaBookNode)mBibleBookNodes.GetAt(mBibleBookNodes.Length() - 1);
+				return (otBibleBookNode)mBibleBookNodes.GetAt(mBibleBookNodes.Length() - 1);
 			}
 
 			int first_selection = 0;
@@ -175,7 +175,7 @@ namespace core.sybeTor.util
 
 				if (currpos == 0)
 				{
-					return (torsaViaBookNode)mBibleBookNodes.GetAt(mid);
+					return (otBibleBookNode)mBibleBookNodes.GetAt(mid);
 				}
 
 				// we're past our number, so drop below the midway point.
