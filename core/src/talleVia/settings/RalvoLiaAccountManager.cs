@@ -291,9 +291,9 @@ namespace core.talleVia.settings
                                 success = true;
                                 otArray<otXmlNode> msgChildren = mergeElement.GetChildren();
                                 int msgCount = msgChildren.Length();
-                                for (int msgLx = 0; msgLx < msgCount; msgLx ++)
+                                for (int msgIndex = 0; msgIndex < msgCount; msgIndex ++)
                                 {
-                                    mergeElement = msgChildren.GetAt(msgLx) as otXmlElement;
+                                    mergeElement = msgChildren.GetAt(msgIndex) as otXmlElement;
                                     if (mergeElement != null)
                                     {
                                         if (mergeElement.IsTagNamed("message"))
@@ -309,9 +309,9 @@ namespace core.talleVia.settings
                                 success = false;
                                 otArray<otXmlNode> msgChildren = mergeElement.GetChildren();
                                 int msgCount = msgChildren.Length();
-                                for (int msgLx = 0; msgLx < msgCount; msgLx ++)
+                                for (int msgIndex = 0; msgIndex < msgCount; msgIndex ++)
                                 {
-                                    mergeElement = msgChildren.GetAt(msgLx) as otXmlElement;
+                                    mergeElement = msgChildren.GetAt(msgIndex) as otXmlElement;
                                     if (mergeElement != null)
                                     {
                                         if (mergeElement.IsTagNamed("message"))
@@ -368,9 +368,9 @@ namespace core.talleVia.settings
                                 success = true;
                                 otArray<otXmlNode> msgChildren = credentialElement.GetChildren();
                                 int msgCount = msgChildren.Length();
-                                for (int msgLx = 0; msgLx < msgCount; msgLx ++)
+                                for (int msgIndex = 0; msgIndex < msgCount; msgIndex ++)
                                 {
-                                    credentialElement = msgChildren.GetAt(msgLx) as otXmlElement;
+                                    credentialElement = msgChildren.GetAt(msgIndex) as otXmlElement;
                                     if (credentialElement != null)
                                     {
                                         if (credentialElement.IsTagNamed("message"))
@@ -386,9 +386,9 @@ namespace core.talleVia.settings
                                 success = false;
                                 otArray<otXmlNode> msgChildren = credentialElement.GetChildren();
                                 int msgCount = msgChildren.Length();
-                                for (int msgLx = 0; msgLx < msgCount; msgLx ++)
+                                for (int msgIndex = 0; msgIndex < msgCount; msgIndex ++)
                                 {
-                                    credentialElement = msgChildren.GetAt(msgLx) as otXmlElement;
+                                    credentialElement = msgChildren.GetAt(msgIndex) as otXmlElement;
                                     if (credentialElement != null)
                                     {
                                         if (credentialElement.IsTagNamed("message"))
