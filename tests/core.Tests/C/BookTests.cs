@@ -30,7 +30,7 @@ using Xunit;
 namespace core.Tests.C
 {
     /// <summary>
-    /// The book jobs on the sample book the builder made (E's test opens it): browse, typed
+    /// What the program does with the sample book the builder made (BuilderTests opens it): browse, typed
     /// references, search, history, library management and DRM.
     /// </summary>
     [Collection("core")]
@@ -405,7 +405,7 @@ namespace core.Tests.C
         }
 
         /// <summary>
-        /// Builds E's sample dictionary again under another product id (with its own store entry),
+        /// Builds the sample dictionary again under another product id (with its own store entry),
         /// so a test can remove it without touching the shared sample books.
         /// </summary>
         private static IDocument BuildCopyOfSampleDictionary(long productId, string name)

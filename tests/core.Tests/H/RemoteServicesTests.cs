@@ -1,4 +1,4 @@
-// The jobs that use the remote services (sign in, sync, download a book, reading-plan templates;
+// What the program does with the remote services (sign in, sync, download a book, reading-plan templates;
 // messages are D/MessageTests), through the core as the program starts it, against the local stand-in
 // (stubs/RemoteServices) that CoreFixture starts and points the URL manager at.
 using System;
