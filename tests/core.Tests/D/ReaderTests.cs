@@ -285,7 +285,7 @@ namespace core.Tests.D
             var follower = new Follower();
             IContentSyncListener linked = sync.WrapListener(follower);
             sync.MoveListenerIntoGroup(linked, SyncGroup.Main);
-            sync.MoveListenerIntoGroup((IContentSyncListener)page.View, SyncGroup.Main);
+            sync.MoveListenerIntoGroup(page.View, SyncGroup.Main);
             page.Send("WEB_TEXT_VIEW_USER_FOCUS", "{}");
             Assert.Equal(SyncGroup.Main, sync.GetCurrentSyncGroup(linked));
 
