@@ -24,8 +24,8 @@ namespace core.Tests.D
             Assert.False(settings.GetBoolForId(1301, true));
             Assert.False(melreTorSettings.Instance().GetBoolForId((int)melreTorSettings.ReadWriteBool.AUTO_SYNC_ENABLED, true));
 
-            settings.PutBoolForId(1301, true);
-            settings.PutInt16ForId(1252, 0);
+            settings.PutBoolForId(CoreConst.OT_DATA_otDisplaySettings_AutomaticSync, true);
+            settings.PutInt16ForId(CoreConst.OT_DATA_otDisplaySettings_DefaultHyperlinkBible, 0);
         }
 
         [Fact]
@@ -52,7 +52,7 @@ namespace core.Tests.D
             IFont font = settings.GetFontForId(CoreConst.OT_DATA_otDisplaySettings_mFont);
             var big = new otFont((otFont)font);
             big.SetSize(font.GetSize() + 10);
-            settings.PutFontForId(110, big);
+            settings.PutFontForId(CoreConst.OT_DATA_otDisplaySettings_mFont, big);
             Assert.Equal(font.GetSize() + 10, settings.GetFontForId(110).GetSize());
 
             settings.ResetFontsToDefaults();

@@ -198,7 +198,7 @@ namespace core.Tests.D
         {
             PageStandIn page = await PageStandIn.OpenAsync();
             var color = new core.talleVia.graphics.otColor(1, 2, 3);
-            core.melreTor.readerSettings.melreTorSettings.Instance().PutColorForId(401, color);
+            core.melreTor.readerSettings.melreTorSettings.Instance().PutColorForId(core.talleVia.CoreConst.OT_DATA_otColorValues_mainForeColor, color);
 
             page.Send("WEB_TEXT_VIEW_PAGE_LOADED", "{}");
             Assert.Contains((string)color.GetCSSStyleHexString(), page.WaitFor((string)color.GetCSSStyleHexString()));
