@@ -18,10 +18,10 @@ using core.talleVia.application;
 using core.talleVia.settings;
 using core.talleVia.storage;
 using core.talleVia.thread;
-using core.Tests.E;
+using core.Tests.Builder;
 using Xunit;
 
-namespace core.Tests.H
+namespace core.Tests.Remote
 {
     [Collection("core")]
     public class RemoteServicesTests
@@ -241,15 +241,15 @@ namespace core.Tests.H
         {
             string folder = Path.Combine(Services.Folder, "store", productId.ToString());
             Directory.CreateDirectory(folder);
-            string source = Path.Combine(CoreFixture.TestFolder, "E", "SampleEPub");
+            string source = Path.Combine(CoreFixture.TestFolder, "Builder", "SampleEPub");
             File.WriteAllText(Path.Combine(folder, "product.xml"), File.ReadAllText(Path.Combine(source, "KJV.product.xml"))
                 .Replace(SampleBook.ProductId.ToString(), productId.ToString()).Replace("<price>0</price>", ""));
 
-            string epubFolder = Path.Combine(CoreFixture.Root, "H", "epub" + productId);
+            string epubFolder = Path.Combine(CoreFixture.Root, "Remote", "epub" + productId);
             CopyFolder(Path.Combine(source, "KJV"), epubFolder);
             string opf = Path.Combine(epubFolder, "OEBPS", "content.opf");
             File.WriteAllText(opf, File.ReadAllText(opf).Replace(SampleBook.ProductId.ToString(), productId.ToString()));
-            string epub = Path.Combine(CoreFixture.Root, "H", "KJVStore" + productId + ".epub");
+            string epub = Path.Combine(CoreFixture.Root, "Remote", "KJVStore" + productId + ".epub");
             using (var zip = new Ionic.Zip.ZipFile())
             {
                 zip.AddFile(Path.Combine(epubFolder, "mimetype"), "");
@@ -296,7 +296,7 @@ namespace core.Tests.H
         {
             string folder = Path.Combine(Services.Folder, "templates");
             Directory.CreateDirectory(folder);
-            string xmlFolder = Path.Combine(CoreFixture.Root, "H", "template" + templateId);
+            string xmlFolder = Path.Combine(CoreFixture.Root, "Remote", "template" + templateId);
             Directory.CreateDirectory(xmlFolder);
             string xml = Path.Combine(xmlFolder, "readingtemplate_" + templateId + ".xml");
             File.WriteAllText(xml, "<?xml version=\"1.0\" encoding=\"UTF-8\"?><otReadingTemplate><otTemplateInfo>"

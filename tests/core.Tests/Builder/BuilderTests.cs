@@ -19,7 +19,7 @@ using core.talleVia.xml.sax2.nodes;
 using Ionic.Zip;
 using Xunit;
 
-namespace core.Tests.E
+namespace core.Tests.Builder
 {
     [Collection("core")]
     public class BuilderTests
@@ -93,7 +93,7 @@ namespace core.Tests.E
         {
             // "In the beginning was the Word" as Genesis 1:1-30 and John 1:1-30: every word occurs
             // over 50 times, and in, beginning, was and word take the Golomb parameter 4.
-            string path = Path.Combine(CoreFixture.Root, "E", "search", "search_main.otsi");
+            string path = Path.Combine(CoreFixture.Root, "Builder", "search", "search_main.otsi");
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllBytes(path, new byte[0]);
             var file = (IStorageFile)otApplicationData.Instance().GetItemFromPath(path);

@@ -5,7 +5,7 @@ using core.talleVia.font;
 using core.talleVia.graphics;
 using Xunit;
 
-namespace core.Tests.D
+namespace core.Tests.Reader
 {
     /// <summary>
     /// Reader preferences by setting id, colours, themes and fonts, as the preference views set them.

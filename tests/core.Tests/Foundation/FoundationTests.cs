@@ -19,7 +19,7 @@ using core.talleVia.zip;
 using Xunit;
 using CreationOptions = core.deprecated.dortaRia.common.otEnum.CreationOptions;
 
-namespace core.Tests.A
+namespace core.Tests.Foundation
 {
     [Collection("core")]
     public class SettingsTests
@@ -299,18 +299,18 @@ namespace core.Tests.A
             var listener = new CountingListener();
             var other = new CountingListener();
             var otherName = new CountingListener();
-            center.Register(listener, "A.TestNotification");
-            center.Register(other, "A.TestNotification");
-            center.Register(otherName, "A.OtherNotification");
+            center.Register(listener, "Foundation.TestNotification");
+            center.Register(other, "Foundation.TestNotification");
+            center.Register(otherName, "Foundation.OtherNotification");
 
-            center.PostAsync("A.TestNotification", this, "first");
+            center.PostAsync("Foundation.TestNotification", this, "first");
             Assert.True(listener.Received.Wait(TimeSpan.FromSeconds(10)));
             Assert.Equal("first", listener.LastData);
 
-            center.Unregister(listener, "A.TestNotification");
+            center.Unregister(listener, "Foundation.TestNotification");
             Assert.True(other.Received.Wait(TimeSpan.FromSeconds(10)));
             other.Received.Reset();
-            center.PostAsync("A.TestNotification", this, "second");
+            center.PostAsync("Foundation.TestNotification", this, "second");
             Assert.True(other.Received.Wait(TimeSpan.FromSeconds(10)));
 
             Assert.Equal("second", other.LastData);

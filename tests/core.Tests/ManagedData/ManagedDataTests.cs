@@ -6,7 +6,7 @@ using core.talleVia.exception;
 using core.talleVia.types;
 using Xunit;
 
-namespace core.Tests.B
+namespace core.Tests.ManagedData
 {
     /// <summary>
     /// A managed data set opened the way otHistoryManager opens its own: a data model of table

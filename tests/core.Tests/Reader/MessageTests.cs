@@ -4,7 +4,7 @@ using core.melreTor.messages;
 using core.talleVia.thread;
 using Xunit;
 
-namespace core.Tests.D
+namespace core.Tests.Reader
 {
     /// <summary>
     /// Message channels, subscriptions and messages fetched from the message center (the remote

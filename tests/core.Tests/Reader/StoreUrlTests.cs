@@ -1,7 +1,7 @@
 using core.melreTor.util;
 using Xunit;
 
-namespace core.Tests.D
+namespace core.Tests.Reader
 {
     /// <summary>
     /// Store page URLs as the store view asks for them; the fixture points the host at the local

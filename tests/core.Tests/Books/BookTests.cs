@@ -22,12 +22,12 @@ using core.sybeTor.search.util;
 using core.talleVia.types;
 using core.talleVia.util;
 using core.talleVia.storage;
-using core.Tests.D;
-using core.Tests.E;
+using core.Tests.Reader;
+using core.Tests.Builder;
 using Ionic.Zip;
 using Xunit;
 
-namespace core.Tests.C
+namespace core.Tests.Books
 {
     /// <summary>
     /// What the program does with the sample book the builder made (BuilderTests opens it): browse, typed
@@ -304,7 +304,7 @@ namespace core.Tests.C
             // Each import posts its "document added" notice twice; further imports and store
             // updates of the book post it again, and the handlers run side by side. The library
             // posts LibraryChangedEvent once it has handled each notice.
-            using (var handled = new H.Notifications("LibraryChangedEvent"))
+            using (var handled = new Remote.Notifications("LibraryChangedEvent"))
             {
                 for (int i = 0; i < 10; i++)
                 {
@@ -377,7 +377,7 @@ namespace core.Tests.C
             db.Close();
             IWebTextView view = await IoC.Get<ITextViewManager>().GetOrCreateWebTextViewAsync(WindowType.Popup);
 
-            using (var notifications = new H.Notifications("DRMBlockedAccess"))
+            using (var notifications = new Remote.Notifications("DRMBlockedAccess"))
             {
                 view.SetDocument(document);
                 notifications.WaitFor("DRMBlockedAccess");
@@ -410,7 +410,7 @@ namespace core.Tests.C
         /// </summary>
         private static IDocument BuildCopyOfSampleDictionary(long productId, string name)
         {
-            string source = Path.Combine(CoreFixture.TestFolder, "E", "SampleEPub");
+            string source = Path.Combine(CoreFixture.TestFolder, "Builder", "SampleEPub");
             string product = File.ReadAllText(Path.Combine(source, "Dictionary.product.xml"))
                 .Replace(SampleBook.DictionaryProductId.ToString(), productId.ToString());
             string store = Path.Combine(CoreFixture.Services.Folder, "store", productId.ToString());

@@ -9,7 +9,7 @@ using core.sybeTor.location;
 using core.talleVia.storage;
 using Xunit;
 
-namespace core.Tests.D
+namespace core.Tests.Reader
 {
     /// <summary>
     /// The resource guide (related content) as its views ask for it.
@@ -34,7 +34,7 @@ namespace core.Tests.D
         {
             // A first session with a book in the library stored its sections and left the check
             // for new sections (setting 1255) to the next start.
-            core.Tests.E.SampleBook.Ensure();
+            core.Tests.Builder.SampleBook.Ensure();
             new RCUserSectionConfiguration().GetNumberOfSections(true);
             IoC.Get<IReaderSettings>().PutBoolForId(otConstValues.OT_DATA_otDisplaySettings_CheckForAddingNewSectionsInResourceGuide, true);
 
@@ -49,7 +49,7 @@ namespace core.Tests.D
         public void VerseIndexClosedByTheBookBuilderCanBeFinalized()
         {
             // As the book builder writes a content database's fast verse index and closes it.
-            string path = Path.Combine(CoreFixture.Root, "D", "content.fvi");
+            string path = Path.Combine(CoreFixture.Root, "Reader", "content.fvi");
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllBytes(path, new byte[0]);
             var index = new RCFastVerseIndex((IStorageFile)otApplicationData.Instance().GetItemFromPath(path), true);
@@ -64,12 +64,12 @@ namespace core.Tests.D
         [Fact]
         public async Task LookupOfAWordFindsTheDictionaryArticle()
         {
-            core.Tests.E.SampleBook.EnsureDictionary();
+            core.Tests.Builder.SampleBook.EnsureDictionary();
 
             var groups = await IoC.Get<IRCRelatedContent>().DoLookupAsync("Light");
 
             var items = groups.SelectMany(g => g.GroupedChildren).ToList();
-            Assert.Contains(items.OfType<core.pelteTo.location.IRCBookLocation>(), l => l.Document.ProductId == core.Tests.E.SampleBook.DictionaryProductId);
+            Assert.Contains(items.OfType<core.pelteTo.location.IRCBookLocation>(), l => l.Document.ProductId == core.Tests.Builder.SampleBook.DictionaryProductId);
             Assert.Contains(items.OfType<core.pelteTo.displayable.IRCAddNoteLink>(), l => l.GetWordForNewNote() == "light");
         }
     }

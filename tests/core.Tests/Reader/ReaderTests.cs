@@ -11,10 +11,10 @@ using core.sybeTor.ePub.contentParsing.util;
 using core.sybeTor.library;
 using core.sybeTor.location;
 using core.sybeTor.util;
-using core.Tests.E;
+using core.Tests.Builder;
 using Xunit;
 
-namespace core.Tests.D
+namespace core.Tests.Reader
 {
     /// <summary>
     /// Stands in for the page a web text view drives (the app's embedded browser, showing

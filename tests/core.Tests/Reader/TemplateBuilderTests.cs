@@ -6,7 +6,7 @@ using core.sybeTor.dailyReading.templateParser;
 using core.talleVia.storage;
 using Xunit;
 
-namespace core.Tests.D
+namespace core.Tests.Reader
 {
     /// <summary>
     /// A reading template written as XML is built into its template database by the program's
@@ -17,7 +17,7 @@ namespace core.Tests.D
     {
         private static IStorageFile Xml(long id, string type)
         {
-            string folder = Path.Combine(CoreFixture.Root, "D", "xml" + id);
+            string folder = Path.Combine(CoreFixture.Root, "Reader", "xml" + id);
             Directory.CreateDirectory(folder);
             string path = Path.Combine(folder, "readingtemplate_" + id + ".xml");
             File.WriteAllText(path, "<?xml version=\"1.0\" encoding=\"UTF-8\"?><otReadingTemplate><otTemplateInfo>"

@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using core.sybeTor.annotations;
 using Xunit;
 
-namespace core.Tests.D
+namespace core.Tests.Reader
 {
     /// <summary>
     /// Highlighters, categories and tags of the annotations data set, through the annotation
@@ -67,7 +67,7 @@ namespace core.Tests.D
     }
 }
 
-namespace core.Tests.D
+namespace core.Tests.Reader
 {
     using core.sybeTor.location;
 

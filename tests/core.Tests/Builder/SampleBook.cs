@@ -25,7 +25,7 @@ using core.evdaTix.builder;
 using core.sybeTor.library;
 using Ionic.Zip;
 
-namespace core.Tests.E
+namespace core.Tests.Builder
 {
     public static class SampleBook
     {
@@ -63,7 +63,7 @@ namespace core.Tests.E
 
         private static IDocument Build(string folder, string name, long productId)
         {
-            string samples = Path.Combine(CoreFixture.TestFolder, "E", "SampleEPub");
+            string samples = Path.Combine(CoreFixture.TestFolder, "Builder", "SampleEPub");
             string storeFolder = Path.Combine(CoreFixture.Services.Folder, "store", productId.ToString());
             Directory.CreateDirectory(storeFolder);
             File.Copy(Path.Combine(samples, folder + ".product.xml"), Path.Combine(storeFolder, "product.xml"), true);
@@ -83,7 +83,7 @@ namespace core.Tests.E
         /// </summary>
         internal static string MakeEPub(string folder, string name, params string[] skip)
         {
-            string source = Path.Combine(CoreFixture.TestFolder, "E", "SampleEPub", folder);
+            string source = Path.Combine(CoreFixture.TestFolder, "Builder", "SampleEPub", folder);
             string outFolder = Path.Combine(CoreFixture.Root, "epub", name);
             Directory.CreateDirectory(outFolder);
             string path = Path.Combine(outFolder, name + ".epub");

@@ -5,7 +5,7 @@ using core.sybeTor.dailyReading.readingTemplate.windows;
 using core.talleVia.application;
 using Xunit;
 
-namespace core.Tests.D
+namespace core.Tests.Reader
 {
     /// <summary>
     /// Daily reading plans from the bundled template "Beginnings" (readingtemplate_1.sqlite, three
@@ -89,7 +89,7 @@ namespace core.Tests.D
         {
             IDailyReadingManager manager = IoC.Get<IDailyReadingManager>();
             IReadingPlan plan = manager.CreateNewReadingPlanForTemplate("Told", Template(manager));
-            var listener = new A.CountingListener();
+            var listener = new Foundation.CountingListener();
             IoC.Get<INotificationCenter>().Register(listener, "DailyReadingAssignmentStatusChanged");
 
             var day1 = plan.GetNextIncompleteReadingDay();
