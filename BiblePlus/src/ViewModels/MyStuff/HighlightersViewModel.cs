@@ -95,7 +95,7 @@ namespace BiblePlus.ViewModels.MyStuff
 			// Non-highlighter selections still open the list, with no highlighter filter, so every
 			// highlight is shown.
 			var highlighter = selected as IAnnotationHighlighter;
-			vm.InitFilter((long) TagMaskBits.User_Highlight, null, highlighter == null ? null : (long?)((IManagedData)highlighter).GetObjectId());
+			vm.InitFilter((long) TagMaskBits.User_Highlight, null, highlighter == null ? null : (long?)highlighter.GetObjectId());
 			// Show category list
 			NavigationParent.PushViewModel(vm);
 		}

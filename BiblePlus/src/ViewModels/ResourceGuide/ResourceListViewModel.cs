@@ -56,7 +56,7 @@ namespace BiblePlus.ViewModels.ResourceGuide
 			string word = addNoteLink.GetWordForNewNote();
 			if (locForNote != null)
 			{
-				string title = await ((IDocumentLocation)locForNote).GetTitleForLocationAsync(false, false);
+				string title = await locForNote.GetTitleForLocationAsync(false, false);
 				IAnnotation nn = await manager.AddNoteAsync(locForNote, locForNote, title, null);
 				newNote = nn;
 			}

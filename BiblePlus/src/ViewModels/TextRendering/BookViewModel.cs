@@ -87,7 +87,7 @@ namespace BiblePlus.ViewModels.TextRendering
 
         private void OnChangeSyncGroup(SyncGroup syncGroup)
         {
-            _contentSyncManager.MoveListenerIntoGroup((IContentSyncListener)WebTextView, syncGroup);
+            _contentSyncManager.MoveListenerIntoGroup(WebTextView, syncGroup);
         }
 
         /// <summary>

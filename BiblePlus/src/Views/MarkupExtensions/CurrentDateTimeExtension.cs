@@ -31,9 +31,9 @@ namespace BiblePlus.Views.MarkupExtensions
             if (string.IsNullOrWhiteSpace(format))
             {
                 // Uses the current culture, so the text differs by user locale.
-                return (object)DateTime.Now.ToString((IFormatProvider)CultureInfo.CurrentCulture);
+                return DateTime.Now.ToString(CultureInfo.CurrentCulture);
             }
-            return (object)DateTime.Now.ToString(format, (IFormatProvider)CultureInfo.CurrentCulture);
+            return DateTime.Now.ToString(format, CultureInfo.CurrentCulture);
         }
     }
 }

@@ -30,7 +30,7 @@ namespace BiblePlus.Views.MarkupExtensions
             {
                 return IoC.Get(objectType);
             }
-            return (object)null;
+            return null;
         }
     }
 }

@@ -27,7 +27,7 @@ namespace BiblePlus.Views.MarkupExtensions
         {
             // EnglishString wins when set, even if Key is given. Otherwise the resource for Key is
             // used, and empty text if that yields nothing.
-            return (object)this.EnglishString ?? (object)strings.ResourceManager.GetString(this.Key) ?? (object)string.Empty;
+            return this.EnglishString ?? strings.ResourceManager.GetString(this.Key) ?? string.Empty;
         }
     }
 }

@@ -33,7 +33,7 @@ namespace BiblePlus.Views.MarkupExtensions
             {
                 navigationControlViewModel.PushViewModel(topView);
             }
-            return (object)navigationControlViewModel;
+            return navigationControlViewModel;
         }
     }
 }

@@ -26,11 +26,11 @@ namespace BiblePlus.Views.MarkupExtensions
         public override object ProvideValue(IServiceProvider serviceProvider)
         {
             // The ring is not hit-testable, so clicks reach the controls beneath it.
-            return (object)new ContentControl()
+            return new ContentControl()
             {
                 // FindResource throws if the template key is missing. A resource of another type
                 // gives a null template.
-                Template = Application.Current.FindResource((object)"ProgressRingControlTemplate") as ControlTemplate,
+                Template = Application.Current.FindResource("ProgressRingControlTemplate") as ControlTemplate,
                 Height = this._width,
                 Width = this._width,
                 HorizontalAlignment = HorizontalAlignment.Center,

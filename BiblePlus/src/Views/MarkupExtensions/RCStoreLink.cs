@@ -17,7 +17,7 @@ namespace BiblePlus.Views.MarkupExtensions
 
         public override object ProvideValue(IServiceProvider serviceProvider)
         {
-            return (object)IoC.Get<IRCStoreLink>();
+            return IoC.Get<IRCStoreLink>();
         }
     }
 }
