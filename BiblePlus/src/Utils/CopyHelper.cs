@@ -4,6 +4,7 @@ using core.sybeTor.library;
 using core.sybeTor.util;
 using core.melreTor;
 using core.melreTor.readerSettings;
+using core.talleVia;
 using JetBrains.Annotations;
 
 namespace BiblePlus.Utils
@@ -90,7 +91,7 @@ namespace BiblePlus.Utils
 		// ReSharper disable once UnusedParameter.Local
 		private string GetTextEngineText(IBookLocation startLocation, IBookLocation endLocation, object textEngine)
 		{
-			_settings.GetBoolForId(1292, true);
+			_settings.GetBoolForId(CoreConst.OT_DATA_otDisplaySettings_IncludeVerseNumbersInCopiedText, true);
 
 			return null;
 		}

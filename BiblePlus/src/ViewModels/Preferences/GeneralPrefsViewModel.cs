@@ -38,7 +38,7 @@ namespace BiblePlus.ViewModels.Preferences
             {
 
                 // Setting 1252 holds the default Bible's product id, where 0 means none is chosen.
-                int productId = _settings.GetInt16ForId(1252, 0);
+                int productId = _settings.GetInt16ForId(CoreConst.OT_DATA_otDisplaySettings_DefaultHyperlinkBible, 0);
                 // Blocks the calling thread until the library lookup ends; a product that is not
                 // stored locally gives null.
                 return productId == 0 ? null : _library.GetLocalDocumentFromProductIdAsync(productId).Result;
@@ -55,11 +55,11 @@ namespace BiblePlus.ViewModels.Preferences
                         long productId = document.GetProductId();
                         // The product id is stored as a 16-bit value, so ids above 32767 do not
                         // survive the round trip.
-                        _settings.PutInt16ForId(1252, (short)productId);
+                        _settings.PutInt16ForId(CoreConst.OT_DATA_otDisplaySettings_DefaultHyperlinkBible, (short)productId);
                     }
                     else
                     {
-                        _settings.PutInt16ForId(1252, 0);
+                        _settings.PutInt16ForId(CoreConst.OT_DATA_otDisplaySettings_DefaultHyperlinkBible, 0);
                     }
 
                     OnPropertyChanged(() => DefaultBible);
@@ -83,8 +83,8 @@ namespace BiblePlus.ViewModels.Preferences
         public bool EnableBackgroundSync
         {
             // Setting 1301 holds background sync and defaults to on when never set.
-            get { return _settings.GetBoolForId(1301, true); }
-            set { _settings.PutBoolForId(1301, value); }
+            get { return _settings.GetBoolForId(CoreConst.OT_DATA_otDisplaySettings_AutomaticSync, true); }
+            set { _settings.PutBoolForId(CoreConst.OT_DATA_otDisplaySettings_AutomaticSync, value); }
         }
     }
 }

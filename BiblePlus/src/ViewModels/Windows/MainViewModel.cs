@@ -25,6 +25,7 @@ using core.sybeTor.library.drm;
 using core.sybeTor.library.util;
 using core.sybeTor.location;
 using core.talleVia.application;
+using core.talleVia;
 using core.talleVia.prideDexs.windows;
 using core.talleVia.storage.windows;
 using core.melreTor;
@@ -138,13 +139,13 @@ namespace BiblePlus.ViewModels.Windows
                     {
                         // The setting is read with false as the default when unset, then stored
                         // inverted.
-                        bool enableBackgroundSync = _readerSettings.GetBoolForId(1301, false);
-                        _readerSettings.PutBoolForId(1301, !enableBackgroundSync);                        
+                        bool enableBackgroundSync = _readerSettings.GetBoolForId(CoreConst.OT_DATA_otDisplaySettings_AutomaticSync, false);
+                        _readerSettings.PutBoolForId(CoreConst.OT_DATA_otDisplaySettings_AutomaticSync, !enableBackgroundSync);                        
                     }
                     else if (Regex.IsMatch(cmd, @"ToggleLibraySync", RegexOptions.IgnoreCase))
                     {
-                        bool enableContentSync = _readerSettings.GetBoolForId(1310, false);
-                        _readerSettings.PutBoolForId(1310, !enableContentSync);
+                        bool enableContentSync = _readerSettings.GetBoolForId(CoreConst.OT_DATA_otDisplaySettings_LibrarySync, false);
+                        _readerSettings.PutBoolForId(CoreConst.OT_DATA_otDisplaySettings_LibrarySync, !enableContentSync);
                         // The old value picks the wording. If sync was on, it is now off, so the
                         // message says "disable".
                         otMessageBox.Show(string.Format("Bible+ needs to restart to {0} library sync.", (enableContentSync ? "disable" : "enable")), "", MessageBoxButton.OK);
