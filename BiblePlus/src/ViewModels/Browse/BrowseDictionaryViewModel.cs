@@ -60,8 +60,7 @@ namespace BiblePlus.ViewModels.Browse
             if (dictionaryChooserRoot != null)
             {
                 // The filter goes to the dictionary root as typed, and may be null.
-                var data = await dictionaryChooserRoot.GetDictionaryChildrenDataAsync(_filterText);
-                return data;
+                return await dictionaryChooserRoot.GetDictionaryChildrenDataAsync(_filterText);
             }
 
             return null;

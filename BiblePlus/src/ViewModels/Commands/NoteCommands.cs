@@ -217,8 +217,7 @@ namespace BiblePlus.ViewModels.Commands
                 return null;
             }
 
-            var p = new AddHighlightParameter(highlighter, targetTextView);
-            return p;
+            return new AddHighlightParameter(highlighter, targetTextView);
         }
     }
 }

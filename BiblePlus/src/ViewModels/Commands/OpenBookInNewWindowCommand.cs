@@ -32,9 +32,7 @@ namespace BiblePlus.ViewModels.Commands
             // The last-read lookup treats the document as a Bible only when it also has verse
             // data.
             var isBible = document.IsBible() && document.HasVerseData();
-            var locationTask = await LastReadLocation.GetLastReadLocationForDocumentAsync(document, isBible);
-
-            var location = locationTask;
+            var location = await LastReadLocation.GetLastReadLocationForDocumentAsync(document, isBible);
             await bookVm.ChangeLocationAsync(location);
         }
 

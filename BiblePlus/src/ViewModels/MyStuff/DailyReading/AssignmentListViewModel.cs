@@ -91,8 +91,7 @@ namespace BiblePlus.ViewModels.MyStuff.DailyReading
 					if (plan == null) return null;
 					IReadingTemplate template = manager.GetReadingTemplateHavingId(plan.ReadingTemplateId);
 					if (template == null) return null;
-					IReadingTemplateDay day = template.GetDays().FirstOrDefault(d => d.GetObjectId() == _dayId);
-					return day;
+					return template.GetDays().FirstOrDefault(d => d.GetObjectId() == _dayId);
 				}).ConfigureAwait(true);
 				// The items are loaded on the calling thread and awaited before LoadState completes.
 				if (restoredDay != null) await vm.LoadFromDay(restoredDay, _planId);
