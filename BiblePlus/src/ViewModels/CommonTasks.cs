@@ -51,7 +51,7 @@ namespace BiblePlus.ViewModels
                 bool b = Task.Run(() => IoC.Get<IAnnotationManager>().RemoveAnnotationAsync(annotation)).Result;
 
                 // Annotation type 256 skips the text-engine repaint; every other type posts one.
-                if (annotation.AnnotationTypeId != 256)
+                if (annotation.AnnotationTypeId != AnnotationTypes.Bookmark)
                     IoC.Get<INotificationCenter>().PostAsync("RepaintEvent_AllTextEnginesWithSetDirty");
 
                 return b;

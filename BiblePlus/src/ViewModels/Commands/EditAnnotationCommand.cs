@@ -51,20 +51,20 @@ namespace BiblePlus.ViewModels.Commands
         {
             // Only type ids 1, 256 and 16 open an editor; any other id falls through and nothing
             // is shown.
-            if(annotation.AnnotationTypeId == 1L)
+            if(annotation.AnnotationTypeId == AnnotationTypes.Note)
             {
                 var detailsViewModel = core.IoC.Get<NoteDetailsViewModel>();
                 detailsViewModel.Annotation = annotation;
                 // Shown inside the navigation control rather than in a separate window.
                 _navigationParent.PushViewModel(detailsViewModel);
             }
-            else if(annotation.AnnotationTypeId == 256L)
+            else if(annotation.AnnotationTypeId == AnnotationTypes.Bookmark)
             {
                 var detailsViewModel = core.IoC.Get<BookmarkDetailsViewModel>();
                 detailsViewModel.Annotation = annotation;
                 await ChildWindow.ShowWindow(detailsViewModel, null, false);
             }
-            else if(annotation.AnnotationTypeId == 16L)
+            else if(annotation.AnnotationTypeId == AnnotationTypes.Highlight)
             {
                 var detailsViewModel = core.IoC.Get<HighlightDetailsViewModel>();
                 detailsViewModel.Annotation = annotation;

@@ -124,7 +124,7 @@ namespace BiblePlus.ViewModels.ResourceGuide
 			IAnnotation a = annotationLink.Annotation;
 
 			// Cannot open LibraryViewModels at the moment
-			if (a.AnnotationTypeId != 1L)
+			if (a.AnnotationTypeId != AnnotationTypes.Note)
 			{
 				return Task.FromResult<NavigableViewModelBase>(null);
 			}

@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using core.sybeTor.annotations;
 
 namespace BiblePlus.Views.ValueConverters
 {
@@ -14,16 +15,16 @@ namespace BiblePlus.Views.ValueConverters
             string name;
             switch (typeIdentifier)
             {
-                case 1L:
+                case AnnotationTypes.Note:
                     name = "Note";
                     break;
-                case 16L:
+                case AnnotationTypes.Highlight:
                     name = "Highlight";
                     break;
-                case 256L:
+                case AnnotationTypes.Bookmark:
                     name = "Bookmark";
                     break;
-                case 4096L:
+                case AnnotationTypes.Ribbon:
                     name = "Book Ribbon";
                     break;
                 default:
