@@ -48,13 +48,13 @@ namespace BiblePlus.ViewModels
                 // .Result blocks until the removal completes, so the repaint below is posted
                 // afterwards. Each manager call here starts on the pool: its await would otherwise
                 // resume on this blocked UI thread.
-                bool b = Task.Run(() => IoC.Get<IAnnotationManager>().RemoveAnnotationAsync(annotation)).Result;
+                bool removed = Task.Run(() => IoC.Get<IAnnotationManager>().RemoveAnnotationAsync(annotation)).Result;
 
                 // Annotation type 256 skips the text-engine repaint; every other type posts one.
                 if (annotation.AnnotationTypeId != AnnotationTypes.Bookmark)
                     IoC.Get<INotificationCenter>().PostAsync("RepaintEvent_AllTextEnginesWithSetDirty");
 
-                return b;
+                return removed;
             }
 
             return false;

@@ -20,13 +20,13 @@ namespace BiblePlus.Views.Library
             if (uielement != null)
             {
                 ListViewItem listViewItem = uielement.FindParentOfType<ListViewItem>();
-                var doc2 = listViewItem?.DataContext as IDocument;
-                if (doc2 == null)
+                var targetDocument = listViewItem?.DataContext as IDocument;
+                if (targetDocument == null)
                 {
                     return;
                 }
                 // Dropping a favourite onto itself leaves the order unchanged.
-                if (doc2 == document)
+                if (targetDocument == document)
                 {
                     return;
                 }
@@ -35,20 +35,20 @@ namespace BiblePlus.Views.Library
                 // If ItemsSource is not an IList, only the copy is reordered, not the bound
                 // source.
                 var list = enumerable as IList ?? enumerable.Cast<object>().ToList<object>();
-                Point point2 = args.DragEventArgs.GetPosition(listViewItem);
-                ReorderablePanel<IDocument, ListViewItem>.InsertLocation insertLocation = GetInsertLocation(listViewItem, point2);
+                Point itemPoint = args.DragEventArgs.GetPosition(listViewItem);
+                ReorderablePanel<IDocument, ListViewItem>.InsertLocation insertLocation = GetInsertLocation(listViewItem, itemPoint);
                 // The old index is read before removal, so the library gets the original position.
-                int k = list.IndexOf(document);
+                int oldIndex = list.IndexOf(document);
                 list.Remove(document);
                 // The target index is taken after removal. E.g. moving A onto C in A,B,C,D with
                 // offset 1: C is at 1, so A goes to 2, giving B,C,A,D.
-                int num = list.IndexOf(doc2);
-                int theTargetIndex = num + (int)insertLocation;
+                int targetDocumentIndex = list.IndexOf(targetDocument);
+                int theTargetIndex = targetDocumentIndex + (int)insertLocation;
                 list.Insert(theTargetIndex, document);
                 ILibrary theLibrary = IoC.Get<ILibrary>();
 
                 // The library receives the same move, from the original index to the final index.
-                await theLibrary.MoveFavoriteFromIndexToIndexAsync((long)k, (long)theTargetIndex);
+                await theLibrary.MoveFavoriteFromIndexToIndexAsync((long)oldIndex, (long)theTargetIndex);
             }
         }
     }
