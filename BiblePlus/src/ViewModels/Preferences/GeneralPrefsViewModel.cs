@@ -72,7 +72,7 @@ namespace BiblePlus.ViewModels.Preferences
         {
             IList<IDocument> allDocuments = await _library.GetAllDocumentsAsync();
             // Bit 1 of the user categories marks a document as a Bible.
-            return allDocuments.Where(x => (x.GetUserCategories() & 1L) != 0);
+            return allDocuments.Where(x => (x.GetUserCategories() & CoreConst.Usage_Bible) != 0);
         }
 
         public ObservableCollection<IDocument> AllBibles
