@@ -56,7 +56,7 @@ namespace BiblePlus.ViewModels.ResourceGuide
 			string word = addNoteLink.GetWordForNewNote();
 			if (locForNote != null)
 			{
-				string title = await ((IDocumentLocation)locForNote).GetTitleForLocationAsync(false, false);
+				string title = await locForNote.GetTitleForLocationAsync(false, false);
 				IAnnotation nn = await manager.AddNoteAsync(locForNote, locForNote, title, null);
 				newNote = nn;
 			}
@@ -124,7 +124,7 @@ namespace BiblePlus.ViewModels.ResourceGuide
 			IAnnotation a = annotationLink.Annotation;
 
 			// Cannot open LibraryViewModels at the moment
-			if (a.AnnotationTypeId != 1L)
+			if (a.AnnotationTypeId != AnnotationTypes.Note)
 			{
 				return Task.FromResult<NavigableViewModelBase>(null);
 			}
