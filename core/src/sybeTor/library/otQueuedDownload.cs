@@ -291,8 +291,7 @@ namespace core.sybeTor.library
         /// </summary>
         public virtual bool ShouldCheckForUpdates()
         {
-            var result = GetCheckForUpdates() > 0L;
-            return result;
+            return GetCheckForUpdates() > 0L;
         }
     }
 }

@@ -315,8 +315,7 @@ namespace core.sybeTor.location
 
 		public virtual otEPubLocation GetPhysicalLocationAsEPubLocation ()
 		{
-			otEPubLocation ret = this.CreatePhysicalLocation () as otEPubLocation;
-			return ret;
+			return this.CreatePhysicalLocation () as otEPubLocation;
 		}
 
 		public virtual otString GetAnchor ()

@@ -164,8 +164,7 @@ namespace core.sybeTor.library.util {
 		}
 
 		public static otLastReadLocation GetExistingLastReadLocationForDocumentOnDevice(otDocument doc, otString deviceId) {
-			otLastReadLocation result = otLastReadLocation.GetExistingLastReadLocationForDocumentOnDeviceWithManager (otLibrary.Instance (), doc, deviceId);
-			return result;
+			return otLastReadLocation.GetExistingLastReadLocationForDocumentOnDeviceWithManager (otLibrary.Instance (), doc, deviceId);
 		}
 
 		public static otLastReadLocation GetExistingLastReadLocationForDocumentOnThisDevice(otDocument doc) {
