@@ -1260,12 +1260,12 @@ namespace core.sybeTor.bibleInfo
             // use BibleInfo locations
             otString spineId = otString.StringWithWChars("main");
 
-            Int64 piol = GetPackedFIOFromVerseLocation(loc, spineId);
+            Int64 packedFIOLoc = GetPackedFIOFromVerseLocation(loc, spineId);
 
             // release resources
             spineId = null;
 
-            return piol;
+            return packedFIOLoc;
         }
 
         public virtual Int64 GetPackedFIOFromVerseLocation(otVerseLocation loc, otString spineId)

@@ -187,10 +187,10 @@ namespace core.sybeTor.location
 
             if(location == null)
             {
-                TOCChooserItem toodleoo = locationObject as TOCChooserItem;
-                if(toodleoo != null)
+                TOCChooserItem tocChooserItem = locationObject as TOCChooserItem;
+                if(tocChooserItem != null)
                 {
-                    location = toodleoo.GetLocation();
+                    location = tocChooserItem.GetLocation();
                 }
             }
 
