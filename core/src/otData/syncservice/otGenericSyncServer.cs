@@ -11,6 +11,7 @@ using core.talleVia.xml.dom2;
 using core.talleVia.xml.sax2.nodes;
 using core.melreTor.buildIdDiviner;
 using core.melreTor.util;
+using core.deprecated.dortaRia.common;
 
 namespace core.otData.syncservice
 {
@@ -68,7 +69,7 @@ namespace core.otData.syncservice
 			this.mPostHeaderFields = null;
 			this.mPostHeaderValues = null;
 			this.mLastError = 0;
-			this.mServerStatus = 12303;
+			this.mServerStatus = otConstValues.OT_SYNC_SERVER_STATUS_UNKNOWN;
 			this.mServerMinProtocolVersion = 0;
 			this.mReaderVersionString = null;
 			otPasswordManager passwordManager = otPasswordManager.Instance ();
@@ -284,7 +285,7 @@ namespace core.otData.syncservice
 			// the getters report INVALID_SEQ_NUM, the same status value the constructor sets, and
 			// zero updates.
 			this.mLastCachedMasterSequenceNumber = otSQLStatements.INVALID_SEQ_NUM;
-			this.mServerStatus = 12303;
+			this.mServerStatus = otConstValues.OT_SYNC_SERVER_STATUS_UNKNOWN;
 			this.mUpdatesAvailable = 0L;
 			if (this.mConnection != null) {
 				this.setConnectionsCredentials ();
@@ -337,13 +338,13 @@ namespace core.otData.syncservice
 									if (child.IsTagNamed ("system-status")) {
 										otString text = otString.CreateString (child.GetText ());
 										if (text.Equals ("online", true)) {
-											this.mServerStatus = 12289;
+											this.mServerStatus = otConstValues.OT_SYNC_SERVER_STATUS_ONLINE;
 										} else {
 											if (text.Equals ("offline", true)) {
-												this.mServerStatus = 12298;
+												this.mServerStatus = otConstValues.OT_SYNC_SERVER_STATUS_OFFLINE;
 											} else {
 												if (text.Equals ("customer-locked", true)) {
-													this.mServerStatus = 12299;
+													this.mServerStatus = otConstValues.OT_SYNC_SERVER_STATUS_CUSTOMER_LOCKED;
 												}
 											}
 										}

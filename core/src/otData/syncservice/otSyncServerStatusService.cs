@@ -12,6 +12,7 @@ namespace core.otData.syncservice {
 	using talleVia.xml.dom2;
 	using talleVia.xml.sax2.nodes;
 	using melreTor.util;
+	using deprecated.dortaRia.common;
 
 	/// <summary>
 	/// Background task that polls the sync server. It wakes when a dataset is registered, when it
@@ -139,9 +140,9 @@ namespace core.otData.syncservice {
 							} else if (name.Equals("system-status",true)) {
 								otString value = otString.StringWithWChars(child.GetText());									
 								if (value.Equals("online",true)) {
-									retVal.SetServerStatus(12289);
+									retVal.SetServerStatus(otConstValues.OT_SYNC_SERVER_STATUS_ONLINE);
 								} else if (value.Equals("offline",true)) {
-									retVal.SetServerStatus(12298);
+									retVal.SetServerStatus(otConstValues.OT_SYNC_SERVER_STATUS_OFFLINE);
 								}
 							} else if (name.Equals("min-sync-version",true)) {
 								otString value = otString.StringWithWChars(child.GetText());
