@@ -509,7 +509,7 @@ namespace core.sybeTor.library.util
 				for (int i = 0; i < length; i++)
 				{
 					FileDefinition fileDef = mFiles.GetAt(i);
-					if ((fileDef.GetDownloadStatus() == 1) || (fileDef.GetDownloadStatus() == 2))
+					if ((fileDef.GetDownloadStatus() == FileDefinition.FILE_DEF_DOWNLOAD_PENDING) || (fileDef.GetDownloadStatus() == FileDefinition.FILE_DEF_DOWNLOAD_IN_PROGRESS))
 					{
 						return false;
 					}
@@ -529,7 +529,7 @@ namespace core.sybeTor.library.util
 				int length = mFiles.Length();
 				for (int j = 0; j < length; j++)
 				{
-					if (mFiles.GetAt(j).GetDownloadStatus() != 0)
+					if (mFiles.GetAt(j).GetDownloadStatus() != FileDefinition.FILE_DEF_DOWNLOAD_NONE)
 					{
 						i++;
 					}
@@ -550,7 +550,7 @@ namespace core.sybeTor.library.util
 				for (int j = 0; j < length; j++)
 				{
 					FileDefinition fileDef = mFiles.GetAt(j);
-					if (fileDef.GetDownloadStatus() != 0)
+					if (fileDef.GetDownloadStatus() != FileDefinition.FILE_DEF_DOWNLOAD_NONE)
 					{
 						if (i == index)
 						{
@@ -751,7 +751,7 @@ namespace core.sybeTor.library.util
 				// that report an update are queued.
 				if ((!checkForUpdates) || fileDef.HasUpdate())
 				{
-					fileDef.SetDownloadStatus(1);
+					fileDef.SetDownloadStatus(FileDefinition.FILE_DEF_DOWNLOAD_PENDING);
 					if (
 						(fileDef.GetFileType().Equals("coverImage", true)) ||
 						(fileDef.GetFileType().Equals("coverImage", true)))
@@ -765,7 +765,7 @@ namespace core.sybeTor.library.util
 				}
 				else
 				{
-					fileDef.SetDownloadStatus(0);
+					fileDef.SetDownloadStatus(FileDefinition.FILE_DEF_DOWNLOAD_NONE);
 					tempList.Append(fileDef);
 				}
 			}
