@@ -46,7 +46,7 @@ namespace core.otData.sql
 		{
 			if (!object.ReferenceEquals (mName, name)) {
 				mName = null;
-				mName = (otString)name;
+				mName = name;
 			}
 		}
 		//! Function to set value as integer
@@ -90,7 +90,7 @@ namespace core.otData.sql
 			if (!mValueAsStringSet || !object.ReferenceEquals (value, mValueAsString)) {
 				mType = 162;
 				mValueAsString =null;
-				mValueAsString = (otString)value;
+				mValueAsString = value;
 				mValueAsStringSet = true;
 				mValueAsDouble = 0;
 				mValueAsDoubleSet = false;
@@ -107,7 +107,7 @@ namespace core.otData.sql
 			if (!object.ReferenceEquals (value, mValueAsBlob)) {
 				mType = 163;
 				mValueAsBlob = null;
-				mValueAsBlob = (otByteArray)value;
+				mValueAsBlob = value;
 				mValueAsDouble = 0;
 				mValueAsDoubleSet = false;
 				mValueAsInt64 = 0;

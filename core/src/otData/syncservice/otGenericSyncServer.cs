@@ -62,7 +62,7 @@ namespace core.otData.syncservice
 			// Every request names its data set as "managed_" plus the database name. For example,
 			// database "books" gives "managed_books".
 			this.mManagedDataSetName = otString.StringWithFormat ("managed_%1$@", new object[] {
-				((otString)databaseName).ToPlatformString ()
+				databaseName.ToPlatformString ()
 			});
 			this.mLastCachedMasterSequenceNumber = otSQLStatements.INVALID_SEQ_NUM;
 			this.mCustomerId = null;
@@ -114,12 +114,12 @@ namespace core.otData.syncservice
 				}
 				body.Append ("</device-id>\n", -1);
 				body.Append ("    <device-model>", -1);
-				if (deviceModel != null && ((otString)deviceModel).Length () > 0) {
+				if (deviceModel != null && deviceModel.Length () > 0) {
 					body.Append (deviceModel, -1);
 				}
 				body.Append ("</device-model>\n", -1);
 				body.Append ("    <device-os>", -1);
-				if (deviceOSVersionNumber != null && ((otString)deviceOSVersionNumber).Length () > 0) {
+				if (deviceOSVersionNumber != null && deviceOSVersionNumber.Length () > 0) {
 					body.Append (deviceOSVersionNumber, -1);
 				}
 				body.Append ("</device-os>\n", -1);
@@ -201,7 +201,7 @@ namespace core.otData.syncservice
 				// way.
 				url.Append ("?release_lock=true", -1);
 			}
-			otInputStream stream = this.mConnection.Open (url.ToPlatformString (), (otArray<otObject>)this.mPostHeaderFields, (otArray<otObject>)this.mPostHeaderValues, "POST", ((otMutableString)body).ToOTString ());
+			otInputStream stream = this.mConnection.Open (url.ToPlatformString (), (otArray<otObject>)this.mPostHeaderFields, (otArray<otObject>)this.mPostHeaderValues, "POST", body.ToOTString ());
 			if (stream != null) {
 				stream.setEncoding (1);
 				otDomTree domTree = otDomParser.CreateDOMFromStream (stream);

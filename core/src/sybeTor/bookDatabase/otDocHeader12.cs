@@ -121,7 +121,7 @@ namespace core.sybeTor.bookDatabase
             }
             if (iPhoneVideoFile != null)
             {
-                ((otMutableString)mIPhoneVideoFile).Strcpy(iPhoneVideoFile);
+                mIPhoneVideoFile.Strcpy(iPhoneVideoFile);
             }
             if (mBlackBerryVideoFile == null && BlackBerryVideoFile != null)
             {
@@ -129,7 +129,7 @@ namespace core.sybeTor.bookDatabase
             }
             if (BlackBerryVideoFile != null)
             {
-                ((otMutableString)mBlackBerryVideoFile).Strcpy(BlackBerryVideoFile);
+                mBlackBerryVideoFile.Strcpy(BlackBerryVideoFile);
             }
 
         }
@@ -466,11 +466,11 @@ namespace core.sybeTor.bookDatabase
 						{
 							mIPhoneVideoFile = otMutableString.CreateMutableString();
 						}
-						((otMutableString)mIPhoneVideoFile).Clear();
+						mIPhoneVideoFile.Clear();
 						for (int i = 0; i < extLen; ++i)
 						{
 							char c = (char)parser.NextByte();
-							((otMutableString)mIPhoneVideoFile).Append(c);
+							mIPhoneVideoFile.Append(c);
 						}
 					}
 					else if (ID == 302)
@@ -479,11 +479,11 @@ namespace core.sybeTor.bookDatabase
 						{
 							mBlackBerryVideoFile = otMutableString.CreateMutableString();
 						}
-						((otMutableString)mBlackBerryVideoFile).Clear();
+						mBlackBerryVideoFile.Clear();
 						for (int i = 0; i < extLen; ++i)
 						{
 							char c = (char)parser.NextByte();
-							((otMutableString)mBlackBerryVideoFile).Append(c);
+							mBlackBerryVideoFile.Append(c);
 						}
 					}
 					else if (ID == 303)
@@ -744,7 +744,7 @@ namespace core.sybeTor.bookDatabase
 				}
 				if (src.mIPhoneVideoFile != null)
 				{
-					((otMutableString)mIPhoneVideoFile).Strcpy(src.mIPhoneVideoFile);
+					mIPhoneVideoFile.Strcpy(src.mIPhoneVideoFile);
 				}
 				if (mBlackBerryVideoFile == null && src.mBlackBerryVideoFile != null)
 				{
@@ -752,7 +752,7 @@ namespace core.sybeTor.bookDatabase
 				}
 				if (src.mBlackBerryVideoFile != null)
 				{
-					((otMutableString)mBlackBerryVideoFile).Strcpy(src.mBlackBerryVideoFile);
+					mBlackBerryVideoFile.Strcpy(src.mBlackBerryVideoFile);
 				}
 				mDownloadProductId = src.mDownloadProductId;
 			}
@@ -769,11 +769,11 @@ namespace core.sybeTor.bookDatabase
 
 			if (mIPhoneVideoFile != null)
 			{
-				size += 4 + ((otMutableString)mIPhoneVideoFile).Length();
+				size += 4 + mIPhoneVideoFile.Length();
 			}
 			if (mBlackBerryVideoFile != null)
 			{
-				size += 4 + ((otMutableString)mBlackBerryVideoFile).Length();
+				size += 4 + mBlackBerryVideoFile.Length();
 			}
 			return size;
 		}

@@ -313,7 +313,7 @@ namespace core.sybeTor.library
 		/// created elsewhere never receives download, sync or change events.
 		/// </summary>
 		public otLibrary ()
-			: base((string)MANAGED_DATA_SET_NAME_WCHAR, (string)MANAGED_DATA_SET_NAME_FOR_UI_WCHAR)
+			: base(MANAGED_DATA_SET_NAME_WCHAR, MANAGED_DATA_SET_NAME_FOR_UI_WCHAR)
 		{
 			mLastOpenedBibleProductId = 0;
 			mCategories = null;

@@ -409,7 +409,7 @@ namespace core.sybeTor.library
 			else if ((cat & Usage_MapAtlas)  != 0)			{ return (int)Store_Category_MapAtlas;	}
 			else if ((cat & Usage_TimeLine)  != 0)			{ return (int)Store_Category_TimeLine;	}
 			else if ((cat & Usage_OriginalLanguages) != 0)	{ return (int)Store_Category_OriginalLanguages;	}
-			else if ((cat & (0x01 << 26)) != 0)				{ return (int)390; }
+			else if ((cat & (0x01 << 26)) != 0)				{ return 390; }
 			else if ((cat & Usage_DailyReading) != 0)		{ return (int)Store_Category_DailyReading;	}
 			else if ((cat & Usage_StudyBible) != 0)			{ return (int)Store_Category_StudyBible;	}
 			else if ((cat & Usage_BibleStudyTools) != 0)	{ return (int)Store_Category_BibleStudyTools;	}

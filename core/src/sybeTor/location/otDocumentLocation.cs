@@ -263,7 +263,7 @@ namespace core.sybeTor.location
 				return string.Empty;
 			}
 			// A block without a spine id is treated as being in the "main" spine.
-			return (otString)(block.GetSpineId () ?? (otString)"main");
+			return block.GetSpineId () ?? (otString)"main";
 		}
 
 		private void convHelper()

@@ -180,7 +180,7 @@ namespace core.sybeTor.location
         public override void SetVerseLocation(otVerseLocation verseLocation)
         {
             mVerseLocation = null;
-            mVerseLocation = (otVerseLocation)otVerseLocation.CreateFromCopy(verseLocation);
+            mVerseLocation = otVerseLocation.CreateFromCopy(verseLocation);
         }
 
         public override otPhysicalLocation CreatePhysicalLocation()

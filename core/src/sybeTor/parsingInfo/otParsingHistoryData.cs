@@ -33,7 +33,7 @@ namespace core.sybeTor.parsingInfo
         public static otParsingHistoryData CreateFromHyperlink(otDocument contextDocument, otHyperlinkContext hyperlink)
         {
             otArray<otDictionary> parsingData = ParsingDataFromHyperlink(hyperlink);
-            otDocumentLocation sourceLocation = (otDocumentLocation)hyperlink.GetSourceLocation();
+            otDocumentLocation sourceLocation = hyperlink.GetSourceLocation();
             return new otParsingHistoryData(contextDocument.GetProductId(), parsingData, sourceLocation);
         }
 
@@ -99,12 +99,12 @@ namespace core.sybeTor.parsingInfo
         {
             otParsingHistoryData ret = null;
             {
-                IJsonArray dataArray = (IJsonArray)jsonObject.GetArray("parsingData");
+                IJsonArray dataArray = jsonObject.GetArray("parsingData");
                 if (dataArray != null) {
                     bool convSuccess = true;
                     otMutableArray<otDictionary> data = new otMutableArray<otDictionary>();
                     for (int lcv = 0; convSuccess && (lcv < (int)dataArray.Length()); lcv++) {
-                        IJsonObject dataObj = (IJsonObject)dataArray.GetObject(lcv);
+                        IJsonObject dataObj = dataArray.GetObject(lcv);
                         if (dataObj != null) {
                             otDictionary dataObjDict = dataObj.ToOtObject() as otDictionary;
                             if (dataObjDict != null) {
@@ -159,7 +159,7 @@ namespace core.sybeTor.parsingInfo
             otArray<otObject> dataArray = parsingData as otArray<otObject>;
             if (dataArray != null) {
                 for (int lcv = 0; lcv < dataArray.Length(); lcv++) {
-                    otObject item = (otObject)dataArray.GetAt(lcv);
+                    otObject item = dataArray.GetAt(lcv);
                     if (item is otDictionary) {
                         otDictionary itemDict = item as otDictionary;
                         ret.Append(itemDict);
@@ -194,7 +194,7 @@ namespace core.sybeTor.parsingInfo
             }
 
             otMutableArray<otDocument> includedDictionaries = new otMutableArray<otDocument>();
-            otEPubResource parentResource = (otEPubResource)contextDocument.GetMainEPubResource();
+            otEPubResource parentResource = contextDocument.GetMainEPubResource();
             otEPubLexemesIndex lexemeIndex = null;
             otEPubParsingsIndex parsingIndex = null;
             if (parentResource != null) {
@@ -212,7 +212,7 @@ namespace core.sybeTor.parsingInfo
                 dataItem.AddBoolean("showSearch", true);
                 ret.AddObject(dataItem);
 
-                otDictionary item = (otDictionary)parsingData.GetAt(word);
+                otDictionary item = parsingData.GetAt(word);
                 // strongs and gk may each be one string or an array; both shapes are normalised to
                 // a list here.
                 otMutableArray<otString> strongs = new otMutableArray<otString>();
@@ -530,7 +530,7 @@ namespace core.sybeTor.parsingInfo
                     if (!containsDictID) {
                         includedDictionaryProductIDs.Append(productID);
 
-                        otEPubResource r = (otEPubResource)dict.GetMainEPubResource();
+                        otEPubResource r = dict.GetMainEPubResource();
 
                         if (r != null) {
                             otString additionalCSS = otJavascriptManager.CssReady(r.GetDocumentCSS(), otString.StringWithFormat("style_pid_%1$lli", r.GetProductId()));

@@ -181,7 +181,7 @@ namespace core.sybeTor.search
             {
                 searchParam.SetSearchFilter(searchFilter);
             }
-            otDocument doc = (otDocument)webTextView.GetDocument();
+            otDocument doc = webTextView.GetDocument();
 
             RCSearchHitsInDocumentLink searchResultLink =
                 DoSearchInDocument(searchParam, doc);

@@ -385,7 +385,7 @@ namespace core.sybeTor.search
         {
             get
             {
-                return (String) otManagedSearchFilter.SEARCH_FILTER_USER_PRIORITY_COL_WCHAR;
+                return otManagedSearchFilter.SEARCH_FILTER_USER_PRIORITY_COL_WCHAR;
             }
         }
         

@@ -625,13 +625,13 @@ namespace core.sybeTor.util {
 			IString searchText = dataDict.GetValueForKey("otSearchParamSearchText") as IString;
 			// Only the text and filter keys may be missing. Every other key is dereferenced
 			// through GetValue, so a missing key throws NullReferenceException.
-			otInt64 caseSensitive = (otInt64)(dataDict.GetValueForKey("otSearchParamCaseSensitive") as otInt64);
-			otInt64 contextInWords = (otInt64)(dataDict.GetValueForKey("otSearchParamContextInWords") as otInt64);
-			otInt64 showContext = (otInt64)(dataDict.GetValueForKey("otSearchParamShowContext") as otInt64);
-			otInt64 findMethod = (otInt64)(dataDict.GetValueForKey("otSearchParamFindMethod") as otInt64);
-			otInt64 sortBy = (otInt64)(dataDict.GetValueForKey("otSearchParamSortBy") as otInt64);
-			otInt64 searchDatabaseType = (otInt64)(dataDict.GetValueForKey("otSearchParamDbType") as otInt64);
-			otInt64 searchFilterId = (otInt64)(dataDict.GetValueForKey("otSearchParamFilter") as otInt64);
+			otInt64 caseSensitive = dataDict.GetValueForKey("otSearchParamCaseSensitive") as otInt64;
+			otInt64 contextInWords = dataDict.GetValueForKey("otSearchParamContextInWords") as otInt64;
+			otInt64 showContext = dataDict.GetValueForKey("otSearchParamShowContext") as otInt64;
+			otInt64 findMethod = dataDict.GetValueForKey("otSearchParamFindMethod") as otInt64;
+			otInt64 sortBy = dataDict.GetValueForKey("otSearchParamSortBy") as otInt64;
+			otInt64 searchDatabaseType = dataDict.GetValueForKey("otSearchParamDbType") as otInt64;
+			otInt64 searchFilterId = dataDict.GetValueForKey("otSearchParamFilter") as otInt64;
 
 			if (searchText != null) {
 				SetSearchText(searchText.ToPlatformString());

@@ -60,7 +60,7 @@ namespace core.sybeTor.util
 
 		public virtual otMutableString ConvertVerseRefsToOTMLTags(otMutableString text)
 		{
-			otAutoReleasePool _ = (otAutoReleasePool)new otAutoReleasePool();
+			otAutoReleasePool _ = new otAutoReleasePool();
 			mTaggedCount = 0;
 
 			// Work on a copy: preprocess_chapters edits mOriginalText in place, and the caller's
@@ -75,7 +75,7 @@ namespace core.sybeTor.util
 			// FindFirst resets the scan cursors; every later reference comes from FindNext, which
 			// goes on from where the last match ended.
 			otVerseRange vr = FindFirst();
-			otVerseRange previous_vr = (otVerseRange)new otVerseRange("", mVerseRange.First.GetBibleInfo());
+			otVerseRange previous_vr = new otVerseRange("", mVerseRange.First.GetBibleInfo());
 
 			// mStartIndex is -1 when no chapter delimiter was found, so the marker is clamped to
 			// zero.
@@ -86,7 +86,7 @@ namespace core.sybeTor.util
 			while (vr.IsValid())
 			{
 
-				_ = (otAutoReleasePool)new otAutoReleasePool();
+				_ = new otAutoReleasePool();
 
 				// Offsets refer to mOriginalText, while the replacement goes into mCovertedText.
 				// mTagLen holds the length difference the earlier tags have built up, and bridges

@@ -264,7 +264,7 @@ namespace core.sybeTor.library.store
         {
             var documents = new otMutableDefinitionArray();
 
-            var doc = (otXmlElement)tree.GetRootElement();
+            var doc = tree.GetRootElement();
             // A root other than documents gives an empty array rather than null.
             if (!doc.GetName().Equals("documents", StringComparison.OrdinalIgnoreCase))
             {

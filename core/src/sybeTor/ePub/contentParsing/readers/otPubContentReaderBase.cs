@@ -103,7 +103,7 @@ namespace core.sybeTor.ePub.contentParsing.readers
                 otArray<otXmlElement> tagArray = withTagContext.ToArray();
                 // An empty or missing array adds no context, which leaves only the entity
                 // declarations.
-                int tagArrayLen = (tagArray != null ? (int)tagArray.Length() : (int)0);
+                int tagArrayLen = (tagArray != null ? tagArray.Length() : 0);
 
                 for (int i = 0; i < tagArrayLen; i++)
                 {
