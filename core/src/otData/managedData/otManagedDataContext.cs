@@ -993,7 +993,7 @@ namespace core.otData.managedData
 
             otSQLContentValues values = new otSQLContentValues();
             otArray<otObject> keys = changes.GetKeys();
-            for (int ctr = 0; ctr < (int)keys.Length(); ++ctr)
+            for (int ctr = 0; ctr < keys.Length(); ++ctr)
             {
                 otString key = keys.GetAt(ctr) as otString;
                 otObject value = changes.GetValueForKey(key);
@@ -2081,8 +2081,8 @@ namespace core.otData.managedData
                         otMutableString mapPred = otMutableString.CreateMutableString();
                         otSQLArgs mapPredArgs = new otSQLArgs();
 
-                        long uidFlags = (long)841328705388150784;
-                        long highBitValue = (long)2251799813685247;
+                        long uidFlags = 841328705388150784;
+                        long highBitValue = 2251799813685247;
                         // Replacement ids combine uidFlags shifted left by four bits with the low
                         // bits of a fresh generated id, masked by highBitValue. The integrity
                         // check later skips ids carrying this marker pattern.

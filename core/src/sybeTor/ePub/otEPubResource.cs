@@ -489,7 +489,7 @@ namespace core.sybeTor.ePub
 
       for (var i = 0; i < covers.Length(); i++){
         try{
-          var path = covers.GetAt((int)i);
+          var path = covers.GetAt(i);
           var coverFile = GetFileAtPath(path);
           var fp = otFile.CreateInstance();
           if (coverFile != null)
@@ -839,7 +839,7 @@ namespace core.sybeTor.ePub
           var numManifestItems = values.Length();
           for (var j = 0; (foundItem == null) && (j < (numManifestItems)); j++)
           {
-            var item = values.GetAt((int) j) as otEPubManifestItem;
+            var item = values.GetAt(j) as otEPubManifestItem;
             var path = GetPathFromRootForItem(item);
             if (subPath.Equals(path, false)){
               foundItem = item;
@@ -870,7 +870,7 @@ namespace core.sybeTor.ePub
         var numManifestItems = values.Length();
         for (var j = 0; (foundItem == null) && (j < (numManifestItems)); j++)
         {
-          var item = (otEPubManifestItem)values.GetAt((int) j);
+          var item = (otEPubManifestItem)values.GetAt(j);
           if (subPath.Equals(item.GetHrefWithFormatForLocating().ToPlatformString(), false)){
             foundItem = item;
           }
@@ -923,7 +923,7 @@ namespace core.sybeTor.ePub
         lastSlash++;
         if (lastSlash > 0)
         {
-          paths.RemoveSubstring((int)lastSlash, (int)paths.Length() - (int)lastSlash);
+          paths.RemoveSubstring(lastSlash, paths.Length() - lastSlash);
         }
         else
         {
@@ -938,7 +938,7 @@ namespace core.sybeTor.ePub
           subPath.RemoveSubstring(0, 3);
 
           var lastSlash2 = paths.LastIndexOf(paths.Length() - 2, '/') + 1;
-          paths.SetToSubstring(0, (int)lastSlash2);
+          paths.SetToSubstring(0, lastSlash2);
         }
 
         paths.Append(subPath);

@@ -993,7 +993,7 @@ namespace core.sybeTor.library
 		public virtual int GetNumberOfUpdatesAvailable ()
 		{
 			if (mAvailableUpdates != null) {
-				return (int)mAvailableUpdates.Length ();
+				return mAvailableUpdates.Length ();
 			}
 			return 0;
 		}
@@ -1123,7 +1123,7 @@ namespace core.sybeTor.library
 				}
 			}
 			
-			for (int i = (int)downloadedDocs.Length(), y = 0; y < i; y++) {
+			for (int i = downloadedDocs.Length(), y = 0; y < i; y++) {
 				otDocument doc = downloadedDocs.GetAt(y);
 				if (doc != null) {
 					if (installedIds == null) {
@@ -1155,7 +1155,7 @@ namespace core.sybeTor.library
 				}
 			}
 			
-			for (int i = (int)downloadedDocs.Length(), y = 0; y < i; y++) {
+			for (int i = downloadedDocs.Length(), y = 0; y < i; y++) {
 				otDocument doc = downloadedDocs.GetAt(y);
 				if (doc != null) {
 					if (installedIds == null) {
@@ -1200,7 +1200,7 @@ namespace core.sybeTor.library
 			otArray<otDocument> documents = GetAllVisibleDocuments (true);
 			otMutableArray<otDocument> bookList = new otMutableArray<otDocument> ();
 			if (documents != null) {
-				for (int i = 0; i < (int)documents.Length(); i++) {
+				for (int i = 0; i < documents.Length(); i++) {
 					otDocument doc = documents.GetAt(i);
 					if ((doc.GetUserCategories () & (long)userCategoryMask) != 0) {
 						bookList.Append (doc);
@@ -1233,7 +1233,7 @@ namespace core.sybeTor.library
 			otArray<otDocument> documents = GetAllDocuments (userSortIndexed);
 			otMutableArray<otDocument> bookList = new otMutableArray<otDocument> ();
 			
-			for (int i = 0; i < (int)documents.Length(); i++) {
+			for (int i = 0; i < documents.Length(); i++) {
 				otDocument doc = documents.GetAt(i);
 				
 				if (doc != null && doc.IsBible()) {
@@ -1568,7 +1568,7 @@ namespace core.sybeTor.library
 			otMutableArray<otDocument> output = new otMutableArray<otDocument> ();
 			otArray<otDocument> allDocs = GetAllDocuments (false);
 			
-			for (int i = 0; i < (int)allDocs.Length(); i++) {
+			for (int i = 0; i < allDocs.Length(); i++) {
 				otDocument document = allDocs.GetAt(i);
 				if ((document != null) && !document.IsDownloaded() && document.IsVisible(ignoreDeviceVisibility) && document.IsDisplayInLibrary() && document.IsStoreInfoSet()) {
 					if (ignoreDeviceVisibility || !document.IsHiddenOnThisDevice()) {
@@ -1739,7 +1739,7 @@ namespace core.sybeTor.library
 							newOrder.InsertAt (obj, endIndex);
 						}
 						
-						for (int i = 0; i < (int)newOrder.Length (); i++) {
+						for (int i = 0; i < newOrder.Length (); i++) {
 							otDocument doc = newOrder.GetAt (i);
 							if (doc != null) {
 								SetSortIndexForMappedColumn (category, doc.GetUserDocumentDetail (), i);
@@ -1807,7 +1807,7 @@ namespace core.sybeTor.library
 					newOrder.InsertAt (obj, endIndex);
 					obj = null;
 					
-					for (int i = 0; i < (int)newOrder.Length (); i++) {
+					for (int i = 0; i < newOrder.Length (); i++) {
 						otDocument doc = newOrder.GetAt (i);
 						if (doc != null) {
 							doc.SetSortOrder (i);
@@ -2545,7 +2545,7 @@ namespace core.sybeTor.library
 		{
 			otArray<otObject> categories = otLibraryCategory.GetManagedCategoriesFromUserCategoriesId (userCategoryId);
 			
-			for (int i = 0; i < (int)categories.Length(); i++) {
+			for (int i = 0; i < categories.Length(); i++) {
 				otLibraryCategory category = (otLibraryCategory)categories.GetAt(i);
 				category.AddDocument (doc);
 			}
@@ -3058,7 +3058,7 @@ namespace core.sybeTor.library
 				
 				otArray<otLibraryFile> files = GetFilesForDocument (doc, true);
 				
-				for (int i = 0; i < (int)files.Length(); i++) {
+				for (int i = 0; i < files.Length(); i++) {
 					otLibraryFile currFileRef = files.GetAt(i);
 					if (currFileRef != null) {
 						if (deleteFiles) {
@@ -3346,7 +3346,7 @@ namespace core.sybeTor.library
 			if (updateType == LIBRARY_CHANGE_DOCUMENT_ADDED || updateType == LIBRARY_CHANGE_DOCUMENT_REMOVED) {
 				lock (mCacheLock) {
 					if (dataID > 0 && mAllDocumentsTitleSorted != null) {
-						for (int i = 0; i < (int)mAllDocumentsTitleSorted.Length (); i++) {
+						for (int i = 0; i < mAllDocumentsTitleSorted.Length (); i++) {
 							if (mAllDocumentsTitleSorted.GetAtUnsafe (i).GetProductId () == dataID) {
 								mAllDocumentsTitleSorted.RemoveAt (i);
 								break;
@@ -3381,7 +3381,7 @@ namespace core.sybeTor.library
 
 								otString docTitle = doc.GetTitle ();
 								bool inserted = false;
-								for (int i = 0; i < (int)mAllDocumentsTitleSorted.Length (); i++) {
+								for (int i = 0; i < mAllDocumentsTitleSorted.Length (); i++) {
 									otString titleI  = mAllDocumentsTitleSorted.GetAtUnsafe (i).GetTitle ();
 									if (core.talleVia.types.otStringUtilities.Stricmp (docTitle, titleI) < 0) {
 										mAllDocumentsTitleSorted.InsertAt (doc, i);
@@ -3572,7 +3572,7 @@ namespace core.sybeTor.library
 												
 												otArray<otInt64> ids = mManagedDataContext.PerformFetchRequest (fetch);
 												if (ids != null) {
-													for (int x = 0; x < (int)ids.Length (); x++) {
+													for (int x = 0; x < ids.Length (); x++) {
 														otLibraryFile zFile = new otLibraryFile (ids.GetAt (x).GetValue (), this);
 														zFile.DeleteFile ();
 														mManagedDataContext.RemoveExistingManagedData (zFile);

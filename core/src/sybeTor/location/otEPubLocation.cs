@@ -96,7 +96,7 @@ namespace core.sybeTor.location
         public virtual Int64 GetPackedFileIndexOffsetLocation()
 	    {
             // Masking with long.MaxValue clears the sign bit, keeping packed values non-negative.
-            return (long.MaxValue & (((Int64)mFileIndexInManifest << 32) | mFileByteOffset));
+            return (long.MaxValue & ((mFileIndexInManifest << 32) | mFileByteOffset));
 	    }
 	
         public virtual void SetFileIndexOffset(Int64 fileIndex, Int64 fileOffset)

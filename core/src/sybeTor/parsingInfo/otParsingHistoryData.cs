@@ -103,7 +103,7 @@ namespace core.sybeTor.parsingInfo
                 if (dataArray != null) {
                     bool convSuccess = true;
                     otMutableArray<otDictionary> data = new otMutableArray<otDictionary>();
-                    for (int lcv = 0; convSuccess && (lcv < (int)dataArray.Length()); lcv++) {
+                    for (int lcv = 0; convSuccess && (lcv < dataArray.Length()); lcv++) {
                         IJsonObject dataObj = dataArray.GetObject(lcv);
                         if (dataObj != null) {
                             otDictionary dataObjDict = dataObj.ToOtObject() as otDictionary;

@@ -104,8 +104,8 @@ namespace core.sybeTor.search
 
             // An expanded entry is rebuilt from its word ID plus a rotation count, not stored as
             // text.
-            int wordID = (int)dictionaryWordIDsCompressed.readValue(expandedIndex);
-            int numRotations = (int)numRotationsCompressed.readValue(expandedIndex);
+            int wordID = dictionaryWordIDsCompressed.readValue(expandedIndex);
+            int numRotations = numRotationsCompressed.readValue(expandedIndex);
 
             string word = getDictionaryWord(wordID);
             int wordLength = word.Length;
@@ -141,7 +141,7 @@ namespace core.sybeTor.search
                 return 0;
             }
 
-            int wordID = (int)dictionaryWordIDsCompressed.readValue(expandedIndex);
+            int wordID = dictionaryWordIDsCompressed.readValue(expandedIndex);
             
             int from = indexer.getIndexValue(wordID);
             int to = indexer.getIndexValue(wordID + 1);
@@ -177,7 +177,7 @@ namespace core.sybeTor.search
                 // Converts expanded indices to word IDs in place, reusing the same array.
                 for (int i = 0, size = expandedIndices.Length(); i < size; i++)
                 {
-                    int dictionaryWordIndex = (int)dictionaryWordIDsCompressed.readValue(expandedIndices.GetAt(i));
+                    int dictionaryWordIndex = dictionaryWordIDsCompressed.readValue(expandedIndices.GetAt(i));
                     expandedIndices.SetAt(i, dictionaryWordIndex);
                 }
             }
@@ -414,12 +414,12 @@ namespace core.sybeTor.search
             // read dictionaryWordIDs
             int numBitsPerValue = otMath.logBase2Ceiling(numEntriesInLexicon);
             // Bits rounded up to whole bytes: 10 bits for 3 entries is 30 bits, stored in 4 bytes.
-            int requiredNumBytes = (int)otMath.ceiling((numBitsPerValue * numEntriesInExpandedLexicon) / 8.0);
+            int requiredNumBytes = otMath.ceiling((numBitsPerValue * numEntriesInExpandedLexicon) / 8.0);
 
             dictionaryWordIDsCompressed = util.FixedBitWidthCompressor.CreateFixedBitWidthCompressor(ds, requiredNumBytes, numBitsPerValue);
 
             numBitsPerValue = otByteParser.readIntBigEndian(ds, buffer, 0);
-            requiredNumBytes = (int)otMath.ceiling((numEntriesInLexicon * numBitsPerValue) / 8.0);
+            requiredNumBytes = otMath.ceiling((numEntriesInLexicon * numBitsPerValue) / 8.0);
 
             // First per-word stream, read in step with the second in the loop below; each value is
             // the number of leading bytes shared with the previous word.
@@ -429,7 +429,7 @@ namespace core.sybeTor.search
             fbwc1.setBytesForBits(nextBits, requiredNumBytes);
 
             numBitsPerValue = otByteParser.readIntBigEndian(ds, buffer, 0);
-            requiredNumBytes = (int)otMath.ceiling((numEntriesInLexicon * numBitsPerValue) / 8.0);
+            requiredNumBytes = otMath.ceiling((numEntriesInLexicon * numBitsPerValue) / 8.0);
 
             // Second per-word stream: the number of new bytes each word adds after the shared
             // part.
@@ -440,7 +440,7 @@ namespace core.sybeTor.search
 
             // read numRotationsCompressed
             numBitsPerValue = otByteParser.readIntBigEndian(ds, buffer, 0);
-            requiredNumBytes = (int)otMath.ceiling((numEntriesInExpandedLexicon * numBitsPerValue) / 8.0);
+            requiredNumBytes = otMath.ceiling((numEntriesInExpandedLexicon * numBitsPerValue) / 8.0);
 
             numRotationsCompressed = util.FixedBitWidthCompressor.CreateFixedBitWidthCompressor(ds, requiredNumBytes, numBitsPerValue);
 

@@ -160,7 +160,7 @@ namespace core.sybeTor.util
 
 		protected virtual void build_tree(otMutableString book_names)
 		{
-			int len = (int)book_names.Length();
+			int len = book_names.Length();
 			bool end_node = false;
 
 			otBibleBookNode parent = null;
@@ -372,7 +372,7 @@ namespace core.sybeTor.util
 
 			mEndVerse = -1;
 
-			int len = (int)the_string.Length();
+			int len = the_string.Length();
 			otBibleBookNode parent = mRoot;
 			int i = start_index;
 			bool valid = true;

@@ -169,7 +169,7 @@ namespace core.sybeTor.ePub.index
 			ISQLCursor cursor = mDB.CreateCursorFromQueryWithBindArgs(queryOffsetStr, queryOffsetStrArgs);
 			if (cursor != null && cursor.First())
 			{
-				retVal = (long)cursor.GetInt64AtCol(0); 
+				retVal = cursor.GetInt64AtCol(0); 
 			}
 						mDB.EndTransaction();
 			cursor = null;

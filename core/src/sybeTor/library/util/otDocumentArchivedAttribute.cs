@@ -190,7 +190,7 @@ namespace core.sybeTor.library.util
                     otString colName = mapStr.GetLeftMappingColName();
                     if (colName != null)
                     {
-                        mUserDocumentDetailId = (long)(base.getInt64AtColumnNamed(colName));
+                        mUserDocumentDetailId = base.getInt64AtColumnNamed(colName);
                     }
                 }
             }

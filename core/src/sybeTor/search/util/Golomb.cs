@@ -63,7 +63,7 @@ namespace core.sybeTor.search.util
 
             // Values are shifted down by one before dividing, so value 1 maps to quotient 0 and
             // remainder 0. With b = 100, value 250 gives q = 2, r = 49.
-            int quotient = (int) otMath.floor((value - 1.0d)/(double) b);
+            int quotient = otMath.floor((value - 1.0d)/(double) b);
 			int remainder = value - quotient * b - 1;
 
             // write unary part:

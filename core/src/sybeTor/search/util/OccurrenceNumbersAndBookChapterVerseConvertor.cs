@@ -141,12 +141,12 @@ private otThreadMutex mLock;
 		/// </param>
 		public virtual void getLogicalLocationOfAbsoluteVerse (int absoluteVerse, ot_DeprecatedBookLocation logicalLocationOut) {
             lock (mLock) {
-                int book = (int)books.readValue(absoluteVerse);
-                int chapter = (int)chapters.readValue(absoluteVerse);
-                int verse = (int)verses.readValue(absoluteVerse);
+                int book = books.readValue(absoluteVerse);
+                int chapter = chapters.readValue(absoluteVerse);
+                int verse = verses.readValue(absoluteVerse);
                 logicalLocationOut.SetVerse(book, chapter, verse);
-                int recordOffset = (int)records.readValue(absoluteVerse);
-                int offset = (int)offsets.readValue(absoluteVerse);
+                int recordOffset = records.readValue(absoluteVerse);
+                int offset = offsets.readValue(absoluteVerse);
                 // The document id already held by the output object is passed back unchanged, so
                 // only the record offsets are replaced.
                 logicalLocationOut.SetRelativeRecordOffset(recordOffset,offset,logicalLocationOut.Get_DeprecatedDocId());
@@ -165,7 +165,7 @@ private otThreadMutex mLock;
 		public virtual int getFirstWordOccurrenceNumber(int absoluteVerse) {
 			int result;
             lock (mLock) {
-                result = (int)wordOccurrenceNumbers.readValue(absoluteVerse);
+                result = wordOccurrenceNumbers.readValue(absoluteVerse);
             }
 			return result;
 		}
@@ -185,7 +185,7 @@ private otThreadMutex mLock;
                 // The last verse has no following entry, so its end comes from the stored maximum;
                 // every other verse ends one before the next verse's first occurrence.
                 result = absoluteVerse >= numLocations - 1 ? maxOccurrenceNumber
-                        : (int)wordOccurrenceNumbers.readValue(absoluteVerse + 1) - 1;
+                        : wordOccurrenceNumbers.readValue(absoluteVerse + 1) - 1;
             }
 			return result;
 		}

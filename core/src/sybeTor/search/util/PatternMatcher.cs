@@ -71,7 +71,7 @@ public virtual bool matches(string theString, string pattern, int theStringIndex
 		if (index < 0) {
 			if (theStringLength - theStringIndex == patternLength - patternIndex
 					&& otStringUtilities.Strnicmp(theString, theStringIndex, pattern,
-							patternIndex, (int)patternLength - patternIndex) == 0) {
+							patternIndex, patternLength - patternIndex) == 0) {
 
 				result = true;
 			} else {
@@ -98,7 +98,7 @@ public virtual bool matches(string theString, string pattern, int theStringIndex
 					int length = patternLength - patternIndex - 1;
 					if(length <= theStringLength - theStringIndex) {
 
-						if(otStringExtensions.IndexOfSubstring(theStringOTString,theStringLength - length, pattern, patternIndex+1, (int)length, false) == theStringLength - length) {
+						if(otStringExtensions.IndexOfSubstring(theStringOTString,theStringLength - length, pattern, patternIndex+1, length, false) == theStringLength - length) {
 							result = true;
 						} else {
 							result = false;
@@ -111,7 +111,7 @@ public virtual bool matches(string theString, string pattern, int theStringIndex
 					// more than one wild card recurs
 					int length = nextIndex - patternIndex - 1;
 					// Between two stars only the first occurrence of the literal is tried.
-					int startIndex = otStringExtensions.IndexOfSubstring(theStringOTString, theStringIndex, pattern, patternIndex+1, (int)length, false);
+					int startIndex = otStringExtensions.IndexOfSubstring(theStringOTString, theStringIndex, pattern, patternIndex+1, length, false);
 					if(startIndex < 0) {
 						result = false;
 					} else {
@@ -124,7 +124,7 @@ public virtual bool matches(string theString, string pattern, int theStringIndex
 					// Before a ? every occurrence of the literal is tried in turn, until one of
 					// them matches the rest of the pattern.
 					while(!result && beginIndex >= 0) {
-						int startIndex = otStringExtensions.IndexOfSubstring(theStringOTString, beginIndex, pattern, patternIndex+1, (int)length, false);
+						int startIndex = otStringExtensions.IndexOfSubstring(theStringOTString, beginIndex, pattern, patternIndex+1, length, false);
 						if(startIndex < 0) {
 							beginIndex = startIndex;
 						} else {

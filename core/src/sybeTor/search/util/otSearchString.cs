@@ -381,7 +381,7 @@ namespace core.sybeTor.search.util {
 						// opening parenthesis.
 						if(exprCount > 1) {
 							otMutableString proximity = otMutableString.CreateMutableString(" ");
-							proximity.AppendInt32((int)numResultsMax - 1);
+							proximity.AppendInt32(numResultsMax - 1);
 
 							proximity.Append(ProximityForResultCounts(
 									numResultsMin, numResultsMax));
@@ -429,7 +429,7 @@ namespace core.sybeTor.search.util {
 						&& containsAtLeast2WordsSeperatedByWildcards) {
 
 					otMutableString proximity = otMutableString.CreateMutableString(" ");
-					proximity.AppendInt32((int)numResultsMax - 1);
+					proximity.AppendInt32(numResultsMax - 1);
 					proximity.Append(ProximityForResultCounts(numResultsMin,
 							numResultsMax));
 

@@ -56,7 +56,7 @@ namespace core.sybeTor.parsingInfo
         {
             mLookupDatabases = new talleVia.util.otMutableArray<talleVia.prideDexs.otObject>();
             talleVia.util.otArray<talleVia.storage.IStorageFile> files = talleVia.storage.otApplicationData.Instance().GetInstallFolder().GetFiles();
-            for (int lcv = 0, len = ((int)files.Length()); lcv < len; lcv++) {
+            for (int lcv = 0, len = files.Length(); lcv < len; lcv++) {
                 core.talleVia.storage.IStorageFile storageFile = files.GetAt(lcv);
                 if (core.talleVia.types.otStringExtensions.StartsWith(core.talleVia.types.otString.StringWithWChars(storageFile.GetName()), "ot_Mapper", false)) {
                     // The databases are created with UTF-8 encoding, so lookups with non-Latin
@@ -117,7 +117,7 @@ namespace core.sybeTor.parsingInfo
                 // Every database is searched and results are merged without duplicates. A head
                 // word found in an earlier database does not stop the later ones from being
                 // queried.
-                for (int lcv = 0, len = ((int)mLookupDatabases.Length()); lcv < len; lcv++) {
+                for (int lcv = 0, len = mLookupDatabases.Length(); lcv < len; lcv++) {
                     core.otData.sql.otSQLDatabase sqlDatabase = (mLookupDatabases.GetAt((long)lcv)) as core.otData.sql.otSQLDatabase;
                     if (sqlDatabase != null) {
                         // first check the lemma_form column

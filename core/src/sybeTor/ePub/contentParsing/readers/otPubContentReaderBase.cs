@@ -107,7 +107,7 @@ namespace core.sybeTor.ePub.contentParsing.readers
 
                 for (int i = 0; i < tagArrayLen; i++)
                 {
-                    otXmlElement tag = tagArray.GetAt((int)i);
+                    otXmlElement tag = tagArray.GetAt(i);
                     tag.AppendStartTagString(entDTD);
                 }
             }
