@@ -11,6 +11,7 @@ using core.talleVia.xml.dom2;
 using core.talleVia.xml.sax2.nodes;
 using core.melreTor.buildIdDiviner;
 using core.melreTor.util;
+using core.deprecated.dortaRia.common;
 
 namespace core.otData.syncservice
 {
@@ -61,14 +62,14 @@ namespace core.otData.syncservice
 			// Every request names its data set as "managed_" plus the database name. For example,
 			// database "books" gives "managed_books".
 			this.mManagedDataSetName = otString.StringWithFormat ("managed_%1$@", new object[] {
-				((otString)databaseName).ToPlatformString ()
+				databaseName.ToPlatformString ()
 			});
 			this.mLastCachedMasterSequenceNumber = otSQLStatements.INVALID_SEQ_NUM;
 			this.mCustomerId = null;
 			this.mPostHeaderFields = null;
 			this.mPostHeaderValues = null;
 			this.mLastError = 0;
-			this.mServerStatus = 12303;
+			this.mServerStatus = otConstValues.OT_SYNC_SERVER_STATUS_UNKNOWN;
 			this.mServerMinProtocolVersion = 0;
 			this.mReaderVersionString = null;
 			otPasswordManager passwordManager = otPasswordManager.Instance ();
@@ -113,12 +114,12 @@ namespace core.otData.syncservice
 				}
 				body.Append ("</device-id>\n", -1);
 				body.Append ("    <device-model>", -1);
-				if (deviceModel != null && ((otString)deviceModel).Length () > 0) {
+				if (deviceModel != null && deviceModel.Length () > 0) {
 					body.Append (deviceModel, -1);
 				}
 				body.Append ("</device-model>\n", -1);
 				body.Append ("    <device-os>", -1);
-				if (deviceOSVersionNumber != null && ((otString)deviceOSVersionNumber).Length () > 0) {
+				if (deviceOSVersionNumber != null && deviceOSVersionNumber.Length () > 0) {
 					body.Append (deviceOSVersionNumber, -1);
 				}
 				body.Append ("</device-os>\n", -1);
@@ -200,7 +201,7 @@ namespace core.otData.syncservice
 				// way.
 				url.Append ("?release_lock=true", -1);
 			}
-			otInputStream stream = this.mConnection.Open (url.ToPlatformString (), (otArray<otObject>)this.mPostHeaderFields, (otArray<otObject>)this.mPostHeaderValues, "POST", ((otMutableString)body).ToOTString ());
+			otInputStream stream = this.mConnection.Open (url.ToPlatformString (), (otArray<otObject>)this.mPostHeaderFields, (otArray<otObject>)this.mPostHeaderValues, "POST", body.ToOTString ());
 			if (stream != null) {
 				stream.setEncoding (1);
 				otDomTree domTree = otDomParser.CreateDOMFromStream (stream);
@@ -284,7 +285,7 @@ namespace core.otData.syncservice
 			// the getters report INVALID_SEQ_NUM, the same status value the constructor sets, and
 			// zero updates.
 			this.mLastCachedMasterSequenceNumber = otSQLStatements.INVALID_SEQ_NUM;
-			this.mServerStatus = 12303;
+			this.mServerStatus = otConstValues.OT_SYNC_SERVER_STATUS_UNKNOWN;
 			this.mUpdatesAvailable = 0L;
 			if (this.mConnection != null) {
 				this.setConnectionsCredentials ();
@@ -337,13 +338,13 @@ namespace core.otData.syncservice
 									if (child.IsTagNamed ("system-status")) {
 										otString text = otString.CreateString (child.GetText ());
 										if (text.Equals ("online", true)) {
-											this.mServerStatus = 12289;
+											this.mServerStatus = otConstValues.OT_SYNC_SERVER_STATUS_ONLINE;
 										} else {
 											if (text.Equals ("offline", true)) {
-												this.mServerStatus = 12298;
+												this.mServerStatus = otConstValues.OT_SYNC_SERVER_STATUS_OFFLINE;
 											} else {
 												if (text.Equals ("customer-locked", true)) {
-													this.mServerStatus = 12299;
+													this.mServerStatus = otConstValues.OT_SYNC_SERVER_STATUS_CUSTOMER_LOCKED;
 												}
 											}
 										}

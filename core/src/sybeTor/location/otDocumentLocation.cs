@@ -263,7 +263,7 @@ namespace core.sybeTor.location
 				return string.Empty;
 			}
 			// A block without a spine id is treated as being in the "main" spine.
-			return (otString)(block.GetSpineId () ?? (otString)"main");
+			return block.GetSpineId () ?? (otString)"main";
 		}
 
 		private void convHelper()
@@ -315,8 +315,7 @@ namespace core.sybeTor.location
 
 		public virtual otEPubLocation GetPhysicalLocationAsEPubLocation ()
 		{
-			otEPubLocation ret = this.CreatePhysicalLocation () as otEPubLocation;
-			return ret;
+			return this.CreatePhysicalLocation () as otEPubLocation;
 		}
 
 		public virtual otString GetAnchor ()

@@ -103,11 +103,11 @@ namespace core.sybeTor.ePub.contentParsing.readers
                 otArray<otXmlElement> tagArray = withTagContext.ToArray();
                 // An empty or missing array adds no context, which leaves only the entity
                 // declarations.
-                int tagArrayLen = (tagArray != null ? (int)tagArray.Length() : (int)0);
+                int tagArrayLen = (tagArray != null ? tagArray.Length() : 0);
 
                 for (int i = 0; i < tagArrayLen; i++)
                 {
-                    otXmlElement tag = tagArray.GetAt((int)i);
+                    otXmlElement tag = tagArray.GetAt(i);
                     tag.AppendStartTagString(entDTD);
                 }
             }
