@@ -124,8 +124,7 @@ namespace core.pelmeTia
             {
                 return nonNull ? new TInterface[0] : null;
             }
-            var l = array.Cast<TInterface>().ToList();
-            return l;
+            return array.Cast<TInterface>().ToList();
         }
 
         internal static IList<TInterface> SafeToList<T, TInterface>(this otArray<T> array, Func<T, TInterface> converter, bool nonNull = false)
@@ -138,8 +137,7 @@ namespace core.pelmeTia
                 return nonNull ? new TInterface[0] : null;
             }
 
-            var l = array.Select(converter).ToList();
-            return l;
+            return array.Select(converter).ToList();
         }
 
         /// <summary>

@@ -37,8 +37,7 @@ namespace core.talleVia.datasource {
 				return 0;
 			}
 
-			var ret = mDataSource.Read(pData, dataOffset, length);
-			return ret;
+			return mDataSource.Read(pData, dataOffset, length);
 		}
 		
 		public override void skip(int length) {

@@ -131,8 +131,7 @@ namespace core.talleVia.datasource {
 
 		public override Int32 WritePalmAndDocHeaders(bool bFreeMemoryForAdditionalFields) {
 			var writeLocation = new byte[6746];
-			var result = WriteDocHeader(writeLocation, bFreeMemoryForAdditionalFields);
-			return result;
+			return WriteDocHeader(writeLocation, bFreeMemoryForAdditionalFields);
 		}
 
 		public override Int32 Write(byte[] tableData, Int32 lengthToWrite) {

@@ -235,8 +235,7 @@ namespace core.talleVia.network
 					{
 						var serializer = new DataContractJsonSerializer(typeof(T));
 						// A body that does not match T yields null through the as-cast.
-						var json = serializer.ReadObject(stream) as T;
-						return json;
+						return serializer.ReadObject(stream) as T;
 					}
 				}
 				catch (Exception e)

@@ -49,8 +49,7 @@ namespace core.talleVia.types
 		/// </summary>
 		public static int HighInt32FromPackedInt(long packedInt64)
 		{
-			int retInt = (int)((0x000000007FFFFFFF) & ((0x7FFFFFFF00000000) & packedInt64) >> 32);
-			return retInt;
+			return (int)((0x000000007FFFFFFF) & ((0x7FFFFFFF00000000) & packedInt64) >> 32);
 		}
 		/// <summary>
 		/// Bit 31 of the low part is masked off, so only values 0..int.MaxValue survive a round
@@ -62,8 +61,7 @@ namespace core.talleVia.types
 		}
 		public static otInt64 Int64WithValue(long value)
 		{
-			otInt64 retInt64 = new otInt64(value);
-			return retInt64;
+			return new otInt64(value);
 		}
 		public static long ComputeHashFromValue(long value)
 		{
@@ -181,8 +179,7 @@ namespace core.talleVia.types
 
 		public override bool CanCompare(otSortable toObject, string attributeNameRef)
 		{
-			bool retBool = (toObject is otInt64) && (attributeNameRef == null);
-			return retBool;
+			return (toObject is otInt64) && (attributeNameRef == null);
 		}
 		public override long CompareToObject(otSortable other)
 		{
