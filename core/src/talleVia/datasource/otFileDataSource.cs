@@ -60,10 +60,10 @@ namespace core.talleVia.datasource {
 
 			// Maps the data source modes to the file layer modes: 1 for both write modes, 2 for
 			// modify, and 0 otherwise, read-text included.
-			if ((mode == (int)OT_OPEN_MODE_WRITE) || (mode == (int)OT_OPEN_MODE_WRITE_TEXT)) {
+			if ((mode == OT_OPEN_MODE_WRITE) || (mode == OT_OPEN_MODE_WRITE_TEXT)) {
 				iFileMode = 1;
 			}
-			else if (mode == (int)OT_OPEN_MODE_MODIFY) {
+			else if (mode == OT_OPEN_MODE_MODIFY) {
 				iFileMode = 2;
 			}
 			
@@ -76,7 +76,7 @@ namespace core.talleVia.datasource {
 			
 			// Headers are parsed only in plain read mode; all the other modes return 0 after a
 			// successful open.
-			if (mode == (int)OT_OPEN_MODE_READ) {
+			if (mode == OT_OPEN_MODE_READ) {
  				error = ReadPalmHeader();
 				
 				if (error == 0) /* kOTPdbNoErr */ {

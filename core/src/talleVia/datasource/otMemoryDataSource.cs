@@ -30,7 +30,7 @@ namespace core.talleVia.datasource {
 		public override Int32 Open(Int32 mode) {
 			var result = 0;
 			// Only read mode parses the header; every mode resets the position to the start.
-			if (mode == (Int32)OT_OPEN_MODE_READ) {
+			if (mode == OT_OPEN_MODE_READ) {
 				result = ReadDocumentHeader();
 			}
 			

@@ -540,7 +540,7 @@ namespace core.talleVia.datasource
             for (int a = 0; a < numRecords; a++)
             {
                 mRecordOffsetTable[a] = currLen;
-                currLen += (int)mHeaderRecordsLen[a];
+                currLen += mHeaderRecordsLen[a];
             }
         }
 

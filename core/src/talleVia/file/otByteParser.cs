@@ -312,7 +312,7 @@ namespace core.talleVia.file
                 return 0;
             }
 
-            int ret = (int)(BitConverter.ToUInt16(mData, mIndex) << 16) | BitConverter.ToUInt16(mData, mIndex + 2);
+            int ret = (BitConverter.ToUInt16(mData, mIndex) << 16) | BitConverter.ToUInt16(mData, mIndex + 2);
             mIndex += 4;
             return ret;
         }
@@ -427,7 +427,7 @@ namespace core.talleVia.file
             {
                 left = CharToValue(data.CharAt(i * 2)); //equivalent to data[i*2]
                 
-                right = CharToValue((char)data.CharAt((i * 2) + 1));
+                right = CharToValue(data.CharAt((i * 2) + 1));
 
                 byte converted = (byte)(left << 4 & 0xF0);
                 right  &= (0xF);

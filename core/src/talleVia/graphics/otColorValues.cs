@@ -267,7 +267,7 @@ namespace core.talleVia.graphics
                 otColor newColor = new otColor(rr, gg, bb, colorId, colorIndex);
                 for (int off = mColorIndex; off > colorIndex; off--)
                 {
-                    mColorArray[off] = mColorArray[(int)(off - 1)];
+                    mColorArray[off] = mColorArray[off - 1];
                 }
                 mColorArray[colorIndex] = newColor;
                 mColorIndex++;

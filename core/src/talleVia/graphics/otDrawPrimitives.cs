@@ -188,15 +188,15 @@ namespace core.talleVia.graphics
 
         public virtual int GetGlyphForCharacter(char c)
         {
-            return (int)0;
+            return 0;
         }
         public virtual int GetGlyphWidth(int glyph)
         {
-            return (int)0;
+            return 0;
         }
         public virtual int GetGlyphHeight(int glyph)
         {
-            return (int)0;
+            return 0;
         }
         
         public virtual void SetStringForRendering(string str, int len)
@@ -286,14 +286,14 @@ namespace core.talleVia.graphics
                 mRenderingStringHeight = 0.0f;
                 for (int i = 0; i < len; i++)
                 {
-                    int glyphHeight = GetGlyphHeight(glyphs[(int)i]);
+                    int glyphHeight = GetGlyphHeight(glyphs[i]);
                     if (glyphHeight > mRenderingStringHeight)
                     {
                         mRenderingStringHeight = glyphHeight;
                     }
-                    if (mOffsets[(int)i] < offsetDelta)
+                    if (mOffsets[i] < offsetDelta)
                     {
-                        offsetDelta = mOffsets[(int)i];
+                        offsetDelta = mOffsets[i];
                     }
                 }
                 if (offsetDelta < 0)
@@ -301,7 +301,7 @@ namespace core.talleVia.graphics
                     offsetDelta = -offsetDelta;
                     for (int i = 0; i < len; i++)
                     {
-                        mOffsets[(int)i] += offsetDelta;
+                        mOffsets[i] += offsetDelta;
                     }
                 }
             }
@@ -328,7 +328,7 @@ namespace core.talleVia.graphics
                 mRenderingStringHeight = 0.0f;
                 for (int i = 0; i < len; i++)
                 {
-                    int glyphHeight = GetGlyphHeight(glyphs[(int)i]);
+                    int glyphHeight = GetGlyphHeight(glyphs[i]);
                     if (glyphHeight > mRenderingStringHeight)
                     {
                         mRenderingStringHeight = glyphHeight;
@@ -363,8 +363,8 @@ namespace core.talleVia.graphics
                 int currentOffset = 0;
                 for (int i = 0; i < mGlyphOffsetsLen; i++)
                 {
-                    currentOffset = (int)(mOffsets[(int)i] + currentOffset);
-                    mOffsets[(int)i] = currentOffset;
+                    currentOffset = mOffsets[i] + currentOffset;
+                    mOffsets[i] = currentOffset;
                 }
             }
             else
@@ -382,7 +382,7 @@ namespace core.talleVia.graphics
                 int carryOffset = 0;
                 for (int i = 0; i < mGlyphOffsetsLen; i++)
                 {
-                    carryOffset += mOffsets[(int)i];
+                    carryOffset += mOffsets[i];
                     if (carryOffset < minusCarryOffset)
                     {
                         minusCarryOffset = carryOffset;
@@ -395,8 +395,8 @@ namespace core.talleVia.graphics
                 carryOffset = 0;
                 for (int i = 0; i < mGlyphOffsetsLen; i++)
                 {
-                    carryOffset += mOffsets[(int)i];
-                    mOffsets[(int)i] = minusCarryOffset + carryOffset;
+                    carryOffset += mOffsets[i];
+                    mOffsets[i] = minusCarryOffset + carryOffset;
                 }
             }
             SetStringForRendering_NoCopy(mGlyphs, mOffsets, width, mGlyphOffsetsLen);
@@ -413,20 +413,20 @@ namespace core.talleVia.graphics
                 return;
             }
             // Measured before the reversal, while the last entry is still the rightmost glyph.
-            int tmpOffset = (offsets[(int)(len - 1)] + GetGlyphWidth(glyphs[(int)(len - 1)]));
+            int tmpOffset = (offsets[len - 1] + GetGlyphWidth(glyphs[len - 1]));
             // reverse arrays
             for (int i = 0; i < (len / 2); i++)
             {
-                int tmpGlyph = glyphs[(int)i];
-                glyphs[(int)i] = glyphs[(int)(len - i - 1)];
-                glyphs[(int)(len - i - 1)] = tmpGlyph;
-                tmpGlyph = offsets[(int)i];
-                offsets[(int)i] = offsets[(int)(len - i - 1)];
-                offsets[(int)(len - i - 1)] = tmpGlyph;
+                int tmpGlyph = glyphs[i];
+                glyphs[i] = glyphs[len - i - 1];
+                glyphs[len - i - 1] = tmpGlyph;
+                tmpGlyph = offsets[i];
+                offsets[i] = offsets[len - i - 1];
+                offsets[len - i - 1] = tmpGlyph;
             }
             for (int i = 0; i < len; i++)
             {
-                offsets[(int)i] = (int)(tmpOffset - offsets[(int)i] - GetGlyphWidth(glyphs[(int)i]));
+                offsets[i] = tmpOffset - offsets[i] - GetGlyphWidth(glyphs[i]);
             }
         }
         /// <summary>

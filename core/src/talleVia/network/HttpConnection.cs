@@ -42,7 +42,7 @@ namespace core.talleVia.network
         /// Null header lists become empty arrays; any element that is not an otMutableString throws
         /// InvalidCastException.
         /// </summary>
-        private static string[] _safeHeaders(IEnumerable<otObject> headers) => (string[])headers?.Cast<otMutableString>().Select(s => (string)s).ToArray() ?? new string[0];
+        private static string[] _safeHeaders(IEnumerable<otObject> headers) => headers?.Cast<otMutableString>().Select(s => (string)s).ToArray() ?? new string[0];
 
         public override otInputStream Open(string url, otArray<otObject> headerFields, otArray<otObject> headerValues,
             string method, otString bodyData)

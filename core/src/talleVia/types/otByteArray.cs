@@ -200,7 +200,7 @@ namespace core.talleVia.types
 				byte[] newBytes = new byte[newLength];
 				if (mBytes != null)
 				{
-					Array.Copy(mBytes, 0, newBytes, 0, (int)mLength);
+					Array.Copy(mBytes, 0, newBytes, 0, mLength);
 				}
 				mBytes = null;
 				mBytes = newBytes;
@@ -255,7 +255,7 @@ namespace core.talleVia.types
 			for (int i = 0; i < this.mLength; ++i)
 			{
 				// Masks to 0..255 so each byte becomes one hex value.
-				int nextByte = ((int)0xFF & this.mBytes[i]);
+				int nextByte = (0xFF & this.mBytes[i]);
 				retVal.AppendIntInHex(nextByte, false);
 			}
 			return retVal;

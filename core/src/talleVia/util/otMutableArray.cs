@@ -279,7 +279,7 @@ namespace core.talleVia.util
 		{
 			if(this.Length() == 0)
 			{
-				index.SetValue((int)0);
+				index.SetValue(0);
 				return default(T);
 			}
 			
@@ -591,12 +591,12 @@ namespace core.talleVia.util
 				// last probe when no match is found.
 				index.SetValue((iFrom + iTo) >> 1);
 				
-				T tmp = arr[(int)index.GetValue()];
+				T tmp = arr[index.GetValue()];
 				
 				cTemp = compare(key, tmp, comparator);
 				if (cTemp == 0L)
 				{ // Found a match
-					return (arr[(int)index.GetValue()]);
+					return (arr[index.GetValue()]);
 				}
 				
 				if (cTemp < 0L)

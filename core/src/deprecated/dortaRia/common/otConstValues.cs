@@ -823,26 +823,26 @@ namespace core.deprecated.dortaRia.common
         /// Bits 0x0001..0x0020 keep their older meaning. The newer categories start at 0x0040.
         /// </summary>
         internal const int UserCategory02_Unknown = (0x0000 );      /* nothing previous */
-        internal const int UserCategory02_KjvStrongsLinks = (( int )0x0001);  /* Old B30(and earlier) bitmask flag for KJV StrongsLinks */
-        internal const int UserCategory02_NasbStrongsLinks = (( int )0x0002);  /* Old B30(and earlier) bitmask flag for NASB StrongsLinks */
-        internal const int UserCategory02_QuickReference = (( int )0x0004);  /* Old B30 bitmask for C9 and KA */
-        internal const int UserCategory02_Theology = (( int )0x0008);      /* Old B30 bitmask for CB */
-        internal const int UserCategory02_BibleStudyGuide = (( int )0x0010);  /* Old B30 bitmask flag for CC */
-        internal const int UserCategory02_ChristianFiction = (( int )0x0020); /* Old B30 bitmask for CD */
+        internal const int UserCategory02_KjvStrongsLinks = (0x0001);  /* Old B30(and earlier) bitmask flag for KJV StrongsLinks */
+        internal const int UserCategory02_NasbStrongsLinks = (0x0002);  /* Old B30(and earlier) bitmask flag for NASB StrongsLinks */
+        internal const int UserCategory02_QuickReference = (0x0004);  /* Old B30 bitmask for C9 and KA */
+        internal const int UserCategory02_Theology = (0x0008);      /* Old B30 bitmask for CB */
+        internal const int UserCategory02_BibleStudyGuide = (0x0010);  /* Old B30 bitmask flag for CC */
+        internal const int UserCategory02_ChristianFiction = (0x0020); /* Old B30 bitmask for CD */
 
         //New bitmask expansions
         //Offset from CD
         //Base CE (for transition no bits set in old bible readers should yield CE)
-        internal const int UserCategory02_KjvStrongsDictionary = (( int )0x0040);  /* 0000 0000 0000 0100 0000 */
-        internal const int UserCategory02_NasbStrongsDictionary = (( int )0x0080);  /* 0000 0000 0000 1000 0000 */
-        internal const int UserCategory02_ChristianLiving = (( int )0x0100);/* 0000 0000 0001 0000 0000 */
-        internal const int UserCategory02_ChurchAndPastoral = (( int )0x0200);
-        internal const int UserCategory02_HistoryAndCulture = (( int )0x0400);
-        internal const int UserCategory02_Biographical = (( int )0x0800);
-        internal const int UserCategory02_Prayer = (( int )0x1000);
-        internal const int UserCategory02_ChildrenAndTeens = (( int )0x2000);
-        internal const int UserCategory02_Apologetics = (( int )0x4000);
-        internal const int UserCategory02_StrongsNumbers = (( int )0x8000);  /*  1000 0000 0000 0000 */
+        internal const int UserCategory02_KjvStrongsDictionary = (0x0040);  /* 0000 0000 0000 0100 0000 */
+        internal const int UserCategory02_NasbStrongsDictionary = (0x0080);  /* 0000 0000 0000 1000 0000 */
+        internal const int UserCategory02_ChristianLiving = (0x0100);/* 0000 0000 0001 0000 0000 */
+        internal const int UserCategory02_ChurchAndPastoral = (0x0200);
+        internal const int UserCategory02_HistoryAndCulture = (0x0400);
+        internal const int UserCategory02_Biographical = (0x0800);
+        internal const int UserCategory02_Prayer = (0x1000);
+        internal const int UserCategory02_ChildrenAndTeens = (0x2000);
+        internal const int UserCategory02_Apologetics = (0x4000);
+        internal const int UserCategory02_StrongsNumbers = (0x8000);  /*  1000 0000 0000 0000 */
 
         /// <summary>
         /// English through BiblicalHebrew are single bits 1..0x20.
@@ -983,8 +983,8 @@ namespace core.deprecated.dortaRia.common
         /// Horizontal rule attributes are bit flags. Height and width can both be present in one
         /// mask.
         /// </summary>
-        internal const int  OTML_HR_TAG_HEIGHT_ATT = ((int)(1<<0)); //0x01
-        internal const int  OTML_HR_TAG_WIDTH_ATT = ((int)(1<<1));  //0x02
+        internal const int  OTML_HR_TAG_HEIGHT_ATT = (1<<0); //0x01
+        internal const int  OTML_HR_TAG_WIDTH_ATT = (1<<1);  //0x02
 
         internal const int OTML_START_SEARCH_RESULT_MATCH = ( 0x0024 );
         internal const int  OTML_START_STRONGS_TAG = ( 0x0025 ); // action information for deprecated OTML_START_STRONG_TAG
