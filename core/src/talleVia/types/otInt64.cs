@@ -199,8 +199,8 @@ namespace core.talleVia.types
 			// see if we are talking about the same attribute.
 			if (!CanCompare(other, attributeNameRef) || (!other.CanCompare(this, attributeNameRef)))
 			{ // we will throw an exception and get outta here.
-				otObject otogjNext = other as otObject;
-				throw new otIncomparableException(GetType().Name, otogjNext.GetType().Name, null, attributeNameRef);
+				otObject otherObject = other as otObject;
+				throw new otIncomparableException(GetType().Name, otherObject.GetType().Name, null, attributeNameRef);
 			}
 			otInt64 int64 = other as otInt64;
 			nRetVal = mValue - int64.mValue;

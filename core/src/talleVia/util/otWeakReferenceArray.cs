@@ -51,9 +51,9 @@ namespace core.talleVia.util
         {
             lock (mLock)
             {
-                otWeakReference<IObject> inormAddr = new otWeakReference<IObject>(_object);
-                mObjects.Append(inormAddr);
-                inormAddr = null;
+                otWeakReference<IObject> weakReference = new otWeakReference<IObject>(_object);
+                mObjects.Append(weakReference);
+                weakReference = null;
             }
         }
 
@@ -66,9 +66,9 @@ namespace core.talleVia.util
         {
             lock (mLock)
             {
-                otWeakReference<IObject> inormAddr = new otWeakReference<IObject>(_object);
-                mObjects.InsertAt(inormAddr, index);
-                inormAddr = null;
+                otWeakReference<IObject> weakReference = new otWeakReference<IObject>(_object);
+                mObjects.InsertAt(weakReference, index);
+                weakReference = null;
             }
         }
 
