@@ -7,6 +7,7 @@ using core.talleVia.file;
 using core.talleVia.font;
 using core.sybeTor.util;
 using core.melreTor.contentSync;
+using core.deprecated.dortaRia.common;
 using core.deprecated.dortaRia.common.gui.widgets;
 
 namespace core.talleVia.settings {
@@ -74,158 +75,158 @@ namespace core.talleVia.settings {
 		/// is harmless and only fills gaps.
 		/// </summary>
 		protected virtual void setDefaults() {
-			if(!BoolForIdExists(0x91/*145*/)) {
-				PutBoolForId(0x91/*145*/, true);
+			if(!BoolForIdExists(otConstValues.OT_DATA_otDisplaySettings_mDoPageScrolling)) {
+				PutBoolForId(otConstValues.OT_DATA_otDisplaySettings_mDoPageScrolling, true);
 			}
-			if(!Int32ForIdExists(0x4FB/*1275*/)) {
-				PutInt32ForId(0x4FB/*1275*/, 0);
+			if(!Int32ForIdExists(otConstValues.OT_DATA_otDisplaySettings_syncIntervalInSeconds)) {
+				PutInt32ForId(otConstValues.OT_DATA_otDisplaySettings_syncIntervalInSeconds, 0);
 			}
-			if(!BoolForIdExists(0x515/*1301*/)) {
-				PutBoolForId(0x515/*1301*/, true);
+			if(!BoolForIdExists(otConstValues.OT_DATA_otDisplaySettings_AutomaticSync)) {
+				PutBoolForId(otConstValues.OT_DATA_otDisplaySettings_AutomaticSync, true);
 			}
-			if(!BoolForIdExists(0x524/*1316*/)) {
-				PutBoolForId(0x524/*1316*/, true);
+			if(!BoolForIdExists(otConstValues.OT_DATA_otDisplaySettings_EnablePromptForLastReadLocation)) {
+				PutBoolForId(otConstValues.OT_DATA_otDisplaySettings_EnablePromptForLastReadLocation, true);
 			}
-			if(!BoolForIdExists(0x513/*1299*/)) {
-				PutBoolForId(0x513/*1299*/, true);
+			if(!BoolForIdExists(otConstValues.OT_DATA_otDisplaySettings_AutomaticSyncOverCellularData)) {
+				PutBoolForId(otConstValues.OT_DATA_otDisplaySettings_AutomaticSyncOverCellularData, true);
 			}
-			if(!BoolForIdExists(0x50E/*1294*/)) {
-				PutBoolForId(0x50E/*1294*/, true);
+			if(!BoolForIdExists(otConstValues.OT_DATA_otDisplaySettings_AnnotationsSync)) {
+				PutBoolForId(otConstValues.OT_DATA_otDisplaySettings_AnnotationsSync, true);
 			}
-			if(!BoolForIdExists(0x50A/*1290*/)) {
-				PutBoolForId(0x50A/*1290*/, true);
+			if(!BoolForIdExists(otConstValues.OT_DATA_otDisplaySettings_DailyReadingSync)) {
+				PutBoolForId(otConstValues.OT_DATA_otDisplaySettings_DailyReadingSync, true);
 			}
 			if(!Int16ForIdExists(otContentSyncManager.WINDOW_SYNC_OPTIONS)) {
 				PutInt16ForId(otContentSyncManager.WINDOW_SYNC_OPTIONS, (short)otContentSyncManager.SYNC_WINDOWS_WIN1_LEAD);
 			}
-			if(!BoolForIdExists(0x9C/*156*/)) {
-				PutBoolForId(0x9C/*156*/, false);
+			if(!BoolForIdExists(otConstValues.OT_DATA_otDisplaySettings_mUseScreenTapForHorizontalScrolling)) {
+				PutBoolForId(otConstValues.OT_DATA_otDisplaySettings_mUseScreenTapForHorizontalScrolling, false);
 			}
 			if(!BoolForIdExists(otContentSyncManager.SYNC_SPLIT_WINDOWS)) {
 				PutBoolForId(otContentSyncManager.SYNC_SPLIT_WINDOWS, true);
 			}
-			if(!Int16ForIdExists(0x6B/*107*/)) {
-				PutInt16ForId(0x6B/*107*/, 0);
+			if(!Int16ForIdExists(otConstValues.OT_DATA_otDisplaySettings_mIPhoneLastLibraryTab)) {
+				PutInt16ForId(otConstValues.OT_DATA_otDisplaySettings_mIPhoneLastLibraryTab, 0);
 			}
-			if(!Int16ForIdExists(0x92/*146*/)) {
-				PutInt16ForId(0x92/*146*/, 0);
+			if(!Int16ForIdExists(otConstValues.OT_DATA_otDisplaySettings_mIPhoneLastAnnotationTab)) {
+				PutInt16ForId(otConstValues.OT_DATA_otDisplaySettings_mIPhoneLastAnnotationTab, 0);
 			}
-			if(!StringForIdExists(0xAE/*174*/)) {
-				PutStringForId(0xAE/*174*/, "");
+			if(!StringForIdExists(otConstValues.OT_DATA_otDisplaySettings_mInitialIPhoneTitle)) {
+				PutStringForId(otConstValues.OT_DATA_otDisplaySettings_mInitialIPhoneTitle, "");
 			}
-			if(!BoolForIdExists(0x51E/*1310*/)) {
-				PutBoolForId(0x51E/*1310*/, true);
+			if(!BoolForIdExists(otConstValues.OT_DATA_otDisplaySettings_LibrarySync)) {
+				PutBoolForId(otConstValues.OT_DATA_otDisplaySettings_LibrarySync, true);
 			}
 			// A missing location defaults to verse 1, chapter 1, book 1 through SetVerse.
-			if(!LocationForIdExists(0x6D/*109*/)) {
+			if(!LocationForIdExists(otConstValues.OT_DATA_otDisplaySettings_mLastLocation)) {
 				ot_DeprecatedBookLocation loc = new ot_DeprecatedBookLocation();
 				loc.SetVerse(1, 1, 1);
-				PutLocationForId(0x6D/*109*/, loc);
+				PutLocationForId(otConstValues.OT_DATA_otDisplaySettings_mLastLocation, loc);
 				loc = null;
 			}
-			if(!Int16ForIdExists(0x84/*132*/)) {
-				PutInt16ForId(0x84/*132*/, 1);
+			if(!Int16ForIdExists(otConstValues.OT_DATA_otDisplaySettings_mPopupAnimationType)) {
+				PutInt16ForId(otConstValues.OT_DATA_otDisplaySettings_mPopupAnimationType, 1);
 			}
-			if(!Int16ForIdExists(0x9A/*154*/)) {
-				PutInt16ForId(0x9A/*154*/, 200);
+			if(!Int16ForIdExists(otConstValues.OT_DATA_otDisplaySettings_mPopupReflectIntensity)) {
+				PutInt16ForId(otConstValues.OT_DATA_otDisplaySettings_mPopupReflectIntensity, 200);
 			}
-			if(!Int16ForIdExists(0xAA/*170*/)) {
-				PutInt16ForId(0xAA/*170*/, 4);
+			if(!Int16ForIdExists(otConstValues.OT_DATA_otDisplaySettings_mLogLevel)) {
+				PutInt16ForId(otConstValues.OT_DATA_otDisplaySettings_mLogLevel, 4);
 			}
-			if(!Int16ForIdExists(0x89/*137*/)) {
-				PutInt16ForId(0x89/*137*/, -1);
+			if(!Int16ForIdExists(otConstValues.OT_DATA_otDisplaySettings_mSplitScreenSliderYPosition)) {
+				PutInt16ForId(otConstValues.OT_DATA_otDisplaySettings_mSplitScreenSliderYPosition, -1);
 			}
-			if(!Int16ForIdExists(0x8F/*143*/)) {
-				PutInt16ForId(0x8F/*143*/, -1);
+			if(!Int16ForIdExists(otConstValues.OT_DATA_otDisplaySettings_mSplitScreenSliderXPosition)) {
+				PutInt16ForId(otConstValues.OT_DATA_otDisplaySettings_mSplitScreenSliderXPosition, -1);
 			}
-			if(!BoolForIdExists(0xAF/*175*/)) {
-				PutBoolForId(0xAF/*175*/, true);
+			if(!BoolForIdExists(otConstValues.OT_DATA_otDisplaySettings_mUseAnimationDuringVerseChooser)) {
+				PutBoolForId(otConstValues.OT_DATA_otDisplaySettings_mUseAnimationDuringVerseChooser, true);
 			}
-			if(!BoolForIdExists(0xB0/*176*/)) {
-				PutBoolForId(0xB0/*176*/, true);
+			if(!BoolForIdExists(otConstValues.OT_DATA_otDisplaySettings_mUseVerseChooserTextColors)) {
+				PutBoolForId(otConstValues.OT_DATA_otDisplaySettings_mUseVerseChooserTextColors, true);
 			}
-			if(!Int16ForIdExists(0x7E/*126*/)) {
-				PutInt16ForId(0x7E/*126*/, 3);
+			if(!Int16ForIdExists(otConstValues.OT_DATA_otDisplaySettings_mOpenBibleHyperlinkInWindow)) {
+				PutInt16ForId(otConstValues.OT_DATA_otDisplaySettings_mOpenBibleHyperlinkInWindow, 3);
 			}
-			if(!Int16ForIdExists(0x7F/*127*/)) {
-				PutInt16ForId(0x7F/*127*/, 3);
+			if(!Int16ForIdExists(otConstValues.OT_DATA_otDisplaySettings_mOpenNotesHyperlinkInWindow)) {
+				PutInt16ForId(otConstValues.OT_DATA_otDisplaySettings_mOpenNotesHyperlinkInWindow, 3);
 			}
-			if(!Int16ForIdExists(0x81/*129*/)) {
-				PutInt16ForId(0x81/*129*/, 3);
+			if(!Int16ForIdExists(otConstValues.OT_DATA_otDisplaySettings_mOpenSearchResultHyperlinkInWindow)) {
+				PutInt16ForId(otConstValues.OT_DATA_otDisplaySettings_mOpenSearchResultHyperlinkInWindow, 3);
 			}
-			if(!Int16ForIdExists(0x83/*131*/)) {
-				PutInt16ForId(0x83/*131*/, 3);
+			if(!Int16ForIdExists(otConstValues.OT_DATA_otDisplaySettings_mOpenStrongsHyperlinkInWindow)) {
+				PutInt16ForId(otConstValues.OT_DATA_otDisplaySettings_mOpenStrongsHyperlinkInWindow, 3);
 			}
-			if(!Int16ForIdExists(0x9E/*158*/)) {
-				PutInt16ForId(0x9E/*158*/, 3);
+			if(!Int16ForIdExists(otConstValues.OT_DATA_otDisplaySettings_mOpenGlossHyperlinkInWindow)) {
+				PutInt16ForId(otConstValues.OT_DATA_otDisplaySettings_mOpenGlossHyperlinkInWindow, 3);
 			}
-			if(!BoolForIdExists(0x80/*128*/)) {
-				PutBoolForId(0x80/*128*/, true);
+			if(!BoolForIdExists(otConstValues.OT_DATA_otDisplaySettings_mLimitPopupToJustApplicableText)) {
+				PutBoolForId(otConstValues.OT_DATA_otDisplaySettings_mLimitPopupToJustApplicableText, true);
 			}
-			if(!Int16ForIdExists(0x67/*103*/)) {
-				PutInt16ForId(0x67/*103*/, 1);
+			if(!Int16ForIdExists(otConstValues.OT_DATA_otDisplaySettings_mTrackBallUpDnOption)) {
+				PutInt16ForId(otConstValues.OT_DATA_otDisplaySettings_mTrackBallUpDnOption, 1);
 			}
-			if(!Int16ForIdExists(0xB4/*180*/)) {
-				PutInt16ForId(0xB4/*180*/, 2);
+			if(!Int16ForIdExists(otConstValues.OT_DATA_otDisplaySettings_mIPhoneTopToolbarArrows)) {
+				PutInt16ForId(otConstValues.OT_DATA_otDisplaySettings_mIPhoneTopToolbarArrows, 2);
 			}
-			if(!Int16ForIdExists(0xB5/*181*/)) {
-				PutInt16ForId(0xB5/*181*/, 2);
+			if(!Int16ForIdExists(otConstValues.OT_DATA_otDisplaySettings_mIPhoneBottomToolbarArrows)) {
+				PutInt16ForId(otConstValues.OT_DATA_otDisplaySettings_mIPhoneBottomToolbarArrows, 2);
 			}
 			// These collections start out empty rather than absent, so later readers find an
 			// existing list.
-			if(!Int32CollectionForIdExists(0x7A/*122*/)) {
+			if(!Int32CollectionForIdExists(otConstValues.OT_DATA_LibraryFavorites)) {
 				otMutableArray<otInt32> mru = new otMutableArray<otInt32>();
-				PutInt32CollectionForId(0x7A/*122*/, mru);
+				PutInt32CollectionForId(otConstValues.OT_DATA_LibraryFavorites, mru);
 				mru = null;
 			}
-			if(!Int32CollectionForIdExists(0x4B1/*1201*/)) {
+			if(!Int32CollectionForIdExists(otConstValues.OT_DATA_LibraryRecentDocuments)) {
 				otMutableArray<otInt32> mru = new otMutableArray<otInt32>();
-				PutInt32CollectionForId(0x4B1/*1201*/, mru);
+				PutInt32CollectionForId(otConstValues.OT_DATA_LibraryRecentDocuments, mru);
 				mru = null;
 			}
-			if(!Int32CollectionForIdExists(0x7B/*123*/)) {
+			if(!Int32CollectionForIdExists(otConstValues.OT_DATA_LibraryTabOrder)) {
 				otMutableArray<otInt32> mru = new otMutableArray<otInt32>();
-				PutInt32CollectionForId(0x7B/*123*/, mru);
+				PutInt32CollectionForId(otConstValues.OT_DATA_LibraryTabOrder, mru);
 				mru = null;
 			}
-			if(!Int32CollectionForIdExists(0x77/*119*/)) {
+			if(!Int32CollectionForIdExists(otConstValues.OT_DATA_otDisplaySettings_mOneTimePopupDisplayedForProductIds)) {
 				otMutableArray<otInt32> mru = new otMutableArray<otInt32>();
-				PutInt32CollectionForId(0x77/*119*/, mru);
+				PutInt32CollectionForId(otConstValues.OT_DATA_otDisplaySettings_mOneTimePopupDisplayedForProductIds, mru);
 				mru = null;
 			}
-			if(!BoolForIdExists(0xB7/*183*/)) {
-				PutBoolForId(0xB7/*183*/, false);
+			if(!BoolForIdExists(otConstValues.OT_DATA_otDisplaySettings_AutohideSlider)) {
+				PutBoolForId(otConstValues.OT_DATA_otDisplaySettings_AutohideSlider, false);
 			}
-			if(!Int16ForIdExists(0x8A/*138*/)) {
-				PutInt16ForId(0x8A/*138*/, -1);
+			if(!Int16ForIdExists(otConstValues.OT_DATA_otDisplaySettings_mSplitScreenSavedSliderYPosition)) {
+				PutInt16ForId(otConstValues.OT_DATA_otDisplaySettings_mSplitScreenSavedSliderYPosition, -1);
 			}
-			if(!Int16ForIdExists(0x90/*144*/)) {
-				PutInt16ForId(0x90/*144*/, -1);
+			if(!Int16ForIdExists(otConstValues.OT_DATA_otDisplaySettings_mSplitScreenSavedSliderXPosition)) {
+				PutInt16ForId(otConstValues.OT_DATA_otDisplaySettings_mSplitScreenSavedSliderXPosition, -1);
 			}
 			if(!Int32ForIdExists(0x522/*1314*/)) {
 				PutInt32ForId(0x522/*1314*/, -1);
 			}
 			// From here on the Put calls pass an extra false argument, unlike the earlier entries.
-			if(!BoolForIdExists(0x527/*1319*/)) {
-				PutBoolForId(0x527/*1319*/, true, false);
+			if(!BoolForIdExists(otConstValues.OT_DATA_otDisplaySettings_HideAnnotationsInPopups)) {
+				PutBoolForId(otConstValues.OT_DATA_otDisplaySettings_HideAnnotationsInPopups, true, false);
 			}
-			if(!BoolForIdExists(0x529/*1321*/)) {
-				PutBoolForId(0x529/*1321*/, false, false);
+			if(!BoolForIdExists(otConstValues.OT_DATA_otDisplaySettings_EnableWordCounts)) {
+				PutBoolForId(otConstValues.OT_DATA_otDisplaySettings_EnableWordCounts, false, false);
 			}
-			if(!Int16ForIdExists(0x52A/*1322*/)) {
-				PutInt16ForId(0x52A/*1322*/, (short)0, false);
+			if(!Int16ForIdExists(otConstValues.OT_DATA_otDisplaySettings_TocLengthStyle)) {
+				PutInt16ForId(otConstValues.OT_DATA_otDisplaySettings_TocLengthStyle, (short)0, false);
 			}
-			if(!Int16ForIdExists(0x52B/*1323*/)) {
-				PutInt16ForId(0x52B/*1323*/, (short)0, false);
+			if(!Int16ForIdExists(otConstValues.OT_DATA_otDisplaySettings_ReadingProgressStyle)) {
+				PutInt16ForId(otConstValues.OT_DATA_otDisplaySettings_ReadingProgressStyle, (short)0, false);
 			}
-			if(!Int16ForIdExists(0x52C/*1324*/)) {
-				PutInt16ForId(0x52C/*1324*/, (short)0, false);
+			if(!Int16ForIdExists(otConstValues.OT_DATA_otDisplaySettings_ReadingProgressMeasure)) {
+				PutInt16ForId(otConstValues.OT_DATA_otDisplaySettings_ReadingProgressMeasure, (short)0, false);
 			}
-			if(!BoolForIdExists(0x52D/*1325*/)) {
-				PutBoolForId(0x52D/*1325*/, false, false);
+			if(!BoolForIdExists(otConstValues.OT_DATA_otDisplaySettings_UseWKWebView)) {
+				PutBoolForId(otConstValues.OT_DATA_otDisplaySettings_UseWKWebView, false, false);
 			}
-			if(!BoolForIdExists(0x4D1/*1233*/)) {
-				PutBoolForId(0x4D1/*1233*/, false, false);
+			if(!BoolForIdExists(otConstValues.OT_DATA_otDisplaySettings_HideAnnotationsInTextEngine)) {
+				PutBoolForId(otConstValues.OT_DATA_otDisplaySettings_HideAnnotationsInTextEngine, false, false);
 			}
 			// Colors and fonts are filled last, after the simple values.
 			setColorDefaults();
@@ -245,181 +246,181 @@ namespace core.talleVia.settings {
 			otFont defaultFont;
 			// The first three IDs are filled before the Hebrew and Greek blocks, because those
 			// blocks may copy them when no script font is available.
-			if(forceDefault || !FontForIdExists(0x6E/*110*/)) {
-				PutFontForId(0x6E/*110*/, otFontManager.Instance().GetDefaultTextEngineFont(), false);
+			if(forceDefault || !FontForIdExists(otConstValues.OT_DATA_otDisplaySettings_mFont)) {
+				PutFontForId(otConstValues.OT_DATA_otDisplaySettings_mFont, otFontManager.Instance().GetDefaultTextEngineFont(), false);
 			}
-			if(forceDefault || !FontForIdExists(0x9F/*159*/)) {
-				PutFontForId(0x9F/*159*/, otFontManager.Instance().GetDefaultTextEngineFont(), false);
+			if(forceDefault || !FontForIdExists(otConstValues.OT_DATA_otDisplaySettings_mFont_Win2)) {
+				PutFontForId(otConstValues.OT_DATA_otDisplaySettings_mFont_Win2, otFontManager.Instance().GetDefaultTextEngineFont(), false);
 			}
-			if(forceDefault || !FontForIdExists(0xA0/*160*/)) {
-				PutFontForId(0xA0/*160*/, otFontManager.Instance().GetDefaultTextEngineFont(), false);
+			if(forceDefault || !FontForIdExists(otConstValues.OT_DATA_otDisplaySettings_mFont_Popup)) {
+				PutFontForId(otConstValues.OT_DATA_otDisplaySettings_mFont_Popup, otFontManager.Instance().GetDefaultTextEngineFont(), false);
 			}
-			if(forceDefault || !FontForIdExists(0x516/*1302*/)) {
+			if(forceDefault || !FontForIdExists(otConstValues.OT_DATA_otDisplaySettings_mFont_QuickDetails)) {
 				font = new otFont();
 				font.SetFace("Helvetica");
 				font.SetSize(14);
-				PutFontForId(0x516/*1302*/, font, false);
+				PutFontForId(otConstValues.OT_DATA_otDisplaySettings_mFont_QuickDetails, font, false);
 				font = null;
 			}
-			if(forceDefault || !FontForIdExists(0x4F7/*1271*/)) {
-				PutFontForId(0x4F7/*1271*/, otFontManager.Instance().GetDefaultTextEngineFont(), false);
+			if(forceDefault || !FontForIdExists(otConstValues.OT_DATA_otDisplaySettings_mFont_FloatingWindow)) {
+				PutFontForId(otConstValues.OT_DATA_otDisplaySettings_mFont_FloatingWindow, otFontManager.Instance().GetDefaultTextEngineFont(), false);
 			}
-			if(forceDefault || !FontForIdExists(0x4B5/*1205*/)) {
+			if(forceDefault || !FontForIdExists(otConstValues.OT_DATA_otDisplaySettings_mFont_StudyGuide)) {
 				// Starts from a copy of the text engine font and makes it six points smaller, so a
 				// 20 point default becomes 14.
 				font = new otFont(otFontManager.Instance().GetDefaultTextEngineFont());
 				font.SetFace("Helvetica");
 				font.SetSize(font.GetSize() - 6);
-				PutFontForId(0x4B5/*1205*/, font, false);
+				PutFontForId(otConstValues.OT_DATA_otDisplaySettings_mFont_StudyGuide, font, false);
 				font = null;
 			}
-			if(forceDefault || !FontForIdExists(0x4CF/*1231*/)) {
+			if(forceDefault || !FontForIdExists(otConstValues.OT_DATA_otDisplaySettings_NotesFont)) {
 				font = new otFont();
 				font.SetFace("Helvetica");
 				font.SetSize(14);
-				PutFontForId(0x4CF/*1231*/, font, false);
+				PutFontForId(otConstValues.OT_DATA_otDisplaySettings_NotesFont, font, false);
 				font = null;
 			}
 			// When no Hebrew font exists, each Hebrew ID copies the matching text font ID set
 			// above, so those IDs must be filled first.
 			defaultFont = otFontManager.Instance().GetDefaultHebrewFont();
 			if(defaultFont != null) {
-				if(forceDefault || !FontForIdExists(0xB1/*177*/)) {
-					PutFontForId(0xB1/*177*/, defaultFont, false);
+				if(forceDefault || !FontForIdExists(otConstValues.OT_DATA_otDisplaySettings_mHebrewFont)) {
+					PutFontForId(otConstValues.OT_DATA_otDisplaySettings_mHebrewFont, defaultFont, false);
 				}
-				if(forceDefault || !FontForIdExists(0xB2/*178*/)) {
-					PutFontForId(0xB2/*178*/, defaultFont, false);
+				if(forceDefault || !FontForIdExists(otConstValues.OT_DATA_otDisplaySettings_mHebrewFont_Win2)) {
+					PutFontForId(otConstValues.OT_DATA_otDisplaySettings_mHebrewFont_Win2, defaultFont, false);
 				}
-				if(forceDefault || !FontForIdExists(0xB3/*179*/)) {
-					PutFontForId(0xB3/*179*/, defaultFont, false);
+				if(forceDefault || !FontForIdExists(otConstValues.OT_DATA_otDisplaySettings_mHebrewFont_Popup)) {
+					PutFontForId(otConstValues.OT_DATA_otDisplaySettings_mHebrewFont_Popup, defaultFont, false);
 				}
-				if(forceDefault || !FontForIdExists(0x518/*1304*/)) {
+				if(forceDefault || !FontForIdExists(otConstValues.OT_DATA_otDisplaySettings_mHebrewUnicodeFont_QuickDetails)) {
 					font = new otFont(defaultFont);
 					font.SetSize(16);
-					PutFontForId(0x518/*1304*/, font, false);
+					PutFontForId(otConstValues.OT_DATA_otDisplaySettings_mHebrewUnicodeFont_QuickDetails, font, false);
 					font = null;
 				}
-				if(forceDefault || !FontForIdExists(0x4B8/*1208*/)) {
-					PutFontForId(0x4B8/*1208*/, defaultFont, false);
+				if(forceDefault || !FontForIdExists(otConstValues.OT_DATA_otDisplaySettings_mHebrewFont_StudyGuide)) {
+					PutFontForId(otConstValues.OT_DATA_otDisplaySettings_mHebrewFont_StudyGuide, defaultFont, false);
 				}
-				if(forceDefault || !FontForIdExists(0x4FA/*1274*/)) {
-					PutFontForId(0x4FA/*1274*/, defaultFont, false);
+				if(forceDefault || !FontForIdExists(otConstValues.OT_DATA_otDisplaySettings_mHebrewFont_FloatingWindow)) {
+					PutFontForId(otConstValues.OT_DATA_otDisplaySettings_mHebrewFont_FloatingWindow, defaultFont, false);
 				}
 			} else {
-				if(forceDefault || !FontForIdExists(0xB1/*177*/)) {
-					PutFontForId(0xB1/*177*/, GetFontForId(0x6E/*110*/), false);
+				if(forceDefault || !FontForIdExists(otConstValues.OT_DATA_otDisplaySettings_mHebrewFont)) {
+					PutFontForId(otConstValues.OT_DATA_otDisplaySettings_mHebrewFont, GetFontForId(otConstValues.OT_DATA_otDisplaySettings_mFont), false);
 				}
-				if(forceDefault || !FontForIdExists(0xB2/*178*/)) {
-					PutFontForId(0xB2/*178*/, GetFontForId(0x9F/*159*/), false);
+				if(forceDefault || !FontForIdExists(otConstValues.OT_DATA_otDisplaySettings_mHebrewFont_Win2)) {
+					PutFontForId(otConstValues.OT_DATA_otDisplaySettings_mHebrewFont_Win2, GetFontForId(otConstValues.OT_DATA_otDisplaySettings_mFont_Win2), false);
 				}
-				if(forceDefault || !FontForIdExists(0xB3/*179*/)) {
-					PutFontForId(0xB3/*179*/, GetFontForId(0xA0/*160*/), false);
+				if(forceDefault || !FontForIdExists(otConstValues.OT_DATA_otDisplaySettings_mHebrewFont_Popup)) {
+					PutFontForId(otConstValues.OT_DATA_otDisplaySettings_mHebrewFont_Popup, GetFontForId(otConstValues.OT_DATA_otDisplaySettings_mFont_Popup), false);
 				}
-				if(forceDefault || !FontForIdExists(0x518/*1304*/)) {
+				if(forceDefault || !FontForIdExists(otConstValues.OT_DATA_otDisplaySettings_mHebrewUnicodeFont_QuickDetails)) {
 					font = new otFont(otFontManager.Instance().GetDefaultTextEngineFont());
 					font.SetSize(16);
-					PutFontForId(0x518/*1304*/, font, false);
+					PutFontForId(otConstValues.OT_DATA_otDisplaySettings_mHebrewUnicodeFont_QuickDetails, font, false);
 					font = null;
 				}
-				if(forceDefault || !FontForIdExists(0x4B8/*1208*/)) {
-					PutFontForId(0x4B8/*1208*/, GetFontForId(0x4B5/*1205*/), false);
+				if(forceDefault || !FontForIdExists(otConstValues.OT_DATA_otDisplaySettings_mHebrewFont_StudyGuide)) {
+					PutFontForId(otConstValues.OT_DATA_otDisplaySettings_mHebrewFont_StudyGuide, GetFontForId(otConstValues.OT_DATA_otDisplaySettings_mFont_StudyGuide), false);
 				}
-				if(forceDefault || !FontForIdExists(0x4FA/*1274*/)) {
-					PutFontForId(0x4FA/*1274*/, GetFontForId(0x4F7/*1271*/), false);
+				if(forceDefault || !FontForIdExists(otConstValues.OT_DATA_otDisplaySettings_mHebrewFont_FloatingWindow)) {
+					PutFontForId(otConstValues.OT_DATA_otDisplaySettings_mHebrewFont_FloatingWindow, GetFontForId(otConstValues.OT_DATA_otDisplaySettings_mFont_FloatingWindow), false);
 				}
 			}
 			// With a Greek font, even IDs that already exist are checked: a stored face differing
 			// from the default face, ignoring case, is replaced by the default Greek font.
 			otFont defaultFont2 = otFontManager.Instance().GetDefaultGreekFont();
 			if(defaultFont2 != null) {
-				if(forceDefault || !FontForIdExists(0x76/*118*/)) {
-					PutFontForId(0x76/*118*/, defaultFont2, false);
+				if(forceDefault || !FontForIdExists(otConstValues.OT_DATA_otDisplaySettings_mGreekFont)) {
+					PutFontForId(otConstValues.OT_DATA_otDisplaySettings_mGreekFont, defaultFont2, false);
 				} else {
-					font = GetFontForId(0x76/*118*/);
+					font = GetFontForId(otConstValues.OT_DATA_otDisplaySettings_mGreekFont);
 					if(font != null) {
 						if(!(font.GetFace().Equals((string)defaultFont2.GetFace(), true))) {
 							font.SetFace(defaultFont2.GetFace());
-							PutFontForId(0x76/*118*/, defaultFont2, false);
+							PutFontForId(otConstValues.OT_DATA_otDisplaySettings_mGreekFont, defaultFont2, false);
 						}
 					}
 				}
-				if(forceDefault || !FontForIdExists(0xA1/*161*/)) {
-					PutFontForId(0xA1/*161*/, defaultFont2, false);
+				if(forceDefault || !FontForIdExists(otConstValues.OT_DATA_otDisplaySettings_mGreekFont_Win2)) {
+					PutFontForId(otConstValues.OT_DATA_otDisplaySettings_mGreekFont_Win2, defaultFont2, false);
 				} else {
-					font = GetFontForId(0xA1/*161*/);
+					font = GetFontForId(otConstValues.OT_DATA_otDisplaySettings_mGreekFont_Win2);
 					if(font != null) {
 						if(!(font.GetFace().Equals((string)defaultFont2.GetFace(), true))) {
 							font.SetFace(defaultFont2.GetFace());
-							PutFontForId(0xA1/*161*/, defaultFont2, false);
+							PutFontForId(otConstValues.OT_DATA_otDisplaySettings_mGreekFont_Win2, defaultFont2, false);
 						}
 					}
 				}
-				if(forceDefault || !FontForIdExists(0xA2/*162*/)) {
-					PutFontForId(0xA2/*162*/, defaultFont2, false);
+				if(forceDefault || !FontForIdExists(otConstValues.OT_DATA_otDisplaySettings_mGreekFont_Popup)) {
+					PutFontForId(otConstValues.OT_DATA_otDisplaySettings_mGreekFont_Popup, defaultFont2, false);
 				} else {
-					font = GetFontForId(0xA2/*162*/);
+					font = GetFontForId(otConstValues.OT_DATA_otDisplaySettings_mGreekFont_Popup);
 					if(font != null) {
 						if(!(font.GetFace().Equals((string)defaultFont2.GetFace(), true))) {
 							font.SetFace(defaultFont2.GetFace());
-							PutFontForId(0xA2/*162*/, defaultFont2, false);
+							PutFontForId(otConstValues.OT_DATA_otDisplaySettings_mGreekFont_Popup, defaultFont2, false);
 						}
 					}
 				}
-				if(forceDefault || !FontForIdExists(0x517/*1303*/)) {
+				if(forceDefault || !FontForIdExists(otConstValues.OT_DATA_otDisplaySettings_mGreekFont_QuickDetails)) {
 					font = new otFont(defaultFont2);
 					font.SetSize(14);
-					PutFontForId(0x517/*1303*/, font, false);
+					PutFontForId(otConstValues.OT_DATA_otDisplaySettings_mGreekFont_QuickDetails, font, false);
 				} else {
-					font = GetFontForId(0x517/*1303*/);
+					font = GetFontForId(otConstValues.OT_DATA_otDisplaySettings_mGreekFont_QuickDetails);
 					if(font != null) {
 						if(!(font.GetFace().Equals((string)defaultFont2.GetFace(), true))) {
 							font.SetFace(defaultFont2.GetFace());
-							PutFontForId(0x517/*1303*/, defaultFont2, false);
+							PutFontForId(otConstValues.OT_DATA_otDisplaySettings_mGreekFont_QuickDetails, defaultFont2, false);
 						}
 					}
 				}
-				if(forceDefault || !FontForIdExists(0x4B6/*1206*/)) {
-					PutFontForId(0x4B6/*1206*/, defaultFont2, false);
+				if(forceDefault || !FontForIdExists(otConstValues.OT_DATA_otDisplaySettings_mGreekFont_StudyGuide)) {
+					PutFontForId(otConstValues.OT_DATA_otDisplaySettings_mGreekFont_StudyGuide, defaultFont2, false);
 				} else {
-					font = GetFontForId(0x4B6/*1206*/);
+					font = GetFontForId(otConstValues.OT_DATA_otDisplaySettings_mGreekFont_StudyGuide);
 					if(font != null) {
 						if(!(font.GetFace().Equals((string)defaultFont2.GetFace(), true))) {
 							font.SetFace(defaultFont2.GetFace());
-							PutFontForId(0x4B6/*1206*/, defaultFont2, false);
+							PutFontForId(otConstValues.OT_DATA_otDisplaySettings_mGreekFont_StudyGuide, defaultFont2, false);
 						}
 					}
 				}
-				if(forceDefault || !FontForIdExists(0x4F8/*1272*/)) {
-					PutFontForId(0x4F8/*1272*/, defaultFont2, false);
+				if(forceDefault || !FontForIdExists(otConstValues.OT_DATA_otDisplaySettings_mGreekFont_FloatingWindow)) {
+					PutFontForId(otConstValues.OT_DATA_otDisplaySettings_mGreekFont_FloatingWindow, defaultFont2, false);
 				} else {
-					font = GetFontForId(0x4F8/*1272*/);
+					font = GetFontForId(otConstValues.OT_DATA_otDisplaySettings_mGreekFont_FloatingWindow);
 					if(font != null) {
 						if(!(font.GetFace().Equals((string)defaultFont2.GetFace(), true))) {
 							font.SetFace(defaultFont2.GetFace());
-							PutFontForId(0x4F8/*1272*/, defaultFont2, false);
+							PutFontForId(otConstValues.OT_DATA_otDisplaySettings_mGreekFont_FloatingWindow, defaultFont2, false);
 						}
 					}
 				}
 			} else {
 				// Without a Greek font, each Greek ID copies its matching text font ID, so those
 				// must already be filled.
-				if(forceDefault || !FontForIdExists(0x76/*118*/)) {
-					PutFontForId(0x76/*118*/, GetFontForId(0x6E/*110*/), false);
+				if(forceDefault || !FontForIdExists(otConstValues.OT_DATA_otDisplaySettings_mGreekFont)) {
+					PutFontForId(otConstValues.OT_DATA_otDisplaySettings_mGreekFont, GetFontForId(otConstValues.OT_DATA_otDisplaySettings_mFont), false);
 				}
-				if(forceDefault || !FontForIdExists(0xA1/*161*/)) {
-					PutFontForId(0xA1/*161*/, GetFontForId(0x9F/*159*/), false);
+				if(forceDefault || !FontForIdExists(otConstValues.OT_DATA_otDisplaySettings_mGreekFont_Win2)) {
+					PutFontForId(otConstValues.OT_DATA_otDisplaySettings_mGreekFont_Win2, GetFontForId(otConstValues.OT_DATA_otDisplaySettings_mFont_Win2), false);
 				}
-				if(forceDefault || !FontForIdExists(0xA2/*162*/)) {
-					PutFontForId(0xA2/*162*/, GetFontForId(0xA0/*160*/), false);
+				if(forceDefault || !FontForIdExists(otConstValues.OT_DATA_otDisplaySettings_mGreekFont_Popup)) {
+					PutFontForId(otConstValues.OT_DATA_otDisplaySettings_mGreekFont_Popup, GetFontForId(otConstValues.OT_DATA_otDisplaySettings_mFont_Popup), false);
 				}
-				if(forceDefault || !FontForIdExists(0x517/*1303*/)) {
-					PutFontForId(0x517/*1303*/, GetFontForId(0x516/*1302*/), false);
+				if(forceDefault || !FontForIdExists(otConstValues.OT_DATA_otDisplaySettings_mGreekFont_QuickDetails)) {
+					PutFontForId(otConstValues.OT_DATA_otDisplaySettings_mGreekFont_QuickDetails, GetFontForId(otConstValues.OT_DATA_otDisplaySettings_mFont_QuickDetails), false);
 				}
-				if(forceDefault || !FontForIdExists(0x4B6/*1206*/)) {
-					PutFontForId(0x4B6/*1206*/, GetFontForId(0x4B5/*1205*/), false);
+				if(forceDefault || !FontForIdExists(otConstValues.OT_DATA_otDisplaySettings_mGreekFont_StudyGuide)) {
+					PutFontForId(otConstValues.OT_DATA_otDisplaySettings_mGreekFont_StudyGuide, GetFontForId(otConstValues.OT_DATA_otDisplaySettings_mFont_StudyGuide), false);
 				}
-				if(forceDefault || !FontForIdExists(0x4F8/*1272*/)) {
-					PutFontForId(0x4F8/*1272*/, GetFontForId(0x4F7/*1271*/), false);
+				if(forceDefault || !FontForIdExists(otConstValues.OT_DATA_otDisplaySettings_mGreekFont_FloatingWindow)) {
+					PutFontForId(otConstValues.OT_DATA_otDisplaySettings_mGreekFont_FloatingWindow, GetFontForId(otConstValues.OT_DATA_otDisplaySettings_mFont_FloatingWindow), false);
 				}
 			}
 		}
@@ -433,115 +434,115 @@ namespace core.talleVia.settings {
 		/// runs.
 		/// </summary>
 		protected virtual void setColorDefaults(bool forceDefault) {
-			if(forceDefault || !ColorForIdExists(0x191/*401*/)) {
-				PutColorForId(0x191/*401*/, GetColors().black);
+			if(forceDefault || !ColorForIdExists(otConstValues.OT_DATA_otColorValues_mainForeColor)) {
+				PutColorForId(otConstValues.OT_DATA_otColorValues_mainForeColor, GetColors().black);
 			}
-			if(forceDefault || !ColorForIdExists(0x192/*402*/)) {
-				PutColorForId(0x192/*402*/, GetColors().white);
+			if(forceDefault || !ColorForIdExists(otConstValues.OT_DATA_otColorValues_mainBackColor)) {
+				PutColorForId(otConstValues.OT_DATA_otColorValues_mainBackColor, GetColors().white);
 			}
-			if(forceDefault || !ColorForIdExists(0x193/*403*/)) {
-				PutColorForId(0x193/*403*/, GetColors().blue);
+			if(forceDefault || !ColorForIdExists(otConstValues.OT_DATA_otColorValues_verseNumberColor)) {
+				PutColorForId(otConstValues.OT_DATA_otColorValues_verseNumberColor, GetColors().blue);
 			}
-			if(forceDefault || !ColorForIdExists(0x194/*404*/)) {
-				PutColorForId(0x194/*404*/, GetColors().darkGreen);
+			if(forceDefault || !ColorForIdExists(otConstValues.OT_DATA_otColorValues_footnoteRenderColor)) {
+				PutColorForId(otConstValues.OT_DATA_otColorValues_footnoteRenderColor, GetColors().darkGreen);
 			}
-			if(forceDefault || !ColorForIdExists(0x195/*405*/)) {
+			if(forceDefault || !ColorForIdExists(otConstValues.OT_DATA_otColorValues_searchResultMatchBackground)) {
 				// Two entries take explicit component values instead of a named color.
 				otColor color = new otColor(233, 227, 214, 250);
-				PutColorForId(0x195/*405*/, color);
+				PutColorForId(otConstValues.OT_DATA_otColorValues_searchResultMatchBackground, color);
 				color = null;
 			}
-			if(forceDefault || !ColorForIdExists(0x1C5/*453*/)) {
+			if(forceDefault || !ColorForIdExists(otConstValues.OT_DATA_otColorValues_searchResultCurrentHitMatchBackground)) {
 				otColor color = new otColor(230, 201, 139, 170);
-				PutColorForId(0x1C5/*453*/, color);
+				PutColorForId(otConstValues.OT_DATA_otColorValues_searchResultCurrentHitMatchBackground, color);
 				color = null;
 			}
-			if(forceDefault || !ColorForIdExists(0x196/*406*/)) {
-				PutColorForId(0x196/*406*/, GetColors().lightTan);
+			if(forceDefault || !ColorForIdExists(otConstValues.OT_DATA_otColorValues_popupBackColor)) {
+				PutColorForId(otConstValues.OT_DATA_otColorValues_popupBackColor, GetColors().lightTan);
 			}
-			if(forceDefault || !ColorForIdExists(0x197/*407*/)) {
-				PutColorForId(0x197/*407*/, GetColors().sepia);
+			if(forceDefault || !ColorForIdExists(otConstValues.OT_DATA_otColorValues_popupForeColor)) {
+				PutColorForId(otConstValues.OT_DATA_otColorValues_popupForeColor, GetColors().sepia);
 			}
-			if(forceDefault || !ColorForIdExists(0x198/*408*/)) {
-				PutColorForId(0x198/*408*/, GetColors().mediumGray);
+			if(forceDefault || !ColorForIdExists(otConstValues.OT_DATA_otColorValues_strongsColor)) {
+				PutColorForId(otConstValues.OT_DATA_otColorValues_strongsColor, GetColors().mediumGray);
 			}
-			if(forceDefault || !ColorForIdExists(0x199/*409*/)) {
-				PutColorForId(0x199/*409*/, GetColors().darkRed);
+			if(forceDefault || !ColorForIdExists(otConstValues.OT_DATA_otColorValues_wordsOfJesus)) {
+				PutColorForId(otConstValues.OT_DATA_otColorValues_wordsOfJesus, GetColors().darkRed);
 			}
-			if(forceDefault || !ColorForIdExists(0x19A/*410*/)) {
-				PutColorForId(0x19A/*410*/, GetColors().antiquewhite);
+			if(forceDefault || !ColorForIdExists(otConstValues.OT_DATA_otColorValues_win2BackColor)) {
+				PutColorForId(otConstValues.OT_DATA_otColorValues_win2BackColor, GetColors().antiquewhite);
 			}
-			if(forceDefault || !ColorForIdExists(0x19B/*411*/)) {
-				PutColorForId(0x19B/*411*/, GetColors().black);
+			if(forceDefault || !ColorForIdExists(otConstValues.OT_DATA_otColorValues_win2ForeColor)) {
+				PutColorForId(otConstValues.OT_DATA_otColorValues_win2ForeColor, GetColors().black);
 			}
-			if(forceDefault || !ColorForIdExists(0x19C/*412*/)) {
-				PutColorForId(0x19C/*412*/, GetColors().darkRed);
+			if(forceDefault || !ColorForIdExists(otConstValues.OT_DATA_otColorValues_win2WordsOfJesus)) {
+				PutColorForId(otConstValues.OT_DATA_otColorValues_win2WordsOfJesus, GetColors().darkRed);
 			}
-			if(forceDefault || !ColorForIdExists(0x19D/*413*/)) {
-				PutColorForId(0x19D/*413*/, GetColors().mediumGray);
+			if(forceDefault || !ColorForIdExists(otConstValues.OT_DATA_otColorValues_win2StrongsColor)) {
+				PutColorForId(otConstValues.OT_DATA_otColorValues_win2StrongsColor, GetColors().mediumGray);
 			}
-			if(forceDefault || !ColorForIdExists(0x19E/*414*/)) {
-				PutColorForId(0x19E/*414*/, GetColors().blue);
+			if(forceDefault || !ColorForIdExists(otConstValues.OT_DATA_otColorValues_win2VerseNumberColor)) {
+				PutColorForId(otConstValues.OT_DATA_otColorValues_win2VerseNumberColor, GetColors().blue);
 			}
-			if(forceDefault || !ColorForIdExists(0x19F/*415*/)) {
-				PutColorForId(0x19F/*415*/, GetColors().darkGreen);
+			if(forceDefault || !ColorForIdExists(otConstValues.OT_DATA_otColorValues_win2FootnoteRenderColor)) {
+				PutColorForId(otConstValues.OT_DATA_otColorValues_win2FootnoteRenderColor, GetColors().darkGreen);
 			}
-			if(forceDefault || !ColorForIdExists(0x1A0/*416*/)) {
-				PutColorForId(0x1A0/*416*/, GetColors().darkRed);
+			if(forceDefault || !ColorForIdExists(otConstValues.OT_DATA_otColorValues_popupWordsOfJesus)) {
+				PutColorForId(otConstValues.OT_DATA_otColorValues_popupWordsOfJesus, GetColors().darkRed);
 			}
-			if(forceDefault || !ColorForIdExists(0x1A1/*417*/)) {
-				PutColorForId(0x1A1/*417*/, GetColors().mediumGray);
+			if(forceDefault || !ColorForIdExists(otConstValues.OT_DATA_otColorValues_popupStrongsColor)) {
+				PutColorForId(otConstValues.OT_DATA_otColorValues_popupStrongsColor, GetColors().mediumGray);
 			}
-			if(forceDefault || !ColorForIdExists(0x1A2/*418*/)) {
-				PutColorForId(0x1A2/*418*/, GetColors().blue);
+			if(forceDefault || !ColorForIdExists(otConstValues.OT_DATA_otColorValues_popupVerseNumberColor)) {
+				PutColorForId(otConstValues.OT_DATA_otColorValues_popupVerseNumberColor, GetColors().blue);
 			}
-			if(forceDefault || !ColorForIdExists(0x1A3/*419*/)) {
-				PutColorForId(0x1A3/*419*/, GetColors().darkGreen);
+			if(forceDefault || !ColorForIdExists(otConstValues.OT_DATA_otColorValues_popupFootnoteRenderColor)) {
+				PutColorForId(otConstValues.OT_DATA_otColorValues_popupFootnoteRenderColor, GetColors().darkGreen);
 			}
-			if(forceDefault || !ColorForIdExists(0x1A4/*420*/)) {
-				PutColorForId(0x1A4/*420*/, GetColors().appleBlue);
+			if(forceDefault || !ColorForIdExists(otConstValues.OT_DATA_otColorValues_focusVisual)) {
+				PutColorForId(otConstValues.OT_DATA_otColorValues_focusVisual, GetColors().appleBlue);
 			}
-			if(forceDefault || !ColorForIdExists(0x1A5/*421*/)) {
-				PutColorForId(0x1A5/*421*/, GetColors().blue);
+			if(forceDefault || !ColorForIdExists(otConstValues.OT_DATA_otColorValues_hyperlinkUnderline)) {
+				PutColorForId(otConstValues.OT_DATA_otColorValues_hyperlinkUnderline, GetColors().blue);
 			}
-			if(forceDefault || !ColorForIdExists(0x1A6/*422*/)) {
-				PutColorForId(0x1A6/*422*/, GetColors().blue);
+			if(forceDefault || !ColorForIdExists(otConstValues.OT_DATA_otColorValues_win2HyperlinkUnderline)) {
+				PutColorForId(otConstValues.OT_DATA_otColorValues_win2HyperlinkUnderline, GetColors().blue);
 			}
-			if(forceDefault || !ColorForIdExists(0x1A7/*423*/)) {
-				PutColorForId(0x1A7/*423*/, GetColors().blue);
+			if(forceDefault || !ColorForIdExists(otConstValues.OT_DATA_otColorValues_popupHyperlinkUnderline)) {
+				PutColorForId(otConstValues.OT_DATA_otColorValues_popupHyperlinkUnderline, GetColors().blue);
 			}
-			if(forceDefault || !ColorForIdExists(0x1BA/*442*/)) {
-				PutColorForId(0x1BA/*442*/, GetColors().sepia);
+			if(forceDefault || !ColorForIdExists(otConstValues.OT_DATA_otColorValues_floatingWinForeColor)) {
+				PutColorForId(otConstValues.OT_DATA_otColorValues_floatingWinForeColor, GetColors().sepia);
 			}
-			if(forceDefault || !ColorForIdExists(0x1BB/*443*/)) {
-				PutColorForId(0x1BB/*443*/, GetColors().lightTan);
+			if(forceDefault || !ColorForIdExists(otConstValues.OT_DATA_otColorValues_floatingWinBackColor)) {
+				PutColorForId(otConstValues.OT_DATA_otColorValues_floatingWinBackColor, GetColors().lightTan);
 			}
-			if(forceDefault || !ColorForIdExists(0x1BC/*444*/)) {
-				PutColorForId(0x1BC/*444*/, GetColors().brown);
+			if(forceDefault || !ColorForIdExists(otConstValues.OT_DATA_otColorValues_floatingWinVerseNumberColor)) {
+				PutColorForId(otConstValues.OT_DATA_otColorValues_floatingWinVerseNumberColor, GetColors().brown);
 			}
-			if(forceDefault || !ColorForIdExists(0x1BD/*445*/)) {
-				PutColorForId(0x1BD/*445*/, GetColors().olive);
+			if(forceDefault || !ColorForIdExists(otConstValues.OT_DATA_otColorValues_floatingWinFootnoteRenderColor)) {
+				PutColorForId(otConstValues.OT_DATA_otColorValues_floatingWinFootnoteRenderColor, GetColors().olive);
 			}
-			if(forceDefault || !ColorForIdExists(0x1BE/*446*/)) {
-				PutColorForId(0x1BE/*446*/, GetColors().mediumGray);
+			if(forceDefault || !ColorForIdExists(otConstValues.OT_DATA_otColorValues_floatingStrongsColor)) {
+				PutColorForId(otConstValues.OT_DATA_otColorValues_floatingStrongsColor, GetColors().mediumGray);
 			}
-			if(forceDefault || !ColorForIdExists(0x1BF/*447*/)) {
-				PutColorForId(0x1BF/*447*/, GetColors().firebrick);
+			if(forceDefault || !ColorForIdExists(otConstValues.OT_DATA_otColorValues_floatingWordsOfJesus)) {
+				PutColorForId(otConstValues.OT_DATA_otColorValues_floatingWordsOfJesus, GetColors().firebrick);
 			}
-			if(forceDefault || !ColorForIdExists(0x1C0/*448*/)) {
-				PutColorForId(0x1C0/*448*/, GetColors().blue);
+			if(forceDefault || !ColorForIdExists(otConstValues.OT_DATA_otColorValues_floatingWinHyperlinkUnderline)) {
+				PutColorForId(otConstValues.OT_DATA_otColorValues_floatingWinHyperlinkUnderline, GetColors().blue);
 			}
-			if(forceDefault || !ColorForIdExists(0x1C1/*449*/)) {
-				PutColorForId(0x1C1/*449*/, GetColors().black);
+			if(forceDefault || !ColorForIdExists(otConstValues.OT_DATA_otColorValues_notesForeColor)) {
+				PutColorForId(otConstValues.OT_DATA_otColorValues_notesForeColor, GetColors().black);
 			}
-			if(forceDefault || !ColorForIdExists(0x1C2/*450*/)) {
-				PutColorForId(0x1C2/*450*/, GetColors().lightGray);
+			if(forceDefault || !ColorForIdExists(otConstValues.OT_DATA_otColorValues_notesBackColor)) {
+				PutColorForId(otConstValues.OT_DATA_otColorValues_notesBackColor, GetColors().lightGray);
 			}
-			if(forceDefault || !ColorForIdExists(0x1C3/*451*/)) {
-				PutColorForId(0x1C3/*451*/, GetColors().black);
+			if(forceDefault || !ColorForIdExists(otConstValues.OT_DATA_otColorValues_resourceGuideForeColor)) {
+				PutColorForId(otConstValues.OT_DATA_otColorValues_resourceGuideForeColor, GetColors().black);
 			}
-			if(forceDefault || !ColorForIdExists(0x1C4/*452*/)) {
-				PutColorForId(0x1C4/*452*/, GetColors().lightGray);
+			if(forceDefault || !ColorForIdExists(otConstValues.OT_DATA_otColorValues_resourceGuideBackColor)) {
+				PutColorForId(otConstValues.OT_DATA_otColorValues_resourceGuideBackColor, GetColors().lightGray);
 			}
 		}
 
