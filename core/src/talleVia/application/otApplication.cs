@@ -7,6 +7,7 @@ using core.talleVia.logging;
 using core.melreTor.readerSettings;
 using core.talleVia.util;
 using core.melreTor;
+using core.deprecated.dortaRia.common;
 
 namespace core.talleVia.application
 {
@@ -123,29 +124,29 @@ otApplication class
 		{
 			otReaderSettings settings = otReaderSettings.Instance();
 			// Settings key 1295 holds the use count; it starts from 0 when unset.
-			int appUseCount = settings.GetInt32ForId(1295, 0);
+			int appUseCount = settings.GetInt32ForId(otConstValues.OT_DATA_otApplication_UseCount, 0);
 			appUseCount++;
-			settings.PutInt32ForId(1295, appUseCount, false);
+			settings.PutInt32ForId(otConstValues.OT_DATA_otApplication_UseCount, appUseCount, false);
 			otLogger.Instance().LogInfo("otApplication: Updated app use count to %i".PrintF(appUseCount));
 		}
 
 		public virtual int GetAppUseCount()
 		{
-			return otReaderSettings.Instance().GetInt32ForId(1295, 0);
+			return otReaderSettings.Instance().GetInt32ForId(otConstValues.OT_DATA_otApplication_UseCount, 0);
 		}
 
 		public virtual void UpdateTotalTime(long seconds)
 		{
 			otLogger.Instance().LogInfo("Adding %lli seconds to total app time".PrintF(seconds));
 			// Settings key 1315 holds the running total of seconds; a negative argument lowers it.
-			long totalTime = otReaderSettings.Instance().GetInt64ForId(1315, 0);
+			long totalTime = otReaderSettings.Instance().GetInt64ForId(otConstValues.OT_DATA_otDisplaySettings_TotalSecondsInApp, 0);
 			totalTime = totalTime + seconds;
-			otReaderSettings.Instance().PutInt64ForId(1315, totalTime, false);
+			otReaderSettings.Instance().PutInt64ForId(otConstValues.OT_DATA_otDisplaySettings_TotalSecondsInApp, totalTime, false);
 		}
 
 		public virtual long GetTotalTimeInApp()
 		{
-			return otReaderSettings.Instance().GetInt64ForId(1315, 0);
+			return otReaderSettings.Instance().GetInt64ForId(otConstValues.OT_DATA_otDisplaySettings_TotalSecondsInApp, 0);
 		}
 
 		public virtual void RunInMainThreadAfterDelay(ITask task, int delayInMilliSeconds)

@@ -64,8 +64,8 @@ namespace core.talleVia.graphics
 
             // Codes 401 and 402 are the same codes RestoreSettings uses for the main fore and back
             // colours.
-            mForeColor.Copy(otReaderSettings.Instance().GetColorForId(401));
-            mBackColor.Copy(otReaderSettings.Instance().GetColorForId(402));
+            mForeColor.Copy(otReaderSettings.Instance().GetColorForId(CoreConst.OT_DATA_otColorValues_mainForeColor));
+            mBackColor.Copy(otReaderSettings.Instance().GetColorForId(CoreConst.OT_DATA_otColorValues_mainBackColor));
             mFontSet = false;
             mFont = new otFont();
             mFont.Copy(otFontManager.Instance().GetDefaultFont());
