@@ -5,6 +5,7 @@ using core.talleVia.graphics;
 using core.talleVia.datasource;
 using core.talleVia.util;
 using core.talleVia.application;
+using core.deprecated.dortaRia.common;
 
 namespace core.talleVia.image{
 /// <summary>
@@ -57,12 +58,12 @@ internal class otImageManager:otObject{
 		// These ids return fixed bundled images and never consult the cache, so caching an image
 		// under 163, 164 or 201 to 204 has no effect.
 		switch(imgId){
-		case 163:
-		case 203:
+		case otConstValues.IMG_CheckBox_Checked:
+		case otConstValues.IMG_CheckBox_Checked_16x16:
 			imgResult = otImage.GetNamedImage(otMutableString.CreateMutableString("common/Approved_Checkbox.png"));
 			break;
-		case 164:
-		case 204:
+		case otConstValues.IMG_CheckBox_UnChecked:
+		case otConstValues.IMG_CheckBox_UnChecked_16x16:
 			imgResult = otImage.GetNamedImage(otMutableString.CreateMutableString("common/Unselected_Checkbox.png"));
 			break;
 
