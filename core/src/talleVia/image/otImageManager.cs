@@ -118,7 +118,7 @@ internal class otImageManager:otObject{
 	protected virtual int GetRecordNumberForImgRecordIndex(int index){
 		int imgRecordIndex=0;
 		for(int recordCount=mDatasource.GetNumberOfRecords(), recordIndex=0; recordIndex < recordCount; recordIndex++){
-			if(mDatasource.GetUsageFromRecordNumber(recordIndex)==34){
+			if(mDatasource.GetUsageFromRecordNumber(recordIndex)==otConstValues.recordUsage_IconsForDocText){
 				imgRecordIndex++;
 				if(imgRecordIndex == index){
 					return recordIndex;
