@@ -634,14 +634,14 @@ namespace core.talleVia.settings {
 			// Caps the loop at 250 tags so a damaged file without an end marker cannot loop
 			// forever.
 			int iterations = 250;
-			int fourteen = byteParser.NextInt16_FromArm();
-			if(fourteen == 0x12C/*300*/) {
-				fourteen = byteParser.NextInt16_FromArm();
+			int tag = byteParser.NextInt16_FromArm();
+			if(tag == 0x12C/*300*/) {
+				tag = byteParser.NextInt16_FromArm();
 				while(running && iterations-- > 0) {
 					// Every tag is followed by a count; only the location entries use it, as the
 					// number of locations to read.
 					int count = byteParser.NextInt16_FromArm();
-					switch(fourteen) {
+					switch(tag) {
 						case 0x70/*112*/:
 							// This tag is read here even though the save step never writes it.
 							otShortcutMapping.RestoreSettings(byteParser);
@@ -684,7 +684,7 @@ namespace core.talleVia.settings {
 					// The next tag is read only while the loop goes on, so nothing is read past
 					// the end marker.
 					if(running) {
-						fourteen = byteParser.NextInt16_FromArm();
+						tag = byteParser.NextInt16_FromArm();
 					}
 				}
 			}
