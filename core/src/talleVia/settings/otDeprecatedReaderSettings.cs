@@ -602,9 +602,9 @@ namespace core.talleVia.settings {
 				return false;
 			}
 			// CustomRestoreStep reads nothing unless this start marker comes first.
-			byteBuilder.PutNextInt16_Arm(0x12C/*300*/);
+			byteBuilder.PutNextInt16_Arm(otConstValues.OT_DATA_otReaderSettings_SectionID_Begin);
 			if(mSearchParams != null) {
-				byteBuilder.PutNextInt16_Arm(0x71/*113*/);
+				byteBuilder.PutNextInt16_Arm(otConstValues.OT_DATA_otDisplaySettings_searchParameters);
 				byteBuilder.PutNextInt16_Arm(0);
 				mSearchParams.SaveSettings(byteBuilder);
 			}
@@ -614,11 +614,11 @@ namespace core.talleVia.settings {
 				mPasswordManager.SaveSettings(byteBuilder);
 			}
 			if(mColors != null) {
-				byteBuilder.PutNextInt16_Arm(0x6F/*111*/);
+				byteBuilder.PutNextInt16_Arm(otConstValues.OT_DATA_otDisplaySettings_mColors);
 				byteBuilder.PutNextInt16_Arm(0);
 				mColors.SaveSettings(byteBuilder);
 			}
-			byteBuilder.PutNextInt16_Arm(0x81F3/*33267*/);
+			byteBuilder.PutNextInt16_Arm(otConstValues.OT_DATA_otReaderSettings_SectionID_End);
 			return true;
 		}
 		/// <summary>
@@ -635,18 +635,18 @@ namespace core.talleVia.settings {
 			// forever.
 			int iterations = 250;
 			int tag = byteParser.NextInt16_FromArm();
-			if(tag == 0x12C/*300*/) {
+			if(tag == otConstValues.OT_DATA_otReaderSettings_SectionID_Begin) {
 				tag = byteParser.NextInt16_FromArm();
 				while(running && iterations-- > 0) {
 					// Every tag is followed by a count; only the location entries use it, as the
 					// number of locations to read.
 					int count = byteParser.NextInt16_FromArm();
 					switch(tag) {
-						case 0x70/*112*/:
+						case otConstValues.OT_DATA_otDisplaySettings_mShortcuts:
 							// This tag is read here even though the save step never writes it.
 							otShortcutMapping.RestoreSettings(byteParser);
 							break;
-						case 0x71/*113*/:
+						case otConstValues.OT_DATA_otDisplaySettings_searchParameters:
 							if(mSearchParams == null) {
 								mSearchParams = new otSearchParam();
 							}
@@ -657,20 +657,20 @@ namespace core.talleVia.settings {
 							otPasswordManager passwordManager = new otPasswordManager();
 							passwordManager.RestoreSettings(byteParser);
 							break;
-						case 0x79/*121*/:
+						case otConstValues.OT_DATA_LastLocations:
 							// Each location is read in turn so the parser moves past all of them.
 							for(int i = 0 ; i < count ; i++) {
 								ot_DeprecatedBookLocation loc = new ot_DeprecatedBookLocation();
 								loc.RestoreSettings(byteParser);
 							}
 							break;
-						case 0x6F/*111*/:
+						case otConstValues.OT_DATA_otDisplaySettings_mColors:
 							if(mColors == null) {
 								mColors = new otColorValues();
 							}
 							mColors.RestoreSettings(byteParser);
 							break;
-						case 0x81F3/*33267*/:
+						case otConstValues.OT_DATA_otReaderSettings_SectionID_End:
 							retVal = true;
 							running = false;
 							break;
