@@ -9,6 +9,7 @@ using core.talleVia.thread;
 using core.talleVia.types;
 using core.talleVia.util;
 using core.sybeTor.util;
+using core.deprecated.dortaRia.common;
 
 namespace core.talleVia.settings
 {
@@ -1225,7 +1226,7 @@ namespace core.talleVia.settings
                     parser.Initialize(array);
                     // The record must open with section 100, the same value SaveSettings writes
                     // first.
-                    if (parser.GetBeginSection_FromArm(100))
+                    if (parser.GetBeginSection_FromArm(otConstValues.OT_DATA_otGenericSettings_SectionID_Begin))
                     {
                         // The first section tag is read before the loop. Each case consumes
                         // entries until its own end marker, and the read at the bottom of the loop
@@ -1382,7 +1383,7 @@ namespace core.talleVia.settings
                                 // written just before CustomSaveStep. Only reaching it counts as a
                                 // successful restore, and only then is CustomRestoreStep given the
                                 // parser.
-                                case 33067:
+                                case otConstValues.OT_DATA_otGenericSettings_SectionID_End:
                                     result = true;
                                     parsing = false;
                                     break;
@@ -1425,7 +1426,7 @@ namespace core.talleVia.settings
                 byte[] buffer = new byte[60000];
                 otByteBuilder builder = otByteBuilder.Instance();
                 builder.Initialize(buffer);
-                builder.PutBeginSection_Arm(100);
+                builder.PutBeginSection_Arm(otConstValues.OT_DATA_otGenericSettings_SectionID_Begin);
                 builder.PutNextInt16_Arm(4);
                 for (int index = 0; index < mInt16PoolNext; ++index)
                 {
@@ -1526,7 +1527,7 @@ namespace core.talleVia.settings
                 builder.PutNextInt16_Arm(21);
                 // This marker ends the fixed layout. Anything CustomSaveStep writes after it is
                 // read back only by CustomRestoreStep.
-                builder.PutNextInt16_Arm(33067);
+                builder.PutNextInt16_Arm(otConstValues.OT_DATA_otGenericSettings_SectionID_End);
                 CustomSaveStep(builder);
                 // Only the bytes actually written are saved, not the whole buffer.
                 int length = builder.Index();
