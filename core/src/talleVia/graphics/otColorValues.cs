@@ -4,6 +4,7 @@ using core.talleVia.@file;
 using core.talleVia.prideDexs;
 using core.talleVia.thread;
 using core.melreTor.readerSettings;
+using core.deprecated.dortaRia.common;
 
 namespace core.talleVia.graphics
 {
@@ -328,126 +329,126 @@ namespace core.talleVia.graphics
             {
                 switch (code)
                 {
-                    case 401:
+                    case otConstValues.OT_DATA_otColorValues_mainForeColor:
                         // The slot is created on first use, so a slot absent from the file stays
                         // null.
                         if (deprecated_mainForeColor == null) deprecated_mainForeColor = new otColor();
                         deprecated_mainForeColor.RestoreSettings(byteParser);
                         break;
 
-                    case 402:
+                    case otConstValues.OT_DATA_otColorValues_mainBackColor:
                         if (deprecated_mainBackColor == null) deprecated_mainBackColor = new otColor();
                         deprecated_mainBackColor.RestoreSettings(byteParser);
                         break;
 
-                    case 409:
+                    case otConstValues.OT_DATA_otColorValues_wordsOfJesus:
                         if (deprecated_wordsOfJesus == null) deprecated_wordsOfJesus = new otColor();
                         deprecated_wordsOfJesus.RestoreSettings(byteParser);
                         break;
 
-                    case 408:
+                    case otConstValues.OT_DATA_otColorValues_strongsColor:
                         if (deprecated_strongsColor == null) deprecated_strongsColor = new otColor();
                         deprecated_strongsColor.RestoreSettings(byteParser);
                         break;
 
-                    case 403:
+                    case otConstValues.OT_DATA_otColorValues_verseNumberColor:
                         if (deprecated_verseNumberColor == null) deprecated_verseNumberColor = new otColor();
                         deprecated_verseNumberColor.RestoreSettings(byteParser);
                         break;
 
-                    case 404:
+                    case otConstValues.OT_DATA_otColorValues_footnoteRenderColor:
                         if (deprecated_footnoteRenderColor == null) deprecated_footnoteRenderColor = new otColor();
                         deprecated_footnoteRenderColor.RestoreSettings(byteParser);
                         break;
 
-                    case 421:
+                    case otConstValues.OT_DATA_otColorValues_hyperlinkUnderline:
                         if (deprecated_hyperlinkUnderline == null) deprecated_hyperlinkUnderline = new otColor();
                         deprecated_hyperlinkUnderline.RestoreSettings(byteParser);
                         break;
 
-                    case 410:
+                    case otConstValues.OT_DATA_otColorValues_win2BackColor:
                         if (deprecated_win2BackColor == null) deprecated_win2BackColor = new otColor();
                         deprecated_win2BackColor.RestoreSettings(byteParser);
                         break;
 
-                    case 411:
+                    case otConstValues.OT_DATA_otColorValues_win2ForeColor:
                         if (deprecated_win2ForeColor == null) deprecated_win2ForeColor = new otColor();
                         deprecated_win2ForeColor.RestoreSettings(byteParser);
                         break;
 
-                    case 412:
+                    case otConstValues.OT_DATA_otColorValues_win2WordsOfJesus:
                         if (deprecated_win2WordsOfJesus == null) deprecated_win2WordsOfJesus = new otColor();
                         deprecated_win2WordsOfJesus.RestoreSettings(byteParser);
                         break;
 
-                    case 413:
+                    case otConstValues.OT_DATA_otColorValues_win2StrongsColor:
                         if (deprecated_win2StrongsColor == null) deprecated_win2StrongsColor = new otColor();
                         deprecated_win2StrongsColor.RestoreSettings(byteParser);
                         break;
 
-                    case 414:
+                    case otConstValues.OT_DATA_otColorValues_win2VerseNumberColor:
                         if (deprecated_win2VerseNumberColor == null) deprecated_win2VerseNumberColor = new otColor();
                         deprecated_win2VerseNumberColor.RestoreSettings(byteParser);
                         break;
 
-                    case 415:
+                    case otConstValues.OT_DATA_otColorValues_win2FootnoteRenderColor:
                         if (deprecated_win2FootnoteRenderColor == null) deprecated_win2FootnoteRenderColor = new otColor();
                         deprecated_win2FootnoteRenderColor.RestoreSettings(byteParser);
                         break;
 
-                    case 422:
+                    case otConstValues.OT_DATA_otColorValues_win2HyperlinkUnderline:
                         if (deprecated_win2HyperlinkUnderline == null) deprecated_win2HyperlinkUnderline = new otColor();
                         deprecated_win2HyperlinkUnderline.RestoreSettings(byteParser);
                         break;
 
-                    case 406:
+                    case otConstValues.OT_DATA_otColorValues_popupBackColor:
                         if (deprecated_popupBackColor == null) deprecated_popupBackColor = new otColor();
                         deprecated_popupBackColor.RestoreSettings(byteParser);
                         break;
 
-                    case 407:
+                    case otConstValues.OT_DATA_otColorValues_popupForeColor:
                         if (deprecated_popupForeColor == null) deprecated_popupForeColor = new otColor();
                         deprecated_popupForeColor.RestoreSettings(byteParser);
                         break;
 
-                    case 416:
+                    case otConstValues.OT_DATA_otColorValues_popupWordsOfJesus:
                         if (deprecated_popupWordsOfJesus == null) deprecated_popupWordsOfJesus = new otColor();
                         deprecated_popupWordsOfJesus.RestoreSettings(byteParser);
                         break;
 
-                    case 417:
+                    case otConstValues.OT_DATA_otColorValues_popupStrongsColor:
                         if (deprecated_popupStrongsColor == null) deprecated_popupStrongsColor = new otColor();
                         deprecated_popupStrongsColor.RestoreSettings(byteParser);
                         break;
 
-                    case 418:
+                    case otConstValues.OT_DATA_otColorValues_popupVerseNumberColor:
                         if (deprecated_popupVerseNumberColor == null) deprecated_popupVerseNumberColor = new otColor();
                         deprecated_popupVerseNumberColor.RestoreSettings(byteParser);
                         break;
 
-                    case 419:
+                    case otConstValues.OT_DATA_otColorValues_popupFootnoteRenderColor:
                         if (deprecated_popupFootnoteRenderColor == null) deprecated_popupFootnoteRenderColor = new otColor();
                         deprecated_popupFootnoteRenderColor.RestoreSettings(byteParser);
                         break;
 
-                    case 423:
+                    case otConstValues.OT_DATA_otColorValues_popupHyperlinkUnderline:
                         if (deprecated_popupHyperlinkUnderline == null) deprecated_popupHyperlinkUnderline = new otColor();
                         deprecated_popupHyperlinkUnderline.RestoreSettings(byteParser);
                         break;
 
                     // Codes 405 and 453 both fill the search-match background. Whichever comes
                     // later in the file wins.
-                    case 405:
+                    case otConstValues.OT_DATA_otColorValues_searchResultMatchBackground:
                         if (deprecated_searchResultMatchBackground == null) deprecated_searchResultMatchBackground = new otColor();
                         deprecated_searchResultMatchBackground.RestoreSettings(byteParser);
                         break;
 
-                    case 453:
+                    case otConstValues.OT_DATA_otColorValues_searchResultCurrentHitMatchBackground:
                         if (deprecated_searchResultMatchBackground == null) deprecated_searchResultMatchBackground = new otColor();
                         deprecated_searchResultMatchBackground.RestoreSettings(byteParser);
                         break;
 
-                    case 420:
+                    case otConstValues.OT_DATA_otColorValues_focusVisual:
                         if (deprecated_focusVisual == null) deprecated_focusVisual = new otColor();
                         deprecated_focusVisual.RestoreSettings(byteParser);
                         break;
