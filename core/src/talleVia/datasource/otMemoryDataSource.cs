@@ -30,7 +30,7 @@ namespace core.talleVia.datasource {
 		public override Int32 Open(Int32 mode) {
 			var result = 0;
 			// Only read mode parses the header; every mode resets the position to the start.
-			if (mode == (Int32)OT_OPEN_MODE_READ) {
+			if (mode == OT_OPEN_MODE_READ) {
 				result = ReadDocumentHeader();
 			}
 			
@@ -131,8 +131,7 @@ namespace core.talleVia.datasource {
 
 		public override Int32 WritePalmAndDocHeaders(bool bFreeMemoryForAdditionalFields) {
 			var writeLocation = new byte[6746];
-			var result = WriteDocHeader(writeLocation, bFreeMemoryForAdditionalFields);
-			return result;
+			return WriteDocHeader(writeLocation, bFreeMemoryForAdditionalFields);
 		}
 
 		public override Int32 Write(byte[] tableData, Int32 lengthToWrite) {

@@ -49,8 +49,7 @@ namespace core.talleVia.types
 		/// </summary>
 		public static int HighInt32FromPackedInt(long packedInt64)
 		{
-			int retInt = (int)((0x000000007FFFFFFF) & ((0x7FFFFFFF00000000) & packedInt64) >> 32);
-			return retInt;
+			return (int)((0x000000007FFFFFFF) & ((0x7FFFFFFF00000000) & packedInt64) >> 32);
 		}
 		/// <summary>
 		/// Bit 31 of the low part is masked off, so only values 0..int.MaxValue survive a round
@@ -62,8 +61,7 @@ namespace core.talleVia.types
 		}
 		public static otInt64 Int64WithValue(long value)
 		{
-			otInt64 retInt64 = new otInt64(value);
-			return retInt64;
+			return new otInt64(value);
 		}
 		public static long ComputeHashFromValue(long value)
 		{
@@ -181,8 +179,7 @@ namespace core.talleVia.types
 
 		public override bool CanCompare(otSortable toObject, string attributeNameRef)
 		{
-			bool retBool = (toObject is otInt64) && (attributeNameRef == null);
-			return retBool;
+			return (toObject is otInt64) && (attributeNameRef == null);
 		}
 		public override long CompareToObject(otSortable other)
 		{
@@ -202,8 +199,8 @@ namespace core.talleVia.types
 			// see if we are talking about the same attribute.
 			if (!CanCompare(other, attributeNameRef) || (!other.CanCompare(this, attributeNameRef)))
 			{ // we will throw an exception and get outta here.
-				otObject otogjNext = other as otObject;
-				throw new otIncomparableException(GetType().Name, otogjNext.GetType().Name, null, attributeNameRef);
+				otObject otherObject = other as otObject;
+				throw new otIncomparableException(GetType().Name, otherObject.GetType().Name, null, attributeNameRef);
 			}
 			otInt64 int64 = other as otInt64;
 			nRetVal = mValue - int64.mValue;
