@@ -78,39 +78,39 @@ namespace core.melreTor.util
         private static string RG_HELP_TAGS_PATH = "/articles/resource_guide/tags"; // Needs base controller
         private static string ABOUT_NTE_PATH = "/articles/flying_eagle/about"; // Needs base controller
 
-        private static otString ServerSyncPostItemUrlAsString = (otString)null;
-        private static otString ServerSyncGetUserInfoUrlAsString = (otString)null;
-        private static otString ServerSyncGetReleaseLockUrlAsString = (otString)null;
-        private static otString ServerSyncRequestUpdateUrlAsString = (otString)null;
-        private static otString ServerSyncExternalServicesUrlAsString = (otString)null;
-        private static otString ServerSyncNewAccountUrlAsString = (otString)null;
-        private static otString ServerLogoutUrlAsString = (otString)null;
-        private static otString ServerTestLoginUrlAsString = (otString)null;
+        private static otString ServerSyncPostItemUrlAsString = null;
+        private static otString ServerSyncGetUserInfoUrlAsString = null;
+        private static otString ServerSyncGetReleaseLockUrlAsString = null;
+        private static otString ServerSyncRequestUpdateUrlAsString = null;
+        private static otString ServerSyncExternalServicesUrlAsString = null;
+        private static otString ServerSyncNewAccountUrlAsString = null;
+        private static otString ServerLogoutUrlAsString = null;
+        private static otString ServerTestLoginUrlAsString = null;
 
-        private static otString ServerDocumentInfoXMLUrlAsString = (otString)null;
-        private static otString ServerAtomStoreBaseAsString = (otString)null;
-        private static otString ServerProductDownloadUrlAsString = (otString)null;
-        private static otString ServerDocumentDownloadUrlAsString = (otString)null;
-        private static otString ServerDailyReadingTemplateDownloadUrlAsString = (otString)null;
+        private static otString ServerDocumentInfoXMLUrlAsString = null;
+        private static otString ServerAtomStoreBaseAsString = null;
+        private static otString ServerProductDownloadUrlAsString = null;
+        private static otString ServerDocumentDownloadUrlAsString = null;
+        private static otString ServerDailyReadingTemplateDownloadUrlAsString = null;
 
-        private static otString ServerDRMInteractionUrlAsString = (otString)null;
-        private static otString ServerDRMInfoUrlAsString = (otString)null;
-        private static otString ServerDRMManifestUrlAsString = (otString)null;
-        private static otString ServerDRMDeviceManagementUrlAsString = (otString)null;
+        private static otString ServerDRMInteractionUrlAsString = null;
+        private static otString ServerDRMInfoUrlAsString = null;
+        private static otString ServerDRMManifestUrlAsString = null;
+        private static otString ServerDRMDeviceManagementUrlAsString = null;
 
-        private static otString ServerSyncGetTableSchemaUrlAsString = (otString)null;
+        private static otString ServerSyncGetTableSchemaUrlAsString = null;
 
-        private static otString MessageCenterChannelUrlAsString = (otString)null;
-        private static otString MessageCenterMessageUrlAsString = (otString)null;
-        private static otString MessageCenterPushNotificationRegistrationUrlAsString = (otString)null;
-        private static otString MessageCenterChannelSubscriptionUrlAsString = (otString)null;
-        private static otString MessageCenterMessageContentUrlBaseAsString = (otString)null;
-        private static otString MessageCenterChannelSyncUrlAsString = (otString)null;
-        private static otString MessageCenterPushInteractionUrlAsString = (otString)null;
+        private static otString MessageCenterChannelUrlAsString = null;
+        private static otString MessageCenterMessageUrlAsString = null;
+        private static otString MessageCenterPushNotificationRegistrationUrlAsString = null;
+        private static otString MessageCenterChannelSubscriptionUrlAsString = null;
+        private static otString MessageCenterMessageContentUrlBaseAsString = null;
+        private static otString MessageCenterChannelSyncUrlAsString = null;
+        private static otString MessageCenterPushInteractionUrlAsString = null;
 
-        private static otString AccountWhyUrlAsString = (otString)null;
+        private static otString AccountWhyUrlAsString = null;
 
-        private static otString ServerStorePurchaseUpdateUrlAsString = (otString)null;
+        private static otString ServerStorePurchaseUpdateUrlAsString = null;
 
         //Store endpoints
         private static string STORE_CONTROLLER_BASE_WCHAR = "/store/br5/app/in-app/";
@@ -135,36 +135,36 @@ namespace core.melreTor.util
         private static string CREDENTIAL_ANONYMOUS_ACCOUNT_ACTION_WCHAR = "credential_anonymous_account";
         private static string MERGE_ANONYMOUS_ACCOUNT_ACTION_WCHAR = "merge_anonymous_account";
 
-        private static otString ServerStoreHomePageUrlAsString = (otString)null;
-        private static otString ServerStoreFreeCategoryPageUrlAsString = (otString)null;
-        private static otString ServerStoreAccountPageUrlAsString = (otString)null;
-        private static otString ServerStoreUpdatePageUrlAsString = (otString)null;
-        private static otString ServerStoreSearchPageUrlAsString = (otString)null;
-        private static otString ServerStoreCategoriesPageUrlAsString = (otString)null;
-        private static otString ServerStorePlatformPurchasedDownloadsPageUrlAsString = (otString)null;
-        private static otString ServerStoreProductsWithDocumentPageUrlAsString = (otString)null;
-        private static otString ServerStoreRelatedContentPageUrlAsString = (otString)null;
-        private static otString ServerStoreProductPageUrlAsString = (otString)null;
-        private static otString ServerStoreDailyReadingTemplatesPageUrlAsString = (otString)null;
+        private static otString ServerStoreHomePageUrlAsString = null;
+        private static otString ServerStoreFreeCategoryPageUrlAsString = null;
+        private static otString ServerStoreAccountPageUrlAsString = null;
+        private static otString ServerStoreUpdatePageUrlAsString = null;
+        private static otString ServerStoreSearchPageUrlAsString = null;
+        private static otString ServerStoreCategoriesPageUrlAsString = null;
+        private static otString ServerStorePlatformPurchasedDownloadsPageUrlAsString = null;
+        private static otString ServerStoreProductsWithDocumentPageUrlAsString = null;
+        private static otString ServerStoreRelatedContentPageUrlAsString = null;
+        private static otString ServerStoreProductPageUrlAsString = null;
+        private static otString ServerStoreDailyReadingTemplatesPageUrlAsString = null;
 
-        private static otString ServerAccountLoginUrlAsString = (otString)null;
-        private static otString ServerAccountCreationUrlAsString = (otString)null;
-        private static otString ServerAccountPasswordResetUrlAsString = (otString)null;
-        private static otString ServerInformAnonymousSignInAction = (otString)null;
-        private static otString ServerCredentialAnonymousAccount = (otString)null;
-        private static otString ServerMergeAnonymousAccountAction = (otString)null;
-        private static otString ServerCredentialAnonymousAccountPage = (otString)null;
-        private static otString ServerMergeAnonymousAccountPage = (otString)null;
+        private static otString ServerAccountLoginUrlAsString = null;
+        private static otString ServerAccountCreationUrlAsString = null;
+        private static otString ServerAccountPasswordResetUrlAsString = null;
+        private static otString ServerInformAnonymousSignInAction = null;
+        private static otString ServerCredentialAnonymousAccount = null;
+        private static otString ServerMergeAnonymousAccountAction = null;
+        private static otString ServerCredentialAnonymousAccountPage = null;
+        private static otString ServerMergeAnonymousAccountPage = null;
 
-        private static otString ServerUpdateProductsUrlAsString = (otString)null;
-        private static otString ServerUpdateDocumentsUrlAsString = (otString)null;
-        private static otString ServerAccountProductsUrlAsString = (otString)null;
-        private static otString ServerRegisterProductsUrlAsString = (otString)null;
+        private static otString ServerUpdateProductsUrlAsString = null;
+        private static otString ServerUpdateDocumentsUrlAsString = null;
+        private static otString ServerAccountProductsUrlAsString = null;
+        private static otString ServerRegisterProductsUrlAsString = null;
 
-        private static otString ServerStoreHelpVideosURLAsString = (otString)null;
-        private static otString ServerRGHelpGeneralURLAsString = (otString)null;
-        private static otString ServerRGHelpTagsURLAsString = (otString)null;
-        private static otString ServerAboutNteURLAsString = (otString)null;
+        private static otString ServerStoreHelpVideosURLAsString = null;
+        private static otString ServerRGHelpGeneralURLAsString = null;
+        private static otString ServerRGHelpTagsURLAsString = null;
+        private static otString ServerAboutNteURLAsString = null;
 
         private static Boolean mUseSecureUrl = true;
 
@@ -394,21 +394,21 @@ namespace core.melreTor.util
         {
             otDevice device = otDevice.Instance();
             if (device == null) 
-                return (otString)null; // a null device id otString then gets filtered out
+                return null; // a null device id otString then gets filtered out
             String deviceID = device.GetDeviceId();
             if (deviceID == null || deviceID.Length == 0 || deviceID[0] == '\0')
-                return (otString)null;
+                return null;
             return otString.StringWithFormat("device_id=%1$@", deviceID);
         }
 
         public static otString _getServerPlatformIdParameterAsString()
         {
             if (otDevice.Instance() == null)
-                return (otString)null;
+                return null;
 
             String deviceID = otDevice.Instance().GetPlatformId();
             if (deviceID == null || deviceID.Length == 0 || deviceID[0] == '\0')
-                return (otString)null;
+                return null;
             return otString.StringWithFormat("platform_id=%1$@", deviceID);
         }
 

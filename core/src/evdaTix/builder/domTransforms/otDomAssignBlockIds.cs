@@ -99,7 +99,7 @@ namespace core.evdaTix.builder.domTransforms
 				// left without a separate journal file.
 				mDb.Execute("PRAGMA journal_mode=DELETE");
 				mDb.Close();
-				mDb = (otSQLDatabase)null;
+				mDb = null;
 			}
 		}
 
@@ -110,7 +110,7 @@ namespace core.evdaTix.builder.domTransforms
 			{
 				return;
 			}
-			mCurrentBlockTag = (otXmlElement)null;
+			mCurrentBlockTag = null;
 			// The first block-like element of every body always opens a block, whatever word count
 			// came before it.
 			mForceBlockIdForNextBlockTag = true;
@@ -123,7 +123,7 @@ namespace core.evdaTix.builder.domTransforms
 				// The last open block is only written here, because a block's data is otherwise
 				// written only when the next block starts.
 				_setBlockData(mCurrentBlockTag, spineId);
-				mCurrentBlockTag = (otXmlElement)null;
+				mCurrentBlockTag = null;
 			}
 			// Row ids are assigned in a second pass, so each block's word count is final before
 			// the running sum is computed.
@@ -175,7 +175,7 @@ namespace core.evdaTix.builder.domTransforms
 						// so the first text of the body always has a block to belong to.
 						if (!mForceBlockIdForNextBlockTag && _containsBlockTag(element))
 						{
-							parentBlock = (otXmlElement)null;
+							parentBlock = null;
 						}
 						else
 						{
@@ -261,7 +261,7 @@ namespace core.evdaTix.builder.domTransforms
 						}
 					}
 				}
-				str = (otString)null;
+				str = null;
 			}
 			if (startNewBlock)
 			{
@@ -332,14 +332,14 @@ namespace core.evdaTix.builder.domTransforms
 					numWordsBeforeBlock = cursor.GetInt64AtCol(0);
 				}
 				cv.AppendInt64Value("num_words_before_block", numWordsBeforeBlock);
-				cursor = (ISQLCursor)null;
+				cursor = null;
 				cv.AppendStringValue("spine_id", node.GetAttr("data-ot-spine"));
 				long rowID = mDb.Insert("block_index", cv);
 				otString rowstr = otString.CreateStringWithFormat("%1$lli", new object[]{rowID});
 				// Replaces the "1" marker with the real row id.
 				node.SetAttr("data-block_id", rowstr.ToPlatformString());
-				rowstr = (otString)null;
-				cv = (otSQLContentValues)null;
+				rowstr = null;
+				cv = null;
 				//Remove the temporary attributes
 				node.RemoveAttr("data-ot-wordhash");
 				node.RemoveAttr("data-ot-wordcount");
@@ -394,8 +394,8 @@ namespace core.evdaTix.builder.domTransforms
 					otSQLArgs args = new otSQLArgs();
 					args.AddInt64(rowId);
 					mDb.Update("block_index", cv, "WHERE id = ?", args);
-					args = (otSQLArgs)null;
-					cv = (otSQLContentValues)null;
+					args = null;
+					cv = null;
 				}
 				otArray<otPubDomNode> children = node.GetChildren();
 				int i = ((children != null)? children.Length() : 0);
@@ -432,7 +432,7 @@ namespace core.evdaTix.builder.domTransforms
 
 		public virtual otString TextForDecryptWordId(otLinguisticTagger tagger, int wordId, otString str, otDictionary userInfo)
 		{
-			return (otString)null;
+			return null;
 		}
 	}
 }

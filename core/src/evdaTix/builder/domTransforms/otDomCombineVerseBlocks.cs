@@ -52,8 +52,8 @@ namespace core.evdaTix.builder.domTransforms
 				otXmlElement childElement = children.GetAt(len) as otXmlElement;
 				if (childElement != (otXmlElement)null)
 				{
-					otXmlElement combineTo = (otXmlElement)null;
-					otXmlElement toCombine = (otXmlElement)null;
+					otXmlElement combineTo = null;
+					otXmlElement toCombine = null;
 					// A verse that did not become a block looks forward for a block without a
 					// verse of its own.
 					if (((string)childElement.GetAttr("data-verse")) != null && ((string)childElement.GetAttr("data-block_id")) == null)
@@ -106,11 +106,11 @@ namespace core.evdaTix.builder.domTransforms
 								if ((object)toCombine == (object)childElement)
 								{
 									len--;
-									childElement = (otXmlElement)null;
+									childElement = null;
 								}
-								toCombine = (otXmlElement)null;
+								toCombine = null;
 							}
-							verseStr = (string)null;
+							verseStr = null;
 						}
 					}
 					if (childElement != (otXmlElement)null)
@@ -123,7 +123,7 @@ namespace core.evdaTix.builder.domTransforms
 
 		private otXmlNode _getNextNonWhitespaceElement(otXmlNode parent, otXmlNode child)
 		{
-			otXmlNode retVal = (otXmlNode)null;
+			otXmlNode retVal = null;
 			otXmlElement parentElement = parent as otXmlElement;
 			if (parentElement != (otXmlElement)null)
 			{
@@ -152,7 +152,7 @@ namespace core.evdaTix.builder.domTransforms
 								{
 									retVal = node;
 								}
-								text = (otString)null;
+								text = null;
 							}
 							else
 							{
@@ -164,7 +164,7 @@ namespace core.evdaTix.builder.domTransforms
 						}
 					}
 				}
-				children = (otArray<otXmlNode>)null;
+				children = null;
 			}
 			return retVal;
 		}
