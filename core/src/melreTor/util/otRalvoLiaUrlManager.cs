@@ -406,10 +406,10 @@ namespace core.melreTor.util
             if (otDevice.Instance() == null)
                 return null;
 
-            String deviceID = otDevice.Instance().GetPlatformId();
-            if (deviceID == null || deviceID.Length == 0 || deviceID[0] == '\0')
+            String platformID = otDevice.Instance().GetPlatformId();
+            if (platformID == null || platformID.Length == 0 || platformID[0] == '\0')
                 return null;
-            return otString.StringWithFormat("platform_id=%1$@", deviceID);
+            return otString.StringWithFormat("platform_id=%1$@", platformID);
         }
 
         /// <summary>

@@ -1031,7 +1031,7 @@ namespace core.pelteTo.location
                 IStorageFile lFile = eRes == null ? null : eRes.GetFileAtPath(imgSrc);
 
                 otString thumbSrc = srcs.GetAt(1);
-                IStorageFile lFbile = eRes == null ? null : eRes.GetFileAtPath(thumbSrc);
+                IStorageFile thumbFile = eRes == null ? null : eRes.GetFileAtPath(thumbSrc);
 
                 otEPubLocation loc1 = otEPubLocation.CreateFromPhysicalLocation(productId, bookIndex, bookOffset);
                 // Classes 13 and 113 become video locations. Every other media class becomes an
@@ -1050,9 +1050,9 @@ namespace core.pelteTo.location
                         vloc.SetVideoUrl(imgSrc);
                     }
 
-                    if (lFbile != null)
+                    if (thumbFile != null)
                     {
-                        vloc.SetThumbnailFile(lFbile);
+                        vloc.SetThumbnailFile(thumbFile);
                     }
                     else
                     {
@@ -1069,7 +1069,7 @@ namespace core.pelteTo.location
                     // Image locations always get the file lookup result, even when it is null.
                     // They have no URL fallback, unlike video.
                     iloc.SetImageFile(lFile);
-                    iloc.SetThumbnailFile(lFbile);
+                    iloc.SetThumbnailFile(thumbFile);
                     iloc.SetSourceLocation(loc1);
                     loc = iloc;
                 }

@@ -443,10 +443,10 @@ namespace core.pelteTo.sections
                                     // Iterates backwards because RemoveDocument shrinks the list
                                     // being walked.
                                     for (int x = docs.Length()-1; x >= 0; x--) {
-                                        RCContentSectionDocument wacd = docs.GetAt(x);
-                                        otDocument doc = wacd.GetDocumentFromLibrary();
+                                        RCContentSectionDocument sectionDocument = docs.GetAt(x);
+                                        otDocument doc = sectionDocument.GetDocumentFromLibrary();
                                         if (doc == null || doc.IsDownloaded() == false) {
-                                            section.RemoveDocument(wacd);
+                                            section.RemoveDocument(sectionDocument);
                                             section.Save();
                                         }
                                     }

@@ -192,33 +192,33 @@ namespace core.sybeTor.annotations
 			if (mTableModel == null)
 			{
 				mTableModel = new otTableModel(otAnnotationCategory.ANNOTATION_CATEGORY_TABLE_NAME_WCHAR);
-				otTableModelAttribute ntn1 = new otTableModelAttribute();
-				ntn1.SetName(otAnnotationCategory.ANNOTATION_CATEGORY_NAME_COL_WCHAR);
-				ntn1.SetType(otDataModel.MODEL_TYPE_STRING);
-				ntn1.SetOptional(false);
-				ntn1.SetUnique(false);
-				mTableModel.AddAttribute(ntn1);
-				ntn1 = null;
-				otTableModelAttribute ntn2 = new otTableModelAttribute();
-				ntn2.SetName(otAnnotationCategory.ANNOTATION_CATEGORY_USER_SORT_INDEX_COL_WCHAR);
-				ntn2.SetType(otDataModel.MODEL_TYPE_INT64);
-				ntn2.SetOptional(true);
+				otTableModelAttribute nameAttribute = new otTableModelAttribute();
+				nameAttribute.SetName(otAnnotationCategory.ANNOTATION_CATEGORY_NAME_COL_WCHAR);
+				nameAttribute.SetType(otDataModel.MODEL_TYPE_STRING);
+				nameAttribute.SetOptional(false);
+				nameAttribute.SetUnique(false);
+				mTableModel.AddAttribute(nameAttribute);
+				nameAttribute = null;
+				otTableModelAttribute sortIndexAttribute = new otTableModelAttribute();
+				sortIndexAttribute.SetName(otAnnotationCategory.ANNOTATION_CATEGORY_USER_SORT_INDEX_COL_WCHAR);
+				sortIndexAttribute.SetType(otDataModel.MODEL_TYPE_INT64);
+				sortIndexAttribute.SetOptional(true);
 				// Without a set sort index a category gets 99999, which places it after any
 				// category with a smaller index.
-				ntn2.SetDefaultValue(99999);
-				ntn2.SetUnique(false);
-				mTableModel.AddAttribute(ntn2);
-				ntn2 = null;
-				otTableModelAttribute ntn3 = new otTableModelAttribute();
-				ntn3.SetName(otAnnotationCategory.ANNOTATION_CATEGORY_PARENT_CATEGORY_ID_COL_WCHAR);
-				ntn3.SetType(otDataModel.MODEL_TYPE_INT64);
-				ntn3.SetOptional(true);
+				sortIndexAttribute.SetDefaultValue(99999);
+				sortIndexAttribute.SetUnique(false);
+				mTableModel.AddAttribute(sortIndexAttribute);
+				sortIndexAttribute = null;
+				otTableModelAttribute parentIdAttribute = new otTableModelAttribute();
+				parentIdAttribute.SetName(otAnnotationCategory.ANNOTATION_CATEGORY_PARENT_CATEGORY_ID_COL_WCHAR);
+				parentIdAttribute.SetType(otDataModel.MODEL_TYPE_INT64);
+				parentIdAttribute.SetOptional(true);
 				// A row saved without a parent id gets 1, so it sits under the category whose id
 				// is 1 rather than at the top.
-				ntn3.SetDefaultValue(1);
-				ntn3.SetUnique(false);
-				mTableModel.AddAttribute(ntn3);
-				ntn3 = null;
+				parentIdAttribute.SetDefaultValue(1);
+				parentIdAttribute.SetUnique(false);
+				mTableModel.AddAttribute(parentIdAttribute);
+				parentIdAttribute = null;
 			}
 			return mTableModel;
 		}
@@ -235,58 +235,58 @@ namespace core.sybeTor.annotations
 
 		public virtual otAnnotationCategory GetSubCategoryNamed(otMutableString name)
 		{
-			otAnnotationCategory категор = null;
+			otAnnotationCategory category = null;
 			if ((this.mManager != null) && (name != null))
 			{
-				otFetchRequest fetchReqq = new otFetchRequest();
-				fetchReqq.SetTableName(TableName());
+				otFetchRequest fetchRequest = new otFetchRequest();
+				fetchRequest.SetTableName(TableName());
 
-				otMutableString strr = otMutableString.CreateMutableString();
+				otMutableString predicateString = otMutableString.CreateMutableString();
 				// The length argument -1 appends the whole string.
-				strr.Append(ANNOTATION_CATEGORY_PARENT_CATEGORY_ID_COL_WCHAR, -1);
-				strr.Append(" = ? AND ", -1);
-				strr.Append(ANNOTATION_CATEGORY_NAME_COL_WCHAR, -1);
+				predicateString.Append(ANNOTATION_CATEGORY_PARENT_CATEGORY_ID_COL_WCHAR, -1);
+				predicateString.Append(" = ? AND ", -1);
+				predicateString.Append(ANNOTATION_CATEGORY_NAME_COL_WCHAR, -1);
 				// LIKE compares the name by pattern, so % and _ in the given name act as
 				// wildcards; when several rows match, only the first id returned is used.
-				strr.Append(" LIKE ?", -1);
-				otSQLArgs sqqArgs = new otSQLArgs();
-				sqqArgs.AddInt64(this.GetObjectId());
-				sqqArgs.AddString(name.ToOTString());
-				otFetchPredicate predd = new otFetchPredicate(strr, sqqArgs);
+				predicateString.Append(" LIKE ?", -1);
+				otSQLArgs predicateArgs = new otSQLArgs();
+				predicateArgs.AddInt64(this.GetObjectId());
+				predicateArgs.AddString(name.ToOTString());
+				otFetchPredicate predicate = new otFetchPredicate(predicateString, predicateArgs);
 
-				fetchReqq.SetPredicate(predd);
+				fetchRequest.SetPredicate(predicate);
 
-				otManagedDataContext dataccc = this.mManager.GetManagedDataContext();
-				if (dataccc != null)
+				otManagedDataContext context = this.mManager.GetManagedDataContext();
+				if (context != null)
 				{
-					otArray<otInt64> idss = dataccc.PerformFetchRequest(fetchReqq);
-					if ((idss != null) && (idss.Length() > 0))
+					otArray<otInt64> ids = context.PerformFetchRequest(fetchRequest);
+					if ((ids != null) && (ids.Length() > 0))
 					{
-						otInt64 tempp = idss.GetAt(0);
+						otInt64 categoryId = ids.GetAt(0);
 						otAnnotationManager man = this.mManager;
-						if (tempp != null)
+						if (categoryId != null)
 						{
 							// Returns null when no manager, no context or no match exists.
-							категор = man.CreateExistingManagedCategoryHavingId(tempp.GetValue());
+							category = man.CreateExistingManagedCategoryHavingId(categoryId.GetValue());
 						}
 					}
 				}
-				fetchReqq = null;
-				sqqArgs = null;
-				predd = null;
+				fetchRequest = null;
+				predicateArgs = null;
+				predicate = null;
 			}
-			return категор;
+			return category;
 		}
 
 		public virtual otAnnotationCategory GetParentCategory()
 		{
-			otAnnotationCategory категор = null;
+			otAnnotationCategory category = null;
 			if (this.mManager != null)
 			{
-				long idd = this.GetParentCategoryId();
-				категор = this.mManager.CreateExistingManagedCategoryHavingId(idd);
+				long parentId = this.GetParentCategoryId();
+				category = this.mManager.CreateExistingManagedCategoryHavingId(parentId);
 			}
-			return категор;
+			return category;
 		}
 
 		public virtual otArray<otAnnotationCategory> GetSubCategories()
@@ -294,35 +294,35 @@ namespace core.sybeTor.annotations
 			otMutableArray<otAnnotationCategory> results = null;
 			if (this.mManager != null)
 			{
-				otFetchRequest fetchReqq = new otFetchRequest();
-				fetchReqq.SetTableName(TableName());
+				otFetchRequest fetchRequest = new otFetchRequest();
+				fetchRequest.SetTableName(TableName());
 
-				otMutableString strr = otMutableString.CreateMutableString();
-				strr.Append(ANNOTATION_CATEGORY_PARENT_CATEGORY_ID_COL_WCHAR, -1);
-				strr.Append(" = ?", -1);
-				otSQLArgs sqqArgs = new otSQLArgs();
-				sqqArgs.AddInt64(this.GetObjectId());
+				otMutableString predicateString = otMutableString.CreateMutableString();
+				predicateString.Append(ANNOTATION_CATEGORY_PARENT_CATEGORY_ID_COL_WCHAR, -1);
+				predicateString.Append(" = ?", -1);
+				otSQLArgs predicateArgs = new otSQLArgs();
+				predicateArgs.AddInt64(this.GetObjectId());
 
-				otMutableArray<otString> sorttt = new otMutableArray<otString>();
+				otMutableArray<otString> sortDescriptors = new otMutableArray<otString>();
 				// Subcategories come back ordered by name, ascending.
-				otString tempp = otString.StringWithFormat("%1$@ ASC", new object[1 ]{ otAnnotationCategory.ANNOTATION_CATEGORY_NAME_COL_WCHAR });
-				sorttt.Append(tempp);
-                var predd = new otFetchPredicate(strr, sqqArgs);
+				otString sortDescriptor = otString.StringWithFormat("%1$@ ASC", new object[1 ]{ otAnnotationCategory.ANNOTATION_CATEGORY_NAME_COL_WCHAR });
+				sortDescriptors.Append(sortDescriptor);
+                var predicate = new otFetchPredicate(predicateString, predicateArgs);
 
-				fetchReqq.SetSortDescriptors(sorttt);
-				fetchReqq.SetPredicate(predd);
+				fetchRequest.SetSortDescriptors(sortDescriptors);
+				fetchRequest.SetPredicate(predicate);
 
 				otAnnotationManager manager = this.mManager;
-				otManagedDataContext dataccc = this.mManager.GetManagedDataContext();
-				if (dataccc != null)
+				otManagedDataContext context = this.mManager.GetManagedDataContext();
+				if (context != null)
 				{
-					otArray<otInt64> idss = dataccc.PerformFetchRequest(fetchReqq);
-					if ((idss != null) && (idss.Length() > 0))
+					otArray<otInt64> ids = context.PerformFetchRequest(fetchRequest);
+					if ((ids != null) && (ids.Length() > 0))
 					{
-						int countt = idss.Length();
-						for (int i = 0; i < countt; i++)
+						int count = ids.Length();
+						for (int i = 0; i < count; i++)
 						{
-							otInt64 idTemp = idss.GetAt(i);
+							otInt64 idTemp = ids.GetAt(i);
 							if (idTemp != null)
 							{
 								otAnnotationCategory temp = manager.CreateExistingManagedCategoryHavingId(idTemp.GetValue());
@@ -339,11 +339,11 @@ namespace core.sybeTor.annotations
 						}
 					}
 				}
-				fetchReqq = null;
-				sqqArgs = null;
-				predd = null;
-				strr = null;
-				sorttt = null;
+				fetchRequest = null;
+				predicateArgs = null;
+				predicate = null;
+				predicateString = null;
+				sortDescriptors = null;
 			}
 			// Null, not an empty array, when there are no subcategories or no manager.
 			return results;

@@ -1754,8 +1754,8 @@ namespace core.sybeTor.annotations
 					otArray<otSQLRow> rangeAnnotationRows = this.GetDataForBCVRange(typeFlag, startLoc, endLoc);
 					if (rangeAnnotationRows != null)
 					{
-						int bacrl = rangeAnnotationRows.Length();
-						for (int j = 0; j < bacrl; j++)
+						int rowCount = rangeAnnotationRows.Length();
+						for (int j = 0; j < rowCount; j++)
 						{
 							long annotationId = rangeAnnotationRows.GetAt(j).GetValueAsIntegerForColumnAtIndex(0);
 							otInt64 savedId = new otInt64(annotationId);
@@ -1916,13 +1916,13 @@ namespace core.sybeTor.annotations
 		{
 			otMutableArray<otAnnotationLocation> locArray = null;
 
-			otArray<otSQLRow> dataRees = this.GetDataForWordRange(typeFlag, start, end);
+			otArray<otSQLRow> dataRows = this.GetDataForWordRange(typeFlag, start, end);
 			locArray = new otMutableArray<otAnnotationLocation>();
-			if (dataRees != null)
+			if (dataRows != null)
 			{
-				for (int i = dataRees.Length(), n = 0; n < i; n++)
+				for (int i = dataRows.Length(), n = 0; n < i; n++)
 				{
-					otAnnotationLocation location = new otAnnotationLocation(dataRees.GetAt(n).GetValueAsIntegerForColumnAtIndex(1), this);
+					otAnnotationLocation location = new otAnnotationLocation(dataRows.GetAt(n).GetValueAsIntegerForColumnAtIndex(1), this);
 					locArray.Append(location);
 					location = null;
 				}

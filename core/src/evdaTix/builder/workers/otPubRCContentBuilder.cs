@@ -287,14 +287,14 @@ namespace core.evdaTix.builder.workers
                                 // Insert. Two sections carrying the same data-rgloc would ask for
                                 // the same primary key.
                                 long rgLocId = -1;
-                                otString rgLocial = otString.StringWithWChars(element.GetAttr("data-rgloc"));
-                                if (rgLocial != null)
+                                otString rgLocAttr = otString.StringWithWChars(element.GetAttr("data-rgloc"));
+                                if (rgLocAttr != null)
                                 {
-                                    rgLocId = rgLocial.ToINT64();
+                                    rgLocId = rgLocAttr.ToINT64();
                                     values.AppendInt64Value("id", rgLocId);
                                 }
                                 specificLocLocId = mDb.Insert("book_locations", values);
-                                if (rgLocial != null)
+                                if (rgLocAttr != null)
                                 {
                                     specificLocLocId = rgLocId;
                                 }

@@ -356,11 +356,11 @@ namespace core.sybeTor.annotations.annotationUpdate
                 // remaining rows for a later run.
                 for (int i = 0; !mCancelCurrentUpdateToken.CancelRequested() && i < n; i++)
                 {
-                    otInt64 deeViD = locationIds.GetAt(i);
+                    otInt64 locationId = locationIds.GetAt(i);
                     // Null or non-positive ids from the fetch are skipped rather than loaded.
-                    if (deeViD != null && deeViD.GetValue() > 0)
+                    if (locationId != null && locationId.GetValue() > 0)
                     {
-                        otAnnotationLocation location = new otAnnotationLocation(deeViD.GetValue(), annotManager);
+                        otAnnotationLocation location = new otAnnotationLocation(locationId.GetValue(), annotManager);
                         
                         otAnnotationLocationVersionInfo.AddVersionInfoForLocationAndProductTimestampWithManager(annotManager, location.GetObjectId(), location.GetProductTimestamp());
                         
