@@ -95,8 +95,8 @@ namespace core.sybeTor.annotations
 			if ((ids != null) && (ids.Length() > 0))
 			{
 				annoResults = new otMutableArray<otAnnotation>();
-				int countt = ids.Length();
-				for (int i = 0; i < countt; i++)
+				int count = ids.Length();
+				for (int i = 0; i < count; i++)
 				{
 					otInt64 temp = ids.GetAt(i);
 					if (temp != null)
