@@ -105,8 +105,7 @@ namespace core.melreTor.webTextView
             otString jsonString = otString.StringWithFormat("document, %1$@", buttonJson.Stringify().ToPlatformString());
             buttonJson = null;
 
-            otString retval = _functionCall(function, jsonString.ToPlatformString());
-            return retval;
+            return _functionCall(function, jsonString.ToPlatformString());
         }
 
         public static otString AddHighlight(otAnnotation highlight)
@@ -117,8 +116,7 @@ namespace core.melreTor.webTextView
             // addHighlights entry point as the bulk call.
             otString jsonString = otString.StringWithFormat("document, [%1$@]", highlight.ToJsonValue().Stringify().ToPlatformString());
             
-            otString retval = _functionCall(function, jsonString.ToPlatformString());
-            return retval;
+            return _functionCall(function, jsonString.ToPlatformString());
         }
 
         public static otString AddHighlights(otArray<otAnnotation> highlights)
@@ -128,8 +126,7 @@ namespace core.melreTor.webTextView
 
             otString jsonString = otString.StringWithFormat("document, %1$@", highlights.ToJsonValue().Stringify().ToPlatformString());
 
-            otString retval = _functionCall(function, jsonString.ToPlatformString());
-            return retval;
+            return _functionCall(function, jsonString.ToPlatformString());
         }
 
         public static otString RemoveHighlight(otAnnotation highlight)
@@ -282,8 +279,7 @@ namespace core.melreTor.webTextView
             otString jsonString = otString.StringWithFormat("document, [%1$@]", noteObject.Stringify().ToPlatformString());
             noteObject = null;
 
-            otString retval = _functionCall(function, jsonString.ToPlatformString());
-            return retval;
+            return _functionCall(function, jsonString.ToPlatformString());
         }
 
         public static otString InsertNotes(otArray<otAnnotation> notes)
@@ -294,8 +290,7 @@ namespace core.melreTor.webTextView
             otString jsonString = otString.StringWithFormat("document, %1$@", notesArray.Stringify().ToPlatformString());
             notesArray = null;
 
-            otString retval = _functionCall(function, jsonString.ToPlatformString());
-            return retval;
+            return _functionCall(function, jsonString.ToPlatformString());
         }
 
         public static IJsonArray CreateNotesArray(otArray<otAnnotation> notes)
@@ -324,8 +319,7 @@ namespace core.melreTor.webTextView
             // break the call.
             otString jsonString = otString.StringWithFormat("\"%1$lli\", \"%2$@\"", note.GetObjectId(), iconString);
 
-            otString retval = _functionCall(function, jsonString.ToPlatformString());
-            return retval;
+            return _functionCall(function, jsonString.ToPlatformString());
         }
 
         public static otString RemoveNote(otAnnotation note)
@@ -343,8 +337,7 @@ namespace core.melreTor.webTextView
 
             otString jsonString = otString.StringWithFormat("\"%1$lli\"", noteId);
 
-            otString retval = _functionCall(function, jsonString.ToPlatformString());
-            return retval;
+            return _functionCall(function, jsonString.ToPlatformString());
         }
 
         public static otXmlElement CreateNoteHTMLElement(otAnnotation note, long productId)

@@ -376,9 +376,7 @@ namespace core.melreTor.workspaces
         /// </summary>
         public virtual int GetLeastSignificantCommonFlag(int flag_one, int flag_two) {
             int commonFlags = flag_one & flag_two;
-            int lsbFlag = GetLeastSignificantFlagFromSet(commonFlags);
-
-            return lsbFlag;
+            return GetLeastSignificantFlagFromSet(commonFlags);
         }
 
         public virtual int GetLeastSignificantFlagFromSet(int flagSet) {

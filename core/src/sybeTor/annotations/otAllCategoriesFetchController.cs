@@ -180,8 +180,7 @@ namespace core.sybeTor.annotations
         /// <param name="row">Row in the table</param>
 		public virtual otAnnotationCategory GetCategoryAt(int section, int row)
 		{
-			otAnnotationCategory managedCategory = mCategories.GetAt(row);
-			return managedCategory;
+			return mCategories.GetAt(row);
 		}
 
         /// <summary>

@@ -353,8 +353,7 @@ namespace core.sybeTor.annotations{
 
             if (array != null && array.Length() > 0)
 			{
-				otAnnotation annotation = new otAnnotation(array.GetAt(0).GetValue(), mManager);
-			    return annotation;
+				return new otAnnotation(array.GetAt(0).GetValue(), mManager);
 			}
     		
 			return null;

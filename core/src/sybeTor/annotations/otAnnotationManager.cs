@@ -818,14 +818,12 @@ namespace core.sybeTor.annotations
 
 		public virtual bool PrepareForPersistentStoreRelocation()
 		{
-			bool success = true;
-			return success;
+			return true;
 		}
 
 		public virtual bool PersistentStoreWasRelocated(IStorageFolder folder)
 		{
-			bool success = true;
-			return success;
+			return true;
 		}
 
 		// ==============================

@@ -523,8 +523,7 @@ namespace core.sybeTor.dailyReading
             otString sortDescriptor = otString.StringWithFormat("%1$@ DESC", otReadingPlan.DATE_LAST_READ_COL_WCHAR);
             sortDescriptors.Append(sortDescriptor);
             fetchRequest.SetSortDescriptors(sortDescriptors);
-            otArray<otInt64> ids = PerformFetchRequest(fetchRequest);
-            return ids;
+            return PerformFetchRequest(fetchRequest);
         }
         
         /// <summary>
@@ -562,9 +561,7 @@ namespace core.sybeTor.dailyReading
         public virtual otArray<otInt64> GetReadingTemplateFileIds()
         {
             otFetchRequest fetchRequest = new otFetchRequest(otReadingTemplateFile.TableName());
-            otArray<otInt64> templateDataIds = PerformFetchRequest(fetchRequest);
-
-            return templateDataIds;
+            return PerformFetchRequest(fetchRequest);
         }
         
         /// <summary>

@@ -58,8 +58,7 @@ namespace core.sybeTor.annotations.annotationUpdate
         
         public virtual bool IsEnabled()
         {
-            bool enabled = mIsEnabled;
-            return enabled;
+            return mIsEnabled;
         }
         
         //==============================================================
