@@ -739,7 +739,7 @@ namespace core.pelteTo
                 {
                     // User notes are fetched between the first and last ordered verses of the
                     // range. Notes marked deleted in the data context are skipped.
-                    otArray<sybeTor.annotations.otAnnotation> notes = man.GetAnnotationsForBCVLocations(1L, startLoc, endLoc);
+                    otArray<sybeTor.annotations.otAnnotation> notes = man.GetAnnotationsForBCVLocations(sybeTor.annotations.otAnnotation.ANNOTATIONS_NOTE_TYPE_ID, startLoc, endLoc);
 
                     int count = notes.Length();
                     for (int i = 0; i < count; i++)

@@ -1036,14 +1036,14 @@ namespace core.melreTor.webTextView
                 otMutableArray<otAnnotation> annotations = new otMutableArray<otAnnotation>();
                 
                 otArray<otAnnotation> ann = otAnnotationManager.Instance().
-                    GetAnnotationsForWordLocations(273, 
+                    GetAnnotationsForWordLocations(otAnnotation.ANNOTATIONS_ALL_TYPE_ID, 
                                                   startLoc, endLoc);
                 
                 annotations.AppendArrayContents(ann);
                 
                 if (startVerseLoc != null && doc.IsBible()) {
                     otArray<otAnnotation> verseAnns = otAnnotationManager.Instance().
-                        GetAnnotationsForBCVLocations(273, 
+                        GetAnnotationsForBCVLocations(otAnnotation.ANNOTATIONS_ALL_TYPE_ID, 
                                                   startVerseLoc, endVerseLoc);
                     annotations.AppendArrayContents(verseAnns);
                 }

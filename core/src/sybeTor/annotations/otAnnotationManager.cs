@@ -120,7 +120,7 @@ namespace core.sybeTor.annotations
 
 		public async System.Threading.Tasks.Task<core.sybeTor.annotations.IAnnotation> CreateNoteAsync(string title)
 		{
-			return await System.Threading.Tasks.Task.Run<core.sybeTor.annotations.IAnnotation>(() => this.CreateNewManagedAnnotationHavingTitle(1L, (otString)title));
+			return await System.Threading.Tasks.Task.Run<core.sybeTor.annotations.IAnnotation>(() => this.CreateNewManagedAnnotationHavingTitle(otAnnotation.ANNOTATIONS_NOTE_TYPE_ID, (otString)title));
 		}
 
 		public async System.Threading.Tasks.Task<core.sybeTor.annotations.IAnnotation> AddNoteAsync(core.sybeTor.location.IDocumentLocation start, core.sybeTor.location.IDocumentLocation end, string title, core.sybeTor.library.IDocument book)
@@ -625,13 +625,13 @@ namespace core.sybeTor.annotations
 			otSQLContentValues db_row;
 			// Row id 1 is reserved for the root category, with parent -1. GetRootCategory and new
 			// annotations rely on that id.
-			if (!this.mManagedDataContext.ObjectExistsWithIdInTable(1L, otAnnotationCategory.TableName()))
+			if (!this.mManagedDataContext.ObjectExistsWithIdInTable(otAnnotation.ANNOTATIONS_ROOT_CATEGORY_ID, otAnnotationCategory.TableName()))
 			{
 				db_row = new otSQLContentValues();
 				db_row.AppendStringValue(otAnnotationCategory.ANNOTATION_CATEGORY_NAME_COL_WCHAR, "Annotations");
-				if (this.mManagedDataContext.CreateNewManagedDataWithIdInTableWithValues(1L, otAnnotationCategory.TableName(), db_row))
+				if (this.mManagedDataContext.CreateNewManagedDataWithIdInTableWithValues(otAnnotation.ANNOTATIONS_ROOT_CATEGORY_ID, otAnnotationCategory.TableName(), db_row))
 				{
-					otAnnotationCategory rootCategory = new otAnnotationCategory(1L, this);
+					otAnnotationCategory rootCategory = new otAnnotationCategory(otAnnotation.ANNOTATIONS_ROOT_CATEGORY_ID, this);
 					rootCategory.SetParentCategoryId(-1L);
 					rootCategory.Save();
 				}
@@ -654,9 +654,9 @@ namespace core.sybeTor.annotations
 				//yellow
 				contentsValue = new otSQLContentValues();
 				contentsValue.AppendStringValue(otAnnotationHighlighter.ANNOTATION_HIGHLIGHTER_NAME_COL_WCHAR, otAnnotation.ANNOTATIONS_DEFAULT_HIGHLIGHTER_0_NAME);
-				if (this.mManagedDataContext.CreateNewManagedDataWithIdInTableWithValues(1L, otAnnotationHighlighter.TableName(), contentsValue))
+				if (this.mManagedDataContext.CreateNewManagedDataWithIdInTableWithValues(otAnnotation.ANNOTATIONS_DEFAULT_HIGHLIGHTER_0_ID, otAnnotationHighlighter.TableName(), contentsValue))
 				{
-					otAnnotationHighlighter highlighter = new otAnnotationHighlighter(1L, this);
+					otAnnotationHighlighter highlighter = new otAnnotationHighlighter(otAnnotation.ANNOTATIONS_DEFAULT_HIGHLIGHTER_0_ID, this);
 
 					long red = 255;
 					long green = 255;
@@ -678,9 +678,9 @@ namespace core.sybeTor.annotations
 				//pink
 				contentsValue = new otSQLContentValues();
 				contentsValue.AppendStringValue(otAnnotationHighlighter.ANNOTATION_HIGHLIGHTER_NAME_COL_WCHAR, otAnnotation.ANNOTATIONS_DEFAULT_HIGHLIGHTER_1_NAME);
-				if (this.mManagedDataContext.CreateNewManagedDataWithIdInTableWithValues(2L, otAnnotationHighlighter.TableName(), contentsValue))
+				if (this.mManagedDataContext.CreateNewManagedDataWithIdInTableWithValues(otAnnotation.ANNOTATIONS_DEFAULT_HIGHLIGHTER_1_ID, otAnnotationHighlighter.TableName(), contentsValue))
 				{
-					otAnnotationHighlighter highlighter = new otAnnotationHighlighter(2L, this);
+					otAnnotationHighlighter highlighter = new otAnnotationHighlighter(otAnnotation.ANNOTATIONS_DEFAULT_HIGHLIGHTER_1_ID, this);
 
 					long red = 255;
 					long green = 0;
@@ -702,9 +702,9 @@ namespace core.sybeTor.annotations
 				//purple
 				contentsValue = new otSQLContentValues();
 				contentsValue.AppendStringValue(otAnnotationHighlighter.ANNOTATION_HIGHLIGHTER_NAME_COL_WCHAR, otAnnotation.ANNOTATIONS_DEFAULT_HIGHLIGHTER_2_NAME);
-				if (this.mManagedDataContext.CreateNewManagedDataWithIdInTableWithValues(3L, otAnnotationHighlighter.TableName(), contentsValue))
+				if (this.mManagedDataContext.CreateNewManagedDataWithIdInTableWithValues(otAnnotation.ANNOTATIONS_DEFAULT_HIGHLIGHTER_2_ID, otAnnotationHighlighter.TableName(), contentsValue))
 				{
-					otAnnotationHighlighter highlighter = new otAnnotationHighlighter(3L, this);
+					otAnnotationHighlighter highlighter = new otAnnotationHighlighter(otAnnotation.ANNOTATIONS_DEFAULT_HIGHLIGHTER_2_ID, this);
 
 					long red = 200;
 					long green = 0;
@@ -725,9 +725,9 @@ namespace core.sybeTor.annotations
 				//green
 				contentsValue = new otSQLContentValues();
 				contentsValue.AppendStringValue(otAnnotationHighlighter.ANNOTATION_HIGHLIGHTER_NAME_COL_WCHAR, otAnnotation.ANNOTATIONS_DEFAULT_HIGHLIGHTER_3_NAME);
-				if (this.mManagedDataContext.CreateNewManagedDataWithIdInTableWithValues(4L, otAnnotationHighlighter.TableName(), contentsValue))
+				if (this.mManagedDataContext.CreateNewManagedDataWithIdInTableWithValues(otAnnotation.ANNOTATIONS_DEFAULT_HIGHLIGHTER_3_ID, otAnnotationHighlighter.TableName(), contentsValue))
 				{
-					otAnnotationHighlighter highlighter = new otAnnotationHighlighter(4L, this);
+					otAnnotationHighlighter highlighter = new otAnnotationHighlighter(otAnnotation.ANNOTATIONS_DEFAULT_HIGHLIGHTER_3_ID, this);
 
 					long red = 0;
 					long green = 255;
@@ -748,9 +748,9 @@ namespace core.sybeTor.annotations
 				//blue
 				contentsValue = new otSQLContentValues();
 				contentsValue.AppendStringValue(otAnnotationHighlighter.ANNOTATION_HIGHLIGHTER_NAME_COL_WCHAR, otAnnotation.ANNOTATIONS_DEFAULT_HIGHLIGHTER_4_NAME);
-				if (this.mManagedDataContext.CreateNewManagedDataWithIdInTableWithValues(5L, otAnnotationHighlighter.TableName(), contentsValue))
+				if (this.mManagedDataContext.CreateNewManagedDataWithIdInTableWithValues(otAnnotation.ANNOTATIONS_DEFAULT_HIGHLIGHTER_4_ID, otAnnotationHighlighter.TableName(), contentsValue))
 				{
-					otAnnotationHighlighter highlighter = new otAnnotationHighlighter(5L, this);
+					otAnnotationHighlighter highlighter = new otAnnotationHighlighter(otAnnotation.ANNOTATIONS_DEFAULT_HIGHLIGHTER_4_ID, this);
 
 					long red = 2;
 					long green = 68;
@@ -1075,7 +1075,7 @@ namespace core.sybeTor.annotations
 				contents.AppendInt64Value(otAnnotation.ANNOTATION_CREATED_DATE_COL_WCHAR, (long)nowDate);
 				contents.AppendInt64Value(otAnnotation.ANNOTATION_MODIFIED_DATE_COL_WCHAR, (long)nowDate);
 				// 4096 marks a ribbon. GetRibbonForWebTextView searches for this exact value.
-				contents.AppendInt64Value(otAnnotation.ANNOTATION_TYPE_ID_COL_WCHAR, 4096L);
+				contents.AppendInt64Value(otAnnotation.ANNOTATION_TYPE_ID_COL_WCHAR, otAnnotation.ANNOTATIONS_RIBBON_TYPE_ID);
 
 				this.mManagedDataContext.BeginContextTransaction();
 				long annotationId = this.mManagedDataContext.CreateNewManagedDataWithGeneratedIdInTableWithValues(otAnnotation.TableName(), contents);
@@ -1162,7 +1162,7 @@ namespace core.sybeTor.annotations
 			otMutableArray<otAnnotationUserTag> resultTags = null;
 
 			//get annotations
-			otArray<otAnnotation> annotations = this.GetAnnotationsForBCVLocations(273L, start, end);
+			otArray<otAnnotation> annotations = this.GetAnnotationsForBCVLocations(otAnnotation.ANNOTATIONS_ALL_TYPE_ID, start, end);
 			if ((annotations != null) && (annotations.Length() > 0))
 			{
 				bool limitReached = false;
@@ -2093,7 +2093,7 @@ namespace core.sybeTor.annotations
 			string wbCol = otAnnotationLocation.WORD_INDEX_BEGIN_COL;
 			string weCol = otAnnotationLocation.WORD_INDEX_END_COL;
 			string typeCol = otAnnotation.ANNOTATION_TYPE_ID_COL_WCHAR;
-			long typeRef = 16L;
+			long typeRef = otAnnotation.ANNOTATIONS_HIGHLIGHT_TYPE_ID;
 			// idCol is the annotation's foreign-key column in the locations table, taken from the
 			// mapping strings for the pair of tables.
 			string idCol = GetMappingTableStringsForTables(otAnnotation.TableName(), otAnnotationLocation.TableName()).GetLeftMappingColName().ToPlatformString();
@@ -2228,7 +2228,7 @@ namespace core.sybeTor.annotations
 
 				// Only verse-based highlights on the location's single verse are removed.
 				// Word-based ones are handled by RemoveAllHighlightsWithinLocationRange.
-				otArray<otAnnotation> highlights = this.GetAnnotationsForBCVLocations(16L, location.GetVerseLocation(), location.GetVerseLocation());
+				otArray<otAnnotation> highlights = this.GetAnnotationsForBCVLocations(otAnnotation.ANNOTATIONS_HIGHLIGHT_TYPE_ID, location.GetVerseLocation(), location.GetVerseLocation());
 
 				if (highlights != null)
 				{
@@ -2259,7 +2259,7 @@ namespace core.sybeTor.annotations
 			{
 				this.mManagedDataContext.BeginContextTransaction();
 
-				otArray<otAnnotation> highlights = this.GetAnnotationsForWordLocations(16L, startLocation.GetWordLocation(), endLocation.GetWordLocation());
+				otArray<otAnnotation> highlights = this.GetAnnotationsForWordLocations(otAnnotation.ANNOTATIONS_HIGHLIGHT_TYPE_ID, startLocation.GetWordLocation(), endLocation.GetWordLocation());
 
 				if (highlights != null)
 				{
@@ -2343,7 +2343,7 @@ namespace core.sybeTor.annotations
 					}
 				}
 				// 16 is the highlight type, and highlight queries elsewhere test this bit.
-				annotation = this.CreateNewManagedAnnotationHavingTitle(16L, title);
+				annotation = this.CreateNewManagedAnnotationHavingTitle(otAnnotation.ANNOTATIONS_HIGHLIGHT_TYPE_ID, title);
 				if (annotation != null)
 				{
 					annotation.SetLocationAsDocumentLocation(textSelectionStart, textSelectionEnd, true);
@@ -2394,7 +2394,7 @@ namespace core.sybeTor.annotations
 							}
 						}
 					}
-					annotation = this.CreateNewManagedAnnotationHavingTitle(16L, title);
+					annotation = this.CreateNewManagedAnnotationHavingTitle(otAnnotation.ANNOTATIONS_HIGHLIGHT_TYPE_ID, title);
 					if (annotation != null)
 					{
 						annotation.SetLocationAsVerseLocation(startLocation, endLocation);
@@ -2451,7 +2451,7 @@ namespace core.sybeTor.annotations
 				}
 				// 256 is the bookmark type. No "AddedAnnotationData" notification is posted for
 				// bookmarks.
-				annotation = this.CreateNewManagedAnnotationHavingTitle(256L, title);
+				annotation = this.CreateNewManagedAnnotationHavingTitle(otAnnotation.ANNOTATIONS_BOOKMARK_TYPE_ID, title);
 				if (annotation != null)
 				{
 					if (parentCategory != null)
@@ -2506,7 +2506,7 @@ namespace core.sybeTor.annotations
 						}
 					}
 				}
-				annotation = this.CreateNewManagedAnnotationHavingTitle(1L, title);
+				annotation = this.CreateNewManagedAnnotationHavingTitle(otAnnotation.ANNOTATIONS_NOTE_TYPE_ID, title);
 				if (annotation != null)
 				{
 					annotation.SetLocationAsDocumentLocation(textSelectionStart, textSelectionEnd, true);
@@ -2531,7 +2531,7 @@ namespace core.sybeTor.annotations
 				}
 				// annotation is used without a null check, so a failed insert throws before
 				// EndContextTransaction runs.
-				annotation = this.CreateNewManagedAnnotationHavingTitle(1L, title);
+				annotation = this.CreateNewManagedAnnotationHavingTitle(otAnnotation.ANNOTATIONS_NOTE_TYPE_ID, title);
 				annotation.SetLocationAsVerseLocation(startLocation, endLocation);
 				this.mManagedDataContext.EndContextTransaction();
 			}
@@ -2546,9 +2546,9 @@ namespace core.sybeTor.annotations
 			{
 				// The root is cached only once row 1 exists. Until then, every call queries again
 				// and returns null.
-				if ((this.mRootCategory == null) && (this.mManagedDataContext != null) && this.mManagedDataContext.ObjectExistsWithIdInTable(1L, otAnnotationCategory.TableName()))
+				if ((this.mRootCategory == null) && (this.mManagedDataContext != null) && this.mManagedDataContext.ObjectExistsWithIdInTable(otAnnotation.ANNOTATIONS_ROOT_CATEGORY_ID, otAnnotationCategory.TableName()))
 				{
-					this.mRootCategory = new otAnnotationCategory(1L, this);
+					this.mRootCategory = new otAnnotationCategory(otAnnotation.ANNOTATIONS_ROOT_CATEGORY_ID, this);
 				}
 			}
 
@@ -3000,7 +3000,7 @@ namespace core.sybeTor.annotations
 				// 4096 is the ribbon type, and an equality test is used here, not a bit test. The
 				// same type id is written by
 				// CreateNewManagedAnnotationAsRibbonFromLocationToLocationHavingTitle.
-				otString sql = otString.CreateStringWithFormat("SELECT %1$@.id FROM %2$@                                                                     JOIN %3$@ ON %4$@.id == %5$@.%6$@                                                                     WHERE %7$@.%8$@ == %9$lld AND                                                                     %10$@.%11$@ == %12$lld AND                                                                     %13$@.%14$@ IN (%15$@)", hlTable, hlTable, locTable, hlTable, locTable, idCol, locTable, otAnnotationLocation.PRODUCT_ID_COL, prodId, hlTable, otAnnotation.ANNOTATION_TYPE_ID_COL_WCHAR, 4096L, locTable, otAnnotationLocation.BLOCK_HASH_COL, blockIn.ToPlatformString());
+				otString sql = otString.CreateStringWithFormat("SELECT %1$@.id FROM %2$@                                                                     JOIN %3$@ ON %4$@.id == %5$@.%6$@                                                                     WHERE %7$@.%8$@ == %9$lld AND                                                                     %10$@.%11$@ == %12$lld AND                                                                     %13$@.%14$@ IN (%15$@)", hlTable, hlTable, locTable, hlTable, locTable, idCol, locTable, otAnnotationLocation.PRODUCT_ID_COL, prodId, hlTable, otAnnotation.ANNOTATION_TYPE_ID_COL_WCHAR, otAnnotation.ANNOTATIONS_RIBBON_TYPE_ID, locTable, otAnnotationLocation.BLOCK_HASH_COL, blockIn.ToPlatformString());
 
 				otFetchRequest fetchRequest = new otFetchRequest(otAnnotation.TableName());
 				fetchRequest.SetSelectStatement(sql, null);
@@ -3229,7 +3229,7 @@ namespace core.sybeTor.annotations
 			comparator.Append(" == ?");
 			otSQLArgs args = new otSQLArgs();
 			args.AddInt64(slackLevel);
-			args.AddInt64(16L);
+			args.AddInt64(otAnnotation.ANNOTATIONS_HIGHLIGHT_TYPE_ID);
 			anPredicate.SetPredicate(comparator, args);
 			fetchController.SetPredicate(anPredicate);
 
