@@ -375,6 +375,10 @@ namespace core.Tests.Books
             args.AddString("drm_violation_action");
             db.ExecuteWithBindArgs("UPDATE metadata SET meta_value = ? WHERE meta_key = ?", args);
             db.Close();
+            // The annotation updater reads each added book's DRM action, which the book then
+            // caches, so the test opens the book afresh.
+            otLibrary.Instance().ClearCachedData();
+            document = otLibrary.Instance().GetDocumentFromProductId(productId);
             IWebTextView view = await IoC.Get<ITextViewManager>().GetOrCreateWebTextViewAsync(WindowType.Popup);
 
             using (var notifications = new Remote.Notifications("DRMBlockedAccess"))
