@@ -97,6 +97,27 @@ namespace core.Tests.Foundation
     }
 
     [Collection("core")]
+    public class StorageFolderTests
+    {
+        [Fact]
+        public void ReplaceExistingLeavesANewEmptyFileAndFolder()
+        {
+            var temp = otApplicationData.Instance().GetTemporaryFolder();
+            var name = "replace" + Guid.NewGuid().ToString("N");
+            var folder = temp.CreateFolder(name, CreationOptions.CreationOptionReplaceExisting);
+            File.WriteAllText(Path.Combine(folder.GetPath(), "notes.txt"), "Jesus wept.");
+
+            var file = folder.CreateFile("notes.txt", CreationOptions.CreationOptionReplaceExisting);
+            Assert.True(File.Exists(file.GetPath()));
+            Assert.Equal("", File.ReadAllText(file.GetPath()));
+
+            var replaced = temp.CreateFolder(name, CreationOptions.CreationOptionReplaceExisting);
+            Assert.True(Directory.Exists(replaced.GetPath()));
+            Assert.Empty(Directory.GetFileSystemEntries(replaced.GetPath()));
+        }
+    }
+
+    [Collection("core")]
     public class CryptoTests
     {
         [Fact]

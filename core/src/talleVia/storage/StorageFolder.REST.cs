@@ -163,7 +163,11 @@ namespace core.talleVia.storage
             if (options == otEnum.CreationOptions.CreationOptionFailIfExists && folderInfo.Exists)
                 return null;
             if (options == otEnum.CreationOptions.CreationOptionReplaceExisting && folderInfo.Exists)
+            {
                 folderInfo.Delete(true);
+                // Delete leaves the cached Exists true, which would skip the creation below.
+                folderInfo.Refresh();
+            }
             if (!folderInfo.Exists)
                 Directory.CreateDirectory(folderInfo.FullName);
             // The info's cached state predates the creation, so it is read afresh.
