@@ -1,8 +1,10 @@
 using core.melreTor.readerSettings;
 using core.melreTor.webTextView;
+using core.sybeTor.library;
 using core.talleVia;
 using core.talleVia.font;
 using core.talleVia.graphics;
+using core.Tests.Builder;
 using Xunit;
 
 namespace core.Tests.Reader
@@ -26,6 +28,21 @@ namespace core.Tests.Reader
 
             settings.PutBoolForId(CoreConst.OT_DATA_otDisplaySettings_AutomaticSync, true);
             settings.PutInt16ForId(CoreConst.OT_DATA_otDisplaySettings_DefaultHyperlinkBible, 0);
+        }
+
+        [Fact]
+        public void DefaultBibleWithAProductIdAbove32767IsTheOneVerseLinksOpen()
+        {
+            // The dictionary stands in for a second book, so the fall-back to the only Bible
+            // cannot pass for the chosen one.
+            SampleBook.Ensure();
+            SampleBook.EnsureDictionary();
+            IReaderSettings settings = IoC.Get<IReaderSettings>();
+            settings.PutInt32ForId(CoreConst.OT_DATA_otDisplaySettings_DefaultHyperlinkBible, (int)SampleBook.DictionaryProductId);
+
+            Assert.Equal(SampleBook.DictionaryProductId, otLibrary.Instance().GetDefaultBibleForVerseHyperlinks().GetProductId());
+
+            settings.PutInt32ForId(CoreConst.OT_DATA_otDisplaySettings_DefaultHyperlinkBible, 0);
         }
 
         [Fact]

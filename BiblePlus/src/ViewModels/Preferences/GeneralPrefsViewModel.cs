@@ -38,7 +38,7 @@ namespace BiblePlus.ViewModels.Preferences
             {
 
                 // Setting 1252 holds the default Bible's product id, where 0 means none is chosen.
-                int productId = _settings.GetInt16ForId(CoreConst.OT_DATA_otDisplaySettings_DefaultHyperlinkBible, 0);
+                int productId = _settings.GetInt32ForId(CoreConst.OT_DATA_otDisplaySettings_DefaultHyperlinkBible, 0);
                 // Blocks the calling thread until the library lookup ends; a product that is not
                 // stored locally gives null.
                 return productId == 0 ? null : _library.GetLocalDocumentFromProductIdAsync(productId).Result;
@@ -53,13 +53,11 @@ namespace BiblePlus.ViewModels.Preferences
                     if (document != null)
                     {
                         long productId = document.GetProductId();
-                        // The product id is stored as a 16-bit value, so ids above 32767 do not
-                        // survive the round trip.
-                        _settings.PutInt16ForId(CoreConst.OT_DATA_otDisplaySettings_DefaultHyperlinkBible, (short)productId);
+                        _settings.PutInt32ForId(CoreConst.OT_DATA_otDisplaySettings_DefaultHyperlinkBible, (int)productId);
                     }
                     else
                     {
-                        _settings.PutInt16ForId(CoreConst.OT_DATA_otDisplaySettings_DefaultHyperlinkBible, 0);
+                        _settings.PutInt32ForId(CoreConst.OT_DATA_otDisplaySettings_DefaultHyperlinkBible, 0);
                     }
 
                     OnPropertyChanged(() => DefaultBible);

@@ -2801,7 +2801,7 @@ namespace core.sybeTor.library
 				// round-trip.
 				productId = otReaderSettings.Instance ().GetInt16ForId (1308, (short)0);
 			} else {
-				productId = otReaderSettings.Instance ().GetInt16ForId (1252, (short)0);
+				productId = otReaderSettings.Instance ().GetInt32ForId (1252, 0);
 			}
 			
 			if (productId != 0)
