@@ -44,7 +44,8 @@ namespace BiblePlus.ViewModels.Sync
                             Message = item.GetStringAtColumnNamed(otSQLStatements.SYNC_LOG_INFO_EVENT_MESSAGE_COL)
                         };
                         var timestamp = item.GetInt64AtColumnNamed(otSQLStatements.SYNC_LOG_INFO_EVENT_TIMESTAMP_COL);
-                        r.Timestamp = DateTimeHelper.FromLong(timestamp).ToLocalTime();
+                        // Event times are stored in milliseconds; the helper takes seconds.
+                        r.Timestamp = DateTimeHelper.FromLong(timestamp / 1000).ToLocalTime();
                         return r;
                     })
                     .ToList();
