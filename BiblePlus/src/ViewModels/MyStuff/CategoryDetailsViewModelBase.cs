@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows.Input;
 using BiblePlus.Extensions;
 using BiblePlus.ViewModels.Navigation;
@@ -19,6 +20,7 @@ namespace BiblePlus.ViewModels.MyStuff
 		/// cleared by a parent-changed notification.
 		/// </summary>
 		private ManagedCategoryViewModel _rootCategory;
+		private Task _categoryTreeBuilt;
 		private readonly IAnnotationManager _annotationManager;
 
 		public ManagedCategoryViewModel RootCategory
@@ -28,9 +30,9 @@ namespace BiblePlus.ViewModels.MyStuff
 				if (_rootCategory == null)
 				{
 					_rootCategory = IoC.Get<ManagedCategoryViewModel>();
-					// The build is async void and returns at its first await, so callers get an
-					// empty root that fills in later.
-					BuildCategoryTreeFromRoot();
+					// The build returns at its first await, so callers get an empty root that fills
+					// in later; _categoryTreeBuilt ends when the whole tree is in.
+					_categoryTreeBuilt = BuildCategoryTreeFromRoot();
 				}
 				return _rootCategory;
 			}
@@ -56,7 +58,7 @@ namespace BiblePlus.ViewModels.MyStuff
 			notificationCenter.Register(this, "Windows_CategoryParentUpdated");
 		}
 
-		private async void BuildCategoryTreeFromRoot()
+		private async Task BuildCategoryTreeFromRoot()
 		{
 			var root = _rootCategory;
 			var rootCat = await _annotationManager.GetRootCategoryAsync();
@@ -78,15 +80,15 @@ namespace BiblePlus.ViewModels.MyStuff
 					var vm = IoC.Get<ManagedCategoryViewModel>();
 					vm.Category = cat;
 					vm.Parent = root;
-					// Children are attached before their own subcategories arrive, since
-					// GetChildCategories does not wait for them.
-					GetChildCategories(vm);
+					// Children are attached once their own subcategories have arrived, so the
+					// tree is whole when the build ends.
+					await GetChildCategories(vm);
 					root.Children.Add(vm);
 				}
 			}
 		}
 
-		private async void GetChildCategories(ManagedCategoryViewModel parentCategory)
+		private async Task GetChildCategories(ManagedCategoryViewModel parentCategory)
 		{
 			var subcategories = await parentCategory.Category.GetSubcategoriesAsync();
 			if (subcategories == null)
@@ -99,7 +101,7 @@ namespace BiblePlus.ViewModels.MyStuff
 				var vm = IoC.Get<ManagedCategoryViewModel>();
 				vm.Category = cat;
 				vm.Parent = parentCategory;
-				GetChildCategories(vm);
+				await GetChildCategories(vm);
 				parentCategory.Children.Add(vm);
 			}
 		}
@@ -127,7 +129,7 @@ namespace BiblePlus.ViewModels.MyStuff
 			CreateCategory(searched?.Category?.GetObjectId() ?? 0);
 		}
 
-		protected void CreateCategory(long parentCategoryId)
+		protected async void CreateCategory(long parentCategoryId)
 		{
 			ManagedCategoryViewModel parent = null;
 
@@ -135,6 +137,10 @@ namespace BiblePlus.ViewModels.MyStuff
 			// case.
 			if (parentCategoryId > 0)
 			{
+				// Reading RootCategory starts the tree's build when there is none; the parent is
+				// searched once the tree is in.
+				var root = RootCategory;
+				await _categoryTreeBuilt;
 				parent = FindCategory(parentCategoryId);
 				if (parent != null)
 				{

@@ -10,8 +10,8 @@ namespace BiblePlus.ViewModels.MyStuff
 		public CreateCategoryViewModel(INotificationCenter notificationCenter, long parentCategoryId, IAnnotationManager annotationManager) 
 			: base(notificationCenter, annotationManager)
 		{
-			// The creating step runs in the constructor, so the new category is added, or its
-			// parent told to create one, as soon as this view model exists.
+			// The creating step starts in the constructor, so the new category is added as soon as
+			// this view model exists, or its parent told to create one once the tree has loaded.
 			CreateCategory(parentCategoryId);
 		}
 	}
