@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using core.melreTor.readerSettings;
 using core.talleVia.application;
@@ -18,6 +19,7 @@ using core.talleVia.xml.sax2.nodes;
 using core.talleVia.zip;
 using Xunit;
 using CreationOptions = core.deprecated.dortaRia.common.otEnum.CreationOptions;
+using EventMessageId = core.deprecated.dortaRia.common.otEnum.EventMessageId;
 
 namespace core.Tests.Foundation
 {
@@ -114,6 +116,19 @@ namespace core.Tests.Foundation
             var replaced = temp.CreateFolder(name, CreationOptions.CreationOptionReplaceExisting);
             Assert.True(Directory.Exists(replaced.GetPath()));
             Assert.Empty(Directory.GetFileSystemEntries(replaced.GetPath()));
+        }
+    }
+
+    [Collection("core")]
+    public class EventMessageIdTests
+    {
+        [Fact]
+        public void EachEventHasItsOwnId()
+        {
+            var ids = Enum.GetValues(typeof(EventMessageId)).Cast<EventMessageId>().ToList();
+
+            Assert.NotEqual(EventMessageId.RunCommandFile, EventMessageId.TopicSearchButtonEvent);
+            Assert.Equal(ids.Count, ids.Distinct().Count());
         }
     }
 

@@ -189,10 +189,9 @@ namespace core.deprecated.dortaRia.common
 
         RunCommandFile = 140,
         /// <summary>
-        /// This shares the value 140 with RunCommandFile, so the two names compare equal and cannot
-        /// be told apart at runtime.
+        /// Takes 145, the first free value after this group, so it is not taken for RunCommandFile.
         /// </summary>
-        TopicSearchButtonEvent = 140,
+        TopicSearchButtonEvent = 145,
         ToggleHyperlinkScrollingEvent = 141,
         CopyScreenToFileButtonEvent = 142,
         CopyScreenToClipboardEvent = 143,
