@@ -223,6 +223,23 @@ namespace core.Tests.Reader
         }
 
         [Fact]
+        public async Task ALinkClickedWithoutDataReportsNoHyperlinkData()
+        {
+            PageStandIn page = await PageStandIn.OpenAsync();
+            using (var notifications = new core.Tests.Remote.Notifications("WEB_TEXT_VIEW_HYPERLINK_CLICKED"))
+            {
+                // A note marker without its note id: the page's link has no data field.
+                page.Send("WEB_TEXT_VIEW_HYPERLINK_CLICKED", "{\"hyperlinkType\":3,\"clientRect\":{\"left\":10,\"top\":20,\"width\":8,\"height\":12},"
+                    + "\"windowSize\":{\"width\":800,\"height\":600},\"target\":\"\"}");
+                notifications.WaitFor("WEB_TEXT_VIEW_HYPERLINK_CLICKED");
+
+                var link = (core.melreTor.webTextView.util.IHyperlinkContext)notifications.LastData;
+                Assert.Equal(core.melreTor.webTextView.util.HyperlinkType.NoteSelected, link.GetHyperlinkType());
+                Assert.Null(link.GetHyperlinkData());
+            }
+        }
+
+        [Fact]
         public async Task HighlightNoteAndBookmarkAreAddedAtAVerseOfTheBook()
         {
             IAnnotationManager manager = IoC.Get<IAnnotationManager>();

@@ -53,7 +53,8 @@ namespace core.melreTor.webTextView.util
 
         string IHyperlinkContext.GetHyperlinkData()
         {
-            return GetHyperlinkData().ToJsonValue().Stringify();
+            // A link reported without a data field has no data: null.
+            return GetHyperlinkData()?.ToJsonValue().Stringify();
         }
 
         string IHyperlinkContext.GetTarget()
