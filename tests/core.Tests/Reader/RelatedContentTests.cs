@@ -46,6 +46,19 @@ namespace core.Tests.Reader
         }
 
         [Fact]
+        public void SectionsStoreTheirExpandedFlagAsAnIntegerLikeTheirOtherFlags()
+        {
+            new RCUserSectionConfiguration().GetNumberOfSections(true);
+
+            var rows = RCUserSectionDataManager.Instance().GetManagedDataContext().GetAccessor().CreateRowsArrayFromQueryNonVirtualized(
+                "SELECT DISTINCT typeof(section_expanded), typeof(enabled) FROM " + RCContentSection.TableName().ToPlatformString(), (core.otData.sql.otSQLArgs)null);
+
+            Assert.Equal(1, rows.Length());
+            Assert.Equal("integer", (string)rows.GetAt(0).GetValueAsStringForColumnAtIndex(1));
+            Assert.Equal("integer", (string)rows.GetAt(0).GetValueAsStringForColumnAtIndex(0));
+        }
+
+        [Fact]
         public void VerseIndexClosedByTheBookBuilderCanBeFinalized()
         {
             // As the book builder writes a content database's fast verse index and closes it.

@@ -360,6 +360,7 @@ namespace core.pelteTo.sections
 
                 otTableModelAttribute attribute9 = new otTableModelAttribute();
                 attribute9.SetName(SECTION_EXPANDED_COL_WCHAR);
+                attribute9.SetType(otDataModel.MODEL_TYPE_INT64);
                 attribute9.SetOptional(true);
                 // Rows that do not supply this column get 1, which reads as expanded in
                 // IsSectionExpanded.
