@@ -276,9 +276,9 @@ namespace core.otData.syncservice
             bool loggedIn = (otPasswordManager.Instance()).IsLoggedIn();
 
             // Background sync needs auto-sync on and a logged-in user, and it is blocked only when
-            // the device would use a cellular network while the wifi-only setting is off. Both
+            // the device would use a cellular network while the wifi-only setting is on. Both
             // settings default to true when unset.
-            return (autoSyncEnabled && loggedIn) && !(usingMobileNetwork && !wifiOnlyEnabled);
+            return (autoSyncEnabled && loggedIn) && !(usingMobileNetwork && wifiOnlyEnabled);
         }
 
         /// <summary>
