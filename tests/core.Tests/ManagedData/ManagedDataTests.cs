@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using core.otData.managedData;
 using core.otData.sql;
+using core.otData.syncservice;
 using core.talleVia.exception;
 using core.talleVia.types;
 using Xunit;
@@ -221,6 +222,28 @@ namespace core.Tests.ManagedData
 
             Assert.True(manager.InitContextManager(false, false));
             Assert.NotNull(manager.GetManagedDataContext().GetAccessor().CreateRowsArrayFromQueryNonVirtualized("SELECT folder_id FROM notes", (otSQLArgs)null));
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task SyncStatusSaysFailedWhenADataSetsLastSyncFailed()
+        {
+            var manager = NotesManager.Open(NewSetName());
+            var sync = otSyncManager.Instance();
+            sync.RegisterSyncableDataSet(manager);
+            try
+            {
+                // The set's sync log records its last sync as failed, as the sync client does when
+                // the server can't be reached.
+                var failed = new otSQLContentValues();
+                failed.AppendStringValue(otSQLStatements.SYNC_LOG_SYNC_STATE_COL_WCHAR, otGenericSyncClient.SYNC_FAILED_STATUS_STRING);
+                manager.GetManagedDataContext().GetSyncClient().GetDatabase().Insert(otSQLStatements.SYNC_LOG_TABLE_WCHAR, failed);
+
+                Assert.Equal(IoC.Get<core.melreTor.ILocalization>().Localize("my_stuff_failed"), await sync.GetLastSyncMessageAsync());
+            }
+            finally
+            {
+                sync.UnregisterSyncableDataSet(manager);
+            }
         }
 
         [Fact]

@@ -376,7 +376,7 @@ namespace core.otData.syncservice
                     if (dSet.GetLastSyncStatusCode(ignoreLock) == otManagedDataManager.SYNC_FAILED_STATUS_CODE)
                     {
                         timeStamp = -1;
-                        break;
+                        return timeStamp;
                     }
                     otManagedDataContext context = dSet.GetManagedDataContext();
                     if (context != null)
