@@ -560,12 +560,8 @@ namespace core.sybeTor.dailyReading.templateParser
         {            
             mCurrentTag = tag;     
             
-            // Only elements with children are pushed. DidEndTag pops on every closing tag, so the
-            // two calls do not always pair up; change them together.
-            if (mCurrentTag.GetChildrenCount() > 0)
-            {
-			    mParsingStack.Push(mCurrentTag);
-	        }
+            // Every element is pushed, as DidEndTag pops on every closing tag; change them together.
+            mParsingStack.Push(mCurrentTag);
             
             // we parse the plan as the tags come in.
             if(mTemplateInfoParsed)
@@ -602,7 +598,9 @@ namespace core.sybeTor.dailyReading.templateParser
                 mDayAssignments.Clear();
             }
 
-            mCurrentTag = mParsingStack.Pop();
+            // The closed tag leaves the stack, and text after it belongs to its parent again.
+            mParsingStack.Pop();
+            mCurrentTag = mParsingStack.Peek();
         }
         
         public virtual void ParserError(string errorMessage)
