@@ -10,6 +10,8 @@ using core.melreTor.webTextView;
 using core.otData.sql;
 using core.pelteTo.displayable;
 using core.sybeTor.bibleInfo;
+using core.sybeTor.ePub.contentParsing.filters;
+using core.sybeTor.ePub.contentParsing.readers;
 using core.sybeTor.ePub.contentParsing.writers;
 using core.sybeTor.history;
 using core.sybeTor.library;
@@ -19,6 +21,7 @@ using core.sybeTor.location;
 using core.sybeTor.navigation;
 using core.sybeTor.search;
 using core.sybeTor.search.util;
+using core.talleVia.file;
 using core.talleVia.types;
 using core.talleVia.util;
 using core.talleVia.storage;
@@ -155,6 +158,30 @@ namespace core.Tests.Books
             // In a phrase, each group between wildcards gets the distance of its own words.
             Assert.Equal("(((the | a) beginning  1wo)* god 0vo)", otSearchString.CreateFormattedString("\"(the | a) beginning * god\"", true, 0).GetString());
             Assert.Equal("((in the  1wo)* (god created  1wo)* earth 0vo)", otSearchString.CreateFormattedString("\"in the * god created * earth\"", true, 0).GetString());
+        }
+
+        /// <summary>
+        /// A video whose poster picture is in the book is written with the picture in place and its
+        /// film still there to play.
+        /// </summary>
+        [Fact]
+        public void VideoWithAPosterFromTheBookKeepsItsSource()
+        {
+            SampleBook.EnsureDictionary();
+            string path = Path.Combine(CoreFixture.Root, "Books", "video.xhtml");
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, "<div><video poster=\"cover.png\" src=\"http://example.com/film.mp4\"></video></div>");
+            otFile file = otFile.CreateInstance();
+            file.SetFileReference((IStorageFile)otApplicationData.Instance().GetItemFromPath(path));
+            file.OpenReadonly();
+            var writer = new otWebViewFragment();
+
+            new otPubContentReader(SampleBook.DictionaryProductId).StartParsing(file, new otContentTagRange(writer), null, "OEBPS/entries.xhtml");
+            file.Close();
+
+            string html = writer.GetTextFragment();
+            Assert.Contains("poster='data:image/png;base64,", html);
+            Assert.Contains("src='http://example.com/film.mp4'", html);
         }
 
         [Fact]

@@ -124,8 +124,6 @@ namespace core.sybeTor.ePub.contentParsing.writers
                 if (resolvedUrl != null)
                 {
                     tag.SetAttr ("poster", resolvedUrl.ToPlatformString());
-                    // src is removed once the poster is inlined as a data URI.
-                    tag.RemoveAttr ("src");
                 }
             }
         }
