@@ -62,10 +62,9 @@ namespace core.sybeTor.library
                 // a reset.
                 mCollectionName = otString.CreateStringWithFormat("Books by %1$@", mAuthor.GetName(false).ToPlatformString());
             }
+            // Read inside the lock, so a reset cannot clear it between the build and the return.
+            return mCollectionName;
         }
-        // Read outside the lock, so a concurrent reset may be followed by this return of the old
-        // title.
-        return mCollectionName;
     }
 
     public virtual bool IsAllDocumentsCollection()

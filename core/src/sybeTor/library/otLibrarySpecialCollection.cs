@@ -261,10 +261,9 @@ namespace core.sybeTor.library
                 {
                     mCollectionName = otString.CreateString(mPublisher.GetName());
                 }
+                // Read inside the lock, so a notification cannot clear it before the return.
+                return mCollectionName;
             }
-            // Read after the lock is released, so a concurrent notification can make this return
-            // null.
-            return mCollectionName;
         }
 
         public virtual bool IsAllDocumentsCollection()
