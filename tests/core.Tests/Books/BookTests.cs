@@ -19,6 +19,7 @@ using core.sybeTor.library.drm;
 using core.sybeTor.library.util;
 using core.sybeTor.location;
 using core.sybeTor.navigation;
+using core.sybeTor.parsingInfo;
 using core.sybeTor.search;
 using core.sybeTor.search.util;
 using core.talleVia.file;
@@ -158,6 +159,18 @@ namespace core.Tests.Books
             // In a phrase, each group between wildcards gets the distance of its own words.
             Assert.Equal("(((the | a) beginning  1wo)* god 0vo)", otSearchString.CreateFormattedString("\"(the | a) beginning * god\"", true, 0).GetString());
             Assert.Equal("((in the  1wo)* (god created  1wo)* earth 0vo)", otSearchString.CreateFormattedString("\"in the * god created * earth\"", true, 0).GetString());
+        }
+
+        /// <summary>
+        /// A verb stem's code names that one stem, as a morphology table reads it back.
+        /// </summary>
+        [Fact]
+        public void EachVerbStemHasItsOwnCode()
+        {
+            var stems = otParsing.Instance().GetCategoryValues(otParseEntry.PartOfSpeechCategory(otParseEntry.POS_VERB, otParseEntry.POS_CATEGORY_STEM));
+            var codes = Enumerable.Range(0, stems.Length()).Select(i => ((otParseEntry)stems.GetAt(i)).CodeForValue()).ToArray();
+
+            Assert.Equal(27, codes.Distinct().Count());
         }
 
         /// <summary>

@@ -786,8 +786,8 @@ namespace core.sybeTor.parsingInfo
 							return '3';
 					}
 					break;
-				// Stem codes mix digits and letters. ContractsAw and 2ndAorist both give '2', so a
-				// stem digit is not always the same as the value number.
+				// Stem codes mix digits and letters; a stem digit is not always the same as the
+				// value number (2ndAorist gives '2').
 				case POS_CATEGORY_STEM:
 					switch (mValue)
 					{
@@ -798,7 +798,7 @@ namespace core.sybeTor.parsingInfo
 						case POS_STEM_ContractsEw:
 							return 'W';
 						case POS_STEM_ContractsAw:
-							return '2';
+							return '3';
 						case POS_STEM_ContractsOw:
 							return '4';
 						case POS_STEM_RegularMi:
