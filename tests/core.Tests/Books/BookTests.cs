@@ -162,6 +162,30 @@ namespace core.Tests.Books
         }
 
         /// <summary>
+        /// In a phrase the words must stand side by side, whichever of them the book holds fewer
+        /// times.
+        /// </summary>
+        [Fact]
+        public void PhraseJoinsWordsThatStandSideBySide()
+        {
+            // Occurrence numbers: "in" 5, "beginning" 6 and 20, "was" 7; a two-word phrase reaches
+            // one word on.
+            Assert.Equal(new[] { 5, 6 }, Phrase(new[] { 5 }, new[] { 6, 20 }));
+            Assert.Equal(new[] { 6, 7 }, Phrase(new[] { 6, 20 }, new[] { 7 }));
+        }
+
+        private static int[] Phrase(params int[][] occurrences)
+        {
+            var terms = otObjectFactory.CreateArray<IArray<IArray<int>>>(occurrences.Length);
+            for (int i = 0; i < occurrences.Length; i++)
+            {
+                terms.SetAt(i, CombineSearchResults.CreateExpandedArray(otObjectFactory.CreateArray(occurrences[i], occurrences[i].Length, true)));
+            }
+            var found = new CombineSearchResults().CreateCombineAND(terms, 1, (int)ProximityType.PHRASE, true);
+            return found.SelectMany(match => match).ToArray();
+        }
+
+        /// <summary>
         /// A verb stem's code names that one stem, as a morphology table reads it back.
         /// </summary>
         [Fact]

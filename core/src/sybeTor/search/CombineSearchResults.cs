@@ -310,7 +310,7 @@ namespace core.sybeTor.search
                 // occurrence; example: last 20, proximity 2 gives the window 21 to 23.
                 minPossibleMatch = lastValue + 1;
                 maxPossibleMatch = (proximityType == (int)ProximityType.SENTENCE) ? C.getLastWordOccurrenceNumber(C.getAbsoluteVerseNumber(minPossibleMatch) + maxProximity) : minPossibleMatch + maxProximity;
-                contiguousValue = minPossibleMatch;
+                contiguousValue = lastValue;
             }
             else if (mustRetainOrder)
             {
