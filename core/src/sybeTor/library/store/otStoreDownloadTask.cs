@@ -168,6 +168,7 @@ namespace core.sybeTor.library.store
 
 				fileIO.Close();
 				fileIO = null;
+				inputStream.Close();
 
                 // The file is moved only if the download was not cancelled. Reaching end of stream
                 // is treated as success.
