@@ -430,19 +430,11 @@ namespace core.Tests.Books
         public async Task OpeningABookWithoutRightsPostsItsBlockForTheDRMScreen()
         {
             const long productId = 50021;
-            IDocument document = BuildCopyOfSampleDictionary(productId, "LockedDictionary");
             // As an encrypted build writes it: deny use unless a licence allows it (none does).
-            string opf = Directory.GetFiles(document.GetMainEPubResource().GetPath(), "*.opf.sqlite", SearchOption.AllDirectories).Single();
-            otSQLDatabase db = otSQLDatabase.Create(otEnum.TextEncodingType.Encoding_UTF_8);
-            db.Open((IStorageFile)otApplicationData.Instance().GetItemFromPath(opf), (int)OpenModeEnum.otOpenModeCreateOrOpen);
-            otSQLArgs args = otSQLArgs.CreateSQLArgsWithInt64(1);
-            args.AddString("drm_violation_action");
-            db.ExecuteWithBindArgs("UPDATE metadata SET meta_value = ? WHERE meta_key = ?", args);
-            db.Close();
-            // The annotation updater reads each added book's DRM action, which the book then
-            // caches, so the test opens the book afresh.
-            otLibrary.Instance().ClearCachedData();
-            document = otLibrary.Instance().GetDocumentFromProductId(productId);
+            // The action goes in the package, not into the built book's .opf.sqlite afterwards:
+            // the annotation updater opens that file as soon as the book is added, and a write
+            // racing its open could be lost.
+            IDocument document = BuildCopyOfSampleDictionary(productId, "LockedDictionary", "<meta property=\"ot:drm_violation_action\">1</meta>");
             IWebTextView view = await IoC.Get<ITextViewManager>().GetOrCreateWebTextViewAsync(WindowType.Popup);
 
             using (var notifications = new Remote.Notifications("DRMBlockedAccess"))
@@ -474,9 +466,10 @@ namespace core.Tests.Books
 
         /// <summary>
         /// Builds the sample dictionary again under another product id (with its own store entry),
-        /// so a test can remove it without touching the shared sample books.
+        /// so a test can remove it without touching the shared sample books. Any metadata given is
+        /// added to the package's, so it is in the book from the moment the library has it.
         /// </summary>
-        private static IDocument BuildCopyOfSampleDictionary(long productId, string name)
+        private static IDocument BuildCopyOfSampleDictionary(long productId, string name, string metadata = "")
         {
             string source = Path.Combine(CoreFixture.TestFolder, "Builder", "SampleEPub");
             string product = File.ReadAllText(Path.Combine(source, "Dictionary.product.xml"))
@@ -498,7 +491,7 @@ namespace core.Tests.Books
                     {
                         continue;
                     }
-                    string text = relative.EndsWith(".opf") ? File.ReadAllText(file).Replace(SampleBook.DictionaryProductId.ToString(), productId.ToString()) : null;
+                    string text = relative.EndsWith(".opf") ? File.ReadAllText(file).Replace(SampleBook.DictionaryProductId.ToString(), productId.ToString()).Replace("</metadata>", metadata + "</metadata>") : null;
                     if (text != null)
                     {
                         zip.AddEntry(relative, text);
