@@ -559,13 +559,15 @@ namespace core.sybeTor.annotations{
 
             // Both fragments are read outside the transaction, and the row's existence is checked
             // again inside it, so a row deleted in between is skipped and no writes go to a
-            // missing object.
-            otAnnotationManager.Instance().GetManagedDataContext().BeginContextTransaction();
+            // missing object. One manager serves the whole transaction, so its end reaches the
+            // data set that its begin took, even if the manager is replaced meanwhile.
+            otAnnotationManager manager = otAnnotationManager.Instance();
+            manager.GetManagedDataContext().BeginContextTransaction();
 
 				
-            if (otAnnotationManager.Instance().GetManagedDataContext().ObjectExistsWithIdInTable(locationId, otAnnotationLocation.TableName()))
+            if (manager.GetManagedDataContext().ObjectExistsWithIdInTable(locationId, otAnnotationLocation.TableName()))
 				{
-					otAnnotationLocation location = new otAnnotationLocation(locationId, otAnnotationManager.Instance());
+					otAnnotationLocation location = new otAnnotationLocation(locationId, manager);
 
 					if (startFragment != null && endFragment != null)
 					{
@@ -615,7 +617,7 @@ namespace core.sybeTor.annotations{
 
 				    location = null;
 				}
-			    otAnnotationManager.Instance().GetManagedDataContext().EndContextTransaction();
+			    manager.GetManagedDataContext().EndContextTransaction();
 			
 
 			return success;
