@@ -1098,7 +1098,8 @@ namespace core.sybeTor.ePub
 
     /// <summary>
     /// Index databases open lazily under mLock. If the file is absent, the field stays null and
-    /// every call looks for it again.
+    /// every call looks for it again. Each getter returns its field under the lock, so a
+    /// CloseIndexes on another thread can't make it return null just after opening it.
     /// </summary>
     public virtual otEPubBlockIndex GetBlockIndex()
     {
@@ -1112,17 +1113,16 @@ namespace core.sybeTor.ePub
             mBlockIndex = new otEPubBlockIndex(dbFile, GetProductId());
           }
         }
+        return mBlockIndex;
       }
-
-      return mBlockIndex;
     }
 
 
     public virtual bool HasDictionaryData()
     {
-      // Calling GetDictionaryData first assigns mDictionaryIndex. The && short-circuit keeps the
-      // field from being dereferenced while it is null.
-      return (GetDictionaryData() != null && mDictionaryIndex.HasDictionaryData());
+      // The && short-circuit keeps a missing index from being dereferenced.
+      var dd = GetDictionaryData();
+      return (dd != null && dd.HasDictionaryData());
     }
     
     public virtual otEPubDictionaryData GetDictionaryData()
@@ -1137,20 +1137,20 @@ namespace core.sybeTor.ePub
             mDictionaryIndex = new otEPubDictionaryData(dbFile, this);
           }
         }
+        return mDictionaryIndex;
       }
-
-      return mDictionaryIndex;
     }
 
     public virtual bool HasVerseData()
     {
-      // Calling GetVerseData first assigns mVerseData. It returns null when there is no valid
-      // first book, so the field is read only once that check has passed.
-      return (GetVerseData() != null && mVerseData.GetAllBookNumbers().Length() > 0);
+      // GetVerseData returns null when there is no valid first book.
+      var vd = GetVerseData();
+      return (vd != null && vd.GetAllBookNumbers().Length() > 0);
     }
 
     public virtual otEPubBibleInfo GetVerseData()
     {
+      otEPubBibleInfo verseData;
       lock (mLock)
       {
         if (mVerseData == null)
@@ -1161,13 +1161,14 @@ namespace core.sybeTor.ePub
             mVerseData = new otEPubBibleInfo(dbFile, GetProductId());
           }
         }
+        verseData = mVerseData;
       }
 
       // A verse database whose first book number is below 1 is treated as having no verse data.
       // The object stays cached, but callers get null.
-      if (mVerseData == null || mVerseData.GetFirstBookInBible() < 1) return null;
+      if (verseData == null || verseData.GetFirstBookInBible() < 1) return null;
 
-      return mVerseData;
+      return verseData;
     }
     
     public virtual otEPubAnchorIndex GetAnchorIndex()
@@ -1182,8 +1183,8 @@ namespace core.sybeTor.ePub
             mAnchorIndex = new otEPubAnchorIndex(dbFile, GetProductId());
           }
         }
+        return mAnchorIndex;
       }
-      return mAnchorIndex;
     }
 
     /// <summary>
@@ -1210,8 +1211,8 @@ namespace core.sybeTor.ePub
           }
 
         }
+        return mTocData;
       }
-      return mTocData;
     }
 
     public virtual otEPubParsingsIndex GetParsingsIndex()
@@ -1233,9 +1234,8 @@ namespace core.sybeTor.ePub
             }
           }
         }
+        return mParsingIndex;
       }
-
-      return mParsingIndex;
     }
 
 
@@ -1258,9 +1258,8 @@ namespace core.sybeTor.ePub
             }
           }
         }
+        return mLexemesIndex;
       }
-
-      return mLexemesIndex;
     }
 
 
@@ -1343,8 +1342,8 @@ namespace core.sybeTor.ePub
           var value = otString.CreateString("main");
           mMainSearchIndex = CreateSearchIndex(value);
         }
+        return (mMainSearchIndex);
       }  // lock
-      return (mMainSearchIndex);
     }
 
     public virtual void FreeSearchIndex()
@@ -1409,9 +1408,8 @@ namespace core.sybeTor.ePub
             }
           }
         }
+        return mDRMWordIdIndex;
       }
-
-      return mDRMWordIdIndex;
     }
 
     public virtual bool HasContentIndexFile()
