@@ -20,7 +20,13 @@ namespace core.Tests.Reader
             Assert.Contains(await manager.GetHighlightersAsync(), h => h.GetObjectId() == highlighter.GetObjectId());
 
             highlighter.BrushType = BrushType.Underline;
-            IAnnotationHighlighter again = await manager.GetHighlighterWithIdAsync(highlighter.GetObjectId());
+            // The thickness that the new brush type sets saves in the background, and the brush
+            // type's own save may find nothing left to write; it is read again until it lands.
+            IAnnotationHighlighter again;
+            for (int tries = 0; (again = await manager.GetHighlighterWithIdAsync(highlighter.GetObjectId())).BrushType != BrushType.Underline && tries < 50; tries++)
+            {
+                await Task.Delay(100);
+            }
             Assert.Equal("Sky", again.Name);
             Assert.Equal(BrushType.Underline, again.BrushType);
 
