@@ -107,10 +107,7 @@ namespace core.Tests.Books
         public void OneVerseIsARangeOfItsOwn()
         {
             SampleBook.Ensure();
-            // Just after the book is built, its verse data can read as empty for a moment; it is
-            // read again until it comes.
-            otBibleInfo verses = null;
-            Assert.True(SpinWait.SpinUntil(() => (verses = otLibrary.Instance().GetMainEPubFromProductId(SampleBook.ProductId).GetVerseData()) != null, TimeSpan.FromSeconds(10)));
+            otBibleInfo verses = otLibrary.Instance().GetMainEPubFromProductId(SampleBook.ProductId).GetVerseData();
             otVerseLocation jn14 = new otVerseLocation(SampleBook.ProductId, 43, 1, 4, 0);
 
             var range = Assert.Single(verses.GetContiguousVerseRangesInRange(jn14, jn14));
