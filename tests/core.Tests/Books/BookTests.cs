@@ -164,10 +164,12 @@ namespace core.Tests.Books
         [Fact]
         public void PhraseJoinsWordsThatStandSideBySide()
         {
-            // Occurrence numbers: "in" 5, "beginning" 6 and 20, "was" 7; a two-word phrase reaches
-            // one word on.
+            // Occurrence numbers: "in" 5, "beginning" 6 and 20, "was" 7.
             Assert.Equal(new[] { 5, 6 }, Phrase(new[] { 5 }, new[] { 6, 20 }));
             Assert.Equal(new[] { 6, 7 }, Phrase(new[] { 6, 20 }, new[] { 7 }));
+            // "in" 5, 30 and 40, "the" 6 and 31, "beginning" 7: the rarest word is joined first, so
+            // "in" then meets the two-word "the beginning" after it.
+            Assert.Equal(new[] { 5, 6, 7 }, Phrase(new[] { 5, 30, 40 }, new[] { 6, 31 }, new[] { 7 }));
         }
 
         private static int[] Phrase(params int[][] occurrences)
@@ -177,7 +179,8 @@ namespace core.Tests.Books
             {
                 terms.SetAt(i, CombineSearchResults.CreateExpandedArray(otObjectFactory.CreateArray(occurrences[i], occurrences[i].Length, true)));
             }
-            var found = new CombineSearchResults().CreateCombineAND(terms, 1, (int)ProximityType.PHRASE, true);
+            // A phrase of n words reaches n - 1 words on, as the quoted-phrase rewrite sets it.
+            var found = new CombineSearchResults().CreateCombineAND(terms, occurrences.Length - 1, (int)ProximityType.PHRASE, true);
             return found.SelectMany(match => match).ToArray();
         }
 

@@ -207,9 +207,9 @@ namespace core.sybeTor.search
                         if (inQuestionEnd <= maxPossibleMatch.GetValue())
                         {
                             // For a phrase the other result must sit directly beside this one: its
-                            // last element has to be exactly its own length away from the
-                            // contiguous value.
-                            if (proximityType != (int)ProximityType.PHRASE || (contiguousValue.GetValue() - inQuestionEnd == inQuestion.Length() || inQuestionEnd - contiguousValue.GetValue() == inQuestion.Length()))
+                            // last element has to be this result's length before the contiguous
+                            // value, or its own length after it.
+                            if (proximityType != (int)ProximityType.PHRASE || (contiguousValue.GetValue() - inQuestionEnd == singleResult.Length() || inQuestionEnd - contiguousValue.GetValue() == inQuestion.Length()))
                             {
                                 bool repeatWord = false;
 
