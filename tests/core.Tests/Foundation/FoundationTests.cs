@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using core.melreTor.readerSettings;
+using core.otData.sql;
 using core.talleVia.application;
 using core.talleVia.crypto;
 using core.talleVia.exception;
@@ -19,6 +20,7 @@ using core.talleVia.xml.sax2.nodes;
 using core.talleVia.zip;
 using Xunit;
 using CreationOptions = core.deprecated.dortaRia.common.otEnum.CreationOptions;
+using TextEncodingType = core.deprecated.dortaRia.common.otEnum.TextEncodingType;
 using EventMessageId = core.deprecated.dortaRia.common.otEnum.EventMessageId;
 
 namespace core.Tests.Foundation
@@ -116,6 +118,31 @@ namespace core.Tests.Foundation
             var replaced = temp.CreateFolder(name, CreationOptions.CreationOptionReplaceExisting);
             Assert.True(Directory.Exists(replaced.GetPath()));
             Assert.Empty(Directory.GetFileSystemEntries(replaced.GetPath()));
+        }
+    }
+
+    [Collection("core")]
+    public class SqliteDatabaseTests
+    {
+        /// <summary>
+        /// A database in another text encoding is rebuilt when it is opened, with its values.
+        /// </summary>
+        [Fact]
+        public void RebuiltDatabaseKeepsIntegersBlobsAndNulls()
+        {
+            var file = otApplicationData.Instance().GetTemporaryFolder().CreateFile("utf8" + Guid.NewGuid().ToString("N") + ".sqlite", CreationOptions.CreationOptionReplaceExisting);
+            var utf8 = otSQLDatabase.Create(TextEncodingType.Encoding_UTF_8);
+            utf8.Open(file, (int)OpenModeEnum.otOpenModeCreateOrOpen);
+            utf8.ExecuteSchemaChange("CREATE TABLE verses (id, text BLOB, note)");
+            utf8.Execute("INSERT INTO verses VALUES (7, x'00FF', NULL)");
+            utf8.Close();
+
+            var utf16 = otSQLDatabase.Create(TextEncodingType.Encoding_UTF_16);
+            utf16.Open(file, (int)OpenModeEnum.otOpenModeCreateOrOpen);
+            var row = utf16.CreateRowsArrayFromQueryNonVirtualized("SELECT typeof(id), hex(text), typeof(note) FROM verses", null).GetAt(0);
+            utf16.Close();
+
+            Assert.Equal(new[] { "integer", "00FF", "null" }, Enumerable.Range(0, 3).Select(i => (string)row.GetValueAsStringForColumnAtIndex(i)).ToArray());
         }
     }
 

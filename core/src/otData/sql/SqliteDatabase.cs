@@ -373,9 +373,22 @@ namespace core.otData.sql
 
                                 foreach (var i in columnIndices)
                                 {
-                                    // Parameters are 1-based, hence i + 1; each value is bound as
-                                    // text.
-                                    inserter.BindValue(i + 1, (string) dataQuery.ColumnValue(i).GetValueAsString());
+                                    // Parameters are 1-based, hence i + 1; integers (160) and
+                                    // blobs (163) keep their type, other values are bound as text
+                                    // and NULL as null.
+                                    var value = dataQuery.ColumnValue(i);
+                                    if (value.GetSQLType() == 160)
+                                    {
+                                        inserter.BindInt64(i + 1, value.GetValueAsInteger());
+                                    }
+                                    else if (value.GetSQLType() == 163)
+                                    {
+                                        inserter.BindBlob(i + 1, value.GetValueAsBlob());
+                                    }
+                                    else
+                                    {
+                                        inserter.BindValue(i + 1, (string) value.GetValueAsString());
+                                    }
                                 }
 
                                 inserter.Step();
