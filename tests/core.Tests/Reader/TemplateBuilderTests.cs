@@ -37,7 +37,7 @@ namespace core.Tests.Reader
         [Fact]
         public void XmlTemplateIsBuiltWithItsDaysAndReadings()
         {
-            new otReadingTemplateBuilder().BuildTemplate(Xml(9101, "open"));
+            Assert.True(new otReadingTemplateBuilder().BuildTemplate(Xml(9101, "open")));
 
             var template = new otReadingTemplate(9101, otReadingTemplateDatabase.CreateExistingReadingTemplateDatabase(Built(9101)));
             Assert.Equal("Two Beginnings", (string)template.GetTitle());
@@ -62,7 +62,7 @@ namespace core.Tests.Reader
         [Fact]
         public void TemplateOfAnUnknownTypeIsNotBuilt()
         {
-            new otReadingTemplateBuilder().BuildTemplate(Xml(9102, "sequential"));
+            Assert.False(new otReadingTemplateBuilder().BuildTemplate(Xml(9102, "sequential")));
 
             Assert.Null(Built(9102));
         }

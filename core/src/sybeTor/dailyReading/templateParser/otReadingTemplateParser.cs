@@ -128,10 +128,10 @@ namespace core.sybeTor.dailyReading.templateParser
         }
         
         /// <summary>
-        /// Parser exceptions are swallowed here, so a bad file leaves no error for the caller; any
-        /// objects the factory methods already created stay in place.
+        /// Returns false when the parser raised an error; any objects the factory methods already
+        /// created stay in place.
         /// </summary>
-        public virtual void BuildTemplate(IStorageFile file)
+        public virtual bool BuildTemplate(IStorageFile file)
         {
             otFile fileIO = otFile.CreateInstance();
             fileIO.SetFileReference(file);
@@ -146,11 +146,11 @@ namespace core.sybeTor.dailyReading.templateParser
                 // Runs after the reader finishes, so a file that never closes the info or plan tag
                 // still fails even if the SAX pass raised nothing.
                 CheckTemplateParsed();
-
+                return true;
             }
             catch (otReadingTemplateParserException)
             {
-                
+                return false;
             }
             finally
             {
