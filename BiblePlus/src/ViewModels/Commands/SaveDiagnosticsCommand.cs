@@ -13,6 +13,7 @@ using core.sybeTor.library;
 using Microsoft.Practices.Prism.Commands;
 using core.melreTor.webTextView;
 using core.sybeTor.location;
+using BiblePlus.Views.Windows;
 
 namespace BiblePlus.ViewModels.Commands
 {
@@ -52,9 +53,17 @@ namespace BiblePlus.ViewModels.Commands
 
             if (dialogResult != DialogResult.OK) return;
             // Deleted first so the save writes a new file rather than meeting an existing one.
-            if (File.Exists(file))
+            try
             {
-                File.Delete(file);
+                if (File.Exists(file))
+                {
+                    File.Delete(file);
+                }
+            }
+            catch (Exception ex)
+            {
+                otMessageBox.Show(string.Format(FAILURE_MESSAGE_FORMAT, ex.Message));
+                return;
             }
 
             // Every step records progress and errors in create.log, so a failing step does not
@@ -106,15 +115,22 @@ namespace BiblePlus.ViewModels.Commands
                 zipLog.WriteLine("Add logs");
                 // Each log is read into memory and then deleted, so saving diagnostics empties the
                 // logs folder.
-                foreach (String logFile in Directory.EnumerateFiles(Path.Combine(appDataDir, "logs")))
+                try
                 {
-                    try
+                    foreach (String logFile in Directory.EnumerateFiles(Path.Combine(appDataDir, "logs")))
                     {
-                        FileInfo f = new FileInfo(logFile);
-                        zipFile.AddEntry("logs/" + f.Name, File.ReadAllBytes(logFile));
-                        f.Delete();
+                        try
+                        {
+                            FileInfo f = new FileInfo(logFile);
+                            zipFile.AddEntry("logs/" + f.Name, File.ReadAllBytes(logFile));
+                            f.Delete();
+                        }
+                        catch { }
                     }
-                    catch { }
+                }
+                catch (Exception ex)
+                {
+                    zipLog.WriteLine(ex);
                 }
                 //Stage User Data
                 try
@@ -132,9 +148,17 @@ namespace BiblePlus.ViewModels.Commands
                 {
                     zipLog.WriteLine(ex);
                 }
-                // Added last so the log covers every earlier step; the save below is not in it.
+                // Added last so the log covers every earlier step; the save below is not in it, and
+                // its failure is shown to the user.
                 zipFile.AddEntry("create.log", logStream.ToArray());
-                zipFile.Save(file);
+                try
+                {
+                    zipFile.Save(file);
+                }
+                catch (Exception ex)
+                {
+                    otMessageBox.Show(string.Format(FAILURE_MESSAGE_FORMAT, ex.Message));
+                }
             }
 
         }
