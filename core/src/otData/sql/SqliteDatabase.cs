@@ -373,15 +373,14 @@ namespace core.otData.sql
 
                                 foreach (var i in columnIndices)
                                 {
-                                    // Parameters are 1-based, hence i + 1; integers (160) and
-                                    // blobs (163) keep their type, other values are bound as text
-                                    // and NULL as null.
+                                    // Parameters are 1-based, hence i + 1; integers and blobs keep
+                                    // their type, other values are bound as text and NULL as null.
                                     var value = dataQuery.ColumnValue(i);
-                                    if (value.GetSQLType() == 160)
+                                    if (value.GetSQLType() == (int)otSQLArgType.OT_SQL_ARG_TYPE_INT64)
                                     {
                                         inserter.BindInt64(i + 1, value.GetValueAsInteger());
                                     }
-                                    else if (value.GetSQLType() == 163)
+                                    else if (value.GetSQLType() == (int)otSQLArgType.OT_SQL_ARG_TYPE_BLOB)
                                     {
                                         inserter.BindBlob(i + 1, value.GetValueAsBlob());
                                     }

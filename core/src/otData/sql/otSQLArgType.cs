@@ -8,6 +8,7 @@ namespace core.otData.sql
         OT_SQL_ARG_TYPE_INT64 = 160,
         OT_SQL_ARG_TYPE_DOUBLE = 161,
         OT_SQL_ARG_TYPE_STRING = 162,
+        OT_SQL_ARG_TYPE_BLOB = 163,
         OT_SQL_ARG_TYPE_NULL = 164
     }
 }
