@@ -1121,8 +1121,8 @@ namespace core.sybeTor.ePub
     public virtual bool HasDictionaryData()
     {
       // The && short-circuit keeps a missing index from being dereferenced.
-      var dd = GetDictionaryData();
-      return (dd != null && dd.HasDictionaryData());
+      var dictionaryData = GetDictionaryData();
+      return (dictionaryData != null && dictionaryData.HasDictionaryData());
     }
     
     public virtual otEPubDictionaryData GetDictionaryData()
@@ -1144,8 +1144,8 @@ namespace core.sybeTor.ePub
     public virtual bool HasVerseData()
     {
       // GetVerseData returns null when there is no valid first book.
-      var vd = GetVerseData();
-      return (vd != null && vd.GetAllBookNumbers().Length() > 0);
+      var verseData = GetVerseData();
+      return (verseData != null && verseData.GetAllBookNumbers().Length() > 0);
     }
 
     public virtual otEPubBibleInfo GetVerseData()
